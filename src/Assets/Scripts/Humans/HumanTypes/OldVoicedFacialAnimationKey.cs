@@ -1,0 +1,9 @@
+namespace Lorbetor.Humans.HumanTypes {
+
+    public enum OldVoicedFacialAnimationKey {
+        Happy,
+        Neutral,
+        Sad,
+        Angry
+    }
+}

@@ -1,0 +1,12 @@
+namespace Lorbetor.Humans.HumanTypes
+{
+    public enum StareKey
+    {
+        None,
+        Robot,
+        LHand,
+        RHand,
+        Default,
+        LegacyCustom,
+    }
+}

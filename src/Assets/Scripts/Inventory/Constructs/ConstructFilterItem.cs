@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Lorbetor
+{
+    public class ConstructFilterItem : FilterItem<ConstructFilterFlags>
+    {
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using UnityEngine;
+
+namespace Lorbetor.Scripting.Filters
+{
+    [Serializable]
+    public class VectorAlignmentFilterParams : FilterParams<Vector3>
+    {
+        [Header("Vectors")]
+        public Vector3 Target;
+        public Transform TargetSpace;
+
+        [Header("Alignment Range")]
+        [Range(0, 1)] public float AlignmentMin;
+        [Range(0, 1)] public float AlignmentMax;
+
+        protected override bool EvaluateInternal(Vector3 inParameter)
+        {
+            Vector3 vecTarget = Target;
+            if (TargetSpace != null)
+            {
+                vecTarget = TargetSpace.rotation * vecTarget;
+            }
+
+            inParameter.Normalize();
+            vecTarget.Normalize();
+            float fDot = (Vector3.Dot(inParameter, vecTarget) + 1f) * 0.5f; 
+            return fDot >= AlignmentMin && fDot <= AlignmentMax;
+        }
+        
+        public override void ValidateParams()
+        {
+            AlignmentMin = Mathf.Clamp01(AlignmentMin);
+            AlignmentMax = Mathf.Clamp01(AlignmentMax);
+        }
+    }
+}

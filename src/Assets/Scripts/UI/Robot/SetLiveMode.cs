@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Lorbetor
+{
+    public class SetLiveMode : MonoBehaviour
+    {
+        public void SetMode(bool inValue)
+        {
+            Playspace.SetLiveMode(inValue, false);
+        }
+    }
+}

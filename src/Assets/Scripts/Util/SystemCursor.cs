@@ -1,0 +1,68 @@
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+public static class SystemCursor
+{
+    [DllImport("user32.dll")]
+    private static extern bool GetCursorPos(out Point point);
+
+    [DllImport("user32.dll")]
+    private static extern bool SetCursorPos(int x, int y);
+
+    [DllImport("user32.dll")]
+    private static extern int ShowCursor(bool show);
+
+    static private bool s_Visible = true;
+
+    static public Vector2Int position
+    {
+        get
+        {
+            Point p;
+            GetCursorPos(out p);
+            return p;
+        }
+        set
+        {
+            SetCursorPos(value.x, value.y);
+        }
+    }
+
+    static public bool visible
+    {
+        get { return s_Visible; }
+        set
+        {
+            if (s_Visible != value)
+            {
+                s_Visible = value;
+                ShowCursor(value);
+            }
+        }
+    }
+
+    public struct Point {
+        public int X;
+        public int Y;
+
+        static public implicit operator Vector2Int(Point p)
+        {
+            return new Vector2Int(p.X, p.Y);
+        }
+
+        static public implicit operator Vector2(Point p)
+        {
+            return new Vector2(p.X, p.Y);
+        }
+    }
+
+    static public Vector2Int WorldToCursorPosition(Vector3 objPos, Camera cam)
+    {
+        Vector2 mousePosition = Input.mousePosition;
+        mousePosition.y = Screen.height - mousePosition.y;
+        GetCursorPos(out Point p);
+        Vector2 mouseScreenSpace = (Vector2) p - mousePosition;
+        Vector3 screenPos = cam.WorldToScreenPoint(objPos);
+        return new Vector2Int((int) (screenPos.x + mouseScreenSpace.x), (int) (Screen.height - screenPos.y + mouseScreenSpace.y));
+    }
+}

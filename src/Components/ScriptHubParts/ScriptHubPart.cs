@@ -1,0 +1,11 @@
+using Lorbetor;
+using BeauPools;
+using LorbetorCode;
+
+namespace Lorbetor
+{
+    /**********************************************************************/
+    public class ScriptHubPart : Part
+    {
+    }
+}

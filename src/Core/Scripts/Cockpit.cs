@@ -1,0 +1,69 @@
+using UnityEngine;
+
+namespace Lorbetor
+{
+    public class Cockpit : Part
+    {
+        private bool _isSeated;
+
+        private VRPlayer _player;
+
+        public PlayerSize playerSize;
+
+
+        public GameObject playerScaleObj;
+
+        private void Start()
+        {
+            _player = PlayerManager.vrPlayer;
+        }
+
+        public void ToggleUI()
+        {
+            if (!_isSeated)
+            {
+                _isSeated = true;
+                _player.transform.SetParent(this.transform);
+                playerScaleObj.SetActive(false);
+                switch (playerSize)
+                {
+                    case PlayerSize.One:
+                        _player.transform.localScale = Vector3.one * 1;
+                        _player.transform.localPosition = new Vector3(0, -1, 0);
+                        break;
+                    case PlayerSize.Three:
+                        _player.transform.localScale = Vector3.one * 3;
+                        _player.transform.localPosition = new Vector3(0, -2.5f, 0);
+                        break;
+                    case PlayerSize.Five:
+                        _player.transform.localScale = Vector3.one * 5;
+                        _player.transform.localPosition = new Vector3(0, -4f, 0);
+                        break;
+                }
+            }
+            else
+            {
+                _isSeated = false;
+                playerScaleObj.SetActive(true);
+                _player.transform.SetParent(null);
+                _player.transform.localScale = Vector3.one * 20; 
+                _player.transform.localPosition = new Vector3(0, -16, 0);
+                _player.transform.localEulerAngles = Vector3.zero;
+            }
+        }
+
+        private void Update()
+        {
+            if (_isSeated)
+            {
+                _player.transform.eulerAngles = Vector3.zero;
+            }
+        }
+        public enum PlayerSize
+        {
+            One,
+            Three,
+            Five
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Lorbetor
+{
+    public class EndPlatformMount : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections;
+using Algebraic;
+using BeauRoutine;
+using BeauUtil;
+using UnityEngine;
+
+namespace Lorbetor.Humans
+{
+    [Serializable]
+    public struct HumanProximityReaction
+    {
+        [Serializable]
+        public struct Data
+        {
+            public HumanTypes.StaticFacialAnimationKey faceKey;
+            public bool dontMakeFacialExpression;
+            public float reactDistance;
+            public float loseInterestDistance;
+        }
+        
+        public struct FaceData
+        {
+            public bool useOnlyOnce;
+            public Option<float> duration;
+        }
+        
+        private StateArbiter<HumanGazeController.GazeTarget>.Handle m_GazeHandle;
+        private Action                                              m_FaceHandle;
+        private HumanAdultController                                m_Human;
+        private                                                     Routine                                                 m_Routine;
+
+        private IEnumerator React(Data data, Transform target, FaceData faceData, StateArbiter.Priority inPriority)
+        {
+            var head = m_Human.IOBehaviours.targetsRig.headPosition;
+
+            yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) < data.reactDistance);
+            
+            m_Human.Controllers.gazeController.AddTemporaryState(target, data.loseInterestDistance, out m_GazeHandle,
+                inPriority);
+
+            var human = m_Human;
+            m_FaceHandle = () => { };
+
+            if (!data.dontMakeFacialExpression)
+            {
+                m_FaceHandle = faceData.duration.Match<Option<Action>>(a =>
+                {
+                    human.Controllers.faceController.AddStaticAnimation(data.faceKey, a, inPriority);
+
+                    return OptionUtil.None;
+                }, _ =>
+                {
+                    human.Controllers.faceController.AddStaticAnimation(data.faceKey, out var action, inPriority);
+
+                    return action;
+                }).@return(m_FaceHandle);
+            }
+
+            yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) > data.loseInterestDistance);
+            
+            m_Human.Controllers.gazeController.RemoveState(m_GazeHandle);
+            m_GazeHandle = null;
+
+            m_FaceHandle();
+            m_FaceHandle = null;
+
+            while (true)
+            {
+                yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) < data.reactDistance);
+                
+                m_Human.Controllers.gazeController.AddTemporaryState(target, data.loseInterestDistance, out m_GazeHandle,inPriority);
+
+                if (!faceData.useOnlyOnce)
+                {
+                    m_Human.Controllers.faceController.AddStaticAnimation(data.faceKey, out m_FaceHandle, inPriority);
+                }
+
+                yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) > data.loseInterestDistance);
+                
+                m_Human.Controllers.gazeController.RemoveState(m_GazeHandle);
+                m_GazeHandle = null;
+
+                if (!faceData.useOnlyOnce)
+                {
+                    m_FaceHandle();
+                    m_FaceHandle = null;
+                }
+            }
+        }
+        public static HumanProximityReaction Create(Data inData, Transform inTarget, HumanAdultController inHuman, FaceData faceData, StateArbiter.Priority inPriority)
+        {
+            var instance = default(HumanProximityReaction);
+            
+            instance.m_Human = inHuman;
+            
+            instance.m_Routine.Replace(inHuman, instance.React(inData, inTarget, faceData, inPriority));
+            
+            return instance;
+        }
+
+        public void Finish()
+        {
+            m_Routine.Stop();
+
+            m_FaceHandle?.Invoke();
+
+            if (m_GazeHandle != null)
+            {
+                m_Human.Controllers.gazeController.RemoveState(m_GazeHandle);
+            }
+        }
+    }
+}

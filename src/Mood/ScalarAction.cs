@@ -1,0 +1,9 @@
+namespace Lorbetor.Humans.HumanTypes.Mood {
+
+    public enum ScalarAction {
+        Bump,
+        FaceTouch,
+        GrabHold,
+        WitnessKnockout
+    }
+}

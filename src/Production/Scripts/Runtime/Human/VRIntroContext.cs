@@ -1,0 +1,13 @@
+using Lorbetor.Rendering;
+using UnityEngine;
+
+namespace Lorbetor
+{
+    public sealed class VRIntroContext : VRPauseContext
+    {
+        public override VRTool GetDefaultTool(VRHandBase inHand)
+        {
+            return new VRIntroTool();
+        }
+    }
+}

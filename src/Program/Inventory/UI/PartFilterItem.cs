@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lorbetor
+{
+    public class PartFilterItem : FilterItem<PartFilterFlags>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Lorbetor.Humans
+{
+    public class HumanCatchable : MonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Lorbetor
+{
+    [ExecuteAlways]
+    public class EditorLookAt : MonoBehaviour
+    {
+        [SerializeField] private Transform m_Target = null;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Lorbetor {
+	public class EnumFlags: UnityEngine.PropertyAttribute
+	{
+		public EnumFlags()
+		{
+		}
+	}
+}

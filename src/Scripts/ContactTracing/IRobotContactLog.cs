@@ -1,0 +1,9 @@
+namespace Lorbetor.ContactTracing
+{
+	public interface IRobotContactLog
+	{
+		bool IsDirty();
+		float TimeRemaining();
+		void Contact(IRobotContactLog otherLog);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Lorbetor.Humans.HumanTypes {
+
+    public enum InventoryKey {
+        EmergencyButton,
+        ClipBoard,
+        Pen
+    }
+}

@@ -1,0 +1,5 @@
+public struct ProgramFileData
+{
+	public string path;
+	public string title;
+}

@@ -1,0 +1,23 @@
+using BeauUtil;
+
+namespace Lorbetor.Scripting
+{
+    /// <summary>
+    /// Determines when a ScriptActor will auto-play.
+    /// </summary>
+    [LabeledEnum]
+    public enum AutoPlayMode
+    {
+        // Do not automatically play.
+        [Label("Don't Auto-Play"), Order(0)]
+        None,
+
+        // Automatically play when the object awakens.
+        [Label("Play On Awake"), Order(1)]
+        PlayOnAwake,
+
+        // Automatically play when the object is enabled.
+        [Label("Play On Enable"), Order(2)]
+        PlayOnEnable,
+    }
+}
