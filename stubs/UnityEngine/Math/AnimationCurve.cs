@@ -41,9 +41,12 @@ namespace UnityEngine
 	[Serializable]
 	public class AnimationCurve
 	{
-		public Keyframe[] m_Curve;
-		public WrapMode preWrapMode = WrapMode.ClampForever;
-		public WrapMode postWrapMode = WrapMode.ClampForever;
+		[SerializeField] private Keyframe[] m_Curve;
+		[SerializeField] private WrapMode m_PreInfinity = WrapMode.ClampForever;
+		[SerializeField] private WrapMode m_PostInfinity = WrapMode.ClampForever;
+
+		public WrapMode preWrapMode { get { return m_PreInfinity; } set { m_PreInfinity = value; } }
+		public WrapMode postWrapMode { get { return m_PostInfinity; } set { m_PostInfinity = value; } }
 
 		public AnimationCurve() { m_Curve = new Keyframe[0]; }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }

@@ -6,8 +6,8 @@ namespace UnityEngine
 	[Serializable]
 	public struct Bounds : IEquatable<Bounds>
 	{
-		private Vector3 m_Center;
-		private Vector3 m_Extents;
+		[SerializeField] private Vector3 m_Center;
+		[SerializeField] private Vector3 m_Extents;
 
 		public Bounds(Vector3 center, Vector3 size)
 		{
