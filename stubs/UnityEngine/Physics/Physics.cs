@@ -1,0 +1,149 @@
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation, so queries hit nothing; settings are kept.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+
+	public struct RaycastHit
+	{
+		private Collider m_Collider;
+		private Vector3 m_Point;
+		private Vector3 m_Normal;
+		private float m_Distance;
+
+		internal RaycastHit(Collider inCollider, Vector3 inPoint, Vector3 inNormal, float inDistance)
+		{
+			m_Collider = inCollider;
+			m_Point = inPoint;
+			m_Normal = inNormal;
+			m_Distance = inDistance;
+		}
+
+		public Collider collider { get { return m_Collider; } }
+		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
+		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
+	}
+
+	public struct ContactPoint
+	{
+		internal Vector3 m_Point;
+		internal Vector3 m_Normal;
+		internal Collider m_This;
+		internal Collider m_Other;
+		internal float m_Separation;
+
+		public Vector3 point { get { return m_Point; } }
+		public Vector3 normal { get { return m_Normal; } }
+		public Collider thisCollider { get { return m_This; } }
+		public Collider otherCollider { get { return m_Other; } }
+		public float separation { get { return m_Separation; } }
+	}
+
+	/// <summary>What a collision message carries; made by whoever raises the message.</summary>
+	public class Collision
+	{
+		private readonly Collider m_Collider;
+		private readonly ContactPoint[] m_Contacts;
+
+		public Collision(Collider inCollider, Vector3 inRelativeVelocity, Vector3 inImpulse, params ContactPoint[] inContacts)
+		{
+			m_Collider = inCollider;
+			relativeVelocity = inRelativeVelocity;
+			impulse = inImpulse;
+			m_Contacts = inContacts ?? new ContactPoint[0];
+		}
+
+		public Collider collider { get { return m_Collider; } }
+		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
+		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+		public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
+		public Vector3 relativeVelocity { get; private set; }
+		public Vector3 impulse { get; private set; }
+		public ContactPoint[] contacts { get { return m_Contacts; } }
+		public int contactCount { get { return m_Contacts.Length; } }
+		public ContactPoint GetContact(int index) { return m_Contacts[index]; }
+		public int GetContacts(ContactPoint[] contacts)
+		{
+			int count = System.Math.Min(contacts.Length, m_Contacts.Length);
+			System.Array.Copy(m_Contacts, contacts, count);
+			return count;
+		}
+	}
+
+	public static class Physics
+	{
+		public const int IgnoreRaycastLayer = 4;
+		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+		public const int AllLayers = ~0;
+
+		static private readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
+
+		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+		public static bool autoSyncTransforms { get; set; }
+		public static int defaultSolverIterations { get; set; } = 6;
+		public static int defaultSolverVelocityIterations { get; set; } = 1;
+		public static bool queriesHitTriggers { get; set; } = true;
+
+		public static void SyncTransforms() { }
+
+		public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
+		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
+		{
+			if (collider1 == null || collider2 == null)
+				return;
+			var key = PairOf(collider1, collider2);
+			if (ignore)
+				s_Ignored.Add(key);
+			else
+				s_Ignored.Remove(key);
+		}
+		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) { return s_Ignored.Contains(PairOf(collider1, collider2)); }
+
+		static private (int, int) PairOf(Collider a, Collider b)
+		{
+			int ia = a.GetInstanceID(), ib = b.GetInstanceID();
+			return ia < ib ? (ia, ib) : (ib, ia);
+		}
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return false;
+		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			hitInfo = default(RaycastHit);
+			return false;
+		}
+		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return false;
+		}
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			hitInfo = default(RaycastHit);
+			return false;
+		}
+
+		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return 0;
+		}
+		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return 0;
+		}
+
+		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default(Quaternion), int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return 0;
+		}
+		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return 0;
+		}
+	}
+}
