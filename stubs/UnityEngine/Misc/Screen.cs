@@ -1,0 +1,95 @@
+// Stand-in of Unity's Screen, Display, Cursor, GUIUtility and TextEditor for running Lorbetor off the engine: a 1920x1080 window whose settings are kept.
+using System;
+
+namespace UnityEngine
+{
+	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+
+		public override string ToString() { return string.Format("{0} x {1} @ {2}Hz", width, height, refreshRate); }
+	}
+
+	public static class Screen
+	{
+		static private Resolution s_Current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+
+		public static int width { get { return s_Current.width; } }
+		public static int height { get { return s_Current.height; } }
+		public static Resolution currentResolution { get { return s_Current; } }
+		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+
+		public static Resolution[] resolutions
+		{
+			get
+			{
+				return new Resolution[]
+				{
+					new Resolution { width = 1280, height = 720, refreshRate = 60 },
+					new Resolution { width = 1600, height = 900, refreshRate = 60 },
+					new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+				};
+			}
+		}
+
+		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
+		{
+			s_Current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate };
+			fullScreenMode = fullscreenMode;
+		}
+	}
+
+	public class Display
+	{
+		static private readonly Display s_Main = new Display();
+
+		public static Display main { get { return s_Main; } }
+
+		public int systemWidth { get { return 1920; } }
+		public int systemHeight { get { return 1080; } }
+		public int renderingWidth { get { return Screen.width; } }
+		public int renderingHeight { get { return Screen.height; } }
+	}
+
+	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+
+	public static class Cursor
+	{
+		public static CursorLockMode lockState { get; set; }
+		public static bool visible { get; set; } = true;
+
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+	}
+
+	public class GUIUtility
+	{
+		/// <summary>The clipboard, kept in the process.</summary>
+		public static string systemCopyBuffer { get; set; } = string.Empty;
+	}
+
+	public class TextEditor
+	{
+		public string text { get; set; } = string.Empty;
+		public int cursorIndex { get; set; }
+		public int selectIndex { get; set; }
+
+		public void SelectAll()
+		{
+			selectIndex = 0;
+			cursorIndex = text.Length;
+		}
+
+		public void Copy()
+		{
+			int start = Math.Min(cursorIndex, selectIndex), end = Math.Max(cursorIndex, selectIndex);
+			if (end > start)
+				GUIUtility.systemCopyBuffer = text.Substring(start, end - start);
+		}
+	}
+}
