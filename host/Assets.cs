@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using UnityEngine;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// Gives Resources the game's assets, as Unity's build would: each data file shipped under src/Assets/Resources
+	/// names its type ("$type") and holds the asset's serialized fields. ScriptableObjects become assets first, then
+	/// components become prefabs holding that component (the [ResourcePrefab] singletons), so that they can point at the assets.
+	/// </summary>
+	static public class Assets
+	{
+		private const string Prefix = "Resources/";
+
+		static public void Register()
+		{
+			Assembly game = typeof(SceneLoader).Assembly;
+			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
+			foreach (string resource in game.GetManifestResourceNames())
+			{
+				if (!resource.StartsWith(Prefix) || !resource.EndsWith(".json"))
+					continue;
+				string path = resource.Substring(Prefix.Length, resource.Length - Prefix.Length - ".json".Length);
+				string json;
+				using (StreamReader reader = new StreamReader(game.GetManifestResourceStream(resource)))
+					json = reader.ReadToEnd();
+				if (typeof(ScriptableObject).IsAssignableFrom(TypeOf(game, json)))
+					StandIn.RegisterResource(path, CreateAsset(TypeOf(game, json), Path.GetFileName(path), json));
+				else
+					prefabs.Add(new KeyValuePair<string, string>(path, json));
+			}
+			foreach (KeyValuePair<string, string> kv in prefabs)
+			{
+				Type type = TypeOf(game, kv.Value);
+				GameObject prefab = StandIn.CreatePrefab(Path.GetFileName(kv.Key), (go) => JsonUtility.FromJsonOverwrite(kv.Value, go.AddComponent(type)));
+				StandIn.RegisterResource(kv.Key, prefab);
+			}
+		}
+
+		static private ScriptableObject CreateAsset(Type type, string name, string json)
+		{
+			Action<object> fill = (obj) => JsonUtility.FromJsonOverwrite(json, obj);
+			ScriptableObject asset = (ScriptableObject) typeof(StandIn).GetMethod(nameof(StandIn.CreateAsset)).MakeGenericMethod(type).Invoke(null, new object[] { fill });
+			asset.name = name;
+			return asset;
+		}
+
+		static private Type TypeOf(Assembly game, string json)
+		{
+			using (JsonDocument doc = JsonDocument.Parse(json))
+				return game.GetType(doc.RootElement.GetProperty("$type").GetString(), true);
+		}
+	}
+}

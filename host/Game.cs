@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Lorbetor.Host
+{
+	/// <summary>Starts Lorbetor as Unity would: its data folder, its Resources, the scenes of its build settings, then build index 0.</summary>
+	static public class Game
+	{
+		static public void Boot(string dataRoot)
+		{
+			StandIn.Reset();
+			StandIn.SetDataRoot(dataRoot);
+			Assets.Register();
+			SceneLoaderConfig config = Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig");
+			foreach (string path in config.scenePaths)
+				StandIn.RegisterScene(path, Scenes.For(path));
+			SceneManager.LoadScene(0);
+		}
+
+		/// <summary>True once the main menu scene is active and its MainMenuManager holds the parameter it was loaded with.</summary>
+		static public bool AtMainMenu()
+		{
+			Scene active = SceneManager.GetActiveScene();
+			if (active.path != Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig").mainMenuScenePath)
+				return false;
+			MainMenuManager menu = Object.FindObjectOfType<MainMenuManager>();
+			return menu != null && menu.sceneParameter.IsSome();
+		}
+	}
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The engine loading each scene: creates the scene's root objects with the components that its scripts need,
+	/// their serialized fields wired as the editor would. A scene that is not built yet gets no root objects.
+	/// </summary>
+	static public class Scenes
+	{
+		static private readonly Dictionary<string, Action<Scene>> s_Builders = new Dictionary<string, Action<Scene>>()
+		{
+			{ "Splash", BuildSplash },
+			{ "Loader", BuildLoader },
+			{ "MainMenu", BuildMainMenu },
+		};
+
+		static public Action<Scene> For(string scenePath)
+		{
+			Action<Scene> build;
+			s_Builders.TryGetValue(Path.GetFileNameWithoutExtension(scenePath), out build);
+			return build;
+		}
+
+		static private T Child<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go.AddComponent<T>();
+		}
+
+		static private GameObject Child(GameObject parent, string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static private void BuildSplash(Scene scene)
+		{
+			GameObject root = new GameObject("Splash");
+			FilaSplash splash = root.AddComponent<FilaSplash>();
+			splash.musicSource = Child<AudioSource>(root, "Music");
+			splash.m_TrumpetAudio = Child<AudioSource>(root, "Trumpet");
+			splash.filabee = Child<Rigidbody>(root, "Filabee");
+			splash.filabee.isKinematic = true;
+			splash.spriteMask = Child<SpriteMask>(root, "LogoMask");
+			splash.mountsPrefab = Child(root, "Mounts").transform;
+			Child<Camera>(root, "Camera");
+		}
+
+		static private void BuildLoader(Scene scene)
+		{
+			GameObject root = new GameObject("Loader");
+			LoadingDisplay display = root.AddComponent<LoadingDisplay>();
+			StandIn.Set(display, "m_BigGear", Child(root, "BigGear").transform);
+			StandIn.Set(display, "m_SmallGear", Child(root, "SmallGear").transform);
+			display.m_PercentText = Child<TextMeshPro>(root, "Percent");
+			display.m_VRInfo = Child(root, "VRInfo");
+
+			LoadingPlayer player = root.AddComponent<LoadingPlayer>();
+			player.m_DesktopCamera = Child<Camera>(root, "DesktopCamera").gameObject;
+			player.m_VRCamera = Child<Camera>(root, "VRCamera").gameObject;
+		}
+
+		static private void BuildMainMenu(Scene scene)
+		{
+			GameObject root = new GameObject("MainMenu");
+			root.AddComponent<PreloadController>();
+			root.AddComponent<DebugCommandParser>();
+			root.AddComponent<MainMenuManager>();
+		}
+	}
+}

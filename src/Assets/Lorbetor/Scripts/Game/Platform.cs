@@ -1,0 +1,93 @@
+using System.Collections;
+using BeauCast;
+using UnityEngine;
+using UnityEngine.XR;
+
+namespace Lorbetor {
+	/// <summary>
+	/// Input and display platform the game runs on.
+	/// </summary>
+	public enum PlatformMode : byte {
+		Desktop,
+		VR,
+		ExperimentalVR,
+		HandheldVR,
+		DesktopXR,
+		PC,
+		Steam,
+		Standalone,
+		ChromeOS,
+		Development,
+		Manipulate,
+		Simulation,
+		Robot,
+		Real,
+		GridOnly,
+		Gamepad
+	}
+
+	/// <summary>
+	/// The platform mode: VR when a headset is present, desktop otherwise.
+	/// </summary>
+	static public class Platform {
+		static public class Message {
+			static public readonly MsgType<PlatformMode> ModeWillChange = MsgType.Declare<PlatformMode>("Platform.ModeWillChange").Immediate().Force();
+			static public readonly MsgType<PlatformMode> ModeChanged = MsgType.Declare<PlatformMode>("Platform.ModeChanged").Immediate().Force();
+		}
+
+		static private bool s_Initialized;
+		static private PlatformMode s_Mode;
+		static private bool s_VRAvailable;
+
+		/// <summary>
+		/// Current platform mode.
+		/// </summary>
+		static public PlatformMode mode {
+			get { Initialize(); return s_Mode; }
+		}
+
+		/// <summary>
+		/// If a VR headset is present.
+		/// </summary>
+		static public bool vrAvailable {
+			get { Initialize(); return s_VRAvailable; }
+		}
+
+		/// <summary>
+		/// Name of the loaded VR device, if any.
+		/// </summary>
+		static public string vrPlatform {
+			get { return vrAvailable ? XRSettings.loadedDeviceName : string.Empty; }
+		}
+
+		/// <summary>
+		/// Waits for the platform to be determined.
+		/// </summary>
+		static public IEnumerator Wait() {
+			Initialize();
+			yield break;
+		}
+
+		/// <summary>
+		/// Switches platform mode.
+		/// </summary>
+		static public void SetMode(PlatformMode inMode, bool inbForce = false) {
+			Initialize();
+			if (!inbForce && s_Mode == inMode)
+				return;
+
+			Messenger.Root.Broadcast(Message.ModeWillChange, inMode);
+			s_Mode = inMode;
+			Messenger.Root.Broadcast(Message.ModeChanged, inMode);
+		}
+
+		static private void Initialize() {
+			if (s_Initialized)
+				return;
+
+			s_Initialized = true;
+			s_VRAvailable = XRSettings.isDeviceActive;
+			s_Mode = s_VRAvailable ? PlatformMode.VR : PlatformMode.Desktop;
+		}
+	}
+}
