@@ -52,7 +52,10 @@ namespace Lorbetor.Host
 		static private Type TypeOf(Assembly game, string json)
 		{
 			using (JsonDocument doc = JsonDocument.Parse(json))
-				return game.GetType(doc.RootElement.GetProperty("$type").GetString(), true);
+			{
+				string name = doc.RootElement.GetProperty("$type").GetString();
+				return game.GetType(name) ?? typeof(StandIn).Assembly.GetType(name, true);
+			}
 		}
 	}
 }

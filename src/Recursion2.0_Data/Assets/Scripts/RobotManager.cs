@@ -1883,8 +1883,8 @@ namespace Lorbetor
         [Filament.Debugging.Command("importRobotPackage")]
         static public void ImportRobotPackageDebug()
         {
-                FileBrowser.Instance.OpenSingleFile("", IOUtil.PackagesDirectory, "", new string[] { IOUtil.PackageExt });
-                string[] files = FileBrowser.Instance.CurrentOpenFiles;
+                Crosstales.FB.FileBrowser.Instance.OpenSingleFile("", IOUtil.PackagesDirectory, "", new string[] { IOUtil.PackageExt });
+                string[] files = Crosstales.FB.FileBrowser.Instance.CurrentOpenFiles;
                 if (files != null && files.Length > 0) {
                     ImportPackage(files[0], 
                     () => {

@@ -266,8 +266,8 @@ namespace Lorbetor
 		private void OpenScriptSelectionDialogue()
 		{
 
-			FileBrowser.Instance.OpenSingleFile("", IOUtil.ScriptsDirectory, "", ScriptingRuntime.I.langInfo.fileExt);
-			var paths = FileBrowser.Instance.CurrentOpenFiles;
+			Crosstales.FB.FileBrowser.Instance.OpenSingleFile("", IOUtil.ScriptsDirectory, "", ScriptingRuntime.I.langInfo.fileExt);
+			var paths = Crosstales.FB.FileBrowser.Instance.CurrentOpenFiles;
 
 			if (paths != null && paths.Length > 0)
 			{
