@@ -1,0 +1,48 @@
+// Stand-in of the Unity types and members that the BeauRoutine replacement needs, for running Lorbetor off the engine (to fold into the engine stand-in).
+namespace UnityEngine
+{
+	public partial class CanvasGroup : Behaviour
+	{
+		public float alpha { get; set; } = 1;
+	}
+
+	public partial class Renderer : Component
+	{
+	}
+
+	public partial class SpriteRenderer : Renderer
+	{
+		public Color color { get; set; } = Color.white;
+	}
+
+	public partial class Material : Object
+	{
+		public Color color { get; set; } = Color.white;
+	}
+
+	public partial class AudioSource : Behaviour
+	{
+		public float volume { get; set; } = 1;
+		public bool isPlaying { get; private set; }
+	}
+
+	public partial struct AnimatorStateInfo
+	{
+		public float normalizedTime { get; internal set; }
+	}
+
+	public partial class Animator : Behaviour
+	{
+		public bool IsInTransition(int layerIndex) { return false; }
+		// No animation runs off the engine: the current state counts as played through.
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo() { normalizedTime = 1 }; }
+	}
+}
+
+namespace UnityEngine.UI
+{
+	public partial class Graphic : MonoBehaviour
+	{
+		public virtual Color color { get; set; } = Color.white;
+	}
+}
