@@ -12,8 +12,10 @@ namespace BeauRoutine
 		private readonly Func<Vector3> m_Get;
 		private readonly Action<Vector3> m_Set;
 		private readonly Vector3 m_Target;
+		private readonly Func<Vector3> m_TargetGetter;
 		private readonly Axis m_Axis;
-		private Vector3 m_From, m_To;
+		private Vector3 m_Start;
+		private bool m_From;
 
 		public VectorPropertyData(Func<Vector3> inGet, Action<Vector3> inSet, Vector3 inTarget, Axis inAxis)
 		{
@@ -23,17 +25,28 @@ namespace BeauRoutine
 			m_Axis = inAxis;
 		}
 
+		/// <summary>
+		/// Tweens toward a target read at each step, so it follows a moving target.
+		/// </summary>
+		public VectorPropertyData(Func<Vector3> inGet, Action<Vector3> inSet, Func<Vector3> inTarget, Axis inAxis)
+		{
+			m_Get = inGet;
+			m_Set = inSet;
+			m_TargetGetter = inTarget;
+			m_Axis = inAxis;
+		}
+
 		public void OnTweenStart(bool inbFrom)
 		{
-			Vector3 current = m_Get();
-			Vector3 end = AxisUtil.Apply(current, m_Target, m_Axis);
-			m_From = inbFrom ? end : current;
-			m_To = inbFrom ? current : end;
+			m_Start = m_Get();
+			m_From = inbFrom;
 		}
 
 		public void ApplyTween(float inPercent)
 		{
-			m_Set(AxisUtil.Apply(m_Get(), Vector3.LerpUnclamped(m_From, m_To, inPercent), m_Axis));
+			Vector3 end = AxisUtil.Apply(m_Start, m_TargetGetter != null ? m_TargetGetter() : m_Target, m_Axis);
+			Vector3 value = m_From ? Vector3.LerpUnclamped(end, m_Start, inPercent) : Vector3.LerpUnclamped(m_Start, end, inPercent);
+			m_Set(AxisUtil.Apply(m_Get(), value, m_Axis));
 		}
 	}
 

@@ -30,6 +30,19 @@ namespace BeauRoutine
 		}
 
 		/// <summary>
+		/// Moves the transform's position on the given axes to another transform's, following it if it moves.
+		/// </summary>
+		static public Tween MoveTo(this Transform inTransform, Transform inTarget, float inTime, Axis inAxis = Axis.XYZ, Space inSpace = Space.World)
+		{
+			if (inSpace == Space.Self)
+			{
+				return new Tween(new VectorPropertyData(() => inTransform.localPosition, (v) => inTransform.localPosition = v,
+					() => inTransform.parent != null ? inTransform.parent.InverseTransformPoint(inTarget.position) : inTarget.position, inAxis), inTime);
+			}
+			return new Tween(new VectorPropertyData(() => inTransform.position, (v) => inTransform.position = v, () => inTarget.position, inAxis), inTime);
+		}
+
+		/// <summary>
 		/// Moves the transform's position at the given speed (units per second).
 		/// </summary>
 		static public Tween MoveToWithSpeed(this Transform inTransform, Vector3 inTarget, float inSpeed, Axis inAxis = Axis.XYZ, Space inSpace = Space.World)
