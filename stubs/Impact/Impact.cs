@@ -24,7 +24,6 @@ namespace Impact.Materials
 	/// <summary>How much of a material makes up an object at a point.</summary>
 	public struct ImpactMaterialComposition
 	{
-		public IImpactMaterial Material;
 		public float CompositionValue;
 	}
 }

@@ -1,21 +1,36 @@
-// Stand-in of the Unity types and members that the BeauRoutine replacement needs, for running Lorbetor off the engine (to fold into the engine stand-in).
+// Stand-in of the Unity members that the library replacements need before the engine stand-in's areas hold them.
+// (unity helper: fold these into your area files and delete this file.)
 namespace UnityEngine
 {
+	public partial class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+	}
+
+	public partial class Collision
+	{
+		public Collider collider { get; internal set; }
+	}
+
+	public partial class Renderer : Component
+	{
+		public bool enabled { get; set; } = true;
+		public Material material { get; set; } = new Material();
+	}
+
+	public partial class Material : Object
+	{
+		public Color color { get; set; } = Color.white;
+	}
+
+	public partial class Rigidbody : Component { }
+
 	public partial class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1;
 	}
 
-	public partial class Renderer : Component
-	{
-	}
-
 	public partial class SpriteRenderer : Renderer
-	{
-		public Color color { get; set; } = Color.white;
-	}
-
-	public partial class Material : Object
 	{
 		public Color color { get; set; } = Color.white;
 	}
