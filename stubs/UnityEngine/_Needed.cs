@@ -61,3 +61,19 @@ namespace UnityEngine.UI
 		public virtual Color color { get; set; } = Color.white;
 	}
 }
+
+namespace UnityEngine.UI
+{
+	public partial class Text : Graphic
+	{
+		public virtual string text { get; set; }
+	}
+}
+
+namespace TMPro
+{
+	public partial class TMP_Text : UnityEngine.UI.Graphic
+	{
+		public virtual string text { get; set; }
+	}
+}
