@@ -25,7 +25,7 @@ namespace UnityEngine
 		{
 			if (m_Destroyed)
 				return;
-			if (this is Transform && !m_GameObject.m_Destroyed)
+			if (this is Transform && !m_GameObject.m_Destroying)
 			{
 				m_GameObject.DestroyNow();
 				return;

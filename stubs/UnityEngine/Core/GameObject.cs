@@ -14,6 +14,7 @@ namespace UnityEngine
 		internal bool m_ActiveSelf = true;
 		internal SceneData m_Scene;
 		internal bool m_IsAsset;
+		internal bool m_Destroying;
 
 		public GameObject() : this("New Game Object") { }
 
@@ -391,9 +392,9 @@ namespace UnityEngine
 
 		internal override void DestroyNow()
 		{
-			if (m_Destroyed)
+			if (m_Destroyed || m_Destroying)
 				return;
-			bool wasActive = activeInHierarchy;
+			m_Destroying = true;
 			foreach (Transform child in m_Transform.m_Children.ToArray())
 				child.gameObject.DestroyNow();
 			for (int i = m_Components.Count - 1; i >= 0; i--)
