@@ -1,4 +1,5 @@
 using System;
+using BeauUtil;
 using UnityEngine;
 using UnityEngine.Serialization;
 

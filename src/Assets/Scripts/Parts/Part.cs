@@ -647,7 +647,7 @@ namespace Lorbetor {
                 return;
 
             int startIndex, stopIndex, step;
-            UnityHelper.GetLoopVars(inPlaceSnap.snapID, m_SnapZones.Length, inPrev, out startIndex, out stopIndex, out step);
+            BeauUtil.UnityHelper.GetLoopVars(inPlaceSnap.snapID, m_SnapZones.Length, inPrev, out startIndex, out stopIndex, out step);
 
             for (int i = startIndex; i != stopIndex; i += step) {
                 SnapZoneBase alternate = m_SnapZones[i % m_SnapZones.Length];

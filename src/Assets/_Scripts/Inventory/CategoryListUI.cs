@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
+using BeauUtil;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

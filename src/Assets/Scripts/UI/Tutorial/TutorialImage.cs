@@ -1,5 +1,6 @@
 using Filament.Ui;
 using TMPro;
+using BeauUtil;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

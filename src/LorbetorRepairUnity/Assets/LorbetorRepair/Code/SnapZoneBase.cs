@@ -309,7 +309,7 @@ namespace Lorbetor
                 m_Transform = transform;
             }
 
-            Part part = UnityHelper.GetComponentInParent<Part>(this, true);
+            Part part = BeauUtil.UnityHelper.GetComponentInParent<Part>(this, true);
             if (part != m_Part)
             {
                 m_Part = part;

@@ -111,7 +111,7 @@ namespace Lorbetor
 		{
 			m_Collider = GetComponent<Collider>();
 
-			ResizerBase resizer = UnityHelper.GetComponentInParent<ResizerBase>(this, true);
+			ResizerBase resizer = BeauUtil.UnityHelper.GetComponentInParent<ResizerBase>(this, true);
 
 			if (resizer != null)
 			{

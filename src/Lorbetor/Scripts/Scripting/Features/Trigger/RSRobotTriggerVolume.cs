@@ -2,6 +2,7 @@ using System;
 using BeauData;
 using BeauPools;
 using BeauRoutine;
+using BeauUtil;
 using PhysicsUtil;
 using Lorbetor.Properties;
 using Lorbetor.Scripting.Filters;
