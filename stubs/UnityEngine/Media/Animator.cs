@@ -100,6 +100,9 @@ namespace UnityEngine
 			m_States[l] = new AnimatorStateInfo { m_FullPathHash = StringToHash(dot >= 0 ? stateName : layerName + "." + stateName), m_ShortNameHash = StringToHash(shortName) };
 		}
 
+		/// <summary>No transitions run: a state is entered at once.</summary>
+		public bool IsInTransition(int layerIndex) { return false; }
+
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			AnimatorStateInfo info;

@@ -1,0 +1,279 @@
+// Stand-in of TextMesh Pro's input field and dropdown for running Lorbetor off the engine: text, selection, options and values raise their events as in TMP.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public class TMP_InputField : Selectable, ISubmitHandler
+	{
+		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
+
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string> { }
+
+		[Serializable]
+		public class SelectionEvent : UnityEvent<string> { }
+
+		[SerializeField] protected TMP_Text m_TextComponent;
+		[SerializeField] protected Graphic m_Placeholder;
+		[SerializeField] protected string m_Text = string.Empty;
+		[SerializeField] private int m_CharacterLimit;
+		[SerializeField] private bool m_ReadOnly;
+		[SerializeField] private bool m_MultiLine;
+		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+		[SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
+		[SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
+		[SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
+		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+
+		private bool m_Focused;
+		private int m_AnchorPosition;
+		private int m_FocusPosition;
+
+		public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; SyncText(); } }
+		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
+		public OnValidateInput onValidateInput { get; set; }
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+		public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
+		public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
+		public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
+		public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
+		public bool multiLine { get { return m_MultiLine; } }
+		public bool isFocused { get { return m_Focused; } }
+
+		public string text
+		{
+			get { return m_Text; }
+			set { SetText(value, true); }
+		}
+
+		public void SetTextWithoutNotify(string input) { SetText(input, false); }
+
+		private void SetText(string value, bool sendCallback)
+		{
+			string v = value ?? string.Empty;
+			if (!m_MultiLine)
+				v = v.Replace("\n", string.Empty).Replace("\r", string.Empty);
+			if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit)
+				v = v.Substring(0, m_CharacterLimit);
+			if (m_Text == v)
+				return;
+			m_Text = v;
+			m_AnchorPosition = Mathf.Clamp(m_AnchorPosition, 0, m_Text.Length);
+			m_FocusPosition = Mathf.Clamp(m_FocusPosition, 0, m_Text.Length);
+			SyncText();
+			if (sendCallback)
+				m_OnValueChanged.Invoke(m_Text);
+		}
+
+		private void SyncText()
+		{
+			if (m_TextComponent != null)
+				m_TextComponent.text = m_Text;
+			if (m_Placeholder != null)
+				m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
+		}
+
+		/// <summary>Positions in the text: the selection runs from the anchor to the focus (the caret).</summary>
+		public int selectionStringAnchorPosition { get { return m_AnchorPosition; } set { m_AnchorPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
+		public int selectionStringFocusPosition { get { return m_FocusPosition; } set { m_FocusPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
+		public int selectionAnchorPosition { get { return m_AnchorPosition; } set { selectionStringAnchorPosition = value; } }
+		public int selectionFocusPosition { get { return m_FocusPosition; } set { selectionStringFocusPosition = value; } }
+
+		public void MoveTextEnd(bool shift)
+		{
+			m_FocusPosition = m_Text.Length;
+			if (!shift)
+				m_AnchorPosition = m_FocusPosition;
+		}
+
+		public void MoveTextStart(bool shift)
+		{
+			m_FocusPosition = 0;
+			if (!shift)
+				m_AnchorPosition = 0;
+		}
+
+		public void ReleaseSelection() { m_AnchorPosition = m_FocusPosition; }
+
+		public void ResetTextComponentLocalPositionAndSyncCaret() { }
+
+		public void ActivateInputField()
+		{
+			if (!IsActive() || !IsInteractable() || m_Focused)
+				return;
+			m_Focused = true;
+			m_OnSelect.Invoke(m_Text);
+		}
+
+		public void DeactivateInputField() { DeactivateInputField(false); }
+		public void DeactivateInputField(bool clearSelection)
+		{
+			if (!m_Focused)
+				return;
+			m_Focused = false;
+			if (clearSelection)
+				ReleaseSelection();
+			m_OnEndEdit.Invoke(m_Text);
+			m_OnDeselect.Invoke(m_Text);
+		}
+
+		public override void OnSelect(BaseEventData eventData)
+		{
+			base.OnSelect(eventData);
+			ActivateInputField();
+		}
+
+		public override void OnDeselect(BaseEventData eventData)
+		{
+			DeactivateInputField();
+			base.OnDeselect(eventData);
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable())
+				return;
+			if (m_Focused)
+			{
+				m_OnSubmit.Invoke(m_Text);
+				DeactivateInputField();
+			}
+			else
+			{
+				ActivateInputField();
+			}
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			SyncText();
+		}
+
+		protected override void OnDisable()
+		{
+			DeactivateInputField();
+			base.OnDisable();
+		}
+	}
+
+	public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		[Serializable]
+		public class OptionData
+		{
+			[SerializeField] private string m_Text;
+			[SerializeField] private Sprite m_Image;
+
+			public OptionData() { }
+			public OptionData(string text) { m_Text = text; }
+			public OptionData(Sprite image) { m_Image = image; }
+			public OptionData(string text, Sprite image)
+			{
+				m_Text = text;
+				m_Image = image;
+			}
+
+			public string text { get { return m_Text; } set { m_Text = value; } }
+			public Sprite image { get { return m_Image; } set { m_Image = value; } }
+		}
+
+		[Serializable]
+		public class DropdownEvent : UnityEvent<int> { }
+
+		[SerializeField] private TMP_Text m_CaptionText;
+		[SerializeField] private int m_Value;
+		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+		private bool m_Expanded;
+
+		public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+		public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public bool IsExpanded { get { return m_Expanded; } }
+
+		public int value
+		{
+			get { return m_Value; }
+			set { SetValue(value, true); }
+		}
+
+		public void SetValueWithoutNotify(int input) { SetValue(input, false); }
+
+		private void SetValue(int input, bool sendCallback)
+		{
+			int v = Mathf.Clamp(input, 0, m_Options.Count - 1);
+			if (m_Options.Count == 0)
+				v = 0;
+			if (m_Value == v)
+				return;
+			m_Value = v;
+			RefreshShownValue();
+			if (sendCallback)
+				m_OnValueChanged.Invoke(m_Value);
+		}
+
+		public void RefreshShownValue()
+		{
+			if (m_CaptionText == null)
+				return;
+			m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? (m_Options[m_Value].text ?? string.Empty) : string.Empty;
+		}
+
+		public void AddOptions(List<OptionData> options)
+		{
+			m_Options.AddRange(options);
+			RefreshShownValue();
+		}
+
+		public void AddOptions(List<string> options)
+		{
+			foreach (string s in options)
+				m_Options.Add(new OptionData(s));
+			RefreshShownValue();
+		}
+
+		public void AddOptions(List<Sprite> options)
+		{
+			foreach (Sprite s in options)
+				m_Options.Add(new OptionData(s));
+			RefreshShownValue();
+		}
+
+		public void ClearOptions()
+		{
+			m_Options.Clear();
+			m_Value = 0;
+			RefreshShownValue();
+		}
+
+		/// <summary>The list opens and closes in name only: there is nothing to draw it on.</summary>
+		public void Show()
+		{
+			if (IsActive() && IsInteractable())
+				m_Expanded = true;
+		}
+
+		public void Hide() { m_Expanded = false; }
+
+		public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
+		public virtual void OnSubmit(BaseEventData eventData) { Show(); }
+
+		protected override void OnDisable()
+		{
+			Hide();
+			base.OnDisable();
+		}
+	}
+}

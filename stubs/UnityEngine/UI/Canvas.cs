@@ -1,0 +1,113 @@
+// Stand-in of Unity's Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility for running Lorbetor off the engine: nothing is drawn; values are kept and screen maths is real.
+namespace UnityEngine
+{
+	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+	public sealed class Canvas : Behaviour
+	{
+		public RenderMode renderMode { get; set; }
+		public Camera worldCamera { get; set; }
+		public int sortingOrder { get; set; }
+		public bool overrideSorting { get; set; }
+		public float scaleFactor { get; set; } = 1f;
+
+		public bool isRootCanvas
+		{
+			get
+			{
+				Transform parent = transform.parent;
+				return parent == null || parent.GetComponentInParent<Canvas>(true) == null;
+			}
+		}
+
+		public Canvas rootCanvas
+		{
+			get
+			{
+				Canvas root = this;
+				for (Transform t = transform.parent; t != null; t = t.parent)
+				{
+					Canvas c = t.GetComponent<Canvas>();
+					if (c != null)
+						root = c;
+				}
+				return root;
+			}
+		}
+
+		/// <summary>Layout is not computed off the engine; nothing to update.</summary>
+		public static void ForceUpdateCanvases() { }
+	}
+
+	public sealed class CanvasGroup : Behaviour
+	{
+		public float alpha { get; set; } = 1f;
+		public bool interactable { get; set; } = true;
+		public bool blocksRaycasts { get; set; } = true;
+		public bool ignoreParentGroups { get; set; }
+	}
+
+	public sealed class CanvasRenderer : Component
+	{
+		private Color m_Color = Color.white;
+
+		public bool cull { get; set; }
+
+		public void SetColor(Color color) { m_Color = color; }
+		public Color GetColor() { return m_Color; }
+		public void SetAlpha(float alpha) { m_Color.a = alpha; }
+		public float GetAlpha() { return m_Color.a; }
+	}
+
+	public static class RectTransformUtility
+	{
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+		{
+			if (cam == null)
+				return new Vector2(worldPoint.x, worldPoint.y);
+			return cam.WorldToScreenPoint(worldPoint);
+		}
+
+		/// <summary>Where a screen point falls on the rectangle's plane, in world space; without a camera (an overlay canvas) screen and world coincide.</summary>
+		public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+		{
+			worldPoint = Vector2.zero;
+			Ray ray = ScreenPointToRay(cam, screenPoint);
+			Plane plane = new Plane(rect.rotation * Vector3.back, rect.position);
+			float dist;
+			if (!plane.Raycast(ray, out dist))
+				return false;
+			worldPoint = ray.GetPoint(dist);
+			return true;
+		}
+
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			localPoint = Vector2.zero;
+			Vector3 world;
+			if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out world))
+				return false;
+			localPoint = rect.InverseTransformPoint(world);
+			return true;
+		}
+
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
+
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+		{
+			Vector2 local;
+			if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local))
+				return false;
+			return rect.rect.Contains(local);
+		}
+
+		public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
+		{
+			if (cam != null)
+				return cam.ScreenPointToRay(screenPos);
+			Vector3 pos = screenPos;
+			pos.z -= 100f;
+			return new Ray(pos, Vector3.forward);
+		}
+	}
+}

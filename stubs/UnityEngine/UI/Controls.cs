@@ -1,0 +1,352 @@
+// Stand-in of Unity's Slider, Scrollbar, ScrollRect and InputField for running Lorbetor off the engine: values clamp and raise their events as in Unity.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class Slider : Selectable
+	{
+		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
+
+		[Serializable]
+		public class SliderEvent : UnityEvent<float> { }
+
+		[SerializeField] private RectTransform m_FillRect;
+		[SerializeField] private RectTransform m_HandleRect;
+		[SerializeField] private Direction m_Direction;
+		[SerializeField] private float m_MinValue;
+		[SerializeField] private float m_MaxValue = 1f;
+		[SerializeField] private bool m_WholeNumbers;
+		[SerializeField] protected float m_Value;
+		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+
+		public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
+		public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
+		public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
+		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+		public virtual float value
+		{
+			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+			set { Set(value); }
+		}
+
+		public float normalizedValue
+		{
+			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
+			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
+		}
+
+		public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
+
+		private float ClampValue(float input)
+		{
+			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+			return m_WholeNumbers ? Mathf.Round(v) : v;
+		}
+
+		protected virtual void Set(float input, bool sendCallback = true)
+		{
+			float v = ClampValue(input);
+			if (m_Value == v)
+				return;
+			m_Value = v;
+			if (sendCallback)
+				m_OnValueChanged.Invoke(v);
+		}
+	}
+
+	public class Scrollbar : Selectable
+	{
+		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
+
+		[Serializable]
+		public class ScrollEvent : UnityEvent<float> { }
+
+		[SerializeField] private RectTransform m_HandleRect;
+		[SerializeField] private Direction m_Direction;
+		[SerializeField] private float m_Value;
+		[SerializeField] private float m_Size = 0.2f;
+		[SerializeField] private int m_NumberOfSteps;
+		[SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+		public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
+		public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
+		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
+		public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value); } }
+		public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+		public float value
+		{
+			get
+			{
+				float v = m_Value;
+				if (m_NumberOfSteps > 1)
+					v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+				return v;
+			}
+			set { Set(value); }
+		}
+
+		public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
+
+		private void Set(float input, bool sendCallback = true)
+		{
+			float old = m_Value;
+			m_Value = Mathf.Clamp01(input);
+			if (old == value)
+				return;
+			if (sendCallback)
+				m_OnValueChanged.Invoke(value);
+		}
+	}
+
+	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
+	{
+		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
+
+		[Serializable]
+		public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+		[SerializeField] private RectTransform m_Content;
+		[SerializeField] private bool m_Horizontal = true;
+		[SerializeField] private bool m_Vertical = true;
+		[SerializeField] private MovementType m_MovementType = MovementType.Elastic;
+		[SerializeField] private float m_ScrollSensitivity = 1f;
+		[SerializeField] private RectTransform m_Viewport;
+		[SerializeField] private Scrollbar m_HorizontalScrollbar;
+		[SerializeField] private Scrollbar m_VerticalScrollbar;
+		[SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+
+		private Vector2 m_Normalized;
+
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
+		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
+		public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
+		public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
+		public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
+		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		/// <summary>No inertia runs off the engine; a velocity set is kept.</summary>
+		public Vector2 velocity { get; set; }
+
+		public void StopMovement() { velocity = Vector2.zero; }
+
+		protected RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
+
+		// The content's and view's extents on an axis, in the view's space; false without a content.
+		private bool Extents(int inAxis, out float outContentMin, out float outContentSize, out float outViewMin, out float outViewSize)
+		{
+			outContentMin = outContentSize = outViewMin = outViewSize = 0f;
+			if (m_Content == null)
+				return false;
+			RectTransform view = viewRect;
+			Rect viewR = view.rect;
+			outViewMin = viewR.min[inAxis];
+			outViewSize = viewR.size[inAxis];
+			Vector3[] corners = new Vector3[4];
+			m_Content.GetWorldCorners(corners);
+			float min = float.PositiveInfinity, max = float.NegativeInfinity;
+			foreach (Vector3 c in corners)
+			{
+				float v = view.InverseTransformPoint(c)[inAxis];
+				min = Mathf.Min(min, v);
+				max = Mathf.Max(max, v);
+			}
+			outContentMin = min;
+			outContentSize = max - min;
+			return true;
+		}
+
+		private float GetNormalized(int inAxis)
+		{
+			float contentMin, contentSize, viewMin, viewSize;
+			if (!Extents(inAxis, out contentMin, out contentSize, out viewMin, out viewSize))
+				return m_Normalized[inAxis];
+			if (contentSize <= viewSize)
+				return viewMin > contentMin ? 1f : 0f;
+			return (viewMin - contentMin) / (contentSize - viewSize);
+		}
+
+		private void SetNormalized(float inValue, int inAxis)
+		{
+			Vector2 before = normalizedPosition;
+			float contentMin, contentSize, viewMin, viewSize;
+			if (Extents(inAxis, out contentMin, out contentSize, out viewMin, out viewSize))
+			{
+				float hidden = contentSize - viewSize;
+				float newContentMin = viewMin - inValue * hidden;
+				float offset = newContentMin - contentMin;
+				if (Mathf.Abs(offset) > 0.01f)
+				{
+					Vector3 localOffset = Vector3.zero;
+					localOffset[inAxis] = offset;
+					Vector3 world = viewRect.TransformVector(localOffset);
+					Transform parent = m_Content.parent;
+					Vector3 parentOffset = parent != null ? parent.InverseTransformVector(world) : world;
+					m_Content.localPosition += parentOffset;
+				}
+			}
+			else
+			{
+				m_Normalized[inAxis] = inValue;
+			}
+			Scrollbar bar = inAxis == 0 ? m_HorizontalScrollbar : m_VerticalScrollbar;
+			if (bar != null)
+				bar.SetValueWithoutNotify(inValue);
+			Vector2 after = normalizedPosition;
+			if (after != before)
+				m_OnValueChanged.Invoke(after);
+		}
+
+		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
+		public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
+		public Vector2 normalizedPosition
+		{
+			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+			set
+			{
+				SetNormalized(value.x, 0);
+				SetNormalized(value.y, 1);
+			}
+		}
+
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
+		public virtual void OnBeginDrag(PointerEventData eventData) { }
+		public virtual void OnEndDrag(PointerEventData eventData) { }
+
+		public virtual void OnDrag(PointerEventData eventData)
+		{
+			if (m_Content == null || eventData.button != PointerEventData.InputButton.Left)
+				return;
+			Vector2 delta = eventData.delta;
+			if (!m_Horizontal)
+				delta.x = 0f;
+			if (!m_Vertical)
+				delta.y = 0f;
+			Vector2 before = normalizedPosition;
+			m_Content.anchoredPosition += delta;
+			if (normalizedPosition != before)
+				m_OnValueChanged.Invoke(normalizedPosition);
+		}
+
+		public virtual void OnScroll(PointerEventData data)
+		{
+			if (m_Content == null)
+				return;
+			Vector2 delta = data.scrollDelta;
+			delta.y *= -1f;
+			if (m_Vertical && !m_Horizontal)
+			{
+				if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y))
+					delta.y = delta.x;
+				delta.x = 0f;
+			}
+			if (m_Horizontal && !m_Vertical)
+			{
+				if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x))
+					delta.x = delta.y;
+				delta.y = 0f;
+			}
+			Vector2 before = normalizedPosition;
+			m_Content.anchoredPosition += delta * m_ScrollSensitivity;
+			if (normalizedPosition != before)
+				m_OnValueChanged.Invoke(normalizedPosition);
+		}
+	}
+
+	public class InputField : Selectable, ISubmitHandler
+	{
+		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
+
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string> { }
+
+		[SerializeField] private string m_Text = string.Empty;
+		[SerializeField] private int m_CharacterLimit;
+		[SerializeField] private bool m_ReadOnly;
+		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+
+		private bool m_Focused;
+
+		public OnValidateInput onValidateInput { get; set; }
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
+		public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
+		public bool isFocused { get { return m_Focused; } }
+
+		public string text
+		{
+			get { return m_Text; }
+			set { SetText(value, true); }
+		}
+
+		public void SetTextWithoutNotify(string input) { SetText(input, false); }
+
+		private void SetText(string value, bool sendCallback)
+		{
+			string v = value ?? string.Empty;
+			if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit)
+				v = v.Substring(0, m_CharacterLimit);
+			if (m_Text == v)
+				return;
+			m_Text = v;
+			if (sendCallback)
+				m_OnValueChanged.Invoke(m_Text);
+		}
+
+		public void ActivateInputField()
+		{
+			if (!IsActive() || !IsInteractable())
+				return;
+			m_Focused = true;
+		}
+
+		public void DeactivateInputField()
+		{
+			if (!m_Focused)
+				return;
+			m_Focused = false;
+			m_OnEndEdit.Invoke(m_Text);
+		}
+
+		public override void OnSelect(BaseEventData eventData)
+		{
+			base.OnSelect(eventData);
+			ActivateInputField();
+		}
+
+		public override void OnDeselect(BaseEventData eventData)
+		{
+			DeactivateInputField();
+			base.OnDeselect(eventData);
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable())
+				return;
+			if (m_Focused)
+				DeactivateInputField();
+			else
+				ActivateInputField();
+		}
+
+		protected override void OnDisable()
+		{
+			DeactivateInputField();
+			base.OnDisable();
+		}
+	}
+}
