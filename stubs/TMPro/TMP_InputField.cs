@@ -29,6 +29,7 @@ namespace TMPro
 		[SerializeField] private bool m_MultiLine;
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
+		[SerializeField] private SelectionEvent m_OnBeginEdit = new SelectionEvent();
 		[SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
 		[SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
@@ -42,6 +43,7 @@ namespace TMPro
 		public OnValidateInput onValidateInput { get; set; }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
+		public SelectionEvent onBeginEdit { get { return m_OnBeginEdit; } set { m_OnBeginEdit = value; } }
 		public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
 		public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -113,6 +115,7 @@ namespace TMPro
 				return;
 			m_Focused = true;
 			m_OnSelect.Invoke(m_Text);
+			m_OnBeginEdit.Invoke(m_Text);
 		}
 
 		public void DeactivateInputField() { DeactivateInputField(false); }

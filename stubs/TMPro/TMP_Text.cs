@@ -104,3 +104,4 @@ namespace TMPro
 
 	public class TextMeshPro : TMP_Text { }
 }
+namespace TMPro.Examples { internal static class NamespaceMarker { } }

@@ -100,6 +100,9 @@ namespace UnityEngine
 			m_States[l] = new AnimatorStateInfo { m_FullPathHash = StringToHash(dot >= 0 ? stateName : layerName + "." + stateName), m_ShortNameHash = StringToHash(shortName) };
 		}
 
+		/// <summary>Evaluates the animator for a time step: without clips there is nothing to evaluate.</summary>
+		public void Update(float deltaTime) { }
+
 		/// <summary>No transitions run: a state is entered at once.</summary>
 		public bool IsInTransition(int layerIndex) { return false; }
 

@@ -121,6 +121,17 @@ namespace UnityEngine
 		public bool isPaused { get { return m_Paused; } }
 		public bool isStopped { get { return !m_Playing && !m_Paused; } }
 		public int particleCount { get { return m_ParticleCount; } }
+		public float time { get; set; }
+
+		/// <summary>No particle outlives its system's playing off the engine: alive while playing or paused.</summary>
+		public bool IsAlive() { return IsAlive(true); }
+		public bool IsAlive(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+				if (ps.m_Playing || ps.m_Paused)
+					return true;
+			return false;
+		}
 
 		private IEnumerable<ParticleSystem> Systems(bool inWithChildren)
 		{
@@ -156,6 +167,7 @@ namespace UnityEngine
 			{
 				ps.m_Playing = false;
 				ps.m_Paused = false;
+				ps.time = 0f;
 				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
 					ps.m_ParticleCount = 0;
 			}

@@ -1,8 +1,8 @@
-// Stand-in of Unity namespaces that Lorbetor imports and uses nothing from, for running it off the engine.
-namespace UnityEngine.Profiling { }
+// Stand-in of Unity namespaces that Lorbetor imports and uses nothing from, for running it off the engine (a marker type keeps each namespace in the assembly).
+namespace UnityEngine.Profiling { internal static class NamespaceMarker { } }
 
-namespace UnityEngine.Jobs { }
+namespace UnityEngine.Jobs { internal static class NamespaceMarker { } }
 
-namespace UnityEngine.Audio { }
+namespace UnityEngine.Audio { internal static class NamespaceMarker { } }
 
-namespace UnityEngine.Assertions { }
+namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }

@@ -11,6 +11,8 @@ namespace UnityEngine
 		private Vector3 m_Point;
 		private Vector3 m_Normal;
 		private float m_Distance;
+		private int m_FaceID;
+		private Vector2 m_UV;
 
 		internal RaycastHit(Collider inCollider, Vector3 inPoint, Vector3 inNormal, float inDistance)
 		{
@@ -18,12 +20,17 @@ namespace UnityEngine
 			m_Point = inPoint;
 			m_Normal = inNormal;
 			m_Distance = inDistance;
+			m_FaceID = -1;
+			m_UV = Vector2.zero;
 		}
 
 		public Collider collider { get { return m_Collider; } }
 		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+		/// <summary>The triangle hit on a mesh collider; -1 for hits on other shapes.</summary>
+		public int triangleIndex { get { return m_FaceID; } }
+		public Vector2 textureCoord { get { return m_UV; } }
 		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 	}

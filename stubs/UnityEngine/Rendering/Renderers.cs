@@ -14,6 +14,8 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
+		public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 		public bool receiveShadows { get; set; } = true;
 		public uint renderingLayerMask { get; set; } = 1;
 		public int sortingOrder { get; set; }
@@ -53,6 +55,12 @@ namespace UnityEngine
 		{
 			get { return (Material[])m_Materials.Clone(); }
 			set { SetMaterials(value); }
+		}
+
+		public void GetSharedMaterials(List<Material> m)
+		{
+			m.Clear();
+			m.AddRange(m_Materials);
 		}
 
 		/// <summary>Like Unity, the first read gives the renderer its own copy of the shared material.</summary>
@@ -123,6 +131,21 @@ namespace UnityEngine
 		public Mesh sharedMesh { get; set; }
 		public Transform rootBone { get; set; }
 		public Transform[] bones { get; set; } = new Transform[0];
+
+		/// <summary>No skinning runs off the engine: the baked mesh is the shared mesh as it is.</summary>
+		public void BakeMesh(Mesh mesh)
+		{
+			mesh.Clear();
+			if (sharedMesh == null)
+				return;
+			mesh.vertices = sharedMesh.vertices;
+			mesh.normals = sharedMesh.normals;
+			mesh.colors = sharedMesh.colors;
+			mesh.uv = sharedMesh.uv;
+			mesh.subMeshCount = sharedMesh.subMeshCount;
+			for (int i = 0; i < sharedMesh.subMeshCount; i++)
+				mesh.SetIndices(sharedMesh.GetIndices(i), sharedMesh.GetTopology(i), i);
+		}
 
 		public override Bounds bounds
 		{
@@ -236,5 +259,13 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 		public float characterSize { get; set; } = 1f;
 		public int fontSize { get; set; }
+	}
+}
+
+namespace UnityEngine
+{
+	public class LODGroup : Component
+	{
+		public float size { get; set; } = 1f;
 	}
 }
