@@ -1,11 +1,12 @@
 // Replacement of Beaudio's AudioHandle, written from how Lorbetor calls it: a handle to one posted event on the stand-in audio device.
 using System;
 using System.Collections;
+using BeauRoutine;
 using UnityEngine;
 
 namespace Beaudio
 {
-	public partial struct AudioHandle : IEquatable<AudioHandle>, IDisposable
+	public struct AudioHandle : IEquatable<AudioHandle>, IDisposable
 	{
 		private readonly uint m_Id;
 
@@ -60,7 +61,7 @@ namespace Beaudio
 		/// <summary>
 		/// Stops the event, after fading out for the given number of seconds.
 		/// </summary>
-		public AudioHandle Stop(float inFadeDuration = 0)
+		public AudioHandle Stop(float inFadeDuration = 0, Curve inFadeCurve = Curve.Linear)
 		{
 			AudioVoice voice = AudioEngine.FindVoice(m_Id);
 			if (voice == null)
@@ -141,7 +142,7 @@ namespace Beaudio
 			return voice != null ? voice.Pitch : 1;
 		}
 
-		public AudioHandle SetLowPass(float inLowPass, float inTransitionTime = 0)
+		public AudioHandle SetLowPass(float inLowPass, float inTransitionTime = 0, Curve inTransitionCurve = Curve.Linear)
 		{
 			AudioVoice voice = AudioEngine.FindVoice(m_Id);
 			if (voice != null)

@@ -1,5 +1,6 @@
 // Replacement of Beaudio's AudioObject, written from how Lorbetor calls it: the component that events are posted on, with its realtime parameters.
 using System.Collections.Generic;
+using BeauRoutine;
 using UnityEngine;
 
 namespace Beaudio
@@ -63,18 +64,18 @@ namespace Beaudio
 	/// <summary>
 	/// Realtime parameter values of one audio object.
 	/// </summary>
-	public sealed partial class AudioParams
+	public sealed class AudioParams
 	{
 		private readonly Dictionary<int, float> m_Values = new Dictionary<int, float>();
 
-		public void SetRealtime(int inParameterId, float inValue, float inTransitionTime = 0)
+		public void SetRealtime(int inParameterId, float inValue, float inTransitionTime = 0, Curve inTransitionCurve = Curve.Linear)
 		{
 			m_Values[inParameterId] = inValue;
 		}
 
-		public void SetRealtime(AudioParameterID inParameterId, float inValue, float inTransitionTime = 0)
+		public void SetRealtime(AudioParameterID inParameterId, float inValue, float inTransitionTime = 0, Curve inTransitionCurve = Curve.Linear)
 		{
-			SetRealtime((int) inParameterId, inValue, inTransitionTime);
+			SetRealtime((int) inParameterId, inValue, inTransitionTime, inTransitionCurve);
 		}
 	}
 }
