@@ -4,12 +4,6 @@ using UnityEngine.UI;
 
 namespace Lorbetor
 {
-    public interface IListItemStyle
-    {
-        string name { get; }
-        Sprite icon { get; }
-    }
-
     public class ListItem<T> : MonoBehaviour
     {
         [SerializeField]

@@ -108,7 +108,8 @@ namespace Lorbetor
 	{
 		None = 0,
 		Shift = 1,
-		CapsLock = 2
+		CapsLock = 2,
+		Default = None
 	}
 
 	public enum SimpleResizeAnchor

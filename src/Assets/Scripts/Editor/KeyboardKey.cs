@@ -3,13 +3,6 @@ using UnityEngine.UI;
 
 namespace Lorbetor
 {
-    public enum ShiftMode
-    {
-        Default,
-        Shift,
-        CapsLock
-    }
-
     public class KeyboardKey : MonoBehaviour
     {
         public enum Behavior

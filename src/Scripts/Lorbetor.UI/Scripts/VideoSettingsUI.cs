@@ -34,7 +34,7 @@ namespace Lorbetor
         [SerializeField] private LocalizedString m_ResetMessage = null;
 
         private Resolution[] m_Resolutions = null;
-        private VideoSettingsMetadata.ProfileOption m_CustomProfile = null;
+        private VideoSettingsMetadata.ProfileOption m_CustomProfile = new VideoSettingsMetadata.ProfileOption();
 
         private void Awake()
         {

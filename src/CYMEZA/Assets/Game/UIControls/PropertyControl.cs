@@ -7,13 +7,6 @@ using TMPro;
 using UnityEngine.Events;
 
 namespace Lorbetor {
-    public interface IPropertyControl {
-        TextMeshProUGUI label { get; }
-        Tooltip tooltip { get; }
-        LayoutElement layoutElement { get; }
-        RectTransform rectTransform { get; }
-    }
-
     public abstract class PropertyControl<T> : MonoBehaviour, IPropertyControl {
         static public readonly string MixedValueText = "---";
 

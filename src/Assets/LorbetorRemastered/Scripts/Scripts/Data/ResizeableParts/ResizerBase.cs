@@ -170,6 +170,4 @@ namespace Lorbetor
             return m_Size;
         }
     }
-
-    public delegate void OnResizeDelegate(Vector3Int inOldSize, Vector3Int inNewSize);
 }
