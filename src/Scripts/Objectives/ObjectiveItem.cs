@@ -388,7 +388,7 @@ namespace Lorbetor
                 var info = (RSObjectiveRankInfo)marker.UserData;
                 marker.SetActive(m_Objective.HasRank(info.Id()));
 
-                if (inRankInfo.RankConfig().Id == RSObjectiveRankConfigId.Type.Completion)
+                if (inRankInfo.RankConfig().CompletesObjective)
                 {
                     marker.SetColor(inRankInfo.RankConfig().BaseColor);
                 }

@@ -127,7 +127,8 @@ namespace Lorbetor.Scripting
         public enum RankDisplayType
         {
             None,
-            ShowAllExceptMax
+            ShowAllExceptMax,
+            FillMarkerAndIcon
         }
 
         public enum DisplayType
@@ -260,7 +261,8 @@ namespace Lorbetor.Scripting
         {
             Incomplete,
             Complete,
-            Failed
+            Failed,
+            Completed = Complete
         }
 
         #endregion // Escalation

@@ -19,5 +19,11 @@ namespace Lorbetor.Scripting
         // Automatically play when the object is enabled.
         [Label("Play On Enable"), Order(2)]
         PlayOnEnable,
+
+        // Names used by the effect and sound components: on-execute comes before on-enable.
+        [Hidden] OnEntityExecute = PlayOnAwake,
+        [Hidden] Start = PlayOnAwake,
+        [Hidden] OnEnable = PlayOnEnable,
+        [Hidden] Enable = PlayOnEnable,
     }
 }

@@ -12,7 +12,12 @@ namespace Lorbetor.Scripting {
         Penalty,
 
         [Hidden]
-        Unknown = 255
+        Unknown = 255,
+
+        [Hidden]
+        Mandatory = Required,
+        [Hidden]
+        Invalid = Unknown
     }
 
     /// <summary>
