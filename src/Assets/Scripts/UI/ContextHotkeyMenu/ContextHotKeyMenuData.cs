@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Lorbetor
 {
     /// <summary>
-    /// An item of the build's context menu: its action, its text and the shortcut it shows.
+    /// An item of the build's context menu: its text and the shortcut it shows.
     /// </summary>
     [CreateAssetMenu(menuName = "Lorbetor/UI/Context Hot Key Menu Data", fileName = "ContextHotKeyMenuData")]
     public class ContextHotKeyMenuData : ScriptableObject
@@ -34,7 +34,6 @@ namespace Lorbetor
             AddPart
         }
 
-        [SerializeField] private HotKeyMenuAction m_Action = HotKeyMenuAction.SelectAll;
         [SerializeField] private LocalizedString m_ActionLocalizationText;
         [SerializeField] private bool m_HasShortcut = false;
         [SerializeField, Tooltip("Show the name of the key bound to the hot key, rather than the text below")] private bool m_UseKeyCodeNameForShortcut = true;
@@ -42,7 +41,6 @@ namespace Lorbetor
         [SerializeField] private LocalizedString m_ShortcutLocalizationKey;
         [SerializeField] private bool m_HasSubMenu = false;
 
-        public HotKeyMenuAction Action { get { return m_Action; } }
         public string ActionLocalizationText { get { return m_ActionLocalizationText; } }
         public bool HasShortcut { get { return m_HasShortcut; } }
         public bool UseKeyCodeNameForShortcut { get { return m_UseKeyCodeNameForShortcut; } }
