@@ -67,7 +67,7 @@ namespace Lorbetor
                 .Register<Tuple<RSObjective, Sum<ChallengeSceneParameter, SandboxSceneParameter>>>(ChallengeManager.Message.SaveObjective, OnSaveObjective)
                 .Register<Tuple<ObjectiveResults, Sum<ChallengeSceneParameter, SandboxSceneParameter>>>(ChallengeManager.Message.SaveChallengeResults, OnSaveChallengeResults)
                 .Register<Sum<ChallengeSceneParameter, SandboxSceneParameter>>(ChallengeManager.Message.UpdateObjectiveProgress, OnUpdateObjectiveProgress)
-                .Register<TutorialController.EndArgs>(TutorialController.Message.Ended, OnTutorialEnded);
+                .Register<TutorialController.Message.EndArgs>(TutorialController.Message.Ended, OnTutorialEnded);
         }
 
         private void OnApplicationQuit()
@@ -228,9 +228,9 @@ namespace Lorbetor
             Save();
         }
 
-        private void OnTutorialEnded(TutorialController.EndArgs inArgs)
+        private void OnTutorialEnded(TutorialController.Message.EndArgs inArgs)
         {
-            if (inArgs.mode == TutorialController.EndMode.Complete)
+            if (inArgs.mode != TutorialController.EndMode.Abort)
             {
                 m_Tutorials.MarkTutorialCompleted(inArgs.tutorialId);
                 Save();

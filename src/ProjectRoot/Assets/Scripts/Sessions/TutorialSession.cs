@@ -31,7 +31,7 @@ namespace Lorbetor {
 
             m_Messenger.Deregister<TutorialController.Message.EndArgs>(TutorialController.Message.Ended, OnTutorialEnded);
             m_Messenger.Deregister<bool>(Playspace.Message.LiveModeChanged, OnLiveModeChanged);
-            UnityEngine.Object.Destroy(m_Controller);
+            UnityEngine.Object.Destroy(m_Controller.gameObject);
             m_Controller = null;
         }
 

@@ -1,0 +1,81 @@
+using System.Collections;
+using BeauUtil;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Lorbetor {
+    /// <summary>
+    /// The level's intro: a camera shot that plays for its duration, then ends.
+    /// The player can skip it with the Escape hot key.
+    /// </summary>
+    public class IntroController : MonoBehaviour, IHotKeyContext {
+        #region Inspector
+
+        [SerializeField] private Camera m_IntroCamera = null;
+        [SerializeField, Tooltip("Seconds the intro plays")] private float m_Duration = 5f;
+        [SerializeField] private UnityEvent m_OnEnded = new UnityEvent();
+
+        #endregion // Inspector
+
+        private Coroutine m_Playing;
+
+        /// <summary>
+        /// Camera the intro is seen through.
+        /// </summary>
+        public Camera introCamera {
+            get { return m_IntroCamera; }
+        }
+
+        /// <summary>
+        /// Called when the intro ends or is skipped.
+        /// </summary>
+        public UnityEvent onEnded {
+            get { return m_OnEnded; }
+        }
+
+        /// <summary>
+        /// Plays the intro from its start.
+        /// </summary>
+        public void Play() {
+            Stop();
+            HotKeyManager hotKeys = Singleton<HotKeyManager>.I;
+            hotKeys.PushContext(this);
+            hotKeys.AddListener(HotKeyCode.Escape, HotKeyEvent.Down, Skip, this);
+            m_Playing = StartCoroutine(PlayRoutine());
+        }
+
+        /// <summary>
+        /// Ends the intro now.
+        /// </summary>
+        public void Skip() {
+            if (m_Playing == null) {
+                return;
+            }
+            Stop();
+            m_OnEnded.Invoke();
+        }
+
+        private IEnumerator PlayRoutine() {
+            yield return new WaitForSeconds(m_Duration);
+            m_Playing = null;
+            Stop();
+            m_OnEnded.Invoke();
+        }
+
+        private void Stop() {
+            if (m_Playing != null) {
+                StopCoroutine(m_Playing);
+                m_Playing = null;
+            }
+            if (Singleton<HotKeyManager>.Exists) {
+                HotKeyManager hotKeys = Singleton<HotKeyManager>.I;
+                hotKeys.RemoveListener(HotKeyCode.Escape, HotKeyEvent.Down, Skip, this);
+                hotKeys.RemoveContext(this);
+            }
+        }
+
+        private void OnDisable() {
+            Stop();
+        }
+    }
+}
