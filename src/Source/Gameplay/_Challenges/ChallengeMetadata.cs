@@ -67,7 +67,7 @@ namespace Lorbetor
         [SerializeField, ChallengeTagConditional(ChallengeTag.Normal)] private InventoryGroupOption m_FeaturedGroupOption = null;
 
         [SerializeField] private GameplaySettings m_GameplaySettings = null;
-        [SerializeField] private ChallengeMusicEvents m_MusicEvents = null;
+        [SerializeField] private ChallengeMusicEvents m_MusicEvents = default;
 
         [SerializeField, Tooltip("Cached through cooking system."), NonReorderable] private Objective[] m_Objectives = null;
         
