@@ -29,13 +29,6 @@ namespace Lorbetor {
         private AudioEventID m_CurrentEvent;
         private AudioHandle m_Current;
 
-        /// <summary>
-        /// Track playing, or AudioEventID.Null.
-        /// </summary>
-        public AudioEventID currentEvent {
-            get { return m_Current.IsPlaying() ? m_CurrentEvent : AudioEventID.Null; }
-        }
-
         private void Awake() {
             Messenger.Require(this)
                 .Register<Sum<ChallengeSceneParameter, SandboxSceneParameter>>(ChallengeManager.Message.SceneParameter, OnSceneParameter)
