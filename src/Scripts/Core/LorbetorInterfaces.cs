@@ -28,8 +28,8 @@ namespace Lorbetor
 	{
 		JointRelationship relationship { get; }
 		JointType jointType { get; }
-		Part GetPartA(bool preferSubpart);
-		Part GetPartB(bool preferSubpart);
+		Part GetPartA(bool preferSubpart = true);
+		Part GetPartB(bool preferSubpart = true);
 		Transform transform { get; }
 		BuildJoint.State state { get; set; }
 		JointPreset preset { get; }

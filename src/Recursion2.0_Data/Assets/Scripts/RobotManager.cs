@@ -1186,7 +1186,7 @@ namespace Lorbetor
                 bool unfreeze = Platform.mode != PlatformMode.Manipulate;
                 for(int i = 0; i < m_Robots.Count; i++) {
                     if (m_Robots[i].gameObject.activeSelf) {
-                        m_Robots[i].SetGrabbable(inGrabValue: false, inResetVelocity: unfreeze);
+                        m_Robots[i].SetGrabbable(inGrabbable: false, inDoNotDrop: unfreeze);
                     }
                 }
             } else {
@@ -1231,7 +1231,7 @@ namespace Lorbetor
                     } else {
                         robot.SetFrozen(true, playspaceTransform, null);
                     }
-                    robot.SetGrabbable(inGrabValue:true, inResetVelocity:false);
+                    robot.SetGrabbable(inGrabbable: true, inDoNotDrop: false);
                 }
             }
 
@@ -1477,7 +1477,7 @@ namespace Lorbetor
             Robot.EditMask editMask = Robot.EditMask.Parts;
 
             if (m_EditState.buildRobot == inRobot || m_EditState.buildRobot == null) {
-                if (inMethod == Robot.TrashMethod.Delete) {
+                if (inMethod == Robot.TrashMethod.Robot) {
                     m_EditState.buildRobot = null;
                     editMask |= Robot.EditMask.Trash;
                 }
@@ -1493,7 +1493,7 @@ namespace Lorbetor
         }
 
         private void OnRobotPartResized(Robot inRobot, Part inPart) {
-            m_Messenger.Broadcast(Message.RobotEdited, new Message.EditArgs(inRobot, Robot.EditMask.Parts | Robot.EditMask.SizeChange));
+            m_Messenger.Broadcast(Message.RobotEdited, new Message.EditArgs(inRobot, Robot.EditMask.Parts | Robot.EditMask.Resize));
         }
 
         private void OnRobotJointChanged(Robot inRobot, BuildJoint inJoint) {
@@ -1845,7 +1845,7 @@ namespace Lorbetor
                     });
                 }
 
-                var loadOption = ((inSpawnOptions & SpawnOptions.NewRuntimeIds) != 0) ? Robot.DataOptions.GenerateRuntimeIds : Robot.DataOptions.None;
+                var loadOption = ((inSpawnOptions & SpawnOptions.NewRuntimeIds) != 0) ? Robot.DataOptions.NewRuntimeIds : default(Robot.DataOptions);
                 var robotFuture = inRobot.LoadDataAsync(this, inData, relativeZone, loadOption);
                 if (inFuture != null) {
                     while(!robotFuture.IsDone()) {

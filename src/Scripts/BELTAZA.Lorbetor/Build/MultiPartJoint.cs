@@ -82,8 +82,8 @@ namespace Lorbetor
             get { return JointRelationship.Any; }
         }
 
-        public abstract Part GetPartA(bool preferSubpart);
-        public abstract Part GetPartB(bool preferSubpart);
+        public abstract Part GetPartA(bool preferSubpart = true);
+        public abstract Part GetPartB(bool preferSubpart = true);
 
         public virtual BuildJoint.State state
         {

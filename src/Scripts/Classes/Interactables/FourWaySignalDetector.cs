@@ -23,7 +23,7 @@ namespace Lorbetor
         private bool m_HoldInput;
         private float m_Axis;
 
-        public FourWaySignalDetector(int inToggleSignal, int inOnSignal, int inOffSignal, int inHoldSignal, float inOnRamp, float inOffRamp, bool inUseDeadZone)
+        public FourWaySignalDetector(int inToggleSignal, int inOnSignal, int inOffSignal, int inHoldSignal, float inOnRamp, float inOffRamp, bool inUseDeadZone = true)
         {
             m_ToggleSignal = inToggleSignal;
             m_OnSignal = inOnSignal;

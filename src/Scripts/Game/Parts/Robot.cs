@@ -1863,19 +1863,19 @@ namespace Lorbetor
                 {
                     switch (part.metadata.InitialMassVariant)
                     {
-                        case MassVariant.Small:
+                        case MassVariantTag.Small:
                             foundPostEventId = -74959053;
                             break;
-                        case MassVariant.Medium:
+                        case MassVariantTag.Medium:
                             foundPostEventId = -1717487299;
                             break;
-                        case MassVariant.Large:
+                        case MassVariantTag.Large:
                             foundPostEventId = -358411877;
                             break;
                     }
                 }
             }
-            else if (inRobotParts.Count > 1 && inRobotParts.Count < 65 && inRobotParts[0].metadata != null && inRobotParts[0].metadata.InitialMassVariant != MassVariant.Count)
+            else if (inRobotParts.Count > 1 && inRobotParts.Count < 65 && inRobotParts[0].metadata != null && inRobotParts[0].metadata.InitialMassVariant != MassVariantTag.Num)
             {
                 // 6-8. All parts are of the same mass level
                 // from MassVariant
@@ -1892,13 +1892,13 @@ namespace Lorbetor
                 {
                     switch (inRobotParts[0].metadata.InitialMassVariant)
                     {
-                        case MassVariant.Small:
+                        case MassVariantTag.Small:
                             foundPostEventId = -74959053;
                             break;
-                        case MassVariant.Medium:
+                        case MassVariantTag.Medium:
                             foundPostEventId = -1717487299;
                             break;
-                        case MassVariant.Large:
+                        case MassVariantTag.Large:
                             foundPostEventId = -358411877;
                             break;
                     }

@@ -187,7 +187,7 @@ namespace Lorbetor
                 return null;
 
             Robot inRobot;
-            Robot.SelectionListsOption option = ioSplit ? Robot.SelectionListsOption.SplitGroups : Robot.SelectionListsOption.SelectionOnly;
+            Robot.SelectionListsOption option = ioSplit ? Robot.SelectionListsOption.IncludeContiguousSplitGroups : Robot.SelectionListsOption.SelectionOnly;
             HashSet<Robot> updatedRobots = new HashSet<Robot>();
             bool createdGroups = false;
 
