@@ -67,7 +67,17 @@ namespace Lorbetor
 
         public void Serialize(Serializer ioSerializer)
         {
-            m_Data.Serialize(ioSerializer);
+            // which kind of data: read back into the same kind
+            string kind = ioSerializer.IsWriting ? m_Data.GetType().FullName : null;
+            ioSerializer.Serialize("kind", ref kind);
+            if (ioSerializer.IsReading && !string.IsNullOrEmpty(kind) && kind != m_Data.GetType().FullName)
+            {
+                Type type = typeof(ConfigurablePropertiesData).Assembly.GetType(kind);
+                if (type != null && typeof(ConfigurablePropertiesData).IsAssignableFrom(type))
+                    m_Data = (ConfigurablePropertiesData) Activator.CreateInstance(type);
+            }
+
+            ioSerializer.Object("data", ref m_Data);
         }
 
         #endregion // ISerializedObject
