@@ -77,7 +77,7 @@ namespace Lorbetor
                     m_Data = (ConfigurablePropertiesData) Activator.CreateInstance(type);
             }
 
-            ioSerializer.Object("data", ref m_Data);
+            m_Data.Serialize(ioSerializer);
         }
 
         #endregion // ISerializedObject
