@@ -1,0 +1,44 @@
+namespace Lorbetor
+{
+    /// <summary>
+    /// Input codes of a hand transmitter.
+    /// </summary>
+    public enum HandInputCode
+    {
+        None = 0,
+        Up = 1,
+        Down = 2,
+        Left = 3,
+        Right = 4,
+        Trigger = 5,
+        Button1 = 6,
+        Button2 = 7,
+        MenuButton = 8
+    }
+
+    /// <summary>
+    /// Direction pressed on a track pad or joystick.
+    /// </summary>
+    public enum TrackPadDir
+    {
+        None,
+        Up,
+        Down,
+        Left,
+        Right
+    }
+
+    /// <summary>
+    /// Which hand something is for.
+    /// </summary>
+    public enum Handedness
+    {
+        Unassigned = 0,
+        Left = 1,
+        Right = 2,
+        Both = 3,
+        Default = 4,
+
+        BOTH = Both
+    }
+}
