@@ -1,28 +1,29 @@
 namespace Lorbetor {
     /// <summary>
     /// Identifies a transmitter.
-    /// The first ten are hand transmitters (five per hand), one per transmitter color.
+    /// Ids 1 to 10 are hand transmitters (five per hand), one per transmitter color.
     /// </summary>
     public enum TransmitterID : byte {
-        Left1 = 0,
-        Left2 = 1,
-        Left3 = 2,
-        Left4 = 3,
-        Left5 = 4,
-        Right1 = 5,
-        Right2 = 6,
-        Right3 = 7,
-        Right4 = 8,
-        Right5 = 9,
+        Null = 0,
 
-        Keyboard = 10,
-        MouseSignal = 11,
-        Custom = 12,
+        Left1 = 1,
+        Left2 = 2,
+        Left3 = 3,
+        Left4 = 4,
+        Left5 = 5,
+        Right1 = 6,
+        Right2 = 7,
+        Right3 = 8,
+        Right4 = 9,
+        Right5 = 10,
 
-        Count = 13,
+        Keyboard = 11,
+        MouseSignal = 12,
+        Custom = 13,
 
-        Invalid = 254,
-        Null = 255,
+        Count = 14,
+
+        Invalid = 255,
         None = Null
     }
 

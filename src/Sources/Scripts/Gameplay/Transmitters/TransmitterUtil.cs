@@ -4,11 +4,6 @@ namespace Lorbetor {
     /// </summary>
     static public class TransmitterUtil {
         /// <summary>
-        /// Number of transmitters each hand can hold.
-        /// </summary>
-        public const int HandIDCount = Transmitter.IDCount / 2;
-
-        /// <summary>
         /// Returns the category the given transmitter belongs to.
         /// </summary>
         static public TransmitterCategory GetCategoryForID(TransmitterID inID) {
@@ -46,14 +41,14 @@ namespace Lorbetor {
         /// Returns the color of the given hand transmitter.
         /// </summary>
         static public TransmitterColor GetColorForID(TransmitterID inID) {
-            return IsHandID(inID) ? (TransmitterColor) inID : default(TransmitterColor);
+            return IsHandID(inID) ? (TransmitterColor) (inID - TransmitterID.Left1) : default(TransmitterColor);
         }
 
         /// <summary>
         /// Returns the hand transmitter with the given color.
         /// </summary>
         static public TransmitterID GetIDForColor(TransmitterColor inColor) {
-            return (TransmitterID) inColor;
+            return TransmitterID.Left1 + (int) inColor;
         }
 
 
