@@ -16,7 +16,9 @@ namespace Lorbetor {
 		public enum State {
 			Idle,
 			Listening,
-			Transforming
+			Transforming,
+
+			Inactive = Idle
 		}
 
 		#region Inspector

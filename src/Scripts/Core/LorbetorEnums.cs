@@ -134,6 +134,7 @@ namespace Lorbetor
 		Resize = 4,
 		Joints = 5,
 		Paint = 6,
+		Remote = 7,
 		Erase = 100
 	}
 

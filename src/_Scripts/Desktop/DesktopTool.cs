@@ -108,6 +108,7 @@ namespace Lorbetor
             Erase,
             Paint,
             Nil,
+            Camera,
 
             Place = 100,
             Transmitter = 200,

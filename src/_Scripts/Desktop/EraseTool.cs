@@ -50,7 +50,7 @@ namespace Lorbetor
             {
                 yield return null;
 
-                if (m_Hand.hoverState == Hand.HoverState.None)
+                if (m_Hand.hoverState == DesktopHand.HoverState.Normal)
                 {
                     if (Input.GetMouseButtonDown(0))
                     {

@@ -54,10 +54,17 @@ namespace Lorbetor {
 		}
 
 		/// <summary>
-		/// Name of the loaded VR device, if any.
+		/// VR runtime of the loaded VR device.
 		/// </summary>
-		static public string vrPlatform {
-			get { return vrAvailable ? XRSettings.loadedDeviceName : string.Empty; }
+		static public VRPlatform vrPlatform {
+			get {
+				string device = vrAvailable ? XRSettings.loadedDeviceName : string.Empty;
+				if (device.IndexOf("OpenVR", System.StringComparison.OrdinalIgnoreCase) >= 0)
+					return VRPlatform.SteamVR;
+				if (device.IndexOf("Oculus", System.StringComparison.OrdinalIgnoreCase) >= 0)
+					return VRPlatform.Oculus;
+				return VRPlatform.Any;
+			}
 		}
 
 		/// <summary>

@@ -29,16 +29,26 @@ namespace Lorbetor
     }
 
     /// <summary>
-    /// Which hand something is for.
+    /// Which hand something is for. Left and Right index a rig's pair of hands.
     /// </summary>
     public enum Handedness
     {
-        Unassigned = 0,
-        Left = 1,
-        Right = 2,
-        Both = 3,
+        Left = 0,
+        Right = 1,
+        Both = 2,
+        Unassigned = 3,
         Default = 4,
 
         BOTH = Both
+    }
+
+    /// <summary>
+    /// VR runtime a hand input device is made for.
+    /// </summary>
+    public enum VRPlatform
+    {
+        Any,
+        SteamVR,
+        Oculus
     }
 }
