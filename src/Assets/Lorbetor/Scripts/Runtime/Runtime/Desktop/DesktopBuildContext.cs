@@ -21,7 +21,7 @@ namespace Lorbetor
 
             for (DesktopTool.ToolType type = DesktopTool.ToolType.Grab; type <= DesktopTool.ToolType.Camera; type++) {
                 var localType = type;
-                var button = m_Player.UI.bottomBar.toolbar.FindItem(type);
+                var button = ((ToolBarUI) m_Player.UI.bottomBar.toolbar).FindItem(type);
                 var hotKey = DesktopTool.GetHotKeyCodeForToolType(type);
                 RegisterHotKeyListener(hotKeys, hotKey, () => {
                     if (button.interactable) {
