@@ -1,3 +1,4 @@
+using BeauRoutine;
 using Filament.Debugging;
 using System.Collections;
 using UnityEngine;

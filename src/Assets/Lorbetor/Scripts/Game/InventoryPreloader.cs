@@ -1,3 +1,4 @@
+using BeauRoutine;
 using BeauUtil;
 using Filament.Debugging;
 using UnityEngine;

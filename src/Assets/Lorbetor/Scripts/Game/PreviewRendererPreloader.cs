@@ -1,3 +1,4 @@
+using BeauRoutine;
 using System.Collections;
 using BeauUtil;
 using UnityEngine;
