@@ -21,8 +21,6 @@ namespace TMPro
 		[Serializable]
 		public class SelectionEvent : UnityEvent<string> { }
 
-		[SerializeField] protected TMP_Text m_TextComponent;
-		[SerializeField] protected Graphic m_Placeholder;
 		[SerializeField] protected string m_Text = string.Empty;
 		[SerializeField] private int m_CharacterLimit;
 		[SerializeField] private bool m_ReadOnly;
@@ -30,22 +28,16 @@ namespace TMPro
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
 		[SerializeField] private SelectionEvent m_OnBeginEdit = new SelectionEvent();
-		[SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
-		[SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		private bool m_Focused;
 		private int m_AnchorPosition;
 		private int m_FocusPosition;
 
-		public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; SyncText(); } }
-		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
 		public OnValidateInput onValidateInput { get; set; }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
 		public SelectionEvent onBeginEdit { get { return m_OnBeginEdit; } set { m_OnBeginEdit = value; } }
-		public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
-		public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
 		public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
@@ -72,17 +64,8 @@ namespace TMPro
 			m_Text = v;
 			m_AnchorPosition = Mathf.Clamp(m_AnchorPosition, 0, m_Text.Length);
 			m_FocusPosition = Mathf.Clamp(m_FocusPosition, 0, m_Text.Length);
-			SyncText();
 			if (sendCallback)
 				m_OnValueChanged.Invoke(m_Text);
-		}
-
-		private void SyncText()
-		{
-			if (m_TextComponent != null)
-				m_TextComponent.text = m_Text;
-			if (m_Placeholder != null)
-				m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
 		}
 
 		/// <summary>Positions in the text: the selection runs from the anchor to the focus (the caret).</summary>
@@ -98,13 +81,6 @@ namespace TMPro
 				m_AnchorPosition = m_FocusPosition;
 		}
 
-		public void MoveTextStart(bool shift)
-		{
-			m_FocusPosition = 0;
-			if (!shift)
-				m_AnchorPosition = 0;
-		}
-
 		public void ReleaseSelection() { m_AnchorPosition = m_FocusPosition; }
 
 		public void ResetTextComponentLocalPositionAndSyncCaret() { }
@@ -114,7 +90,6 @@ namespace TMPro
 			if (!IsActive() || !IsInteractable() || m_Focused)
 				return;
 			m_Focused = true;
-			m_OnSelect.Invoke(m_Text);
 			m_OnBeginEdit.Invoke(m_Text);
 		}
 
@@ -127,7 +102,6 @@ namespace TMPro
 			if (clearSelection)
 				ReleaseSelection();
 			m_OnEndEdit.Invoke(m_Text);
-			m_OnDeselect.Invoke(m_Text);
 		}
 
 		public override void OnSelect(BaseEventData eventData)
@@ -157,12 +131,6 @@ namespace TMPro
 			}
 		}
 
-		protected override void OnEnable()
-		{
-			base.OnEnable();
-			SyncText();
-		}
-
 		protected override void OnDisable()
 		{
 			DeactivateInputField();
@@ -170,41 +138,28 @@ namespace TMPro
 		}
 	}
 
-	public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+	public class TMP_Dropdown : Selectable
 	{
 		[Serializable]
 		public class OptionData
 		{
 			[SerializeField] private string m_Text;
-			[SerializeField] private Sprite m_Image;
 
 			public OptionData() { }
 			public OptionData(string text) { m_Text = text; }
-			public OptionData(Sprite image) { m_Image = image; }
-			public OptionData(string text, Sprite image)
-			{
-				m_Text = text;
-				m_Image = image;
-			}
 
 			public string text { get { return m_Text; } set { m_Text = value; } }
-			public Sprite image { get { return m_Image; } set { m_Image = value; } }
 		}
 
 		[Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
-		[SerializeField] private TMP_Text m_CaptionText;
 		[SerializeField] private int m_Value;
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		private bool m_Expanded;
-
-		public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-		public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+		public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
 		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public bool IsExpanded { get { return m_Expanded; } }
 
 		public int value
 		{
@@ -222,61 +177,26 @@ namespace TMPro
 			if (m_Value == v)
 				return;
 			m_Value = v;
-			RefreshShownValue();
 			if (sendCallback)
 				m_OnValueChanged.Invoke(m_Value);
 		}
 
-		public void RefreshShownValue()
-		{
-			if (m_CaptionText == null)
-				return;
-			m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? (m_Options[m_Value].text ?? string.Empty) : string.Empty;
-		}
-
-		public void AddOptions(List<OptionData> options)
-		{
-			m_Options.AddRange(options);
-			RefreshShownValue();
-		}
+		public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); }
 
 		public void AddOptions(List<string> options)
 		{
 			foreach (string s in options)
 				m_Options.Add(new OptionData(s));
-			RefreshShownValue();
-		}
-
-		public void AddOptions(List<Sprite> options)
-		{
-			foreach (Sprite s in options)
-				m_Options.Add(new OptionData(s));
-			RefreshShownValue();
 		}
 
 		public void ClearOptions()
 		{
 			m_Options.Clear();
 			m_Value = 0;
-			RefreshShownValue();
 		}
 
-		/// <summary>The list opens and closes in name only: there is nothing to draw it on.</summary>
-		public void Show()
-		{
-			if (IsActive() && IsInteractable())
-				m_Expanded = true;
-		}
-
-		public void Hide() { m_Expanded = false; }
-
-		public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
-		public virtual void OnSubmit(BaseEventData eventData) { Show(); }
-
-		protected override void OnDisable()
-		{
-			Hide();
-			base.OnDisable();
-		}
+		/// <summary>The option list is not drawn off the engine: showing and hiding it change nothing.</summary>
+		public void Show() { }
+		public void Hide() { }
 	}
 }

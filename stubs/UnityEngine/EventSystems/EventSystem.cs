@@ -35,7 +35,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnCanvasGroupChanged() { }
 
 		public virtual bool IsActive() { return isActiveAndEnabled; }
-		public bool IsDestroyed() { return this == null; }
 	}
 
 	public class BaseEventData
@@ -46,11 +45,6 @@ namespace UnityEngine.EventSystems
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
 
 		public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
-		public GameObject selectedObject
-		{
-			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-			set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-		}
 		public bool used { get { return m_Used; } }
 		public void Use() { m_Used = true; }
 		public void Reset() { m_Used = false; }
@@ -68,22 +62,9 @@ namespace UnityEngine.EventSystems
 		public InputButton button { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public Vector2 scrollDelta { get; set; }
-		public Camera enterEventCamera { get; set; }
 		public Camera pressEventCamera { get; set; }
 		public bool useDragThreshold { get; set; } = true;
-		public bool dragging { get; set; }
-		public bool eligibleForClick { get; set; }
-		public int clickCount { get; set; }
-		public float clickTime { get; set; }
-		public GameObject pointerEnter { get; set; }
-		public GameObject pointerPress { get; set; }
-		public GameObject rawPointerPress { get; set; }
-		public GameObject pointerDrag { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
-		public List<GameObject> hovered { get; } = new List<GameObject>();
 	}
 
 	public struct RaycastResult
@@ -91,13 +72,7 @@ namespace UnityEngine.EventSystems
 		public GameObject gameObject { get; set; }
 		public BaseRaycaster module;
 		public float distance;
-		public float index;
-		public int depth;
-		public int sortingLayer;
-		public int sortingOrder;
 		public Vector3 worldPosition;
-		public Vector3 worldNormal;
-		public Vector2 screenPosition;
 
 		public bool isValid { get { return module != null && gameObject != null; } }
 	}
@@ -120,15 +95,12 @@ namespace UnityEngine.EventSystems
 	{
 		protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
 		public abstract void Process();
-		public virtual void ActivateModule() { }
 		public virtual void DeactivateModule() { }
 	}
 
 	public abstract class PointerInputModule : BaseInputModule
 	{
 		public const int kMouseLeftId = -1;
-		public const int kMouseRightId = -2;
-		public const int kMouseMiddleId = -3;
 	}
 
 	public class EventSystem : UIBehaviour
@@ -151,9 +123,7 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public bool sendNavigationEvents { get; set; } = true;
 		public int pixelDragThreshold { get; set; } = 10;
-		public GameObject firstSelectedGameObject { get; set; }
 		public GameObject currentSelectedGameObject { get { return m_Selected; } }
 		public bool alreadySelecting { get { return m_SelectionGuard; } }
 

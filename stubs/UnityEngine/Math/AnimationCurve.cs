@@ -65,38 +65,6 @@ namespace UnityEngine
 		public int length { get { return m_Curve == null ? 0 : m_Curve.Length; } }
 		public Keyframe this[int index] { get { return m_Curve[index]; } }
 
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-		public int AddKey(Keyframe key)
-		{
-			Keyframe[] cur = m_Curve ?? new Keyframe[0];
-			for (int i = 0; i < cur.Length; i++)
-				if (cur[i].time == key.time)
-					return -1;
-			Keyframe[] next = new Keyframe[cur.Length + 1];
-			int idx = 0;
-			while (idx < cur.Length && cur[idx].time < key.time)
-				idx++;
-			Array.Copy(cur, 0, next, 0, idx);
-			next[idx] = key;
-			Array.Copy(cur, idx, next, idx + 1, cur.Length - idx);
-			m_Curve = next;
-			return idx;
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			RemoveKey(index);
-			return AddKey(key);
-		}
-
-		public void RemoveKey(int index)
-		{
-			Keyframe[] next = new Keyframe[m_Curve.Length - 1];
-			Array.Copy(m_Curve, 0, next, 0, index);
-			Array.Copy(m_Curve, index + 1, next, index, m_Curve.Length - index - 1);
-			m_Curve = next;
-		}
-
 		public float Evaluate(float time)
 		{
 			int count = length;
@@ -148,24 +116,12 @@ namespace UnityEngine
 			}
 		}
 
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-		{
-			return Linear(timeStart, value, timeEnd, value);
-		}
-
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
 			if (timeStart == timeEnd)
 				return new AnimationCurve(new Keyframe(timeStart, valueStart));
 			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			if (timeStart == timeEnd)
-				return new AnimationCurve(new Keyframe(timeStart, valueStart));
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 		}
 	}
 }

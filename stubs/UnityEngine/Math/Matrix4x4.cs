@@ -82,18 +82,7 @@ namespace UnityEngine
 			get { return new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1)); }
 		}
 
-		public bool isIdentity { get { return this == identity; } }
-
 		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column)
-		{
-			this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-		}
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-		}
 
 		public Vector3 GetPosition() { return new Vector3(m03, m13, m23); }
 
@@ -119,20 +108,6 @@ namespace UnityEngine
 					xAxis = -xAxis;
 				return Quaternion.FromAxes(xAxis, yAxis, zAxis);
 			}
-		}
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			Vector3 res;
-			res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			res.x *= w;
-			res.y *= w;
-			res.z *= w;
-			return res;
 		}
 
 		public Vector3 MultiplyPoint3x4(Vector3 point)
@@ -185,19 +160,6 @@ namespace UnityEngine
 		}
 		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
 
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 res = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-					for (int c = 0; c < 4; c++)
-						res[r, c] = this[c, r];
-				return res;
-			}
-		}
-		public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
 		public float determinant
 		{
 			get
@@ -217,7 +179,6 @@ namespace UnityEngine
 				return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
 			}
 		}
-		public static float Determinant(Matrix4x4 m) { return m.determinant; }
 
 		public Matrix4x4 inverse
 		{
@@ -291,7 +252,6 @@ namespace UnityEngine
 			Vector3 xAxis = q * new Vector3(s.x, 0f, 0f), yAxis = q * new Vector3(0f, s.y, 0f), zAxis = q * new Vector3(0f, 0f, s.z);
 			return new Matrix4x4(new Vector4(xAxis.x, xAxis.y, xAxis.z, 0f), new Vector4(yAxis.x, yAxis.y, yAxis.z, 0f), new Vector4(zAxis.x, zAxis.y, zAxis.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
 		}
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
 		/// <summary>
 		/// Matrix that places an object at "from" with its forward axis toward "to".
@@ -302,30 +262,6 @@ namespace UnityEngine
 			Vector3 xAxis = Vector3.Cross(up, zAxis).normalized;
 			Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
 			return new Matrix4x4(new Vector4(xAxis.x, xAxis.y, xAxis.z, 0f), new Vector4(yAxis.x, yAxis.y, yAxis.z, 0f), new Vector4(zAxis.x, zAxis.y, zAxis.z, 0f), new Vector4(from.x, from.y, from.z, 1f));
-		}
-
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left);
-			m.m11 = 2f / (top - bottom);
-			m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left);
-			m.m13 = -(top + bottom) / (top - bottom);
-			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = f / aspect;
-			m.m11 = f;
-			m.m22 = (zFar + zNear) / (zNear - zFar);
-			m.m23 = 2f * zFar * zNear / (zNear - zFar);
-			m.m32 = -1f;
-			return m;
 		}
 
 		public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }

@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		private static System.Random s_Random = new System.Random();
 
-		public static void InitState(int seed) { s_Random = new System.Random(seed); }
-
 		/// <summary>Random float in [0, 1].</summary>
 		public static float value { get { return (float)s_Random.NextDouble(); } }
 
@@ -37,21 +35,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Vector3 insideUnitSphere
-		{
-			get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); }
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float angle = Range(0f, 2f * Mathf.PI);
-				float r = (float)Math.Sqrt(value);
-				return new Vector2(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle));
-			}
-		}
-
 		public static Quaternion rotation
 		{
 			get
@@ -62,6 +45,5 @@ namespace UnityEngine
 				return new Quaternion(s1 * (float)Math.Sin(u2), s1 * (float)Math.Cos(u2), s2 * (float)Math.Sin(u3), s2 * (float)Math.Cos(u3));
 			}
 		}
-
 	}
 }

@@ -154,11 +154,6 @@ namespace UnityEngine
 			return vector - planeNormal * (Dot(vector, planeNormal) / sqrMag);
 		}
 
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-		{
-			return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
-		}
-
 		public static Vector3 Slerp(Vector3 a, Vector3 b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
 		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)

@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal int m_FullPathHash;
 		internal int m_ShortNameHash;
 
-		public int fullPathHash { get { return m_FullPathHash; } }
-		public int shortNameHash { get { return m_ShortNameHash; } }
 		/// <summary>Always 1: without clips, a state has played through once it is entered.</summary>
 		public float normalizedTime { get { return 1f; } }
 		public float length { get { return 0f; } }
@@ -61,8 +59,6 @@ namespace UnityEngine
 
 		public void SetInteger(string name, int value) { m_Parameters[StringToHash(name)] = value; }
 		public void SetInteger(int id, int value) { m_Parameters[id] = value; }
-		public int GetInteger(string name) { return Get(StringToHash(name), 0); }
-		public int GetInteger(int id) { return Get(id, 0); }
 
 		public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { m_Parameters[id] = value; }

@@ -17,8 +17,6 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 
 		private float Elapsed { get { return Time.unscaledTime - m_StartTime; } }
 		private float Length { get { return clip != null ? clip.length : 0f; } }

@@ -97,7 +97,6 @@ namespace UnityEngine
 
 		private bool m_Playing;
 		private bool m_Paused;
-		private int m_ParticleCount;
 		private MinMaxGradient m_StartColor = Color.white;
 		private Vector3 m_ShapeScale = Vector3.one;
 		private Mesh m_ShapeMesh;
@@ -119,8 +118,6 @@ namespace UnityEngine
 
 		public bool isPlaying { get { return m_Playing && !m_Paused; } }
 		public bool isPaused { get { return m_Paused; } }
-		public bool isStopped { get { return !m_Playing && !m_Paused; } }
-		public int particleCount { get { return m_ParticleCount; } }
 		public float time { get; set; }
 
 		/// <summary>No particle outlives its system's playing off the engine: alive while playing or paused.</summary>
@@ -168,18 +165,12 @@ namespace UnityEngine
 				ps.m_Playing = false;
 				ps.m_Paused = false;
 				ps.time = 0f;
-				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
-					ps.m_ParticleCount = 0;
 			}
 		}
 
-		public void Clear() { Clear(true); }
-		public void Clear(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-				ps.m_ParticleCount = 0;
-		}
-
-		public void Emit(int count) { m_ParticleCount += count; }
+		/// <summary>No particle exists off the engine: clearing and emitting change nothing.</summary>
+		public void Clear() { }
+		public void Clear(bool withChildren) { }
+		public void Emit(int count) { }
 	}
 }

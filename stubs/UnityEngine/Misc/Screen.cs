@@ -51,8 +51,6 @@ namespace UnityEngine
 
 		public int systemWidth { get { return 1920; } }
 		public int systemHeight { get { return 1080; } }
-		public int renderingWidth { get { return Screen.width; } }
-		public int renderingHeight { get { return Screen.height; } }
 	}
 
 	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
@@ -75,21 +73,17 @@ namespace UnityEngine
 
 	public class TextEditor
 	{
+		private bool m_All;
+
 		public string text { get; set; } = string.Empty;
-		public int cursorIndex { get; set; }
-		public int selectIndex { get; set; }
 
-		public void SelectAll()
-		{
-			selectIndex = 0;
-			cursorIndex = text.Length;
-		}
+		public void SelectAll() { m_All = true; }
 
+		/// <summary>Copies the selection (all of the text, once selected) to the clipboard.</summary>
 		public void Copy()
 		{
-			int start = Math.Min(cursorIndex, selectIndex), end = Math.Max(cursorIndex, selectIndex);
-			if (end > start)
-				GUIUtility.systemCopyBuffer = text.Substring(start, end - start);
+			if (m_All && text.Length > 0)
+				GUIUtility.systemCopyBuffer = text;
 		}
 	}
 }

@@ -15,10 +15,7 @@ namespace UnityEngine.Networking
 		public void Dispose() { }
 	}
 
-	public class UnityWebRequestAsyncOperation : AsyncOperation
-	{
-		public UnityWebRequest webRequest { get; internal set; }
-	}
+	public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
 	public class UnityWebRequest : IDisposable
 	{
@@ -40,12 +37,10 @@ namespace UnityEngine.Networking
 		public bool isDone { get { return m_Done; } }
 		public Result result { get; private set; }
 		public string error { get; private set; }
-		public long responseCode { get; private set; }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
-			op.webRequest = this;
 			Run();
 			op.Finish();
 			return op;
@@ -68,7 +63,6 @@ namespace UnityEngine.Networking
 			{
 				downloadHandler.m_Data = File.ReadAllBytes(path);
 				result = Result.Success;
-				responseCode = 200;
 			}
 			m_Done = true;
 		}

@@ -3,18 +3,10 @@ using System;
 
 namespace UnityEngine
 {
-	public enum PhysicMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
-
 	public class PhysicMaterial : Object
 	{
 		public PhysicMaterial() { }
 		public PhysicMaterial(string name) { this.name = name; }
-
-		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
-		public float bounciness { get; set; }
-		public PhysicMaterialCombine frictionCombine { get; set; }
-		public PhysicMaterialCombine bounceCombine { get; set; }
 	}
 
 	public class Collider : Component

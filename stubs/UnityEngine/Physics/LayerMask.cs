@@ -23,13 +23,6 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer >= 32)
-				return string.Empty;
-			return s_Names[layer] ?? string.Empty;
-		}
-
 		public static int NameToLayer(string layerName)
 		{
 			if (string.IsNullOrEmpty(layerName))

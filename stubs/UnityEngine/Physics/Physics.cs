@@ -40,13 +40,11 @@ namespace UnityEngine
 		internal Vector3 m_Point;
 		internal Vector3 m_Normal;
 		internal Collider m_This;
-		internal Collider m_Other;
 		internal float m_Separation;
 
 		public Vector3 point { get { return m_Point; } }
 		public Vector3 normal { get { return m_Normal; } }
 		public Collider thisCollider { get { return m_This; } }
-		public Collider otherCollider { get { return m_Other; } }
 		public float separation { get { return m_Separation; } }
 	}
 
@@ -73,12 +71,6 @@ namespace UnityEngine
 		public ContactPoint[] contacts { get { return m_Contacts; } }
 		public int contactCount { get { return m_Contacts.Length; } }
 		public ContactPoint GetContact(int index) { return m_Contacts[index]; }
-		public int GetContacts(ContactPoint[] contacts)
-		{
-			int count = System.Math.Min(contacts.Length, m_Contacts.Length);
-			System.Array.Copy(m_Contacts, contacts, count);
-			return count;
-		}
 	}
 
 	public static class Physics
@@ -92,10 +84,6 @@ namespace UnityEngine
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool autoSyncTransforms { get; set; }
 		public static int defaultSolverIterations { get; set; } = 6;
-		public static int defaultSolverVelocityIterations { get; set; } = 1;
-		public static bool queriesHitTriggers { get; set; } = true;
-
-		public static void SyncTransforms() { }
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
@@ -108,7 +96,6 @@ namespace UnityEngine
 			else
 				s_Ignored.Remove(key);
 		}
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) { return s_Ignored.Contains(PairOf(collider1, collider2)); }
 
 		static private (int, int) PairOf(Collider a, Collider b)
 		{

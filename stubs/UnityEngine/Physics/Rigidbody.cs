@@ -5,30 +5,10 @@ namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
-	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-
-	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-
-	[Flags]
-	public enum RigidbodyConstraints
-	{
-		None = 0,
-		FreezePositionX = 2,
-		FreezePositionY = 4,
-		FreezePositionZ = 8,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
-		FreezePosition = 14,
-		FreezeRotation = 112,
-		FreezeAll = 126
-	}
-
 	public class Rigidbody : Component
 	{
 		private float m_Mass = 1f;
 		private Vector3 m_CenterOfMass;
-		private bool m_CenterOfMassSet;
 		private Vector3 m_InertiaTensor = Vector3.one;
 		private bool m_Sleeping;
 
@@ -40,37 +20,12 @@ namespace UnityEngine
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
 		public bool detectCollisions { get; set; } = true;
-		public bool freezeRotation
-		{
-			get { return (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; }
-			set { constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
-		}
-		public RigidbodyConstraints constraints { get; set; }
-		public RigidbodyInterpolation interpolation { get; set; }
-		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public float maxAngularVelocity { get; set; } = 7f;
-		public float maxDepenetrationVelocity { get; set; } = 1e10f;
 		public int solverIterations { get; set; } = 6;
-		public int solverVelocityIterations { get; set; } = 1;
-		public float sleepThreshold { get; set; } = 0.005f;
 		public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
 		public Vector3 inertiaTensor { get { return m_InertiaTensor; } set { m_InertiaTensor = value; } }
 
-		public Vector3 centerOfMass
-		{
-			get { return m_CenterOfMass; }
-			set
-			{
-				m_CenterOfMass = value;
-				m_CenterOfMassSet = true;
-			}
-		}
-		public void ResetCenterOfMass()
-		{
-			m_CenterOfMass = Vector3.zero;
-			m_CenterOfMassSet = false;
-		}
-		public void ResetInertiaTensor() { m_InertiaTensor = Vector3.one; }
+		public Vector3 centerOfMass { get { return m_CenterOfMass; } set { m_CenterOfMass = value; } }
 
 		public Vector3 worldCenterOfMass { get { return transform.TransformPoint(m_CenterOfMass); } }
 
@@ -115,19 +70,6 @@ namespace UnityEngine
 			AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
 		}
 
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force); }
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier) { AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force); }
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
-		{
-			Vector3 delta = worldCenterOfMass - explosionPosition;
-			float dist = delta.magnitude;
-			if (explosionRadius > 0f && dist > explosionRadius)
-				return;
-			float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-			Vector3 dir = delta.normalized + Vector3.up * upwardsModifier;
-			AddForce(dir.normalized * explosionForce * falloff, mode);
-		}
-
 		// The velocity that a force applied over one fixed step gives, by mode.
 		private Vector3 VelocityChange(Vector3 inForce, ForceMode inMode)
 		{
@@ -144,7 +86,6 @@ namespace UnityEngine
 		{
 			return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 		}
-		public Vector3 GetRelativePointVelocity(Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
 
 		public Vector3 ClosestPointOnBounds(Vector3 position)
 		{

@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public enum StereoTargetEyeMask { None = 0, Left = 1, Right = 2, Both = 3 }
 
 	public class Camera : Behaviour
@@ -27,8 +25,6 @@ namespace UnityEngine
 		public float orthographicSize { get; set; } = 5f;
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
 		public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
 		/// <summary>Normalized viewport on the target.</summary>
@@ -60,7 +56,6 @@ namespace UnityEngine
 			}
 			set { m_Aspect = value; }
 		}
-		public void ResetAspect() { m_Aspect = -1f; }
 
 		/// <summary>Nothing is drawn.</summary>
 		public void Render() { }
@@ -83,14 +78,6 @@ namespace UnityEngine
 			return new Vector3(local.x / div / half.x * 0.5f + 0.5f, local.y / div / half.y * 0.5f + 0.5f, local.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			Vector2 half = HalfExtents();
-			float nx = (position.x - 0.5f) * 2f, ny = (position.y - 0.5f) * 2f;
-			float scale = orthographic ? 1f : position.z;
-			return ToWorld(new Vector3(nx * half.x * scale, ny * half.y * scale, position.z));
-		}
-
 		public Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect r = pixelRect;
@@ -104,7 +91,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
 		public Ray ViewportPointToRay(Vector3 position)
 		{
@@ -121,16 +107,12 @@ namespace UnityEngine
 
 	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
 
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-
 	public sealed class Light : Behaviour
 	{
 		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
-		public float spotAngle { get; set; } = 30f;
-		public LightShadows shadows { get; set; }
 	}
 
 	public static class RenderSettings
@@ -151,7 +133,6 @@ namespace UnityEngine
 		public static void DrawRay(Vector3 from, Vector3 direction) { }
 		public static void DrawSphere(Vector3 center, float radius) { }
 		public static void DrawWireSphere(Vector3 center, float radius) { }
-		public static void DrawCube(Vector3 center, Vector3 size) { }
 		public static void DrawWireCube(Vector3 center, Vector3 size) { }
 	}
 

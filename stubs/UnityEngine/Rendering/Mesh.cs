@@ -113,27 +113,13 @@ namespace UnityEngine
 			outVertices.AddRange(m_Vertices);
 		}
 
-		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
-		public void GetNormals(List<Vector3> outNormals)
-		{
-			outNormals.Clear();
-			outNormals.AddRange(m_Normals);
-		}
-
 		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 
 		public void SetUVs(int channel, List<Vector2> uvs) { m_UVs[channel] = uvs.ToArray(); }
 		public void SetUVs(int channel, Vector2[] uvs) { m_UVs[channel] = (Vector2[])uvs.Clone(); }
-		public void GetUVs(int channel, List<Vector2> uvs)
-		{
-			uvs.Clear();
-			if (m_UVs[channel] != null)
-				uvs.AddRange(m_UVs[channel]);
-		}
 
 		public void SetTriangles(List<int> inTriangles, int submesh) { SetIndices(inTriangles.ToArray(), MeshTopology.Triangles, submesh); }
 		public void SetTriangles(int[] inTriangles, int submesh) { SetIndices(inTriangles, MeshTopology.Triangles, submesh); }
-		public int[] GetTriangles(int submesh) { return m_Topologies[submesh] == MeshTopology.Triangles ? (int[])m_Indices[submesh].Clone() : new int[0]; }
 
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetIndices(indices, topology, submesh, true); }
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
@@ -166,30 +152,5 @@ namespace UnityEngine
 			b.SetMinMax(min, max);
 			m_Bounds = b;
 		}
-
-		public void RecalculateNormals()
-		{
-			Vector3[] normals = new Vector3[m_Vertices.Length];
-			for (int s = 0; s < m_Indices.Count; s++)
-			{
-				if (m_Topologies[s] != MeshTopology.Triangles)
-					continue;
-				int[] tris = m_Indices[s];
-				for (int i = 0; i + 2 < tris.Length; i += 3)
-				{
-					Vector3 a = m_Vertices[tris[i]], b = m_Vertices[tris[i + 1]], c = m_Vertices[tris[i + 2]];
-					Vector3 n = Vector3.Cross(b - a, c - a);
-					normals[tris[i]] += n;
-					normals[tris[i + 1]] += n;
-					normals[tris[i + 2]] += n;
-				}
-			}
-			for (int i = 0; i < normals.Length; i++)
-				normals[i] = normals[i].normalized;
-			m_Normals = normals;
-		}
-
-		public void MarkDynamic() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
 		public bool receiveShadows { get; set; } = true;
 		public uint renderingLayerMask { get; set; } = 1;
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 
 		/// <summary>No camera draws: a renderer counts as visible while it is enabled and its object active.</summary>
 		public bool isVisible { get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; } }
@@ -103,8 +102,6 @@ namespace UnityEngine
 			m_Instanced[inIndex] = true;
 		}
 
-		public bool HasPropertyBlock() { return m_Block != null; }
-
 		public void SetPropertyBlock(MaterialPropertyBlock properties)
 		{
 			if (properties == null || properties.isEmpty)
@@ -129,8 +126,6 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
-		public Transform rootBone { get; set; }
-		public Transform[] bones { get; set; } = new Transform[0];
 
 		/// <summary>No skinning runs off the engine: the baked mesh is the shared mesh as it is.</summary>
 		public void BakeMesh(Mesh mesh)
@@ -196,19 +191,12 @@ namespace UnityEngine
 		}
 	}
 
-	public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-
-	public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
-
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
-		public bool flipY { get; set; }
-		public SpriteDrawMode drawMode { get; set; }
 		public Vector2 size { get; set; }
-		public SpriteMaskInteraction maskInteraction { get; set; }
 	}
 
 	public sealed class SpriteMask : Renderer
@@ -217,18 +205,13 @@ namespace UnityEngine
 		public float alphaCutoff { get; set; } = 0.2f;
 	}
 
-	public enum LineAlignment { View = 0, TransformZ = 1 }
-
 	public sealed class LineRenderer : Renderer
 	{
 		private Vector3[] m_Positions = new Vector3[0];
 
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
-		public float widthMultiplier { get; set; } = 1f;
 		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public bool useWorldSpace { get; set; } = true;
 		public bool loop { get; set; }
 
 		public int positionCount
@@ -244,20 +227,12 @@ namespace UnityEngine
 		{
 			Array.Copy(positions, m_Positions, Math.Min(positions.Length, m_Positions.Length));
 		}
-
-		public int GetPositions(Vector3[] positions)
-		{
-			int count = Math.Min(positions.Length, m_Positions.Length);
-			Array.Copy(m_Positions, positions, count);
-			return count;
-		}
 	}
 
 	public sealed class TextMesh : Component
 	{
 		public string text { get; set; }
 		public Color color { get; set; } = Color.white;
-		public float characterSize { get; set; } = 1f;
 		public int fontSize { get; set; }
 	}
 }

@@ -13,16 +13,10 @@ namespace UnityEngine
 
 	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 		public virtual bool isReadable { get { return false; } }
 		public virtual GraphicsFormat graphicsFormat { get { return GraphicsFormat.R8G8B8A8_SRGB; } }
 	}
@@ -72,26 +66,9 @@ namespace UnityEngine
 			m_Pixels[y * width + x] = color;
 		}
 
-		public Color GetPixelBilinear(float u, float v)
-		{
-			return GetPixel(Mathf.FloorToInt(u * width), Mathf.FloorToInt(v * height));
-		}
-
-		public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
-		public void SetPixels(Color[] colors)
-		{
-			Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length));
-		}
-
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-		public bool Reinitialize(int width, int height)
-		{
-			Init(width, height, m_Format);
-			return true;
-		}
 
 		/// <summary>Reads from the active render target; nothing renders, so the pixels read are clear.</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -342,7 +319,6 @@ namespace UnityEngine
 			this.colorFormat = colorFormat;
 			this.depthBufferBits = depthBufferBits;
 			msaaSamples = 1;
-			volumeDepth = 1;
 			sRGB = false;
 		}
 
@@ -351,7 +327,6 @@ namespace UnityEngine
 		public RenderTextureFormat colorFormat { get; set; }
 		public int depthBufferBits { get; set; }
 		public int msaaSamples { get; set; }
-		public int volumeDepth { get; set; }
 		public bool sRGB { get; set; }
 	}
 
@@ -387,7 +362,6 @@ namespace UnityEngine
 			m_Created = true;
 			return true;
 		}
-		public bool IsCreated() { return m_Created; }
 		public void Release() { m_Created = false; }
 
 		public static RenderTexture GetTemporary(RenderTextureDescriptor desc)
@@ -421,7 +395,6 @@ namespace UnityEngine
 
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect { get { return rect; } }
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; } = 100f;
 		public Vector4 border { get; private set; }

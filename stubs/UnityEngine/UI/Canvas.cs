@@ -1,39 +1,10 @@
 // Stand-in of Unity's Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility for running Lorbetor off the engine: nothing is drawn; values are kept and screen maths is real.
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
-		public Camera worldCamera { get; set; }
 		public int sortingOrder { get; set; }
-		public bool overrideSorting { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-
-		public bool isRootCanvas
-		{
-			get
-			{
-				Transform parent = transform.parent;
-				return parent == null || parent.GetComponentInParent<Canvas>(true) == null;
-			}
-		}
-
-		public Canvas rootCanvas
-		{
-			get
-			{
-				Canvas root = this;
-				for (Transform t = transform.parent; t != null; t = t.parent)
-				{
-					Canvas c = t.GetComponent<Canvas>();
-					if (c != null)
-						root = c;
-				}
-				return root;
-			}
-		}
 
 		/// <summary>Layout is not computed off the engine; nothing to update.</summary>
 		public static void ForceUpdateCanvases() { }
@@ -50,8 +21,6 @@ namespace UnityEngine
 	public sealed class CanvasRenderer : Component
 	{
 		private Color m_Color = Color.white;
-
-		public bool cull { get; set; }
 
 		public void SetColor(Color color) { m_Color = color; }
 		public Color GetColor() { return m_Color; }

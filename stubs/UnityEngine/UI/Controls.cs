@@ -7,14 +7,11 @@ namespace UnityEngine.UI
 {
 	public class Slider : Selectable
 	{
-		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
-
 		[Serializable]
 		public class SliderEvent : UnityEvent<float> { }
 
 		[SerializeField] private RectTransform m_FillRect;
 		[SerializeField] private RectTransform m_HandleRect;
-		[SerializeField] private Direction m_Direction;
 		[SerializeField] private float m_MinValue;
 		[SerializeField] private float m_MaxValue = 1f;
 		[SerializeField] private bool m_WholeNumbers;
@@ -23,22 +20,14 @@ namespace UnityEngine.UI
 
 		public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
 		public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-		public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		public virtual float value
 		{
 			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
 			set { Set(value); }
-		}
-
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
 		}
 
 		public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
@@ -62,20 +51,16 @@ namespace UnityEngine.UI
 
 	public class Scrollbar : Selectable
 	{
-		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
-
 		[Serializable]
 		public class ScrollEvent : UnityEvent<float> { }
 
 		[SerializeField] private RectTransform m_HandleRect;
-		[SerializeField] private Direction m_Direction;
 		[SerializeField] private float m_Value;
 		[SerializeField] private float m_Size = 0.2f;
 		[SerializeField] private int m_NumberOfSteps;
 		[SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
 
 		public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-		public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 		public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value); } }
 		public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -107,15 +92,12 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
 	{
-		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] private RectTransform m_Content;
 		[SerializeField] private bool m_Horizontal = true;
 		[SerializeField] private bool m_Vertical = true;
-		[SerializeField] private MovementType m_MovementType = MovementType.Elastic;
 		[SerializeField] private float m_ScrollSensitivity = 1f;
 		[SerializeField] private RectTransform m_Viewport;
 		[SerializeField] private Scrollbar m_HorizontalScrollbar;
@@ -128,15 +110,11 @@ namespace UnityEngine.UI
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-		public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
 		public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
 		public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		/// <summary>No inertia runs off the engine; a velocity set is kept.</summary>
 		public Vector2 velocity { get; set; }
-
-		public void StopMovement() { velocity = Vector2.zero; }
 
 		protected RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
 

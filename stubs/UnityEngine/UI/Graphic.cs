@@ -1,4 +1,4 @@
-// Stand-in of Unity's UI graphics (Graphic, Image, RawImage, Text, VertexHelper, UIVertex) for running Lorbetor off the engine: values are kept; a dirty mesh is rebuilt through OnPopulateMesh, nothing is drawn.
+// Stand-in of Unity's UI graphics (Graphic, Image, RawImage, Text, VertexHelper, UIVertex) for running Lorbetor off the engine: values are kept, nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -10,47 +10,21 @@ namespace UnityEngine
 		public Vector3 normal;
 		public Vector4 tangent;
 		public Color32 color;
-		public Vector4 uv0;
-		public Vector4 uv1;
-
-		public static UIVertex simpleVert
-		{
-			get { return new UIVertex { normal = Vector3.back, tangent = new Vector4(1f, 0f, 0f, -1f), color = (Color32)Color.white }; }
-		}
 	}
 }
 
 namespace UnityEngine.UI
 {
+	/// <summary>The vertices and indices a graphic fills in; nothing draws them off the engine.</summary>
 	public class VertexHelper : System.IDisposable
 	{
 		private readonly List<UIVertex> m_Vertices = new List<UIVertex>();
 		private readonly List<int> m_Indices = new List<int>();
 
-		public int currentVertCount { get { return m_Vertices.Count; } }
-		public int currentIndexCount { get { return m_Indices.Count; } }
-
 		public void Clear()
 		{
 			m_Vertices.Clear();
 			m_Indices.Clear();
-		}
-
-		public void AddVert(UIVertex v) { m_Vertices.Add(v); }
-		public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
-		{
-			UIVertex v = UIVertex.simpleVert;
-			v.position = position;
-			v.color = color;
-			v.uv0 = uv0;
-			m_Vertices.Add(v);
-		}
-
-		public void AddTriangle(int idx0, int idx1, int idx2)
-		{
-			m_Indices.Add(idx0);
-			m_Indices.Add(idx1);
-			m_Indices.Add(idx2);
 		}
 
 		public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
@@ -63,24 +37,6 @@ namespace UnityEngine.UI
 					m_Indices.Add(start + i);
 		}
 
-		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Vertices[i]; }
-		public void SetUIVertex(UIVertex vertex, int i) { m_Vertices[i] = vertex; }
-
-		public void FillMesh(Mesh mesh)
-		{
-			mesh.Clear();
-			Vector3[] positions = new Vector3[m_Vertices.Count];
-			Color[] colors = new Color[m_Vertices.Count];
-			for (int i = 0; i < positions.Length; i++)
-			{
-				positions[i] = m_Vertices[i].position;
-				colors[i] = m_Vertices[i].color;
-			}
-			mesh.vertices = positions;
-			mesh.colors = colors;
-			mesh.triangles = m_Indices.ToArray();
-		}
-
 		public void Dispose() { Clear(); }
 	}
 
@@ -89,9 +45,6 @@ namespace UnityEngine.UI
 		[SerializeField] private Material m_Material;
 		[SerializeField] private Color m_Color = Color.white;
 		[SerializeField] private bool m_RaycastTarget = true;
-
-		private bool m_VerticesDirty;
-		private Mesh m_Mesh;
 
 		public static Material defaultGraphicMaterial { get; } = new Material(Shader.Find("UI/Default"));
 
@@ -115,43 +68,11 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public virtual void SetAllDirty() { SetVerticesDirty(); }
-		public virtual void SetVerticesDirty() { m_VerticesDirty = true; }
-		public virtual void SetMaterialDirty() { }
-		public virtual void SetLayoutDirty() { }
+		/// <summary>Nothing is drawn off the engine, so a graphic has no mesh to rebuild.</summary>
+		public virtual void SetAllDirty() { }
+		public virtual void SetVerticesDirty() { }
 
-		/// <summary>Rebuilds the mesh through OnPopulateMesh when the vertices changed, as the canvas would before drawing.</summary>
-		public Mesh workerMesh
-		{
-			get
-			{
-				if (m_Mesh == null || m_VerticesDirty)
-				{
-					if (m_Mesh == null)
-						m_Mesh = new Mesh();
-					using (VertexHelper vh = new VertexHelper())
-					{
-						OnPopulateMesh(vh);
-						vh.FillMesh(m_Mesh);
-					}
-					m_VerticesDirty = false;
-				}
-				return m_Mesh;
-			}
-		}
-
-		protected virtual void OnPopulateMesh(VertexHelper vh)
-		{
-			Rect r = rectTransform != null ? rectTransform.rect : new Rect(0f, 0f, 0f, 0f);
-			Color32 c = color;
-			vh.Clear();
-			vh.AddVert(new Vector3(r.xMin, r.yMin), c, new Vector4(0f, 0f));
-			vh.AddVert(new Vector3(r.xMin, r.yMax), c, new Vector4(0f, 1f));
-			vh.AddVert(new Vector3(r.xMax, r.yMax), c, new Vector4(1f, 1f));
-			vh.AddVert(new Vector3(r.xMax, r.yMin), c, new Vector4(1f, 0f));
-			vh.AddTriangle(0, 1, 2);
-			vh.AddTriangle(2, 3, 0);
-		}
+		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 
 		protected override void OnEnable()
 		{
@@ -168,47 +89,30 @@ namespace UnityEngine.UI
 		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
 	}
 
-	public abstract class MaskableGraphic : Graphic
-	{
-		public bool maskable { get; set; } = true;
-	}
+	public abstract class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
 
 		[SerializeField] private Sprite m_Sprite;
 		[SerializeField] private Type m_Type;
 		[SerializeField] private float m_FillAmount = 1f;
-		[SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
-		[SerializeField] private bool m_PreserveAspect;
 		private Sprite m_OverrideSprite;
 
 		public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite != value) { m_Sprite = value; SetAllDirty(); } } }
 		public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; SetAllDirty(); } }
 		public Type type { get { return m_Type; } set { m_Type = value; SetVerticesDirty(); } }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-		public FillMethod fillMethod { get { return m_FillMethod; } set { m_FillMethod = value; SetVerticesDirty(); } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; SetVerticesDirty(); } }
 
 		public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
-
-		public virtual void SetNativeSize()
-		{
-			Sprite s = overrideSprite;
-			if (s != null && rectTransform != null)
-				rectTransform.sizeDelta = s.rect.size;
-		}
 	}
 
 	public class RawImage : MaskableGraphic
 	{
 		[SerializeField] private Texture m_Texture;
-		[SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
 		public Texture texture { get { return m_Texture; } set { if (m_Texture != value) { m_Texture = value; SetAllDirty(); } } }
-		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; SetVerticesDirty(); } }
 		public override Texture mainTexture { get { return m_Texture; } }
 	}
 

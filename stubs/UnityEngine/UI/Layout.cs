@@ -56,7 +56,6 @@ namespace UnityEngine.UI
 		[SerializeField] private float m_FlexibleHeight = -1f;
 		[SerializeField] private int m_LayoutPriority = 1;
 
-		public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void CalculateLayoutInputVertical() { }
 		public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
@@ -74,7 +73,6 @@ namespace UnityEngine.UI
 		[SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
 		public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-		public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
 
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void CalculateLayoutInputVertical() { }
@@ -108,6 +106,5 @@ namespace UnityEngine.UI
 	public static class LayoutRebuilder
 	{
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
 	}
 }

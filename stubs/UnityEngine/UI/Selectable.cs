@@ -226,15 +226,12 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
 	{
-		public enum ToggleTransition { None = 0, Fade = 1 }
-
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		[SerializeField] private ToggleGroup m_Group;
 		[SerializeField] private bool m_IsOn;
 
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 		public Graphic graphic;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -382,33 +379,12 @@ namespace UnityEngine.UI
 			return false;
 		}
 
-		public IEnumerable<Toggle> ActiveToggles()
-		{
-			foreach (Toggle t in m_Toggles.ToArray())
-				if (t.isOn)
-					yield return t;
-		}
-
 		public Toggle GetFirstActiveToggle()
 		{
 			foreach (Toggle t in m_Toggles)
 				if (t.isOn)
 					return t;
 			return null;
-		}
-
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool oldAllow = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray())
-			{
-				if (sendCallback)
-					t.isOn = false;
-				else
-					t.SetIsOnWithoutNotify(false);
-			}
-			m_AllowSwitchOff = oldAllow;
 		}
 	}
 }

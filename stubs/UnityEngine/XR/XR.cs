@@ -125,7 +125,6 @@ namespace UnityEngine.XR.Management
 	{
 		/// <summary>No XR loader is initialized off the engine.</summary>
 		public XRLoader activeLoader { get { return null; } }
-		public bool isInitializationComplete { get { return false; } }
 	}
 
 	public class XRGeneralSettings : ScriptableObject
