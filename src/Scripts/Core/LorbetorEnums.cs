@@ -108,7 +108,8 @@ namespace Lorbetor
 	{
 		None = 0,
 		Shift = 1,
-		CapsLock = 2
+		CapsLock = 2,
+		Default = None
 	}
 
 	public enum SimpleResizeAnchor
@@ -134,6 +135,7 @@ namespace Lorbetor
 		Resize = 4,
 		Joints = 5,
 		Paint = 6,
+		Remote = 7,
 		Erase = 100
 	}
 
