@@ -63,21 +63,14 @@ namespace Lorbetor
 
         #region ISerializedObject
 
-        public ushort Version { get { return m_Data.Version; } }
+        public ushort Version { get { return 1; } }
 
         public void Serialize(Serializer ioSerializer)
         {
-            // which kind of data: read back into the same kind
-            string kind = ioSerializer.IsWriting ? m_Data.GetType().FullName : null;
-            ioSerializer.Serialize("kind", ref kind);
-            if (ioSerializer.IsReading && !string.IsNullOrEmpty(kind) && kind != m_Data.GetType().FullName)
-            {
-                Type type = typeof(ConfigurablePropertiesData).Assembly.GetType(kind);
-                if (type != null && typeof(ConfigurablePropertiesData).IsAssignableFrom(type))
-                    m_Data = (ConfigurablePropertiesData) Activator.CreateInstance(type);
-            }
-
-            m_Data.Serialize(ioSerializer);
+            // the data keeps its own kind (plain or a script hub's) in the file
+            ioSerializer.Object("data", ref m_Data);
+            if (m_Data == null)
+                m_Data = new ConfigurablePropertiesData();
         }
 
         #endregion // ISerializedObject

@@ -112,43 +112,13 @@ namespace Lorbetor
             SerializedVector3.Upgrade(ioSerializer, 1, "pos", ref m_Position);
             SerializedQuaternion.Upgrade(ioSerializer, 1, "rot", ref m_Rotation);
 
-            int sizeX = m_ResizerSize.x, sizeY = m_ResizerSize.y, sizeZ = m_ResizerSize.z;
-            ioSerializer.Serialize("sizeX", ref sizeX);
-            ioSerializer.Serialize("sizeY", ref sizeY);
-            ioSerializer.Serialize("sizeZ", ref sizeZ);
-            if (ioSerializer.IsReading)
-                m_ResizerSize = new Vector3Int(sizeX, sizeY, sizeZ);
-
-            bool hasProperties = m_Properties != null;
-            ioSerializer.Serialize("hasProps", ref hasProperties);
-            if (hasProperties)
-            {
-                if (ioSerializer.IsReading && m_Properties == null)
-                    m_Properties = new ConfigurablePropertiesDataSum();
-                ioSerializer.Object("props", ref m_Properties);
-            }
-            else if (ioSerializer.IsReading)
-            {
-                m_Properties = null;
-            }
-
-            bool hasControllable = m_Controllable != null;
-            ioSerializer.Serialize("hasCtrl", ref hasControllable);
-            if (hasControllable)
-            {
-                if (ioSerializer.IsReading && m_Controllable == null)
-                    m_Controllable = new ControllableData();
-                ioSerializer.Object("ctrl", ref m_Controllable);
-            }
-            else if (ioSerializer.IsReading)
-            {
-                m_Controllable = null;
-            }
-
+            ioSerializer.Serialize("size", ref m_ResizerSize);
+            ioSerializer.Object("props", ref m_Properties);
+            ioSerializer.Object("ctrl", ref m_Controllable);
             ioSerializer.Serialize("theme", ref m_ThemeId);
-            if (ioSerializer.IsReading && m_MaterialOverrideData == null)
-                m_MaterialOverrideData = new LorbetorMaterialOverrideData();
             ioSerializer.Object("material", ref m_MaterialOverrideData);
+            if (m_MaterialOverrideData == null)
+                m_MaterialOverrideData = new LorbetorMaterialOverrideData();
             ioSerializer.Enum("mass", ref m_MassVariantTag);
         }
 

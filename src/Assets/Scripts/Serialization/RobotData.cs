@@ -284,67 +284,6 @@ namespace Lorbetor
         #region ISerializedObject
 
         /// <summary>
-        /// Kinds of part data a robot file can hold.
-        /// </summary>
-        private enum PartKind
-        {
-            Part,
-            Motor,
-            Microcontroller,
-            Grabber,
-            Attractor,
-            IKArm
-        }
-
-        /// <summary>
-        /// One part in a file: its kind, then its data.
-        /// </summary>
-        private class PartEntry : ISerializedObject
-        {
-            public IPartData data;
-
-            public void Serialize(Serializer ioSerializer)
-            {
-                PartKind kind = PartKind.Part;
-                if (ioSerializer.IsWriting)
-                    kind = KindOf(data);
-                ioSerializer.Enum("kind", ref kind);
-
-                switch (kind)
-                {
-                    case PartKind.Motor: SerializeAs<MotorData>(ioSerializer); break;
-                    case PartKind.Microcontroller: SerializeAs<MicrocontrollerData>(ioSerializer); break;
-                    case PartKind.Grabber: SerializeAs<GrabberData>(ioSerializer); break;
-                    case PartKind.Attractor: SerializeAs<AttractorData>(ioSerializer); break;
-#pragma warning disable 612
-                    case PartKind.IKArm: SerializeAs<IKArmData>(ioSerializer); break;
-#pragma warning restore 612
-                    default: SerializeAs<PartData>(ioSerializer); break;
-                }
-            }
-
-            private void SerializeAs<T>(Serializer ioSerializer) where T : class, IPartData, new()
-            {
-                T typed = ioSerializer.IsReading ? new T() : (T) data;
-                ioSerializer.Object("data", ref typed);
-                if (ioSerializer.IsReading)
-                    data = typed;
-            }
-
-            static private PartKind KindOf(IPartData inData)
-            {
-                if (inData is MotorData) return PartKind.Motor;
-                if (inData is MicrocontrollerData) return PartKind.Microcontroller;
-                if (inData is GrabberData) return PartKind.Grabber;
-                if (inData is AttractorData) return PartKind.Attractor;
-#pragma warning disable 612
-                if (inData is IKArmData) return PartKind.IKArm;
-#pragma warning restore 612
-                return PartKind.Part;
-            }
-        }
-
-        /// <summary>
         /// The links of one source part in a file.
         /// </summary>
         private struct PartLinkEntry : ISerializedObject
@@ -374,24 +313,10 @@ namespace Lorbetor
             if (ioSerializer.IsReading)
                 bounds = new GridBounds(boundsMin, boundsMax);
 
-            // parts, each with its kind
-            List<PartEntry> partEntries = null;
-            if (ioSerializer.IsWriting)
-            {
-                partEntries = new List<PartEntry>(parts.Count);
-                for (int i = 0; i < parts.Count; ++i)
-                    partEntries.Add(new PartEntry() { data = parts[i] });
-            }
-            ioSerializer.ObjectArray("parts", ref partEntries);
-            if (ioSerializer.IsReading)
-            {
+            // each part is written with its own kind of data
+            ioSerializer.ObjectArray("parts", ref parts);
+            if (ioSerializer.IsReading && parts == null)
                 parts = new List<IPartData>();
-                if (partEntries != null)
-                {
-                    for (int i = 0; i < partEntries.Count; ++i)
-                        parts.Add(partEntries[i].data);
-                }
-            }
 
             ioSerializer.ObjectArray("joints", ref joints);
             ioSerializer.ObjectArray("groups", ref groups);
@@ -438,12 +363,7 @@ namespace Lorbetor
             ioSerializer.ObjectArray("transmitters", ref transmitters);
             ioSerializer.ObjectArray("themes", ref userPaintThemes);
 
-            bool hasDefaultTheme = defaultPaintTheme != null;
-            ioSerializer.Serialize("hasDefaultTheme", ref hasDefaultTheme);
-            if (hasDefaultTheme)
-                ioSerializer.Object("defaultTheme", ref defaultPaintTheme);
-            else if (ioSerializer.IsReading)
-                defaultPaintTheme = null;
+            ioSerializer.Object("defaultTheme", ref defaultPaintTheme);
 
             ioSerializer.Serialize("locKeys", ref CouldContainLocalizedKeys);
 
