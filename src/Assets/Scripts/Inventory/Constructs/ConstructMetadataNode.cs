@@ -1,0 +1,7 @@
+using System;
+
+namespace Lorbetor
+{
+    [Serializable]
+    public sealed class ConstructMetadataNode : TreeNode<ConstructMetadata> { }
+}
