@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BeauData;
-using BeauUtil;
 using UnityEngine;
 
 namespace Lorbetor
@@ -40,7 +39,7 @@ namespace Lorbetor
             get
             {
                 RobotData data = LoadData();
-                return data != null && Singleton<InventoryManager>.Exists ? RobotUtil.CalculateCost(data) : 0;
+                return data != null ? RobotUtil.CalculateCost(data) : 0;
             }
         }
 
@@ -52,7 +51,7 @@ namespace Lorbetor
             get
             {
                 RobotData data = LoadData();
-                return data != null && Singleton<InventoryManager>.Exists ? RobotUtil.CalculateMass(data) : 0;
+                return data != null ? RobotUtil.CalculateMass(data) : 0;
             }
         }
 
