@@ -1,0 +1,224 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Lorbetor
+{
+    /// <summary>
+    /// The game's input module: the mouse on the desktop, and the VR hands submitting and hovering UI.
+    /// Pointer ids: the mouse buttons by their index (0 left, 1 right, 2 middle); the VR hands as kMouseLeftId.
+    /// </summary>
+    public class VRInputModule : InputModule
+    {
+        private const int k_ButtonCount = 3;
+
+        private readonly PointerEventData.FramePressState[] m_MouseStates = new PointerEventData.FramePressState[k_ButtonCount];
+        private readonly GameObject[] m_MousePressed = new GameObject[k_ButtonCount];
+        private readonly List<RaycastResult> m_Results = new List<RaycastResult>();
+
+        private PointerEventData m_MouseData;
+        private GameObject m_MouseOver;
+        private PointerEventData.FramePressState m_HandState = PointerEventData.FramePressState.NotChanged;
+        private GameObject m_HandPressed;
+
+        #region Process
+
+        public override void Process()
+        {
+            ProcessMouse();
+            ProcessHands();
+        }
+
+        private void ProcessMouse()
+        {
+            EventSystem system = eventSystem;
+            if (m_MouseData == null)
+                m_MouseData = new PointerEventData(system);
+
+            Vector2 position = Input.mousePosition;
+            m_MouseData.delta = position - m_MouseData.position;
+            m_MouseData.position = position;
+            m_MouseData.scrollDelta = Input.mouseScrollDelta;
+
+            m_Results.Clear();
+            if (system != null)
+                system.RaycastAll(m_MouseData, m_Results);
+            GameObject over = m_Results.Count > 0 ? m_Results[0].gameObject : null;
+            m_MouseData.pointerCurrentRaycast = m_Results.Count > 0 ? m_Results[0] : default(RaycastResult);
+
+            if (over != m_MouseOver)
+            {
+                if (m_MouseOver != null)
+                    ExecuteEvents.ExecuteHierarchy(m_MouseOver, m_MouseData, ExecuteEvents.pointerExitHandler);
+                m_MouseOver = over;
+                m_MouseData.pointerEnter = over;
+                if (over != null)
+                    ExecuteEvents.ExecuteHierarchy(over, m_MouseData, ExecuteEvents.pointerEnterHandler);
+            }
+
+            for (int i = 0; i < k_ButtonCount; i++)
+            {
+                bool down = Input.GetMouseButtonDown(i);
+                bool up = Input.GetMouseButtonUp(i);
+                m_MouseStates[i] = down && up ? PointerEventData.FramePressState.PressedAndReleased
+                    : down ? PointerEventData.FramePressState.Pressed
+                    : up ? PointerEventData.FramePressState.Released
+                    : PointerEventData.FramePressState.NotChanged;
+
+                m_MouseData.button = (PointerEventData.InputButton) i;
+                if (down)
+                {
+                    m_MouseData.pressPosition = position;
+                    m_MouseData.pointerPressRaycast = m_MouseData.pointerCurrentRaycast;
+                    m_MousePressed[i] = over != null ? ExecuteEvents.ExecuteHierarchy(over, m_MouseData, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) : null;
+                    m_MouseData.pointerPress = m_MousePressed[i];
+                }
+
+                if (up)
+                {
+                    GameObject pressed = m_MousePressed[i];
+                    if (pressed != null)
+                    {
+                        ExecuteEvents.Execute(pressed, m_MouseData, ExecuteEvents.pointerUpHandler);
+                        if (over != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) == pressed)
+                            ExecuteEvents.Execute(pressed, m_MouseData, ExecuteEvents.pointerClickHandler);
+                    }
+                    m_MousePressed[i] = null;
+                    m_MouseData.pointerPress = null;
+                }
+            }
+
+            if (m_MouseData.scrollDelta.sqrMagnitude > 0 && over != null)
+                ExecuteEvents.ExecuteHierarchy(over, m_MouseData, ExecuteEvents.scrollHandler);
+        }
+
+        private void ProcessHands()
+        {
+            m_HandState = PointerEventData.FramePressState.NotChanged;
+
+            VRPlayer player = PlayerManager.vrPlayer;
+            if (player == null || Platform.mode != PlatformMode.VR)
+                return;
+
+            var hands = player.hands;
+            for (int i = 0; i < hands.Count; i++)
+            {
+                VRHandBase hand = hands[i];
+                if (hand == null || hand.input == null)
+                    continue;
+
+                if (hand.input.GetTriggerDown())
+                {
+                    m_HandState = PointerEventData.FramePressState.Pressed;
+                    m_HandPressed = hand.hoveringInteractable != null ? hand.hoveringInteractable.gameObject : null;
+                }
+                else if (hand.input.GetTriggerUp())
+                {
+                    m_HandState = PointerEventData.FramePressState.Released;
+                    m_HandPressed = null;
+                }
+            }
+        }
+
+        #endregion // Process
+
+        #region Queries
+
+        /// <summary>
+        /// How the given pointer's button changed this frame.
+        /// </summary>
+        public PointerEventData.FramePressState GetPointerFramePressState(int inPointerId)
+        {
+            if (inPointerId == kMouseLeftId)
+                return m_HandState;
+            if (inPointerId >= 0 && inPointerId < k_ButtonCount)
+                return m_MouseStates[inPointerId];
+            return PointerEventData.FramePressState.NotChanged;
+        }
+
+        /// <summary>
+        /// Returns if the given pointer is over the given object or one of its children.
+        /// </summary>
+        public bool IsPointerOverGameObject(int inPointerId, GameObject inObject)
+        {
+            if (inObject == null)
+                return false;
+
+            if (inPointerId == kMouseLeftId)
+                return IsChildOf(handHovered, inObject) || IsHandHovering(inObject);
+
+            return IsChildOf(m_MouseOver, inObject);
+        }
+
+        /// <summary>
+        /// Returns if the given pointer pressed something.
+        /// </summary>
+        public bool IsGameObjectPressed(int inPointerId)
+        {
+            if (inPointerId == kMouseLeftId)
+                return m_HandPressed != null;
+            if (inPointerId >= 0 && inPointerId < k_ButtonCount)
+                return m_MousePressed[inPointerId] != null;
+            return false;
+        }
+
+        #endregion // Queries
+
+        #region Hands
+
+        /// <summary>
+        /// The hand hovering the given object submits it.
+        /// </summary>
+        public void Submit(GameObject inObject)
+        {
+            ExecuteEvents.ExecuteHierarchy(inObject, CreateHandEventData(inObject), ExecuteEvents.submitHandler);
+        }
+
+        protected override PointerEventData CreateHandEventData(GameObject inObject)
+        {
+            VRPointerEventData data = new VRPointerEventData(eventSystem);
+            data.hand = FindHoveringHand(inObject);
+            data.button = PointerEventData.InputButton.Left;
+            data.pointerEnter = inObject;
+            return data;
+        }
+
+        static private VRHandBase FindHoveringHand(GameObject inObject)
+        {
+            VRPlayer player = PlayerManager.vrPlayer;
+            if (player == null)
+                return null;
+
+            var hands = player.hands;
+            for (int i = 0; i < hands.Count; i++)
+            {
+                VRHandBase hand = hands[i];
+                if (hand != null && hand.hoveringInteractable != null && IsChildOf(hand.hoveringInteractable.gameObject, inObject))
+                    return hand;
+            }
+
+            return null;
+        }
+
+        static private bool IsHandHovering(GameObject inObject)
+        {
+            return FindHoveringHand(inObject) != null;
+        }
+
+        static private bool IsChildOf(GameObject inChild, GameObject inParent)
+        {
+            if (inChild == null || inParent == null)
+                return false;
+
+            Transform parent = inParent.transform;
+            for (Transform t = inChild.transform; t != null; t = t.parent)
+            {
+                if (t == parent)
+                    return true;
+            }
+            return false;
+        }
+
+        #endregion // Hands
+    }
+}
