@@ -3,6 +3,7 @@ using BeauCast;
 using Lorbetor.Penalty;
 using Lorbetor.Scripting;
 using RuleScript;
+using RuleScript.Data;
 using UnityEngine;
 
 namespace Lorbetor

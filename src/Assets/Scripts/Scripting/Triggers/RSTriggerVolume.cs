@@ -3,6 +3,7 @@ using BeauRoutine;
 using BeauUtil;
 using Lorbetor.Scripting.Filters;
 using Lorbetor.Scripting.Tracking;
+using RuleScript;
 using UnityEngine;
 using UnityEngine.Serialization;
 
