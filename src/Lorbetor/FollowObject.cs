@@ -4,7 +4,7 @@ namespace Lorbetor
 {
     public class FollowObject : MonoBehaviour
     {
-        [SerializeField, EnumFlags]
+        [SerializeField, EnumFlagsAttribute]
         public LockAxis lockAxis;
         private BeauCast.Messenger m_Messenger;
 

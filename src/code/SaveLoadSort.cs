@@ -1,4 +1,4 @@
-using FileBrowser;
+using static Lorbetor.FileBrowser;
 using System;
 using TMPro;
 using UnityEngine;

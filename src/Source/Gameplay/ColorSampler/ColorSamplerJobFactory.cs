@@ -1,11 +1,11 @@
 using Lorbetor.ColorSampling;
 using Lorbetor.ColorSampling.Types;
-using Lorbetor.ColorSampling.RaySources;
+using static Lorbetor.ColorSampling.RaySources;
 using BeauRoutine;
 using UnityEngine;
 using System.Collections.Generic;
 using BeauPools;
-using Lorbetor.ColorSampling.FallbackColors;
+using static Lorbetor.ColorSampling.FallbackColors;
 using Algebraic;
 using Combinators;
 using System;

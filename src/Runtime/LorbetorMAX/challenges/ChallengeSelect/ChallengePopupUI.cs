@@ -6,7 +6,7 @@ using BeauRoutine;
 using BeauUtil;
 using I2.Loc;
 using Lorbetor;
-using Lorbetor.GameModes.GameModeMetadata;
+using static Lorbetor.GameModes.GameModeMetadata;
 using Lorbetor.Progression;
 using TMPro;
 using UnityEngine;
