@@ -82,7 +82,7 @@ namespace Lorbetor
             Vector3 start = transform.position;
             for (float t = 0; t < m_FlyDuration; t += Time.unscaledDeltaTime)
             {
-                float f = Mathf.SmoothStep(0, 1, t / m_FlyDuration);
+                float f = t / m_FlyDuration;
                 transform.position = Vector3.Lerp(start, inTarget.position, f);
                 yield return null;
             }

@@ -30,7 +30,7 @@ namespace Lorbetor
             Vector3 scale = grown.localScale;
             for (float t = 0; t < m_UnlockDuration; t += Time.deltaTime)
             {
-                grown.localScale = scale * Mathf.SmoothStep(0, 1, t / m_UnlockDuration);
+                grown.localScale = scale * (t / m_UnlockDuration);
                 yield return null;
             }
             grown.localScale = scale;
