@@ -27,6 +27,15 @@ namespace Lorbetor
 			set { SetRange(value); }
 		}
 
+		public override void SetReadValue(ReadOnlyCollection<T> inValue)
+		{
+			if (inValue != null && ReferenceEquals(inValue, m_Value))
+				return;
+			List<T> values = inValue == null ? new List<T>() : new List<T>(inValue);
+			m_List.Clear();
+			m_List.AddRange(values);
+		}
+
 		public override bool ValueEquals(ReadOnlyCollection<T> inValue)
 		{
 			if (inValue == null)

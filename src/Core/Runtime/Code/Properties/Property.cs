@@ -67,12 +67,20 @@ namespace Lorbetor
 		}
 
 		/// <summary>
-		/// Takes the value of another property.
+		/// Sets the value as read from data (defaults, a prefab, a file), without telling the listeners.
+		/// </summary>
+		public virtual void SetReadValue(T inValue)
+		{
+			m_Value = inValue;
+		}
+
+		/// <summary>
+		/// Takes the value of another property, as read from data, without telling the listeners.
 		/// </summary>
 		public void CopyReadValue(Property<T> inOther)
 		{
 			if (inOther != null)
-				Value = inOther.Value;
+				SetReadValue(inOther.Value);
 		}
 
 		/// <summary>
