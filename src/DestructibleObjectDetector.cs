@@ -52,7 +52,7 @@ namespace Lorbetor
         
         #region LateFixedUpdate
 
-        [NonSerialized] private UpdateContract m_UpdateContract = null;
+        [NonSerialized] private UpdateContract m_UpdateContract = default;
         
         public void OnLateFixedUpdate() {
             if (!obj.invincible) {

@@ -25,7 +25,7 @@ namespace Lorbetor.Scripting
     /// <summary>
     /// Caches the component reference.
     /// </summary>
-    static public T CacheComponentRef<T>(Component inSource, ref T ioRef) where T : Component
+    static public T CacheComponentRef<T>(this Component inSource, ref T ioRef) where T : Component
     {
       if (!ioRef)
         ioRef = inSource.GetComponent<T>();

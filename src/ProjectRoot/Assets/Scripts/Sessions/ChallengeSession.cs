@@ -78,7 +78,7 @@ namespace Lorbetor {
         private void TryAutosave() {
             // We want autosave even when challenge is abandoned.
             if (!Playspace.liveMode) {
-                Singleton<RobotManager>.I.Autosave();
+                Singleton<RobotManager>.I.Autosave(false);
             }
         }
 

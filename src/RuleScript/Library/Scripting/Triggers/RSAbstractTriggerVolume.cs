@@ -6,7 +6,7 @@ using BeauPools;
 using BeauRoutine;
 using BeauUtil;
 using Filament.Debugging;
-using PhysicsUtil;
+using static PhysicsUtil;
 using Lorbetor;
 using Lorbetor.Scripting.Filters;
 using Lorbetor.Scripting.Tracking;

@@ -18,7 +18,7 @@ namespace Lorbetor {
 				Invoke = Call;
 			}
 
-			public UnityEngine.Events.UnityAction Invoke;
+			public System.Action Invoke;
 
 			private void Call() {
 				var pass = context.m_LockTable.GetState(id)

@@ -1,6 +1,6 @@
 using RuleScript;
 using UnityEngine;
-using Playspace;
+using static Lorbetor.Playspace;
 using RuleScript.Runtime;
 using BeauUtil;
 using System;

@@ -5,7 +5,7 @@ using BeauRoutine;
 using BeauUtil;
 using EasyBuildSystem.Features.Scripts.Core.Base.PropertySystem;
 using EasyBuildSystem.Features.Scripts.Core.Base.Toolbox;
-using PhysicsUtil;
+using static PhysicsUtil;
 using Lorbetor.Properties;
 using Lorbetor.Scripting.Filters;
 using Lorbetor.Scripting.Tracking;

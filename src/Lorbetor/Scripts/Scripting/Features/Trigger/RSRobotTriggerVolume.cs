@@ -3,7 +3,7 @@ using BeauData;
 using BeauPools;
 using BeauRoutine;
 using BeauUtil;
-using PhysicsUtil;
+using static PhysicsUtil;
 using Lorbetor.Properties;
 using Lorbetor.Scripting.Filters;
 using Lorbetor.Scripting.Tracking;
