@@ -61,7 +61,7 @@ namespace Lorbetor.Preview
 
             if (m_PreviewCamera == null)
             {
-                m_PreviewCamera = previewScene.FindObject<PreviewCamera>();
+                m_PreviewCamera = previewScene.FindObject<PreviewCamera>(false);
             }
 
             if (m_PreviewCamera != null)
