@@ -3,5 +3,6 @@
 namespace Lorbetor.Data { }
 namespace Lorbetor.Console { }
 namespace Lorbetor.Properties { }
+namespace Lorbetor.Editor { }
 namespace Lorbetor.Humans.HumanBodies { }
 namespace Player { }
