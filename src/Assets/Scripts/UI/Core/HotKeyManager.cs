@@ -42,7 +42,17 @@ namespace Lorbetor
 		/// </summary>
 		static public KeyCodeNames keyCodeNames
 		{
-			get { return I.m_KeyCodeNames; }
+			get { return I.names; }
+		}
+
+		private KeyCodeNames names
+		{
+			get
+			{
+				if (!m_KeyCodeNames)
+					m_KeyCodeNames = ScriptableObject.CreateInstance<KeyCodeNames>();
+				return m_KeyCodeNames;
+			}
 		}
 
 		#region Unity Events
@@ -273,7 +283,7 @@ namespace Lorbetor
 		public string GetKeyName(HotKeyCode inCode)
 		{
 			HotKeyProperty property = GetProperty(inCode);
-			return property != null ? m_KeyCodeNames.GetName(property.Value) : string.Empty;
+			return property != null ? names.GetName(property.Value) : string.Empty;
 		}
 
 		/// <summary>
@@ -282,7 +292,7 @@ namespace Lorbetor
 		public string GetAltKeyName(HotKeyCode inCode)
 		{
 			HotKeyProperty property = GetProperty(inCode);
-			return property != null ? m_KeyCodeNames.GetAltName(property.Value) : string.Empty;
+			return property != null ? names.GetAltName(property.Value) : string.Empty;
 		}
 
 		/// <summary>
@@ -292,7 +302,7 @@ namespace Lorbetor
 		{
 			if (TransmitterUtil.IsHandCategory(inCategory))
 				return GetKeyName(GetHandTransmitterCode(inCategory, (HandInputCode) inCode));
-			return m_KeyCodeNames.GetName((KeyCode) inCode);
+			return names.GetName((KeyCode) inCode);
 		}
 
 		/// <summary>
