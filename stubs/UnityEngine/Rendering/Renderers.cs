@@ -212,6 +212,7 @@ namespace UnityEngine
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
 		public Color startColor { get; set; } = Color.white;
+		public bool useWorldSpace { get; set; } = true;
 		public bool loop { get; set; }
 
 		public int positionCount
