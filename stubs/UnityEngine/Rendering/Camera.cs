@@ -141,3 +141,16 @@ namespace UnityEngine
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
 	}
 }
+
+namespace UnityEngine
+{
+	public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
+
+	/// <summary>The quality settings are kept; nothing renders with them.</summary>
+	public static class QualitySettings
+	{
+		public static int vSyncCount { get; set; } = 1;
+		public static int antiAliasing { get; set; }
+		public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
+	}
+}
