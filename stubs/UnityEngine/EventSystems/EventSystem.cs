@@ -64,6 +64,11 @@ namespace UnityEngine.EventSystems
 		public Vector2 delta { get; set; }
 		public Vector2 scrollDelta { get; set; }
 		public Camera pressEventCamera { get; set; }
+		public Vector2 pressPosition { get; set; }
+		public GameObject pointerEnter { get; set; }
+		public GameObject pointerPress { get; set; }
+		public RaycastResult pointerCurrentRaycast { get; set; }
+		public RaycastResult pointerPressRaycast { get; set; }
 		public bool useDragThreshold { get; set; } = true;
 	}
 
@@ -72,7 +77,9 @@ namespace UnityEngine.EventSystems
 		public GameObject gameObject { get; set; }
 		public BaseRaycaster module;
 		public float distance;
+		public float index;
 		public Vector3 worldPosition;
+		public Vector3 worldNormal;
 
 		public bool isValid { get { return module != null && gameObject != null; } }
 	}

@@ -150,7 +150,7 @@ namespace UnityEngine
 	public static class QualitySettings
 	{
 		public static int vSyncCount { get; set; } = 1;
-		public static int antiAliasing { get; set; }
+		public static int antiAliasing { get; set; } = 2;
 		public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
 	}
 }
