@@ -377,9 +377,9 @@ namespace UnityEngine
 			}
 			return new RenderTexture(desc);
 		}
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
 		{
-			return GetTemporary(new RenderTextureDescriptor(width, height, format, depthBuffer));
+			return GetTemporary(new RenderTextureDescriptor(width, height, format, depthBuffer) { sRGB = readWrite == RenderTextureReadWrite.sRGB });
 		}
 
 		public static void ReleaseTemporary(RenderTexture temp)
