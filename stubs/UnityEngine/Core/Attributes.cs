@@ -3,13 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeReference : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -18,6 +16,7 @@ namespace UnityEngine
 		public int order { get; set; }
 	}
 
+	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
 	public class HeaderAttribute : PropertyAttribute
 	{
 		public readonly string header;
@@ -42,6 +41,7 @@ namespace UnityEngine
 		public MinAttribute(float min) { this.min = min; }
 	}
 
+	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
 	public class SpaceAttribute : PropertyAttribute
 	{
 		public readonly float height;

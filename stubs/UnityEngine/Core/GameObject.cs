@@ -113,6 +113,7 @@ namespace UnityEngine
 				return m_Transform;
 			}
 			Component c = (Component) Activator.CreateInstance(componentType, true);
+			SerializedFields.FillDefaults(c);
 			AttachComponent(c);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })

@@ -10,6 +10,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject obj = (ScriptableObject) Activator.CreateInstance(type, true);
+			SerializedFields.FillDefaults(obj);
 			obj.Load();
 			return obj;
 		}

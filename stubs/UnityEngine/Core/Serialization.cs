@@ -52,6 +52,33 @@ namespace UnityEngine
 			return t.IsSerializable || (t.IsValueType && t.Namespace != null && t.Namespace.StartsWith("UnityEngine"));
 		}
 
+		/// <summary>Gives null serialized fields the values Unity's serializer would: empty strings, arrays and lists, new [Serializable] objects.</summary>
+		static public void FillDefaults(object obj, int depth = 0)
+		{
+			if (depth > 7)
+				return;
+			foreach (FieldInfo f in Of(obj.GetType()))
+			{
+				Type t = f.FieldType;
+				if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(t) || f.DeclaringType.Assembly == s_Stubs || !IsSerializableType(t))
+					continue;
+				object value;
+				if (t == typeof(string))
+					value = string.Empty;
+				else if (t.IsArray)
+					value = Array.CreateInstance(t.GetElementType(), 0);
+				else if (t.IsValueType || t.IsPrimitive || t.IsEnum)
+					continue;
+				else
+				{
+					value = New(t);
+					if (!(value is IList))
+						FillDefaults(value, depth + 1);
+				}
+				f.SetValue(obj, value);
+			}
+		}
+
 		static public object New(Type t)
 		{
 			if (t.IsValueType)

@@ -1,7 +1,7 @@
 // Stand-in of Unity's Time, advanced by the stand-in frame loop with a fixed step, for running Lorbetor off the engine.
 namespace UnityEngine
 {
-	public static class Time
+	public static partial class Time
 	{
 		static private float s_DeltaTime, s_UnscaledDeltaTime, s_Time, s_UnscaledTime, s_FixedTime, s_FixedUnscaledTime;
 		static private bool s_InFixed;
@@ -10,6 +10,7 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 1f / 3;
 		public static int frameCount { get; private set; }
+		public static int renderedFrameCount { get { return frameCount; } }
 		public static bool inFixedTimeStep { get { return s_InFixed; } }
 
 		public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_DeltaTime; } }
