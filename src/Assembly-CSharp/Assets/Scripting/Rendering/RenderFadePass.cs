@@ -1,39 +1,103 @@
+using System;
 using UnityEngine;
+using UpdateDispatching;
 
 namespace Lorbetor.Rendering
 {
     /// <summary>
-    /// Full-screen fade drawn over the camera: the colour goes from its current value to the target over the duration.
+    /// A full-screen colour faded over time, advanced every frame as its render pass is.
     /// </summary>
-    static public class RenderFadePass
+    public sealed class ScreenFade : IUpdateHandler
     {
-        static private Color s_From = Color.clear;
-        static private Color s_To = Color.clear;
-        static private float s_StartTime;
-        static private float s_Duration;
+        private Color m_From = Color.clear;
+        private Color m_To = Color.clear;
+        private float m_StartTime;
+        private float m_Duration;
+        private UpdateContract m_Update;
 
         /// <summary>
-        /// Current fade colour drawn over the screen.
+        /// Current colour drawn over the screen.
         /// </summary>
-        static public Color color
+        public Color color { get; private set; } = Color.clear;
+
+        /// <summary>
+        /// Raised each time the colour changes.
+        /// </summary>
+        public event Action<Color> onChanged;
+
+        /// <summary>
+        /// Fades to the given colour over the given duration (unscaled seconds).
+        /// </summary>
+        public void Fade(Color inTarget, float inDuration)
         {
-            get
+            m_From = color;
+            m_To = inTarget;
+            m_StartTime = Time.unscaledTime;
+            m_Duration = inDuration;
+            if (inDuration > 0)
+                m_Update.TryRegisterUpdate(this);
+            else
+                Set(inTarget);
+        }
+
+        public void OnUpdate()
+        {
+            float t = (Time.unscaledTime - m_StartTime) / m_Duration;
+            if (t >= 1)
             {
-                if (s_Duration <= 0)
-                    return s_To;
-                return Color.Lerp(s_From, s_To, (Time.unscaledTime - s_StartTime) / s_Duration);
+                m_Update.TryDeregisterUpdate(this);
+                Set(m_To);
+            }
+            else
+            {
+                Set(Color.Lerp(m_From, m_To, t));
             }
         }
 
-        /// <summary>
-        /// Fades the screen to the given colour over the given duration (unscaled seconds).
-        /// </summary>
-        static public void Fade(Color inTarget, float inDuration)
+        private void Set(Color inColor)
         {
-            s_From = color;
-            s_To = inTarget;
-            s_StartTime = Time.unscaledTime;
-            s_Duration = inDuration;
+            color = inColor;
+            onChanged?.Invoke(inColor);
         }
+    }
+
+    /// <summary>
+    /// Fade drawn over the whole screen.
+    /// </summary>
+    static public class RenderFadePass
+    {
+        static private readonly ScreenFade s_Fade = new ScreenFade();
+
+        static public Color currentColor { get { return s_Fade.color; } }
+
+        static public event Action<Color> onFade
+        {
+            add { s_Fade.onChanged += value; }
+            remove { s_Fade.onChanged -= value; }
+        }
+
+        static public void Fade(Color inTarget, float inDuration) { s_Fade.Fade(inTarget, inDuration); }
+    }
+
+    /// <summary>
+    /// Fade drawn over the screen outside the masked objects (the VR pause menu).
+    /// </summary>
+    static public class RenderMaskedFadePass
+    {
+        static private readonly ScreenFade s_Fade = new ScreenFade();
+
+        static public Color currentColor { get { return s_Fade.color; } }
+
+        static public void Fade(Color inTarget, float inDuration) { s_Fade.Fade(inTarget, inDuration); }
+    }
+
+    /// <summary>
+    /// Draws the highlighted objects' outlines and overlays.
+    /// </summary>
+    static public class RenderHighlightObjectsPass
+    {
+        static public bool enabled = true;
+        static public Color overrideColor = Color.white;
+        static public bool useOverrideColor;
     }
 }
