@@ -6,7 +6,6 @@ namespace Beau { internal static class NamespaceMarker { } }
 namespace Beau.Components { internal static class NamespaceMarker { } }
 namespace Beau.Debugging { internal static class NamespaceMarker { } }
 
-namespace Filament { internal static class NamespaceMarker { } }
 namespace Filament.Extensions { internal static class NamespaceMarker { } }
 namespace Filament.Math { internal static class NamespaceMarker { } }
 namespace Filament.Ui { internal static class NamespaceMarker { } }
@@ -17,7 +16,6 @@ namespace FilamentTutorial { internal static class NamespaceMarker { } }
 
 namespace EasyInput { internal static class NamespaceMarker { } }
 namespace UI.PropertySheet { internal static class NamespaceMarker { } }
-namespace Data.Datatypes { internal static class NamespaceMarker { } }
 namespace Loc { internal static class NamespaceMarker { } }
 namespace UtilityUI { internal static class NamespaceMarker { } }
 
