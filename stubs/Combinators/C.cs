@@ -12,13 +12,13 @@ namespace Combinators
 		/// </summary>
 		static public readonly Action Nop = () => { };
 
-		static public bool TryGet<T>(T? inValue, out T outValue) where T : struct
+		static public bool TryGet<T>(this T? inValue, out T outValue) where T : struct
 		{
 			outValue = inValue.GetValueOrDefault();
 			return inValue.HasValue;
 		}
 
-		static public bool TryGet<T>(Option<T> inOption, out T outValue)
+		static public bool TryGet<T>(this Option<T> inOption, out T outValue)
 		{
 			outValue = inOption.@return(default(T));
 			return inOption.IsSome();
