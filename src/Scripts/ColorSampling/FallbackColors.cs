@@ -38,7 +38,7 @@ namespace Lorbetor.ColorSampling
 
 				source.camera = camera;
 				source.frameCameraWasEnabled = Time.renderedFrameCount;
-				source.pooledCameraData = (inPool, inOrientation);
+				source.pooledCameraData = new QuickOption<(PrefabPool<Camera>, IRaySource)>((inPool, inOrientation));
 				return source;
 			}
 

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using BeauCast;
 using BeauRoutine;
 using TMPro;
+using Combinators;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
