@@ -2,6 +2,7 @@ using BeauData;
 using BeauUtil;
 using System;
 using System.Collections.Generic;
+using Lorbetor.Materials;
 using UnityEngine;
 
 namespace Lorbetor {

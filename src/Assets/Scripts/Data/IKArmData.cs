@@ -1,6 +1,7 @@
 using BeauData;
 using System;
 using System.Collections.Generic;
+using Lorbetor.Materials;
 using UnityEngine;
 
 namespace Lorbetor {
