@@ -25,7 +25,7 @@ namespace Lorbetor {
     }
 
     public void SelectPaintThemePanel() {
-      Player player = PlayerManager.desktopPlayer;
+      DesktopPlayer player = PlayerManager.desktopPlayer;
       
       player.UI.topToggleTabGroup.FindToggle(gameObject).isOn = true;
     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Algebraic;
 using BeauPools;
-using FileBrowser;
+using static Lorbetor.FileBrowser;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

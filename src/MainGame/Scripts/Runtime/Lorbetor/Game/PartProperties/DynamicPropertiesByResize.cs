@@ -20,7 +20,7 @@ namespace Lorbetor {
         private bool m_IsResizeGizmoResizing = false;
         private bool isInitialized;
 
-        [SerializeField] private ResizerBase resizer => m_Part.resizer;
+        private ResizerBase resizer => m_Part.resizer;
 
         private void Awake() {
             if (resizer != null) {
