@@ -1,4 +1,5 @@
 using BeauUtil;
+using Lorbetor.ColorSampling.Types;
 
 namespace Lorbetor
 {
