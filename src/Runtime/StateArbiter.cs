@@ -10,7 +10,7 @@ namespace Lorbetor
     public class StateArbiter<T> : IStateArbiter<T>
     {
         private Action<QuickOption<T>> m_OnChange;
-        private Data.Datatypes.PriorityQueue<Key, T> m_States = new Data.Datatypes.PriorityQueue<Key, T>(new KeyComparer());
+        private global::Data.Datatypes.PriorityQueue<Key, T> m_States = new global::Data.Datatypes.PriorityQueue<Key, T>(new KeyComparer());
         private QuickOption<Key> m_PermanentStateKey;
         private int m_RecencyCounter = 0;
         private int m_ResetCounter = 0;

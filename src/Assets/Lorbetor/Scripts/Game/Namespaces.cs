@@ -8,3 +8,8 @@ namespace Lorbetor.Player
 {
 	internal static class NamespaceMarker { }
 }
+
+namespace Lorbetor.Scripting.Geometry
+{
+	internal static class NamespaceMarker { }
+}

@@ -23,3 +23,21 @@ public sealed class ColorAttribute : PropertyAttribute
         color = inColor;
     }
 }
+
+/// <summary>
+/// Shows an int field as a layer picker in the inspector.
+/// </summary>
+public sealed class LayerAttribute : PropertyAttribute { }
+
+/// <summary>
+/// Shows an enum field as a mask of the given flags enum in the inspector.
+/// </summary>
+public sealed class BitMaskAttribute : PropertyAttribute
+{
+    public readonly System.Type type;
+
+    public BitMaskAttribute(System.Type inType)
+    {
+        type = inType;
+    }
+}
