@@ -1,81 +1,103 @@
 using System;
-using System.Collections;
-using BeauRoutine;
 using UnityEngine;
+using UpdateDispatching;
 
 namespace Lorbetor.Rendering
 {
     /// <summary>
-    /// Full-screen fade drawn over the camera: the colour goes from its current value to the target over the duration.
-    /// Listeners of onFade get the colour each frame while it changes (a UI image drawing the fade).
+    /// A full-screen colour faded over time, advanced every frame as its render pass is.
+    /// </summary>
+    public sealed class ScreenFade : IUpdateHandler
+    {
+        private Color m_From = Color.clear;
+        private Color m_To = Color.clear;
+        private float m_StartTime;
+        private float m_Duration;
+        private UpdateContract m_Update;
+
+        /// <summary>
+        /// Current colour drawn over the screen.
+        /// </summary>
+        public Color color { get; private set; } = Color.clear;
+
+        /// <summary>
+        /// Raised each time the colour changes.
+        /// </summary>
+        public event Action<Color> onChanged;
+
+        /// <summary>
+        /// Fades to the given colour over the given duration (unscaled seconds).
+        /// </summary>
+        public void Fade(Color inTarget, float inDuration)
+        {
+            m_From = color;
+            m_To = inTarget;
+            m_StartTime = Time.unscaledTime;
+            m_Duration = inDuration;
+            if (inDuration > 0)
+                m_Update.TryRegisterUpdate(this);
+            else
+                Set(inTarget);
+        }
+
+        public void OnUpdate()
+        {
+            float t = (Time.unscaledTime - m_StartTime) / m_Duration;
+            if (t >= 1)
+            {
+                m_Update.TryDeregisterUpdate(this);
+                Set(m_To);
+            }
+            else
+            {
+                Set(Color.Lerp(m_From, m_To, t));
+            }
+        }
+
+        private void Set(Color inColor)
+        {
+            color = inColor;
+            onChanged?.Invoke(inColor);
+        }
+    }
+
+    /// <summary>
+    /// Fade drawn over the whole screen.
     /// </summary>
     static public class RenderFadePass
     {
-        static private Color s_From = Color.clear;
-        static private Color s_To = Color.clear;
-        static private float s_StartTime;
-        static private float s_Duration;
-        static private Routine s_Routine;
+        static private readonly ScreenFade s_Fade = new ScreenFade();
 
-        /// <summary>
-        /// Called with the fade colour each frame while it changes.
-        /// </summary>
-        static public event Action<Color> onFade;
+        static public Color currentColor { get { return s_Fade.color; } }
 
-        /// <summary>
-        /// Current fade colour drawn over the screen.
-        /// </summary>
-        static public Color color
+        static public event Action<Color> onFade
         {
-            get
-            {
-                if (s_Duration <= 0)
-                    return s_To;
-                return Color.Lerp(s_From, s_To, (Time.unscaledTime - s_StartTime) / s_Duration);
-            }
+            add { s_Fade.onChanged += value; }
+            remove { s_Fade.onChanged -= value; }
         }
 
-        /// <summary>
-        /// Current fade colour drawn over the screen.
-        /// </summary>
-        static public Color currentColor
-        {
-            get { return color; }
-        }
+        static public void Fade(Color inTarget, float inDuration) { s_Fade.Fade(inTarget, inDuration); }
+    }
 
-        /// <summary>
-        /// Fades the screen to the given colour over the given duration (unscaled seconds).
-        /// </summary>
-        static public void Fade(Color inTarget, float inDuration)
-        {
-            s_From = color;
-            s_To = inTarget;
-            s_StartTime = Time.unscaledTime;
-            s_Duration = inDuration;
+    /// <summary>
+    /// Fade drawn over the screen outside the masked objects (the VR pause menu).
+    /// </summary>
+    static public class RenderMaskedFadePass
+    {
+        static private readonly ScreenFade s_Fade = new ScreenFade();
 
-            if (inDuration > 0)
-                s_Routine.Replace(NotifyRoutine());
-            else
-            {
-                s_Routine.Stop();
-                Notify();
-            }
-        }
+        static public Color currentColor { get { return s_Fade.color; } }
 
-        static private IEnumerator NotifyRoutine()
-        {
-            while (Time.unscaledTime - s_StartTime < s_Duration)
-            {
-                Notify();
-                yield return null;
-            }
-            Notify();
-        }
+        static public void Fade(Color inTarget, float inDuration) { s_Fade.Fade(inTarget, inDuration); }
+    }
 
-        static private void Notify()
-        {
-            if (onFade != null)
-                onFade(color);
-        }
+    /// <summary>
+    /// Draws the highlighted objects' outlines and overlays.
+    /// </summary>
+    static public class RenderHighlightObjectsPass
+    {
+        static public bool enabled = true;
+        static public Color overrideColor = Color.white;
+        static public bool useOverrideColor;
     }
 }
