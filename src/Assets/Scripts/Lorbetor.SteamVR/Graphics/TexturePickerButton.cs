@@ -3,7 +3,6 @@ using BeauPools;
 using BeauUtil;
 using I2.Loc;
 using System;
-using ToolTipUI = Lorbetor.ToolTipModel.ToolTipDataContext;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
