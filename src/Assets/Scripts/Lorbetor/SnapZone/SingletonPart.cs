@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BeauCast;
 using RuleScript;
 using UnityEngine;
-using static Lorbetor.Scripting.RSRobotExt;
 
 namespace Lorbetor {
 	[RequireComponent(typeof(Part))]
