@@ -154,7 +154,7 @@ namespace Lorbetor.ColorSampling
 			else if (inRenderer is SpriteRenderer)
 			{
 				Mesh mesh = m_MeshPool.Alloc();
-				((SpriteRenderer)inRenderer).sprite.EmulateSpriteWithMesh(mesh);
+				UnityHelper.EmulateSpriteWithMesh(((SpriteRenderer)inRenderer).sprite, mesh);
 				outCollider = m_ColliderPool.Alloc(inRenderer.transform.position, inRenderer.transform.rotation, true);
 				Vector3 scale = inRenderer.transform.lossyScale;
 
@@ -195,7 +195,7 @@ namespace Lorbetor.ColorSampling
 								LiveCollider live = new LiveCollider()
 								{
 									entityId = id,
-									materialOption = matRenderer.lorbetorMaterial,
+									materialOption = new QuickOption<LorbetorMaterial>(matRenderer.lorbetorMaterial),
 									collider = collider,
 									borrowedMesh = borrow,
 									targetRenderer = renderer,

@@ -58,6 +58,22 @@ namespace Lorbetor {
             m_ClearButton.onClick.AddListener(() => Clear(true));
         }
 
+        /// <summary>
+        /// Shows the current filter: a toggle per flag (all off when the filter lets everything through),
+        /// the max cost and mass fields (empty when unset), the clear button and the filter indicator.
+        /// </summary>
+        protected void SyncUI() {
+            bool isAll = m_Filter.IsAll();
+            foreach (var item in m_ActiveItems) {
+                item.toggle.SetIsOnWithoutNotify(!isAll && m_Filter.GetFlag(item.value));
+            }
+
+            m_CostField.SetTextWithoutNotify(m_Filter.maxCost > 0 ? m_Filter.maxCost.ToString() : string.Empty);
+            m_MassField.SetTextWithoutNotify(m_Filter.maxMass > 0 ? m_Filter.maxMass.ToString() : string.Empty);
+
+            UpdateClearButtonAndIndicator();
+        }
+
         private void UpdateClearButtonAndIndicator() {
             bool isDefault = m_Filter.IsDefault();
             bool wasActive = m_ClearButton.gameObject.activeSelf;

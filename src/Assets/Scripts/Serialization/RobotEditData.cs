@@ -36,6 +36,11 @@ namespace Lorbetor
         /// </summary>
         public Quaternion rotation;
 
+        /// <summary>
+        /// If applying these edits moves the robot.
+        /// </summary>
+        public bool moved;
+
         public List<PartEdit> partEdits = new List<PartEdit>();
         public List<JointEdit> jointEdits = new List<JointEdit>();
 
@@ -63,6 +68,7 @@ namespace Lorbetor
             edit.rotation = inOldData.rotation;
 
             bool moved = inOldData.position != inPosition || inOldData.rotation != inRotation;
+            edit.moved = moved;
 
             AddPartEdits(edit, inRobot, inOldData);
             AddJointEdits(edit, inRobot, inOldData);

@@ -76,6 +76,36 @@ namespace Lorbetor
             }
         }
         
+        public RobotMetadata() { }
+
+        /// <summary>
+        /// Metadata describing the given robot data under the given name:
+        /// the distinct part ids, whether a part is scripted, the transmitters.
+        /// </summary>
+        public RobotMetadata(RobotData inData, string inName)
+        {
+            m_Name = inName;
+            if (inData == null)
+                return;
+
+            var ids = new List<int>(inData.parts.Count);
+            var partsDatabase = BeauUtil.Singleton<InventoryManager>.I?.partsDatabase;
+            foreach (var part in inData.parts)
+            {
+                if (part == null || ids.Contains(part.hashId))
+                    continue;
+                ids.Add(part.hashId);
+                var partData = partsDatabase?.FindAsset(part.hashId);
+                if (partData != null)
+                    m_IsScripted |= partData.partType == PartType.Scripted;
+            }
+            m_PartIds = ids.ToArray();
+
+            if (inData.transmitters != null)
+                m_Transmitters.AddRange(inData.transmitters);
+            CouldContainLocalizedKeys = inData.CouldContainLocalizedKeys;
+        }
+
         ~RobotMetadata()
         {
             if (preview != null)

@@ -66,14 +66,14 @@ namespace Lorbetor
 
 		private void OnEnable()
 		{
-			this.RegisterFixedUpdate();
-			this.RegisterLateUpdate();
+			UpdateContract.RegisterFixedUpdate(this);
+			UpdateContract.RegisterLateUpdate(this);
 		}
 
 		private void OnDisable()
 		{
-			this.DeregisterFixedUpdate();
-			this.DeregisterLateUpdate();
+			UpdateContract.DeregisterFixedUpdate(this);
+			UpdateContract.DeregisterLateUpdate(this);
 
 			// Disable any ACTIVE previews.
 			for (int i = 0, count = m_Cases.Count; i < count; i++)

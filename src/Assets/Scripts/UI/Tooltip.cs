@@ -190,7 +190,7 @@ namespace Lorbetor
             DesktopHand desktopHand = PlayerManager.desktopPlayer.hand;
             bool bDesktopPointerAvailable = !Input.GetMouseButton(0) && !Input.GetMouseButton(1) && !Input.GetMouseButton(2)
                                              && desktopHand && desktopHand.gameObject.activeInHierarchy
-                                             && (desktopHand.isEmpty || desktopHand.hoverState != InteractableState.Down)
+                                             && (desktopHand.isEmpty || desktopHand.hoverState != DesktopHand.HoverState.Normal)
                                              && (desktopHand.tooltipUI && desktopHand.tooltipUI.gameObject.activeInHierarchy && (desktopHand.tooltipUI.useHandEvents || gameObject.layer == Layers.desktopUI));
             return bDesktopPointerAvailable;
         }

@@ -1469,6 +1469,9 @@ namespace Lorbetor
             if (inData.partLinkEdits.Count > 0) {
                 mask |= Robot.EditMask.PartLinks;
             }
+            if (inData.moved) {
+                mask |= Robot.EditMask.Transform;
+            }
 
             m_Messenger.Broadcast(Message.RobotEdited, new Message.EditArgs(inRobot, mask));
         }
@@ -2701,7 +2704,7 @@ namespace Lorbetor
         /// <summary>
         /// Finds a part instance with the given runtime id.
         /// </summary>
-        public Part FindPart(uint inRuntimeId, bool inOnlyEditable) {
+        public Part FindPart(uint inRuntimeId, bool inOnlyEditable = false) {
             var robotList = robots;
             for (int i = 0; i < robotList.Count; i++) {
                 var robot = robotList[i];

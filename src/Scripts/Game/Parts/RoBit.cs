@@ -213,6 +213,25 @@ namespace Lorbetor
             rb.inertiaTensorRotation = m_InertiaTensorRotation;
         }
 
+        /// <summary>
+        /// Puts the colliders of its parts on the given layer (2, Ignore Raycast, hides the body from raycasts).
+        /// </summary>
+        public void SetColliderLayer(int inLayer)
+        {
+            for (int i = 0; i < m_Parts.Count; ++i)
+            {
+                Part part = m_Parts[i];
+                if (!part)
+                    continue;
+                Collider[] colliders = part.colliders;
+                for (int c = 0; c < colliders.Length; ++c)
+                {
+                    if (colliders[c])
+                        colliders[c].gameObject.layer = inLayer;
+                }
+            }
+        }
+
         static private void ConfigureForType(ConfigurableJoint inJoint, JointType inType)
         {
             inJoint.xMotion = ConfigurableJointMotion.Locked;

@@ -59,6 +59,7 @@ namespace Lorbetor
             Trash = 32,
             PartLinks = 64,
             Resize = 128,
+            Transform = 256,
         }
 
         public enum SelectionListsOption
@@ -2022,7 +2023,7 @@ namespace Lorbetor
         /// <summary>
         /// Splits parts from this robot into the given robot.
         /// </summary>
-        public void SplitPartsToRobot(Robot inRobot, IList<Part> inParts, Boolean inAttachToHand)
+        public void SplitPartsToRobot(Robot inRobot, IList<Part> inParts, Boolean inAttachToHand = false)
         {
             MovePartsToRobot(inRobot, inParts, inAttachToHand, out Boolean brokeJoints);
 

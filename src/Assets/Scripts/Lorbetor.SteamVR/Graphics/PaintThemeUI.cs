@@ -395,7 +395,7 @@ namespace Lorbetor
 
 			switch(undoArgs.undoOperation)
 			{
-				case PaintThemeManager.Message.UndoOperation.Create:
+				case PaintThemeManager.Message.UndoOperation.Add:
 					{
 						syncNextThemeChangeToRoller = undoArgs.forceUIOpen;
 					}

@@ -2,6 +2,7 @@ using BeauPools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Lorbetor.Materials;
 
 namespace Lorbetor
 {

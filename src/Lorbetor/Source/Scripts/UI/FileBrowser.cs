@@ -323,7 +323,7 @@ namespace Lorbetor {
             ItemViewItemInfo info = new ItemViewItemInfo();
             int page = index / m_ItemsPerPage;
 
-            info.parent = m_Pages.GetPage(page);
+            info.parent = (RectTransform)m_Pages.GetPage(page);
             if (index < m_DisplayFiles.Count) {
                 FileItem item = m_ItemPool.Alloc(info.parent);
                 item.SetFile(m_DisplayFiles[index]);
@@ -344,7 +344,7 @@ namespace Lorbetor {
                 
                 item.toggle.isOn = false;
                 m_ToggleGroup.AddToggle(item.toggle);
-                info.itemRect = item.transform;
+                info.itemRect = (RectTransform)item.transform;
                 info.userData = item;
                 
             }
