@@ -5,6 +5,7 @@ using Lorbetor.Humans;
 using Lorbetor.Humans.HumanTypes;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Mood = Lorbetor.Humans.HumanTypes.Mood;
 
 namespace Lorbetor.Humans
 {

@@ -3,6 +3,7 @@ using UnityEngine;
 using Lorbetor.Humans.HumanTypes;
 using System.Collections;
 using BeauCast;
+using Mood = Lorbetor.Humans.HumanTypes.Mood;
 
 namespace Lorbetor.Humans
 {

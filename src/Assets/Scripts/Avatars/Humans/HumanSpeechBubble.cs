@@ -6,7 +6,8 @@ using BeauCast;
 using BeauRoutine;
 using BeauRoutine.Extensions;
 using BeauUtil;
-using Playspace;
+using static Lorbetor.Playspace;
+using Lorbetor.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using BeauRoutine;
 using UnityEngine;
 using UnityEngine.Events;
-using Playspace;
+using static Lorbetor.Playspace;
 
 namespace Lorbetor.Humans
 {

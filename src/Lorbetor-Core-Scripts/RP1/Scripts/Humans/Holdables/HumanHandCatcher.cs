@@ -2,7 +2,7 @@ using BeauRoutine;
 using BeauUtil;
 using UnityEngine;
 using UnityEngine.Events;
-using Playspace;
+using static Lorbetor.Playspace;
 using BeauCast;
 
 namespace Lorbetor.Humans
