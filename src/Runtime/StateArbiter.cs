@@ -249,6 +249,11 @@ namespace Lorbetor
             return;
         }
 
+        public void ReplaceState(T inValue, Handle inHandle)
+        {
+            ReplaceState(inValue, inHandle, default(QuickOption<StateArbiter.Priority>));
+        }
+
         public void ReplaceState(T inValue, Handle inHandle, StateArbiter.Priority inNewPriority)
         {
             ReplaceState(inValue, inHandle, new QuickOption<StateArbiter.Priority>(inNewPriority));

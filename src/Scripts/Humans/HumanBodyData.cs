@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Lorbetor.Humans
 {
 	[Serializable]
-	public struct HumanBodyColliders
+	public class HumanBodyColliders
 	{
 		public Collider headCol;
 		public Collider backCol;
@@ -17,7 +17,7 @@ namespace Lorbetor.Humans
 	}
 
 	[Serializable]
-	public struct HumanFaceIO
+	public class HumanFaceIO
 	{
 		public MeshRenderer mouthRenderer;
 		public MeshRenderer eyesRenderer;
