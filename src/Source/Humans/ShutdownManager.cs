@@ -33,6 +33,31 @@ namespace Lorbetor.Humans
 
         public int preloadPriority => 0;
 
+        private void Awake()
+        {
+            m_Messenger = Messenger.Require(this)
+                .Register<IShutdownObserver>(Message.RegisterObserver, m_Observers.Add)
+                .Register(Lorbetor.Penalty.PenaltyManager.Message.PenaltyLimitReached, OnEnterShutdownMode)
+                .Register<bool>(Playspace.Message.LiveModeChanged, OnLiveModeChanged);
+        }
+
+        private void OnLiveModeChanged(bool inLive)
+        {
+            if (!inLive)
+                ResetRoutines();
+            foreach (HumanAdultController human in m_Humans ?? new List<HumanAdultController>())
+            {
+                human.RSEvent.RemoveListener(OnHumanEvent);
+                if (inLive)
+                    human.RSEvent.AddListener(OnHumanEvent);
+            }
+        }
+
+        private void OnHumanEvent(RSEventData inEvent)
+        {
+            inEvent.Match(OnEnterShutdownMode, null, null);
+        }
+
         private void OnEnterShutdownMode()
         {
             m_Messenger.Broadcast(Message.OnEnterShutdownMode);

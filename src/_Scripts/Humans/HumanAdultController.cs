@@ -488,6 +488,7 @@ namespace Lorbetor.Humans
                 removeRestingMood();
 
                 m_Controllers.faceController.AddStaticAnimation(mood, out removeRestingMood, m_Config.priorities.mood);
+                RSEvent.Invoke(RSEventData.OnMoodChanged());
             };
 
             outRemovalAction = () =>
