@@ -14,7 +14,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UpdateDispatching;
-using static Playspace;
+using static Lorbetor.Playspace;
 
 namespace Lorbetor.Humans
 {
@@ -488,6 +488,7 @@ namespace Lorbetor.Humans
                 removeRestingMood();
 
                 m_Controllers.faceController.AddStaticAnimation(mood, out removeRestingMood, m_Config.priorities.mood);
+                RSEvent.Invoke(RSEventData.OnMoodChanged());
             };
 
             outRemovalAction = () =>

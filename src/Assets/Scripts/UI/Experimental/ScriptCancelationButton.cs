@@ -1,27 +1,24 @@
+using BeauUtil;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Lorbetor
 {
     /// <summary>
-    /// Shown while live mode waits on the robots' scripts to finish: clicking it cancels the scripts.
+    /// Button shown while leaving live mode: ends the robot scripts at once instead of waiting for them to quit.
     /// </summary>
     [RequireComponent(typeof(Button))]
     public class ScriptCancelationButton : MonoBehaviour
     {
-        [SerializeField] private Button m_Button = null;
-
         private void Awake()
         {
-            if (!m_Button)
-                m_Button = GetComponent<Button>();
-            m_Button.onClick.AddListener(OnClick);
+            GetComponent<Button>().onClick.AddListener(CancelScripts);
         }
 
-        private void OnClick()
+        private void CancelScripts()
         {
-            if (RobotManager.Exists)
-                RobotManager.I.scriptManager.CancelScripts();
+            if (Singleton<RobotManager>.Exists)
+                Singleton<RobotManager>.I.scriptManager.CancelScripts();
         }
     }
 }
