@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lorbetor.Humans;
 using Lorbetor.Humans.HumanTypes;
+using Mood = Lorbetor.Humans.HumanTypes.Mood;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -15,7 +15,7 @@ namespace Lorbetor.Humans {
         #region Body parts
         
         [SerializeField] private HumanBodyRigidbodies m_Rigidbodies = null;
-        [SerializeField] private HumanBodyColliders m_Colliders = null;
+        [SerializeField] private HumanBodyColliders m_Colliders = default;
         [SerializeField] private HumanHands m_Hands = null;
         [SerializeField] private HumanConfigurables m_Config = null;
         
@@ -32,7 +32,7 @@ namespace Lorbetor.Humans {
 
         #region Body behaviors
         
-        [SerializeField] private HumanFaceIO m_FaceRenderers = null;
+        [SerializeField] private HumanFaceIO m_FaceRenderers = default;
 
         [SerializeField] private PhysicMaterial m_lowFrictionMaterial;
         [SerializeField] private PhysicMaterial m_highFrictionMaterial;

@@ -1,6 +1,7 @@
 using BeauRoutine;
 using UnityEngine;
 using Lorbetor.Humans.HumanTypes;
+using Mood = Lorbetor.Humans.HumanTypes.Mood;
 using System.Collections;
 using BeauCast;
 

@@ -75,7 +75,7 @@ namespace Lorbetor.Humans
                 Vector3 oldLocation = pelvisRb.position;
 
                 int stuckCounter = 0;
-                while (Playspace.liveMode && !CanSeeRobot(m_Human) && !m_Human.m_RobotContactDetector.IsDirty(0))
+                while (Playspace.liveMode && !m_Human.CanSeeRobot() && !m_Human.m_RobotContactDetector.IsDirty(0))
                 {
                     turnAngle += ((Mathf.PI * 0.5f) + ((1f - Random.value) * Mathf.PI * 0.5f)) * direction;
 

@@ -14,7 +14,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UpdateDispatching;
-using static Playspace;
+using static Lorbetor.Playspace;
 
 namespace Lorbetor.Humans
 {

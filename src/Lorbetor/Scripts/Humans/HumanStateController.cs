@@ -47,7 +47,7 @@ namespace Lorbetor.Humans {
 		}
 
 		public void ReplaceState(TKey inKey, StateArbiter<TKey>.Handle inHandle) {
-			m_State.ReplaceState(inKey, inHandle);
+			m_State.ReplaceState(inKey, inHandle, inHandle.priority);
 		}
 
 		public void AddIndefiniteState(TKey inKey, StateArbiter.Priority inPriority) {

@@ -1,7 +1,7 @@
 using BeauCast;
 using BeauRoutine;
 using BeauUtil;
-using Playspace;
+using static Lorbetor.Playspace;
 using UnityEngine;
 
 namespace Lorbetor.Humans {

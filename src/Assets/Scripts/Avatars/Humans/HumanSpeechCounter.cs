@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using BeauCast;
 using BeauRoutine;
 using BeauUtil;
-using Playspace;
+using static Lorbetor.Playspace;
 using Lorbetor.Humans;
 using UnityEngine;
 using UnityEngine.UI;

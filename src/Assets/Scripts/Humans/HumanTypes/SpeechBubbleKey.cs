@@ -13,5 +13,6 @@ namespace Lorbetor.Humans.HumanTypes {
         Stop,
         Question,
         Nothing,
+        ItemWant,
     }
 }

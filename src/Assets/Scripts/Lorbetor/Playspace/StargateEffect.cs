@@ -30,7 +30,7 @@ namespace Lorbetor
             m_Messenger.Register(SceneLoader.Message.Finished, OnLoadFinish);
         }
 
-        private void OnLoadFinish(Message obj)
+        private void OnLoadFinish(BeauCast.Message obj)
         {
             m_CanPlay = true;
         }

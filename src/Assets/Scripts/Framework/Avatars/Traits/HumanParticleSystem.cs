@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Lorbetor.Settings;
 using Beaudio;
-using Playspace;
+using static Lorbetor.Playspace;
 using UnityEngine.Rendering;
 using Lorbetor.Humans.HumanTypes;
 

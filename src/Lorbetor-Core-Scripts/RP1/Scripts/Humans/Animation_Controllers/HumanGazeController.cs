@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using BeauRoutine;
 using BeauUtil;
-using static Lorbetor.Humans.HumanTypes;
+using Lorbetor.Humans.HumanTypes;
 using Stare = Lorbetor.Humans.HumanTypes.StareKey;
 
 namespace Lorbetor.Humans

@@ -3,7 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using BeauRoutine;
-using static Lorbetor.Humans.HumanTypes;
+using Lorbetor.Humans.HumanTypes;
+using Mood = Lorbetor.Humans.HumanTypes.Mood;
 
 namespace Lorbetor.Humans
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using BeauRoutine;
 using UnityEngine;
 using UnityEngine.Events;
-using Playspace;
+using static Lorbetor.Playspace;
 
 namespace Lorbetor.Humans
 {
@@ -51,7 +51,7 @@ namespace Lorbetor.Humans
 			bool? heldItemStartsOn = null;
 			if(m_InitialHeldItem != null)
 				heldItemStartsOn = m_InitialHeldItem?.gameObject?.activeSelf;
-			Messenger.Require(this).Register(Message.LiveModeChanged, (bool liveMode) =>
+			Messenger.Require(this).Register(Playspace.Message.LiveModeChanged, (bool liveMode) =>
 			{
 				Reset( liveMode, heldItemStartsOn);
 			});

@@ -2,7 +2,7 @@ using BeauRoutine;
 using BeauUtil;
 using UnityEngine;
 using UnityEngine.Events;
-using Playspace;
+using static Lorbetor.Playspace;
 using BeauCast;
 
 namespace Lorbetor.Humans
@@ -26,7 +26,7 @@ namespace Lorbetor.Humans
 
 		private void Awake()
 		{
-			Messenger.Require(this).Register(Message.LiveModeChanged, OnLiveModeChanged);
+			Messenger.Require(this).Register(Playspace.Message.LiveModeChanged, OnLiveModeChanged);
 		}
 
 		private void OnTriggerEnter(Collider col)

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static Lorbetor.Humans.HumanTypes;
+using Lorbetor.Humans.HumanTypes;
 
 namespace Lorbetor.Humans
 {
