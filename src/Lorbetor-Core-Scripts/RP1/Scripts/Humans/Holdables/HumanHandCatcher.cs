@@ -26,7 +26,7 @@ namespace Lorbetor.Humans
 
 		private void Awake()
 		{
-			Messenger.Require(this).Register(Message.LiveModeChanged, OnLiveModeChanged);
+			Messenger.Require(this).Register(Playspace.Message.LiveModeChanged, OnLiveModeChanged);
 		}
 
 		private void OnTriggerEnter(Collider col)
