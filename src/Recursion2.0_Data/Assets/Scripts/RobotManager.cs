@@ -2737,7 +2737,7 @@ namespace Lorbetor
         /// <summary>
         /// Finds all parts that match the given predicate.
         /// </summary>
-        public void FindParts(Predicate<Part> inPredicate, ICollection<Part> outParts, bool inOnlyEditable)
+        public void FindParts(Predicate<Part> inPredicate, ICollection<Part> outParts, bool inOnlyEditable = false)
         {
             outParts.Clear();
 
