@@ -1,6 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,22 +9,15 @@ namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The engine loading each scene: creates the scene's root objects with the components that its scripts need,
-	/// their serialized fields wired as the editor would. A scene that is not built yet gets no root objects.
+	/// their serialized fields wired as the editor would. Scene "X" is built by the method BuildX of this class
+	/// (one partial file per part of the game); a scene that is not built yet gets no root objects.
 	/// </summary>
-	static public class Scenes
+	static public partial class Scenes
 	{
-		static private readonly Dictionary<string, Action<Scene>> s_Builders = new Dictionary<string, Action<Scene>>()
-		{
-			{ "Splash", BuildSplash },
-			{ "Loader", BuildLoader },
-			{ "MainMenu", BuildMainMenu },
-		};
-
 		static public Action<Scene> For(string scenePath)
 		{
-			Action<Scene> build;
-			s_Builders.TryGetValue(Path.GetFileNameWithoutExtension(scenePath), out build);
-			return build;
+			MethodInfo build = typeof(Scenes).GetMethod("Build" + Path.GetFileNameWithoutExtension(scenePath), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+			return build != null ? (Action<Scene>) Delegate.CreateDelegate(typeof(Action<Scene>), build) : null;
 		}
 
 		static private T Child<T>(GameObject parent, string name) where T : Component
