@@ -51,7 +51,7 @@ namespace Lorbetor.Humans
 			bool? heldItemStartsOn = null;
 			if(m_InitialHeldItem != null)
 				heldItemStartsOn = m_InitialHeldItem?.gameObject?.activeSelf;
-			Messenger.Require(this).Register(Message.LiveModeChanged, (bool liveMode) =>
+			Messenger.Require(this).Register(Playspace.Message.LiveModeChanged, (bool liveMode) =>
 			{
 				Reset( liveMode, heldItemStartsOn);
 			});
