@@ -6,7 +6,6 @@ using Lorbetor.Humans.HumanTypes;
 using Mood = Lorbetor.Humans.HumanTypes.Mood;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Mood = Lorbetor.Humans.HumanTypes.Mood;
 
 namespace Lorbetor.Humans
 {

@@ -4,7 +4,6 @@ using Lorbetor.Humans.HumanTypes;
 using Mood = Lorbetor.Humans.HumanTypes.Mood;
 using System.Collections;
 using BeauCast;
-using Mood = Lorbetor.Humans.HumanTypes.Mood;
 
 namespace Lorbetor.Humans
 {

@@ -44,7 +44,7 @@ namespace Lorbetor.Humans
 			if (head == null)
 				yield break;
 
-			int count = Mathf.Max(1, inData.repetitions);
+			int count = Mathf.Max(1, inData.beats);
 			for (int i = 0; i < count; i++)
 			{
 				float sign = (i % 2 == 0) ? 1f : -1f;

@@ -66,7 +66,7 @@ namespace Lorbetor.Humans
 				}
 			}
 
-			bool loose = data.disableFootTargets || inKey == LegAnimationKey.Limp;
+			bool loose = inKey == LegAnimationKey.Limp;
 			m_OnLegEvent?.Invoke(loose ? LegEvent.DisableFootTargets : LegEvent.EnableFootTargets);
 		}
 
