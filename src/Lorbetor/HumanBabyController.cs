@@ -44,7 +44,9 @@ namespace Lorbetor.Humans
                 return;
 
             Quaternion look = Quaternion.LookRotation(toTarget);
-            m_Head.rotation = Quaternion.RotateTowards(m_Head.rotation, look, m_TurnSpeed * Time.deltaTime);
+            float angle = Quaternion.Angle(m_Head.rotation, look);
+			if (angle > 0f)
+				m_Head.rotation = Quaternion.Slerp(m_Head.rotation, look, m_TurnSpeed * Time.deltaTime / angle);
         }
     }
 }

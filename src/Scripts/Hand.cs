@@ -413,7 +413,7 @@ namespace Lorbetor
             for (int colliderIndex = 0; colliderIndex < overlapCount; ++colliderIndex)
             {
                 Collider collider = m_OverlapColliders[colliderIndex];
-                Interactable contacting = collider.GetBehaviourInParent<Interactable>();
+                Interactable contacting = collider.GetBehaviourInParent<Interactable>(true);
                 if (contacting == null || !contacting.enabled)
                     continue;
 
@@ -454,7 +454,7 @@ namespace Lorbetor
                 RaycastHit hit = outHits[i];
                 GameObject collider = hit.collider.gameObject;
 
-                Interactable contacting = collider.GetBehaviourInParent<Interactable>();
+                Interactable contacting = collider.GetBehaviourInParent<Interactable>(false);
 
                 if (contacting == null)
                     continue;

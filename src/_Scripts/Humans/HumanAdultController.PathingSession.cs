@@ -72,7 +72,7 @@ namespace Lorbetor.Humans
                     }
                     else
                     {
-                        m_Human.m_Controllers.gazeController.ReplaceState(m_PathNodes[m_CurrentNode], 500, m_GazeHandle, m_Human.m_Config.priorities.pathingGaze);
+                        m_Human.m_Controllers.gazeController.ReplaceState(m_PathNodes[m_CurrentNode], 500, m_GazeHandle, new Algebraic.QuickOption<StateArbiter.Priority>(m_Human.m_Config.priorities.pathingGaze));
                     }
 
 

@@ -86,7 +86,7 @@ namespace Lorbetor.Humans
                 
                 m_Blades.Clear();
                 
-                Singleton<RobotManager>.I.FindParts(a => a.metadata.isDangerous, m_Blades);
+                Singleton<RobotManager>.I.FindParts(a => a.metadata.isDangerous, m_Blades, false);
 
                 return m_Blades.Where(a => a.roBit?.transform != null)
                     .Select(a => a.roBit.transform);

@@ -42,7 +42,7 @@ namespace Lorbetor.Humans {
 			m_ActiveRoutines.Add(anim);
 		}
 
-		public void AddTemporaryState(TKey inKey, out StateArbiter<TKey>.Handle handle, StateArbiter.Priority inPriority) {
+		public void AddTemporaryState(TKey inKey, out StateArbiter<TKey>.Handle handle, StateArbiter.Priority inPriority = StateArbiter.Priority.Neutral) {
 			m_State.AddTemporaryState(inKey, out handle, inPriority);
 		}
 

@@ -96,7 +96,7 @@ namespace Lorbetor.Humans {
             m_Initialized = true;
 
             m_Messenger = Messenger.Require(this);
-            m_Messenger.Register<bool>(Message.LiveModeChanged, OnLiveModeChanged);
+            m_Messenger.Register<bool>(Playspace.Message.LiveModeChanged, OnLiveModeChanged);
 
             m_State = new AnimationStack<SpeechState>(OnChange, SpeechState.None(), KeepBubbleClosed(), this, StateArbiter.Priority.Lowest);
         }

@@ -160,12 +160,12 @@ namespace Lorbetor {
             }
         }
 
-        private static VRController GetControllerId(in InputDevice inDevice) {
+        private static VRController GetControllerId(in UnityEngine.XR.InputDevice inDevice) {
             string deviceName = inDevice.name.ToLowerInvariant();
             return VRController.SteamVRIndex;
         }
 
-        private void OnDeviceConnected(InputDevice inDevice) {
+        private void OnDeviceConnected(UnityEngine.XR.InputDevice inDevice) {
             if ((inDevice.characteristics & (InputDeviceCharacteristics.TrackedDevice)) != 0) {
                 InitVRRig();
                 InputDevices.deviceConnected -= OnDeviceConnected;
@@ -173,7 +173,7 @@ namespace Lorbetor {
         }
 
         private VRController FindControllerId() {
-            using (PooledList<InputDevice> devices = PooledList<InputDevice>.Create()) {
+            using (PooledList<UnityEngine.XR.InputDevice> devices = PooledList<UnityEngine.XR.InputDevice>.Create()) {
                 InputDevices.GetDevicesWithCharacteristics(InputDeviceCharacteristics.TrackedDevice, devices);
                 if (devices.Count > 0) {
                     return GetControllerId(devices[0]);

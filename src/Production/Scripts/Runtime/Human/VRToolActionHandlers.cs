@@ -384,7 +384,7 @@ namespace Lorbetor
             {
                 m_BoxRoutine.Stop();
                 
-                m_UI.hand.HoverUnlock();
+                m_UI.hand.HoverUnlock(null);
                 if (m_StandardInteractionStateHandle.TryGet(out uint handle))
                 {
                     m_UI.hand.standardInteractionsDisabled.Decrement(handle);
@@ -425,7 +425,7 @@ namespace Lorbetor
                             
                             m_UI.hand.standardInteractionsDisabled.Increment(out uint handle);
                             m_StandardInteractionStateHandle = handle;
-                            m_UI.hand.HoverLock();
+                            m_UI.hand.HoverLock(null);
                             m_IsDragging = true;
                             
                             m_SelectBox.Show(m_UI.gameObject);
@@ -457,7 +457,7 @@ namespace Lorbetor
             while (m_UI.hand.input.GetTrigger())
                 yield return null;
 
-            m_UI.hand.HoverUnlock();
+            m_UI.hand.HoverUnlock(null);
             if (m_StandardInteractionStateHandle.TryGet(out uint handle))
             {
                 m_UI.hand.standardInteractionsDisabled.Decrement(handle);

@@ -48,7 +48,7 @@ namespace Lorbetor {
         /// Returns the hand transmitter with the given color.
         /// </summary>
         static public TransmitterID GetIDForColor(TransmitterColor inColor) {
-            return TransmitterID.Left1 + (int) inColor;
+            return (TransmitterID) ((int) TransmitterID.Left1 + (int) inColor);
         }
 
 
