@@ -74,7 +74,7 @@ namespace Lorbetor.Humans
                 if (Enum.IsDefined(typeof(StaticFacialAnimationKey), (StaticFacialAnimationKey) state))
                 {
                     contr.faceController.AddStaticAnimation((StaticFacialAnimationKey) state, out outHandle.faceHandle,
-                        prio.rulescriptArms);
+                        prio.rulescriptFace);
                 }
             }
 

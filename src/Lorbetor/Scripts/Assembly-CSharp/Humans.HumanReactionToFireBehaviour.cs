@@ -36,6 +36,7 @@ namespace Lorbetor.Humans
         private void Awake()
         {
             s_Behaviours.Add(this);
+            Messenger.Require(this).Register<bool>(Playspace.Message.LiveModeChanged, LiveModeChanged);
         }
 
         private void OnDestroy()
