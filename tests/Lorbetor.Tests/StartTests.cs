@@ -21,8 +21,8 @@ namespace Lorbetor.Tests
 			Assert.Equal(config.mainMenuScenePath, SceneManager.GetActiveScene().path);
 			Assert.False(SceneManager.GetSceneByPath(config.loaderScenePath).isLoaded);
 			Assert.Equal(-1, SceneLoader.I.loadingIndex);
-			MainMenuSceneParameter param = Object.FindObjectOfType<MainMenuManager>().sceneParameter.Match(p => p, () => default(MainMenuSceneParameter));
-			Assert.True(param.campaign.IsNone());
+			MainMenuSceneParameter param = Object.FindObjectOfType<MainMenuManager>().sceneParameter.@return(default(MainMenuSceneParameter));
+			Assert.False(param.campaign.IsSome());
 			Assert.Null(param.challenge);
 		}
 

@@ -67,7 +67,10 @@ namespace UnityEngine.SceneManagement
 			Scene old = GetActiveScene();
 			StandIn.s_ActiveScene = scene.m_Data;
 			if (old != scene)
+			{
+				Debug.Log("[StandIn] Active scene " + scene.path);
 				activeSceneChanged?.Invoke(old, scene);
+			}
 			return true;
 		}
 

@@ -115,6 +115,14 @@ namespace UnityEngine.UI
 		protected bool IsHighlighted() { return IsActive() && IsInteractable() && m_PointerInside && !m_PointerDown && !m_HasSelection; }
 		protected bool IsPressed() { return IsActive() && IsInteractable() && m_PointerDown && m_PointerInside; }
 
+		protected virtual void InstantClearState()
+		{
+			m_PointerInside = false;
+			m_PointerDown = false;
+			m_HasSelection = false;
+			DoStateTransition(SelectionState.Normal, true);
+		}
+
 		private void OnSetProperty() { DoStateTransition(currentSelectionState, false); }
 
 		protected virtual void DoStateTransition(SelectionState state, bool instant)

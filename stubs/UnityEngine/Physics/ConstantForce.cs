@@ -1,4 +1,4 @@
-// Stand-in of Unity types the gameb helper's callers need, for the lead to fold into the engine stand-in.
+// Stand-in of Unity's ConstantForce for running Lorbetor off the engine: a plain holder (no simulation).
 namespace UnityEngine
 {
 	/// <summary>
