@@ -48,6 +48,7 @@ namespace UnityEngine
 			if (hasQuit)
 				return;
 			hasQuit = true;
+			StandIn.SendAll("OnApplicationQuit");
 			quitting?.Invoke();
 		}
 

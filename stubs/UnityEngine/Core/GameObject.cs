@@ -119,6 +119,8 @@ namespace UnityEngine
 				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && !t.IsAbstract && GetComponent(t) == null)
 						AddComponent(t);
+			if (c is MonoBehaviour && StandIn.IsSuppressed(this))
+				StandIn.Send(c, "Reset");
 			c.RefreshState();
 			return c;
 		}
