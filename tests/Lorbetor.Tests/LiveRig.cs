@@ -39,6 +39,33 @@ namespace Lorbetor.Tests
 			return robot;
 		}
 
+		/// <summary>Binds a key of the keyboard transmitter to a signal of the given parts, as the controls tab does.</summary>
+		static public void Bind(KeyCode inKey, int inSignal, params Part[] inParts)
+		{
+			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) inKey, inSignal, MultiBool.True, inParts, false);
+		}
+
+		/// <summary>Turns on the keyboard transmitter, as its toggle in the transmitter bar does with the desktop hand's keyboard.</summary>
+		static public Transmitter TurnOnKeyboard()
+		{
+			Transmitter transmitter = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
+			transmitter.Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
+			return transmitter;
+		}
+
+		/// <summary>Holds a key for a few frames.</summary>
+		static public void Hold(KeyCode inKey)
+		{
+			StandIn.PressKey(inKey);
+			StandIn.Step(3);
+		}
+
+		static public void Release(KeyCode inKey)
+		{
+			StandIn.ReleaseKey(inKey);
+			StandIn.Step(3);
+		}
+
 		/// <summary>Goes live (or back) as the play and stop buttons do, and waits for the change to finish.</summary>
 		static public void SetLive(bool inLive)
 		{

@@ -56,7 +56,7 @@ namespace Lorbetor
             
 	        if (hasSignal)
 	        {
-                float force = m_Force.Value;
+                float force = m_Force.Value * inPower;
                 jd.positionSpring = 0;
                 jd.positionDamper = 1e+30f;
                 jd.maximumForce = force;
