@@ -168,10 +168,79 @@ namespace Lorbetor.Host
 			return Metadata("Microcontroller", prefab, 10);
 		}
 
+		/// <summary>An LED: a light and its glow, coloured by its colour property.</summary>
+		static public PartMetadata LED()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("LED", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.1f, AllFaces);
+				ConfigurableProperties props = AddProperties(prefab, Text("name", "LED"), Bool("startOn", false), Bool("pulse", false), Float("pulseTime", 1));
+				props.data.data.Add("color", new Property<Color>(Color.red));
+				LED led = AddControllable<LED>(prefab, 0.1f);
+				Light light = Child(go, "Light").AddComponent<Light>();
+				light.intensity = 2;
+				StandIn.Set(led, "m_Light", light);
+				StandIn.Set(led, "m_Glow", Child(go, "Glow").AddComponent<SpriteRenderer>());
+			});
+			return Metadata("LED", prefab, 2);
+		}
+
+		/// <summary>A turret: shoots pellets from its front face, out of a pool of its own.</summary>
+		static public PartMetadata Turret()
+		{
+			Pellet pellet = StandIn.CreatePrefab("Pellet", (go) =>
+			{
+				Pellet p = go.AddComponent<Pellet>();
+				StandIn.Set(p, "m_RB", go.AddComponent<Rigidbody>());
+				go.AddComponent<SphereCollider>().radius = 0.1f;
+			}).GetComponent<Pellet>();
+
+			Part prefab = null;
+			StandIn.CreatePrefab("Turret", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.5f, Vector3.back, Vector3.down);
+				AddProperties(prefab, Text("name", "Turret"), Float("power", 1), Bool("startOn", false), Float("emitRate", 5));
+				ControllableTurret turret = AddControllable<ControllableTurret>(prefab, 2);
+				GameObject muzzle = Child(go, "Muzzle");
+				muzzle.transform.localPosition = Vector3.forward * 0.6f;
+				StandIn.Set(turret, "pelletPrefab", pellet);
+				StandIn.Set(turret, "m_PelletSpawnPoint", muzzle.transform);
+				StandIn.Set(turret, "m_pelletLimit", 4);
+			});
+			return Metadata("Turret", prefab, 8);
+		}
+
+		/// <summary>A bubble machine: its particle system emits bubbles.</summary>
+		static public PartMetadata BubbleMachine()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("BubbleMachine", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.4f, Vector3.back, Vector3.down);
+				AddProperties(prefab, Text("name", "Bubble Machine"), Bool("startOn", false), Float("emitRate", 5), Float("perEmission", 2));
+				ControllableBubbleMachine machine = AddControllable<ControllableBubbleMachine>(prefab, 2);
+				StandIn.Set(machine, "m_particleSystem", Child(go, "Bubbles").AddComponent<ParticleSystem>());
+			});
+			return Metadata("BubbleMachine", prefab, 6);
+		}
+
+		/// <summary>A propeller: spun about its axis (its left, where a motor's shaft holds it), it pushes along that axis.</summary>
+		static public PartMetadata Propeller()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("Propeller", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.2f, Vector3.left);
+				StandIn.Set(go.AddComponent<Propeller>(), "m_Part", prefab);
+			});
+			return Metadata("Propeller", prefab, 4);
+		}
+
 		/// <summary>A parts database holding the live parts.</summary>
 		static public PartsDatabase LiveDatabase()
 		{
-			PartMetadata[] parts = { Block(), DCMotor(), Battery(), Microcontroller() };
+			PartMetadata[] parts = { Block(), DCMotor(), Battery(), Microcontroller(), LED(), Turret(), BubbleMachine(), Propeller() };
 			return StandIn.CreateAsset<PartsDatabase>((db) =>
 			{
 				PartMetadataNode[] nodes = new PartMetadataNode[parts.Length];

@@ -109,5 +109,49 @@ namespace Lorbetor.Tests
 				GameSettings.properties.requireMicrocontrollers.Value = false;
 			}
 		}
+	
+		[Fact]
+		public void KeysDriveLightTurretBubblesAndPropeller()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part led = LiveRig.Spawn("LED", Vector3.up);
+			Part turret = LiveRig.Spawn("Turret", Vector3.forward);
+			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
+			Part motor = LiveRig.Spawn("DCMotor", Vector3.right);
+			Part propeller = LiveRig.Spawn("Propeller", Vector3.right * 2);
+			LiveRig.Snap(body, 2, led, 3, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 4, turret, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 0, motor, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
+			LiveRig.Bind(KeyCode.L, 3, led);
+			LiveRig.Bind(KeyCode.Space, 3, turret);
+			LiveRig.Bind(KeyCode.B, 3, bubbles);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Light light = led.GetComponentInChildren<Light>();
+			Assert.False(light.enabled);
+
+			LiveRig.Hold(KeyCode.L);
+			Assert.True(light.enabled);
+			Assert.Equal(2, light.intensity);
+			LiveRig.Release(KeyCode.L);
+			Assert.False(light.enabled);
+
+			Vector3 forward = turret.transform.forward;
+			LiveRig.Hold(KeyCode.Space);
+			Assert.Single(Object.FindObjectsOfType<Pellet>(), (p) => Vector3.Dot(p.GetComponent<Rigidbody>().velocity, forward) > 0);
+			Assert.True(Vector3.Dot(turret.roBit.rigidbody.velocity, forward) < 0);
+
+			LiveRig.Hold(KeyCode.B);
+			Assert.True(bubbles.GetComponentInChildren<ParticleSystem>().particleCount > 0);
+
+			Rigidbody blades = propeller.roBit.rigidbody;
+			Vector3 axis = -propeller.transform.right;
+			blades.angularVelocity = axis * 10;
+			StandIn.Step();
+			Assert.True(Vector3.Dot(blades.velocity, axis) > 0);
+		}
 	}
 }

@@ -168,9 +168,15 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>No particle exists off the engine: clearing and emitting change nothing.</summary>
-		public void Clear() { }
-		public void Clear(bool withChildren) { }
-		public void Emit(int count) { }
+		/// <summary>Particles emitted and not cleared: none moves or dies off the engine.</summary>
+		public int particleCount { get; private set; }
+
+		public void Clear() { Clear(true); }
+		public void Clear(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+				ps.particleCount = 0;
+		}
+		public void Emit(int count) { particleCount += count; }
 	}
 }
