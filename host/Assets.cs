@@ -19,6 +19,8 @@ namespace Lorbetor.Host
 		static public void Register()
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
+			Parts.Register();
+			List<KeyValuePair<string, string>> assets = new List<KeyValuePair<string, string>>();
 			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
 			foreach (string resource in game.GetManifestResourceNames())
 			{
@@ -29,9 +31,17 @@ namespace Lorbetor.Host
 				using (StreamReader reader = new StreamReader(game.GetManifestResourceStream(resource)))
 					json = reader.ReadToEnd();
 				if (typeof(ScriptableObject).IsAssignableFrom(TypeOf(game, json)))
-					StandIn.RegisterResource(path, CreateAsset(TypeOf(game, json), Path.GetFileName(path), json));
+					assets.Add(new KeyValuePair<string, string>(path, json));
 				else
 					prefabs.Add(new KeyValuePair<string, string>(path, json));
+			}
+			// an asset is loaded after the assets it points at
+			while (assets.Count > 0)
+			{
+				int next = assets.FindIndex((a) => !assets.Exists((b) => a.Value.Contains("\"" + b.Key + "\"")));
+				KeyValuePair<string, string> kv = assets[next < 0 ? 0 : next];
+				assets.Remove(kv);
+				StandIn.RegisterResource(kv.Key, CreateAsset(TypeOf(game, kv.Value), Path.GetFileName(kv.Key), kv.Value));
 			}
 			foreach (KeyValuePair<string, string> kv in prefabs)
 			{
