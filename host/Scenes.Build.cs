@@ -64,10 +64,10 @@ namespace Lorbetor.Host
 			}));
 			StandIn.Set(pool, "m_ZoneRefPrefab", StandIn.CreatePrefab("SnapZoneRef", null).transform);
 			StandIn.Set(pool, "m_VolumePrefab", Prefab<SnapVolumePreview>("SnapVolumePreview", (go, preview) => go.AddComponent<CapsuleCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_BoxPrefab", Prefab<ColliderPreview>("BoxPreview", (go, preview) => go.AddComponent<BoxCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_SpherePrefab", Prefab<ColliderPreview>("SpherePreview", (go, preview) => go.AddComponent<SphereCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_CapsulePrefab", Prefab<ColliderPreview>("CapsulePreview", (go, preview) => go.AddComponent<CapsuleCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_MeshPrefab", Prefab<ColliderPreview>("MeshPreview", (go, preview) => go.AddComponent<MeshCollider>().isTrigger = true));
+			StandIn.Set(pool, "m_BoxPrefab", ColliderPreviewPrefab<BoxCollider>("BoxPreview"));
+			StandIn.Set(pool, "m_SpherePrefab", ColliderPreviewPrefab<SphereCollider>("SpherePreview"));
+			StandIn.Set(pool, "m_CapsulePrefab", ColliderPreviewPrefab<CapsuleCollider>("CapsulePreview"));
+			StandIn.Set(pool, "m_MeshPrefab", ColliderPreviewPrefab<MeshCollider>("MeshPreview"));
 			StandIn.Set(pool, "m_FaceHighlight", Prefab<PoolableRenderer>("FaceHighlight", (go, highlight) => highlight.renderer = go.AddComponent<SpriteRenderer>()));
 			StandIn.Set(pool, "m_RodHighlight", Prefab<PoolableRenderer>("RodHighlight", (go, highlight) => highlight.renderer = go.AddComponent<MeshRenderer>()));
 			return pool;
@@ -116,6 +116,16 @@ namespace Lorbetor.Host
 				StandIn.Set(l, "m_EndPointUI", Child<Canvas>(link, "PortUI"));
 			}));
 			return manager;
+		}
+
+		/// <summary>A trigger copy of a part's collider of the given shape, for snap previews.</summary>
+		static private ColliderPreview ColliderPreviewPrefab<T>(string name) where T : Collider
+		{
+			return Prefab<ColliderPreview>(name, (go, preview) => {
+				T collider = go.AddComponent<T>();
+				collider.isTrigger = true;
+				StandIn.Set(preview, "m_Collider", collider);
+			});
 		}
 
 		/// <summary>A prefab holding the component T on its root, built further by the given action.</summary>

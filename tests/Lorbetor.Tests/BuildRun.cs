@@ -1,11 +1,13 @@
-using System.Collections.Generic;
 using Lorbetor.Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>Opens the workshop scene (a bare build space) from the main menu and waits for its preloaders.</summary>
+	/// <summary>
+	/// Opens the workshop scene (a bare build space) from the main menu, and plays the physics engine's part
+	/// where building needs it: the trigger messages of snap zones that touch.
+	/// </summary>
 	static public class BuildRun
 	{
 		static public RobotManager Workshop()
@@ -15,6 +17,45 @@ namespace Lorbetor.Tests
 			SceneManager.LoadScene(Scenes.WorkshopScenePath);
 			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
 			return RobotManager.I;
+		}
+
+		/// <summary>A new robot holding one part, as a part button spawns it.</summary>
+		static public Part Spawn(string inPartId, Vector3 inPosition)
+		{
+			Robot robot = RobotManager.I.SpawnRobot();
+			robot.transform.position = inPosition;
+			return robot.SpawnPart(InventoryMetadata.HashOf(inPartId));
+		}
+
+		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>
+		static public void Touch(Collider inA, Collider inB)
+		{
+			StandIn.Raise(inA.gameObject, "OnTriggerEnter", inB);
+			StandIn.Raise(inB.gameObject, "OnTriggerEnter", inA);
+		}
+
+		/// <summary>
+		/// The hand grabs the held part's robot and brings its zone onto the target's zone: the zones touch,
+		/// the snap preview shows up and the target zone enters the preview's zone triggers.
+		/// </summary>
+		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			inHeld.attachThrowable.ForceAttach(inHand);
+			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
+			Robot robot = inHeld.robot;
+			robot.transform.position += target.cachedTransform.position - held.cachedTransform.position;
+			Touch(held.boxCollider, target.boxCollider);
+			StandIn.Step(2);
+
+			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : robot;
+			if (!ghosted.previewActive)
+				return null;
+			SnapPreview preview = ghosted.GetPreview();
+			Collider other = (ghosted == robot ? target : held).boxCollider;
+			foreach (SnapZonePreview zone in preview.GetComponentsInChildren<SnapZonePreview>(true))
+				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
+			StandIn.Step(2);
+			return preview;
 		}
 	}
 }
