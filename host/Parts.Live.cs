@@ -34,6 +34,7 @@ namespace Lorbetor.Host
 			for (int i = 0; i < inFaces.Length; i++)
 			{
 				GameObject snap = Child(go, "Snap" + i);
+				snap.layer = Layers.faceSnap;
 				snap.transform.localPosition = inFaces[i] * 0.5f;
 				snap.transform.localRotation = Quaternion.LookRotation(inFaces[i], Mathf.Abs(inFaces[i].y) > 0.5f ? Vector3.forward : Vector3.up);
 				SnapZone zone = snap.AddComponent<SnapZone>();

@@ -6,17 +6,26 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// The parts' prefabs, as the editor's prefabs of the game hold them: a Part on the root with its collider,
 	/// its face snap zones and, for a resizable part, the resizer that scales its mesh, collider and zones; blank art.
-	/// Each is a Resources object at "PartPrefabs/&lt;name&gt;", where the parts' metadata (src/Assets/Resources/Parts) points.
-	/// Registered before the assets that point at them.
+	/// Registered as Resources objects before the assets that point at them: a prefab at "PartPrefabs/&lt;name&gt;"
+	/// where its metadata (src/Assets/Resources/Parts) points, or a part built with its metadata in code at "Parts/&lt;name&gt;".
+	/// The parts database (src/Assets/Resources/Databases/PartsDatabase.json) lists them all.
 	/// </summary>
-	static public class Parts
+	static public partial class Parts
 	{
 		public const string PrefabFolder = "PartPrefabs/";
 
 		static public void Register()
 		{
-			Add(Box("Block", PartType.Shim, Vector3Int.one, false));
 			Add(Box("Beam", PartType.Shim, new Vector3Int(3, 1, 1), true));
+			Add(Block());
+			Add(DCMotor());
+			Add(Battery());
+			Add(Microcontroller());
+		}
+
+		static private void Add(PartMetadata metadata)
+		{
+			StandIn.RegisterResource("Parts/" + metadata.name, metadata);
 		}
 
 		static private void Add(GameObject prefab)
@@ -102,13 +111,6 @@ namespace Lorbetor.Host
 			SnapZone zone = go.AddComponent<SnapZone>();
 			zone.snapID = id;
 			return zone;
-		}
-
-		static private GameObject Child(GameObject parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using Lorbetor.Scripting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,36 +6,48 @@ namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The robot-building part of a challenge or sandbox scene: the Playspace with its build zone, the RobotManager
-	/// (its pools' prefabs, transmitter and paint managers, metadata cache), the SnapArbiter with its preview pool,
-	/// the preloaders, and the scene's PreloadController that runs them.
+	/// (Scenes.Live.cs), the SnapArbiter with its preview pool and the autosave preloader; and the workshop scene,
+	/// a sandbox that holds only that, with its ChallengeManager and PreloadController.
 	/// </summary>
 	static public partial class Scenes
 	{
-		/// <summary>Path of the workshop scene: a bare build space (no challenge) for building and saving robots.</summary>
+		/// <summary>Path of the workshop scene: a bare sandbox for building, saving and running robots.</summary>
 		public const string WorkshopScenePath = "Assets/Scenes/Workshop.unity";
 
 		static private void BuildWorkshop(Scene scene)
 		{
 			GameObject root = new GameObject("Workshop");
 			root.AddComponent<PreloadController>();
-			BuildRobotSpace(root);
+			RobotManager manager = BuildRobotSpace(root);
+
+			ChallengeMetadata workshop = Resources.Load<ChallengeMetadata>("Challenges/Workshop");
+			ChallengeManager challenge = Child<ChallengeManager>(root, "ChallengeManager");
+			StandIn.Set(challenge, "m_InitCamera", Child<Camera>(challenge.gameObject, "InitCamera"));
+			StandIn.Set(challenge, "m_FallbackMetadata", workshop);
+			StandIn.Set(challenge, "m_ProgressionConfig", StandIn.CreateAsset<ProgressionConfig>((config) => {
+				StandIn.Set(config, "m_Campaigns", new Campaign[0]);
+				StandIn.Set(config, "m_Sandboxes", new ChallengeMetadata[] { workshop });
+			}));
+			StandIn.Set(root.GetComponentInChildren<Playspace>(), "m_ChallengeManager", challenge);
 		}
 
 		/// <summary>
-		/// Builds the Playspace, its build zone, the RobotManager, the SnapArbiter and their preloaders under the given root.
+		/// Builds the Playspace (with the play and stop buttons' SetLiveMode), its build zone, the RobotManager,
+		/// the SnapArbiter and the autosave preloader under the given root.
 		/// </summary>
 		static public RobotManager BuildRobotSpace(GameObject inRoot)
 		{
 			BuildZone zone = BuildBuildZone(inRoot);
 			Playspace playspace = Child<Playspace>(inRoot, "Playspace");
+			playspace.gameObject.AddComponent<SetLiveMode>();
 			StandIn.Set(playspace, "m_StartingBuildZone", zone);
 
 			SnapPreviewPool previewPool = BuildSnapPreviewPool(inRoot);
 			SnapArbiter arbiter = Child<SnapArbiter>(inRoot, "SnapArbiter");
 			StandIn.Set(arbiter, "m_PreviewPool", previewPool);
 
-			RobotManager manager = BuildRobotManager(inRoot);
-			StandIn.Set(manager.gameObject.AddComponent<RobotManagerPreloader>(), "m_Manager", manager);
+			RobotManager manager = AddRobotManager(inRoot);
+			StandIn.Set(manager.gameObject.AddComponent<AutosavePreloader>(), "m_Manager", manager);
 			return manager;
 		}
 
@@ -45,7 +56,7 @@ namespace Lorbetor.Host
 			BuildZone zone = Child<BuildZone>(inRoot, "BuildZone");
 			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
 			box.isTrigger = true;
-			box.size = new Vector3(6, 4, 6);
+			box.size = new Vector3(12, 8, 12);
 			box.center = new Vector3(0, 2, 0);
 			StandIn.Set(zone, "m_Zone", box);
 			StandIn.Set(zone, "m_Animator", zone.gameObject.AddComponent<Animator>());
@@ -73,49 +84,16 @@ namespace Lorbetor.Host
 			return pool;
 		}
 
-		static private RobotManager BuildRobotManager(GameObject inRoot)
+		/// <summary>The line drawn from a microcontroller's port to the part it drives.</summary>
+		static private ScriptHubLinkRenderer LinkRendererPrefab()
 		{
-			RobotManager manager = Child<RobotManager>(inRoot, "RobotManager");
-			GameObject go = manager.gameObject;
-			StandIn.Set(manager, "m_RobotPoolCount", 4);
-			StandIn.Set(manager, "m_RoBitPoolCount", 8);
-			StandIn.Set(manager, "m_JointPoolCount", 16);
-			StandIn.Set(manager, "m_LinkRendererCount", 2);
-			GameObject pool = Child(go, "Pool");
-			pool.SetActive(false);
-			StandIn.Set(manager, "m_PoolRoot", pool.transform);
-			StandIn.Set(manager, "m_MetadataCache", go.AddComponent<RobotMetadataCache>());
-			StandIn.Set(manager, "m_TransmitterManager", Child<TransmitterManager>(go, "Transmitters"));
-			PaintThemeManager paint = Child<PaintThemeManager>(go, "Paint");
-			StandIn.Set(paint, "m_Resources", Resources.Load<PaintResources>("Paint/PaintResources"));
-			StandIn.Set(manager, "m_PaintThemeManager", paint);
-
-			StandIn.Set(manager, "m_EmptyRobot", Prefab<Robot>("Robot", null));
-			StandIn.Set(manager, "m_RobotEntity", Prefab<RSEntity>("RobotEntity", (entity, e) => entity.AddComponent<RSRobot>()));
-			StandIn.Set(manager, "m_EmptyRoBit", Prefab<RoBit>("RoBit", null));
-			StandIn.Set(manager, "m_BuildJoint", Prefab<BuildJoint>("BuildJoint", (jointGO, joint) => {
-				StandIn.Set(joint, "m_AttachThrowable", jointGO.GetComponent<AttachGrabbable>());
-				StandIn.Set(joint, "m_Interactable", jointGO.GetComponent<Interactable>());
-				StandIn.Set(joint, "m_CachedTransform", jointGO.transform);
-				SphereCollider col = jointGO.AddComponent<SphereCollider>();
-				col.isTrigger = true;
-				StandIn.Set(joint, "m_Collider", col);
-				BuildJointIcon icon = Child<BuildJointIcon>(jointGO, "Icon");
-				StandIn.Set(icon, "m_IconRenderer", Child<SpriteRenderer>(icon.gameObject, "Primary"));
-				StandIn.Set(icon, "m_SecondaryIconRenderer1", Child<SpriteRenderer>(icon.gameObject, "Secondary1"));
-				StandIn.Set(icon, "m_SecondaryIconRenderer2", Child<SpriteRenderer>(icon.gameObject, "Secondary2"));
-				StandIn.Set(icon, "m_Tooltip", icon.gameObject.AddComponent<Tooltip>());
-				StandIn.Set(icon, "m_Resources", Resources.Load<BuildJointResources>("Robots/BuildJointResources"));
-				StandIn.Set(joint, "m_Icon", icon);
-			}));
-			StandIn.Set(manager, "m_LinkRenderer", Prefab<ScriptHubLinkRenderer>("LinkRenderer", (link, l) => {
+			return Prefab<ScriptHubLinkRenderer>("LinkRenderer", (link, l) => {
 				StandIn.Set(l, "m_LinkLine", link.AddComponent<LineRenderer>());
 				StandIn.Set(l, "m_StartPoint", Child(link, "Start"));
 				StandIn.Set(l, "m_EndPoint", Child(link, "End"));
 				StandIn.Set(l, "m_EndCapPortNumber", Child<TextMeshPro>(link, "Port"));
 				StandIn.Set(l, "m_EndPointUI", Child<Canvas>(link, "PortUI"));
-			}));
-			return manager;
+			});
 		}
 
 		/// <summary>A trigger copy of a part's collider of the given shape, for snap previews.</summary>

@@ -5,28 +5,11 @@ using UnityEngine.SceneManagement;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// A workshop scene where robots are built and run live: the Playspace (live mode), the RobotManager with its pools,
-	/// its TransmitterManager and preloader, and the scene's PreloadController.
+	/// The RobotManager of a scene (the workshop scene is built in Scenes.Build.cs): its pools' prefabs,
+	/// its transmitter and paint managers, its metadata cache and its preloader.
 	/// </summary>
 	static public partial class Scenes
 	{
-		public const string WorkshopScenePath = "Assets/Scenes/Workshop.unity";
-
-		static private void BuildWorkshop(Scene scene)
-		{
-			GameObject root = new GameObject("Workshop");
-			root.AddComponent<PreloadController>();
-
-			GameObject playspace = Child(root, "Playspace");
-			playspace.AddComponent<Playspace>();
-			playspace.AddComponent<SetLiveMode>();
-
-			AddRobotManager(root);
-
-			InventoryManager inventory = Child<InventoryManager>(root, "InventoryManager");
-			StandIn.Set(inventory, "m_PartsDatabase", Parts.LiveDatabase());
-		}
-
 		/// <summary>The RobotManager of a scene, with its pools' prefabs, its transmitters and its preloader.</summary>
 		static public RobotManager AddRobotManager(GameObject inRoot)
 		{
@@ -34,14 +17,17 @@ namespace Lorbetor.Host
 			RobotManager manager = go.AddComponent<RobotManager>();
 			StandIn.Set(manager, "m_RobotPoolCount", 4);
 			StandIn.Set(manager, "m_RoBitPoolCount", 8);
-			StandIn.Set(manager, "m_JointPoolCount", 8);
+			StandIn.Set(manager, "m_JointPoolCount", 16);
 			StandIn.Set(manager, "m_LinkRendererCount", 2);
-			StandIn.Set(manager, "m_PoolRoot", Child(go, "Pool").transform);
+			GameObject pool = Child(go, "Pool");
+			pool.SetActive(false);
+			StandIn.Set(manager, "m_PoolRoot", pool.transform);
+			StandIn.Set(manager, "m_MetadataCache", go.AddComponent<RobotMetadataCache>());
 			StandIn.Set(manager, "m_EmptyRobot", RobotPrefab());
 			StandIn.Set(manager, "m_RobotEntity", StandIn.CreatePrefab("RobotEntity", (e) => { e.AddComponent<Scripting.RSEntity>(); e.AddComponent<Scripting.RSRobot>(); }).GetComponent<Scripting.RSEntity>());
 			StandIn.Set(manager, "m_EmptyRoBit", StandIn.CreatePrefab("RoBit", (e) => e.AddComponent<RoBit>()).GetComponent<RoBit>());
 			StandIn.Set(manager, "m_BuildJoint", BuildJointPrefab());
-			StandIn.Set(manager, "m_LinkRenderer", StandIn.CreatePrefab("LinkRenderer", (e) => e.AddComponent<ScriptHubLinkRenderer>()).GetComponent<ScriptHubLinkRenderer>());
+			StandIn.Set(manager, "m_LinkRenderer", LinkRendererPrefab());
 			StandIn.Set(manager, "m_TransmitterManager", go.AddComponent<TransmitterManager>());
 			StandIn.Set(manager, "m_PaintThemeManager", PaintThemes(go));
 
@@ -50,15 +36,11 @@ namespace Lorbetor.Host
 			return manager;
 		}
 
-		/// <summary>The paint theme manager, with the least paint resources it starts with (the medium weight material and one texture).</summary>
+		/// <summary>The paint theme manager, with the game's paint resources.</summary>
 		static private PaintThemeManager PaintThemes(GameObject inManager)
 		{
 			PaintThemeManager paint = inManager.AddComponent<PaintThemeManager>();
-			StandIn.Set(paint, "m_Resources", StandIn.CreateAsset<PaintResources>((r) =>
-			{
-				StandIn.Set(r, "m_MediumMaterialData", StandIn.CreateAsset<BuiltInWeightMaterialData>(null));
-				StandIn.Set(r, "m_ThemeTextures", new System.Collections.Generic.List<ThemeTextureData>() { StandIn.CreateAsset<ThemeTextureData>(null) });
-			}));
+			StandIn.Set(paint, "m_Resources", Resources.Load<PaintResources>("Paint/PaintResources"));
 			return paint;
 		}
 
@@ -76,7 +58,7 @@ namespace Lorbetor.Host
 			return StandIn.CreatePrefab("BuildJoint", (go) =>
 			{
 				BuildJoint joint = go.AddComponent<BuildJoint>();
-				BoxCollider collider = go.AddComponent<BoxCollider>();
+				SphereCollider collider = go.AddComponent<SphereCollider>();
 				collider.isTrigger = true;
 				GameObject iconGO = Child(go, "Icon");
 				BuildJointIcon icon = iconGO.AddComponent<BuildJointIcon>();
@@ -84,7 +66,7 @@ namespace Lorbetor.Host
 				StandIn.Set(icon, "m_SecondaryIconRenderer1", Child<SpriteRenderer>(iconGO, "Secondary1"));
 				StandIn.Set(icon, "m_SecondaryIconRenderer2", Child<SpriteRenderer>(iconGO, "Secondary2"));
 				StandIn.Set(icon, "m_Tooltip", iconGO.AddComponent<Tooltip>());
-				StandIn.Set(icon, "m_Resources", StandIn.CreateAsset<BuildJointResources>(null));
+				StandIn.Set(icon, "m_Resources", Resources.Load<BuildJointResources>("Robots/BuildJointResources"));
 				StandIn.Set(joint, "m_AttachThrowable", go.GetComponent<AttachGrabbable>());
 				StandIn.Set(joint, "m_Interactable", go.GetComponent<Interactable>());
 				StandIn.Set(joint, "m_Icon", icon);

@@ -14,8 +14,9 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
-			SceneManager.LoadScene(Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
+			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
+			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1);
+			StandIn.Step(5);
 			return RobotManager.I;
 		}
 

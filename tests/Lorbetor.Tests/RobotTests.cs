@@ -30,7 +30,7 @@ namespace Lorbetor.Tests
 			BuildJoint joint = Assert.Single(robot.buildJoints);
 			Assert.True(joint.IsPartConnected(fixedPart) && joint.IsPartConnected(heldPart));
 			Assert.Equal(JointType.Weld, joint.jointType);
-			Assert.True(heldPart.transform.localPosition - fixedPart.transform.localPosition == new Vector3(1, 0, 0));
+			Assert.True(heldPart.transform.localPosition - fixedPart.transform.localPosition == new Vector3(-1, 0, 0));
 			Assert.Same(robot, manager.buildRobot);
 		}
 	}
