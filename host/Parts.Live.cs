@@ -238,19 +238,6 @@ namespace Lorbetor.Host
 			return Metadata("Propeller", prefab, 4);
 		}
 
-		/// <summary>A parts database holding the live parts.</summary>
-		static public PartsDatabase LiveDatabase()
-		{
-			PartMetadata[] parts = { Block(), DCMotor(), Battery(), Microcontroller(), LED(), Turret(), BubbleMachine(), Propeller() };
-			return StandIn.CreateAsset<PartsDatabase>((db) =>
-			{
-				PartMetadataNode[] nodes = new PartMetadataNode[parts.Length];
-				for (int i = 0; i < parts.Length; i++)
-					nodes[i] = new PartMetadataNode() { id = i + 1, data = parts[i] };
-				StandIn.Set(db, "m_Assets", nodes);
-			});
-		}
-
 		#endregion // Live parts
 	}
 }

@@ -21,6 +21,10 @@ namespace Lorbetor.Host
 			Add(DCMotor());
 			Add(Battery());
 			Add(Microcontroller());
+			Add(LED());
+			Add(Turret());
+			Add(BubbleMachine());
+			Add(Propeller());
 		}
 
 		static private void Add(PartMetadata metadata)

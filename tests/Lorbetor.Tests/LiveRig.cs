@@ -9,23 +9,12 @@ namespace Lorbetor.Tests
 	{
 		static public void OpenWorkshop()
 		{
-			GameRun.BootToMainMenu();
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
-			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && Object.FindObjectOfType<Playspace>() != null);
+			BuildRun.Workshop();
 		}
 
-		static public int Hash(string inPartId)
-		{
-			return InventoryManager.I.partsDatabase.FindLeaf((m) => m.id == inPartId, true).data.hashId;
-		}
-
-		/// <summary>A new robot of one part, placed at the given position.</summary>
 		static public Part Spawn(string inPartId, Vector3 inPosition)
 		{
-			Robot robot = RobotManager.I.SpawnRobot();
-			robot.transform.position = inPosition;
-			return robot.SpawnPart(Hash(inPartId));
+			return BuildRun.Spawn(inPartId, inPosition);
 		}
 
 		/// <summary>Snaps the robot of part B onto the robot of part A, joining the given snap zones as a dropped part would be.</summary>

@@ -150,7 +150,7 @@ namespace Lorbetor.Tests
 			Rigidbody blades = propeller.roBit.rigidbody;
 			Vector3 axis = -propeller.transform.right;
 			blades.angularVelocity = axis * 10;
-			StandIn.Step();
+			StandIn.Step(2);
 			Assert.True(Vector3.Dot(blades.velocity, axis) > 0);
 		}
 	}
