@@ -23,13 +23,39 @@ namespace Lorbetor.Host
 		/// </summary>
 		static public T MakePart<T>(GameObject go, PartType inType, float inMass, params Vector3[] inFaces) where T : Part
 		{
+			T part = MakeBody<T>(go, inMass);
+			StandIn.Set(part, "m_PartType", inType);
+			StandIn.Set(part, "m_SnapZones", MakeSnaps(go, inFaces));
+			return part;
+		}
+
+		/// <summary>The components every part has, with a unit-cube collider (none if no mass is given: a multi-part's root).</summary>
+		static private T MakeBody<T>(GameObject go, float inMass) where T : Part
+		{
 			T part = go.AddComponent<T>();
-			AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
-			Highlightable highlight = go.AddComponent<Highlightable>();
+			StandIn.Set(part, "m_Transform", go.transform);
+			StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
+			StandIn.Set(part, "m_Highlightable", go.AddComponent<Highlightable>());
+			StandIn.Set(part, "m_AttachThrowable", go.AddComponent<AttachGrabbable>());
+			StandIn.Set(part, "m_Mass", inMass);
+			StandIn.Set(part, "m_MeshVariants", new PartMeshVariant[0]);
+			StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, Vector3.one));
+			StandIn.Set(part, "m_SnapZones", new SnapZoneBase[0]);
+			if (inMass <= 0)
+				return part;
 
 			BoxCollider body = Child(go, "Collider").AddComponent<BoxCollider>();
 			body.size = Vector3.one;
+			StandIn.Set(part, "m_Colliders", new Collider[] { body });
+			StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = body, Density = inMass } });
+			StandIn.Set(part, "m_ColliderVolumes", new List<float>() { 1f });
+			StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
+			return part;
+		}
 
+		/// <summary>A face snap zone on each given face of a unit cube, snap ids in that order.</summary>
+		static private SnapZoneBase[] MakeSnaps(GameObject go, Vector3[] inFaces)
+		{
 			SnapZoneBase[] zones = new SnapZoneBase[inFaces.Length];
 			for (int i = 0; i < inFaces.Length; i++)
 			{
@@ -42,21 +68,44 @@ namespace Lorbetor.Host
 				zone.snapID = i;
 				zones[i] = zone;
 			}
+			return zones;
+		}
 
-			StandIn.Set(part, "m_PartType", inType);
-			StandIn.Set(part, "m_Mass", inMass);
-			StandIn.Set(part, "m_Transform", go.transform);
-			StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
-			StandIn.Set(part, "m_Highlightable", highlight);
-			StandIn.Set(part, "m_AttachThrowable", attach);
-			StandIn.Set(part, "m_SnapZones", zones);
-			StandIn.Set(part, "m_Colliders", new Collider[] { body });
-			StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = body, Density = inMass } });
-			StandIn.Set(part, "m_ColliderVolumes", new List<float>() { 1f });
-			StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
-			StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, Vector3.one));
-			StandIn.Set(part, "m_MeshVariants", new PartMeshVariant[0]);
+		/// <summary>A subpart of a multi-part: a part of its own under the root, that comes back to its place when the robot is restored.</summary>
+		static private Part Subpart(MultiPart inRoot, string inName, Vector3 inPosition, float inMass)
+		{
+			GameObject go = Child(inRoot.gameObject, inName);
+			go.transform.localPosition = inPosition;
+			Part part = MakeBody<Part>(go, inMass);
+			StandIn.Set(part, "m_MultiPart", inRoot);
+			StandIn.Set(part, "m_DefaultPosition", inPosition);
+			StandIn.Set(part, "m_DefaultRotation", Quaternion.identity);
 			return part;
+		}
+
+		/// <summary>A joint between two subparts of a multi-part, set up by the preset.</summary>
+		static private MultiPartJoint Hinge(MultiPart inRoot, string inName, Part inA, Part inB, JointType inType, JointPreset inPreset)
+		{
+			GameObject go = Child(inRoot.gameObject, inName);
+			go.transform.position = inB.transform.position;
+			MultiPartJoint joint = go.AddComponent<MultiPartJoint>();
+			StandIn.Set(joint, "m_PartA", inA);
+			StandIn.Set(joint, "m_PartB", inB);
+			StandIn.Set(joint, "m_JointType", inType);
+			StandIn.Set(joint, "m_Preset", inPreset);
+			return joint;
+		}
+
+		/// <summary>A trigger zone of a claw, on the given part.</summary>
+		static private ClawTrigger ClawZone(Part inPart, MultiPartJoint inJoint)
+		{
+			GameObject go = Child(inPart.gameObject, "Trigger");
+			go.transform.localPosition = Vector3.forward * 0.5f;
+			BoxCollider box = go.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			ClawTrigger trigger = go.AddComponent<ClawTrigger>();
+			StandIn.Set(trigger, "m_Joint", inJoint);
+			return trigger;
 		}
 
 		/// <summary>Gives the part its editable properties, as the prefab's inspector lists them.</summary>
@@ -236,6 +285,50 @@ namespace Lorbetor.Host
 				StandIn.Set(go.AddComponent<Propeller>(), "m_Part", prefab);
 			});
 			return Metadata("Propeller", prefab, 4);
+		}
+
+		/// <summary>
+		/// A claw: a multi-part whose base holds what it grabs (the body in its grab zone) and whose two fingers close
+		/// on hinges driven by the claw; it joins by the base's back face.
+		/// </summary>
+		static public PartMetadata Claw()
+		{
+			JointPreset hinge = StandIn.CreateAsset<JointPreset>((p) =>
+			{
+				p.angularXMotion = ConfigurableJointMotion.Limited;
+				p.lowAngularXLimit = new SerializedSoftJointLimit() { limit = -60 };
+				p.highAngularXLimit = new SerializedSoftJointLimit() { limit = 60 };
+				p.angularXDrive = new SerializedJointDrive() { positionSpring = 1000, positionDamper = 10, maximumForce = 50 };
+			});
+			hinge.name = "ClawHinge";
+
+			Part prefab = null;
+			StandIn.CreatePrefab("Claw", (go) =>
+			{
+				MultiPart claw = MakeBody<MultiPart>(go, 0);
+				StandIn.Set(claw, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
+				Part palm = Subpart(claw, "Base", Vector3.zero, 0.3f);
+				Part left = Subpart(claw, "FingerLeft", new Vector3(-0.3f, 0, 0.8f), 0.1f);
+				Part right = Subpart(claw, "FingerRight", new Vector3(0.3f, 0, 0.8f), 0.1f);
+				MultiPartJoint leftHinge = Hinge(claw, "HingeLeft", palm, left, JointType.Hatch, hinge);
+				MultiPartJoint rightHinge = Hinge(claw, "HingeRight", palm, right, JointType.Hatch, hinge);
+				StandIn.Set(claw, "m_Subparts", new Part[] { palm, left, right });
+				StandIn.Set(claw, "m_Joints", new MultiPartJointBase[] { leftHinge, rightHinge });
+				foreach (SnapZoneBase zone in claw.snapZones)
+					StandIn.Set(zone, "m_Subpart", palm);
+
+				AddProperties(claw, Text("name", "Claw"), Float("force", 100), Bool("startOn", false));
+				Claw controllable = AddControllable<Claw>(claw, 1);
+				StandIn.Set(controllable, "m_BasePart", palm);
+				StandIn.Set(controllable, "m_MainTrigger", ClawZone(palm, null));
+				StandIn.Set(controllable, "m_Triggers", new ClawTrigger[] { ClawZone(left, leftHinge), ClawZone(right, rightHinge) });
+				StandIn.Set(controllable, "m_ParticlesGrab", Child(go, "GrabParticles").AddComponent<ParticleSystem>());
+				StandIn.Set(controllable, "m_ParticlesBreak", Child(go, "BreakParticles").AddComponent<ParticleSystem>());
+				StandIn.Set(controllable, "m_soundAttach", Child(go, "AttachSound").AddComponent<SoundPlayOneShot>());
+				StandIn.Set(controllable, "m_soundBreak", Child(go, "BreakSound").AddComponent<SoundPlayOneShot>());
+				prefab = claw;
+			});
+			return Metadata("Claw", prefab, 12);
 		}
 
 		#endregion // Live parts

@@ -25,6 +25,7 @@ namespace Lorbetor.Host
 			Add(Turret());
 			Add(BubbleMachine());
 			Add(Propeller());
+			Add(Claw());
 		}
 
 		static private void Add(PartMetadata metadata)

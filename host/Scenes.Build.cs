@@ -41,6 +41,7 @@ namespace Lorbetor.Host
 			Playspace playspace = Child<Playspace>(inRoot, "Playspace");
 			playspace.gameObject.AddComponent<SetLiveMode>();
 			StandIn.Set(playspace, "m_StartingBuildZone", zone);
+			StandIn.Set(playspace, "m_PropManager", Child<PropManager>(inRoot, "PropManager"));
 
 			SnapPreviewPool previewPool = BuildSnapPreviewPool(inRoot);
 			SnapArbiter arbiter = Child<SnapArbiter>(inRoot, "SnapArbiter");

@@ -153,5 +153,34 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 			Assert.True(Vector3.Dot(blades.velocity, axis) > 0);
 		}
+	
+		[Fact]
+		public void KeyClosesClawOnABallAndOpensIt()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
+			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
+			Collider ballCollider = ball.gameObject.AddComponent<SphereCollider>();
+			ball.transform.position = new Vector3(0, 0, 1);
+			LiveRig.Bind(KeyCode.G, 3, claw);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Part palm = claw.subparts[0];
+			ConfigurableJoint finger = claw.joints[0].liveJoint;
+			StandIn.Raise(palm.GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", ballCollider);
+
+			LiveRig.Hold(KeyCode.G);
+			StandIn.Step(10);
+
+			Assert.Same(palm.roBit.rigidbody, ball.GetComponent<FixedJoint>().connectedBody);
+			Assert.Equal(-60, finger.targetRotation.eulerAngles.x - 360, 1);
+			Assert.Equal(50, finger.angularXDrive.maximumForce);
+
+			LiveRig.Release(KeyCode.G);
+			StandIn.Step(20);
+
+			Assert.Null(ball.GetComponent<FixedJoint>());
+			Assert.Equal(Quaternion.identity, finger.targetRotation);
+		}
 	}
 }
