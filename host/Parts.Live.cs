@@ -331,6 +331,44 @@ namespace Lorbetor.Host
 			return Metadata("Claw", prefab, 12);
 		}
 
+		/// <summary>
+		/// A piston: a multi-part two cells long, whose rod slides out of its barrel on a joint the piston drives;
+		/// it joins by the barrel's back face, and resizes along its length.
+		/// </summary>
+		static public PartMetadata Piston()
+		{
+			JointPreset slide = StandIn.CreateAsset<JointPreset>((p) => p.xMotion = ConfigurableJointMotion.Limited);
+			slide.name = "PistonSlide";
+
+			Part prefab = null;
+			StandIn.CreatePrefab("Piston", (go) =>
+			{
+				MultiPart piston = MakeBody<MultiPart>(go, 0);
+				StandIn.Set(piston, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
+				Part barrel = Subpart(piston, "Barrel", Vector3.zero, 0.3f);
+				Part rod = Subpart(piston, "Rod", Vector3.forward, 0.1f);
+				MultiPartJoint drive = Hinge(piston, "Slide", barrel, rod, JointType.Slider, slide);
+				StandIn.Set(piston, "m_Subparts", new Part[] { barrel, rod });
+				StandIn.Set(piston, "m_Joints", new MultiPartJointBase[] { drive });
+				foreach (SnapZoneBase zone in piston.snapZones)
+					StandIn.Set(zone, "m_Subpart", barrel);
+
+				ScaleResizer resizer = go.AddComponent<ScaleResizer>();
+				StandIn.Set(resizer, "m_MeshTransform", Child(go, "Mesh").transform);
+				StandIn.Set(resizer, "m_ResizeMask", AxisMask.Z);
+				StandIn.Set(resizer, "m_Size", new Vector3Int(1, 1, 2));
+				StandIn.Set(resizer, "m_MinSize", new Vector3Int(1, 1, 2));
+				StandIn.Set(resizer, "m_MaxSize", new Vector3Int(1, 1, 8));
+				StandIn.Set(piston, "m_ResizerComp", resizer);
+
+				AddProperties(piston, Text("name", "Piston"), Float("force", 200), Float("maxVelocity", 2), Float("accelerationTime", 0),
+					Bool("startOn", false), Bool("returnToOrigin", false), Bool("oscillate", false), Bool("mapToInput", false));
+				StandIn.Set(AddControllable<Piston>(piston, 1), "m_DriveJoints", new MultiPartJointBase[] { drive });
+				prefab = piston;
+			});
+			return Metadata("Piston", prefab, 10);
+		}
+
 		#endregion // Live parts
 	}
 }

@@ -26,6 +26,7 @@ namespace Lorbetor.Host
 			Add(BubbleMachine());
 			Add(Propeller());
 			Add(Claw());
+			Add(Piston());
 		}
 
 		static private void Add(PartMetadata metadata)

@@ -182,5 +182,26 @@ namespace Lorbetor.Tests
 			Assert.Null(ball.GetComponent<FixedJoint>());
 			Assert.Equal(Quaternion.identity, finger.targetRotation);
 		}
+	
+		[Fact]
+		public void KeyDrivesPistonOutAndHoldsIt()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart piston = (MultiPart) LiveRig.Spawn("Piston", Vector3.zero);
+			LiveRig.Bind(KeyCode.P, 0, piston);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			ConfigurableJoint slide = piston.joints[0].liveJoint;
+			float end = slide.linearLimit.limit;
+			Assert.Equal(end, slide.targetPosition.x, 3);
+
+			LiveRig.Hold(KeyCode.P);
+			Assert.True(slide.targetPosition.x < end);
+			Assert.True(slide.targetVelocity.x < 0);
+
+			LiveRig.Release(KeyCode.P);
+			Assert.Equal(end, slide.targetPosition.x, 3);
+			Assert.Equal(Vector3.zero, slide.targetVelocity);
+		}
 	}
 }
