@@ -1,0 +1,51 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class DesktopCameraTests
+	{
+		[Fact]
+		public void CameraOrbitsZoomsAndSwitchesMode()
+		{
+			PlayerRun.Players();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			DesktopCamera cam = player.cameraController;
+			GameObject viewport = player.UI.viewport.gameObject;
+			Vector3 focal = cam.focalPoint;
+			float yaw = cam.transform.eulerAngles.y;
+			float distance = Vector3.Distance(cam.transform.position, focal);
+
+			// right drag orbits around the focal point
+			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(100, 0));
+			StandIn.Step();
+			Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags);
+			Assert.Equal(yaw + 30, cam.transform.eulerAngles.y, 3);
+			Assert.Equal(distance, Vector3.Distance(cam.transform.position, focal), 3);
+			Assert.Equal(focal, cam.transform.position + cam.transform.forward * distance);
+
+			// scrolling zooms in
+			PointerEventData scroll = PlayerRun.Pointer();
+			scroll.scrollDelta = new Vector2(0, 1);
+			ExecuteEvents.Execute(viewport, scroll, ExecuteEvents.scrollHandler);
+			StandIn.Step();
+			float zoomed = Vector3.Distance(cam.transform.position, focal);
+			Assert.Equal(distance * 0.85f, zoomed, 3);
+			Assert.Equal(DesktopCamera.InteractionFlags.Zoom, cam.interactionFlags);
+
+			// builder mode: the right button pans, the middle one orbits
+			PlayerRun.Click(player.UI.transform.Find("CameraMode/Builder").gameObject);
+			Assert.Equal(DesktopCameraMode.Builder, GameSettings.properties.desktopCameraMode.Value);
+			Quaternion rotation = cam.transform.rotation;
+			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(0, 50));
+			StandIn.Step();
+			Assert.Equal(DesktopCamera.InteractionFlags.Pan, cam.interactionFlags);
+			Assert.Equal(rotation, cam.transform.rotation);
+			Assert.NotEqual(focal, cam.focalPoint);
+			PlayerRun.Drag(viewport, PointerEventData.InputButton.Middle, new Vector2(100, 0));
+			StandIn.Step();
+			Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags);
+		}
+	}
+}
