@@ -180,11 +180,115 @@ namespace Lorbetor.Host
 
 		#region VR
 
+		/// <summary>
+		/// The VR player: its tracking space (the transform controller, at its base scale) holds the VR rig and the
+		/// mouse-emulated fallback rig; the hands are made from VRPlayerResources when the player is activated.
+		/// </summary>
 		static public VRPlayer BuildVRPlayer(GameObject parent)
 		{
 			GameObject go = Child(parent, "VRPlayer");
 			VRPlayer player = go.AddComponent<VRPlayer>();
+
+			VRPlayerTransform space = Child<VRPlayerTransform>(go, "TrackingSpace");
+			space.transform.localScale = Vector3.one * 10;
+
+			VRPlayer.Rig vrRig = new VRPlayer.Rig() { root = Child(space.gameObject, "VRRig") };
+			vrRig.hmdTransform = Child<Camera>(vrRig.root, "Head").transform;
+			VRPlayer.Rig fallbackRig = new VRPlayer.Rig() { root = Child(space.gameObject, "FallbackRig") };
+			Camera fallbackCam = Child<Camera>(fallbackRig.root, "Camera");
+			fallbackCam.gameObject.AddComponent<PhysicsRaycaster>();
+			fallbackRig.hmdTransform = fallbackCam.transform;
+
+			StandIn.Set(space, "m_Player", player);
+			StandIn.Set(space, "m_PlayerCamera", fallbackCam);
+
+			VRToolResources tools = Resources.Load<VRToolResources>("VR/Tools/VRToolResources");
+			VRPlayerResources resources = StandIn.CreateAsset<VRPlayerResources>((r) => {
+				StandIn.Set(r, "m_Hands", new VRHandBase[] { FallbackHandPrefab(Handedness.Left, true, tools), FallbackHandPrefab(Handedness.Right, false, tools) });
+				StandIn.Set(r, "m_InputDevices", new VRHandInputDevice[0]);
+				StandIn.Set(r, "m_MissingHandDefault", VRController.Fallback);
+			});
+
+			StandIn.Set(player, "m_Resources", resources);
+			StandIn.Set(player, "m_VRRig", vrRig);
+			StandIn.Set(player, "m_FallbackRig", fallbackRig);
+			StandIn.Set(player, "m_TransformController", space);
+			StandIn.Set(player, "m_FollowUI", Child(go, "FollowUI"));
+			StandIn.Set(player, "m_TheatreScreen", Child(go, "TheatreScreen"));
+			StandIn.Set(player, "m_AudioListener", Child(go, "AudioListener").transform);
+
+			VRSelectBox selectBox = Child<VRSelectBox>(go, "SelectBox");
+			StandIn.Set(selectBox, "m_MeshResizer", selectBox.gameObject.AddComponent<MeshSizeOffset>());
+			StandIn.Set(selectBox, "m_InsideMeshFilter", Child<MeshFilter>(selectBox.gameObject, "Inside"));
+			StandIn.Set(player, "m_SelectBox", selectBox);
+
+			GameObject tabletGO = Child(space.gameObject, "Tablet");
+			tabletGO.AddComponent<Interactable>();
+			Grabbable tabletGrab = tabletGO.AddComponent<Grabbable>();
+			Tablet tablet = tabletGO.AddComponent<Tablet>();
+			StandIn.Set(tablet, "m_Grabbable", tabletGrab);
+			StandIn.Set(tablet, "m_ViewRect", UIChild<RectTransform>(tabletGO, "View"));
+			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
+			StandIn.Set(player, "m_Tablet", tablet);
 			return player;
+		}
+
+		/// <summary>
+		/// A fallback hand as its prefab holds it: the mouse-and-keys input device, the hover sphere, the hand's
+		/// button UI (a button per input, the laser pointer) and the transmitter model it shows when it holds one.
+		/// The left hand is the anchor (its trigger is the space bar); the right one follows the mouse.
+		/// </summary>
+		static private FallbackHand FallbackHandPrefab(Handedness inHandedness, bool inAnchor, VRToolResources inTools)
+		{
+			FallbackHand hand = null;
+			StandIn.CreatePrefab("FallbackHand" + inHandedness, (go) => {
+				hand = go.AddComponent<FallbackHand>();
+				StandIn.Set(hand, "m_Handedness", inHandedness);
+				StandIn.Set(hand, "m_Controller", VRController.Fallback);
+				StandIn.Set(hand, "m_HasJoystick", false);
+				hand.m_IsAnchor = inAnchor;
+
+				FallbackInputDevice input = Child<FallbackInputDevice>(go, "Input");
+				StandIn.Set(hand, "m_ControllerInput", input);
+
+				GameObject sphere = Child(go, "HoverSphere");
+				StandIn.Set(hand, "m_HoverSphereTransform", sphere.transform);
+
+				VRTransmitterModel transmitter = Child<VRTransmitterModel>(go, "TransmitterModel");
+				StandIn.Set(transmitter, "m_ListeningAnim", Child(transmitter.gameObject, "Listening"));
+				StandIn.Set(transmitter, "m_Joystick", Child(transmitter.gameObject, "Joystick").transform);
+				StandIn.Set(transmitter, "m_Trigger", Child(transmitter.gameObject, "Trigger").transform);
+				StandIn.Set(hand, "m_TransmitterModel", transmitter);
+
+				HandUI ui = Child<HandUI>(go, "UI");
+				StandIn.Set(ui, "m_Hand", hand);
+				StandIn.Set(ui, "m_Handedness", inHandedness);
+				StandIn.Set(ui, "m_Resources", inTools);
+				foreach (string button in new string[] { "m_UpButton", "m_DownButton", "m_LeftButton", "m_RightButton", "m_CenterButton", "m_Button1", "m_TriggerButton" })
+					StandIn.Set(ui, button, ToolButton(ui.gameObject, button.Substring(2)));
+				VRToolGripButton grip = Child<VRToolGripButton>(ui.gameObject, "GripButton");
+				StandIn.Set(grip, "m_LeftButton", ToolButton(grip.gameObject, "Left"));
+				StandIn.Set(grip, "m_RightButton", ToolButton(grip.gameObject, "Right"));
+				StandIn.Set(ui, "m_GripButton", grip);
+				StandIn.Set(ui, "m_HoverSphereColor", Child<MeshRenderer>(sphere, "Color").gameObject.AddComponent<ColorPropertyBlock>());
+
+				LaserPointer laser = Child<LaserPointer>(ui.gameObject, "Laser");
+				StandIn.Set(laser, "m_LineRenderer", laser.gameObject.AddComponent<LineRenderer>());
+				StandIn.Set(laser, "m_LineColor", laser.gameObject.AddComponent<ColorPropertyBlock>());
+				StandIn.Set(ui, "m_LaserPointer", laser);
+				StandIn.Set(ui, "m_CloneParticles", Child<ParticleSystem>(ui.gameObject, "CloneParticles"));
+				StandIn.Set(hand, "m_UI", ui);
+			});
+			return hand;
+		}
+
+		static private VRToolButton ToolButton(GameObject parent, string name)
+		{
+			VRToolButton button = Child<VRToolButton>(parent, name);
+			StandIn.Set(button, "m_ButtonText", Child<TextMeshPro>(button.gameObject, "Label"));
+			StandIn.Set(button, "m_ButtonIcon", Child<SpriteRenderer>(button.gameObject, "Icon"));
+			StandIn.Set(button, "m_BgRenderer", button.gameObject.AddComponent<SpriteRenderer>());
+			return button;
 		}
 
 		#endregion // VR
