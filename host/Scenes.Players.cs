@@ -292,5 +292,40 @@ namespace Lorbetor.Host
 		}
 
 		#endregion // VR
+
+		#region Fields
+
+		/// <summary>
+		/// A text field as the game's panels hold it: the input field with its text, the KeyboardField that opens the
+		/// VR keyboard for it, and the UIElement through which a VR hand hovers and submits it.
+		/// </summary>
+		static public KeyboardField BuildKeyboardField(GameObject parent, string name, Keyboard.Mode inMode, string inText)
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<RectTransform>();
+			go.SetActive(false);
+			go.transform.SetParent(parent.transform, false);
+			((RectTransform) go.transform).sizeDelta = new Vector2(160, 30);
+
+			KeyboardInputField input = go.AddComponent<KeyboardInputField>();
+			Text text = UIChild<Text>(go, "Text");
+			StandIn.Set(input, "m_TextComponent", text);
+			StandIn.Set(input, "m_Text", inText);
+			text.text = inText;
+
+			KeyboardField field = go.AddComponent<KeyboardField>();
+			StandIn.Set(field, "m_Mode", inMode);
+			StandIn.Set(field, "m_InputField", input);
+
+			go.AddComponent<BoxCollider>().size = new Vector3(160, 30, 1);
+			Interactable interactable = go.AddComponent<Interactable>();
+			UIElement element = go.AddComponent<UIElement>();
+			StandIn.Set(element, "m_Interactable", interactable);
+
+			go.SetActive(true);
+			return field;
+		}
+
+		#endregion // Fields
 	}
 }
