@@ -22,12 +22,15 @@ namespace Lorbetor.Host
 			if (EventSystem.current != null)
 				return EventSystem.current;
 			GameObject go = new GameObject("EventSystem");
-			return go.AddComponent<VREventSystem>();
+			EventSystem system = go.AddComponent<VREventSystem>();
+			go.AddComponent<VRInputModule>();
+			return system;
 		}
 
 		/// <summary>The PlayerManager and both players under it; the players start inactive until the manager activates one.</summary>
 		static public PlayerManager BuildPlayers()
 		{
+			RegisterPlayerResources();
 			BuildEventSystem();
 			GameObject root = new GameObject("Players");
 			root.SetActive(false);
@@ -327,5 +330,105 @@ namespace Lorbetor.Host
 		}
 
 		#endregion // Fields
+
+		#region Keyboards
+
+		private const string KeyboardManagerPath = "Singletons/KeyboardManager";
+		private const float KeySize = 40;
+
+		/// <summary>
+		/// The Resources prefab of the KeyboardManager singleton, with the VR keyboards it makes: a standard one and a numpad.
+		/// </summary>
+		static public void RegisterPlayerResources()
+		{
+			if (Resources.Load(KeyboardManagerPath) != null)
+				return;
+
+			KeyboardManager.KeyboardPrefabsMap standard = new KeyboardManager.KeyboardPrefabsMap() {
+				mode = Keyboard.Mode.Standard,
+				keyboards = new Keyboard[] { KeyboardPrefab(Keyboard.Mode.Standard, new string[] { "1234567890", "qwertyuiop", "asdfghjkl", "zxcvbnm,.-" }, "!@#$%^&*()QWERTYUIOPASDFGHJKLZXCVBNM<>_") }
+			};
+			KeyboardManager.KeyboardPrefabsMap numpad = new KeyboardManager.KeyboardPrefabsMap() {
+				mode = Keyboard.Mode.Numpad,
+				keyboards = new Keyboard[] { KeyboardPrefab(Keyboard.Mode.Numpad, new string[] { "789", "456", "123", "0.-" }, null) }
+			};
+			GameObject manager = StandIn.CreatePrefab("KeyboardManager", (go) => {
+				StandIn.Set(go.AddComponent<KeyboardManager>(), "m_KeyboardPrefabs", new KeyboardManager.KeyboardPrefabsMap[] { standard, numpad });
+			});
+			StandIn.RegisterResource(KeyboardManagerPath, manager);
+		}
+
+		/// <summary>
+		/// A VR keyboard: a pad of keys (one row per string, then the row of action keys) that the hands type on,
+		/// in a holder that opens by the field being edited.
+		/// </summary>
+		static private Keyboard KeyboardPrefab(Keyboard.Mode inMode, string[] inRows, string inShifted)
+		{
+			Keyboard keyboard = null;
+			StandIn.CreatePrefab("Keyboard" + inMode, (go) => {
+				go.AddComponent<Interactable>();
+				keyboard = go.AddComponent<Keyboard>();
+				AttachGrabbable attach = go.GetComponent<AttachGrabbable>() ?? go.AddComponent<AttachGrabbable>();
+				StandIn.Set(keyboard, "m_Mode", inMode);
+				StandIn.Set(keyboard, "m_Attach", attach);
+				StandIn.Set(keyboard, "m_Transform", go.transform);
+
+				GameObject holder = Child(go, "Holder");
+				StandIn.Set(keyboard, "m_Holder", holder.transform);
+
+				GameObject padGO = Child(holder, "Pad");
+				padGO.transform.localScale = Vector3.one * 0.001f;
+				padGO.AddComponent<Interactable>();
+				KeyboardPad pad = padGO.AddComponent<KeyboardPad>();
+
+				int columns = 10;
+				RectTransform keys = UIChild<RectTransform>(padGO, "Keys");
+				keys.sizeDelta = new Vector2(columns * KeySize, (inRows.Length + 1) * KeySize);
+				padGO.AddComponent<BoxCollider>().size = new Vector3(keys.sizeDelta.x, keys.sizeDelta.y, KeySize);
+				StandIn.Set(pad, "m_KeysTransform", keys);
+				StandIn.Set(pad, "m_TrackpadCursor", Child(padGO, "TrackpadCursor").transform);
+
+				int shiftIndex = 0;
+				for (int row = 0; row < inRows.Length; row++)
+				{
+					for (int col = 0; col < inRows[row].Length; col++)
+					{
+						string c = inRows[row][col].ToString();
+						string shifted = inShifted != null ? inShifted[shiftIndex++].ToString() : c;
+						Key(keys, c, KeyboardKey.Behavior.Character, c, shifted, col, row, inRows.Length + 1);
+					}
+				}
+				KeyboardKey.Behavior[] actions = { KeyboardKey.Behavior.Shift, KeyboardKey.Behavior.Character, KeyboardKey.Behavior.Backspace, KeyboardKey.Behavior.Enter,
+					KeyboardKey.Behavior.Clear, KeyboardKey.Behavior.Copy, KeyboardKey.Behavior.Paste, KeyboardKey.Behavior.Cancel, KeyboardKey.Behavior.Done };
+				for (int i = 0; i < actions.Length; i++)
+				{
+					bool space = actions[i] == KeyboardKey.Behavior.Character;
+					Key(keys, space ? "Space" : actions[i].ToString(), actions[i], space ? " " : string.Empty, space ? " " : string.Empty, i, inRows.Length, inRows.Length + 1);
+				}
+				StandIn.Set(keyboard, "m_Pads", new KeyboardPad[] { pad });
+			});
+			return keyboard;
+		}
+
+		/// <summary>A key at the given cell of the pad's grid (row 0 at the top).</summary>
+		static private KeyboardKey Key(RectTransform inKeys, string inName, KeyboardKey.Behavior inBehavior, string inChar, string inShifted, int inColumn, int inRow, int inRowCount)
+		{
+			KeyboardKey key = UIChild<KeyboardKey>(inKeys.gameObject, "Key " + inName);
+			RectTransform rect = (RectTransform) key.transform;
+			rect.sizeDelta = new Vector2(KeySize, KeySize);
+			rect.localPosition = new Vector3((inColumn + 0.5f) * KeySize - inKeys.sizeDelta.x * 0.5f, inKeys.sizeDelta.y * 0.5f - (inRow + 0.5f) * KeySize, 0);
+			StandIn.Set(key, "m_RectTransform", rect);
+			StandIn.Set(key, "m_Behavior", inBehavior);
+			StandIn.Set(key, "m_Character", inChar);
+			StandIn.Set(key, "m_ShiftCharacter", inShifted);
+			StandIn.Set(key, "m_Repeats", inBehavior == KeyboardKey.Behavior.Backspace);
+			Text label = UIChild<Text>(key.gameObject, "Label");
+			label.text = inChar;
+			StandIn.Set(key, "m_Text", label);
+			StandIn.Set(key, "m_Background", key.gameObject.AddComponent<Image>());
+			return key;
+		}
+
+		#endregion // Keyboards
 	}
 }

@@ -34,5 +34,38 @@ namespace Lorbetor.Tests
 			PlayerRun.Tap(KeyCode.H);
 			Assert.False(player.UI.visible);
 		}
+
+		[Fact]
+		public void TypingOnVRKeyboardFillsField()
+		{
+			PlayerRun.Players(PlatformMode.VR);
+			VRHandBase hand = PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+			KeyboardField field = Scenes.BuildKeyboardField(new GameObject("Panel"), "RobotName", Keyboard.Mode.Standard, "Bot");
+			string edited = null;
+			field.onEdited.AddListener((f) => edited = f.text);
+
+			// the hand points at the field: it gets the field's tool; the trigger submits it and the keyboard opens by it
+			hand.HoverLock(field.GetComponent<Interactable>());
+			StandIn.Step();
+			Assert.IsType<InputFieldTool>(hand.UI.tool);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Keyboard keyboard = KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard);
+			Assert.True(keyboard.isOpen);
+			Assert.Same(field, keyboard.activeField);
+			StandIn.Step(40);
+
+			// the hand types on the pad: the first letter is shifted
+			KeyboardPad pad = keyboard.GetComponentInChildren<KeyboardPad>();
+			hand.HoverLock(pad.GetComponent<Interactable>());
+			PlayerRun.TypeOn(hand, pad, "h");
+			PlayerRun.TypeOn(hand, pad, "i");
+			Assert.Equal("Hi", field.text);
+			Assert.Null(edited);
+
+			PlayerRun.TypeOn(hand, pad, "Done");
+			StandIn.Step();
+			Assert.False(keyboard.isOpen);
+			Assert.Equal("Hi", edited);
+		}
 	}
 }

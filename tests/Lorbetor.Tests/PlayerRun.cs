@@ -34,6 +34,14 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
+		/// <summary>A VR hand types a key of the keyboard pad it hovers: it moves over the key and pulls the trigger.</summary>
+		static public void TypeOn(VRHandBase inHand, KeyboardPad inPad, string inKey)
+		{
+			inHand.transform.position = inPad.transform.Find("Keys/Key " + inKey).position;
+			StandIn.Step();
+			Tap(KeyCode.Mouse0);
+		}
+
 		static public PointerEventData Pointer(PointerEventData.InputButton inButton = PointerEventData.InputButton.Left)
 		{
 			return new PointerEventData(EventSystem.current) { button = inButton };

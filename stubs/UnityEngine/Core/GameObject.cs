@@ -66,7 +66,9 @@ namespace UnityEngine
 				Transform parent = m_Transform.parent;
 				if (parent != null)
 					return parent.gameObject.activeInHierarchy;
-				return !m_IsAsset && m_Scene != null && m_Scene.loaded;
+				if (m_IsAsset)
+					return StandIn.s_Validating;
+				return m_Scene != null && m_Scene.loaded;
 			}
 		}
 
