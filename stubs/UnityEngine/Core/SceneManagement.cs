@@ -56,7 +56,7 @@ namespace UnityEngine.SceneManagement
 
 		public static int sceneCountInBuildSettings { get { return StandIn.s_BuildScenes.Count; } }
 		public static int sceneCount { get { return StandIn.s_Scenes.Count; } }
-		public static int loadedSceneCount { get { return StandIn.s_Scenes.Count; } }
+		public static int loadedSceneCount { get { return StandIn.s_Scenes.FindAll(s => s.loaded).Count; } }
 
 		public static Scene GetActiveScene() { return new Scene(StandIn.s_ActiveScene); }
 

@@ -1,0 +1,45 @@
+using System.Linq;
+using Lorbetor.Host;
+using Lorbetor.Scripting;
+using RuleScript.Runtime;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The rule-script level of host/Scenes.Scripting.cs: a counter whose full count raises a flag, whose rise counts on a tally.</summary>
+	public class RuleScriptTests
+	{
+		private const string LevelPath = "Assets/Scenes/Scripting/RuleScriptLevel.unity";
+
+		/// <summary>From the main menu, loads the level through the SceneLoader, as a challenge is loaded, until its preload is done.</summary>
+		static private RSSystem LoadLevel()
+		{
+			if (SceneUtility.GetBuildIndexByScenePath(LevelPath) < 0)
+				StandIn.RegisterScene(LevelPath, Scenes.For(LevelPath));
+			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), LevelPath);
+			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
+			return Object.FindObjectOfType<RSSystem>();
+		}
+
+		static private T Find<T>(string entity) where T : Component
+		{
+			return GameObject.Find(entity).GetComponent<T>();
+		}
+
+		[Fact]
+		public void RuleScriptLevelStarts()
+		{
+			GameRun.BootToMainMenu();
+			RSSystem system = LoadLevel();
+
+			Assert.True(system.Entities.IsReady());
+			Assert.NotNull(RSSystem.Library.GetAction("bool:set-true"));
+			Assert.Equal(RSSystem.Library.GetTrigger("counter:on-reached-max").TriggerId, RSCounter.Triggers.OnReachedMax);
+			Assert.Equal(new[] { "Counter", "Flag", "Tally" }, system.Entities.Lookup.AllEntities().Select(e => e.Name).ToArray());
+			Assert.True(Find<RSEntity>("Counter").IsListeningForTrigger(RSCounter.Triggers.OnReachedMax));
+			Assert.NotNull(system.Tables.TableWithName("Flag"));
+		}
+	}
+}
