@@ -41,5 +41,41 @@ namespace Lorbetor.Tests
 			Assert.True(Find<RSEntity>("Counter").IsListeningForTrigger(RSCounter.Triggers.OnReachedMax));
 			Assert.NotNull(system.Tables.TableWithName("Flag"));
 		}
+
+		[Fact]
+		public void FullCounterRaisesTheFlagWhoseTriggerCountsOnTheTally()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			Playspace.SetLiveMode(true, true);
+			RSCounter counter = Find<RSCounter>("Counter");
+
+			counter.Increment();
+			counter.Increment();
+			Assert.False(Find<RSBool>("Flag").CurrentValue());
+
+			counter.Increment();
+			Assert.True(Find<RSBool>("Flag").CurrentValue());
+			Assert.Equal(1, Find<RSCounter>("Tally").CurrentValue());
+		}
+
+		[Fact]
+		public void RulesRunNothingOutsideLiveModeOrWhenTheirConditionFails()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			RSCounter counter = Find<RSCounter>("Counter");
+
+			counter.SetToMax();
+			Assert.False(Find<RSBool>("Flag").CurrentValue());
+
+			Playspace.SetLiveMode(true, true);
+			StandIn.Set(counter, "m_MaxValue", 2);
+			counter.SetToMin();
+			counter.SetToMax();
+			Assert.Equal(2, counter.CurrentValue());
+			Assert.False(Find<RSBool>("Flag").CurrentValue());
+			Assert.Equal(0, Find<RSCounter>("Tally").CurrentValue());
+		}
 	}
 }
