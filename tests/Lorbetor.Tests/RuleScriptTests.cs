@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Lorbetor.Host;
 using Lorbetor.Scripting;
@@ -76,6 +77,33 @@ namespace Lorbetor.Tests
 			Assert.Equal(2, counter.CurrentValue());
 			Assert.False(Find<RSBool>("Flag").CurrentValue());
 			Assert.Equal(0, Find<RSCounter>("Tally").CurrentValue());
+		}
+
+		[Fact]
+		public void CounterStateOutlivesLiveModeAndComesBackOnTheNextStart()
+		{
+			string root = GameRun.NewDataRoot();
+			Game.Boot(root);
+			GameRun.StepUntil(Game.AtMainMenu);
+			LoadLevel();
+			Playspace.SetLiveMode(true, true);
+			Find<RSCounter>("Counter").Increment(2);
+			Find<RSCounter>("Tally").Increment();
+
+			Playspace.SetLiveMode(false, true);
+			StandIn.Step();
+			Assert.Equal(2, Find<RSCounter>("Counter").CurrentValue());
+			Assert.Equal(0, Find<RSCounter>("Tally").CurrentValue());
+
+			SceneLoader.I.LoadMainMenu();
+			GameRun.StepUntil(Game.AtMainMenu);
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "RSSystem", "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55.dat")));
+
+			Game.Boot(root);
+			GameRun.StepUntil(Game.AtMainMenu);
+			LoadLevel();
+			Assert.Equal(2, Find<RSCounter>("Counter").CurrentValue());
+			Assert.True(Find<RSPersist>("Counter").HasData());
 		}
 	}
 }
