@@ -19,6 +19,7 @@ namespace Lorbetor.Host
 		static public void Register()
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
+			Dictionary<string, string> assets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
 			foreach (string resource in game.GetManifestResourceNames())
 			{
@@ -29,16 +30,45 @@ namespace Lorbetor.Host
 				using (StreamReader reader = new StreamReader(game.GetManifestResourceStream(resource)))
 					json = reader.ReadToEnd();
 				if (typeof(ScriptableObject).IsAssignableFrom(TypeOf(game, json)))
-					StandIn.RegisterResource(path, CreateAsset(TypeOf(game, json), Path.GetFileName(path), json));
+					assets.Add(path, json);
 				else
 					prefabs.Add(new KeyValuePair<string, string>(path, json));
 			}
+			foreach (string path in new List<string>(assets.Keys))
+				RegisterAsset(game, path, assets);
 			foreach (KeyValuePair<string, string> kv in prefabs)
 			{
 				Type type = TypeOf(game, kv.Value);
 				GameObject prefab = StandIn.CreatePrefab(Path.GetFileName(kv.Key), (go) => JsonUtility.FromJsonOverwrite(kv.Value, go.AddComponent(type)));
 				StandIn.RegisterResource(kv.Key, prefab);
 			}
+		}
+
+		/// <summary>Makes an asset after the assets that its data points at (by their Resources paths), as Unity loads an asset's dependencies with it.</summary>
+		static private void RegisterAsset(Assembly game, string path, Dictionary<string, string> pending)
+		{
+			string json;
+			if (!pending.TryGetValue(path, out json))
+				return;
+			pending.Remove(path);
+			List<string> strings = new List<string>();
+			using (JsonDocument doc = JsonDocument.Parse(json))
+				CollectStrings(doc.RootElement, strings);
+			foreach (string reference in strings)
+				RegisterAsset(game, reference, pending);
+			StandIn.RegisterResource(path, CreateAsset(TypeOf(game, json), Path.GetFileName(path), json));
+		}
+
+		static private void CollectStrings(JsonElement element, List<string> strings)
+		{
+			if (element.ValueKind == JsonValueKind.String)
+				strings.Add(element.GetString());
+			else if (element.ValueKind == JsonValueKind.Array)
+				foreach (JsonElement item in element.EnumerateArray())
+					CollectStrings(item, strings);
+			else if (element.ValueKind == JsonValueKind.Object)
+				foreach (JsonProperty prop in element.EnumerateObject())
+					CollectStrings(prop.Value, strings);
 		}
 
 		static private ScriptableObject CreateAsset(Type type, string name, string json)

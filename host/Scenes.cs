@@ -59,6 +59,11 @@ namespace Lorbetor.Host
 			LoadingPlayer player = root.AddComponent<LoadingPlayer>();
 			player.m_DesktopCamera = Child<Camera>(root, "DesktopCamera").gameObject;
 			player.m_VRCamera = Child<Camera>(root, "VRCamera").gameObject;
+
+			GameObject hintCanvas = Child<Canvas>(root, "HintCanvas").gameObject;
+			LoadingHintUI hint = hintCanvas.AddComponent<LoadingHintUI>();
+			StandIn.Set(hint, "m_hintText", Child<TextMeshProUGUI>(hintCanvas, "Hint"));
+			StandIn.Set(hint, "m_hintConfig", Resources.Load<LoadingHintConfig>("Loading/LoadingHintConfig"));
 		}
 
 		static private void BuildMainMenu(Scene scene)
