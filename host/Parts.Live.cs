@@ -83,11 +83,12 @@ namespace Lorbetor.Host
 			return part;
 		}
 
-		/// <summary>A joint between two subparts of a multi-part, set up by the preset.</summary>
-		static private MultiPartJoint Hinge(MultiPart inRoot, string inName, Part inA, Part inB, JointType inType, JointPreset inPreset)
+		/// <summary>A joint between two subparts of a multi-part, set up by the preset; its x (the joint's axis) points along the given direction.</summary>
+		static private MultiPartJoint Hinge(MultiPart inRoot, string inName, Part inA, Part inB, JointType inType, JointPreset inPreset, Vector3 inAxis)
 		{
 			GameObject go = Child(inRoot.gameObject, inName);
 			go.transform.position = inB.transform.position;
+			go.transform.localRotation = Quaternion.FromToRotation(Vector3.right, inAxis);
 			MultiPartJoint joint = go.AddComponent<MultiPartJoint>();
 			StandIn.Set(joint, "m_PartA", inA);
 			StandIn.Set(joint, "m_PartB", inB);
@@ -310,8 +311,8 @@ namespace Lorbetor.Host
 				Part palm = Subpart(claw, "Base", Vector3.zero, 0.3f);
 				Part left = Subpart(claw, "FingerLeft", new Vector3(-0.3f, 0, 0.8f), 0.1f);
 				Part right = Subpart(claw, "FingerRight", new Vector3(0.3f, 0, 0.8f), 0.1f);
-				MultiPartJoint leftHinge = Hinge(claw, "HingeLeft", palm, left, JointType.Hatch, hinge);
-				MultiPartJoint rightHinge = Hinge(claw, "HingeRight", palm, right, JointType.Hatch, hinge);
+				MultiPartJoint leftHinge = Hinge(claw, "HingeLeft", palm, left, JointType.Hatch, hinge, Vector3.up);
+				MultiPartJoint rightHinge = Hinge(claw, "HingeRight", palm, right, JointType.Hatch, hinge, Vector3.down);
 				StandIn.Set(claw, "m_Subparts", new Part[] { palm, left, right });
 				StandIn.Set(claw, "m_Joints", new MultiPartJointBase[] { leftHinge, rightHinge });
 				foreach (SnapZoneBase zone in claw.snapZones)
@@ -347,7 +348,7 @@ namespace Lorbetor.Host
 				StandIn.Set(piston, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
 				Part barrel = Subpart(piston, "Barrel", Vector3.zero, 0.3f);
 				Part rod = Subpart(piston, "Rod", Vector3.forward, 0.1f);
-				MultiPartJoint drive = Hinge(piston, "Slide", barrel, rod, JointType.Slider, slide);
+				MultiPartJoint drive = Hinge(piston, "Slide", barrel, rod, JointType.Slider, slide, Vector3.forward);
 				StandIn.Set(piston, "m_Subparts", new Part[] { barrel, rod });
 				StandIn.Set(piston, "m_Joints", new MultiPartJointBase[] { drive });
 				foreach (SnapZoneBase zone in piston.snapZones)
@@ -367,6 +368,90 @@ namespace Lorbetor.Host
 				prefab = piston;
 			});
 			return Metadata("Piston", prefab, 10);
+		}
+
+		/// <summary>A sensor part: one cell with the given sensor as its controllable, joining by its back face.</summary>
+		static private PartMetadata Sensor<T>(string inId, System.Action<GameObject, T> inBuild, params ConfigurablePropertiesData.Entry[] inProperties) where T : ControllableBase
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab(inId, (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.1f, Vector3.back);
+				AddProperties(prefab, inProperties);
+				T sensor = AddControllable<T>(prefab, 0.1f);
+				inBuild?.Invoke(go, sensor);
+			});
+			return Metadata(inId, prefab, 3);
+		}
+
+		/// <summary>A gyroscope: reads its body's spin and turn since going live.</summary>
+		static public PartMetadata Gyroscope()
+		{
+			return Sensor<Gyroscope>("Gyroscope", null, Text("name", "Gyroscope"));
+		}
+
+		/// <summary>An accelerometer: reads its body's acceleration (gravity left out unless asked for).</summary>
+		static public PartMetadata Accelerometer()
+		{
+			return Sensor<Accelerometer>("Accelerometer", null, Text("name", "Accelerometer"), Bool("account_for_gravity", false));
+		}
+
+		/// <summary>An IMU: acceleration, spin and turn, with its three spinning rings.</summary>
+		static public PartMetadata IMU()
+		{
+			return Sensor<IMU>("IMU", (go, imu) => StandIn.Set(imu, "m_SpinningParts", new IMU.SpinningParts()
+			{
+				X = Child(go, "RingX").transform,
+				Y = Child(go, "RingY").transform,
+				Z = Child(go, "RingZ").transform,
+				adjustSpeed = 90,
+				spinSpeed = 180
+			}), Text("name", "IMU"), Bool("account_for_gravity", false));
+		}
+
+		/// <summary>A distance sensor: its eye on the front face casts a ray forward; its laser shows the ray.</summary>
+		static public PartMetadata DistanceSensor()
+		{
+			return Sensor<DistanceSensor>("DistanceSensor", (go, sensor) =>
+			{
+				GameObject eye = Child(go, "Eye");
+				eye.transform.localPosition = Vector3.forward * 0.55f;
+				StandIn.Set(sensor, "m_SensorEye", eye.transform);
+				StandIn.Set(sensor, "m_Laser", Child(eye, "Laser").AddComponent<LaserBeam>());
+			}, Text("name", "Distance Sensor"), Bool("visible_laser", true));
+		}
+
+		/// <summary>
+		/// A touch sensor: a multi-part whose front plate springs on a slide against its base; pressed in, it reads the spring's force.
+		/// </summary>
+		static public PartMetadata TouchSensor()
+		{
+			JointPreset spring = StandIn.CreateAsset<JointPreset>((p) => p.xMotion = ConfigurableJointMotion.Limited);
+			spring.name = "TouchSpring";
+
+			Part prefab = null;
+			StandIn.CreatePrefab("TouchSensor", (go) =>
+			{
+				MultiPart sensor = MakeBody<MultiPart>(go, 0);
+				StandIn.Set(sensor, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
+				Part body = Subpart(sensor, "Base", Vector3.zero, 0.1f);
+				Part plate = Subpart(sensor, "Plate", Vector3.forward * 0.6f, 0.05f);
+				MultiPartJoint joint = Hinge(sensor, "Spring", body, plate, JointType.Slider, spring, Vector3.forward);
+				StandIn.Set(sensor, "m_Subparts", new Part[] { body, plate });
+				StandIn.Set(sensor, "m_Joints", new MultiPartJointBase[] { joint });
+				foreach (SnapZoneBase zone in sensor.snapZones)
+					StandIn.Set(zone, "m_Subpart", body);
+
+				AddProperties(sensor, Text("name", "Touch Sensor"), Float("max_force", 10));
+				TouchSensor touch = AddControllable<TouchSensor>(sensor, 0.1f);
+				StandIn.Set(touch, "m_JointReference", joint);
+				GameObject top = Child(plate.gameObject, "TopEdge");
+				top.transform.localPosition = Vector3.forward * 0.2f;
+				StandIn.Set(touch, "m_TopEdge", top.transform);
+				StandIn.Set(touch, "m_BotEdge", plate.transform);
+				prefab = sensor;
+			});
+			return Metadata("TouchSensor", prefab, 3);
 		}
 
 		#endregion // Live parts

@@ -27,6 +27,11 @@ namespace Lorbetor.Host
 			Add(Propeller());
 			Add(Claw());
 			Add(Piston());
+			Add(Gyroscope());
+			Add(Accelerometer());
+			Add(IMU());
+			Add(DistanceSensor());
+			Add(TouchSensor());
 		}
 
 		static private void Add(PartMetadata metadata)

@@ -46,7 +46,7 @@ namespace Lorbetor
 
         void IFixedUpdateHandler.OnFixedUpdate()
         {
-        	var rbody = part.roBit.rigidbody;
+        	var rbody = part.currentRigidbody;
 
 			Vector3 rigidLinearVelocity = rbody.velocity + Vector3.Cross(transform.position - rbody.position, rbody.angularVelocity);
 			Vector3 deltaVelocity = rigidLinearVelocity - m_Velocity;

@@ -25,7 +25,7 @@ namespace Lorbetor
 
         protected override void StartPower()
         {
-            m_StartingRotation = part.roBit.rigidbody.transform.rotation;
+            m_StartingRotation = part.currentRigidbody.transform.rotation;
 
             UpdateContract.RegisterFixedUpdate(this);
         }
@@ -55,7 +55,7 @@ namespace Lorbetor
 
         void IFixedUpdateHandler.OnFixedUpdate()
         {
-            Rigidbody body = part.roBit.rigidbody;
+            Rigidbody body = part.currentRigidbody;
             var velocity = body.transform.InverseTransformDirection(body.angularVelocity);
             var rotation = (body.transform.rotation * Quaternion.Inverse(m_StartingRotation)).eulerAngles;
 

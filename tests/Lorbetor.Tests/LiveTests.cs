@@ -203,5 +203,70 @@ namespace Lorbetor.Tests
 			Assert.Equal(end, slide.targetPosition.x, 3);
 			Assert.Equal(Vector3.zero, slide.targetVelocity);
 		}
+	
+		/// <summary>The readouts a running script sees: the script that has the part on a port references its hook.</summary>
+		static private robocode.ControllableScriptHook Watch(Part inSensor)
+		{
+			BeauUtil.RefCount.AcquireRef(inSensor.controllable.scriptHook, 1);
+			return inSensor.controllable.scriptHook;
+		}
+
+		[Fact]
+		public void SensorsReportDistanceSpinTurnAndAcceleration()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part eye = LiveRig.Spawn("DistanceSensor", Vector3.forward);
+			Part gyro = LiveRig.Spawn("Gyroscope", Vector3.up);
+			Part accel = LiveRig.Spawn("Accelerometer", Vector3.left);
+			Part imu = LiveRig.Spawn("IMU", Vector3.right);
+			Robot robot = LiveRig.Snap(body, 4, eye, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 2, gyro, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 1, accel, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 0, imu, 0, JointType.Weld, JointRelationship.Side);
+			BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+			wall.transform.position = new Vector3(0, 0, 4);
+			LiveRig.SetLive(true);
+			var distance = Watch(eye).readoutData;
+			var spin = Watch(gyro).readoutData;
+			var acceleration = Watch(accel).readoutData;
+			var motion = Watch(imu).readoutData;
+			Rigidbody rb = robot.FindHeaviestRigibody();
+
+			StandIn.Step(5);
+			float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
+			Assert.Equal(toWall, (float) distance["distance"], 3);
+			Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
+
+			rb.angularVelocity = Vector3.up;
+			StandIn.Step(2);
+			Assert.True((Vector3) spin["velocity"] == Vector3.up);
+			Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
+
+			robot.transform.rotation = Quaternion.Euler(0, 90, 0);
+			StandIn.Step(2);
+			Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
+			Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
+		}
+	
+		[Fact]
+		public void TouchSensorFeelsItsPlatePressedIn()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
+			LiveRig.SetLive(true);
+			var touch = Watch(sensor).readoutData;
+			StandIn.Step(3);
+			Assert.False((bool) touch["touch"]);
+			Assert.Equal(0f, (float) touch["force"], 3);
+
+			ConfigurableJoint spring = sensor.joints[0].liveJoint;
+			Transform plate = sensor.subparts[1].roBit.transform;
+			plate.position += spring.transform.TransformDirection(spring.axis).normalized * spring.linearLimit.limit * 1.5f;
+			StandIn.Step(3);
+
+			Assert.True((bool) touch["touch"]);
+			Assert.True((float) touch["force"] > 0);
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation, so queries hit nothing; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the world bounds of the colliders in the loaded scenes, other queries hit nothing; settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -107,10 +107,27 @@ namespace UnityEngine
 		{
 			return false;
 		}
+		/// <summary>The nearest enabled collider on the layers whose world bounds the ray enters; like PhysX, a ray does not hit a shape it starts in.</summary>
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			bool found = false;
+			Ray ray = new Ray(origin, direction);
+			foreach (Object obj in StandIn.FindAll(typeof(Collider), false))
+			{
+				Collider collider = (Collider) obj;
+				if ((layerMask & (1 << collider.gameObject.layer)) == 0 || (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore))
+					continue;
+				if (collider.bounds.Contains(origin))
+					continue;
+				RaycastHit hit;
+				if (collider.Raycast(ray, out hit, found ? hitInfo.distance : maxDistance))
+				{
+					hitInfo = hit;
+					found = true;
+				}
+			}
+			return found;
 		}
 		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{

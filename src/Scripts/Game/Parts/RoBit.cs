@@ -176,7 +176,8 @@ namespace Lorbetor
             joint.connectedBody = other.rigidbody;
             joint.anchor = cachedTransform.InverseTransformPoint(jointTransform.position);
             joint.connectedAnchor = other.cachedTransform.InverseTransformPoint(jointTransform.position);
-            joint.axis = cachedTransform.InverseTransformDirection(jointTransform.forward);
+            // a multi-part's own joints keep a joint's frame (x along the axis, as their sensors read it); build joints face along their axis
+            joint.axis = cachedTransform.InverseTransformDirection(inJoint is MultiPartJointBase ? jointTransform.right : jointTransform.forward);
             joint.secondaryAxis = cachedTransform.InverseTransformDirection(jointTransform.up);
             joint.enableCollision = false;
 
