@@ -83,6 +83,23 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void HandInputDrivesMotorThroughAHandTransmitter()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
+			LiveRig.SetLive(true);
+			Transmitter left = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2);
+			left.Activate(new GameObject("LeftHand").AddComponent<HandKeyboardDevice>(), null);
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+
+			LiveRig.Hold(KeyCode.W);
+			StandIn.Step(20);
+
+			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+		}
+
+		[Fact]
 		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
 		{
 			LiveRig.OpenWorkshop();
