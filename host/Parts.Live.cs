@@ -146,7 +146,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>The inventory asset of a part prefab, with the given id.</summary>
-		static public PartMetadata Metadata(string inId, Part inPrefab, float inCost)
+		static public PartMetadata Metadata(string inId, Part inPrefab, float inCost, SignalMetadata[] inSignals = null)
 		{
 			PartMetadata meta = StandIn.CreateAsset<PartMetadata>((m) =>
 			{
@@ -156,10 +156,36 @@ namespace Lorbetor.Host
 				StandIn.Set(m, "m_IsPaintable", false);
 				StandIn.Set(m, "m_BasicPropertiesMetadata", new PropertyMetadata[0]);
 				StandIn.Set(m, "m_AdvancedPropertiesMetadata", new PropertyMetadata[0]);
-				StandIn.Set(m, "m_SignalMetadata", new SignalMetadata[0]);
+				StandIn.Set(m, "m_SignalMetadata", inSignals ?? new SignalMetadata[0]);
 			});
 			meta.name = inId;
 			return meta;
+		}
+
+		/// <summary>The signals of a four-way switch (lights, claws, turrets, bubble machines): toggle, on, off, hold.</summary>
+		static public SignalMetadata[] FourWaySignals()
+		{
+			return Signals("Toggle", "On", "Off", "Hold");
+		}
+
+		/// <summary>The signals of a seven-way switch (motors, pistons), by signal number.</summary>
+		static public SignalMetadata[] SevenWaySignals()
+		{
+			return Signals("Forward (Hold)", "Reverse (Hold)", "Forward (Toggle)", "Reverse (Toggle)", "Forward (On)", "Reverse (On)", "Off");
+		}
+
+		/// <summary>Signal metadata as a part's inspector lists it: each title is the signal of its index.</summary>
+		static private SignalMetadata[] Signals(params string[] inTitles)
+		{
+			SignalMetadata[] signals = new SignalMetadata[inTitles.Length];
+			for (int i = 0; i < inTitles.Length; i++)
+			{
+				object signal = new SignalMetadata();
+				StandIn.Set(signal, "m_Signal", i);
+				StandIn.Set(signal, "m_Title", new I2.Loc.LocalizedString(inTitles[i]));
+				signals[i] = (SignalMetadata) signal;
+			}
+			return signals;
 		}
 
 		static private GameObject Child(GameObject inParent, string inName)
@@ -196,7 +222,7 @@ namespace Lorbetor.Host
 				StandIn.Set(motor, "m_Arrow", arrow.transform);
 				StandIn.Set(motor, "m_ArrowSprite", arrow.AddComponent<SpriteRenderer>());
 			});
-			return Metadata("DCMotor", prefab, 5);
+			return Metadata("DCMotor", prefab, 5, SevenWaySignals());
 		}
 
 		/// <summary>A battery cell.</summary>
@@ -234,7 +260,7 @@ namespace Lorbetor.Host
 				StandIn.Set(led, "m_Light", light);
 				StandIn.Set(led, "m_Glow", Child(go, "Glow").AddComponent<SpriteRenderer>());
 			});
-			return Metadata("LED", prefab, 2);
+			return Metadata("LED", prefab, 2, FourWaySignals());
 		}
 
 		/// <summary>A turret: shoots pellets from its front face, out of a pool of its own.</summary>
@@ -259,7 +285,7 @@ namespace Lorbetor.Host
 				StandIn.Set(turret, "m_PelletSpawnPoint", muzzle.transform);
 				StandIn.Set(turret, "m_pelletLimit", 4);
 			});
-			return Metadata("Turret", prefab, 8);
+			return Metadata("Turret", prefab, 8, FourWaySignals());
 		}
 
 		/// <summary>A bubble machine: its particle system emits bubbles.</summary>
@@ -273,7 +299,7 @@ namespace Lorbetor.Host
 				ControllableBubbleMachine machine = AddControllable<ControllableBubbleMachine>(prefab, 2);
 				StandIn.Set(machine, "m_particleSystem", Child(go, "Bubbles").AddComponent<ParticleSystem>());
 			});
-			return Metadata("BubbleMachine", prefab, 6);
+			return Metadata("BubbleMachine", prefab, 6, FourWaySignals());
 		}
 
 		/// <summary>A propeller: spun about its axis (its left, where a motor's shaft holds it), it pushes along that axis.</summary>
@@ -329,7 +355,7 @@ namespace Lorbetor.Host
 				StandIn.Set(controllable, "m_soundBreak", Child(go, "BreakSound").AddComponent<SoundPlayOneShot>());
 				prefab = claw;
 			});
-			return Metadata("Claw", prefab, 12);
+			return Metadata("Claw", prefab, 12, FourWaySignals());
 		}
 
 		/// <summary>
@@ -367,7 +393,7 @@ namespace Lorbetor.Host
 				StandIn.Set(AddControllable<Piston>(piston, 1), "m_DriveJoints", new MultiPartJointBase[] { drive });
 				prefab = piston;
 			});
-			return Metadata("Piston", prefab, 10);
+			return Metadata("Piston", prefab, 10, SevenWaySignals());
 		}
 
 		/// <summary>A sensor part: one cell with the given sensor as its controllable, joining by its back face.</summary>

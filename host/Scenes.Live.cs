@@ -28,7 +28,9 @@ namespace Lorbetor.Host
 			StandIn.Set(manager, "m_EmptyRoBit", StandIn.CreatePrefab("RoBit", (e) => e.AddComponent<RoBit>()).GetComponent<RoBit>());
 			StandIn.Set(manager, "m_BuildJoint", BuildJointPrefab());
 			StandIn.Set(manager, "m_LinkRenderer", LinkRendererPrefab());
-			StandIn.Set(manager, "m_TransmitterManager", go.AddComponent<TransmitterManager>());
+			TransmitterManager transmitters = go.AddComponent<TransmitterManager>();
+			StandIn.Set(transmitters, "m_Resources", Resources.Load<TransmitterResources>(TransmitterResourcesPath));
+			StandIn.Set(manager, "m_TransmitterManager", transmitters);
 			StandIn.Set(manager, "m_PaintThemeManager", PaintThemes(go));
 
 			RobotManagerPreloader preloader = go.AddComponent<RobotManagerPreloader>();

@@ -55,6 +55,32 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
+		/// <summary>The build screen's controls tab, live-input list and battery meter, loaded as the screen's prefab.</summary>
+		static public GameObject OpenBuildScreen()
+		{
+			return Object.Instantiate(StandIn.CreatePrefab("BuildScreen", (go) =>
+			{
+				go.AddComponent<RectTransform>();
+				Scenes.BuildControlsTab(go.transform);
+				Scenes.BuildLiveInputList(go.transform);
+				Scenes.BuildPowerUI(go.transform);
+			}));
+		}
+
+		/// <summary>Clicks a button.</summary>
+		static public void Click(Component inButton)
+		{
+			inButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			StandIn.Step();
+		}
+
+		/// <summary>Turns a toggle on, as a click does.</summary>
+		static public void Check(Component inToggle)
+		{
+			inToggle.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+			StandIn.Step();
+		}
+
 		/// <summary>Goes live (or back) as the play and stop buttons do, and waits for the change to finish.</summary>
 		static public void SetLive(bool inLive)
 		{

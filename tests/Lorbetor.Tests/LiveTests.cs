@@ -285,5 +285,63 @@ namespace Lorbetor.Tests
 			Assert.True((bool) touch["touch"]);
 			Assert.True((float) touch["force"] > 0);
 		}
+	
+		[Fact]
+		public void EditedControlsDriveThePartAndTheLiveListAndBatteryFollow()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
+			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
+			GameObject screen = LiveRig.OpenBuildScreen();
+			ControlsTabUI tab = screen.GetComponentInChildren<ControlsTabUI>(true);
+			tab.SetVisible(true);
+			StandIn.Step();
+
+			Transform panel = tab.transform.parent;
+			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
+			LiveRig.Click(add.transform.Find("Open"));
+			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
+			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
+			Assert.NotNull(keyboard);
+
+			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
+			LiveRig.Click(actions.items[0].transform.Find("Add"));
+			TransmitterAction action = Assert.Single(keyboard.actions);
+			LiveRig.Check(actions.items[0].inputPicker.transform.Find("Picker"));
+			LiveRig.Hold(KeyCode.B);
+			LiveRig.Release(KeyCode.B);
+			Assert.Equal((int) KeyCode.B, action.inputCode.Value);
+
+			LiveRig.Check(actions.items[0].item.selectToggle);
+			ControllablePartListUI parts = panel.GetComponentInChildren<ControllablePartListUI>();
+			LiveRig.Check(parts.items.First((i) => i.part == bubbles).toggle);
+			SignalListUI signals = panel.GetComponentInChildren<SignalListUI>();
+			LiveRig.Check(signals.items.First((i) => i.signal == 3));
+			Assert.Contains(bubbles.controllable.data.signals, (s) => s.transmitterID == TransmitterID.Keyboard && s.inputCode == (int) KeyCode.B && s.signal == 3);
+
+			tab.SetVisible(false);
+			GameSettings.properties.requireBatteries.Value = true;
+			try
+			{
+				LiveRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				StandIn.Step(2);
+				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
+				Assert.Contains(inputs.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), (t) => t.text == action.name.Value);
+				UnityEngine.UI.Text meter = screen.GetComponentInChildren<PowerUI>().GetComponentInChildren<UnityEngine.UI.Text>();
+				Assert.Equal("20 / 20", meter.text);
+
+				LiveRig.Hold(KeyCode.B);
+				StandIn.Step(30);
+
+				Assert.True(bubbles.GetComponentInChildren<ParticleSystem>().particleCount > 0);
+				Assert.NotEqual("20 / 20", meter.text);
+			}
+			finally
+			{
+				GameSettings.properties.requireBatteries.Value = false;
+			}
+		}
 	}
 }
