@@ -10,7 +10,8 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// Gives Resources the game's assets, as Unity's build would: each data file shipped under src/Assets/Resources
 	/// names its type ("$type") and holds the asset's serialized fields. ScriptableObjects become assets first, then
-	/// components become prefabs holding that component (the [ResourcePrefab] singletons), so that they can point at the assets.
+	/// components become prefabs holding that component (the [ResourcePrefab] singletons; parts are built by Parts).
+	/// A file is loaded after the files it points at, so that the references are there when it is filled.
 	/// </summary>
 	static public class Assets
 	{
@@ -19,25 +20,60 @@ namespace Lorbetor.Host
 		static public void Register()
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
-			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
+			Dictionary<string, string> files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			List<string> assets = new List<string>();
+			List<string> prefabs = new List<string>();
 			foreach (string resource in game.GetManifestResourceNames())
 			{
 				if (!resource.StartsWith(Prefix) || !resource.EndsWith(".json"))
 					continue;
 				string path = resource.Substring(Prefix.Length, resource.Length - Prefix.Length - ".json".Length);
-				string json;
 				using (StreamReader reader = new StreamReader(game.GetManifestResourceStream(resource)))
-					json = reader.ReadToEnd();
-				if (typeof(ScriptableObject).IsAssignableFrom(TypeOf(game, json)))
-					StandIn.RegisterResource(path, CreateAsset(TypeOf(game, json), Path.GetFileName(path), json));
-				else
-					prefabs.Add(new KeyValuePair<string, string>(path, json));
+					files[path] = reader.ReadToEnd();
+				(typeof(ScriptableObject).IsAssignableFrom(TypeOf(game, files[path])) ? assets : prefabs).Add(path);
 			}
-			foreach (KeyValuePair<string, string> kv in prefabs)
+			HashSet<string> loaded = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			foreach (string path in assets)
+				Load(game, path, files, loaded);
+			foreach (string path in prefabs)
+				Load(game, path, files, loaded);
+		}
+
+		static private void Load(Assembly game, string path, Dictionary<string, string> files, HashSet<string> loaded)
+		{
+			if (!loaded.Add(path))
+				return;
+			string json = files[path];
+			using (JsonDocument doc = JsonDocument.Parse(json))
+				foreach (string reference in Strings(doc.RootElement))
+					if (files.ContainsKey(reference))
+						Load(game, reference, files, loaded);
+
+			Type type = TypeOf(game, json);
+			string name = Path.GetFileName(path);
+			if (typeof(ScriptableObject).IsAssignableFrom(type))
+				StandIn.RegisterResource(path, CreateAsset(type, name, json));
+			else if (typeof(Part).IsAssignableFrom(type))
+				StandIn.RegisterResource(path, Parts.CreatePrefab(name, type, json));
+			else
+				StandIn.RegisterResource(path, StandIn.CreatePrefab(name, (go) => JsonUtility.FromJsonOverwrite(json, go.AddComponent(type))));
+		}
+
+		static private IEnumerable<string> Strings(JsonElement element)
+		{
+			if (element.ValueKind == JsonValueKind.String)
+				yield return element.GetString();
+			else if (element.ValueKind == JsonValueKind.Object)
 			{
-				Type type = TypeOf(game, kv.Value);
-				GameObject prefab = StandIn.CreatePrefab(Path.GetFileName(kv.Key), (go) => JsonUtility.FromJsonOverwrite(kv.Value, go.AddComponent(type)));
-				StandIn.RegisterResource(kv.Key, prefab);
+				foreach (JsonProperty prop in element.EnumerateObject())
+					foreach (string s in Strings(prop.Value))
+						yield return s;
+			}
+			else if (element.ValueKind == JsonValueKind.Array)
+			{
+				foreach (JsonElement item in element.EnumerateArray())
+					foreach (string s in Strings(item))
+						yield return s;
 			}
 		}
 
