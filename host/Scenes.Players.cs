@@ -1,0 +1,331 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The players' rigs as a challenge scene holds them: the PlayerManager with the desktop player
+	/// (camera, mouse hand, screen UI with its toolbar) and the VR player (its VR and mouse-emulated fallback rigs).
+	/// </summary>
+	static public partial class Scenes
+	{
+		static public readonly DesktopTool.ToolType[] DesktopToolbarTools = {
+			DesktopTool.ToolType.Grab, DesktopTool.ToolType.Translate, DesktopTool.ToolType.Rotate, DesktopTool.ToolType.Resize,
+			DesktopTool.ToolType.Joint, DesktopTool.ToolType.Erase, DesktopTool.ToolType.Paint, DesktopTool.ToolType.Nil, DesktopTool.ToolType.Camera
+		};
+
+		/// <summary>The scene's EventSystem, made once.</summary>
+		static public EventSystem BuildEventSystem()
+		{
+			if (EventSystem.current != null)
+				return EventSystem.current;
+			GameObject go = new GameObject("EventSystem");
+			return go.AddComponent<VREventSystem>();
+		}
+
+		/// <summary>The PlayerManager and both players under it; the players start inactive until the manager activates one.</summary>
+		static public PlayerManager BuildPlayers()
+		{
+			BuildEventSystem();
+			GameObject root = new GameObject("Players");
+			root.SetActive(false);
+			PlayerManager manager = root.AddComponent<PlayerManager>();
+			StandIn.Set(manager, "m_DesktopPlayer", BuildDesktopPlayer(root));
+			StandIn.Set(manager, "m_VRPlayer", BuildVRPlayer(root));
+			root.SetActive(true);
+			return manager;
+		}
+
+		#region Desktop
+
+		static public DesktopPlayer BuildDesktopPlayer(GameObject parent)
+		{
+			GameObject go = Child(parent, "DesktopPlayer");
+			DesktopPlayer player = go.AddComponent<DesktopPlayer>();
+
+			DesktopUI ui = BuildDesktopUI(go);
+
+			Camera cam = Child<Camera>(go, "Camera");
+			DesktopCamera desktopCam = cam.gameObject.AddComponent<DesktopCamera>();
+			StandIn.Set(desktopCam, "m_Camera", cam);
+			StandIn.Set(desktopCam, "m_Viewport", ui.viewport);
+
+			DesktopHand hand = Child<DesktopHand>(go, "Hand");
+			StandIn.Set(hand, "m_Player", player);
+			StandIn.Set(hand, "m_KeyboardInput", Child<KeyboardDevice>(hand.gameObject, "Keyboard"));
+			StandIn.Set(hand, "m_MouseInput", Child<MouseDevice>(hand.gameObject, "Mouse"));
+
+			StandIn.Set(player, "m_Hand", hand);
+			StandIn.Set(player, "m_Camera", desktopCam);
+			StandIn.Set(player, "m_DesktopUI", ui);
+			return player;
+		}
+
+		static private DesktopUI BuildDesktopUI(GameObject parent)
+		{
+			GameObject go = Child(parent, "DesktopUI");
+			go.AddComponent<RectTransform>();
+			go.AddComponent<Canvas>();
+			DesktopUI ui = go.AddComponent<DesktopUI>();
+			StandIn.Set(ui, "m_CanvasGroup", go.AddComponent<CanvasGroup>());
+
+			DesktopViewport viewport = UIChild<DesktopViewport>(go, "Viewport");
+			StandIn.Set(viewport, "m_RectTransform", viewport.GetComponent<RectTransform>());
+			StandIn.Set(ui, "m_Viewport", viewport);
+			StandIn.Set(ui, "m_SelectBox", UIChild<RectTransform>(go, "SelectBox"));
+
+			StandIn.Set(ui, "m_BottomBar", BuildBottomBar(go));
+			BuildCameraModeUI(go);
+			StandIn.Set(ui, "m_PauseUI", BuildPauseUI(go));
+			return ui;
+		}
+
+		static private BottomBarUI BuildBottomBar(GameObject parent)
+		{
+			BottomBarUI bar = UIChild<BottomBarUI>(parent, "BottomBar");
+			GameObject go = bar.gameObject;
+			StandIn.Set(bar, "m_Platform", PlatformMode.Desktop);
+			GameObject edit = UIChild<RectTransform>(go, "Edit").gameObject;
+			GameObject live = UIChild<RectTransform>(go, "Live").gameObject;
+			StandIn.Set(bar, "m_EditHolder", edit);
+			StandIn.Set(bar, "m_LiveHolder", live);
+			StandIn.Set(bar, "m_RaycastBlocker", UIChild<Image>(go, "RaycastBlocker").gameObject);
+			StandIn.Set(bar, "m_PlayButton", ButtonItem(edit, "Play"));
+			StandIn.Set(bar, "m_StopButton", ButtonItem(live, "Stop"));
+			StandIn.Set(bar, "m_Toolbar", BuildToolbar(edit));
+			StandIn.Set(bar, "m_ScriptCancelationButton", UIChild<ScriptCancelationButton>(live, "CancelScripts"));
+			return bar;
+		}
+
+		static private ToolBarUI BuildToolbar(GameObject parent)
+		{
+			ToolBarUI toolbar = UIChild<ToolBarUI>(parent, "Toolbar");
+			GameObject go = toolbar.gameObject;
+
+			EventToggleGroup group = go.AddComponent<EventToggleGroup>();
+			DesktopToolItem[] items = new DesktopToolItem[DesktopToolbarTools.Length];
+			Toggle[] toggles = new Toggle[items.Length];
+			for (int i = 0; i < items.Length; i++)
+			{
+				DesktopToolItem item = UIChild<DesktopToolItem>(go, DesktopToolbarTools[i].ToString());
+				Toggle toggle = item.gameObject.AddComponent<Toggle>();
+				StandIn.Set(item, "m_Selectable", toggle);
+				StandIn.Set(item, "m_ToolType", DesktopToolbarTools[i]);
+				items[i] = item;
+				toggles[i] = toggle;
+			}
+			StandIn.Set(group, "m_Toggles", toggles);
+			StandIn.Set(toolbar, "m_Items", items);
+			StandIn.Set(toolbar, "m_ToggleGroup", group);
+
+			SpaceUI space = UIChild<SpaceUI>(go, "Space");
+			EventToggleGroup spaceGroup = space.gameObject.AddComponent<EventToggleGroup>();
+			StandIn.Set(spaceGroup, "m_Toggles", new Toggle[] { UIChild<Toggle>(space.gameObject, "World"), UIChild<Toggle>(space.gameObject, "Self") });
+			StandIn.Set(space, "m_ToggleGroup", spaceGroup);
+			StandIn.Set(space, "m_CanvasGroup", space.gameObject.AddComponent<CanvasGroup>());
+			StandIn.Set(toolbar, "m_SpaceUI", space);
+
+			JointMaskUI joints = UIChild<JointMaskUI>(go, "JointMask");
+			StandIn.Set(joints, "m_CanvasGroup", joints.gameObject.AddComponent<CanvasGroup>());
+			StandIn.Set(joints, "m_GuideToggle", UIChild<Toggle>(joints.gameObject, "Guide"));
+			StandIn.Set(toolbar, "m_JointMaskUI", joints);
+
+			StandIn.Set(toolbar, "m_FloorButton", ButtonItem(go, "Floor"));
+			StandIn.Set(toolbar, "m_TrashButton", ButtonItem(go, "Trash"));
+			return toolbar;
+		}
+
+		/// <summary>The camera mode picker: one toggle per DesktopCameraMode from Standard on.</summary>
+		static private DesktopCameraModeUI BuildCameraModeUI(GameObject parent)
+		{
+			DesktopCameraModeUI modeUI = UIChild<DesktopCameraModeUI>(parent, "CameraMode");
+			GameObject go = modeUI.gameObject;
+			EventToggleGroup group = go.AddComponent<EventToggleGroup>();
+			Toggle[] toggles = { UIChild<Toggle>(go, "Standard"), UIChild<Toggle>(go, "Builder") };
+			StandIn.Set(group, "m_Toggles", toggles);
+			StandIn.Set(modeUI, "m_ToggleGroup", group);
+			StandIn.Set(modeUI, "m_Icon", UIChild<Image>(go, "Icon"));
+			StandIn.Set(modeUI, "m_ModeIcons", new Image[] { toggles[0].gameObject.AddComponent<Image>(), toggles[1].gameObject.AddComponent<Image>() });
+			return modeUI;
+		}
+
+		static private PauseMenuUI BuildPauseUI(GameObject parent)
+		{
+			PauseMenuUI pause = UIChild<PauseMenuUI>(parent, "Pause");
+			StandIn.Set(pause, "m_Holder", UIChild<RectTransform>(pause.gameObject, "Holder").gameObject);
+			StandIn.Set(pause, "m_CanvasGroup", pause.gameObject.AddComponent<CanvasGroup>());
+			StandIn.Set(pause, "m_ReturnToText", UIChild<TextMeshProUGUI>(pause.gameObject, "ReturnTo"));
+			StandIn.Set(pause, "m_ReturnToButton", UIChild<Button>(pause.gameObject, "ReturnToButton"));
+			return pause;
+		}
+
+		static private BadgedButtonItem ButtonItem(GameObject parent, string name)
+		{
+			BadgedButtonItem item = UIChild<BadgedButtonItem>(parent, name);
+			StandIn.Set(item, "m_Selectable", item.gameObject.AddComponent<Button>());
+			return item;
+		}
+
+		static private T UIChild<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<RectTransform>();
+			go.transform.SetParent(parent.transform, false);
+			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}
+
+		#endregion // Desktop
+
+		#region VR
+
+		/// <summary>
+		/// The VR player: its tracking space (the transform controller, at its base scale) holds the VR rig and the
+		/// mouse-emulated fallback rig; the hands are made from VRPlayerResources when the player is activated.
+		/// </summary>
+		static public VRPlayer BuildVRPlayer(GameObject parent)
+		{
+			GameObject go = Child(parent, "VRPlayer");
+			VRPlayer player = go.AddComponent<VRPlayer>();
+
+			VRPlayerTransform space = Child<VRPlayerTransform>(go, "TrackingSpace");
+			space.transform.localScale = Vector3.one * 10;
+
+			VRPlayer.Rig vrRig = new VRPlayer.Rig() { root = Child(space.gameObject, "VRRig") };
+			vrRig.hmdTransform = Child<Camera>(vrRig.root, "Head").transform;
+			VRPlayer.Rig fallbackRig = new VRPlayer.Rig() { root = Child(space.gameObject, "FallbackRig") };
+			Camera fallbackCam = Child<Camera>(fallbackRig.root, "Camera");
+			fallbackCam.gameObject.AddComponent<PhysicsRaycaster>();
+			fallbackRig.hmdTransform = fallbackCam.transform;
+
+			StandIn.Set(space, "m_Player", player);
+			StandIn.Set(space, "m_PlayerCamera", fallbackCam);
+
+			VRToolResources tools = Resources.Load<VRToolResources>("VR/Tools/VRToolResources");
+			VRPlayerResources resources = StandIn.CreateAsset<VRPlayerResources>((r) => {
+				StandIn.Set(r, "m_Hands", new VRHandBase[] { FallbackHandPrefab(Handedness.Left, true, tools), FallbackHandPrefab(Handedness.Right, false, tools) });
+				StandIn.Set(r, "m_InputDevices", new VRHandInputDevice[0]);
+				StandIn.Set(r, "m_MissingHandDefault", VRController.Fallback);
+			});
+
+			StandIn.Set(player, "m_Resources", resources);
+			StandIn.Set(player, "m_VRRig", vrRig);
+			StandIn.Set(player, "m_FallbackRig", fallbackRig);
+			StandIn.Set(player, "m_TransformController", space);
+			StandIn.Set(player, "m_FollowUI", Child(go, "FollowUI"));
+			StandIn.Set(player, "m_TheatreScreen", Child(go, "TheatreScreen"));
+			StandIn.Set(player, "m_AudioListener", Child(go, "AudioListener").transform);
+
+			VRSelectBox selectBox = Child<VRSelectBox>(go, "SelectBox");
+			StandIn.Set(selectBox, "m_MeshResizer", selectBox.gameObject.AddComponent<MeshSizeOffset>());
+			StandIn.Set(selectBox, "m_InsideMeshFilter", Child<MeshFilter>(selectBox.gameObject, "Inside"));
+			StandIn.Set(player, "m_SelectBox", selectBox);
+
+			GameObject tabletGO = Child(space.gameObject, "Tablet");
+			tabletGO.AddComponent<Interactable>();
+			Grabbable tabletGrab = tabletGO.AddComponent<Grabbable>();
+			Tablet tablet = tabletGO.AddComponent<Tablet>();
+			StandIn.Set(tablet, "m_Grabbable", tabletGrab);
+			StandIn.Set(tablet, "m_ViewRect", UIChild<RectTransform>(tabletGO, "View"));
+			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
+			StandIn.Set(player, "m_Tablet", tablet);
+			return player;
+		}
+
+		/// <summary>
+		/// A fallback hand as its prefab holds it: the mouse-and-keys input device, the hover sphere, the hand's
+		/// button UI (a button per input, the laser pointer) and the transmitter model it shows when it holds one.
+		/// The left hand is the anchor (its trigger is the space bar); the right one follows the mouse.
+		/// </summary>
+		static private FallbackHand FallbackHandPrefab(Handedness inHandedness, bool inAnchor, VRToolResources inTools)
+		{
+			FallbackHand hand = null;
+			StandIn.CreatePrefab("FallbackHand" + inHandedness, (go) => {
+				hand = go.AddComponent<FallbackHand>();
+				StandIn.Set(hand, "m_Handedness", inHandedness);
+				StandIn.Set(hand, "m_Controller", VRController.Fallback);
+				StandIn.Set(hand, "m_HasJoystick", false);
+				hand.m_IsAnchor = inAnchor;
+
+				FallbackInputDevice input = Child<FallbackInputDevice>(go, "Input");
+				StandIn.Set(hand, "m_ControllerInput", input);
+
+				GameObject sphere = Child(go, "HoverSphere");
+				StandIn.Set(hand, "m_HoverSphereTransform", sphere.transform);
+
+				VRTransmitterModel transmitter = Child<VRTransmitterModel>(go, "TransmitterModel");
+				StandIn.Set(transmitter, "m_ListeningAnim", Child(transmitter.gameObject, "Listening"));
+				StandIn.Set(transmitter, "m_Joystick", Child(transmitter.gameObject, "Joystick").transform);
+				StandIn.Set(transmitter, "m_Trigger", Child(transmitter.gameObject, "Trigger").transform);
+				StandIn.Set(hand, "m_TransmitterModel", transmitter);
+
+				HandUI ui = Child<HandUI>(go, "UI");
+				StandIn.Set(ui, "m_Hand", hand);
+				StandIn.Set(ui, "m_Handedness", inHandedness);
+				StandIn.Set(ui, "m_Resources", inTools);
+				foreach (string button in new string[] { "m_UpButton", "m_DownButton", "m_LeftButton", "m_RightButton", "m_CenterButton", "m_Button1", "m_TriggerButton" })
+					StandIn.Set(ui, button, ToolButton(ui.gameObject, button.Substring(2)));
+				VRToolGripButton grip = Child<VRToolGripButton>(ui.gameObject, "GripButton");
+				StandIn.Set(grip, "m_LeftButton", ToolButton(grip.gameObject, "Left"));
+				StandIn.Set(grip, "m_RightButton", ToolButton(grip.gameObject, "Right"));
+				StandIn.Set(ui, "m_GripButton", grip);
+				StandIn.Set(ui, "m_HoverSphereColor", Child<MeshRenderer>(sphere, "Color").gameObject.AddComponent<ColorPropertyBlock>());
+
+				LaserPointer laser = Child<LaserPointer>(ui.gameObject, "Laser");
+				StandIn.Set(laser, "m_LineRenderer", laser.gameObject.AddComponent<LineRenderer>());
+				StandIn.Set(laser, "m_LineColor", laser.gameObject.AddComponent<ColorPropertyBlock>());
+				StandIn.Set(ui, "m_LaserPointer", laser);
+				StandIn.Set(ui, "m_CloneParticles", Child<ParticleSystem>(ui.gameObject, "CloneParticles"));
+				StandIn.Set(hand, "m_UI", ui);
+			});
+			return hand;
+		}
+
+		static private VRToolButton ToolButton(GameObject parent, string name)
+		{
+			VRToolButton button = Child<VRToolButton>(parent, name);
+			StandIn.Set(button, "m_ButtonText", Child<TextMeshPro>(button.gameObject, "Label"));
+			StandIn.Set(button, "m_ButtonIcon", Child<SpriteRenderer>(button.gameObject, "Icon"));
+			StandIn.Set(button, "m_BgRenderer", button.gameObject.AddComponent<SpriteRenderer>());
+			return button;
+		}
+
+		#endregion // VR
+
+		#region Fields
+
+		/// <summary>
+		/// A text field as the game's panels hold it: the input field with its text, the KeyboardField that opens the
+		/// VR keyboard for it, and the UIElement through which a VR hand hovers and submits it.
+		/// </summary>
+		static public KeyboardField BuildKeyboardField(GameObject parent, string name, Keyboard.Mode inMode, string inText)
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<RectTransform>();
+			go.SetActive(false);
+			go.transform.SetParent(parent.transform, false);
+			((RectTransform) go.transform).sizeDelta = new Vector2(160, 30);
+
+			KeyboardInputField input = go.AddComponent<KeyboardInputField>();
+			Text text = UIChild<Text>(go, "Text");
+			StandIn.Set(input, "m_TextComponent", text);
+			StandIn.Set(input, "m_Text", inText);
+			text.text = inText;
+
+			KeyboardField field = go.AddComponent<KeyboardField>();
+			StandIn.Set(field, "m_Mode", inMode);
+			StandIn.Set(field, "m_InputField", input);
+
+			go.AddComponent<BoxCollider>().size = new Vector3(160, 30, 1);
+			Interactable interactable = go.AddComponent<Interactable>();
+			UIElement element = go.AddComponent<UIElement>();
+			StandIn.Set(element, "m_Interactable", interactable);
+
+			go.SetActive(true);
+			return field;
+		}
+
+		#endregion // Fields
+	}
+}
