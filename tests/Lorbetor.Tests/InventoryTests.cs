@@ -1,0 +1,63 @@
+using Lorbetor.Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Lorbetor.Tests.InventoryRun;
+
+namespace Lorbetor.Tests
+{
+	public class InventoryTests
+	{
+		[Fact]
+		public void PartsBrowseByCategoryPageSearchAndFilter()
+		{
+			PartsUI ui = LoadSandbox();
+			Assert.Equal(new[] { "Block", "Beam", "Plate", "Rod" }, Shown(ui));
+			Assert.Equal("1 / 2", ui.transform.Find("Pages/Controls/PageText").GetComponent<TextMeshProUGUI>().text);
+
+			ui.transform.Find("Pages/Controls/Next").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(new[] { "Hub" }, Shown(ui));
+
+			SelectCategory(ui, "Power");
+			Assert.Equal(new[] { "Battery" }, Shown(ui));
+
+			Field(ui, "Search").text = "b";
+			StandIn.Step();
+			Assert.Equal(new[] { "Block", "Beam", "Hub", "Battery" }, Shown(ui));
+
+			Field(ui, "Search").text = "";
+			SelectCategory(ui, "Structure");
+			Edit(Field(ui, "MaxCost"), "2");
+			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, Shown(ui));
+			Edit(Field(ui, "MaxMass"), "0.3");
+			Assert.Equal(new[] { "Block", "Plate", "Rod" }, Shown(ui));
+		}
+	
+		[Fact]
+		public void LockedPartShowsLockedThenItsGiftAndNewBadgeUntilSeen()
+		{
+			PartsUI ui = LoadSandbox();
+			SelectCategory(ui, "Cosmetics");
+			PartButton hat = Button(ui, "TopHat");
+			Assert.True(hat.transform.Find("Locked").gameObject.activeSelf);
+			Assert.False(hat.interactable);
+
+			InventoryManager.I.UnlockInventoryGroup(Resources.Load<InventoryGroup>("Inventory/LockedCosmetics"));
+			StandIn.Step();
+			Assert.False(hat.transform.Find("Locked").gameObject.activeSelf);
+			Assert.True(hat.transform.Find("Badge/Gift").gameObject.activeSelf);
+
+			PlayerRun.Click(hat.gameObject);
+			GameRun.StepUntil(() => InventoryManager.I.partsLockStateTable.GetState(hat.metadata) == LockState.Owned, 60);
+			StandIn.Step();
+			Assert.True(hat.transform.Find("Badge/New").gameObject.activeSelf);
+
+			SelectCategory(ui, "Structure");
+			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(hat.metadata));
+			SelectCategory(ui, "Cosmetics");
+			StandIn.Step();
+			Assert.False(hat.transform.Find("Badge/New").gameObject.activeSelf);
+		}
+	}
+}
