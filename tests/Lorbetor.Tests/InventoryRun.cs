@@ -61,5 +61,12 @@ namespace Lorbetor.Tests
 			inField.DeactivateInputField();
 			StandIn.Step(2);
 		}
+	
+		/// <summary>A left click in the build view: pressed for a frame, then let go.</summary>
+		static public void Click()
+		{
+			PlayerRun.Tap(KeyCode.Mouse0);
+			StandIn.Step(2);
+		}
 	}
 }

@@ -59,5 +59,36 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.False(hat.transform.Find("Badge/New").gameObject.activeSelf);
 		}
+	
+		[Fact]
+		public void PartTakenFromInventoryIsPlacedOnClick()
+		{
+			PartsUI ui = LoadSandbox();
+			PlayerRun.Click(Button(ui, "Beam").gameObject);
+			StandIn.Step(2);
+			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
+			Robot robot = Assert.Single(RobotManager.I.robots);
+			Assert.True(robot.isHeld);
+			Assert.Equal("Beam", Assert.Single(robot.parts).metadata.id);
+
+			Click();
+			Assert.False(robot.isHeld);
+			Assert.Same(robot, Assert.Single(RobotManager.I.robots));
+			Assert.IsType<GrabTool>(PlayerManager.desktopPlayer.tool);
+		}
+
+		[Fact]
+		public void PartTakenFromInventoryIsThrownAwayOnRightClick()
+		{
+			PartsUI ui = LoadSandbox();
+			PlayerRun.Click(Button(ui, "Block").gameObject);
+			StandIn.Step(2);
+			Assert.Single(RobotManager.I.robots);
+
+			PlayerRun.Tap(KeyCode.Mouse1);
+			StandIn.Step(2);
+			Assert.Empty(RobotManager.I.robots);
+			Assert.IsType<GrabTool>(PlayerManager.desktopPlayer.tool);
+		}
 	}
 }
