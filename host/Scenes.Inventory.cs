@@ -22,16 +22,58 @@ namespace Lorbetor.Host
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
 			PlayerManager players = BuildPlayers();
-			BuildInventoryUI(players.GetComponentInChildren<DesktopUI>(true));
+			BuildInventoryUI(players.GetComponentInChildren<DesktopPlayer>(true));
 		}
 
 		/// <summary>
-		/// The desktop screen's inventory: the badge nodes and the parts tab.
+		/// The desktop screen's inventory: the badge nodes, the parts tab, and the tooltip the mouse hand opens.
 		/// </summary>
-		static public void BuildInventoryUI(DesktopUI ui)
+		static public void BuildInventoryUI(DesktopPlayer player)
 		{
+			DesktopUI ui = player.UI;
 			StandIn.Set(ui, "m_BadgeNodeManager", BuildBadgeNodeManager(ui.transform));
 			StandIn.Set(ui, "m_PartsUI", BuildPartsUI(ui.transform, PlatformMode.Desktop));
+			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
+		}
+
+		/// <summary>
+		/// The tooltip: title, description, warning, and an asset's stats (mass, size, cost, power), tags, 3D icon and guide.
+		/// </summary>
+		static public TooltipUI BuildTooltipUI(Transform parent, PlatformMode platform)
+		{
+			TooltipUI tooltip = UI<TooltipUI>(parent, "Tooltip");
+			StandIn.Set(tooltip, "m_PlatformMode", platform);
+			RectTransform holder = UI<RectTransform>(tooltip.transform, "Holder");
+			StandIn.Set(tooltip, "m_Holder", holder);
+			StandIn.Set(tooltip, "m_TitleText", UI<TextMeshProUGUI>(holder, "Title"));
+			StandIn.Set(tooltip, "m_DescriptionText", UI<TextMeshProUGUI>(holder, "Description"));
+			RectTransform warning = UI<RectTransform>(holder, "Warning");
+			StandIn.Set(tooltip, "m_WarningHolder", warning.gameObject);
+			StandIn.Set(tooltip, "m_WarningText", UI<TextMeshProUGUI>(warning, "Text"));
+
+			RectTransform stats = UI<RectTransform>(holder, "Stats");
+			StandIn.Set(tooltip, "m_StatsHolder", stats.gameObject);
+			foreach (string stat in new[] { "Mass", "Size", "Cost", "Power" })
+				StandIn.Set(tooltip, "m_" + stat + "Text", UI<TextMeshProUGUI>(UI<RectTransform>(stats, stat), "Value"));
+			StandIn.Set(tooltip, "m_CostPerUnitText", UI<TextMeshProUGUI>(stats, "CostPerUnit"));
+			StandIn.Set(tooltip, "m_CostPerUnitFormatStr", new I2.Loc.LocalizedString("inventory/cost_per_unit"));
+			StandIn.Set(tooltip, "m_CostPerUnitAnimator", stats.gameObject.AddComponent<Animator>());
+			StandIn.Set(tooltip, "m_IconHolder", UI<RectTransform>(holder, "Icon"));
+
+			TooltipGuideUI guide = UI<TooltipGuideUI>(holder, "Guide");
+			StandIn.Set(guide, "m_Mount", guide.transform);
+			StandIn.Set(tooltip, "m_GuideUI", guide);
+
+			InventoryTagList tags = UI<InventoryTagList>(holder, "Tags");
+			StandIn.Set(tags, "m_ParentGroup", tags.gameObject.AddComponent<VerticalLayoutGroup>());
+			InventoryTagItem tag = UI<InventoryTagItem>(tags.transform, "Tag");
+			StandIn.Set(tag, "m_Text", UI<TextMeshProUGUI>(tag.transform, "Text"));
+			StandIn.Set(tag, "m_PrimaryGraphic", tag.gameObject.AddComponent<Image>());
+			StandIn.Set(tag, "m_SecondaryGraphic", UI<Image>(tag.transform, "Border"));
+			StandIn.Set(tags, "m_ItemTemplate", tag);
+			StandIn.Set(tooltip, "m_TagList", tags);
+			StandIn.Set(tooltip, "m_FilterConfig", Resources.Load<InventoryFilterConfig>("Inventory/FilterConfig"));
+			return tooltip;
 		}
 
 		static private BadgeNodeManager BuildBadgeNodeManager(Transform parent)

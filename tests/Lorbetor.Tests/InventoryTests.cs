@@ -1,6 +1,8 @@
+using System.Globalization;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Lorbetor.Tests.InventoryRun;
@@ -89,6 +91,27 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 			Assert.Empty(RobotManager.I.robots);
 			Assert.IsType<GrabTool>(PlayerManager.desktopPlayer.tool);
+		}
+	
+		[Fact]
+		public void PartTooltipShowsNameCostAndMass()
+		{
+			PartsUI ui = LoadSandbox();
+			ExecuteEvents.Execute(Button(ui, "Beam").gameObject, PlayerRun.Pointer(), ExecuteEvents.pointerEnterHandler);
+			StandIn.Step(30);
+
+			TooltipUI tooltip = PlayerManager.desktopPlayer.hand.tooltipUI;
+			Assert.True(tooltip.isOpen);
+			Assert.Equal("Beam", Text(tooltip, "Holder/Title"));
+			Assert.Equal("$3", Text(tooltip, "Holder/Stats/Cost/Value"));
+			Assert.Equal("$1 per unit", Text(tooltip, "Holder/Stats/CostPerUnit"));
+			Assert.Equal(0.6f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
+			Assert.Equal("3 x 1 x 1", Text(tooltip, "Holder/Stats/Size/Value"));
+		}
+
+		static private string Text(Component inRoot, string inPath)
+		{
+			return inRoot.transform.Find(inPath).GetComponent<TextMeshProUGUI>().text;
 		}
 	}
 }

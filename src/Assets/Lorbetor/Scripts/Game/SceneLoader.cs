@@ -44,6 +44,11 @@ namespace Lorbetor {
 			m_Messenger = Messenger.Require(this);
 		}
 
+		// UI routines that run while the game is paused (tooltips, results) run in the Manual phase, on real time
+		private void Update() {
+			Routine.ManualUpdate(Time.unscaledDeltaTime);
+		}
+
 		[PreserveAttribute]
 		[Command("resetapp", "Resets settings and loads starting scene.")]
 		static public void ResetApp()
