@@ -10,7 +10,8 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// Gives Resources the game's assets, as Unity's build would: each data file shipped under src/Assets/Resources
 	/// names its type ("$type") and holds the asset's serialized fields. ScriptableObjects become assets first, then
-	/// components become prefabs holding that component (the [ResourcePrefab] singletons; parts are built by Parts).
+	/// components become prefabs holding that component (the [ResourcePrefab] singletons; parts are built by Parts);
+	/// a material is a blank one.
 	/// A file is loaded after the files it points at, so that the references are there when it is filled.
 	/// </summary>
 	static public class Assets
@@ -53,6 +54,8 @@ namespace Lorbetor.Host
 			string name = Path.GetFileName(path);
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 				StandIn.RegisterResource(path, CreateAsset(type, name, json));
+			else if (type == typeof(Material))
+				StandIn.RegisterResource(path, new Material((Shader) null) { name = name });
 			else if (typeof(Part).IsAssignableFrom(type))
 				StandIn.RegisterResource(path, Parts.CreatePrefab(name, type, json));
 			else

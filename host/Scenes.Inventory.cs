@@ -34,7 +34,220 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_BadgeNodeManager", BuildBadgeNodeManager(ui.transform));
 			StandIn.Set(ui, "m_PartsUI", BuildPartsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
+			BuildPaintTab(ui.transform);
+			BuildConfirmPanels(ui.transform);
 		}
+
+		#region Paint
+
+		/// <summary>
+		/// The paint tab (closed): the paint theme panel and the paint tool's mode bar, with their pickers.
+		/// </summary>
+		static public PaintTabUI BuildPaintTab(Transform parent)
+		{
+			PaintTabUI tab = UI<PaintTabUI>(parent, "PaintTab");
+			tab.gameObject.SetActive(false);
+			ColorPalettePickerUI palette = BuildPalette(tab.transform);
+			ThemeTexturePickerUI textures = BuildTexturePicker(tab.transform);
+			PaintSavedThemeLibraryUI library = BuildThemeLibrary(tab.transform);
+			ThemePickerUI picker = BuildThemePicker(tab.transform, library);
+
+			PaintThemeUI themes = UI<PaintThemeUI>(tab.transform, "Themes");
+			StandIn.Set(tab, "m_PaintThemeUIPanel", themes);
+			StandIn.Set(themes, "m_ThemeListUI", ThemeList(themes.transform, "ThemeList"));
+			StandIn.Set(themes, "m_ThemePresetPickerUI", picker);
+			StandIn.Set(themes, "m_SavedThemeLibraryUI", library);
+			StandIn.Set(themes, "m_ColorPalletePicker", palette);
+			StandIn.Set(themes, "m_TexturePickerUI", textures);
+			StandIn.Set(themes, "m_ThemeOptionsPanel", UI<RectTransform>(themes.transform, "Options").gameObject);
+			StandIn.Set(themes, "m_ThemeNameInputField", Field(themes.transform, "Name", Keyboard.Mode.Standard));
+			foreach (string button in new[] { "NewTheme", "EditThemeName", "DuplicateTheme", "SaveTheme", "ResetTheme", "DeleteTheme", "ApplyThemeToSelection", "RemoveThemesFromPartSelection" })
+				StandIn.Set(themes, "m_" + button + "Button", UI<Button>(themes.transform, button));
+			StandIn.Set(themes, "m_SelectPartsWithTheme", UI<Button>(themes.transform, "SelectPartsWithTheme"));
+			StandIn.Set(themes, "m_LoadThemeButton", UI<Toggle>(themes.transform, "LoadTheme"));
+			StandIn.Set(themes, "m_ApplyCosmeticsToggle", UI<Toggle>(themes.transform, "ApplyCosmetics"));
+			foreach (string slot in new[] { "Primary", "Secondary", "Tertiary", "Rods", "Mechanical" })
+				StandIn.Set(themes, "m_" + slot + "ColorToggle", ColorButton(themes.transform, slot + "Color"));
+			StandIn.Set(themes, "m_TexturePickerToggle", TextureButton(themes.transform));
+			StandIn.Set(themes, "m_NewThemeItemString", new I2.Loc.LocalizedString("paint/new_theme"));
+			StandIn.Set(themes, "m_DeleteRobotThemeMessage", new I2.Loc.LocalizedString("paint/delete_theme"));
+			StandIn.Set(themes, "m_DeleteRobotThemeInUseWarningMsg", new I2.Loc.LocalizedString("paint/delete_theme_in_use"));
+
+			PaintModeUI modes = UI<PaintModeUI>(tab.transform, "PaintModes");
+			EventToggleGroup group = modes.gameObject.AddComponent<EventToggleGroup>();
+			Toggle[] toggles = new Toggle[4];
+			string[] modeNames = { "PaintRoller", "VertexFill", "VertexBrush", "TextureBrush" };
+			for (int i = 0; i < toggles.Length; i++)
+			{
+				toggles[i] = UI<Toggle>(modes.transform, modeNames[i]);
+				StandIn.Set(modes, "m_" + modeNames[i] + "Button", toggles[i]);
+			}
+			StandIn.Set(group, "m_Toggles", toggles);
+			StandIn.Set(modes, "m_ToggleGroup", group);
+			StandIn.Set(modes, "m_ColorPalettePickerUI", palette);
+			StandIn.Set(modes, "m_ColorPickerToolItem", UI<RectTransform>(modes.transform, "ColorItem").gameObject);
+			StandIn.Set(modes, "m_ColorPickerButton", ColorButton(modes.transform, "Color"));
+			StandIn.Set(modes, "m_ThemePickerUI", picker);
+			StandIn.Set(modes, "m_ThemePickerToolItem", UI<RectTransform>(modes.transform, "ThemeItem").gameObject);
+			ThemePickerButton themeButton = UI<ThemePickerButton>(modes.transform, "Theme");
+			themeButton.gameObject.AddComponent<Toggle>();
+			StandIn.Set(themeButton, "m_PreviewItem", ThemeItem(themeButton.transform, "Preview"));
+			StandIn.Set(modes, "m_ThemePickerButton", themeButton);
+			StandIn.Set(modes, "m_TexturePickerUI", textures);
+			StandIn.Set(modes, "m_TexturePickerToolItem", UI<RectTransform>(modes.transform, "TextureItem").gameObject);
+			StandIn.Set(modes, "m_TexturePickerButton", TextureButton(modes.transform));
+			StandIn.Set(modes, "m_HotbarToolIcon", UI<Image>(modes.transform, "ToolIcon"));
+			return tab;
+		}
+
+		/// <summary>
+		/// The colour palette popup: a few colours, a reset button, the advanced picker and the vertex colour eyedropper.
+		/// </summary>
+		static private ColorPalettePickerUI BuildPalette(Transform parent)
+		{
+			ColorPalettePickerUI palette = UI<ColorPalettePickerUI>(parent, "Palette");
+			palette.gameObject.AddComponent<PopUp>();
+			palette.gameObject.SetActive(false);
+			StandIn.Set(palette, "m_CurrentColorImage", UI<Image>(palette.transform, "Current"));
+			RectTransform colors = UI<RectTransform>(palette.transform, "Colors");
+			Color[] swatches = { Color.red, Color.green, Color.blue, Color.yellow, Color.white, Color.black };
+			PaletteColorButton[] buttons = new PaletteColorButton[swatches.Length];
+			for (int i = 0; i < swatches.Length; i++)
+			{
+				buttons[i] = UI<PaletteColorButton>(colors, ColorUtility.ToHtmlStringRGB(swatches[i]));
+				buttons[i].GetComponent<Image>().color = swatches[i];
+			}
+			StandIn.Set(palette, "m_ColorButtons", buttons);
+			StandIn.Set(palette, "m_ResetColorButton", UI<Button>(palette.transform, "Reset"));
+			StandIn.Set(palette, "m_ResetButtonCircle", UI<RectTransform>(palette.transform, "ResetCircle"));
+			StandIn.Set(palette, "m_CurrentSelected", UI<RectTransform>(palette.transform, "Selected").gameObject);
+			PopUp advanced = UI<PopUp>(palette.transform, "Advanced");
+			advanced.gameObject.SetActive(false);
+			StandIn.Set(palette, "m_AdvancedPopup", advanced);
+			AdvancedColorPicker.ColorPicker picker = UI<AdvancedColorPicker.ColorPicker>(advanced.transform, "Picker");
+			StandIn.Set(palette, "m_AdvColorPicker", picker);
+			StandIn.Set(palette, "m_AdvColorEyedropper", UI<AdvancedColorPicker.ColorEyedropper>(advanced.transform, "Eyedropper"));
+			StandIn.Set(palette, "m_EyeDropperButton", UI<Button>(palette.transform, "EyedropperButton"));
+
+			VertexColorEyedropper eyedropper = UI<VertexColorEyedropper>(palette.transform, "VertexEyedropper");
+			StandIn.Set(eyedropper, "m_Picker", picker);
+			Button blocker = UI<Button>(eyedropper.transform, "InputBlocker");
+			blocker.gameObject.SetActive(false);
+			StandIn.Set(eyedropper, "m_InputBlocker", blocker);
+			RectTransform preview = UI<RectTransform>(eyedropper.transform, "Preview");
+			StandIn.Set(eyedropper, "m_PreviewImageContainer", preview);
+			StandIn.Set(eyedropper, "m_PreviewImage", UI<Image>(preview, "Color"));
+			StandIn.Set(eyedropper, "m_DebugText", UI<TextMeshProUGUI>(eyedropper.transform, "Debug"));
+			StandIn.Set(palette, "m_VertexColorEyedropper", eyedropper);
+			return palette;
+		}
+
+		static private ColorPickerButton ColorButton(Transform parent, string name)
+		{
+			ColorPickerButton button = UI<ColorPickerButton>(parent, name);
+			button.gameObject.AddComponent<Toggle>();
+			StandIn.Set(button, "m_ColorPreviewImage", UI<Image>(button.transform, "Preview"));
+			return button;
+		}
+
+		static private ThemeTexturePickerUI BuildTexturePicker(Transform parent)
+		{
+			ThemeTexturePickerUI picker = UI<ThemeTexturePickerUI>(parent, "TexturePicker");
+			picker.gameObject.AddComponent<PopUp>();
+			picker.gameObject.SetActive(false);
+			ThemeTextureListUI list = UI<ThemeTextureListUI>(picker.transform, "Textures");
+			StandIn.Set(list, "m_ItemTemplate", TextureItem(list.transform, "Texture"));
+			StandIn.Set(picker, "m_ThemeTexListUI", list);
+			return picker;
+		}
+
+		static private ThemeTextureItem TextureItem(Transform parent, string name)
+		{
+			ThemeTextureItem item = UI<ThemeTextureItem>(parent, name);
+			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
+			StandIn.Set(item, "m_PatternImage", UI<RawImage>(item.transform, "Pattern"));
+			return item;
+		}
+
+		static private TexturePickerButton TextureButton(Transform parent)
+		{
+			TexturePickerButton button = UI<TexturePickerButton>(parent, "Texture");
+			StandIn.Set(button, "m_Toggle", button.gameObject.AddComponent<Toggle>());
+			StandIn.Set(button, "m_PreviewItem", TextureItem(button.transform, "Preview"));
+			return button;
+		}
+
+		static private ThemeListUI ThemeList(Transform parent, string name)
+		{
+			ThemeListUI list = UI<ThemeListUI>(parent, name);
+			StandIn.Set(list, "m_ItemTemplate", ThemeItem(list.transform, "Theme"));
+			return list;
+		}
+
+		/// <summary>A theme's item: toggle, name and its five colours.</summary>
+		static private PaintThemeItem ThemeItem(Transform parent, string name)
+		{
+			PaintThemeItem item = UI<PaintThemeItem>(parent, name);
+			item.gameObject.AddComponent<Toggle>();
+			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
+			Image[] colors = new Image[5];
+			for (int i = 0; i < colors.Length; i++)
+				colors[i] = UI<Image>(item.transform, "Color" + (i + 1));
+			StandIn.Set(item, "m_ColorImages", colors);
+			return item;
+		}
+
+		static private PaintSavedThemeLibraryUI BuildThemeLibrary(Transform parent)
+		{
+			PaintSavedThemeLibraryUI library = UI<PaintSavedThemeLibraryUI>(parent, "ThemeLibrary");
+			library.gameObject.SetActive(false);
+			StandIn.Set(library, "m_ThemeListUI", ThemeList(library.transform, "SavedThemes"));
+			StandIn.Set(library, "m_NoSavedThemesText", UI<TextMeshProUGUI>(library.transform, "NoSavedThemes"));
+			StandIn.Set(library, "m_SearchNameField", Field(library.transform, "Search", Keyboard.Mode.Standard));
+			StandIn.Set(library, "m_ClearSearchButton", UI<Button>(library.transform, "ClearSearch"));
+			StandIn.Set(library, "m_TrashThemeMessage", new I2.Loc.LocalizedString("paint/delete_saved_theme"));
+			StandIn.Set(library, "m_OverwriteMessage", new I2.Loc.LocalizedString("paint/overwrite_theme"));
+			StandIn.Set(library, "m_SaveAsPresetMessage", new I2.Loc.LocalizedString("paint/save_theme"));
+			StandIn.Set(library, "m_RecommendedThemeName", new I2.Loc.LocalizedString("paint/new_theme"));
+			return library;
+		}
+
+		/// <summary>The theme picker popup: the built-in themes, the robot's themes and the saved theme library.</summary>
+		static private ThemePickerUI BuildThemePicker(Transform parent, PaintSavedThemeLibraryUI library)
+		{
+			ThemePickerUI picker = UI<ThemePickerUI>(parent, "ThemePicker");
+			picker.gameObject.AddComponent<PopUp>();
+			picker.gameObject.SetActive(false);
+			StandIn.Set(picker, "m_BuiltInColorThemesUI", ThemeList(picker.transform, "BuiltIn"));
+			StandIn.Set(picker, "m_RobotThemesUI", ThemeList(picker.transform, "Robot"));
+			library.transform.SetParent(picker.transform, false);
+			StandIn.Set(picker, "m_LibraryUI", library);
+			StandIn.Set(picker, "m_CloseOnThemeSelect", true);
+			return picker;
+		}
+
+		/// <summary>The confirmation panels the paint themes ask through (ConfirmPanelGetter).</summary>
+		static private void BuildConfirmPanels(Transform parent)
+		{
+			ConfirmPanelGetter getter = UI<ConfirmPanelGetter>(parent, "ConfirmPanels");
+			PaintThemeConfirmationPanel panel = UI<PaintThemeConfirmationPanel>(UI<RectTransform>(getter.transform, "Holder"), "PaintThemePanel");
+			foreach (string button in new[] { "GreenConfirm", "RedConfirm", "Cancel" })
+				StandIn.Set(panel, "m_" + button + "Button", UI<Button>(panel.transform, button));
+			StandIn.Set(panel, "m_MainContentObject", UI<RectTransform>(panel.transform, "Main").gameObject);
+			StandIn.Set(panel, "m_OverwriteContentObject", UI<RectTransform>(panel.transform, "Overwrite").gameObject);
+			StandIn.Set(panel, "m_PaintThemeDisplay", ThemeItem(panel.transform, "Theme"));
+			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteNew", ThemeItem(panel.transform, "NewTheme"));
+			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteOld", ThemeItem(panel.transform, "OldTheme"));
+			foreach (string text in new[] { "PaintThemeTitle", "PaintMessageText", "TopText", "HelperText", "GreenButtonText", "RedButtonText" })
+				StandIn.Set(panel, "m_" + text, UI<TextMeshProUGUI>(panel.transform, text));
+			StandIn.Set(panel, "m_SaveLabel", new I2.Loc.LocalizedString("paint/save"));
+			StandIn.Set(panel, "m_OverwriteLabel", new I2.Loc.LocalizedString("paint/overwrite"));
+			StandIn.Set(panel, "m_ConfirmLabel", new I2.Loc.LocalizedString("paint/confirm"));
+			StandIn.Set(panel, "m_DeleteLabel", new I2.Loc.LocalizedString("paint/delete"));
+			StandIn.Set(getter, "m_PaintThemePanel", panel);
+		}
+
+		#endregion // Paint
 
 		/// <summary>
 		/// The tooltip: title, description, warning, and an asset's stats (mass, size, cost, power), tags, 3D icon and guide.

@@ -48,7 +48,7 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		static public TMP_InputField Field(PartsUI inUI, string inName)
+		static public TMP_InputField Field(Component inUI, string inName)
 		{
 			return inUI.GetComponentsInChildren<TMP_InputField>().First((f) => f.name == inName);
 		}
@@ -67,6 +67,43 @@ namespace Lorbetor.Tests
 		{
 			PlayerRun.Tap(KeyCode.Mouse0);
 			StandIn.Step(2);
+		}
+	
+		/// <summary>Opens the paint tab as its tab toggle does; returns its paint theme panel.</summary>
+		static public Transform OpenPaintThemes()
+		{
+			PaintTabUI tab = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintTabUI>(true);
+			tab.gameObject.SetActive(true);
+			StandIn.Step();
+			return tab.transform.Find("Themes");
+		}
+
+		static public void Press(Transform inRoot, string inButton)
+		{
+			inRoot.Find(inButton).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			StandIn.Step();
+		}
+
+		/// <summary>Picks a colour for a colour button: its toggle opens the palette, a swatch is clicked, the toggle closes it.</summary>
+		static public void PickColor(Transform inColorButton, Color inColor)
+		{
+			UnityEngine.UI.Toggle toggle = inColorButton.GetComponent<UnityEngine.UI.Toggle>();
+			toggle.isOn = true;
+			StandIn.Step();
+			Transform palette = PlayerManager.desktopPlayer.UI.GetComponentInChildren<ColorPalettePickerUI>().transform;
+			Press(palette, "Colors/" + ColorUtility.ToHtmlStringRGB(inColor));
+			toggle.isOn = false;
+			StandIn.Step();
+		}
+
+		/// <summary>Takes a part from the inventory and places it; returns the placed part.</summary>
+		static public Part PlacePart(PartsUI inUI, string inId)
+		{
+			PlayerRun.Click(Button(inUI, inId).gameObject);
+			StandIn.Step(2);
+			Part part = RobotManager.I.robots.Last().parts[0];
+			Click();
+			return part;
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
@@ -107,6 +108,61 @@ namespace Lorbetor.Tests
 			Assert.Equal("$1 per unit", Text(tooltip, "Holder/Stats/CostPerUnit"));
 			Assert.Equal(0.6f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			Assert.Equal("3 x 1 x 1", Text(tooltip, "Holder/Stats/Size/Value"));
+		}
+
+		[Fact]
+		public void PaintThemesAreMadeRenamedColouredDuplicatedAndDeleted()
+		{
+			LoadSandbox();
+			Transform themes = OpenPaintThemes();
+			PaintThemeManager paint = RobotManager.I.paintThemeManager;
+
+			Press(themes, "NewTheme");
+			PaintTheme theme = Assert.Single(paint.userPaintThemes);
+			Assert.Equal("New Theme", theme.themeName);
+
+			Press(themes, "EditThemeName");
+			Edit(Field(themes, "Name"), "Racing");
+			Assert.Equal("Racing", theme.themeName);
+
+			PickColor(themes.Find("PrimaryColor"), Color.red);
+			PickColor(themes.Find("TertiaryColor"), Color.blue);
+			Assert.Equal(Color.red, theme.definition.colorSlots[1].Color);
+			Assert.Equal(Color.blue, theme.definition.colorSlots[3].Color);
+
+			Press(themes, "DuplicateTheme");
+			PaintTheme copy = paint.userPaintThemes[1];
+			Assert.Equal("Racing (1)", copy.themeName);
+			Assert.Equal(Color.red, copy.definition.colorSlots[1].Color);
+			Assert.NotEqual(theme.themeGuid, copy.themeGuid);
+
+			Press(themes, "DeleteTheme");
+			StandIn.Step(20);
+			Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "RedConfirm");
+			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
+			Assert.Same(theme, Assert.Single(paint.userPaintThemes));
+		}
+
+		[Fact]
+		public void PaintThemeIsAppliedToSelectedParts()
+		{
+			PartsUI ui = LoadSandbox();
+			Part block = PlacePart(ui, "Block");
+			Part rod = PlacePart(ui, "Rod");
+			Transform themes = OpenPaintThemes();
+			Press(themes, "NewTheme");
+			PickColor(themes.Find("PrimaryColor"), Color.green);
+			PaintTheme theme = RobotManager.I.paintThemeManager.userPaintThemes[0];
+
+			RobotManager.I.partSelection.Set(block);
+			Press(themes, "ApplyThemeToSelection");
+			Assert.Equal(theme.themeGuid, block.paintThemeId);
+			Assert.Equal(Color.green, block.material.GetColor(1));
+			Assert.NotEqual(Color.green, rod.material.GetColor(1));
+
+			Press(themes, "RemoveThemesFromPartSelection");
+			Assert.Empty(block.paintThemeId);
+			Assert.NotEqual(Color.green, block.material.GetColor(1));
 		}
 
 		static private string Text(Component inRoot, string inPath)
