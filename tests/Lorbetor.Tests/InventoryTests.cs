@@ -165,6 +165,28 @@ namespace Lorbetor.Tests
 			Assert.NotEqual(Color.green, block.material.GetColor(1));
 		}
 
+		[Fact]
+		public void PaintToolFillsTheClickedPartWithTheVertexColour()
+		{
+			PartsUI ui = LoadSandbox();
+			Part block = PlacePart(ui, "Block");
+			Color baseColor = block.material.GetColor(0);
+			Transform modes = OpenPaintThemes().parent.Find("PaintModes");
+			modes.Find("VertexFill").GetComponent<Toggle>().isOn = true;
+			PickColor(modes.Find("Color"), Color.yellow);
+
+			PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable.isOn = true;
+			StandIn.Step();
+			Assert.IsType<PaintTool>(PlayerManager.desktopPlayer.tool);
+			PlayerManager.desktopPlayer.hand.HoverLock(block.interactable);
+			Click();
+
+			for (int slot = 1; slot <= 5; slot++)
+				Assert.Equal(Color.yellow, block.material.GetColor(slot));
+			Assert.Equal(baseColor, block.material.GetColor(0));
+			Assert.Equal(5, block.materialOverrideData.ColorOverrides.Count);
+		}
+
 		static private string Text(Component inRoot, string inPath)
 		{
 			return inRoot.transform.Find(inPath).GetComponent<TextMeshProUGUI>().text;
