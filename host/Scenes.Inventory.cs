@@ -200,7 +200,6 @@ namespace Lorbetor.Host
 		static private PaintSavedThemeLibraryUI BuildThemeLibrary(Transform parent)
 		{
 			PaintSavedThemeLibraryUI library = UI<PaintSavedThemeLibraryUI>(parent, "ThemeLibrary");
-			library.gameObject.SetActive(false);
 			StandIn.Set(library, "m_ThemeListUI", ThemeList(library.transform, "SavedThemes"));
 			StandIn.Set(library, "m_NoSavedThemesText", UI<TextMeshProUGUI>(library.transform, "NoSavedThemes"));
 			StandIn.Set(library, "m_SearchNameField", Field(library.transform, "Search", Keyboard.Mode.Standard));

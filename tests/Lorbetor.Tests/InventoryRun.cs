@@ -16,9 +16,10 @@ namespace Lorbetor.Tests
 	{
 		public const string SandboxPath = "Assets/Scenes/InventorySandbox.unity";
 
-		static public PartsUI LoadSandbox()
+		static public PartsUI LoadSandbox(string inDataRoot = null)
 		{
-			GameRun.BootToMainMenu();
+			Game.Boot(inDataRoot ?? GameRun.NewDataRoot());
+			GameRun.StepUntil(Game.AtMainMenu);
 			GameSettings.ResetAll();
 			StandIn.RegisterScene(SandboxPath, Scenes.BuildInventorySandbox);
 			SceneManager.LoadScene(SandboxPath);

@@ -187,6 +187,37 @@ namespace Lorbetor.Tests
 			Assert.Equal(5, block.materialOverrideData.ColorOverrides.Count);
 		}
 
+		[Fact]
+		public void PaintThemeSavedToTheLibraryIsLoadedBackNextTime()
+		{
+			string dataRoot = GameRun.NewDataRoot();
+			LoadSandbox(dataRoot);
+			Transform themes = OpenPaintThemes();
+			Press(themes, "NewTheme");
+			Press(themes, "EditThemeName");
+			Edit(Field(themes, "Name"), "Racing");
+			PickColor(themes.Find("PrimaryColor"), Color.red);
+
+			Press(themes, "SaveTheme");
+			StandIn.Step(20);
+			Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "GreenConfirm");
+			Assert.True(System.IO.File.Exists(IOUtil.GetPaintThemePath("Racing")));
+
+			LoadSandbox(dataRoot);
+			themes = OpenPaintThemes();
+			Press(themes, "NewTheme");
+			PaintTheme other = Assert.Single(RobotManager.I.paintThemeManager.userPaintThemes);
+			Assert.NotEqual(Color.red, other.definition.colorSlots[1].Color);
+			themes.Find("LoadTheme").GetComponent<Toggle>().isOn = true;
+			StandIn.Step(5);
+			PaintThemeItem saved = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>().GetComponentsInChildren<PaintThemeItem>().Single();
+			Assert.Equal("Racing", saved.FileName);
+			saved.SelectAndNotify();
+			StandIn.Step();
+			Assert.Equal(Color.red, other.definition.colorSlots[1].Color);
+			Assert.Equal("New Theme", other.themeName);
+		}
+
 		static private string Text(Component inRoot, string inPath)
 		{
 			return inRoot.transform.Find(inPath).GetComponent<TextMeshProUGUI>().text;
