@@ -20,21 +20,21 @@ namespace Lorbetor.Tests
 			Assert.Equal("1 / 2", ui.transform.Find("Pages/Controls/PageText").GetComponent<TextMeshProUGUI>().text);
 
 			ui.transform.Find("Pages/Controls/Next").GetComponent<Button>().onClick.Invoke();
-			Assert.Equal(new[] { "Hub" }, Shown(ui));
+			Assert.Equal(new[] { "Hub", "LightBlock", "HeavyBlock" }, Shown(ui));
 
 			SelectCategory(ui, "Power");
 			Assert.Equal(new[] { "Battery" }, Shown(ui));
 
-			Field(ui, "Search").text = "b";
+			Field(ui, "Search").text = "bl";
 			StandIn.Step();
-			Assert.Equal(new[] { "Block", "Beam", "Hub", "Battery" }, Shown(ui));
+			Assert.Equal(new[] { "Block", "LightBlock", "HeavyBlock" }, Shown(ui));
 
 			Field(ui, "Search").text = "";
 			SelectCategory(ui, "Structure");
 			Edit(Field(ui, "MaxCost"), "2");
 			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, Shown(ui));
 			Edit(Field(ui, "MaxMass"), "0.3");
-			Assert.Equal(new[] { "Block", "Plate", "Rod" }, Shown(ui));
+			Assert.Equal(new[] { "Block", "Plate", "Rod", "LightBlock" }, Shown(ui));
 		}
 	
 		[Fact]
@@ -216,6 +216,25 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Equal(Color.red, other.definition.colorSlots[1].Color);
 			Assert.Equal("New Theme", other.themeName);
+		}
+
+		[Fact]
+		public void WeightMaterialChangesPartMassAndCost()
+		{
+			PartsUI ui = LoadSandbox();
+			Field(ui, "Search").text = "block";
+			StandIn.Step();
+			Part block = PlacePart(ui, "Block");
+			Part light = PlacePart(ui, "LightBlock");
+			Part heavy = PlacePart(ui, "HeavyBlock");
+
+			Assert.Equal(0.2f, block.mass, 3);
+			Assert.Equal(0.1f, light.mass, 3);
+			Assert.Equal(0.4f, heavy.mass, 3);
+			Assert.Equal(1f, light.cost);
+			Assert.Equal(2f, heavy.cost);
+			Assert.True(heavy.transform.Find("Mesh/Large").gameObject.activeSelf);
+			Assert.False(heavy.transform.Find("Mesh/Unspecified").gameObject.activeSelf);
 		}
 
 		static private string Text(Component inRoot, string inPath)
