@@ -237,6 +237,44 @@ namespace Lorbetor.Tests
 			Assert.False(heavy.transform.Find("Mesh/Unspecified").gameObject.activeSelf);
 		}
 
+		[Fact]
+		public void LockStatesAreSavedAndComeBackNextRun()
+		{
+			string dataRoot = GameRun.NewDataRoot();
+			LoadSandbox(dataRoot);
+			InventoryManager.I.UnlockInventoryGroup(Resources.Load<InventoryGroup>("Inventory/LockedCosmetics"));
+			InventoryManager.I.partsLockStateTable.SetState(InventoryMetadata.HashOf("Battery"), LockState.Owned);
+
+			LoadSandbox(dataRoot);
+			Assert.Equal(LockState.GiftLocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
+			Assert.Equal(LockState.Owned, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Battery")));
+			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Block")));
+		}
+
+		[Fact]
+		public void SandboxUnlocksEveryPartUntilItEndsWithoutSavingIt()
+		{
+			string dataRoot = GameRun.NewDataRoot();
+			PartsUI ui = LoadSandbox(dataRoot);
+			SelectCategory(ui, "Cosmetics");
+			PartButton hat = Button(ui, "TopHat");
+
+			InventoryManager.I.SwitchToSandboxMode();
+			StandIn.Step();
+			Assert.True(hat.interactable);
+			InventoryManager.I.SaveLockStates();
+
+			InventoryManager.I.SwitchFromSandboxMode();
+			StandIn.Step();
+			Assert.False(hat.interactable);
+			Assert.True(hat.transform.Find("Locked").gameObject.activeSelf);
+
+			InventoryManager.I.SwitchToSandboxMode();
+			InventoryManager.I.SaveLockStates();
+			LoadSandbox(dataRoot);
+			Assert.Equal(LockState.Locked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
+		}
+
 		static private string Text(Component inRoot, string inPath)
 		{
 			return inRoot.transform.Find(inPath).GetComponent<TextMeshProUGUI>().text;
