@@ -108,6 +108,7 @@ namespace Lorbetor.Tests
 			Assert.Equal("$1 per unit", Text(tooltip, "Holder/Stats/CostPerUnit"));
 			Assert.Equal(0.6f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			Assert.Equal("3 x 1 x 1", Text(tooltip, "Holder/Stats/Size/Value"));
+			Assert.Equal(1, tooltip.transform.Find("Holder/Icon").childCount);
 		}
 
 		[Fact]
