@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Lorbetor.Materials;
 using UnityEngine;
 
 namespace Lorbetor.Host
@@ -47,7 +48,10 @@ namespace Lorbetor.Host
 				GameObject mesh = Child(go, "Mesh");
 				mesh.transform.localScale = size;
 				mesh.AddComponent<MeshFilter>();
-				mesh.AddComponent<MeshRenderer>();
+				LorbetorMaterialRenderer paint = go.AddComponent<LorbetorMaterialRenderer>();
+				StandIn.Set(paint, "m_Renderers", new Renderer[] { mesh.AddComponent<MeshRenderer>() });
+				StandIn.Set(paint, "m_Preset", PaintablePreset());
+				StandIn.Set(part, "m_PartMaterial", paint);
 
 				GameObject colliderGO = Child(go, "Collider");
 				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
@@ -89,6 +93,18 @@ namespace Lorbetor.Host
 				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { size.x * size.y * size.z });
 				StandIn.Set(part, "m_MeshVariants", new PartMeshVariant[0]);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
+			});
+		}
+
+		/// <summary>
+		/// The paint of a paintable part: a base slot and the player's custom slots, all on.
+		/// </summary>
+		static private LorbetorMaterialPreset PaintablePreset()
+		{
+			return StandIn.CreateAsset<LorbetorMaterialPreset>((preset) => {
+				LorbetorColorSlot[] slots = preset.definition.colorSlots;
+				for (int i = 0; i <= PaintThemeManager.HIGH_CUSTOM_COLORSLOT_IDX; ++i)
+					slots[i] = new LorbetorColorSlot(Color.gray, true);
 			});
 		}
 

@@ -35,6 +35,15 @@ namespace Lorbetor.Tests
 			StandIn.Raise(inB.gameObject, "OnTriggerEnter", inA);
 		}
 
+		/// <summary>The hand brings the held part onto the target, as Bring does, and lets go: the robots snap together.</summary>
+		static public Robot Snap(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			Bring(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
+			inHand.DetachObject(inHeld.robot.gameObject);
+			StandIn.Step(3);
+			return inTarget.robot;
+		}
+
 		/// <summary>
 		/// The hand grabs the held part's robot and brings its zone onto the target's zone: the zones touch,
 		/// the snap preview shows up and the target zone enters the preview's zone triggers.
