@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Lorbetor.Host
 {
@@ -29,6 +30,59 @@ namespace Lorbetor.Host
 				StandIn.Set(config, "m_Sandboxes", new ChallengeMetadata[] { workshop });
 			}));
 			StandIn.Set(root.GetComponentInChildren<Playspace>(), "m_ChallengeManager", challenge);
+
+			BuildTrashCan(root);
+			GameObject ui = Child(root, "BuildUI");
+			ui.AddComponent<Canvas>();
+			BuildConfirmPanels(ui);
+			BuildClearButton(ui);
+		}
+
+		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
+		static public TrashSlot BuildTrashCan(GameObject inRoot)
+		{
+			TrashSlot slot = Child<TrashSlot>(inRoot, "TrashCan");
+			slot.transform.localPosition = new Vector3(4, 1, 0);
+			GameObject icon = Child(slot.gameObject, "Icon");
+			StandIn.Set(slot, "m_TrashIcon", icon);
+			StandIn.Set(slot, "m_TrashSpriteIcon", Child<Image>(icon, "Sprite"));
+			StandIn.Set(slot, "m_TrashSpriteBackground", Child<Image>(icon, "Background"));
+			AttachZone zone = Child<AttachZone>(slot.gameObject, "Zone");
+			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			StandIn.Set(slot, "m_AttachZone", zone);
+			return slot;
+		}
+
+		/// <summary>The scene's confirm panels, found by the game through ConfirmPanelGetter.</summary>
+		static public ConfirmPanel BuildConfirmPanels(GameObject inParent)
+		{
+			ConfirmPanelGetter getter = Child<ConfirmPanelGetter>(inParent, "ConfirmPanels");
+			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
+			StandIn.Set(getter, "m_Panel", panel);
+			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
+			return panel;
+		}
+
+		static private ConfirmPanel ConfirmPanel(GameObject inParent, string inName)
+		{
+			ConfirmPanel panel = Child<ConfirmPanel>(inParent, inName);
+			StandIn.Set(panel, "m_TitleText", Child<TextMeshProUGUI>(panel.gameObject, "Title"));
+			StandIn.Set(panel, "m_ConfirmButton", Child<Button>(panel.gameObject, "Yes"));
+			StandIn.Set(panel, "m_CancelButton", Child<Button>(panel.gameObject, "No"));
+			return panel;
+		}
+
+		/// <summary>The build menu's "clear robot" button.</summary>
+		static private ClearBuildRobot BuildClearButton(GameObject inParent)
+		{
+			ClearBuildRobot clear = Child<ClearBuildRobot>(inParent, "ClearRobot");
+			Button button = clear.gameObject.AddComponent<Button>();
+			StandIn.Set(clear, "m_Button", button);
+			StandIn.Set(clear, "m_TrashIcon", Child<Image>(clear.gameObject, "Icon"));
+			StandIn.Set(clear, "m_Message", new I2.Loc.LocalizedString("ui_build/clear_robot_confirm"));
+			button.onClick.AddListener(clear.Invoke);
+			return clear;
 		}
 
 		/// <summary>
