@@ -28,6 +28,33 @@ namespace Lorbetor.Tests
 			return robot.SpawnPart(InventoryMetadata.HashOf(inPartId));
 		}
 
+		/// <summary>A new part let go where it was spawned, as a placed part: a robot of its own, the build robot if there is none.</summary>
+		static public Part Place(Hand inHand, string inPartId, Vector3 inPosition)
+		{
+			Part part = Spawn(inPartId, inPosition);
+			part.attachThrowable.ForceAttach(inHand);
+			inHand.DetachObject(part.robot.gameObject);
+			StandIn.Step(3);
+			return part;
+		}
+
+		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>
+		static public Robot Drag(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			Robot robot = Snap(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+			return robot;
+		}
+
+		/// <summary>Picks an action of the build's right-click menu and lets it run.</summary>
+		static public void Menu(ContextHotKeyMenuData.HotKeyMenuAction inAction)
+		{
+			ContextHotKeyHelper.GetActionForMenuAction(inAction, null)();
+			StandIn.Step(10);
+		}
+
 		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>
 		static public void Touch(Collider inA, Collider inB)
 		{

@@ -67,8 +67,7 @@ namespace Lorbetor.Tests
 			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
 
 			manager.partSelection.Set(new[] { side });
-			ContextHotKeyHelper.GetActionForMenuAction(ContextHotKeyMenuData.HotKeyMenuAction.Clear, null)();
-			StandIn.Step(3);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
 
 			Assert.Equal(new[] { block, top }, robot.parts);
 			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(top));
@@ -86,6 +85,69 @@ namespace Lorbetor.Tests
 			Assert.Null(manager.buildRobot);
 			Assert.Empty(manager.robots);
 			Assert.Empty(manager.transmitterManager.transmitters);
+		}
+
+		[Fact]
+		public void UndoAndRedoASnapAndATrash()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = block.robot;
+			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			BuildRun.Drag(hand, side, 0, block, 1);
+			Assert.Equal(2, robot.parts.Count);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Same(robot, manager.buildRobot);
+			Assert.Equal(new[] { block }, robot.parts);
+			Assert.Empty(robot.buildJoints);
+			Assert.True(manager.canRedo);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Redo);
+			Assert.Equal(2, robot.parts.Count);
+			Part redone = robot.parts[1];
+			Assert.Equal("Block", redone.metadata.id);
+			Assert.True(redone.transform.localPosition - block.transform.localPosition == new Vector3(-1, 0, 0));
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(redone));
+
+			manager.partSelection.Set(new[] { redone });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+			Assert.Single(robot.parts);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(2, robot.parts.Count);
+			Assert.Single(robot.buildJoints);
+		}
+
+		[Fact]
+		public void CopyPasteAndDuplicateASelectionIntoTheBuildRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = block.robot;
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(2, 1, 0)), 0, block, 1);
+			Part beam = robot.parts[1];
+
+			manager.partSelection.Set(new[] { beam });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Copy);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Paste);
+
+			Assert.Single(manager.robots);
+			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Part pasted = robot.parts[2];
+			Assert.Equal(new[] { pasted }, manager.partSelection.objects);
+			Assert.NotEqual(beam.runtimeId, pasted.runtimeId);
+			Assert.Equal(1f, (pasted.transform.position - beam.transform.position).y * (1 / robot.scale), 3);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(2, robot.parts.Count);
+
+			manager.partSelection.Set(new[] { beam });
+			manager.DuplicateSelection();
+			StandIn.Step(10);
+			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.True(robot.parts[2].transform.localPosition == beam.transform.localPosition);
 		}
 	}
 }
