@@ -149,5 +149,45 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
 			Assert.True(robot.parts[2].transform.localPosition == beam.transform.localPosition);
 		}
+
+		/// <summary>The joint tool's hot keys: the next or previous type for the selected joints, as one recorded edit.</summary>
+		static private void ShiftJointTypes(bool inNext)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			RobotManager.I.jointSelection.ShiftJointTypes(inNext);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+		}
+
+		[Fact]
+		public void ChangingAJointsTypeChangesTheRobotsJointData()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Robot.EditMask edits = 0;
+			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
+			manager.jointSelection.Set(new[] { joint });
+
+			ShiftJointTypes(true);
+			Assert.Equal(JointType.Wheel, joint.jointType);
+			Assert.Equal(JointType.Wheel, robot.GetData(null).joints[0].jointType);
+			Assert.True((edits & Robot.EditMask.Joints) != 0);
+
+			ShiftJointTypes(false);
+			ShiftJointTypes(false);
+			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+			Assert.Equal(JointType.Nothing, robot.GetData(null).joints[0].jointType);
+			Assert.Equal(JointType.Hatch, joint.clearedType);
+			Assert.True(robot.isBroken);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
+			Assert.False(robot.isBroken);
+		}
 	}
 }
