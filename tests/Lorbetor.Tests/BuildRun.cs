@@ -72,7 +72,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// The hand grabs the held part's robot and brings its zone onto the target's zone: the zones touch,
+		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the zones touch,
 		/// the snap preview shows up and the target zone enters the preview's zone triggers.
 		/// </summary>
 		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
@@ -80,7 +80,8 @@ namespace Lorbetor.Tests
 			inHeld.attachThrowable.ForceAttach(inHand);
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
 			Robot robot = inHeld.robot;
-			robot.transform.position += target.cachedTransform.position - held.cachedTransform.position;
+			inHand.transform.position += target.cachedTransform.position - held.cachedTransform.position;
+			StandIn.Step();
 			Touch(held.boxCollider, target.boxCollider);
 			StandIn.Step(2);
 

@@ -189,5 +189,36 @@ namespace Lorbetor.Tests
 			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
 			Assert.False(robot.isBroken);
 		}
+
+		[Fact]
+		public void BuildZoneMarksARobotOutOfItsBoundsAndKeepsItFromGoingLive()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			BuildZone zone = Playspace.activeBuildZone;
+			Part part = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Assert.True(zone.inBounds);
+
+			part.attachThrowable.ForceAttach(hand);
+			hand.transform.position += new Vector3(9, 0, 0);
+			StandIn.Step(20);
+			Assert.False(zone.inBounds);
+			Assert.True(part.highlightable.isInvalid);
+
+			hand.DetachObject(part.robot.gameObject);
+			StandIn.Step(5);
+			Assert.False(zone.inBounds);
+			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			StandIn.Step(20);
+			Assert.False(Playspace.liveMode);
+
+			part.attachThrowable.ForceAttach(hand);
+			hand.transform.position -= new Vector3(9, 0, 0);
+			StandIn.Step(2);
+			hand.DetachObject(part.robot.gameObject);
+			StandIn.Step(5);
+			Assert.True(zone.inBounds);
+			Assert.False(part.highlightable.isInvalid);
+		}
 	}
 }
