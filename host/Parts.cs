@@ -8,16 +8,42 @@ using UnityEngine;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// The parts' prefabs, as the editor's prefabs of the game hold them, with blank art. A part's data file
-	/// (Resources/Parts/Prefabs/X.json, where its metadata Resources/Parts/X.json points) names the part's component ("$type")
-	/// and holds its serialized fields; the prefab gets what the part's scripts need: the hand's handles (Interactable,
-	/// Highlightable, AttachGrabbable), a tooltip, a box collider of the part's size in grid units ("$size", 1 by default),
-	/// a snap zone on each face, a blank mesh for each mass variant with the Lorbetor material drawn on them ("$preset",
-	/// a Resources path) and, for a resizable part ("$resizable"), the resizer that scales its mesh, collider and zones.
-	/// The part's cached references are wired as the editor's tools would.
+	/// The parts' prefabs, as the editor's prefabs of the game hold them: a Part on the root with its collider,
+	/// its face snap zones and, for a resizable part, the resizer that scales its mesh, collider and zones; blank art.
+	/// A part is made one of two ways:
+	/// - in code (Register, before the data files): its prefab at "PartPrefabs/&lt;name&gt;" where its metadata
+	///   (src/Assets/Resources/Parts) points, or the part built with its metadata at "Parts/&lt;name&gt;" (Parts.Live.cs);
+	/// - from its data file (Resources/Parts/Prefabs/X.json, loaded by Assets): it names the part's component ("$type") and
+	///   holds its serialized fields; its box is "$size" grid units (1 by default), "$resizable" if it is, and its paint
+	///   is the preset at "$preset". It also has a tooltip and a blank mesh for each mass variant.
+	/// The parts database (src/Assets/Resources/Inventory/PartsDatabase.json) lists them all, by category.
 	/// </summary>
-	static public class Parts
+	static public partial class Parts
 	{
+		public const string PrefabFolder = "PartPrefabs/";
+
+		static public void Register()
+		{
+			Add(Box("Beam", PartType.Shim, new Vector3Int(3, 1, 1), true));
+			Add(Block());
+			Add(DCMotor());
+			Add(Battery());
+			Add(Microcontroller());
+		}
+
+		static private void Add(PartMetadata metadata)
+		{
+			StandIn.RegisterResource("Parts/" + metadata.name, metadata);
+		}
+
+		static private void Add(GameObject prefab)
+		{
+			StandIn.RegisterResource(PrefabFolder + prefab.name, prefab);
+		}
+
+		/// <summary>
+		/// The prefab of a part from its data file.
+		/// </summary>
 		static public GameObject CreatePrefab(string name, Type type, string json)
 		{
 			Vector3Int size = Vector3Int.one;
@@ -40,6 +66,15 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// A box part of the given size in grid units: one collider, a snap zone on each face, a resizer when resizable.
 		/// </summary>
+		static public GameObject Box(string name, PartType type, Vector3Int size, bool resizable)
+		{
+			return Box(name, typeof(Part), size, resizable, null, (part) => StandIn.Set(part, "m_PartType", type));
+		}
+
+		/// <summary>
+		/// A box part of the given component and size: one collider, a snap zone on each face, a resizer when resizable,
+		/// a tooltip, a blank mesh for each mass variant with the preset's paint on them (a paintable preset if none).
+		/// </summary>
 		static public GameObject Box(string name, Type type, Vector3Int size, bool resizable, LorbetorMaterialPreset preset, Action<Part> fill)
 		{
 			return StandIn.CreatePrefab(name, (go) => {
@@ -48,7 +83,6 @@ namespace Lorbetor.Host
 				fill?.Invoke(part);
 				AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
 				Highlightable highlight = go.AddComponent<Highlightable>();
-				Tooltip tooltip = go.AddComponent<Tooltip>();
 
 				GameObject mesh = Child(go, "Mesh");
 				mesh.transform.localScale = size;
@@ -64,8 +98,9 @@ namespace Lorbetor.Host
 					variant.SetActive(i == 0);
 				}
 				LorbetorMaterialRenderer paint = go.AddComponent<LorbetorMaterialRenderer>();
-				StandIn.Set(paint, "m_Preset", preset);
 				StandIn.Set(paint, "m_Renderers", renderers);
+				StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
+				StandIn.Set(part, "m_PartMaterial", paint);
 
 				GameObject colliderGO = Child(go, "Collider");
 				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
@@ -100,15 +135,26 @@ namespace Lorbetor.Host
 				StandIn.Set(part, "m_AttachThrowable", attach);
 				StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
 				StandIn.Set(part, "m_Highlightable", highlight);
-				StandIn.Set(part, "m_Tooltip", tooltip);
-				StandIn.Set(part, "m_PartMaterial", paint);
+				StandIn.Set(part, "m_Tooltip", go.AddComponent<Tooltip>());
 				StandIn.Set(part, "m_SnapZones", zones.ToArray());
 				StandIn.Set(part, "m_Colliders", new Collider[] { collider });
 				StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
-				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = part.GetVariantMass(MassVariantTag.Unspecified) / volume } });
+				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = 1 } });
 				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { volume });
 				StandIn.Set(part, "m_MeshVariants", variants);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
+			});
+		}
+
+		/// <summary>
+		/// The paint of a paintable part: a base slot and the player's custom slots, all on.
+		/// </summary>
+		static private LorbetorMaterialPreset PaintablePreset()
+		{
+			return StandIn.CreateAsset<LorbetorMaterialPreset>((preset) => {
+				LorbetorColorSlot[] slots = preset.definition.colorSlots;
+				for (int i = 0; i <= PaintThemeManager.HIGH_CUSTOM_COLORSLOT_IDX; ++i)
+					slots[i] = new LorbetorColorSlot(Color.gray, true);
 			});
 		}
 
@@ -131,13 +177,6 @@ namespace Lorbetor.Host
 			SnapZone zone = go.AddComponent<SnapZone>();
 			zone.snapID = id;
 			return zone;
-		}
-
-		static private GameObject Child(GameObject parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 	}
 }

@@ -1,20 +1,99 @@
-using System.Collections.Generic;
 using Lorbetor.Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>Opens the workshop scene (a bare build space) from the main menu and waits for its preloaders.</summary>
+	/// <summary>
+	/// Opens the workshop scene (a bare build space) from the main menu, and plays the physics engine's part
+	/// where building needs it: the trigger messages of snap zones that touch.
+	/// </summary>
 	static public class BuildRun
 	{
 		static public RobotManager Workshop()
 		{
 			GameRun.BootToMainMenu();
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
-			SceneManager.LoadScene(Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
+			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
+			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1);
+			StandIn.Step(5);
 			return RobotManager.I;
+		}
+
+		/// <summary>A new robot holding one part, as a part button spawns it.</summary>
+		static public Part Spawn(string inPartId, Vector3 inPosition)
+		{
+			Robot robot = RobotManager.I.SpawnRobot();
+			robot.transform.position = inPosition;
+			return robot.SpawnPart(InventoryMetadata.HashOf(inPartId));
+		}
+
+		/// <summary>A new part let go where it was spawned, as a placed part: a robot of its own, the build robot if there is none.</summary>
+		static public Part Place(Hand inHand, string inPartId, Vector3 inPosition)
+		{
+			Part part = Spawn(inPartId, inPosition);
+			part.attachThrowable.ForceAttach(inHand);
+			inHand.DetachObject(part.robot.gameObject);
+			StandIn.Step(3);
+			return part;
+		}
+
+		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>
+		static public Robot Drag(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			Robot robot = Snap(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+			return robot;
+		}
+
+		/// <summary>Picks an action of the build's right-click menu and lets it run.</summary>
+		static public void Menu(ContextHotKeyMenuData.HotKeyMenuAction inAction)
+		{
+			ContextHotKeyHelper.GetActionForMenuAction(inAction, null)();
+			StandIn.Step(10);
+		}
+
+		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>
+		static public void Touch(Collider inA, Collider inB)
+		{
+			StandIn.Raise(inA.gameObject, "OnTriggerEnter", inB);
+			StandIn.Raise(inB.gameObject, "OnTriggerEnter", inA);
+		}
+
+		/// <summary>The hand brings the held part onto the target, as Bring does, and lets go: the robots snap together.</summary>
+		static public Robot Snap(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			Bring(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
+			inHand.DetachObject(inHeld.robot.gameObject);
+			StandIn.Step(3);
+			return inTarget.robot;
+		}
+
+		/// <summary>
+		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the zones touch,
+		/// the snap preview shows up and the target zone enters the preview's zone triggers.
+		/// </summary>
+		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			inHeld.attachThrowable.ForceAttach(inHand);
+			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
+			Robot robot = inHeld.robot;
+			inHand.transform.position += target.cachedTransform.position - held.cachedTransform.position;
+			StandIn.Step();
+			Touch(held.boxCollider, target.boxCollider);
+			StandIn.Step(2);
+
+			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : robot;
+			if (!ghosted.previewActive)
+				return null;
+			SnapPreview preview = ghosted.GetPreview();
+			Collider other = (ghosted == robot ? target : held).boxCollider;
+			foreach (SnapZonePreview zone in preview.GetComponentsInChildren<SnapZonePreview>(true))
+				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
+			StandIn.Step(2);
+			return preview;
 		}
 	}
 }

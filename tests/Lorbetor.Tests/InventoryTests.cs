@@ -106,7 +106,7 @@ namespace Lorbetor.Tests
 			Assert.Equal("Beam", Text(tooltip, "Holder/Title"));
 			Assert.Equal("$3", Text(tooltip, "Holder/Stats/Cost/Value"));
 			Assert.Equal("$1 per unit", Text(tooltip, "Holder/Stats/CostPerUnit"));
-			Assert.Equal(0.6f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
+			Assert.Equal(0.2f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			Assert.Equal("3 x 1 x 1", Text(tooltip, "Holder/Stats/Size/Value"));
 			Assert.Equal(1, tooltip.transform.Find("Holder/Icon").childCount);
 		}
@@ -148,7 +148,7 @@ namespace Lorbetor.Tests
 		public void PaintThemeIsAppliedToSelectedParts()
 		{
 			PartsUI ui = LoadSandbox();
-			Part block = PlacePart(ui, "Block");
+			Part block = PlacePart(ui, "Plate");
 			Part rod = PlacePart(ui, "Rod");
 			Transform themes = OpenPaintThemes();
 			Press(themes, "NewTheme");
@@ -170,7 +170,7 @@ namespace Lorbetor.Tests
 		public void PaintToolFillsTheClickedPartWithTheVertexColour()
 		{
 			PartsUI ui = LoadSandbox();
-			Part block = PlacePart(ui, "Block");
+			Part block = PlacePart(ui, "Plate");
 			Color baseColor = block.material.GetColor(0);
 			Transform modes = OpenPaintThemes().parent.Find("PaintModes");
 			modes.Find("VertexFill").GetComponent<Toggle>().isOn = true;

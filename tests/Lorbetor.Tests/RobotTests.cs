@@ -1,0 +1,224 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class RobotTests
+	{
+		[Fact]
+		public void HeldPartDroppedOnAnotherSnapsIntoOneRobotWithABuildJoint()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part heldPart = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Robot heldRobot = heldPart.robot;
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+
+			SnapPreview preview = BuildRun.Bring(hand, heldPart, 0, fixedPart, 1);
+			Assert.NotNull(preview);
+			Assert.True(preview.gameObject.activeSelf);
+
+			hand.DetachObject(heldRobot.gameObject);
+			StandIn.Step(3);
+
+			Robot robot = fixedPart.robot;
+			Assert.Same(robot, heldPart.robot);
+			Assert.True(heldRobot.isRecycled);
+			Assert.Single(manager.robots);
+			Assert.Equal(2, robot.parts.Count);
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Assert.True(joint.IsPartConnected(fixedPart) && joint.IsPartConnected(heldPart));
+			Assert.Equal(JointType.Weld, joint.jointType);
+			Assert.True(heldPart.transform.localPosition - fixedPart.transform.localPosition == new Vector3(-1, 0, 0));
+			Assert.Same(robot, manager.buildRobot);
+		}
+
+		[Fact]
+		public void RobotLetGoInTheTrashCanIsTrashedAndRecycled()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Part part = BuildRun.Spawn("Block", new Vector3(3, 1, 0));
+			Robot robot = part.robot;
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			AttachZone trashZone = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>();
+
+			part.attachThrowable.ForceAttach(hand);
+			StandIn.Raise(trashZone.gameObject, "OnTriggerEnter", part.colliders[0]);
+			hand.DetachObject(robot.gameObject);
+			StandIn.Step(40);
+
+			Assert.True(robot.isRecycled);
+			Assert.Empty(manager.robots);
+			Assert.Null(part.robot);
+		}
+
+		[Fact]
+		public void DeletingASelectedPartOrClearingTheBuildRobotRemovesThem()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part top = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
+			BuildRun.Snap(hand, side, 0, block, 1);
+			Robot robot = BuildRun.Snap(hand, top, 3, block, 2);
+			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
+
+			manager.partSelection.Set(new[] { side });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+
+			Assert.Equal(new[] { block, top }, robot.parts);
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(top));
+			Assert.Null(side.robot);
+			Assert.True(manager.canUndo);
+
+			Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>().onClick.Invoke();
+			ConfirmPanel confirm = ConfirmPanelGetter.current;
+			Assert.True(confirm.isOpen);
+			StandIn.Step(30);
+			confirm.transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+			StandIn.Step(10);
+
+			Assert.True(robot.isRecycled);
+			Assert.Null(manager.buildRobot);
+			Assert.Empty(manager.robots);
+			Assert.Empty(manager.transmitterManager.transmitters);
+		}
+
+		[Fact]
+		public void UndoAndRedoASnapAndATrash()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = block.robot;
+			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			BuildRun.Drag(hand, side, 0, block, 1);
+			Assert.Equal(2, robot.parts.Count);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Same(robot, manager.buildRobot);
+			Assert.Equal(new[] { block }, robot.parts);
+			Assert.Empty(robot.buildJoints);
+			Assert.True(manager.canRedo);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Redo);
+			Assert.Equal(2, robot.parts.Count);
+			Part redone = robot.parts[1];
+			Assert.Equal("Block", redone.metadata.id);
+			Assert.True(redone.transform.localPosition - block.transform.localPosition == new Vector3(-1, 0, 0));
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(redone));
+
+			manager.partSelection.Set(new[] { redone });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+			Assert.Single(robot.parts);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(2, robot.parts.Count);
+			Assert.Single(robot.buildJoints);
+		}
+
+		[Fact]
+		public void CopyPasteAndDuplicateASelectionIntoTheBuildRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = block.robot;
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(2, 1, 0)), 0, block, 1);
+			Part beam = robot.parts[1];
+
+			manager.partSelection.Set(new[] { beam });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Copy);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Paste);
+
+			Assert.Single(manager.robots);
+			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Part pasted = robot.parts[2];
+			Assert.Equal(new[] { pasted }, manager.partSelection.objects);
+			Assert.NotEqual(beam.runtimeId, pasted.runtimeId);
+			Assert.Equal(1f, (pasted.transform.position - beam.transform.position).y * (1 / robot.scale), 3);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(2, robot.parts.Count);
+
+			manager.partSelection.Set(new[] { beam });
+			manager.DuplicateSelection();
+			StandIn.Step(10);
+			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.True(robot.parts[2].transform.localPosition == beam.transform.localPosition);
+		}
+
+		/// <summary>The joint tool's hot keys: the next or previous type for the selected joints, as one recorded edit.</summary>
+		static private void ShiftJointTypes(bool inNext)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			RobotManager.I.jointSelection.ShiftJointTypes(inNext);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+		}
+
+		[Fact]
+		public void ChangingAJointsTypeChangesTheRobotsJointData()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Robot.EditMask edits = 0;
+			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
+			manager.jointSelection.Set(new[] { joint });
+
+			ShiftJointTypes(true);
+			Assert.Equal(JointType.Wheel, joint.jointType);
+			Assert.Equal(JointType.Wheel, robot.GetData(null).joints[0].jointType);
+			Assert.True((edits & Robot.EditMask.Joints) != 0);
+
+			ShiftJointTypes(false);
+			ShiftJointTypes(false);
+			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+			Assert.Equal(JointType.Nothing, robot.GetData(null).joints[0].jointType);
+			Assert.Equal(JointType.Hatch, joint.clearedType);
+			Assert.True(robot.isBroken);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
+			Assert.False(robot.isBroken);
+		}
+
+		[Fact]
+		public void BuildZoneMarksARobotOutOfItsBoundsAndKeepsItFromGoingLive()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			BuildZone zone = Playspace.activeBuildZone;
+			Part part = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Assert.True(zone.inBounds);
+
+			part.attachThrowable.ForceAttach(hand);
+			hand.transform.position += new Vector3(9, 0, 0);
+			StandIn.Step(20);
+			Assert.False(zone.inBounds);
+			Assert.True(part.highlightable.isInvalid);
+
+			hand.DetachObject(part.robot.gameObject);
+			StandIn.Step(5);
+			Assert.False(zone.inBounds);
+			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			StandIn.Step(20);
+			Assert.False(Playspace.liveMode);
+
+			part.attachThrowable.ForceAttach(hand);
+			hand.transform.position -= new Vector3(9, 0, 0);
+			StandIn.Step(2);
+			hand.DetachObject(part.robot.gameObject);
+			StandIn.Step(5);
+			Assert.True(zone.inBounds);
+			Assert.False(part.highlightable.isInvalid);
+		}
+	}
+}
