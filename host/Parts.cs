@@ -29,6 +29,17 @@ namespace Lorbetor.Host
 			Add(DCMotor());
 			Add(Battery());
 			Add(Microcontroller());
+			Add(LED());
+			Add(Turret());
+			Add(BubbleMachine());
+			Add(Propeller());
+			Add(Claw());
+			Add(Piston());
+			Add(Gyroscope());
+			Add(Accelerometer());
+			Add(IMU());
+			Add(DistanceSensor());
+			Add(TouchSensor());
 		}
 
 		static private void Add(PartMetadata metadata)

@@ -25,7 +25,7 @@ namespace Lorbetor.Tests
 			SelectCategory(ui, "Power");
 			Assert.Equal(new[] { "Battery" }, Shown(ui));
 
-			Field(ui, "Search").text = "bl";
+			Field(ui, "Search").text = "block";
 			StandIn.Step();
 			Assert.Equal(new[] { "Block", "LightBlock", "HeavyBlock" }, Shown(ui));
 

@@ -83,6 +83,23 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void HandInputDrivesMotorThroughAHandTransmitter()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
+			LiveRig.SetLive(true);
+			Transmitter left = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2);
+			left.Activate(new GameObject("LeftHand").AddComponent<HandKeyboardDevice>(), null);
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+
+			LiveRig.Hold(KeyCode.W);
+			StandIn.Step(20);
+
+			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+		}
+
+		[Fact]
 		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
 		{
 			LiveRig.OpenWorkshop();
@@ -108,6 +125,165 @@ namespace Lorbetor.Tests
 				GameSettings.properties.requireBatteries.Value = false;
 				GameSettings.properties.requireMicrocontrollers.Value = false;
 			}
+		}
+	
+		[Fact]
+		public void KeysDriveLightTurretBubblesAndPropeller()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part led = LiveRig.Spawn("LED", Vector3.up);
+			Part turret = LiveRig.Spawn("Turret", Vector3.forward);
+			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
+			Part motor = LiveRig.Spawn("DCMotor", Vector3.right);
+			Part propeller = LiveRig.Spawn("Propeller", Vector3.right * 2);
+			LiveRig.Snap(body, 2, led, 3, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 4, turret, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 0, motor, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
+			LiveRig.Bind(KeyCode.L, 3, led);
+			LiveRig.Bind(KeyCode.Space, 3, turret);
+			LiveRig.Bind(KeyCode.B, 3, bubbles);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Light light = led.GetComponentInChildren<Light>();
+			Assert.False(light.enabled);
+
+			LiveRig.Hold(KeyCode.L);
+			Assert.True(light.enabled);
+			Assert.Equal(2, light.intensity);
+			LiveRig.Release(KeyCode.L);
+			Assert.False(light.enabled);
+
+			Vector3 forward = turret.transform.forward;
+			LiveRig.Hold(KeyCode.Space);
+			Assert.Single(Object.FindObjectsOfType<Pellet>(), (p) => Vector3.Dot(p.GetComponent<Rigidbody>().velocity, forward) > 0);
+			Assert.True(Vector3.Dot(turret.roBit.rigidbody.velocity, forward) < 0);
+
+			LiveRig.Hold(KeyCode.B);
+			Assert.True(bubbles.GetComponentInChildren<ParticleSystem>().particleCount > 0);
+
+			Rigidbody blades = propeller.roBit.rigidbody;
+			Vector3 axis = -propeller.transform.right;
+			blades.angularVelocity = axis * 10;
+			StandIn.Step(2);
+			Assert.True(Vector3.Dot(blades.velocity, axis) > 0);
+		}
+	
+		[Fact]
+		public void KeyClosesClawOnABallAndOpensIt()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
+			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
+			Collider ballCollider = ball.gameObject.AddComponent<SphereCollider>();
+			ball.transform.position = new Vector3(0, 0, 1);
+			LiveRig.Bind(KeyCode.G, 3, claw);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Part palm = claw.subparts[0];
+			ConfigurableJoint finger = claw.joints[0].liveJoint;
+			StandIn.Raise(palm.GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", ballCollider);
+
+			LiveRig.Hold(KeyCode.G);
+			StandIn.Step(10);
+
+			Assert.Same(palm.roBit.rigidbody, ball.GetComponent<FixedJoint>().connectedBody);
+			Assert.Equal(-60, finger.targetRotation.eulerAngles.x - 360, 1);
+			Assert.Equal(50, finger.angularXDrive.maximumForce);
+
+			LiveRig.Release(KeyCode.G);
+			StandIn.Step(20);
+
+			Assert.Null(ball.GetComponent<FixedJoint>());
+			Assert.Equal(Quaternion.identity, finger.targetRotation);
+		}
+	
+		[Fact]
+		public void KeyDrivesPistonOutAndHoldsIt()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart piston = (MultiPart) LiveRig.Spawn("Piston", Vector3.zero);
+			LiveRig.Bind(KeyCode.P, 0, piston);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			ConfigurableJoint slide = piston.joints[0].liveJoint;
+			float end = slide.linearLimit.limit;
+			Assert.Equal(end, slide.targetPosition.x, 3);
+
+			LiveRig.Hold(KeyCode.P);
+			Assert.True(slide.targetPosition.x < end);
+			Assert.True(slide.targetVelocity.x < 0);
+
+			LiveRig.Release(KeyCode.P);
+			Assert.Equal(end, slide.targetPosition.x, 3);
+			Assert.Equal(Vector3.zero, slide.targetVelocity);
+		}
+	
+		/// <summary>The readouts a running script sees: the script that has the part on a port references its hook.</summary>
+		static private robocode.ControllableScriptHook Watch(Part inSensor)
+		{
+			BeauUtil.RefCount.AcquireRef(inSensor.controllable.scriptHook, 1);
+			return inSensor.controllable.scriptHook;
+		}
+
+		[Fact]
+		public void SensorsReportDistanceSpinTurnAndAcceleration()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part eye = LiveRig.Spawn("DistanceSensor", Vector3.forward);
+			Part gyro = LiveRig.Spawn("Gyroscope", Vector3.up);
+			Part accel = LiveRig.Spawn("Accelerometer", Vector3.left);
+			Part imu = LiveRig.Spawn("IMU", Vector3.right);
+			Robot robot = LiveRig.Snap(body, 4, eye, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 2, gyro, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 1, accel, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 0, imu, 0, JointType.Weld, JointRelationship.Side);
+			BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+			wall.transform.position = new Vector3(0, 0, 4);
+			LiveRig.SetLive(true);
+			var distance = Watch(eye).readoutData;
+			var spin = Watch(gyro).readoutData;
+			var acceleration = Watch(accel).readoutData;
+			var motion = Watch(imu).readoutData;
+			Rigidbody rb = robot.FindHeaviestRigibody();
+
+			StandIn.Step(5);
+			float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
+			Assert.Equal(toWall, (float) distance["distance"], 3);
+			Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
+
+			rb.angularVelocity = Vector3.up;
+			StandIn.Step(2);
+			Assert.True((Vector3) spin["velocity"] == Vector3.up);
+			Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
+
+			robot.transform.rotation = Quaternion.Euler(0, 90, 0);
+			StandIn.Step(2);
+			Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
+			Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
+		}
+	
+		[Fact]
+		public void TouchSensorFeelsItsPlatePressedIn()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
+			LiveRig.SetLive(true);
+			var touch = Watch(sensor).readoutData;
+			StandIn.Step(3);
+			Assert.False((bool) touch["touch"]);
+			Assert.Equal(0f, (float) touch["force"], 3);
+
+			ConfigurableJoint spring = sensor.joints[0].liveJoint;
+			Transform plate = sensor.subparts[1].roBit.transform;
+			plate.position += spring.transform.TransformDirection(spring.axis).normalized * spring.linearLimit.limit * 1.5f;
+			StandIn.Step(3);
+
+			Assert.True((bool) touch["touch"]);
+			Assert.True((float) touch["force"] > 0);
 		}
 	}
 }
