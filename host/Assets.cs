@@ -9,8 +9,8 @@ namespace Lorbetor.Host
 {
 	/// <summary>
 	/// Gives Resources the game's assets, as Unity's build would: each data file shipped under src/Assets/Resources
-	/// names its type ("$type") and holds the asset's serialized fields. ScriptableObjects become assets first, then
-	/// components become prefabs holding that component (the [ResourcePrefab] singletons), so that they can point at the assets.
+	/// names its type ("$type") and holds the asset's serialized fields. ScriptableObjects become assets, components become
+	/// prefabs holding that component (the [ResourcePrefab] singletons); each after the files that it points at.
 	/// </summary>
 	static public class Assets
 	{
@@ -19,32 +19,20 @@ namespace Lorbetor.Host
 		static public void Register()
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
-			Dictionary<string, string> assets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
+			Dictionary<string, string> files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			foreach (string resource in game.GetManifestResourceNames())
 			{
 				if (!resource.StartsWith(Prefix) || !resource.EndsWith(".json"))
 					continue;
 				string path = resource.Substring(Prefix.Length, resource.Length - Prefix.Length - ".json".Length);
-				string json;
 				using (StreamReader reader = new StreamReader(game.GetManifestResourceStream(resource)))
-					json = reader.ReadToEnd();
-				if (typeof(ScriptableObject).IsAssignableFrom(TypeOf(game, json)))
-					assets.Add(path, json);
-				else
-					prefabs.Add(new KeyValuePair<string, string>(path, json));
+					files.Add(path, reader.ReadToEnd());
 			}
-			foreach (string path in new List<string>(assets.Keys))
-				RegisterAsset(game, path, assets);
-			foreach (KeyValuePair<string, string> kv in prefabs)
-			{
-				Type type = TypeOf(game, kv.Value);
-				GameObject prefab = StandIn.CreatePrefab(Path.GetFileName(kv.Key), (go) => JsonUtility.FromJsonOverwrite(kv.Value, go.AddComponent(type)));
-				StandIn.RegisterResource(kv.Key, prefab);
-			}
+			foreach (string path in new List<string>(files.Keys))
+				RegisterAsset(game, path, files);
 		}
 
-		/// <summary>Makes an asset after the assets that its data points at (by their Resources paths), as Unity loads an asset's dependencies with it.</summary>
+		/// <summary>Makes an asset or prefab after the ones that its data points at (by their Resources paths), as Unity loads an asset's dependencies with it.</summary>
 		static private void RegisterAsset(Assembly game, string path, Dictionary<string, string> pending)
 		{
 			string json;
@@ -56,7 +44,21 @@ namespace Lorbetor.Host
 				CollectStrings(doc.RootElement, strings);
 			foreach (string reference in strings)
 				RegisterAsset(game, reference, pending);
-			StandIn.RegisterResource(path, CreateAsset(TypeOf(game, json), Path.GetFileName(path), json));
+			Type type = TypeOf(game, json);
+			if (typeof(ScriptableObject).IsAssignableFrom(type))
+				StandIn.RegisterResource(path, CreateAsset(type, Path.GetFileName(path), json));
+			else
+				StandIn.RegisterResource(path, StandIn.CreatePrefab(Path.GetFileName(path), (go) => BuildPrefab(go, type, json)));
+		}
+
+		/// <summary>A prefab: its component, filled from the file; the prefabs that "$children" names become its children (a prefab of several objects).</summary>
+		static private void BuildPrefab(GameObject go, Type type, string json)
+		{
+			JsonUtility.FromJsonOverwrite(json, go.AddComponent(type));
+			using (JsonDocument doc = JsonDocument.Parse(json))
+				if (doc.RootElement.TryGetProperty("$children", out JsonElement children))
+					foreach (JsonElement child in children.EnumerateArray())
+						((GameObject) Resources.Load(child.GetString())).transform.SetParent(go.transform, false);
 		}
 
 		static private void CollectStrings(JsonElement element, List<string> strings)

@@ -65,13 +65,5 @@ namespace Lorbetor.Host
 			StandIn.Set(hint, "m_hintText", Child<TextMeshProUGUI>(hintCanvas, "Hint"));
 			StandIn.Set(hint, "m_hintConfig", Resources.Load<LoadingHintConfig>("Loading/LoadingHintConfig"));
 		}
-
-		static private void BuildMainMenu(Scene scene)
-		{
-			GameObject root = new GameObject("MainMenu");
-			root.AddComponent<PreloadController>();
-			root.AddComponent<DebugCommandParser>();
-			root.AddComponent<MainMenuManager>();
-		}
 	}
 }

@@ -1,6 +1,8 @@
-// Stand-in of Unity's UnityEvent and UnityAction for running Lorbetor off the engine: listeners added at run time, really called.
+// Stand-in of Unity's UnityEvent and UnityAction for running Lorbetor off the engine: listeners added at run time, and the
+// persistent calls that the editor wires (serialized, so they survive Instantiate with their targets re-pointed), really called.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -15,8 +17,40 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
+		/// <summary>A call wired in the editor: a method of an object, with no argument, a bool set in the editor, or the event's own arguments.</summary>
+		[Serializable]
+		internal sealed class PersistentCall
+		{
+			[SerializeField] public Object m_Target;
+			[SerializeField] public string m_MethodName;
+			[SerializeField] public int m_Mode;
+			[SerializeField] public bool m_BoolArgument;
+		}
+
+		internal const int VoidMode = 0, BoolMode = 1, EventDefinedMode = 2;
+
+		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		[NonSerialized] private List<Delegate> m_Listeners;
 		[NonSerialized] private Delegate[] m_Snapshot;
+
+		internal void AddPersistentCall(Object inTarget, string inMethodName, int inMode, bool inBoolArgument)
+		{
+			m_PersistentCalls.Add(new PersistentCall() { m_Target = inTarget, m_MethodName = inMethodName, m_Mode = inMode, m_BoolArgument = inBoolArgument });
+		}
+
+		/// <summary>Calls the persistent calls first, as Unity does, then the caller invokes the run-time listeners.</summary>
+		protected void InvokePersistent(object[] inArgs, Type[] inArgTypes)
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+			{
+				if (call.m_Target == null)
+					continue;
+				Type[] types = call.m_Mode == VoidMode ? Type.EmptyTypes : call.m_Mode == BoolMode ? new Type[] { typeof(bool) } : inArgTypes;
+				object[] args = call.m_Mode == VoidMode ? new object[0] : call.m_Mode == BoolMode ? new object[] { call.m_BoolArgument } : inArgs;
+				MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
+				method.Invoke(call.m_Target, args);
+			}
+		}
 
 		protected void AddDelegate(Delegate inDelegate)
 		{
@@ -66,6 +100,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistent(new object[0], Type.EmptyTypes);
 			foreach (Delegate d in Listeners())
 				((UnityAction)d)();
 		}
@@ -79,6 +114,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistent(new object[] { arg0 }, new Type[] { typeof(T0) });
 			foreach (Delegate d in Listeners())
 				((UnityAction<T0>)d)(arg0);
 		}
@@ -92,6 +128,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1)
 		{
+			InvokePersistent(new object[] { arg0, arg1 }, new Type[] { typeof(T0), typeof(T1) });
 			foreach (Delegate d in Listeners())
 				((UnityAction<T0, T1>)d)(arg0, arg1);
 		}

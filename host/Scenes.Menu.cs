@@ -1,0 +1,347 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	static public partial class Scenes
+	{
+		/// <summary>
+		/// The main menu: its manager, the main menu panel (challenges, options, credits), the challenges panel
+		/// (campaigns, their challenge cards, the challenge popup), the options (pause menu) and the credits.
+		/// </summary>
+		static private void BuildMainMenu(Scene scene)
+		{
+			GameObject root = new GameObject("MainMenu");
+			root.AddComponent<PreloadController>();
+			root.AddComponent<DebugCommandParser>();
+			MainMenuManager manager = root.AddComponent<MainMenuManager>();
+
+			RectTransform canvas = Menu.Canvas("Canvas");
+			global::MainMenuUI mainMenu = Menu.BuildMainMenuPanel(canvas);
+			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
+			Menu.BuildOptions(canvas);
+			GameObject credits = Menu.BuildCredits(canvas);
+
+			Button creditsButton = Menu.UI<Button>(mainMenu.transform, "CreditsButton");
+			StandIn.AddPersistentListener(creditsButton.onClick, credits.SetActive, true);
+
+			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
+			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
+		}
+	}
+
+	/// <summary>The main menu's objects, as its scene holds them.</summary>
+	static internal class Menu
+	{
+		static public T UI<T>(Transform parent, string name) where T : Component
+		{
+			return UI(parent, name).gameObject.AddComponent<T>();
+		}
+
+		static public RectTransform UI(Transform parent, string name)
+		{
+			GameObject go = new GameObject(name, typeof(RectTransform));
+			if (parent != null)
+				go.transform.SetParent(parent, false);
+			return (RectTransform) go.transform;
+		}
+
+		static public RectTransform Canvas(string name)
+		{
+			RectTransform canvas = UI(null, name);
+			canvas.gameObject.AddComponent<Canvas>();
+			return canvas;
+		}
+
+		/// <summary>A component of a type that only the game's assembly sees.</summary>
+		static public Component Add(GameObject go, string typeName)
+		{
+			return go.AddComponent(typeof(SceneLoader).Assembly.GetType(typeName, true));
+		}
+
+		static public T[] Many<T>(Transform parent, string name, int count) where T : Component
+		{
+			T[] items = new T[count];
+			for (int i = 0; i < count; i++)
+				items[i] = UI<T>(parent, name + i);
+			return items;
+		}
+
+		static public global::MainMenuUI BuildMainMenuPanel(Transform canvas)
+		{
+			RectTransform panel = UI(canvas, "MainMenuUI");
+			panel.gameObject.SetActive(false);
+			Animator welcome = UI<Animator>(canvas, "WelcomePopup");
+			welcome.gameObject.AddComponent<WelcomePopupUI>().popupAnimator = welcome;
+
+			MainMenuUIAnim anim = panel.gameObject.AddComponent<MainMenuUIAnim>();
+			anim.popupAnimator = welcome;
+			UI<Text>(panel, "ChallengesText");
+			UI<Text>(panel, "OptionsText");
+
+			global::MainMenuUI menu = panel.gameObject.AddComponent<global::MainMenuUI>();
+			StandIn.Set(menu, "m_Anim", anim);
+			StandIn.Set(menu, "m_ChallengeButton", UI<Button>(panel, "ChallengesButton"));
+			StandIn.Set(menu, "m_OptionsButton", UI<Button>(panel, "OptionsButton"));
+			StandIn.Set(menu, "m_Camera", UI<Camera>(panel, "MenuCamera"));
+			return menu;
+		}
+
+		static public ChallengesUI BuildChallengesPanel(Transform canvas)
+		{
+			RectTransform panel = UI(canvas, "ChallengesUI");
+			panel.gameObject.SetActive(false);
+
+			ScrollRect scroll = UI<ScrollRect>(panel, "ChallengeScroll");
+			scroll.viewport = UI(scroll.transform, "Viewport");
+			ItemView challengeView = UI<ItemView>(scroll.viewport, "Content");
+			scroll.content = (RectTransform) challengeView.transform;
+
+			ChallengesUIAnim anim = panel.gameObject.AddComponent<ChallengesUIAnim>();
+			StandIn.Set(anim, "m_Scroll", scroll);
+
+			ChallengesUI challenges = panel.gameObject.AddComponent<ChallengesUI>();
+			StandIn.Set(challenges, "m_Anim", anim);
+			StandIn.Set(challenges, "m_BackButton", UI<Button>(panel, "BackButton"));
+			StandIn.Set(challenges, "m_CurrentBitsText", UI<TextMeshProUGUI>(panel, "CurrentBits"));
+			GameObject repair = UI(panel, "LorbetorRepairUI").gameObject;
+			repair.SetActive(false);
+			StandIn.Set(challenges, "LorbetorRepairUI", repair);
+
+			Transform poolRoot = UI(panel, "PoolRoot");
+			GameObject popup = BuildChallengePopup(panel);
+			ChallengeSelectSource source = BuildChallengeSource(panel, challengeView, scroll, poolRoot, popup);
+			BuildCampaigns(panel, source);
+			return challenges;
+		}
+
+		static private void BuildCampaigns(Transform panel, ChallengeSelectSource source)
+		{
+			RectTransform campaigns = UI(panel, "Campaigns");
+			Transform poolRoot = UI(campaigns, "PoolRoot");
+			ItemView view = UI<ItemView>(campaigns, "CampaignList");
+			SelectionToggleGroup toggles = campaigns.gameObject.AddComponent<SelectionToggleGroup>();
+			StandIn.Set(toggles, "m_Toggles", new Toggle[0]);
+
+			RectTransform template = UI(poolRoot, "CampaignItem");
+			CampaignItemUI item = template.gameObject.AddComponent<CampaignItemUI>();
+			StandIn.Set(item, "m_Logo", UI<Image>(template, "Logo"));
+			StandIn.Set(item, "m_SelectCampaign", template.gameObject.AddComponent<Toggle>());
+
+			CampaignSourceUI campaignSource = campaigns.gameObject.AddComponent<CampaignSourceUI>();
+			StandIn.Set(campaignSource, "m_PoolRoot", poolRoot);
+			StandIn.Set(campaignSource, "m_ProgressionConfig", Resources.Load<ProgressionConfig>("Progression/ProgressionConfig"));
+			StandIn.Set(campaignSource, "m_CampaignItem", item);
+			StandIn.Set(campaignSource, "m_ChallengeSource", source);
+			StandIn.Set(campaignSource, "m_ItemView", view);
+			StandIn.Set(campaignSource, "m_ToggleGroup", toggles);
+		}
+
+		static private ChallengeSelectSource BuildChallengeSource(Transform panel, ItemView view, ScrollRect scroll, Transform poolRoot, GameObject popup)
+		{
+			RectTransform go = UI(panel, "ChallengeSelect");
+			ChallengeSelectSource source = go.gameObject.AddComponent<ChallengeSelectSource>();
+			StandIn.Set(source, "m_TitleText", UI<TextMeshProUGUI>(go, "Title"));
+			StandIn.Set(source, "m_ItemView", view);
+			StandIn.Set(source, "m_ScrollView", scroll);
+			StandIn.Set(source, "m_PoolRoot", poolRoot);
+
+			ChallengeUIObjective_Anim requiredIcon = BitIcon(poolRoot, "RequiredObjectiveIcon");
+			ChallengeUIObjective_Anim secretIcon = BitIcon(poolRoot, "SecretObjectiveIcon");
+			StandIn.Set(source, "m_RequiredObjectiveIconTemplate", requiredIcon);
+			StandIn.Set(source, "m_SecretObjectiveIconTemplate", secretIcon);
+			StandIn.Set(source, "m_RequiredObjectiveIconPool", StandIn.CreateAsset<ObjectiveIconPoolSO>(null));
+			StandIn.Set(source, "m_SecretObjectiveIconPool", StandIn.CreateAsset<ObjectiveIconPoolSO>(null));
+
+			StandIn.Set(source, "m_ChallengeSelectItem", ChallengeCard(poolRoot, scroll, popup));
+			StandIn.Set(source, "m_LorbetorRepairGroupItem", RepairGroupCard(poolRoot));
+
+			RectTransform bits = UI(poolRoot, "BitsDivider");
+			ChallengeUIBitsDivider_Anim bitsDivider = bits.gameObject.AddComponent<ChallengeUIBitsDivider_Anim>();
+			StandIn.Set(bitsDivider, "m_RequiredBitsText", UI<TextMeshProUGUI>(bits, "RequiredBits"));
+			StandIn.Set(bitsDivider, "m_CompleteRoot", UI(bits, "Complete").gameObject);
+			StandIn.Set(bitsDivider, "m_IncompleteRoot", UI(bits, "Incomplete").gameObject);
+			StandIn.Set(source, "m_UIBitsDivider", bitsDivider);
+			StandIn.Set(source, "m_UITitleDivider", UI<ChallengeUITitleDivider_Anim>(poolRoot, "TitleDivider"));
+			StandIn.Set(source, "m_ChallengeGroupScript", Add(UI(poolRoot, "ChallengeGroup").gameObject, "Lorbetor.ChallengeGroupUI"));
+
+			RectTransform unlock = UI(poolRoot, "UnlockGroup");
+			InventoryGroupUI unlockGroup = unlock.gameObject.AddComponent<InventoryGroupUI>();
+			StandIn.Set(unlockGroup, "m_GroupTitle", UI<TextMeshProUGUI>(unlock, "Title"));
+			StandIn.Set(unlockGroup, "m_GroupIcon", UI<Image>(unlock, "Icon"));
+			StandIn.Set(unlockGroup, "m_Anim", LockAnim<ChallengeUIGoup_Anim>(unlock));
+			StandIn.Set(source, "m_UnlockGroupTemplate", unlockGroup);
+
+			RectTransform newPopup = UI(panel, "NewChallengesPopup");
+			ChallengesNewUIAnim newAnim = newPopup.gameObject.AddComponent<ChallengesNewUIAnim>();
+			StandIn.Set(newAnim, "m_BulletTemplates", new System.Collections.Generic.List<TMP_Text>() { UI<TextMeshProUGUI>(newPopup, "Bullet") });
+			StandIn.Set(source, "m_NewChallengePopUp", newAnim);
+			return source;
+		}
+
+		static private ChallengeUIObjective_Anim BitIcon(Transform parent, string name)
+		{
+			RectTransform icon = UI(parent, name);
+			ChallengeUIObjective_Anim anim = icon.gameObject.AddComponent<ChallengeUIObjective_Anim>();
+			StandIn.Set(anim, "m_FilledRoot", UI(icon, "Filled").gameObject);
+			StandIn.Set(anim, "m_EmptyRoot", UI(icon, "Empty").gameObject);
+			return anim;
+		}
+
+		static private T LockAnim<T>(Transform parent) where T : ChallengeUILockAnim
+		{
+			T anim = parent.gameObject.AddComponent<T>();
+			StandIn.Set(anim, "m_LockedRoot", UI(parent, "Locked").gameObject);
+			StandIn.Set(anim, "m_UnlockedRoot", UI(parent, "Unlocked").gameObject);
+			return anim;
+		}
+
+		static private ObjectiveCompletionUI Completion(Transform parent)
+		{
+			RectTransform go = UI(parent, "ObjectiveCompletion");
+			ObjectiveCompletionUI completion = go.gameObject.AddComponent<ObjectiveCompletionUI>();
+			ChallengeUIObjective_Anim[] bits = new ChallengeUIObjective_Anim[3];
+			ChallengeUIObjective_Anim[] scoreBits = new ChallengeUIObjective_Anim[3];
+			for (int i = 0; i < 3; i++)
+			{
+				bits[i] = BitIcon(go, "ObjectiveBit" + i);
+				scoreBits[i] = BitIcon(go, "ScoreBit" + i);
+			}
+			StandIn.Set(completion, "m_ObjectiveBits", bits);
+			StandIn.Set(completion, "m_ScoreBits", scoreBits);
+			StandIn.Set(completion, "m_SecretCounter", UI<TextMeshProUGUI>(go, "SecretCounter"));
+			StandIn.Set(completion, "m_HighScoreText", UI<TextMeshProUGUI>(go, "HighScore"));
+			return completion;
+		}
+
+		/// <summary>The challenge card: its button opens the challenge popup (wired in the scene), then tells it the challenge.</summary>
+		static private Component ChallengeCard(Transform poolRoot, ScrollRect scroll, GameObject popup)
+		{
+			RectTransform card = UI(poolRoot, "ChallengeSelectItem");
+			Component item = Add(card.gameObject, "Lorbetor.ChallengeSelectItem");
+			Button select = card.gameObject.AddComponent<Button>();
+			StandIn.AddPersistentListener(select.onClick, popup.SetActive, true);
+			StandIn.Set(item, "m_SelectButton", select);
+			StandIn.Set(item, "m_TitleText", UI<TextMeshProUGUI>(card, "Title"));
+			StandIn.Set(item, "m_DescriptionText", UI<TextMeshProUGUI>(card, "Description"));
+			StandIn.Set(item, "m_FeaturedPartImage", UI<Image>(card, "FeaturedPart"));
+			StandIn.Set(item, "m_FeaturedPartBackground", UI<Image>(card, "FeaturedPartBackground"));
+			StandIn.Set(item, "m_CampaignImage", UI<Image>(card, "CampaignLogo"));
+			StandIn.Set(item, "m_ThumbnailImage", UI<Image>(card, "Thumbnail"));
+			StandIn.Set(item, "m_ThumbnailBackground", UI<Image>(card, "ThumbnailBackground"));
+			StandIn.Set(item, "m_ObjectiveCompletion", Completion(card));
+			StandIn.Set(item, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));
+			StandIn.Set(item, "m_ScrollRect", scroll);
+			RectTransform unavailable = UI(card, "Unavailable");
+			unavailable.gameObject.SetActive(false);
+			StandIn.Set(item, "m_UnavailableOverlay", unavailable);
+			return item;
+		}
+
+		static private LorbetorRepairSelectionGroup RepairGroupCard(Transform poolRoot)
+		{
+			RectTransform card = UI(poolRoot, "LorbetorRepairGroup");
+			LorbetorRepairSelectionGroup group = card.gameObject.AddComponent<LorbetorRepairSelectionGroup>();
+			StandIn.Set(group, "m_TitleTextLoc", UI<TextMeshProUGUI>(card, "Title"));
+			StandIn.Set(group, "m_SelectButton", card.gameObject.AddComponent<Button>());
+			StandIn.Set(group, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));
+			StandIn.Set(group, "m_ObjectiveCompletion", new ObjectiveCompletionUI[] { Completion(card) });
+			return group;
+		}
+
+		/// <summary>The challenge popup, shown by a card's button (wired on the card template) and hidden by its back button.</summary>
+		static private GameObject BuildChallengePopup(Transform panel)
+		{
+			RectTransform go = UI(panel, "ChallengePopup");
+			go.gameObject.SetActive(false);
+			ChallengePopupUI popup = go.gameObject.AddComponent<ChallengePopupUI>();
+			StandIn.Set(popup, "m_TitleText", UI<TextMeshProUGUI>(go, "Title"));
+			StandIn.Set(popup, "m_DescriptionText", UI<TextMeshProUGUI>(go, "Description"));
+			RectTransform thumbnail = UI(go, "Thumbnail");
+			StandIn.Set(popup, "m_ThumbnailImage", thumbnail.gameObject.AddComponent<Image>());
+			StandIn.Set(popup, "m_ThumbnailRoot", thumbnail.gameObject);
+			StandIn.Set(popup, "m_PreviewImage", UI<RawImage>(go, "Preview"));
+			RectTransform featured = UI(go, "FeaturedPart");
+			StandIn.Set(popup, "m_FeaturedPartImage", featured.gameObject.AddComponent<Image>());
+			StandIn.Set(popup, "m_FeaturedPartRoot", featured.gameObject);
+			StandIn.Set(popup, "m_FeaturedPartText", UI<TextMeshProUGUI>(featured, "Name"));
+			StandIn.Set(popup, "m_PlayButton", UI<Button>(go, "PlayButton"));
+			Button back = UI<Button>(go, "BackButton");
+			StandIn.AddPersistentListener(back.onClick, go.gameObject.SetActive, false);
+			StandIn.Set(popup, "m_BackButton", back);
+			StandIn.Set(popup, "m_CampaignImage", UI<Image>(go, "CampaignLogo"));
+			StandIn.Set(popup, "m_ObjectiveCompletion", Completion(go));
+			StandIn.Set(popup, "m_ObjectiveCheckMarks", Many<Image>(go, "CheckMark", 3));
+			StandIn.Set(popup, "m_ObjectiveDescr", Many<TextMeshProUGUI>(go, "ObjectiveText", 3));
+			StandIn.Set(popup, "m_BudgetDisplay", UI<TextMeshProUGUI>(go, "Budget"));
+			StandIn.Set(popup, "m_TimeDisplay", UI<TextMeshProUGUI>(go, "Time"));
+			return go.gameObject;
+		}
+
+		/// <summary>The options, opened from the main menu: the pause menu showing its options panel.</summary>
+		static public void BuildOptions(Transform canvas)
+		{
+			RectTransform go = UI(canvas, "PauseMenu");
+			PauseMenuUI pause = go.gameObject.AddComponent<PauseMenuUI>();
+			RectTransform holder = UI(go, "Holder");
+			StandIn.Set(pause, "m_Holder", holder.gameObject);
+			StandIn.Set(pause, "m_CanvasGroup", holder.gameObject.AddComponent<CanvasGroup>());
+			RectTransform pauseButtons = UI(holder, "PauseButtons");
+			RectTransform options = UI(holder, "Options");
+			options.gameObject.SetActive(false);
+			StandIn.Set(pause, "m_OptionsDisable", new GameObject[] { pauseButtons.gameObject });
+			StandIn.Set(pause, "m_OptionsEnable", new GameObject[] { options.gameObject });
+			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
+			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));
+			StandIn.Set(pause, "m_ReturnToMenuString", new I2.Loc.LocalizedString("pause/return_to_menu"));
+			StandIn.Set(pause, "m_ReturnToChallengeString", new I2.Loc.LocalizedString("pause/return_to_challenges"));
+
+			Button resume = UI<Button>(pauseButtons, "ResumeButton");
+			StandIn.AddPersistentListener(resume.onClick, pause.Close);
+			Button optionsButton = UI<Button>(pauseButtons, "OptionsButton");
+			StandIn.AddPersistentListener(optionsButton.onClick, pause.SetOptionsPanel, true);
+			Button optionsBack = UI<Button>(options, "BackButton");
+			StandIn.AddPersistentListener(optionsBack.onClick, pause.ReturnFromOptions);
+		}
+
+		/// <summary>The credits panel, hidden until the main menu's credits button shows it; its list loads while the scene preloads, then scrolls.</summary>
+		static public GameObject BuildCredits(Transform canvas)
+		{
+			RectTransform go = UI(canvas, "Credits");
+			go.gameObject.SetActive(false);
+			ScrollRect scroll = UI<ScrollRect>(go, "Scroll");
+			scroll.viewport = UI(scroll.transform, "Viewport");
+			RectTransform content = UI(scroll.viewport, "Content");
+			scroll.content = content;
+
+			RectTransform templates = UI(go, "Templates");
+			templates.gameObject.SetActive(false);
+			CreditsLoader loader = go.gameObject.AddComponent<CreditsLoader>();
+			StandIn.Set(loader, "m_Root", content);
+			StandIn.Set(loader, "m_ExtraLargeHeaderTemplate", UI<TextMeshProUGUI>(templates, "Header1"));
+			StandIn.Set(loader, "m_LargeHeaderTemplate", UI<TextMeshProUGUI>(templates, "Header2"));
+			StandIn.Set(loader, "m_HeaderTemplate", UI<TextMeshProUGUI>(templates, "Header3"));
+			StandIn.Set(loader, "m_ContributorTemplate", UI<TextMeshProUGUI>(templates, "Contributor"));
+			RectTransform section = UI(templates, "ColumnSection");
+			RectTransform row = UI(section, "Row");
+			row.gameObject.SetActive(false);
+			CreditColumnRow rowTemplate = row.gameObject.AddComponent<CreditColumnRow>();
+			StandIn.Set(rowTemplate, "row", new System.Collections.Generic.List<TextMeshProUGUI>(Many<TextMeshProUGUI>(row, "Column", 3)));
+			StandIn.Set(loader, "m_ColumnSectionTemplate", section.gameObject);
+			StandIn.Set(loader, "m_lorbetorLogo", UI<Image>(content, "Logo").gameObject);
+			Button back = UI<Button>(go, "BackButton");
+			StandIn.AddPersistentListener(back.onClick, go.gameObject.SetActive, false);
+			StandIn.Set(loader, "m_BackBtn", back);
+			StandIn.Set(loader, "m_Credits", Resources.Load<CreditList>("UI/Credits"));
+
+			AutoScroll autoScroll = go.gameObject.AddComponent<AutoScroll>();
+			StandIn.Set(autoScroll, "m_Content", content);
+			StandIn.Set(autoScroll, "m_ScrollRect", scroll);
+			StandIn.Set(autoScroll, "m_ScrollSpeed", 40f);
+			return go.gameObject;
+		}
+	}
+}
