@@ -56,7 +56,17 @@ namespace Lorbetor.Host
 			else if (typeof(Part).IsAssignableFrom(type))
 				StandIn.RegisterResource(path, Parts.CreatePrefab(name, type, json));
 			else
-				StandIn.RegisterResource(path, StandIn.CreatePrefab(name, (go) => JsonUtility.FromJsonOverwrite(json, go.AddComponent(type))));
+				StandIn.RegisterResource(path, StandIn.CreatePrefab(name, (go) => BuildPrefab(go, type, json)));
+		}
+
+		/// <summary>A prefab: its component, filled from the file; the prefabs that "$children" names become its children (a prefab of several objects).</summary>
+		static private void BuildPrefab(GameObject go, Type type, string json)
+		{
+			JsonUtility.FromJsonOverwrite(json, go.AddComponent(type));
+			using (JsonDocument doc = JsonDocument.Parse(json))
+				if (doc.RootElement.TryGetProperty("$children", out JsonElement children))
+					foreach (JsonElement child in children.EnumerateArray())
+						((GameObject) Resources.Load(child.GetString())).transform.SetParent(go.transform, false);
 		}
 
 		static private IEnumerable<string> Strings(JsonElement element)
