@@ -1,0 +1,93 @@
+using Lorbetor.Humans;
+using Lorbetor.Penalty;
+using Lorbetor.Scripting;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	static public partial class Scenes
+	{
+		/// <summary>
+		/// A small level with a person in it: a human who walks a two-node path, a vase near her, and the level's
+		/// managers (see BuildHumanLevel).
+		/// </summary>
+		static private void BuildHumanPark(Scene scene)
+		{
+			RSEntityMgr entities = BuildHumanLevel();
+
+			Transform pathA = new GameObject("PathA").transform;
+			pathA.position = new Vector3(0, 0, -10);
+			Transform pathB = new GameObject("PathB").transform;
+			pathB.position = new Vector3(10, 0, -10);
+			Humans.PlaceAdult(Humans.AdultPrefab(), "Alex", Vector3.zero, Quaternion.identity, pathA, pathB);
+
+			GameObject vase = new GameObject("Vase");
+			vase.transform.position = new Vector3(2, 0, -2);
+			DestructibleObject destructible = vase.AddComponent<DestructibleObject>();
+			DestructibleObjectDetector whole = Child<DestructibleObjectDetector>(vase, "Whole");
+			whole.gameObject.AddComponent<Rigidbody>();
+			whole.gameObject.AddComponent<SphereCollider>();
+			whole.obj = destructible;
+			DestructibleObjectPieces pieces = Child<DestructibleObjectPieces>(vase, "Pieces");
+			Rigidbody shard = Child<Rigidbody>(pieces.gameObject, "Shard");
+			StandIn.Set(pieces, "m_Bodies", new[] { new DestructibleObjectPieces.RBHandle() { rigidbody = shard, localPosition = Vector3.zero, localRotation = Quaternion.identity } });
+			StandIn.Set(destructible, "m_FullObj", whole);
+			StandIn.Set(destructible, "m_DestroyedObj", pieces);
+			destructible.breakLimit = 5;
+
+			RegisterHumanLevelEntities(scene, entities);
+		}
+
+		/// <summary>
+		/// The managers of a level with people: the rule-script system (started by the scene's preload), the Playspace,
+		/// the penalty and shutdown managers, the robot manager and the shutdown bar.
+		/// </summary>
+		static private RSEntityMgr BuildHumanLevel()
+		{
+			GameObject scripting = new GameObject("RuleScript");
+			RSSystem system = scripting.AddComponent<RSSystem>();
+			RSEntityMgr entities = scripting.AddComponent<RSEntityMgr>();
+			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
+			StandIn.Set(system, "m_EntityMgr", entities);
+			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
+			StandIn.Set(system, "m_SceneId", "3b8e6f52-0d4a-4c71-b9e3-5a2c7d1f9e64");
+			StandIn.Set(system, "m_InitializeOnAwake", false);
+
+			GameObject level = new GameObject("Level");
+			level.AddComponent<PreloadController>();
+			level.AddComponent<Playspace>();
+			StandIn.Set(level.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+			StandIn.Set(level.AddComponent<PenaltyManager>(), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
+			level.AddComponent<ShutdownManager>();
+
+			GameObject robots = new GameObject("RobotManager");
+			RobotManager robotManager = robots.AddComponent<RobotManager>();
+			StandIn.Set(robotManager, "m_PoolRoot", Child(robots, "Pool").transform);
+			StandIn.Set(robotManager, "m_EmptyRobot", StandIn.CreatePrefab("Robot", go => go.AddComponent<Robot>()).GetComponent<Robot>());
+			StandIn.Set(robotManager, "m_RobotEntity", StandIn.CreatePrefab("RobotEntity", go => go.AddComponent<RSRobot>()).GetComponent<RSEntity>());
+			StandIn.Set(robotManager, "m_EmptyRoBit", StandIn.CreatePrefab("RoBit", go => go.AddComponent<RoBit>()).GetComponent<RoBit>());
+			StandIn.Set(robotManager, "m_BuildJoint", StandIn.CreatePrefab("BuildJoint", go => go.AddComponent<BuildJoint>()).GetComponent<BuildJoint>());
+			StandIn.Set(robotManager, "m_LinkRenderer", StandIn.CreatePrefab("LinkRenderer", go => go.AddComponent<ScriptHubLinkRenderer>()).GetComponent<ScriptHubLinkRenderer>());
+
+			GameObject ui = new GameObject("ShutdownUI");
+			ShutdownUI shutdownUI = ui.AddComponent<ShutdownUI>();
+			GameObject bar = Child(ui, "ShutDown");
+			StandIn.Set(shutdownUI, "m_ShutDownObject", bar);
+			StandIn.Set(shutdownUI, "m_CornerButton", Child<Button>(bar, "CornerButton"));
+			StandIn.Set(shutdownUI, "m_MiddleButton", Child<Button>(bar, "MiddleButton"));
+			StandIn.Set(shutdownUI, "m_MiddeGlow", Child(bar, "MiddleGlow"));
+			StandIn.Set(shutdownUI, "m_ShutDownFillBar", Child<Image>(bar, "FillBar"));
+			return entities;
+		}
+
+		/// <summary>As the editor does, every entity of the scene (inactive ones too) is registered with its system.</summary>
+		static private void RegisterHumanLevelEntities(Scene scene, RSEntityMgr entities)
+		{
+			foreach (GameObject root in scene.GetRootGameObjects())
+				foreach (RSEntity entity in root.GetComponentsInChildren<RSEntity>(true))
+					entities.RegisterEntity(entity);
+		}
+	}
+}

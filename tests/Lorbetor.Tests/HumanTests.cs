@@ -1,0 +1,55 @@
+using Lorbetor.Humans;
+using Lorbetor.Humans.HumanTypes;
+using Lorbetor.Penalty;
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class HumanTests
+	{
+		[Fact]
+		public void UpsettingAHumanLowersItsMoodAndInvokesTheUpsetHumanPenalty()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			HumanRun.SetLive(true);
+			HumanControllers c = alex.Controllers;
+
+			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 10);
+			Assert.Equal(FacialAnimationKey.Hit, c.faceController.currentExpression);
+			Assert.InRange(c.moodController.mood, -10, -9);
+			Assert.False(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
+
+			foreach (IClawGrabbable grabbed in alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponentsInParent<IClawGrabbable>(true))
+				grabbed.OnGrab(null);
+			StandIn.Step();
+			Assert.Equal(ArmAnimationKey.Scared, c.armsController.currentState);
+			Assert.True(c.moodController.mood < -20);
+			Assert.Equal(FacialAnimationKey.SpeakAngry, c.faceController.currentExpression);
+			Assert.True(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
+
+			StandIn.Raise(Object.FindObjectOfType<DestructibleObjectDetector>().gameObject, "OnCollisionEnter", new Collision(HumanRun.Rock(), Vector3.forward * 20, Vector3.forward * 20));
+			GameRun.StepUntil(() => c.faceController.currentExpression == FacialAnimationKey.RandomShocked, 60);
+			Assert.Equal("Pieces", c.gazeController.currentTarget.target.name);
+		}
+
+		[Fact]
+		public void KnockedOutHumanGoesLimpThenShutsDown()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			HumanRun.SetLive(true);
+
+			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.headRb, 50);
+			Assert.True(alex.isUnconscious);
+			Assert.True(alex.isEntirelyLimp);
+			Assert.Equal(FacialAnimationKey.Unconscious, alex.Controllers.faceController.currentExpression);
+			Assert.True(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
+
+			GameRun.StepUntil(() => alex.isInShutdownMode, 60 * 10);
+			StandIn.Step();
+			Assert.False(alex.isEntirelyLimp);
+			Assert.True(alex.isActivelyInShutdownMode);
+			Assert.Equal(FacialAnimationKey.Angry, alex.Controllers.faceController.currentExpression);
+		}
+	}
+}
