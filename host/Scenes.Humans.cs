@@ -41,6 +41,48 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
+		/// A scripted scene with two people: Alex (who would walk a path) and Billie, Billie's cup, and a director whose
+		/// rule table (Resources/RuleTables/HumanStage) drives them through RSHuman's actions and hears their triggers,
+		/// counting speeches and mood changes and flagging a shutdown.
+		/// </summary>
+		static private void BuildHumanStage(Scene scene)
+		{
+			RSEntityMgr entities = BuildHumanLevel();
+
+			HumanAdultController prefab = Humans.AdultPrefab();
+			Transform path = new GameObject("PathA").transform;
+			path.position = new Vector3(0, 0, -10);
+			Humans.PlaceAdult(prefab, "Alex", Vector3.zero, Quaternion.identity, path);
+			Humans.PlaceAdult(prefab, "Billie", new Vector3(3, 0, 0), Quaternion.identity);
+
+			GameObject cup = HumanStageEntity("Cup", null);
+			cup.transform.position = new Vector3(3.5f, 1.1f, -0.3f);
+			cup.AddComponent<Rigidbody>();
+			cup.AddComponent<BoxCollider>();
+			HumanStageEntity("Director", "Director");
+			HumanStageEntity("Talking", "Talking").AddComponent<RSBool>();
+			foreach (string counter in new[] { "Spoken", "MoodChanges" })
+			{
+				RSCounter count = HumanStageEntity(counter, null).AddComponent<RSCounter>();
+				StandIn.Set(count, "m_InitialValue", 0);
+				StandIn.Set(count, "m_MaxValue", 100);
+			}
+			HumanStageEntity("ShutdownHeard", null).AddComponent<RSBool>();
+
+			RegisterHumanLevelEntities(scene, entities);
+		}
+
+		/// <summary>An entity of the stage, named for lookups, with its rule table from Resources/RuleTables/HumanStage.</summary>
+		static private GameObject HumanStageEntity(string inName, string inTable)
+		{
+			GameObject go = new GameObject(inName);
+			StandIn.Set(go.AddComponent<RSEntity>(), "m_EntityName", inName);
+			if (inTable != null)
+				StandIn.Set(go.AddComponent<RSRuleTable>(), "m_Table", Resources.Load<RSRuleTable>("RuleTables/HumanStage/" + inTable).TableData);
+			return go;
+		}
+
+		/// <summary>
 		/// The managers of a level with people: the rule-script system (started by the scene's preload), the Playspace,
 		/// the penalty and shutdown managers, the robot manager and the shutdown bar.
 		/// </summary>

@@ -16,6 +16,17 @@ namespace Lorbetor.Tests
 			return GameObject.Find(inHuman).GetComponent<HumanAdultController>();
 		}
 
+		static public HumanAdultController Stage(string inHuman)
+		{
+			Open("Assets/Scenes/Tests/HumanStage.unity");
+			return GameObject.Find(inHuman).GetComponent<HumanAdultController>();
+		}
+
+		static public T Entity<T>(string inName) where T : Component
+		{
+			return GameObject.Find(inName).GetComponent<T>();
+		}
+
 		static private void Open(string inPath)
 		{
 			GameRun.BootToMainMenu();

@@ -1,3 +1,4 @@
+using Lorbetor.Scripting;
 using Lorbetor.Humans;
 using Lorbetor.Humans.HumanTypes;
 using Lorbetor.Penalty;
@@ -50,6 +51,27 @@ namespace Lorbetor.Tests
 			Assert.False(alex.isEntirelyLimp);
 			Assert.True(alex.isActivelyInShutdownMode);
 			Assert.Equal(FacialAnimationKey.Angry, alex.Controllers.faceController.currentExpression);
+		}
+
+		[Fact]
+		public void RuleTableDrivesHumansAndHearsThem()
+		{
+			HumanAdultController alex = HumanRun.Stage("Alex");
+			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
+			HumanRun.SetLive(true);
+			StandIn.Step(3);
+
+			Assert.False(alex.isPathing);
+			Assert.Equal(FacialAnimationKey.SpeakHappy, billie.Controllers.faceController.currentExpression);
+			Assert.Equal(HumanRun.Entity<Transform>("Cup"), billie.Controllers.gazeController.currentTarget.target);
+			Assert.Equal(HumanRun.Entity<HumanHoldableItem>("Cup"), billie.IOBehaviours.body.hands.right.HeldItem);
+			Assert.Equal(1, HumanRun.Entity<RSCounter>("Spoken").CurrentValue());
+
+			GameRun.StepUntil(() => HumanRun.Entity<RSBool>("ShutdownHeard").CurrentValue(), 60 * 5);
+			Assert.True(HumanRun.Entity<RSBool>("Talking").CurrentValue());
+			Assert.True(billie.isInShutdownMode);
+			Assert.Equal(2, HumanRun.Entity<RSCounter>("Spoken").CurrentValue());
+			Assert.True(HumanRun.Entity<RSCounter>("MoodChanges").CurrentValue() > 0);
 		}
 	}
 }
