@@ -54,6 +54,38 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void HitsOutsideLiveModeAndLightTapsLeaveTheHumanCalm()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			Rigidbody back = alex.IOBehaviours.body.rigidbodies.backRb;
+
+			HumanRun.Hit(back, 30);
+			HumanRun.SetLive(true);
+			HumanRun.Hit(back, 1);
+
+			Assert.Equal(0, alex.Controllers.moodController.mood);
+			Assert.Equal(FacialAnimationKey.Happy, alex.Controllers.faceController.currentExpression);
+			Assert.False(alex.isUnconscious);
+		}
+
+		[Fact]
+		public void SleepingHumanWakesOnlyWhenBotheredPastItsLimit()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			HumanRun.SetLive(true);
+			alex.GetComponent<RSHuman>().SetLimp(true);
+			Assert.True(alex.isEntirelyLimp);
+			Assert.Equal(FacialAnimationKey.Sleeping, alex.Controllers.faceController.currentExpression);
+
+			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 3);
+			Assert.True(alex.isAsleep);
+
+			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 5);
+			Assert.False(alex.isAsleep);
+			Assert.False(alex.isEntirelyLimp);
+		}
+
+		[Fact]
 		public void RuleTableDrivesHumansAndHearsThem()
 		{
 			HumanAdultController alex = HumanRun.Stage("Alex");
