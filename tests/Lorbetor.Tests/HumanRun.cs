@@ -32,7 +32,7 @@ namespace Lorbetor.Tests
 			GameRun.BootToMainMenu();
 			StandIn.RegisterScene(inPath, Scenes.For(inPath));
 			SceneManager.LoadScene(inPath);
-			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
+			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == inPath && PreloadController.current.state == PreloadController.State.Loaded);
 		}
 
 		/// <summary>Goes live (or back) at once, as the shutdown meter does.</summary>
