@@ -1,0 +1,203 @@
+using Lorbetor.Scripting;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// A level of props (not in the SceneLoaderConfig; the tests register it): the Playspace with its live mode,
+	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
+	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret)
+	/// and the cafe (a cup of coffee under a coffee filler and a cream filler).
+	/// </summary>
+	static public partial class Scenes
+	{
+		public const string PropsScenePath = "Assets/Scenes/Props.unity";
+
+		static private void BuildProps(Scene scene)
+		{
+			GameObject root = new GameObject("Props");
+			root.AddComponent<PreloadController>();
+			GameObject playspace = Child(root, "Playspace");
+			playspace.AddComponent<Playspace>();
+			playspace.AddComponent<SetLiveMode>();
+
+			BuildDamagesHUD(root);
+			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
+			BuildDoor(root);
+			BuildCourse(root);
+			BuildCafe(root);
+		}
+
+		/// <summary>The HUD's damages tag: a bar that drops in, a swinging tag with the total, and the amounts that float up.</summary>
+		static public DamagesUI BuildDamagesHUD(GameObject inRoot)
+		{
+			GameObject canvas = Child<Canvas>(inRoot, "HUD").gameObject;
+			GameObject go = Child(canvas, "Damages");
+			DamagesUI damages = go.AddComponent<DamagesUI>();
+			damages.bar = Child(go, "Bar");
+			damages.tagRigidbody = Child<Rigidbody>(go, "Tag");
+			damages.damageTotal = Child<Text>(damages.tagRigidbody.gameObject, "Total");
+			damages.poolRoot = Child(canvas, "FloatingPool").transform;
+
+			Text amount = Child<Text>(canvas, "Amount");
+			amount.transform.localPosition = new Vector3(0, 40, 0);
+			FloatingText floating = amount.gameObject.AddComponent<FloatingText>();
+			StandIn.Set(floating, "m_Text", amount);
+			amount.gameObject.SetActive(false);
+			damages.damageAmount = floating;
+			return damages;
+		}
+
+		/// <summary>A destructible prop: its whole body (which breaks on a hard enough hit) and its pieces, shown once it breaks.</summary>
+		static public DestructibleObject BuildDestructible(GameObject inRoot, string inName, Vector3 inPosition, float inValue, float inBreakLimit, int inPieces)
+		{
+			GameObject go = Child(inRoot, inName);
+			go.transform.position = inPosition;
+			DestructibleObject obj = go.AddComponent<DestructibleObject>();
+			obj.damageAmount = inValue;
+			obj.breakLimit = inBreakLimit;
+
+			GameObject full = Child(go, "Full");
+			Rigidbody fullBody = full.AddComponent<Rigidbody>();
+			full.AddComponent<BoxCollider>();
+			StandIn.Set(full.AddComponent<LiveRigidbody>(), "m_Rigidbody", fullBody);
+			DestructibleObjectDetector detector = full.AddComponent<DestructibleObjectDetector>();
+			detector.obj = obj;
+
+			GameObject broken = Child(go, "Pieces");
+			DestructibleObjectPieces pieces = broken.AddComponent<DestructibleObjectPieces>();
+			DestructibleObjectPieces.RBHandle[] handles = new DestructibleObjectPieces.RBHandle[inPieces];
+			for (int i = 0; i < inPieces; i++)
+			{
+				Rigidbody piece = Child<Rigidbody>(broken, "Piece" + i);
+				piece.gameObject.AddComponent<BoxCollider>().size = new Vector3(1f / inPieces, 1, 1);
+				piece.transform.localPosition = new Vector3((i + 0.5f) / inPieces - 0.5f, 0, 0);
+				handles[i] = new DestructibleObjectPieces.RBHandle() { rigidbody = piece, localPosition = piece.transform.localPosition, localRotation = piece.transform.localRotation };
+			}
+			StandIn.Set(pieces, "m_Bodies", handles);
+			broken.SetActive(false);
+
+			StandIn.Set(obj, "m_FullObj", detector);
+			StandIn.Set(obj, "m_DestroyedObj", pieces);
+			return obj;
+		}
+
+		/// <summary>The lab door: a hinged door body and the handle that opens it once turned past its angle.</summary>
+		static public DoorHandle BuildDoor(GameObject inRoot)
+		{
+			GameObject frame = Child(inRoot, "LabDoor");
+			frame.transform.position = new Vector3(0, 0, 5);
+			Rigidbody door = Child<Rigidbody>(frame, "Door");
+			door.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 2, 0.1f);
+			door.gameObject.layer = 23;
+
+			GameObject handle = Child(door.gameObject, "Handle");
+			handle.transform.localPosition = new Vector3(0.4f, 0, -0.1f);
+			handle.transform.localEulerAngles = new Vector3(0, 0, 180);
+			handle.layer = 23;
+			handle.AddComponent<Rigidbody>();
+			handle.AddComponent<BoxCollider>();
+			DoorHandle doorHandle = handle.AddComponent<DoorHandle>();
+			doorHandle.doorRb = door;
+			return doorHandle;
+		}
+
+		/// <summary>
+		/// The course: a button whose event fires the confetti cannon and whose press calls the elevator to its other floor,
+		/// a platform moving to its target and back, the slider that dims the lights, and a turret firing pellets.
+		/// </summary>
+		static private void BuildCourse(GameObject inRoot)
+		{
+			GameObject course = Child(inRoot, "Course");
+			course.transform.position = new Vector3(0, 0, -10);
+
+			Course_ConfettiCannon cannon = Child<Course_ConfettiCannon>(course, "ConfettiCannon");
+			cannon.particles = cannon.gameObject.AddComponent<ParticleSystem>();
+
+			Course_Elevator elevator = Child<Course_Elevator>(course, "Elevator");
+			elevator.floors = new Transform[] { Child(course, "Floor0").transform, Child(course, "Floor1").transform };
+			elevator.floors[1].localPosition = new Vector3(0, 5, 0);
+			elevator.currentFloor = 0;
+
+			Course_Button button = Child<Course_Button>(course, "Button");
+			button.gameObject.AddComponent<BoxCollider>();
+			button.gameObject.AddComponent<MeshRenderer>();
+			button.matOff = new Material(Shader.Find("Standard")) { name = "ButtonOff" };
+			button.matOn = new Material(Shader.Find("Standard")) { name = "ButtonOn" };
+			button.GetComponent<Renderer>().sharedMaterial = button.matOff;
+			button.elevatorBase = elevator;
+			button.floor = 0;
+			button.otherFloor = 1;
+			button.toggleGameobjectState = new GameObject[0];
+			button.buttonEvent = new UnityEngine.Events.UnityEvent();
+			button.buttonEvent.AddListener(cannon.ShootParticles);
+
+			GameObject moving = Child(course, "MovingPlatform");
+			Course_MovingPlatform platform = moving.AddComponent<Course_MovingPlatform>();
+			platform.platform = Child<Rigidbody>(moving, "Platform");
+			platform.platform.isKinematic = true;
+			platform.targetPosition = Child(moving, "Target").transform;
+			platform.targetPosition.localPosition = new Vector3(4, 0, 0);
+			platform.speed = 2;
+
+			GameObject sliderGO = Child(course, "LightSlider");
+			Course_Slider slider = sliderGO.AddComponent<Course_Slider>();
+			ConfigurableJoint joint = Child<ConfigurableJoint>(sliderGO, "Slide");
+			joint.linearLimit = new SoftJointLimit() { limit = 0.5f };
+			slider.slider = joint;
+			slider.light1 = Child<Light>(sliderGO, "Light1");
+			slider.light1.intensity = 20;
+			slider.light2 = Child<Light>(sliderGO, "Light2");
+			slider.light2.intensity = 40;
+			slider.lightOn = Child(sliderGO, "LampOn");
+			slider.lightOff = Child(sliderGO, "LampOff");
+			slider.lightOff.SetActive(false);
+			slider.otherlights = new GameObject[] { Child(sliderGO, "RoomLight") };
+			slider.dimmedColor = Color.black;
+
+			Course_Turret turret = Child<Course_Turret>(course, "Turret");
+			turret.turret = Child(turret.gameObject, "Barrel").transform;
+			turret.projectile = StandIn.CreatePrefab("Pellet", (p) =>
+			{
+				p.AddComponent<Rigidbody>().mass = 0.5f;
+				p.AddComponent<SphereCollider>();
+			});
+			turret.projectileLimit = 3;
+			turret.firingFrequency = 0.5f;
+			turret.firingForce = 10;
+		}
+
+		/// <summary>The cafe: a cup of coffee, a coffee filler and a cream filler (trigger zones under their spouts).</summary>
+		static private void BuildCafe(GameObject inRoot)
+		{
+			GameObject cafe = Child(inRoot, "Cafe");
+			cafe.transform.position = new Vector3(10, 0, 0);
+
+			GameObject cup = Child(cafe, "Cup");
+			cup.AddComponent<Rigidbody>();
+			cup.AddComponent<CapsuleCollider>();
+			LiquidSpiller spiller = cup.AddComponent<LiquidSpiller>();
+			spiller.fillPercent = 0.5f;
+			spiller.spillRate = 0.05f;
+			spiller.particlesSpilling = Child<ParticleSystem>(cup, "Spill");
+			spiller.particlesSplashing = Child<ParticleSystem>(cup, "Splash");
+			spiller.liquidMaterial = Child<MeshRenderer>(cup, "Liquid");
+			spiller.liquidMaterial.sharedMaterial = new Material(Shader.Find("Liquid")) { name = "Coffee" };
+
+			BuildFiller(cafe, "CoffeeFiller", new Color(0.4f, 0.2f, 0.1f), new Color(0.6f, 0.4f, 0.2f));
+			BuildFiller(cafe, "CreamFiller", new Color(1f, 1f, 0.9f), new Color(1f, 1f, 1f));
+		}
+
+		static private LiquidFiller BuildFiller(GameObject inCafe, string inName, Color inFill, Color inTop)
+		{
+			LiquidFiller filler = Child<LiquidFiller>(inCafe, inName);
+			filler.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			filler.m_FillColor = inFill;
+			filler.m_TopColor = inTop;
+			filler.m_FillRate = 0.1f;
+			return filler;
+		}
+	}
+}

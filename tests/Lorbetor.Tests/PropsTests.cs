@@ -1,0 +1,115 @@
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The props level of host/Scenes.Props.cs: a valuable vase, the damages HUD and the lab door.</summary>
+	public class PropsTests
+	{
+		static private Collider Ball(string inTag = "Untagged")
+		{
+			GameObject ball = new GameObject("Ball");
+			ball.tag = inTag;
+			ball.AddComponent<Rigidbody>();
+			return ball.AddComponent<SphereCollider>();
+		}
+
+		[Fact]
+		public void ValuableBrokenInLiveModeSwapsToPiecesCountsDamagesAndComesBackWhole()
+		{
+			PropsRun.Open();
+			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase");
+			GameObject full = vase.transform.Find("Full").gameObject;
+			GameObject pieces = vase.transform.Find("Pieces").gameObject;
+			DamagesUI damages = Object.FindObjectOfType<DamagesUI>();
+			PropsRun.SetLive(true);
+			Assert.False(full.GetComponent<Rigidbody>().isKinematic);
+
+			full.transform.position += new Vector3(0, 0, 1);
+			PropsRun.Hit(full, Ball(), new Vector3(0, 6, 0));
+			StandIn.Step(2);
+
+			Assert.True(vase.isBroken);
+			Assert.False(full.activeSelf);
+			Assert.True(pieces.activeSelf);
+			Assert.Equal(full.transform.position, pieces.transform.position);
+			Assert.Equal(25f, damages.totalDamages);
+			Assert.Equal("$25.00", damages.damageTotal.text);
+			Assert.True(damages.tagRigidbody.gameObject.activeSelf);
+
+			PropsRun.SetLive(false);
+
+			Assert.False(vase.isBroken);
+			Assert.True(full.activeSelf);
+			Assert.False(pieces.activeSelf);
+			Assert.Equal(Vector3.zero, full.transform.localPosition);
+			Assert.Equal(0f, damages.totalDamages);
+			Assert.False(damages.tagRigidbody.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void SoftHitsInvincibleOrBuildModeLeaveItWholeAndBladesHitTenfold()
+		{
+			PropsRun.Open();
+			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase");
+			GameObject full = vase.transform.Find("Full").gameObject;
+
+			PropsRun.Hit(full, Ball(), new Vector3(0, 50, 0));
+			StandIn.Step(2);
+			Assert.False(vase.isBroken);
+
+			PropsRun.SetLive(true);
+			PropsRun.Hit(full, Ball(), new Vector3(0, 4, 0));
+			StandIn.Step(2);
+			Assert.False(vase.isBroken);
+
+			vase.invincible = true;
+			PropsRun.Hit(full, Ball("Blade"), new Vector3(0, 4, 0));
+			StandIn.Step(2);
+			Assert.False(vase.isBroken);
+
+			vase.invincible = false;
+			PropsRun.Hit(full, Ball("Blade"), new Vector3(0, 0.6f, 0));
+			StandIn.Step(2);
+			Assert.True(vase.isBroken);
+		}
+
+		[Fact]
+		public void DoorOpensPastItsAngleAndClosesBack()
+		{
+			PropsRun.Open();
+			DoorHandle handle = PropsRun.Find<DoorHandle>("Handle");
+			Rigidbody door = handle.doorRb;
+			Quaternion closed = door.rotation;
+			PropsRun.SetLive(true);
+
+			handle.transform.localEulerAngles = new Vector3(0, 0, 210);
+			StandIn.Step(3);
+			Assert.True(door.isKinematic);
+
+			handle.transform.localEulerAngles = new Vector3(0, 0, 225);
+			StandIn.Step(3);
+			Assert.False(door.isKinematic);
+			Assert.NotEqual(Vector3.zero, door.angularVelocity);
+			Assert.Equal(0, door.gameObject.layer);
+
+			handle.transform.localEulerAngles = new Vector3(0, 0, 180);
+			door.transform.localEulerAngles = new Vector3(0, 70, 0);
+			StandIn.Step(3);
+			Assert.False(door.isKinematic);
+
+			door.transform.localEulerAngles = Vector3.zero;
+			StandIn.Step(3);
+			Assert.True(door.isKinematic);
+			Assert.Equal(23, door.gameObject.layer);
+
+			door.transform.localEulerAngles = new Vector3(0, 70, 0);
+			handle.transform.localEulerAngles = new Vector3(0, 0, 225);
+			StandIn.Step(3);
+			PropsRun.SetLive(false);
+			Assert.True(door.isKinematic);
+			Assert.Equal(closed, door.rotation);
+			Assert.Equal(23, door.gameObject.layer);
+		}
+	}
+}
