@@ -28,6 +28,15 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
+		/// <summary>A loose ball to hit things with.</summary>
+		static public Collider Ball(string inTag = "Untagged")
+		{
+			GameObject ball = new GameObject("Ball");
+			ball.tag = inTag;
+			ball.AddComponent<Rigidbody>();
+			return ball.AddComponent<SphereCollider>();
+		}
+
 		/// <summary>A hit on the object by the given collider, with the impulse the hit gave.</summary>
 		static public void Hit(GameObject inTarget, Collider inBy, Vector3 inImpulse)
 		{

@@ -6,14 +6,6 @@ namespace Lorbetor.Tests
 	/// <summary>The props level of host/Scenes.Props.cs: a valuable vase, the damages HUD and the lab door.</summary>
 	public class PropsTests
 	{
-		static private Collider Ball(string inTag = "Untagged")
-		{
-			GameObject ball = new GameObject("Ball");
-			ball.tag = inTag;
-			ball.AddComponent<Rigidbody>();
-			return ball.AddComponent<SphereCollider>();
-		}
-
 		[Fact]
 		public void ValuableBrokenInLiveModeSwapsToPiecesCountsDamagesAndComesBackWhole()
 		{
@@ -26,7 +18,7 @@ namespace Lorbetor.Tests
 			Assert.False(full.GetComponent<Rigidbody>().isKinematic);
 
 			full.transform.position += new Vector3(0, 0, 1);
-			PropsRun.Hit(full, Ball(), new Vector3(0, 6, 0));
+			PropsRun.Hit(full, PropsRun.Ball(), new Vector3(0, 6, 0));
 			StandIn.Step(2);
 
 			Assert.True(vase.isBroken);
@@ -54,22 +46,22 @@ namespace Lorbetor.Tests
 			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase");
 			GameObject full = vase.transform.Find("Full").gameObject;
 
-			PropsRun.Hit(full, Ball(), new Vector3(0, 50, 0));
+			PropsRun.Hit(full, PropsRun.Ball(), new Vector3(0, 50, 0));
 			StandIn.Step(2);
 			Assert.False(vase.isBroken);
 
 			PropsRun.SetLive(true);
-			PropsRun.Hit(full, Ball(), new Vector3(0, 4, 0));
+			PropsRun.Hit(full, PropsRun.Ball(), new Vector3(0, 4, 0));
 			StandIn.Step(2);
 			Assert.False(vase.isBroken);
 
 			vase.invincible = true;
-			PropsRun.Hit(full, Ball("Blade"), new Vector3(0, 4, 0));
+			PropsRun.Hit(full, PropsRun.Ball("Blade"), new Vector3(0, 4, 0));
 			StandIn.Step(2);
 			Assert.False(vase.isBroken);
 
 			vase.invincible = false;
-			PropsRun.Hit(full, Ball("Blade"), new Vector3(0, 0.6f, 0));
+			PropsRun.Hit(full, PropsRun.Ball("Blade"), new Vector3(0, 0.6f, 0));
 			StandIn.Step(2);
 			Assert.True(vase.isBroken);
 		}

@@ -1,0 +1,129 @@
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The course gadgets of the props level (host/Scenes.Props.cs) reacting in live mode.</summary>
+	public class CourseTests
+	{
+		[Fact]
+		public void ButtonRunsItsEventFiresTheConfettiAndCallsTheElevator()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			Course_Button button = PropsRun.Find<Course_Button>("Button");
+			ParticleSystem confetti = PropsRun.Find<Course_ConfettiCannon>("ConfettiCannon").particles;
+			Course_Elevator elevator = PropsRun.Find<Course_Elevator>("Elevator");
+			Renderer light = button.GetComponent<Renderer>();
+
+			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			StandIn.Step(30);
+			Assert.Same(button.matOn, light.sharedMaterial);
+			Assert.False(confetti.isPlaying);
+
+			GameRun.StepUntil(() => confetti.isPlaying, 60);
+			GameRun.StepUntil(() => elevator.transform.position == elevator.floors[1].position, 60);
+			Assert.Equal(1, elevator.currentFloor);
+
+			GameRun.StepUntil(() => light.sharedMaterial == button.matOff, 150);
+			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			GameRun.StepUntil(() => elevator.currentFloor == 0, 90);
+
+			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			PropsRun.SetLive(false);
+			Assert.False(confetti.isPlaying);
+			Assert.Same(button.matOff, light.sharedMaterial);
+			Assert.Equal(elevator.floors[0].position, elevator.transform.position);
+		}
+
+		[Fact]
+		public void KeycardButtonTakesOnlyTheKeycard()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			Course_Button button = PropsRun.Find<Course_Button>("Button");
+			button.needsKeycard = true;
+			ParticleSystem confetti = PropsRun.Find<Course_ConfettiCannon>("ConfettiCannon").particles;
+
+			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			StandIn.Raise(button.gameObject, "OnTriggerEnter", PropsRun.Ball());
+			StandIn.Step(90);
+			Assert.False(confetti.isPlaying);
+
+			Collider card = PropsRun.Ball();
+			card.gameObject.AddComponent<Course_Keycard>();
+			StandIn.Raise(button.gameObject, "OnTriggerEnter", card);
+			GameRun.StepUntil(() => confetti.isPlaying, 90);
+		}
+
+		[Fact]
+		public void PlatformShuttlesToItsTargetAndBackAndStopsAtHomeInBuildMode()
+		{
+			PropsRun.Open();
+			Course_MovingPlatform mover = PropsRun.Find<Course_MovingPlatform>("MovingPlatform");
+			Vector3 home = mover.platform.position;
+			Vector3 target = mover.targetPosition.position;
+			PropsRun.SetLive(true);
+
+			GameRun.StepUntil(() => Vector3.Distance(mover.platform.position, target) <= 0.1f, 240);
+			StandIn.Step(10);
+			Assert.True(Vector3.Distance(mover.platform.position, target) > 0.1f);
+			Assert.True(Vector3.Distance(mover.platform.position, home) < 4);
+			GameRun.StepUntil(() => Vector3.Distance(mover.platform.position, home) <= 0.1f, 240);
+
+			StandIn.Step(20);
+			PropsRun.SetLive(false);
+			Assert.Equal(home, mover.platform.position);
+		}
+
+		[Fact]
+		public void SliderDimsTheLightsAndTurnsThemOffAtTheBottom()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			Course_Slider slider = PropsRun.Find<Course_Slider>("LightSlider");
+			Transform knob = slider.slider.transform;
+			Assert.Equal(0.5f, knob.position.y, 4);
+			Assert.Equal(40f, slider.light2.intensity, 3);
+
+			knob.position = new Vector3(knob.position.x, 0, knob.position.z);
+			StandIn.Step();
+			Assert.Equal(10f, slider.light1.intensity, 3);
+			Assert.Equal(20f, slider.light2.intensity, 3);
+			Assert.True(slider.lightOn.activeSelf);
+
+			knob.position = new Vector3(knob.position.x, -0.4f, knob.position.z);
+			StandIn.Step();
+			Assert.Equal(4f, slider.light2.intensity, 3);
+			Assert.False(slider.lightOn.activeSelf);
+			Assert.True(slider.lightOff.activeSelf);
+			Assert.False(slider.otherlights[0].activeSelf);
+
+			PropsRun.SetLive(false);
+			Assert.Equal(0.5f, knob.position.y, 4);
+			Assert.True(slider.otherlights[0].activeSelf);
+			StandIn.Step();
+			Assert.True(slider.lightOn.activeSelf);
+		}
+
+		[Fact]
+		public void TurretFiresPelletsUpToItsLimitAndClearsThemInBuildMode()
+		{
+			PropsRun.Open();
+			Course_Turret turret = PropsRun.Find<Course_Turret>("Turret");
+			PropsRun.SetLive(true);
+
+			Rigidbody first = GameObject.Find("Pellet(Clone)").GetComponent<Rigidbody>();
+			Assert.Null(first.transform.parent);
+			Assert.False(first.isKinematic);
+			Assert.Equal(turret.turret.up * 20, first.velocity);
+
+			StandIn.Step(120);
+			Assert.Equal(3, Object.FindObjectsOfType<SphereCollider>().Length);
+
+			PropsRun.SetLive(false);
+			StandIn.Step();
+			Assert.Empty(Object.FindObjectsOfType<SphereCollider>());
+		}
+	}
+}
