@@ -1,0 +1,71 @@
+using Lorbetor.Scripting;
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The cafe of the props level (host/Scenes.Props.cs): a cup of coffee, a coffee filler and a cream filler.</summary>
+	public class CafeTests
+	{
+		[Fact]
+		public void TippedCupSpillsAndFillersFillItMixingTheirColours()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			LiquidSpiller cup = PropsRun.Find<LiquidSpiller>("Cup");
+			LiquidFiller coffee = PropsRun.Find<LiquidFiller>("CoffeeFiller");
+			LiquidFiller cream = PropsRun.Find<LiquidFiller>("CreamFiller");
+
+			cup.transform.localEulerAngles = new Vector3(0, 0, 120);
+			StandIn.Step();
+			Assert.True(cup.particlesSpilling.isPlaying);
+			Assert.Equal(0.45f, cup.fillPercent, 4);
+			GameRun.StepUntil(() => !cup.liquidMaterial.enabled, 30);
+			Assert.False(cup.particlesSpilling.isPlaying);
+
+			cup.transform.localEulerAngles = Vector3.zero;
+			StandIn.Raise(coffee.gameObject, "OnTriggerEnter", cup.GetComponent<Collider>());
+			StandIn.Step();
+			Assert.True(cup.liquidMaterial.enabled);
+			Assert.True(cup.fillPercent > 0);
+			Assert.Equal(coffee.m_FillColor, cup.liquidMaterial.material.GetColor("_Tint"));
+			Assert.Equal(cup.liquidMaterial.sharedMaterial.GetFloat("_FillAmount"), cup.Map(cup.fillPercent, cup.minFill, cup.maxFill, 0, 1), 4);
+
+			StandIn.Raise(cream.gameObject, "OnTriggerEnter", cup.GetComponent<Collider>());
+			StandIn.Step();
+			Assert.Equal((coffee.m_FillColor + cream.m_FillColor) / 2, cup.liquidMaterial.material.GetColor("_Tint"));
+			Assert.Equal((coffee.m_TopColor + cream.m_TopColor) / 2, cup.liquidMaterial.material.GetColor("_TopColor"));
+
+			GameRun.StepUntil(() => cup.particlesSplashing.isPlaying, 30);
+			Assert.True(cup.fillPercent >= 1);
+
+			PropsRun.SetLive(false);
+			Assert.Equal(0.5f, cup.fillPercent);
+			Assert.False(cup.particlesSplashing.isPlaying);
+		}
+
+		[Fact]
+		public void ShakenCupSpillsDownToAFifthAndATippedCupTakesNoFill()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			LiquidSpiller cup = PropsRun.Find<LiquidSpiller>("Cup");
+			Rigidbody body = cup.GetComponent<Rigidbody>();
+
+			body.velocity = new Vector3(0, 0, 60);
+			StandIn.Step();
+			Assert.True(cup.particlesSpilling.isPlaying);
+			GameRun.StepUntil(() => !cup.particlesSpilling.isPlaying, 30);
+			Assert.Equal(0.2f, cup.fillPercent, 4);
+			Assert.True(cup.liquidMaterial.enabled);
+
+			body.velocity = Vector3.zero;
+			cup.transform.localEulerAngles = new Vector3(100, 0, 0);
+			GameRun.StepUntil(() => cup.fillPercent <= 0, 30);
+			LiquidFiller coffee = PropsRun.Find<LiquidFiller>("CoffeeFiller");
+			StandIn.Raise(coffee.gameObject, "OnTriggerEnter", cup.GetComponent<Collider>());
+			StandIn.Step(5);
+			Assert.True(cup.fillPercent <= 0);
+		}
+	}
+}
