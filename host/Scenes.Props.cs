@@ -1,3 +1,5 @@
+using Filament.Debugging;
+using Filament.Debugging.Internal;
 using Lorbetor.Scripting;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,7 +11,8 @@ namespace Lorbetor.Host
 	/// A level of props (not in the SceneLoaderConfig; the tests register it): the Playspace with its live mode,
 	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
 	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret)
-	/// and the cafe (a cup of coffee under a coffee filler and a cream filler).
+	/// the cafe (a cup of coffee under a coffee filler and a cream filler), a row of test vases that the `destructible`
+	/// debug command thins out, the level's objectives (its rule-script system) and the debug console.
 	/// </summary>
 	static public partial class Scenes
 	{
@@ -28,6 +31,59 @@ namespace Lorbetor.Host
 			BuildDoor(root);
 			BuildCourse(root);
 			BuildCafe(root);
+
+			DestructibleObjectsTest row = Child<DestructibleObjectsTest>(root, "DestructibleTest");
+			for (int i = 0; i < 3; i++)
+				BuildDestructible(row.gameObject, "TestVase" + i, new Vector3(i, 0, 3), 5f, 5f, 2);
+
+			BuildObjectives(root);
+			BuildDebugConsole(root);
+		}
+
+		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty.</summary>
+		static private void BuildObjectives(GameObject inRoot)
+		{
+			GameObject scripting = Child(inRoot, "RuleScript");
+			RSSystem system = scripting.AddComponent<RSSystem>();
+			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
+			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
+			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
+			StandIn.Set(system, "m_SceneId", "0b6d4e1a-93c2-4f57-8e1d-5a7c2f9b3d40");
+			StandIn.Set(system, "m_InitializeOnAwake", false);
+			StandIn.Set(inRoot.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+
+			Objective<RSBoolObjective>("MakeCoffee", RSObjectiveType.Required);
+			Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
+			RSCounterObjective serve = Objective<RSCounterObjective>("ServeCups", RSObjectiveType.Required);
+			StandIn.Set(serve, "m_Ranks", new RSCounterObjectiveRankInfo[] { new RSCounterObjectiveRankInfo() { CounterThreshold = 2 }, new RSCounterObjectiveRankInfo() { CounterThreshold = 5 } });
+			Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty);
+		}
+
+		static private T Objective<T>(string inName, RSObjectiveType inType) where T : RSObjective
+		{
+			T objective = ScriptEntity(inName, null).AddComponent<T>();
+			RSObjectiveInfo info = new RSObjectiveInfo();
+			StandIn.Set(info, "m_Type", inType);
+			StandIn.Set(objective, "m_Info", info);
+			return objective;
+		}
+
+		/// <summary>The debug console: a command line (a keyboard field, focused when the console opens) and its submit button.</summary>
+		static public DebugConsole BuildDebugConsole(GameObject inRoot)
+		{
+			GameObject console = Child<Canvas>(inRoot, "DebugConsole").gameObject;
+			GameObject line = Child(console, "CommandLine");
+
+			KeyboardInputField input = line.AddComponent<KeyboardInputField>();
+			StandIn.Set(input, "m_TextComponent", Child<Text>(line, "Text"));
+			KeyboardField field = line.AddComponent<KeyboardField>();
+			StandIn.Set(field, "m_InputField", input);
+
+			KeyboardDebugCommandComponent command = line.AddComponent<KeyboardDebugCommandComponent>();
+			StandIn.Set(command, "m_InputField", field);
+			StandIn.Set(command, "m_SubmitButton", Child<Button>(line, "Submit"));
+
+			return console.AddComponent<DebugConsole>();
 		}
 
 		/// <summary>The HUD's damages tag: a bar that drops in, a swinging tag with the total, and the amounts that float up.</summary>
