@@ -1,6 +1,7 @@
 using Filament.Debugging;
 using Filament.Debugging.Internal;
 using Lorbetor.Scripting;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -38,6 +39,7 @@ namespace Lorbetor.Host
 
 			BuildObjectives(root);
 			BuildDebugConsole(root);
+			BuildEmailSignUp(root);
 		}
 
 		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty.</summary>
@@ -73,11 +75,7 @@ namespace Lorbetor.Host
 		{
 			GameObject console = Child<Canvas>(inRoot, "DebugConsole").gameObject;
 			GameObject line = Child(console, "CommandLine");
-
-			KeyboardInputField input = line.AddComponent<KeyboardInputField>();
-			StandIn.Set(input, "m_TextComponent", Child<Text>(line, "Text"));
-			KeyboardField field = line.AddComponent<KeyboardField>();
-			StandIn.Set(field, "m_InputField", input);
+			KeyboardField field = TextField(line);
 
 			KeyboardDebugCommandComponent command = line.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
@@ -254,6 +252,45 @@ namespace Lorbetor.Host
 			filler.m_TopColor = inTop;
 			filler.m_FillRate = 0.1f;
 			return filler;
+		}
+	
+		/// <summary>A keyboard field on the given object: its input field and the text that shows it.</summary>
+		static private KeyboardField TextField(GameObject inGO)
+		{
+			KeyboardInputField input = inGO.AddComponent<KeyboardInputField>();
+			StandIn.Set(input, "m_TextComponent", Child<Text>(inGO, "Text"));
+			KeyboardField field = inGO.AddComponent<KeyboardField>();
+			StandIn.Set(field, "m_InputField", input);
+			return field;
+		}
+
+		/// <summary>The e-mail sign-up shown at the end of a session (hidden until shown): the e-mail field, the subscribe box, send and cancel.</summary>
+		static public EmailSignUpUI BuildEmailSignUp(GameObject inRoot)
+		{
+			GameObject canvas = Child<Canvas>(inRoot, "SignUp").gameObject;
+			GameObject fader = Child(canvas, "Fader");
+			fader.SetActive(false);
+			GameObject panel = Child(canvas, "Panel");
+			panel.SetActive(false);
+			EmailSignUpUI signUp = panel.AddComponent<EmailSignUpUI>();
+			StandIn.Set(signUp, "m_EmailField", TextField(Child(panel, "Email")));
+			StandIn.Set(signUp, "m_SubscribeToggle", Child<Toggle>(panel, "Subscribe"));
+			StandIn.Set(signUp, "m_CancelButton", Child<Button>(panel, "Cancel"));
+			StandIn.Set(signUp, "m_SendButton", Child<Button>(panel, "Send"));
+			StandIn.Set(signUp, "m_Fader", fader);
+			StandIn.Set(signUp, "m_InvalidEmailText", Child(panel, "InvalidEmail"));
+			StandIn.Set(signUp, "m_Group", panel.AddComponent<CanvasGroup>());
+			return signUp;
+		}
+
+		/// <summary>The label of the game's version, read from the version file that the build writes in the streaming assets.</summary>
+		static public VersionText BuildVersionLabel(GameObject inParent)
+		{
+			GameObject go = Child(inParent, "Version");
+			VersionText version = go.AddComponent<VersionText>();
+			StandIn.Set(version, "m_Text", go.AddComponent<TextMeshProUGUI>());
+			StandIn.Set(version, "m_VersionFile", new StreamingAssetPath("version.txt"));
+			return version;
 		}
 	}
 }
