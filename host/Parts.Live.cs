@@ -151,6 +151,7 @@ namespace Lorbetor.Host
 			PartMetadata meta = StandIn.CreateAsset<PartMetadata>((m) =>
 			{
 				StandIn.Set(m, "m_Id", inId);
+				StandIn.Set(m, "m_DisplayName", new I2.Loc.LocalizedString("parts/" + inId.ToLowerInvariant()));
 				StandIn.Set(m, "m_Prefab", inPrefab);
 				StandIn.Set(m, "m_Cost", inCost);
 				StandIn.Set(m, "m_IsPaintable", false);

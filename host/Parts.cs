@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Text.Json;
+using Lorbetor.Materials;
+using MassProperties;
 using UnityEngine;
 
 namespace Lorbetor.Host
@@ -6,9 +10,13 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// The parts' prefabs, as the editor's prefabs of the game hold them: a Part on the root with its collider,
 	/// its face snap zones and, for a resizable part, the resizer that scales its mesh, collider and zones; blank art.
-	/// Registered as Resources objects before the assets that point at them: a prefab at "PartPrefabs/&lt;name&gt;"
-	/// where its metadata (src/Assets/Resources/Parts) points, or a part built with its metadata in code at "Parts/&lt;name&gt;".
-	/// The parts database (src/Assets/Resources/Databases/PartsDatabase.json) lists them all.
+	/// A part is made one of two ways:
+	/// - in code (Register, before the data files): its prefab at "PartPrefabs/&lt;name&gt;" where its metadata
+	///   (src/Assets/Resources/Parts) points, or the part built with its metadata at "Parts/&lt;name&gt;" (Parts.Live.cs);
+	/// - from its data file (Resources/Parts/Prefabs/X.json, loaded by Assets): it names the part's component ("$type") and
+	///   holds its serialized fields; its box is "$size" grid units (1 by default), "$resizable" if it is, and its paint
+	///   is the preset at "$preset". It also has a tooltip and a blank mesh for each mass variant.
+	/// The parts database (src/Assets/Resources/Inventory/PartsDatabase.json) lists them all, by category.
 	/// </summary>
 	static public partial class Parts
 	{
@@ -45,24 +53,70 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
+		/// The prefab of a part from its data file.
+		/// </summary>
+		static public GameObject CreatePrefab(string name, Type type, string json)
+		{
+			Vector3Int size = Vector3Int.one;
+			bool resizable = false;
+			string preset = null;
+			using (JsonDocument doc = JsonDocument.Parse(json))
+			{
+				JsonElement value;
+				if (doc.RootElement.TryGetProperty("$size", out value))
+					size = JsonUtility.FromJson<Vector3Int>(value.GetRawText());
+				if (doc.RootElement.TryGetProperty("$resizable", out value))
+					resizable = value.GetBoolean();
+				if (doc.RootElement.TryGetProperty("$preset", out value))
+					preset = value.GetString();
+			}
+			return Box(name, type, size, resizable, preset != null ? Resources.Load<LorbetorMaterialPreset>(preset) : null,
+				(part) => JsonUtility.FromJsonOverwrite(json, part));
+		}
+
+		/// <summary>
 		/// A box part of the given size in grid units: one collider, a snap zone on each face, a resizer when resizable.
 		/// </summary>
 		static public GameObject Box(string name, PartType type, Vector3Int size, bool resizable)
 		{
+			return Box(name, typeof(Part), size, resizable, null, (part) => StandIn.Set(part, "m_PartType", type));
+		}
+
+		/// <summary>
+		/// A box part of the given component and size: one collider, a snap zone on each face, a resizer when resizable,
+		/// a tooltip, a blank mesh for each mass variant with the preset's paint on them (a paintable preset if none).
+		/// </summary>
+		static public GameObject Box(string name, Type type, Vector3Int size, bool resizable, LorbetorMaterialPreset preset, Action<Part> fill)
+		{
 			return StandIn.CreatePrefab(name, (go) => {
 				go.AddComponent<Interactable>();
-				Part part = go.AddComponent<Part>();
+				Part part = (Part) go.AddComponent(type);
+				fill?.Invoke(part);
 				AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
 				Highlightable highlight = go.AddComponent<Highlightable>();
 
 				GameObject mesh = Child(go, "Mesh");
 				mesh.transform.localScale = size;
-				mesh.AddComponent<MeshFilter>();
-				mesh.AddComponent<MeshRenderer>();
+				PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
+				Renderer[] renderers = new Renderer[variants.Length];
+				for (int i = 0; i < variants.Length; i++)
+				{
+					GameObject variant = Child(mesh, ((MassVariantTag) i).ToString());
+					variant.AddComponent<MeshFilter>();
+					renderers[i] = variant.AddComponent<MeshRenderer>();
+					variants[i] = variant.AddComponent<PartMeshVariant>();
+					StandIn.Set(variants[i], "m_MassVariantTag", (MassVariantTag) i);
+					variant.SetActive(i == 0);
+				}
+				LorbetorMaterialRenderer paint = go.AddComponent<LorbetorMaterialRenderer>();
+				StandIn.Set(paint, "m_Renderers", renderers);
+				StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
+				StandIn.Set(part, "m_PartMaterial", paint);
 
 				GameObject colliderGO = Child(go, "Collider");
 				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
 				collider.size = size;
+				float volume = size.x * size.y * size.z;
 
 				GameObject snaps = Child(go, "Snaps");
 				List<SnapZoneBase> zones = new List<SnapZoneBase>();
@@ -88,18 +142,30 @@ namespace Lorbetor.Host
 					snaps.AddComponent<SnapResizer>();
 				}
 
-				StandIn.Set(part, "m_PartType", type);
 				StandIn.Set(part, "m_Transform", go.transform);
 				StandIn.Set(part, "m_AttachThrowable", attach);
 				StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
 				StandIn.Set(part, "m_Highlightable", highlight);
+				StandIn.Set(part, "m_Tooltip", go.AddComponent<Tooltip>());
 				StandIn.Set(part, "m_SnapZones", zones.ToArray());
 				StandIn.Set(part, "m_Colliders", new Collider[] { collider });
 				StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
-				StandIn.Set(part, "m_Densities", new MassProperties.ColliderDensity[] { new MassProperties.ColliderDensity() { Collider = collider, Density = 1 } });
-				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { size.x * size.y * size.z });
-				StandIn.Set(part, "m_MeshVariants", new PartMeshVariant[0]);
+				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = 1 } });
+				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { volume });
+				StandIn.Set(part, "m_MeshVariants", variants);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
+			});
+		}
+
+		/// <summary>
+		/// The paint of a paintable part: a base slot and the player's custom slots, all on.
+		/// </summary>
+		static private LorbetorMaterialPreset PaintablePreset()
+		{
+			return StandIn.CreateAsset<LorbetorMaterialPreset>((preset) => {
+				LorbetorColorSlot[] slots = preset.definition.colorSlots;
+				for (int i = 0; i <= PaintThemeManager.HIGH_CUSTOM_COLORSLOT_IDX; ++i)
+					slots[i] = new LorbetorColorSlot(Color.gray, true);
 			});
 		}
 
