@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Lorbetor.Host
@@ -11,6 +12,47 @@ namespace Lorbetor.Host
 	static public partial class Scenes
 	{
 		public const string TransmitterResourcesPath = "Transmitters/TransmitterResources";
+
+		/// <summary>
+		/// A sandbox scene holding what a robot's controls need: the scene's preload, the robot space, the players,
+		/// and the desktop player's controls UI.
+		/// </summary>
+		static public void BuildControlsSandbox(Scene scene)
+		{
+			GameObject root = new GameObject("Sandbox");
+			root.AddComponent<PreloadController>();
+			BuildRobotSpace(root);
+			PlayerManager players = BuildPlayers();
+			BuildControlsUI(players.GetComponentInChildren<DesktopPlayer>(true));
+		}
+
+		/// <summary>
+		/// The desktop screen's controls: the transmitter bar (a toggle per transmitter, live), the controls tab,
+		/// the live-input list and the battery meter; and the hand's two keyboard halves that stand for the hand controllers.
+		/// </summary>
+		static public void BuildControlsUI(DesktopPlayer player)
+		{
+			DesktopUI ui = player.UI;
+			StandIn.Set(ui, "m_TransmitterBar", BuildTransmitterBar(ui.transform));
+			BuildControlsTab(ui.transform);
+			BuildLiveInputList(ui.transform);
+			BuildPowerUI(ui.transform);
+			StandIn.Set(player.hand, "m_LeftKeyboardInput", Panel<HandKeyboardDevice>(player.hand.transform, "LeftKeyboard"));
+			StandIn.Set(player.hand, "m_RightKeyboardInput", Panel<HandKeyboardDevice>(player.hand.transform, "RightKeyboard"));
+		}
+
+		/// <summary>The transmitter bar: the transmitters' toggles, left hand, keyboard and mouse, right hand.</summary>
+		static public TransmitterBarUI BuildTransmitterBar(Transform parent)
+		{
+			TransmitterBarUI bar = Panel<TransmitterBarUI>(parent, "TransmitterBar");
+			StandIn.Set(bar, "m_PlatformMode", PlatformMode.Desktop);
+			StandIn.Set(bar, "m_LeftParent", Panel<RectTransform>(bar.transform, "Left"));
+			Transform center = Panel<RectTransform>(bar.transform, "Center");
+			StandIn.Set(bar, "m_CenterParent", center);
+			StandIn.Set(bar, "m_RightParent", Panel<RectTransform>(bar.transform, "Right"));
+			StandIn.Set(bar, "m_Template", TransmitterToggle(center));
+			return bar;
+		}
 
 		/// <summary>
 		/// The controls tab's panel: the transmitter list, the pop-up that adds a transmitter by category, the transmitter
@@ -75,14 +117,19 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_ToggleGroup", Panel<SelectionToggleGroup>(list.transform, "Toggles"));
 			StandIn.Set(list, "m_Pages", Pages(list.transform));
 
-			TransmitterItem item = Panel<TransmitterItem>(pool, "Transmitter");
+			StandIn.Set(list, "m_ItemTemplate", TransmitterToggle(pool));
+			return list;
+		}
+
+		static private TransmitterItem TransmitterToggle(Transform parent)
+		{
+			TransmitterItem item = Panel<TransmitterItem>(parent, "Transmitter");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_Icon", Panel<Image>(item.transform, "Icon"));
 			StandIn.Set(item, "m_ColorBar", Panel<Image>(item.transform, "ColorBar"));
 			StandIn.Set(item, "m_HotKeyLabel", Label(item.transform, "HotKey"));
 			StandIn.Set(item, "m_Tooltip", item.gameObject.AddComponent<Tooltip>());
-			StandIn.Set(list, "m_ItemTemplate", item);
-			return list;
+			return item;
 		}
 
 		static private TransmitterCategoryListPopUp BuildCategoryPopUp(Transform parent, TransmitterResources resources)

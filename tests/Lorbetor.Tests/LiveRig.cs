@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using BeauRoutine;
 using Lorbetor.Host;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Lorbetor.Tests
 {
@@ -55,16 +57,30 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
-		/// <summary>The build screen's controls tab, live-input list and battery meter, loaded as the screen's prefab.</summary>
-		static public GameObject OpenBuildScreen()
+		public const string ControlsSandboxPath = "Assets/Scenes/ControlsSandbox.unity";
+
+		/// <summary>
+		/// Opens a sandbox with the players and the desktop screen's controls UI, waits for its preload, then activates
+		/// the player as a challenge does; returns the desktop screen.
+		/// </summary>
+		static public DesktopUI OpenControlsSandbox()
 		{
-			return Object.Instantiate(StandIn.CreatePrefab("BuildScreen", (go) =>
-			{
-				go.AddComponent<RectTransform>();
-				Scenes.BuildControlsTab(go.transform);
-				Scenes.BuildLiveInputList(go.transform);
-				Scenes.BuildPowerUI(go.transform);
-			}));
+			GameRun.BootToMainMenu();
+			GameSettings.ResetAll();
+			StandIn.RegisterScene(ControlsSandboxPath, Scenes.BuildControlsSandbox);
+			SceneManager.LoadScene(ControlsSandboxPath);
+			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == ControlsSandboxPath
+				&& PreloadController.current.state == PreloadController.State.Loaded);
+			Routine.Start(Object.FindObjectOfType<PlayerManager>(), PlayerManager.ActivatePlayer());
+			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
+			StandIn.Step();
+			return PlayerManager.desktopPlayer.UI;
+		}
+
+		/// <summary>Turns on a transmitter with its toggle in the desktop screen's transmitter bar.</summary>
+		static public void TurnOn(Transmitter inTransmitter)
+		{
+			Check(PlayerManager.desktopPlayer.UI.transmitterBar.FindItem(inTransmitter).toggle);
 		}
 
 		/// <summary>Clicks a button.</summary>

@@ -289,11 +289,10 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void EditedControlsDriveThePartAndTheLiveListAndBatteryFollow()
 		{
-			LiveRig.OpenWorkshop();
+			DesktopUI screen = LiveRig.OpenControlsSandbox();
 			Part body = LiveRig.Spawn("Battery", Vector3.zero);
 			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
 			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
-			GameObject screen = LiveRig.OpenBuildScreen();
 			ControlsTabUI tab = screen.GetComponentInChildren<ControlsTabUI>(true);
 			tab.SetVisible(true);
 			StandIn.Step();
@@ -325,7 +324,7 @@ namespace Lorbetor.Tests
 			try
 			{
 				LiveRig.SetLive(true);
-				LiveRig.TurnOnKeyboard();
+				LiveRig.TurnOn(keyboard);
 				StandIn.Step(2);
 				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
 				Assert.Contains(inputs.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), (t) => t.text == action.name.Value);
