@@ -11,7 +11,7 @@ namespace Lorbetor.Tests
 	{
 		static public void OpenWorkshop()
 		{
-			BuildRun.Workshop();
+			OpenControlsSandbox();
 		}
 
 		static public Part Spawn(string inPartId, Vector3 inPosition)
@@ -36,11 +36,11 @@ namespace Lorbetor.Tests
 			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) inKey, inSignal, MultiBool.True, inParts, false);
 		}
 
-		/// <summary>Turns on the keyboard transmitter, as its toggle in the transmitter bar does with the desktop hand's keyboard.</summary>
+		/// <summary>Turns on the keyboard transmitter with its toggle in the transmitter bar.</summary>
 		static public Transmitter TurnOnKeyboard()
 		{
 			Transmitter transmitter = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
-			transmitter.Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
+			TurnOn(transmitter);
 			return transmitter;
 		}
 

@@ -89,8 +89,7 @@ namespace Lorbetor.Tests
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
 			LiveRig.SetLive(true);
-			Transmitter left = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2);
-			left.Activate(new GameObject("LeftHand").AddComponent<HandKeyboardDevice>(), null);
+			LiveRig.TurnOn(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2));
 			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 
 			LiveRig.Hold(KeyCode.W);

@@ -351,6 +351,7 @@ namespace Lorbetor {
                     robot.GetTransmitterIDs(ids, false);
                 }
 
+                int count = m_Transmitters.Count;
                 for (int i = 0; i < ids.Count; i++) {
                     TransmitterID id = ids[i];
                     if (id == TransmitterID.Null || id >= TransmitterID.Count)
@@ -359,6 +360,10 @@ namespace Lorbetor {
                     GetOrCreateTransmitter(id);
                     m_LiveIDs.Add(id);
                 }
+
+                // the transmitters made for the robots' signals are shown like the others
+                if (m_Transmitters.Count != count)
+                    Broadcast();
             }
 
             m_LiveIDs.Sort();
