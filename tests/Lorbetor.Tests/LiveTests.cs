@@ -83,6 +83,26 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void ToggleSignalLatchesTheMotorOnUntilPressedAgain()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			LiveRig.Bind(KeyCode.T, 2, motor);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+
+			LiveRig.Hold(KeyCode.T);
+			LiveRig.Release(KeyCode.T);
+			StandIn.Step(10);
+			Assert.NotEqual(0, axle.targetAngularVelocity.x);
+
+			LiveRig.Hold(KeyCode.T);
+			LiveRig.Release(KeyCode.T);
+			Assert.Equal(Vector3.zero, axle.targetAngularVelocity);
+		}
+
+		[Fact]
 		public void HandInputDrivesMotorThroughAHandTransmitter()
 		{
 			LiveRig.OpenWorkshop();
@@ -285,6 +305,44 @@ namespace Lorbetor.Tests
 			Assert.True((float) touch["force"] > 0);
 		}
 	
+		/// <summary>
+		/// In the controls tab: adds the keyboard transmitter, adds an action and picks its key, then picks the part and the signal
+		/// the action sends it. Returns the tab's panel.
+		/// </summary>
+		static private Transform BindInControls(DesktopUI inScreen, Part inPart, KeyCode inKey, int inSignal, out TransmitterAction outAction)
+		{
+			ControlsTabUI tab = inScreen.GetComponentInChildren<ControlsTabUI>(true);
+			tab.SetVisible(true);
+			StandIn.Step();
+			Transform panel = tab.transform.parent;
+			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
+			LiveRig.Click(add.transform.Find("Open"));
+			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
+
+			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
+			LiveRig.Click(actions.items[0].transform.Find("Add"));
+			outAction = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).actions[0];
+			PickKey(panel, inKey);
+
+			LiveRig.Check(actions.items[0].item.selectToggle);
+			LiveRig.Check(panel.GetComponentInChildren<ControllablePartListUI>().items.First((i) => i.part == inPart).toggle);
+			LiveRig.Check(panel.GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == inSignal));
+			return panel;
+		}
+
+		/// <summary>Picks a key for the first action with its key picker.</summary>
+		static private void PickKey(Transform inPanel, KeyCode inKey)
+		{
+			LiveRig.Check(inPanel.GetComponentInChildren<TransmitterActionListUI>().items[0].inputPicker.transform.Find("Picker"));
+			LiveRig.Hold(inKey);
+			LiveRig.Release(inKey);
+		}
+
+		static private bool Sends(Part inPart, KeyCode inKey, int inSignal)
+		{
+			return inPart.controllable.data.signals.Exists((s) => s.transmitterID == TransmitterID.Keyboard && s.inputCode == (int) inKey && s.signal == inSignal);
+		}
+
 		[Fact]
 		public void EditedControlsDriveThePartAndTheLiveListAndBatteryFollow()
 		{
@@ -292,32 +350,13 @@ namespace Lorbetor.Tests
 			Part body = LiveRig.Spawn("Battery", Vector3.zero);
 			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
 			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
-			ControlsTabUI tab = screen.GetComponentInChildren<ControlsTabUI>(true);
-			tab.SetVisible(true);
-			StandIn.Step();
 
-			Transform panel = tab.transform.parent;
-			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
-			LiveRig.Click(add.transform.Find("Open"));
-			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
+			BindInControls(screen, bubbles, KeyCode.B, 3, out TransmitterAction action);
 			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
-			Assert.NotNull(keyboard);
-
-			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
-			LiveRig.Click(actions.items[0].transform.Find("Add"));
-			TransmitterAction action = Assert.Single(keyboard.actions);
-			LiveRig.Check(actions.items[0].inputPicker.transform.Find("Picker"));
-			LiveRig.Hold(KeyCode.B);
-			LiveRig.Release(KeyCode.B);
 			Assert.Equal((int) KeyCode.B, action.inputCode.Value);
+			Assert.True(Sends(bubbles, KeyCode.B, 3));
 
-			LiveRig.Check(actions.items[0].item.selectToggle);
-			ControllablePartListUI parts = panel.GetComponentInChildren<ControllablePartListUI>();
-			LiveRig.Check(parts.items.First((i) => i.part == bubbles).toggle);
-			SignalListUI signals = panel.GetComponentInChildren<SignalListUI>();
-			LiveRig.Check(signals.items.First((i) => i.signal == 3));
-			Assert.Contains(bubbles.controllable.data.signals, (s) => s.transmitterID == TransmitterID.Keyboard && s.inputCode == (int) KeyCode.B && s.signal == 3);
-
+			ControlsTabUI tab = screen.GetComponentInChildren<ControlsTabUI>(true);
 			tab.SetVisible(false);
 			GameSettings.properties.requireBatteries.Value = true;
 			try
@@ -340,6 +379,20 @@ namespace Lorbetor.Tests
 			{
 				GameSettings.properties.requireBatteries.Value = false;
 			}
+		}
+	
+		[Fact]
+		public void PickingAnotherKeyForAnActionMovesItsSignals()
+		{
+			DesktopUI screen = LiveRig.OpenControlsSandbox();
+			Part led = LiveRig.Spawn("LED", Vector3.zero);
+			Transform panel = BindInControls(screen, led, KeyCode.L, 0, out TransmitterAction action);
+
+			PickKey(panel, KeyCode.K);
+
+			Assert.Equal((int) KeyCode.K, action.inputCode.Value);
+			Assert.True(Sends(led, KeyCode.K, 0));
+			Assert.False(Sends(led, KeyCode.L, 0));
 		}
 	}
 }
