@@ -21,6 +21,7 @@ namespace Lorbetor.Tests
 			Game.Boot(inDataRoot ?? GameRun.NewDataRoot());
 			GameRun.StepUntil(Game.AtMainMenu);
 			GameSettings.ResetAll();
+			Platform.SetMode(PlatformMode.Desktop);
 			StandIn.RegisterScene(SandboxPath, Scenes.BuildInventorySandbox);
 			SceneManager.LoadScene(SandboxPath);
 			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == SandboxPath
