@@ -20,6 +20,7 @@ namespace Lorbetor.Host
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
 			Parts.Register();
+			StreamingAssets.Install();
 			Dictionary<string, string> assets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
 			foreach (string resource in game.GetManifestResourceNames())

@@ -14,6 +14,12 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
+			return Enter();
+		}
+
+		/// <summary>From the main menu, loads the workshop scene as the sandbox it is.</summary>
+		static public RobotManager Enter()
+		{
 			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
 			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1);
 			StandIn.Step(5);

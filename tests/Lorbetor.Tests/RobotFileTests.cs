@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Lorbetor.Host;
 using Lorbetor.Materials;
 using UnityEngine;
 using Xunit;
@@ -71,6 +72,25 @@ namespace Lorbetor.Tests
 			string again = IOUtil.GetRobotPath("Rover2");
 			Save(again, "Rover2");
 			Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(again));
+		}
+
+		[Fact]
+		public void BuildIsAutosavedOnLeavingAndComesBackOnReturn()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+
+			BeauCast.Messenger.Root.Broadcast(ChallengeManager.Message.Cmd_LoadMainMenu);
+			GameRun.StepUntil(Game.AtMainMenu);
+			Assert.True(File.Exists(IOUtil.GetSteamAutosavePath("Workshop")));
+
+			RobotManager manager = BuildRun.Enter();
+			Robot robot = manager.buildRobot;
+			Assert.NotNull(robot);
+			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(robot.parts[1]));
 		}
 	}
 }

@@ -126,7 +126,7 @@ namespace Lorbetor.Tests
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
 			Robot robot = block.robot;
-			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
 			Part beam = robot.parts[1];
 
 			manager.partSelection.Set(new[] { beam });
