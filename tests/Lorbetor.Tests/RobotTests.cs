@@ -220,5 +220,54 @@ namespace Lorbetor.Tests
 			Assert.True(zone.inBounds);
 			Assert.False(part.highlightable.isInvalid);
 		}
+
+		[Fact]
+		public void SelectGroupUngroupSplitOffCloneAndAlignParts()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part a = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part c = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
+			BuildRun.Drag(hand, b, 0, a, 1);
+			Robot robot = BuildRun.Drag(hand, c, 3, a, 2);
+
+			// selecting a grouped part selects its group
+			manager.partSelection.Set(new[] { a, b });
+			Assert.True(a.isSelected && a.highlightable.isSelected && !c.isSelected);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.GroupSelection);
+			Assert.Equal(2, Assert.Single(robot.groups).parts.Count);
+			manager.partSelection.Set(new[] { a });
+			Assert.Equal(2, manager.partSelection.count);
+			Assert.True(b.isSelected);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.UngroupSelection);
+			Assert.Empty(robot.groups);
+			Assert.Null(a.group);
+
+			// the selected part comes off in a robot of its own, its joint broken
+			manager.partSelection.Set(new[] { c });
+			bool split = false;
+			Robot off = manager.partSelection.BuildSelectionRobot(ref split);
+			Assert.NotSame(robot, off);
+			Assert.Equal(new[] { c }, off.parts);
+			Assert.Equal(new[] { a, b }, robot.parts);
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(b));
+
+			// the clone of a selection is a new robot in the hand, with the selection's joint
+			manager.partSelection.Set(new[] { a, b });
+			Robot clone = manager.partSelection.CloneSelectionAsync(out Part first);
+			first.attachThrowable.ForceAttach(hand);
+			StandIn.Step(5);
+			Assert.True(clone.isHeld);
+			Assert.Equal(new[] { "Block", "Block" }, clone.parts.Select((p) => p.metadata.id));
+			Assert.Single(clone.buildJoints);
+			Assert.Equal(clone.parts, manager.partSelection.objects);
+			Assert.Equal(2, robot.parts.Count);
+
+			// a turned robot squares up to the world axes about a part
+			robot.transform.rotation = Quaternion.Euler(0, 30, 10);
+			robot.AlignToWorldAxes(a);
+			Assert.True(Quaternion.Angle(Quaternion.identity, a.transform.rotation) < 0.01f);
+		}
 	}
 }
