@@ -63,9 +63,7 @@ namespace Lorbetor.Host
 				{
 					for (int side = 0; side < 2; side++)
 					{
-						Vector3 normal = Vector3.zero;
-						normal[axis] = side == 0 ? -1 : 1;
-						zones.Add(Face(snaps, normal, size, zones.Count));
+						zones.Add(Face(snaps, axis, side, size, zones.Count));
 					}
 				}
 
@@ -109,21 +107,23 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A face snap zone on the side of the box facing the normal; its forward is the normal, its grid the face's cells.
+		/// A face snap zone on the side of the box facing along the given axis: its forward is the face's normal,
+		/// its x and y the next two axes (as the resizer of its snap zones expects), its grid the face's cells.
 		/// </summary>
-		static private SnapZone Face(GameObject parent, Vector3 normal, Vector3Int size, int id)
+		static private SnapZone Face(GameObject parent, int axis, int side, Vector3Int size, int id)
 		{
 			GameObject go = Child(parent, "Snap" + id);
 			go.layer = Layers.faceSnap;
-			Vector3 half = (Vector3) size * 0.5f;
-			go.transform.localPosition = Vector3.Scale(normal, half);
-			Vector3 up = Mathf.Abs(normal.y) > 0.5f ? Vector3.forward : Vector3.up;
+			int u = (axis + 1) % 3, v = (axis + 2) % 3;
+			Vector3 normal = Vector3.zero, up = Vector3.zero;
+			normal[axis] = side == 0 ? -1 : 1;
+			up[v] = 1;
+			go.transform.localPosition = normal * (size[axis] * 0.5f);
 			go.transform.localRotation = Quaternion.LookRotation(normal, up);
 
-			Vector3 faceSize = Quaternion.Inverse(go.transform.localRotation) * (Vector3) size;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
-			box.size = new Vector3(Mathf.Abs(Mathf.Round(faceSize.x)), Mathf.Abs(Mathf.Round(faceSize.y)), 0.8f);
+			box.size = new Vector3(size[u], size[v], 0.8f);
 			SnapZone zone = go.AddComponent<SnapZone>();
 			zone.snapID = id;
 			return zone;

@@ -269,5 +269,42 @@ namespace Lorbetor.Tests
 			robot.AlignToWorldAxes(a);
 			Assert.True(Quaternion.Angle(Quaternion.identity, a.transform.rotation) < 0.01f);
 		}
+
+		/// <summary>A resize tool's drag: the part asked to take a size, as one recorded edit.</summary>
+		static private Vector3Int Resize(Part inPart, Vector3Int inSize)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			Vector3Int size = inPart.resizer.Resize(inSize);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+			return size;
+		}
+
+		[Fact]
+		public void ResizingAPartIsConstrainedAndItsCollidersAndSnapZonesFollow()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part beam = BuildRun.Place(hand, "Beam", new Vector3(0, 1, 0));
+			BoxCollider body = (BoxCollider) beam.colliders[0];
+			SnapZoneBase end = beam.snapZones[1], side = beam.snapZones[3];
+			Assert.Equal(new Vector3Int(3, 1, 1), beam.resizer.size);
+			Assert.Equal(3, side.pivots.Count);
+
+			Assert.Equal(new Vector3Int(5, 2, 1), Resize(beam, new Vector3Int(5, 2, 1)));
+			Assert.True(body.size == new Vector3(5, 2, 1));
+			Assert.True(beam.transform.Find("Mesh").localScale == new Vector3(5, 2, 1));
+			Assert.True(end.cachedTransform.localPosition == new Vector3(2.5f, 0, 0));
+			Assert.Equal(2, end.pivots.Count);
+			Assert.Equal(5, side.pivots.Count);
+			Assert.True(beam.bounds.size == new Vector3(5, 2, 1));
+
+			Assert.Equal(new Vector3Int(10, 1, 1), Resize(beam, new Vector3Int(40, 0, 1)));
+			Assert.True(body.size == new Vector3(10, 1, 1));
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(new Vector3Int(5, 2, 1), beam.resizer.size);
+			Assert.True(body.size == new Vector3(5, 2, 1));
+		}
 	}
 }
