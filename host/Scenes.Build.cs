@@ -36,6 +36,7 @@ namespace Lorbetor.Host
 			ui.AddComponent<Canvas>();
 			BuildConfirmPanels(ui);
 			BuildClearButton(ui);
+			BuildRobotBrowser(ui);
 		}
 
 		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>

@@ -1,6 +1,7 @@
 using Lorbetor.Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Lorbetor.Tests
 {
@@ -59,6 +60,51 @@ namespace Lorbetor.Tests
 		{
 			ContextHotKeyHelper.GetActionForMenuAction(inAction, null)();
 			StandIn.Step(10);
+		}
+
+		/// <summary>Opens the robot browser, as its toggle in the build menu does.</summary>
+		static public RobotSaveLoadUI OpenRobotBrowser()
+		{
+			RobotSaveLoadUI browser = Object.FindObjectOfType<RobotSaveLoadUI>(true);
+			browser.gameObject.SetActive(true);
+			StandIn.Step(3);
+			return browser;
+		}
+
+		/// <summary>The UI control of the given name under the root.</summary>
+		static public T Find<T>(Component inRoot, string inName) where T : Component
+		{
+			foreach (T control in inRoot.GetComponentsInChildren<T>(true))
+				if (control.name == inName)
+					return control;
+			return null;
+		}
+
+		/// <summary>Clicks the named button under the root and lets the frames run.</summary>
+		static public void Click(Component inRoot, string inButton, int inFrames = 10)
+		{
+			Find<Button>(inRoot, inButton).onClick.Invoke();
+			StandIn.Step(inFrames);
+		}
+
+		/// <summary>Types a robot name in the browser's name field and saves it with the save button.</summary>
+		static public void SaveAs(RobotSaveLoadUI inBrowser, string inName)
+		{
+			inBrowser.GetComponentInChildren<KeyboardField>(true).text = inName;
+			StandIn.Step(2);
+			Click(inBrowser, "Save", 30);
+		}
+
+		/// <summary>Selects the robot file of the given name in the browser's list.</summary>
+		static public FileItem Select(RobotSaveLoadUI inBrowser, string inName)
+		{
+			FileItem item = null;
+			foreach (FileItem file in inBrowser.GetComponentInChildren<FileBrowser>(true).items)
+				if (file.fileName == inName)
+					item = file;
+			item.toggle.isOn = true;
+			StandIn.Step(3);
+			return item;
 		}
 
 		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using Lorbetor.Host;
 using Lorbetor.Materials;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorbetor.Tests
@@ -37,26 +38,19 @@ namespace Lorbetor.Tests
 			return robot;
 		}
 
-		static private void Save(string inPath, string inName)
-		{
-			bool? saved = null;
-			RobotManager.I.Save(inPath, inName, null, (data, meta) => saved = data && meta, null);
-			GameRun.StepUntil(() => saved != null, 120);
-			Assert.True(saved);
-		}
-
 		[Fact]
-		public void SavedRobotLoadsBackEqual()
+		public void RobotSavedInTheBrowserLoadsBackEqual()
 		{
 			RobotManager manager = BuildRun.Workshop();
 			BuildRobot(out Part motor, out Part beam);
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Rover");
 			string path = IOUtil.GetRobotPath("Rover");
-			Save(path, "Rover");
+			Assert.True(File.Exists(path));
 
-			var loading = manager.Load(path, null);
-			GameRun.StepUntil(() => loading.IsDone(), 300);
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Load", 30);
 
-			Assert.True(loading.IsComplete());
 			Robot robot = Assert.Single(manager.robots);
 			Assert.Same(robot, manager.buildRobot);
 			Assert.Equal("Rover", manager.buildRobotName);
@@ -69,9 +63,83 @@ namespace Lorbetor.Tests
 			Assert.Equal(TransmitterID.Keyboard, Assert.Single(robot.parts[1].controllable.data.signals).transmitterID);
 			Assert.Equal(Color.red, robot.parts[3].material.GetColor(1));
 
-			string again = IOUtil.GetRobotPath("Rover2");
-			Save(again, "Rover2");
-			Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(again));
+			BuildRun.SaveAs(browser, "Rover2");
+			Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(IOUtil.GetRobotPath("Rover2")));
+		}
+
+		[Fact]
+		public void RobotBrowserListsSearchesSortsOverwritesAndDeletesRobots()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			FileBrowser files = browser.GetComponentInChildren<FileBrowser>(true);
+			KeyboardField name = browser.GetComponentInChildren<KeyboardField>(true);
+			BuildRun.SaveAs(browser, "Rover");
+			BuildRun.SaveAs(browser, "Ant");
+			BuildRun.Click(browser, "Clear");
+			files.Reload();
+
+			// newest first, then by name either way
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			BuildRun.Find<Toggle>(browser, "AplhaIncreasing").isOn = true;
+			StandIn.Step(2);
+			Assert.Equal(new[] { "Rover", "Ant" }, files.items.Select((i) => i.fileName));
+			BuildRun.Find<Toggle>(browser, "AplhaDecreasing").isOn = true;
+			StandIn.Step(2);
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+
+			// typing a name that no file has searches for it
+			name.text = "ro";
+			StandIn.Step(2);
+			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			BuildRun.Click(browser, "Clear");
+			files.Reload();
+
+			// the selected robot is overwritten once the popup is confirmed
+			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Select(browser, "Rover");
+			Assert.False(BuildRun.Find<Button>(browser, "Save").gameObject.activeSelf);
+			BuildRun.Click(browser, "Overwrite");
+			OverwritePopup popup = browser.GetComponentInChildren<OverwritePopup>(true);
+			BuildRun.Click(popup, "Yes", 30);
+			RobotData saved = null;
+			Assert.True(BeauData.Serializer.ReadFile(ref saved, IOUtil.GetRobotPath("Rover")));
+			Assert.Equal(2, saved.parts.Count);
+
+			// deleting asks first
+			FileItem ant = BuildRun.Select(browser, "Ant");
+			BuildRun.Click(ant, "Delete");
+			Assert.True(File.Exists(IOUtil.GetRobotPath("Ant")));
+			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
+			Assert.False(File.Exists(IOUtil.GetRobotPath("Ant")));
+			Assert.False(File.Exists(Path.ChangeExtension(IOUtil.GetRobotPath("Ant"), IOUtil.RobotMetaExt)));
+			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+		}
+
+		[Fact]
+		public void RobotExportedAsAPackageImportsBack()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Rover");
+			byte[] robotFile = File.ReadAllBytes(IOUtil.GetRobotPath("Rover"));
+
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Package", 30);
+			string package = IOUtil.GetPackagePath("Rover");
+			Assert.True(File.Exists(package));
+
+			manager.Delete(IOUtil.GetRobotPath("Rover"));
+			string imported = null;
+			RobotManager.ImportPackage(package, () => imported = "", (name) => imported = name);
+			GameRun.StepUntil(() => imported != null, 120);
+			Assert.Equal("Rover", imported);
+			Assert.Equal(robotFile, File.ReadAllBytes(IOUtil.GetRobotPath("Rover")));
 		}
 
 		[Fact]

@@ -1,0 +1,188 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The robot browser of the build's menu (RobotSaveLoadUI): the name field and save, overwrite, load, delete
+	/// and package buttons, the file browser's pages of robot files, the metadata panel and the overwrite popup.
+	/// Built closed: its toggle in the menu opens it.
+	/// </summary>
+	static public partial class Scenes
+	{
+		static public RobotSaveLoadUI BuildRobotBrowser(GameObject inParent)
+		{
+			RobotTagLibrary tags = Resources.Load<RobotTagLibrary>("Robots/RobotTagLibrary");
+			GameObject go = BrowserObject(inParent, "RobotBrowser");
+			go.SetActive(false);
+			RobotSaveLoadUI ui = go.AddComponent<RobotSaveLoadUI>();
+
+			StandIn.Set(ui, "m_Platform", PlatformMode.Desktop);
+			StandIn.Set(ui, "m_Browser", BuildFileBrowser(go, tags));
+			StandIn.Set(ui, "m_NameField", BuildNameField(go));
+			StandIn.Set(ui, "m_PreviewImage", BrowserChild<RawImage>(go, "Preview"));
+			StandIn.Set(ui, "m_LoadButton", BrowserChild<Button>(go, "Load"));
+			StandIn.Set(ui, "m_UploadButton", TextButton(go, "Upload"));
+			StandIn.Set(ui, "m_UnsubscribeButton", BrowserChild<Button>(go, "Unsubscribe"));
+			StandIn.Set(ui, "m_WoskshopButton", BrowserChild<Button>(go, "Workshop"));
+			StandIn.Set(ui, "m_SaveButton", BrowserChild<Button>(go, "Save"));
+			StandIn.Set(ui, "m_OverwriteButton", BrowserChild<Button>(go, "Overwrite"));
+			StandIn.Set(ui, "m_ClearButton", BrowserChild<Button>(go, "Clear"));
+			StandIn.Set(ui, "m_OverwriteBackground", BrowserObject(go, "OverwriteBackground"));
+			StandIn.Set(ui, "m_ConfirmPopup", BuildOverwritePopup(go, tags));
+			StandIn.Set(ui, "m_DirectoryButton", BrowserChild<Button>(go, "Directory"));
+			StandIn.Set(ui, "m_DirectoryLabel", BrowserChild<TextMeshProUGUI>(go, "DirectoryLabel"));
+			StandIn.Set(ui, "m_DeleteMessage", new I2.Loc.LocalizedString("ui_build/delete_robot_confirm"));
+			StandIn.Set(ui, "m_steamWorkshop", BrowserChild<SteamWorkshop>(go, "SteamWorkshop"));
+
+			StandIn.Set(ui, "m_PackageRobotButton", BrowserChild<Button>(go, "Package"));
+			StandIn.Set(ui, "m_PrebuiltButton", BrowserChild<Button>(go, "Prebuilt"));
+			StandIn.Set(ui, "m_LorbetorRepairButton", BrowserChild<Button>(go, "LorbetorRepair"));
+			StandIn.Set(ui, "m_StreamingAssets", Resources.Load<StreamingAssetsManifest>("Robots/StreamingAssetsManifest"));
+			StandIn.Set(ui, "m_MetadataUI", BuildMetadataPanel(go, tags));
+			BadgedToggleItem toggle = BrowserChild<BadgedToggleItem>(inParent, "RobotBrowserToggle");
+			StandIn.Set(toggle, "m_Selectable", toggle.gameObject.AddComponent<Toggle>());
+			StandIn.Set(ui, "m_Toggle", toggle);
+			StandIn.Set(ui, "m_Description", BrowserChild<TMP_InputField>(go, "Description"));
+			StandIn.Set(ui, "m_TagText", BrowserChild<TextMeshProUGUI>(go, "Tags"));
+			BuildSortOptions(go);
+			StandIn.Set(ui, "m_ScriptedTag", JsonUtility.FromJson<RobotTag>("{ \"m_Id\": \"5b9e0c42-6f1d-4a3b-8e2c-7d4f1a9b0c31\", \"m_Category\": \"Trait\" }"));
+			return ui;
+		}
+
+		/// <summary>The sort menu: one toggle per order, each showing its label as the chosen one.</summary>
+		static private void BuildSortOptions(GameObject inParent)
+		{
+			GameObject menu = BrowserObject(inParent, "Sort");
+			TextMeshProUGUI selected = BrowserChild<TextMeshProUGUI>(menu, "Selected");
+			foreach (FileBrowser.SortMethod method in System.Enum.GetValues(typeof(FileBrowser.SortMethod)))
+			{
+				SaveLoadSort option = BrowserChild<SaveLoadSort>(menu, method.ToString());
+				TextMeshProUGUI label = BrowserChild<TextMeshProUGUI>(option.gameObject, "Label");
+				label.text = method.ToString();
+				StandIn.Set(option, "m_selectionText", label);
+				StandIn.Set(option, "m_selectedText", selected);
+				StandIn.Set(option, "m_method", method);
+				option.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(option.SetText);
+			}
+		}
+
+		static private FileBrowser BuildFileBrowser(GameObject inParent, RobotTagLibrary inTags)
+		{
+			FileBrowser browser = BrowserChild<FileBrowser>(inParent, "Files");
+			GameObject go = browser.gameObject;
+			ItemView view = BrowserChild<ItemView>(go, "View");
+			StandIn.Set(browser, "m_View", view);
+
+			PagesControl pages = BrowserChild<PagesControl>(go, "Pages");
+			StandIn.Set(pages, "m_Root", BrowserObject(pages.gameObject, "Root").transform);
+			StandIn.Set(pages, "m_Template", BrowserObject(pages.gameObject, "PageTemplate").transform);
+			StandIn.Set(pages, "m_ControlsHolder", BrowserObject(pages.gameObject, "Controls"));
+			StandIn.Set(pages, "m_PageTextTMP", BrowserChild<TextMeshProUGUI>(pages.gameObject, "PageText"));
+			StandIn.Set(pages, "m_NextButton", BrowserChild<Button>(pages.gameObject, "Next"));
+			StandIn.Set(pages, "m_PrevButton", BrowserChild<Button>(pages.gameObject, "Prev"));
+			StandIn.Set(browser, "m_Pages", pages);
+
+			StandIn.Set(browser, "m_PoolRoot", BrowserObject(go, "Pool").transform);
+			StandIn.Set(browser, "m_ItemsPerPage", 4);
+			StandIn.Set(browser, "m_EmptyTemplate", StandIn.CreatePrefab("EmptyFileItem", (empty) => empty.AddComponent<RectTransform>()).GetComponent<RectTransform>());
+			StandIn.Set(browser, "m_ItemTemplate", FileItemPrefab(inTags));
+			SelectionToggleGroup toggles = BrowserChild<SelectionToggleGroup>(go, "Toggles");
+			StandIn.Set(browser, "m_ToggleGroup", toggles);
+			StandIn.Set(browser, "m_TagLibrary", inTags);
+			return browser;
+		}
+
+		/// <summary>A robot file in the browser: its name, preview, toggle, delete button and icons.</summary>
+		static private FileItem FileItemPrefab(RobotTagLibrary inTags)
+		{
+			FileItem item = null;
+			StandIn.CreatePrefab("FileItem", (go) => {
+				go.AddComponent<RectTransform>();
+				item = go.AddComponent<FileItem>();
+				StandIn.Set(item, "m_PreviewImage", BrowserChild<RawImage>(go, "Preview"));
+				StandIn.Set(item, "m_NameText", BrowserChild<TextMeshProUGUI>(go, "Name"));
+				StandIn.Set(item, "m_DeleteButton", BrowserChild<Button>(go, "Delete"));
+				StandIn.Set(item, "m_UnsubscribeButton", BrowserChild<Button>(go, "Unsubscribe"));
+				StandIn.Set(item, "m_Toggle", go.AddComponent<Toggle>());
+				item.m_LoadingIcon = BrowserChild<Image>(go, "Loading");
+				item.m_LorbetorPreBuiltIcon = BrowserChild<Image>(go, "Prebuilt");
+				item.m_ScriptedIcon = BrowserChild<Image>(go, "Scripted");
+				item.m_SteamIcon = BrowserChild<Image>(go, "Steam");
+				StandIn.Set(item, "m_Badges", new TagBadgeUI[0]);
+				StandIn.Set(item, "m_MoreBadgesText", BrowserChild<TextMeshProUGUI>(go, "MoreBadges"));
+				StandIn.Set(item, "m_TagLibrary", inTags);
+			});
+			return item;
+		}
+
+		static private KeyboardField BuildNameField(GameObject inParent)
+		{
+			KeyboardField field = BrowserChild<KeyboardField>(inParent, "Name");
+			TMP_InputField input = field.gameObject.AddComponent<TMP_InputField>();
+			StandIn.Set(field, "m_InputFieldTMP", input);
+			return field;
+		}
+
+		static private OverwritePopup BuildOverwritePopup(GameObject inParent, RobotTagLibrary inTags)
+		{
+			OverwritePopup popup = BrowserChild<OverwritePopup>(inParent, "OverwritePopup");
+			GameObject go = popup.gameObject;
+			StandIn.Set(popup, "m_NameText", new TMP_Text[] { BrowserChild<TextMeshProUGUI>(go, "Name") });
+			StandIn.Set(popup, "m_CurrentImage", BrowserChild<RawImage>(go, "Current"));
+			StandIn.Set(popup, "m_NewImage", BrowserChild<RawImage>(go, "New"));
+			StandIn.Set(popup, "m_ConfirmButton", BrowserChild<Button>(go, "Yes"));
+			StandIn.Set(popup, "m_CancelButton", BrowserChild<Button>(go, "No"));
+			StandIn.Set(popup, "m_CurrentLoadingIndicator", BrowserChild<RectTransform>(go, "CurrentLoading"));
+			StandIn.Set(popup, "m_NewLoadingIndicator", BrowserChild<RectTransform>(go, "NewLoading"));
+			StandIn.Set(popup, "m_TagLibrary", inTags);
+			StandIn.Set(popup, "m_BadgesCurrent", new TagBadgeUI[0]);
+			StandIn.Set(popup, "m_MoreBadgesTextCurrent", BrowserChild<TextMeshProUGUI>(go, "MoreCurrent"));
+			StandIn.Set(popup, "m_BadgesNew", new TagBadgeUI[0]);
+			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(go, "MoreNew"));
+			popup.m_Popup = BrowserChild<RectTransform>(go, "Popup");
+			popup.m_Background = BrowserChild<RectTransform>(go, "Background");
+			return popup;
+		}
+
+		static private RobotMetadataUI BuildMetadataPanel(GameObject inParent, RobotTagLibrary inTags)
+		{
+			RobotMetadataUI meta = BrowserChild<RobotMetadataUI>(inParent, "Metadata");
+			GameObject go = meta.gameObject;
+			StandIn.Set(meta, "m_Content", BrowserObject(go, "Content"));
+			StandIn.Set(meta, "m_NameText", BrowserChild<TextMeshProUGUI>(go, "Name"));
+			StandIn.Set(meta, "m_CreatorText", BrowserChild<TextMeshProUGUI>(go, "Creator"));
+			StandIn.Set(meta, "m_DescriptionText", BrowserChild<TextMeshProUGUI>(go, "Description"));
+			StandIn.Set(meta, "m_PartCountText", BrowserChild<TextMeshProUGUI>(go, "PartCount"));
+			StandIn.Set(meta, "m_TagsText", BrowserChild<TextMeshProUGUI>(go, "Tags"));
+			StandIn.Set(meta, "m_PrebuiltIndicator", BrowserObject(go, "Prebuilt"));
+			StandIn.Set(meta, "m_ScriptedIndicator", BrowserObject(go, "Scripted"));
+			StandIn.Set(meta, "m_ReadOnlyIndicator", BrowserObject(go, "ReadOnly"));
+			StandIn.Set(meta, "m_TagLibrary", inTags);
+			return meta;
+		}
+
+		/// <summary>A button with a text label under it.</summary>
+		static private Button TextButton(GameObject inParent, string inName)
+		{
+			Button button = BrowserChild<Button>(inParent, inName);
+			BrowserChild<TextMeshProUGUI>(button.gameObject, "Label");
+			return button;
+		}
+
+		static private T BrowserChild<T>(GameObject inParent, string inName) where T : Component
+		{
+			GameObject go = BrowserObject(inParent, inName);
+			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}
+
+		static private GameObject BrowserObject(GameObject inParent, string inName)
+		{
+			GameObject go = new GameObject(inName);
+			go.AddComponent<RectTransform>();
+			go.transform.SetParent(inParent.transform, false);
+			return go;
+		}
+	}
+}
