@@ -126,7 +126,7 @@ namespace Lorbetor.Tests
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
 			Robot robot = block.robot;
-			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
 			Part beam = robot.parts[1];
 
 			manager.partSelection.Set(new[] { beam });
@@ -219,6 +219,92 @@ namespace Lorbetor.Tests
 			StandIn.Step(5);
 			Assert.True(zone.inBounds);
 			Assert.False(part.highlightable.isInvalid);
+		}
+
+		[Fact]
+		public void SelectGroupUngroupSplitOffCloneAndAlignParts()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part a = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part c = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
+			BuildRun.Drag(hand, b, 0, a, 1);
+			Robot robot = BuildRun.Drag(hand, c, 3, a, 2);
+
+			// selecting a grouped part selects its group
+			manager.partSelection.Set(new[] { a, b });
+			Assert.True(a.isSelected && a.highlightable.isSelected && !c.isSelected);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.GroupSelection);
+			Assert.Equal(2, Assert.Single(robot.groups).parts.Count);
+			manager.partSelection.Set(new[] { a });
+			Assert.Equal(2, manager.partSelection.count);
+			Assert.True(b.isSelected);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.UngroupSelection);
+			Assert.Empty(robot.groups);
+			Assert.Null(a.group);
+
+			// the selected part comes off in a robot of its own, its joint broken
+			manager.partSelection.Set(new[] { c });
+			bool split = false;
+			Robot off = manager.partSelection.BuildSelectionRobot(ref split);
+			Assert.NotSame(robot, off);
+			Assert.Equal(new[] { c }, off.parts);
+			Assert.Equal(new[] { a, b }, robot.parts);
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(b));
+
+			// the clone of a selection is a new robot in the hand, with the selection's joint
+			manager.partSelection.Set(new[] { a, b });
+			Robot clone = manager.partSelection.CloneSelectionAsync(out Part first);
+			first.attachThrowable.ForceAttach(hand);
+			StandIn.Step(5);
+			Assert.True(clone.isHeld);
+			Assert.Equal(new[] { "Block", "Block" }, clone.parts.Select((p) => p.metadata.id));
+			Assert.Single(clone.buildJoints);
+			Assert.Equal(clone.parts, manager.partSelection.objects);
+			Assert.Equal(2, robot.parts.Count);
+
+			// a turned robot squares up to the world axes about a part
+			robot.transform.rotation = Quaternion.Euler(0, 30, 10);
+			robot.AlignToWorldAxes(a);
+			Assert.True(Quaternion.Angle(Quaternion.identity, a.transform.rotation) < 0.01f);
+		}
+
+		/// <summary>A resize tool's drag: the part asked to take a size, as one recorded edit.</summary>
+		static private Vector3Int Resize(Part inPart, Vector3Int inSize)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			Vector3Int size = inPart.resizer.Resize(inSize);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+			return size;
+		}
+
+		[Fact]
+		public void ResizingAPartIsConstrainedAndItsCollidersAndSnapZonesFollow()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part beam = BuildRun.Place(hand, "Beam", new Vector3(0, 1, 0));
+			BoxCollider body = (BoxCollider) beam.colliders[0];
+			SnapZoneBase end = beam.snapZones[1], side = beam.snapZones[3];
+			Assert.Equal(new Vector3Int(3, 1, 1), beam.resizer.size);
+			Assert.Equal(3, side.pivots.Count);
+
+			Assert.Equal(new Vector3Int(5, 2, 1), Resize(beam, new Vector3Int(5, 2, 1)));
+			Assert.True(body.size == new Vector3(5, 2, 1));
+			Assert.True(beam.transform.Find("Mesh").localScale == new Vector3(5, 2, 1));
+			Assert.True(end.cachedTransform.localPosition == new Vector3(2.5f, 0, 0));
+			Assert.Equal(2, end.pivots.Count);
+			Assert.Equal(5, side.pivots.Count);
+			Assert.True(beam.bounds.size == new Vector3(5, 2, 1));
+
+			Assert.Equal(new Vector3Int(10, 1, 1), Resize(beam, new Vector3Int(40, 0, 1)));
+			Assert.True(body.size == new Vector3(10, 1, 1));
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(new Vector3Int(5, 2, 1), beam.resizer.size);
+			Assert.True(body.size == new Vector3(5, 2, 1));
 		}
 	}
 }
