@@ -160,5 +160,32 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
 			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(robot.parts[1]));
 		}
+
+		[Fact]
+		public void PartsTheGameNoLongerHasAreLeftOutOfALoadedRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(0, 3, 0)), 2, block, 2);
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Rover");
+
+			// a robot file from a version of the game that had a part this one has not
+			string path = IOUtil.GetRobotPath("Rover");
+			RobotData data = null;
+			Assert.True(BeauData.Serializer.ReadFile(ref data, path));
+			((PartData) data.parts[1]).hashId = InventoryMetadata.HashOf("RetiredPart");
+			Assert.True(IOUtil.SaveData(data, path, BeauData.Serializer.Format.Binary));
+
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Load", 30);
+
+			Robot robot = manager.buildRobot;
+			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Assert.True(joint.IsPartConnected(robot.parts[0]) && joint.IsPartConnected(robot.parts[1]));
+		}
 	}
 }

@@ -306,5 +306,27 @@ namespace Lorbetor.Tests
 			Assert.Equal(new Vector3Int(5, 2, 1), beam.resizer.size);
 			Assert.True(body.size == new Vector3(5, 2, 1));
 		}
+
+		[Fact]
+		public void NoSnapWhereThePreviewOverlapsTheOtherRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part fixedPart = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part heldPart = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			SnapPreview preview = BuildRun.Bring(hand, heldPart, 0, fixedPart, 1);
+			Part other = preview.robot == heldPart.robot ? fixedPart : heldPart;
+
+			foreach (ColliderPreview copy in preview.GetComponentsInChildren<ColliderPreview>(true))
+				StandIn.Raise(copy.gameObject, "OnTriggerEnter", other.colliders[0]);
+			StandIn.Step(2);
+			Assert.True(preview.isColliding);
+			hand.DetachObject(heldPart.robot.gameObject);
+			StandIn.Step(5);
+
+			Robot robot = Assert.Single(manager.robots);
+			Assert.Equal(2, robot.parts.Count);
+			Assert.Empty(robot.buildJoints);
+		}
 	}
 }
