@@ -4,8 +4,14 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	public class KeyboardTests
+	public class KeyboardTests : System.IDisposable
 	{
+		/// <summary>The platform mode outlives the game: the next test starts with no headset again.</summary>
+		public void Dispose()
+		{
+			Platform.SetMode(PlatformMode.Desktop);
+		}
+
 		[Fact]
 		public void DesktopFieldTakesTypedText()
 		{
