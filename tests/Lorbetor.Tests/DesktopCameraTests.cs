@@ -4,8 +4,14 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	public class DesktopCameraTests
+	public class DesktopCameraTests : System.IDisposable
 	{
+		/// <summary>Settings outlive the game: the next test starts with the default camera mode.</summary>
+		public void Dispose()
+		{
+			GameSettings.properties.desktopCameraMode.Value = DesktopCameraMode.Standard;
+		}
+
 		[Fact]
 		public void CameraOrbitsZoomsAndSwitchesMode()
 		{
