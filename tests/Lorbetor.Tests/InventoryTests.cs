@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
@@ -19,21 +20,21 @@ namespace Lorbetor.Tests
 			Assert.Equal("1 / 2", ui.transform.Find("Pages/Controls/PageText").GetComponent<TextMeshProUGUI>().text);
 
 			ui.transform.Find("Pages/Controls/Next").GetComponent<Button>().onClick.Invoke();
-			Assert.Equal(new[] { "Hub" }, Shown(ui));
+			Assert.Equal(new[] { "Hub", "LightBlock", "HeavyBlock" }, Shown(ui));
 
 			SelectCategory(ui, "Power");
 			Assert.Equal(new[] { "Battery" }, Shown(ui));
 
-			Field(ui, "Search").text = "b";
+			Field(ui, "Search").text = "block";
 			StandIn.Step();
-			Assert.Equal(new[] { "Block", "Beam", "Hub", "Battery" }, Shown(ui));
+			Assert.Equal(new[] { "Block", "LightBlock", "HeavyBlock" }, Shown(ui));
 
 			Field(ui, "Search").text = "";
 			SelectCategory(ui, "Structure");
 			Edit(Field(ui, "MaxCost"), "2");
 			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, Shown(ui));
 			Edit(Field(ui, "MaxMass"), "0.3");
-			Assert.Equal(new[] { "Block", "Plate", "Rod" }, Shown(ui));
+			Assert.Equal(new[] { "Block", "Plate", "Rod", "LightBlock" }, Shown(ui));
 		}
 	
 		[Fact]
@@ -105,8 +106,174 @@ namespace Lorbetor.Tests
 			Assert.Equal("Beam", Text(tooltip, "Holder/Title"));
 			Assert.Equal("$3", Text(tooltip, "Holder/Stats/Cost/Value"));
 			Assert.Equal("$1 per unit", Text(tooltip, "Holder/Stats/CostPerUnit"));
-			Assert.Equal(0.6f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
+			Assert.Equal(0.2f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			Assert.Equal("3 x 1 x 1", Text(tooltip, "Holder/Stats/Size/Value"));
+			Assert.Equal(1, tooltip.transform.Find("Holder/Icon").childCount);
+		}
+
+		[Fact]
+		public void PaintThemesAreMadeRenamedColouredDuplicatedAndDeleted()
+		{
+			LoadSandbox();
+			Transform themes = OpenPaintThemes();
+			PaintThemeManager paint = RobotManager.I.paintThemeManager;
+
+			Press(themes, "NewTheme");
+			PaintTheme theme = Assert.Single(paint.userPaintThemes);
+			Assert.Equal("New Theme", theme.themeName);
+
+			Press(themes, "EditThemeName");
+			Edit(Field(themes, "Name"), "Racing");
+			Assert.Equal("Racing", theme.themeName);
+
+			PickColor(themes.Find("PrimaryColor"), Color.red);
+			PickColor(themes.Find("TertiaryColor"), Color.blue);
+			Assert.Equal(Color.red, theme.definition.colorSlots[1].Color);
+			Assert.Equal(Color.blue, theme.definition.colorSlots[3].Color);
+
+			Press(themes, "DuplicateTheme");
+			PaintTheme copy = paint.userPaintThemes[1];
+			Assert.Equal("Racing (1)", copy.themeName);
+			Assert.Equal(Color.red, copy.definition.colorSlots[1].Color);
+			Assert.NotEqual(theme.themeGuid, copy.themeGuid);
+
+			Press(themes, "DeleteTheme");
+			StandIn.Step(20);
+			Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "RedConfirm");
+			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
+			Assert.Same(theme, Assert.Single(paint.userPaintThemes));
+		}
+
+		[Fact]
+		public void PaintThemeIsAppliedToSelectedParts()
+		{
+			PartsUI ui = LoadSandbox();
+			Part block = PlacePart(ui, "Plate");
+			Part rod = PlacePart(ui, "Rod");
+			Transform themes = OpenPaintThemes();
+			Press(themes, "NewTheme");
+			PickColor(themes.Find("PrimaryColor"), Color.green);
+			PaintTheme theme = RobotManager.I.paintThemeManager.userPaintThemes[0];
+
+			RobotManager.I.partSelection.Set(block);
+			Press(themes, "ApplyThemeToSelection");
+			Assert.Equal(theme.themeGuid, block.paintThemeId);
+			Assert.Equal(Color.green, block.material.GetColor(1));
+			Assert.NotEqual(Color.green, rod.material.GetColor(1));
+
+			Press(themes, "RemoveThemesFromPartSelection");
+			Assert.Empty(block.paintThemeId);
+			Assert.NotEqual(Color.green, block.material.GetColor(1));
+		}
+
+		[Fact]
+		public void PaintToolFillsTheClickedPartWithTheVertexColour()
+		{
+			PartsUI ui = LoadSandbox();
+			Part block = PlacePart(ui, "Plate");
+			Color baseColor = block.material.GetColor(0);
+			Transform modes = OpenPaintThemes().parent.Find("PaintModes");
+			modes.Find("VertexFill").GetComponent<Toggle>().isOn = true;
+			PickColor(modes.Find("Color"), Color.yellow);
+
+			PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable.isOn = true;
+			StandIn.Step();
+			Assert.IsType<PaintTool>(PlayerManager.desktopPlayer.tool);
+			PlayerManager.desktopPlayer.hand.HoverLock(block.interactable);
+			Click();
+
+			for (int slot = 1; slot <= 5; slot++)
+				Assert.Equal(Color.yellow, block.material.GetColor(slot));
+			Assert.Equal(baseColor, block.material.GetColor(0));
+			Assert.Equal(5, block.materialOverrideData.ColorOverrides.Count);
+		}
+
+		[Fact]
+		public void PaintThemeSavedToTheLibraryIsLoadedBackNextTime()
+		{
+			string dataRoot = GameRun.NewDataRoot();
+			LoadSandbox(dataRoot);
+			Transform themes = OpenPaintThemes();
+			Press(themes, "NewTheme");
+			Press(themes, "EditThemeName");
+			Edit(Field(themes, "Name"), "Racing");
+			PickColor(themes.Find("PrimaryColor"), Color.red);
+
+			Press(themes, "SaveTheme");
+			StandIn.Step(20);
+			Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "GreenConfirm");
+			Assert.True(System.IO.File.Exists(IOUtil.GetPaintThemePath("Racing")));
+
+			LoadSandbox(dataRoot);
+			themes = OpenPaintThemes();
+			Press(themes, "NewTheme");
+			PaintTheme other = Assert.Single(RobotManager.I.paintThemeManager.userPaintThemes);
+			Assert.NotEqual(Color.red, other.definition.colorSlots[1].Color);
+			themes.Find("LoadTheme").GetComponent<Toggle>().isOn = true;
+			StandIn.Step(5);
+			PaintThemeItem saved = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>().GetComponentsInChildren<PaintThemeItem>().Single();
+			Assert.Equal("Racing", saved.FileName);
+			saved.SelectAndNotify();
+			StandIn.Step();
+			Assert.Equal(Color.red, other.definition.colorSlots[1].Color);
+			Assert.Equal("New Theme", other.themeName);
+		}
+
+		[Fact]
+		public void WeightMaterialChangesPartMassAndCost()
+		{
+			PartsUI ui = LoadSandbox();
+			Field(ui, "Search").text = "block";
+			StandIn.Step();
+			Part block = PlacePart(ui, "Block");
+			Part light = PlacePart(ui, "LightBlock");
+			Part heavy = PlacePart(ui, "HeavyBlock");
+
+			Assert.Equal(0.2f, block.mass, 3);
+			Assert.Equal(0.1f, light.mass, 3);
+			Assert.Equal(0.4f, heavy.mass, 3);
+			Assert.Equal(1f, light.cost);
+			Assert.Equal(2f, heavy.cost);
+			Assert.True(heavy.transform.Find("Mesh/Large").gameObject.activeSelf);
+			Assert.False(heavy.transform.Find("Mesh/Unspecified").gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void LockStatesAreSavedAndComeBackNextRun()
+		{
+			string dataRoot = GameRun.NewDataRoot();
+			LoadSandbox(dataRoot);
+			InventoryManager.I.UnlockInventoryGroup(Resources.Load<InventoryGroup>("Inventory/LockedCosmetics"));
+			InventoryManager.I.partsLockStateTable.SetState(InventoryMetadata.HashOf("Battery"), LockState.Owned);
+
+			LoadSandbox(dataRoot);
+			Assert.Equal(LockState.GiftLocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
+			Assert.Equal(LockState.Owned, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Battery")));
+			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Block")));
+		}
+
+		[Fact]
+		public void SandboxUnlocksEveryPartUntilItEndsWithoutSavingIt()
+		{
+			string dataRoot = GameRun.NewDataRoot();
+			PartsUI ui = LoadSandbox(dataRoot);
+			SelectCategory(ui, "Cosmetics");
+			PartButton hat = Button(ui, "TopHat");
+
+			InventoryManager.I.SwitchToSandboxMode();
+			StandIn.Step();
+			Assert.True(hat.interactable);
+			InventoryManager.I.SaveLockStates();
+
+			InventoryManager.I.SwitchFromSandboxMode();
+			StandIn.Step();
+			Assert.False(hat.interactable);
+			Assert.True(hat.transform.Find("Locked").gameObject.activeSelf);
+
+			InventoryManager.I.SwitchToSandboxMode();
+			InventoryManager.I.SaveLockStates();
+			LoadSandbox(dataRoot);
+			Assert.Equal(LockState.Locked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
 		}
 
 		static private string Text(Component inRoot, string inPath)

@@ -1,0 +1,486 @@
+using System;
+using System.Collections.Generic;
+using MassProperties;
+using UnityEngine;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The editor's baking of part prefabs, done in code: a part is a unit cube with its collider, a snap zone on each
+	/// face it joins by, its properties and its controllable, with the fields the editor caches filled in; each part
+	/// gets its PartMetadata asset. This file holds the parts that work in live mode (motors, batteries, lights ...).
+	/// </summary>
+	static public partial class Parts
+	{
+		/// <summary>Faces of a unit cube, as snap zone directions.</summary>
+		static public readonly Vector3[] AllFaces = { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
+
+		#region Building blocks
+
+		/// <summary>
+		/// Makes the GameObject a part: its collider, a snap zone on each given face (snap ids in that order), and the
+		/// components every part has (Interactable, AttachGrabbable, Highlightable), cached as the editor does.
+		/// </summary>
+		static public T MakePart<T>(GameObject go, PartType inType, float inMass, params Vector3[] inFaces) where T : Part
+		{
+			T part = MakeBody<T>(go, inMass);
+			StandIn.Set(part, "m_PartType", inType);
+			StandIn.Set(part, "m_SnapZones", MakeSnaps(go, inFaces));
+			return part;
+		}
+
+		/// <summary>The components every part has, with a unit-cube collider (none if no mass is given: a multi-part's root).</summary>
+		static private T MakeBody<T>(GameObject go, float inMass) where T : Part
+		{
+			T part = go.AddComponent<T>();
+			StandIn.Set(part, "m_Transform", go.transform);
+			StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
+			StandIn.Set(part, "m_Highlightable", go.AddComponent<Highlightable>());
+			StandIn.Set(part, "m_AttachThrowable", go.AddComponent<AttachGrabbable>());
+			StandIn.Set(part, "m_Mass", inMass);
+			StandIn.Set(part, "m_MeshVariants", new PartMeshVariant[0]);
+			StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, Vector3.one));
+			StandIn.Set(part, "m_SnapZones", new SnapZoneBase[0]);
+			if (inMass <= 0)
+				return part;
+
+			BoxCollider body = Child(go, "Collider").AddComponent<BoxCollider>();
+			body.size = Vector3.one;
+			StandIn.Set(part, "m_Colliders", new Collider[] { body });
+			StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = body, Density = inMass } });
+			StandIn.Set(part, "m_ColliderVolumes", new List<float>() { 1f });
+			StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
+			return part;
+		}
+
+		/// <summary>A face snap zone on each given face of a unit cube, snap ids in that order.</summary>
+		static private SnapZoneBase[] MakeSnaps(GameObject go, Vector3[] inFaces)
+		{
+			SnapZoneBase[] zones = new SnapZoneBase[inFaces.Length];
+			for (int i = 0; i < inFaces.Length; i++)
+			{
+				GameObject snap = Child(go, "Snap" + i);
+				snap.layer = Layers.faceSnap;
+				snap.transform.localPosition = inFaces[i] * 0.5f;
+				snap.transform.localRotation = Quaternion.LookRotation(inFaces[i], Mathf.Abs(inFaces[i].y) > 0.5f ? Vector3.forward : Vector3.up);
+				SnapZone zone = snap.AddComponent<SnapZone>();
+				zone.GetComponent<BoxCollider>().size = new Vector3(1, 1, 0.8f);
+				zone.snapID = i;
+				zones[i] = zone;
+			}
+			return zones;
+		}
+
+		/// <summary>A subpart of a multi-part: a part of its own under the root, that comes back to its place when the robot is restored.</summary>
+		static private Part Subpart(MultiPart inRoot, string inName, Vector3 inPosition, float inMass)
+		{
+			GameObject go = Child(inRoot.gameObject, inName);
+			go.transform.localPosition = inPosition;
+			Part part = MakeBody<Part>(go, inMass);
+			StandIn.Set(part, "m_MultiPart", inRoot);
+			StandIn.Set(part, "m_DefaultPosition", inPosition);
+			StandIn.Set(part, "m_DefaultRotation", Quaternion.identity);
+			return part;
+		}
+
+		/// <summary>A joint between two subparts of a multi-part, set up by the preset; its x (the joint's axis) points along the given direction.</summary>
+		static private MultiPartJoint Hinge(MultiPart inRoot, string inName, Part inA, Part inB, JointType inType, JointPreset inPreset, Vector3 inAxis)
+		{
+			GameObject go = Child(inRoot.gameObject, inName);
+			go.transform.position = inB.transform.position;
+			go.transform.localRotation = Quaternion.FromToRotation(Vector3.right, inAxis);
+			MultiPartJoint joint = go.AddComponent<MultiPartJoint>();
+			StandIn.Set(joint, "m_PartA", inA);
+			StandIn.Set(joint, "m_PartB", inB);
+			StandIn.Set(joint, "m_JointType", inType);
+			StandIn.Set(joint, "m_Preset", inPreset);
+			return joint;
+		}
+
+		/// <summary>A trigger zone of a claw, on the given part.</summary>
+		static private ClawTrigger ClawZone(Part inPart, MultiPartJoint inJoint)
+		{
+			GameObject go = Child(inPart.gameObject, "Trigger");
+			go.transform.localPosition = Vector3.forward * 0.5f;
+			BoxCollider box = go.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			ClawTrigger trigger = go.AddComponent<ClawTrigger>();
+			StandIn.Set(trigger, "m_Joint", inJoint);
+			return trigger;
+		}
+
+		/// <summary>Gives the part its editable properties, as the prefab's inspector lists them.</summary>
+		static public ConfigurableProperties AddProperties(Part inPart, params ConfigurablePropertiesData.Entry[] inEntries)
+		{
+			ConfigurableProperties props = inPart.gameObject.AddComponent<ConfigurableProperties>();
+			ConfigurablePropertiesData data = new ConfigurablePropertiesData();
+			StandIn.Set(data, "m_Entries", new List<ConfigurablePropertiesData.Entry>(inEntries));
+			StandIn.Set(props, "m_Data", data);
+			StandIn.Set(inPart, "m_Properties", props);
+			return props;
+		}
+
+		static public ConfigurablePropertiesData.Entry Float(string inKey, float inValue)
+		{
+			return new ConfigurablePropertiesData.Entry() { key = inKey, kind = ConfigurablePropertiesData.ValueKind.Float, floatValue = inValue };
+		}
+
+		static public ConfigurablePropertiesData.Entry Bool(string inKey, bool inValue)
+		{
+			return new ConfigurablePropertiesData.Entry() { key = inKey, kind = ConfigurablePropertiesData.ValueKind.Bool, boolValue = inValue };
+		}
+
+		static public ConfigurablePropertiesData.Entry Text(string inKey, string inValue)
+		{
+			return new ConfigurablePropertiesData.Entry() { key = inKey, kind = ConfigurablePropertiesData.ValueKind.String, stringValue = inValue };
+		}
+
+		/// <summary>Gives the part its controllable.</summary>
+		static public T AddControllable<T>(Part inPart, float inPowerDraw) where T : ControllableBase
+		{
+			T controllable = inPart.gameObject.AddComponent<T>();
+			StandIn.Set(controllable, "m_Part", inPart);
+			StandIn.Set(controllable, "m_PowerDraw", inPowerDraw);
+			StandIn.Set(inPart, "m_Controllable", controllable);
+			return controllable;
+		}
+
+		/// <summary>The inventory asset of a part prefab, with the given id.</summary>
+		static public PartMetadata Metadata(string inId, Part inPrefab, float inCost, SignalMetadata[] inSignals = null)
+		{
+			PartMetadata meta = StandIn.CreateAsset<PartMetadata>((m) =>
+			{
+				StandIn.Set(m, "m_Id", inId);
+				StandIn.Set(m, "m_DisplayName", new I2.Loc.LocalizedString("parts/" + inId.ToLowerInvariant()));
+				StandIn.Set(m, "m_Prefab", inPrefab);
+				StandIn.Set(m, "m_Cost", inCost);
+				StandIn.Set(m, "m_IsPaintable", false);
+				StandIn.Set(m, "m_BasicPropertiesMetadata", new PropertyMetadata[0]);
+				StandIn.Set(m, "m_AdvancedPropertiesMetadata", new PropertyMetadata[0]);
+				StandIn.Set(m, "m_SignalMetadata", inSignals ?? new SignalMetadata[0]);
+			});
+			meta.name = inId;
+			return meta;
+		}
+
+		/// <summary>The signals of a four-way switch (lights, claws, turrets, bubble machines): toggle, on, off, hold.</summary>
+		static public SignalMetadata[] FourWaySignals()
+		{
+			return Signals("Toggle", "On", "Off", "Hold");
+		}
+
+		/// <summary>The signals of a seven-way switch (motors, pistons), by signal number.</summary>
+		static public SignalMetadata[] SevenWaySignals()
+		{
+			return Signals("Forward (Hold)", "Reverse (Hold)", "Forward (Toggle)", "Reverse (Toggle)", "Forward (On)", "Reverse (On)", "Off");
+		}
+
+		/// <summary>Signal metadata as a part's inspector lists it: each title is the signal of its index.</summary>
+		static private SignalMetadata[] Signals(params string[] inTitles)
+		{
+			SignalMetadata[] signals = new SignalMetadata[inTitles.Length];
+			for (int i = 0; i < inTitles.Length; i++)
+			{
+				object signal = new SignalMetadata();
+				StandIn.Set(signal, "m_Signal", i);
+				StandIn.Set(signal, "m_Title", new I2.Loc.LocalizedString(inTitles[i]));
+				signals[i] = (SignalMetadata) signal;
+			}
+			return signals;
+		}
+
+		static private GameObject Child(GameObject inParent, string inName)
+		{
+			GameObject go = new GameObject(inName);
+			go.transform.SetParent(inParent.transform, false);
+			return go;
+		}
+
+		#endregion // Building blocks
+
+		#region Live parts
+
+		/// <summary>A 1x1x1 block that joins on every face.</summary>
+		static public PartMetadata Block()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("Block", (go) => prefab = MakePart<Part>(go, PartType.Shim, 0.2f, AllFaces));
+			return Metadata("Block", prefab, 1);
+		}
+
+		/// <summary>A DC motor: its shaft is on its right face (snap 0), the axis it turns; it is held by its other faces.</summary>
+		static public PartMetadata DCMotor()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("DCMotor", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Motor, 0.5f, AllFaces);
+				AddProperties(prefab, Text("name", "Motor"), Bool("isFlipped", false), Bool("startOn", false),
+					Float("force", 500), Float("maxVelocity", 180), Float("accelerationTime", 0),
+					Float("brakeTime", 0), Float("brakeForce", 200));
+				DCMotor motor = AddControllable<DCMotor>(prefab, 1);
+				GameObject arrow = Child(go, "Arrow");
+				StandIn.Set(motor, "m_Arrow", arrow.transform);
+				StandIn.Set(motor, "m_ArrowSprite", arrow.AddComponent<SpriteRenderer>());
+			});
+			return Metadata("DCMotor", prefab, 5, SevenWaySignals());
+		}
+
+		/// <summary>A battery cell.</summary>
+		static public PartMetadata Battery()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("Battery", (go) =>
+			{
+				prefab = MakePart<Battery>(go, PartType.Battery, 1f, AllFaces);
+				StandIn.Set(prefab, "m_CellCapacity", 20f);
+			});
+			return Metadata("Battery", prefab, 3);
+		}
+
+		/// <summary>A microcontroller: the robot's script hub.</summary>
+		static public PartMetadata Microcontroller()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("Microcontroller", (go) => prefab = MakePart<Microcontroller>(go, PartType.Microcontroller, 0.3f, AllFaces));
+			return Metadata("Microcontroller", prefab, 10);
+		}
+
+		/// <summary>An LED: a light and its glow, coloured by its colour property.</summary>
+		static public PartMetadata LED()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("LED", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.1f, AllFaces);
+				ConfigurableProperties props = AddProperties(prefab, Text("name", "LED"), Bool("startOn", false), Bool("pulse", false), Float("pulseTime", 1));
+				props.data.data.Add("color", new Property<Color>(Color.red));
+				LED led = AddControllable<LED>(prefab, 0.1f);
+				Light light = Child(go, "Light").AddComponent<Light>();
+				light.intensity = 2;
+				StandIn.Set(led, "m_Light", light);
+				StandIn.Set(led, "m_Glow", Child(go, "Glow").AddComponent<SpriteRenderer>());
+			});
+			return Metadata("LED", prefab, 2, FourWaySignals());
+		}
+
+		/// <summary>A turret: shoots pellets from its front face, out of a pool of its own.</summary>
+		static public PartMetadata Turret()
+		{
+			Pellet pellet = StandIn.CreatePrefab("Pellet", (go) =>
+			{
+				Pellet p = go.AddComponent<Pellet>();
+				StandIn.Set(p, "m_RB", go.AddComponent<Rigidbody>());
+				go.AddComponent<SphereCollider>().radius = 0.1f;
+			}).GetComponent<Pellet>();
+
+			Part prefab = null;
+			StandIn.CreatePrefab("Turret", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.5f, Vector3.back, Vector3.down);
+				AddProperties(prefab, Text("name", "Turret"), Float("power", 1), Bool("startOn", false), Float("emitRate", 5));
+				ControllableTurret turret = AddControllable<ControllableTurret>(prefab, 2);
+				GameObject muzzle = Child(go, "Muzzle");
+				muzzle.transform.localPosition = Vector3.forward * 0.6f;
+				StandIn.Set(turret, "pelletPrefab", pellet);
+				StandIn.Set(turret, "m_PelletSpawnPoint", muzzle.transform);
+				StandIn.Set(turret, "m_pelletLimit", 4);
+			});
+			return Metadata("Turret", prefab, 8, FourWaySignals());
+		}
+
+		/// <summary>A bubble machine: its particle system emits bubbles.</summary>
+		static public PartMetadata BubbleMachine()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("BubbleMachine", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.4f, Vector3.back, Vector3.down);
+				AddProperties(prefab, Text("name", "Bubble Machine"), Bool("startOn", false), Float("emitRate", 5), Float("perEmission", 2));
+				ControllableBubbleMachine machine = AddControllable<ControllableBubbleMachine>(prefab, 2);
+				StandIn.Set(machine, "m_particleSystem", Child(go, "Bubbles").AddComponent<ParticleSystem>());
+			});
+			return Metadata("BubbleMachine", prefab, 6, FourWaySignals());
+		}
+
+		/// <summary>A propeller: spun about its axis (its left, where a motor's shaft holds it), it pushes along that axis.</summary>
+		static public PartMetadata Propeller()
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab("Propeller", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.2f, Vector3.left);
+				StandIn.Set(go.AddComponent<Propeller>(), "m_Part", prefab);
+			});
+			return Metadata("Propeller", prefab, 4);
+		}
+
+		/// <summary>
+		/// A claw: a multi-part whose base holds what it grabs (the body in its grab zone) and whose two fingers close
+		/// on hinges driven by the claw; it joins by the base's back face.
+		/// </summary>
+		static public PartMetadata Claw()
+		{
+			JointPreset hinge = StandIn.CreateAsset<JointPreset>((p) =>
+			{
+				p.angularXMotion = ConfigurableJointMotion.Limited;
+				p.lowAngularXLimit = new SerializedSoftJointLimit() { limit = -60 };
+				p.highAngularXLimit = new SerializedSoftJointLimit() { limit = 60 };
+				p.angularXDrive = new SerializedJointDrive() { positionSpring = 1000, positionDamper = 10, maximumForce = 50 };
+			});
+			hinge.name = "ClawHinge";
+
+			Part prefab = null;
+			StandIn.CreatePrefab("Claw", (go) =>
+			{
+				MultiPart claw = MakeBody<MultiPart>(go, 0);
+				StandIn.Set(claw, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
+				Part palm = Subpart(claw, "Base", Vector3.zero, 0.3f);
+				Part left = Subpart(claw, "FingerLeft", new Vector3(-0.3f, 0, 0.8f), 0.1f);
+				Part right = Subpart(claw, "FingerRight", new Vector3(0.3f, 0, 0.8f), 0.1f);
+				MultiPartJoint leftHinge = Hinge(claw, "HingeLeft", palm, left, JointType.Hatch, hinge, Vector3.up);
+				MultiPartJoint rightHinge = Hinge(claw, "HingeRight", palm, right, JointType.Hatch, hinge, Vector3.down);
+				StandIn.Set(claw, "m_Subparts", new Part[] { palm, left, right });
+				StandIn.Set(claw, "m_Joints", new MultiPartJointBase[] { leftHinge, rightHinge });
+				foreach (SnapZoneBase zone in claw.snapZones)
+					StandIn.Set(zone, "m_Subpart", palm);
+
+				AddProperties(claw, Text("name", "Claw"), Float("force", 100), Bool("startOn", false));
+				Claw controllable = AddControllable<Claw>(claw, 1);
+				StandIn.Set(controllable, "m_BasePart", palm);
+				StandIn.Set(controllable, "m_MainTrigger", ClawZone(palm, null));
+				StandIn.Set(controllable, "m_Triggers", new ClawTrigger[] { ClawZone(left, leftHinge), ClawZone(right, rightHinge) });
+				StandIn.Set(controllable, "m_ParticlesGrab", Child(go, "GrabParticles").AddComponent<ParticleSystem>());
+				StandIn.Set(controllable, "m_ParticlesBreak", Child(go, "BreakParticles").AddComponent<ParticleSystem>());
+				StandIn.Set(controllable, "m_soundAttach", Child(go, "AttachSound").AddComponent<SoundPlayOneShot>());
+				StandIn.Set(controllable, "m_soundBreak", Child(go, "BreakSound").AddComponent<SoundPlayOneShot>());
+				prefab = claw;
+			});
+			return Metadata("Claw", prefab, 12, FourWaySignals());
+		}
+
+		/// <summary>
+		/// A piston: a multi-part two cells long, whose rod slides out of its barrel on a joint the piston drives;
+		/// it joins by the barrel's back face, and resizes along its length.
+		/// </summary>
+		static public PartMetadata Piston()
+		{
+			JointPreset slide = StandIn.CreateAsset<JointPreset>((p) => p.xMotion = ConfigurableJointMotion.Limited);
+			slide.name = "PistonSlide";
+
+			Part prefab = null;
+			StandIn.CreatePrefab("Piston", (go) =>
+			{
+				MultiPart piston = MakeBody<MultiPart>(go, 0);
+				StandIn.Set(piston, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
+				Part barrel = Subpart(piston, "Barrel", Vector3.zero, 0.3f);
+				Part rod = Subpart(piston, "Rod", Vector3.forward, 0.1f);
+				MultiPartJoint drive = Hinge(piston, "Slide", barrel, rod, JointType.Slider, slide, Vector3.forward);
+				StandIn.Set(piston, "m_Subparts", new Part[] { barrel, rod });
+				StandIn.Set(piston, "m_Joints", new MultiPartJointBase[] { drive });
+				foreach (SnapZoneBase zone in piston.snapZones)
+					StandIn.Set(zone, "m_Subpart", barrel);
+
+				ScaleResizer resizer = go.AddComponent<ScaleResizer>();
+				StandIn.Set(resizer, "m_MeshTransform", Child(go, "Mesh").transform);
+				StandIn.Set(resizer, "m_ResizeMask", AxisMask.Z);
+				StandIn.Set(resizer, "m_Size", new Vector3Int(1, 1, 2));
+				StandIn.Set(resizer, "m_MinSize", new Vector3Int(1, 1, 2));
+				StandIn.Set(resizer, "m_MaxSize", new Vector3Int(1, 1, 8));
+				StandIn.Set(piston, "m_ResizerComp", resizer);
+
+				AddProperties(piston, Text("name", "Piston"), Float("force", 200), Float("maxVelocity", 2), Float("accelerationTime", 0),
+					Bool("startOn", false), Bool("returnToOrigin", false), Bool("oscillate", false), Bool("mapToInput", false));
+				StandIn.Set(AddControllable<Piston>(piston, 1), "m_DriveJoints", new MultiPartJointBase[] { drive });
+				prefab = piston;
+			});
+			return Metadata("Piston", prefab, 10, SevenWaySignals());
+		}
+
+		/// <summary>A sensor part: one cell with the given sensor as its controllable, joining by its back face.</summary>
+		static private PartMetadata Sensor<T>(string inId, System.Action<GameObject, T> inBuild, params ConfigurablePropertiesData.Entry[] inProperties) where T : ControllableBase
+		{
+			Part prefab = null;
+			StandIn.CreatePrefab(inId, (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.1f, Vector3.back);
+				AddProperties(prefab, inProperties);
+				T sensor = AddControllable<T>(prefab, 0.1f);
+				inBuild?.Invoke(go, sensor);
+			});
+			return Metadata(inId, prefab, 3);
+		}
+
+		/// <summary>A gyroscope: reads its body's spin and turn since going live.</summary>
+		static public PartMetadata Gyroscope()
+		{
+			return Sensor<Gyroscope>("Gyroscope", null, Text("name", "Gyroscope"));
+		}
+
+		/// <summary>An accelerometer: reads its body's acceleration (gravity left out unless asked for).</summary>
+		static public PartMetadata Accelerometer()
+		{
+			return Sensor<Accelerometer>("Accelerometer", null, Text("name", "Accelerometer"), Bool("account_for_gravity", false));
+		}
+
+		/// <summary>An IMU: acceleration, spin and turn, with its three spinning rings.</summary>
+		static public PartMetadata IMU()
+		{
+			return Sensor<IMU>("IMU", (go, imu) => StandIn.Set(imu, "m_SpinningParts", new IMU.SpinningParts()
+			{
+				X = Child(go, "RingX").transform,
+				Y = Child(go, "RingY").transform,
+				Z = Child(go, "RingZ").transform,
+				adjustSpeed = 90,
+				spinSpeed = 180
+			}), Text("name", "IMU"), Bool("account_for_gravity", false));
+		}
+
+		/// <summary>A distance sensor: its eye on the front face casts a ray forward; its laser shows the ray.</summary>
+		static public PartMetadata DistanceSensor()
+		{
+			return Sensor<DistanceSensor>("DistanceSensor", (go, sensor) =>
+			{
+				GameObject eye = Child(go, "Eye");
+				eye.transform.localPosition = Vector3.forward * 0.55f;
+				StandIn.Set(sensor, "m_SensorEye", eye.transform);
+				StandIn.Set(sensor, "m_Laser", Child(eye, "Laser").AddComponent<LaserBeam>());
+			}, Text("name", "Distance Sensor"), Bool("visible_laser", true));
+		}
+
+		/// <summary>
+		/// A touch sensor: a multi-part whose front plate springs on a slide against its base; pressed in, it reads the spring's force.
+		/// </summary>
+		static public PartMetadata TouchSensor()
+		{
+			JointPreset spring = StandIn.CreateAsset<JointPreset>((p) => p.xMotion = ConfigurableJointMotion.Limited);
+			spring.name = "TouchSpring";
+
+			Part prefab = null;
+			StandIn.CreatePrefab("TouchSensor", (go) =>
+			{
+				MultiPart sensor = MakeBody<MultiPart>(go, 0);
+				StandIn.Set(sensor, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back }));
+				Part body = Subpart(sensor, "Base", Vector3.zero, 0.1f);
+				Part plate = Subpart(sensor, "Plate", Vector3.forward * 0.6f, 0.05f);
+				MultiPartJoint joint = Hinge(sensor, "Spring", body, plate, JointType.Slider, spring, Vector3.forward);
+				StandIn.Set(sensor, "m_Subparts", new Part[] { body, plate });
+				StandIn.Set(sensor, "m_Joints", new MultiPartJointBase[] { joint });
+				foreach (SnapZoneBase zone in sensor.snapZones)
+					StandIn.Set(zone, "m_Subpart", body);
+
+				AddProperties(sensor, Text("name", "Touch Sensor"), Float("max_force", 10));
+				TouchSensor touch = AddControllable<TouchSensor>(sensor, 0.1f);
+				StandIn.Set(touch, "m_JointReference", joint);
+				GameObject top = Child(plate.gameObject, "TopEdge");
+				top.transform.localPosition = Vector3.forward * 0.2f;
+				StandIn.Set(touch, "m_TopEdge", top.transform);
+				StandIn.Set(touch, "m_BotEdge", plate.transform);
+				prefab = sensor;
+			});
+			return Metadata("TouchSensor", prefab, 3);
+		}
+
+		#endregion // Live parts
+	}
+}
