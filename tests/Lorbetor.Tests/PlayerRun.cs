@@ -2,6 +2,7 @@ using BeauRoutine;
 using Lorbetor.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 namespace Lorbetor.Tests
 {
@@ -25,6 +26,23 @@ namespace Lorbetor.Tests
 			return manager;
 		}
 
+		/// <summary>
+		/// The workshop scene with the players in it, loaded from the main menu with the given platform mode:
+		/// its ChallengeManager activates the player once the scene is loaded.
+		/// </summary>
+		static public RobotManager Workshop(PlatformMode inMode = PlatformMode.Desktop)
+		{
+			GameRun.BootToMainMenu();
+			GameSettings.ResetAll();
+			Platform.SetMode(inMode);
+			System.Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
+			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
+			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
+			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
+			StandIn.Step(5);
+			return RobotManager.I;
+		}
+
 		/// <summary>Presses a key for one frame, then releases it.</summary>
 		static public void Tap(KeyCode inKey)
 		{
@@ -40,6 +58,23 @@ namespace Lorbetor.Tests
 			inHand.transform.position = inPad.transform.Find("Keys/Key " + inKey).position;
 			StandIn.Step();
 			Tap(KeyCode.Mouse0);
+		}
+
+		/// <summary>
+		/// Plays the physics engine's part when a held part's snap zone reaches another's: the zones' triggers enter,
+		/// then the snap preview's zones enter the zone they lie on.
+		/// </summary>
+		static public void TouchZones(SnapZoneBase inHeld, SnapZoneBase inTarget)
+		{
+			BuildRun.Touch(inHeld.boxCollider, inTarget.boxCollider);
+			StandIn.Step(2);
+			Robot ghosted = inTarget.part.robot.previewActive ? inTarget.part.robot : inHeld.part.robot;
+			if (!ghosted.previewActive)
+				return;
+			Collider other = (ghosted == inHeld.part.robot ? inTarget : inHeld).boxCollider;
+			foreach (SnapZonePreview zone in ghosted.GetPreview().GetComponentsInChildren<SnapZonePreview>(true))
+				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
+			StandIn.Step(2);
 		}
 
 		static public PointerEventData Pointer(PointerEventData.InputButton inButton = PointerEventData.InputButton.Left)

@@ -21,6 +21,11 @@ namespace UnityEngine
 		public static bool multiTouchEnabled { get; set; }
 		public static Vector2 compositionCursorPos { get; set; }
 
+		// the mouse's move since the last frame, in pixels; the mouse axes are this times their sensitivity (0.1), as in Unity's default input settings
+		private const float k_MouseSensitivity = 0.1f;
+		static private Vector3 s_LastMousePosition;
+		static private Vector3 s_MouseDelta;
+
 		internal static void Press(KeyCode key) { s_PressQueue.Add(key); }
 		internal static void Release(KeyCode key) { s_ReleaseQueue.Add(key); }
 
@@ -36,6 +41,8 @@ namespace UnityEngine
 					s_Up.Add(key);
 			s_PressQueue.Clear();
 			s_ReleaseQueue.Clear();
+			s_MouseDelta = mousePosition - s_LastMousePosition;
+			s_LastMousePosition = mousePosition;
 		}
 
 		internal static void Clear()
@@ -47,6 +54,8 @@ namespace UnityEngine
 			s_ReleaseQueue.Clear();
 			mousePosition = Vector3.zero;
 			mouseScrollDelta = Vector2.zero;
+			s_LastMousePosition = Vector3.zero;
+			s_MouseDelta = Vector3.zero;
 		}
 
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
@@ -73,6 +82,8 @@ namespace UnityEngine
 				case "Horizontal": return (GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) ? 1 : 0) - (GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) ? 1 : 0);
 				case "Vertical": return (GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow) ? 1 : 0) - (GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow) ? 1 : 0);
 				case "Mouse ScrollWheel": return mouseScrollDelta.y;
+				case "Mouse X": return s_MouseDelta.x * k_MouseSensitivity;
+				case "Mouse Y": return s_MouseDelta.y * k_MouseSensitivity;
 				default: return 0;
 			}
 		}

@@ -14,17 +14,23 @@ public static class SystemCursor
 
     static private bool s_Visible = true;
 
+    // user32 is Windows' own: elsewhere the engine's cursor stands in
+    static private readonly bool s_Windows = Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor;
+
     static public Vector2Int position
     {
         get
         {
+            if (!s_Windows)
+                return new Vector2Int((int) Input.mousePosition.x, Screen.height - (int) Input.mousePosition.y);
             Point p;
             GetCursorPos(out p);
             return p;
         }
         set
         {
-            SetCursorPos(value.x, value.y);
+            if (s_Windows)
+                SetCursorPos(value.x, value.y);
         }
     }
 
@@ -36,7 +42,10 @@ public static class SystemCursor
             if (s_Visible != value)
             {
                 s_Visible = value;
-                ShowCursor(value);
+                if (s_Windows)
+                    ShowCursor(value);
+                else
+                    Cursor.visible = value;
             }
         }
     }
@@ -60,8 +69,7 @@ public static class SystemCursor
     {
         Vector2 mousePosition = Input.mousePosition;
         mousePosition.y = Screen.height - mousePosition.y;
-        GetCursorPos(out Point p);
-        Vector2 mouseScreenSpace = (Vector2) p - mousePosition;
+        Vector2 mouseScreenSpace = (Vector2) position - mousePosition;
         Vector3 screenPos = cam.WorldToScreenPoint(objPos);
         return new Vector2Int((int) (screenPos.x + mouseScreenSpace.x), (int) (Screen.height - screenPos.y + mouseScreenSpace.y));
     }

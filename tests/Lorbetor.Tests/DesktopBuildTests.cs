@@ -1,0 +1,84 @@
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class DesktopBuildTests
+	{
+		[Fact]
+		public void GrabToolSelectsDragsAndSnapsAPart()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			DesktopHand hand = player.hand;
+			Camera cam = player.cameraController.camera;
+			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part held = BuildRun.Spawn("Block", new Vector3(0, 1, 3));
+			Robot heldRobot = held.robot;
+
+			// the mouse over the part: the hand hovers it (what the hover raycast finds); a click selects it
+			Input.mousePosition = cam.WorldToScreenPoint(held.transform.position);
+			hand.HoverLock(held.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.True(held.isSelected);
+
+			// dragging brings its back face onto the other part's front face
+			Vector3 move = fixedPart.snapZones[4].cachedTransform.position - held.snapZones[5].cachedTransform.position;
+			Vector3 handStart = hand.transform.position;
+			Input.mousePosition = cam.WorldToScreenPoint(handStart + move);
+			StandIn.Step(2);
+			Assert.Same(heldRobot.gameObject, hand.currentAttachedObject);
+			Assert.True(Vector3.Distance(fixedPart.snapZones[4].cachedTransform.position, held.snapZones[5].cachedTransform.position) < 0.01f);
+
+			// the faces touch: the snap shows; releasing the mouse drops the part, which joins the other
+			PlayerRun.TouchZones(held.snapZones[5], fixedPart.snapZones[4]);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+			Assert.True(hand.isEmpty);
+			Assert.Same(fixedPart.robot, held.robot);
+			Assert.True(heldRobot.isRecycled);
+			BuildJoint joint = Assert.Single(fixedPart.robot.buildJoints);
+			Assert.True(joint.IsPartConnected(fixedPart) && joint.IsPartConnected(held));
+		}
+	
+		[Fact]
+		public void GrabToolRotatesADraggedPartAndDeletesTheSelection()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Camera cam = player.cameraController.camera;
+			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+
+			// drag the part
+			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
+			player.hand.HoverLock(part.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition += new Vector3(0, 20, 0);
+			StandIn.Step(2);
+			Assert.False(player.hand.isEmpty);
+
+			// with Ctrl held, moving the mouse sideways turns it about the vertical; letting go of Ctrl squares it up
+			StandIn.PressKey(KeyCode.LeftControl);
+			StandIn.Step();
+			for (int i = 0; i < 3; i++)
+			{
+				Input.mousePosition += new Vector3(100, 0, 0);
+				StandIn.Step();
+			}
+			StandIn.ReleaseKey(KeyCode.LeftControl);
+			StandIn.Step();
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			Assert.True(player.hand.isEmpty);
+			Assert.True(Quaternion.Angle(Quaternion.Euler(0, -90, 0), part.transform.rotation) < 0.1f, part.transform.rotation.eulerAngles.ToString());
+
+			// Delete trashes the selected part
+			Assert.True(part.isSelected);
+			PlayerRun.Tap(KeyCode.Delete);
+			StandIn.Step();
+			Assert.Empty(manager.robots);
+		}
+	}
+}
