@@ -38,8 +38,72 @@ namespace Lorbetor.Host
 			StandIn.Set(manager, "m_DesktopPlayer", BuildDesktopPlayer(root));
 			StandIn.Set(manager, "m_VRPlayer", BuildVRPlayer(root));
 			root.SetActive(true);
+			BuildTransformGizmo();
 			return manager;
 		}
+
+		#region Gizmo
+
+		/// <summary>
+		/// The transform gizmo of the build tools: a control per mode (translate, rotate, resize), each with its handles;
+		/// the gizmo turns on the control of its mode.
+		/// </summary>
+		static public TransformGizmo BuildTransformGizmo()
+		{
+			GameObject go = new GameObject("TransformGizmo");
+			go.SetActive(false);
+			TransformGizmo gizmo = go.AddComponent<TransformGizmo>();
+
+			TranslateGizmoControl translate = GizmoControl<TranslateGizmoControl>(gizmo, "Translate");
+			StandIn.Set(translate, "m_XHandle", GizmoHandle(translate, "X", Vector3.right, Vector3.right));
+			StandIn.Set(translate, "m_YHandle", GizmoHandle(translate, "Y", Vector3.up, Vector3.up));
+			StandIn.Set(translate, "m_ZHandle", GizmoHandle(translate, "Z", Vector3.forward, Vector3.forward));
+
+			RotateGizmoControl rotate = GizmoControl<RotateGizmoControl>(gizmo, "Rotate");
+			StandIn.Set(rotate, "m_XHandle", GizmoHandle(rotate, "X", Vector3.zero, Vector3.right));
+			StandIn.Set(rotate, "m_YHandle", GizmoHandle(rotate, "Y", Vector3.zero, Vector3.up));
+			StandIn.Set(rotate, "m_ZHandle", GizmoHandle(rotate, "Z", Vector3.zero, Vector3.forward));
+
+			ResizeGizmoControl resize = GizmoControl<ResizeGizmoControl>(gizmo, "Resize");
+			StandIn.Set(resize, "m_XNegHandle", GizmoHandle(resize, "XNeg", Vector3.left, Vector3.left));
+			StandIn.Set(resize, "m_XPosHandle", GizmoHandle(resize, "XPos", Vector3.right, Vector3.right));
+			StandIn.Set(resize, "m_YNegHandle", GizmoHandle(resize, "YNeg", Vector3.down, Vector3.down));
+			StandIn.Set(resize, "m_YPosHandle", GizmoHandle(resize, "YPos", Vector3.up, Vector3.up));
+			StandIn.Set(resize, "m_ZNegHandle", GizmoHandle(resize, "ZNeg", Vector3.back, Vector3.back));
+			StandIn.Set(resize, "m_ZPosHandle", GizmoHandle(resize, "ZPos", Vector3.forward, Vector3.forward));
+
+			StandIn.Set(gizmo, "m_TranslateControl", translate);
+			StandIn.Set(gizmo, "m_RotateControl", rotate);
+			StandIn.Set(gizmo, "m_ResizeControl", resize);
+			go.SetActive(true);
+			return gizmo;
+		}
+
+		static private T GizmoControl<T>(TransformGizmo inGizmo, string name) where T : GizmoControl
+		{
+			T control = Child<T>(inGizmo.gameObject, name);
+			control.gameObject.SetActive(false);
+			StandIn.Set(control, "m_Gizmo", inGizmo);
+			StandIn.Set(control, "m_PivotHandle", GizmoHandle(control, "Pivot", Vector3.zero, Vector3.forward));
+			return control;
+		}
+
+		/// <summary>A handle of a gizmo control at the given offset, facing along the given axis: a collider the hand hovers.</summary>
+		static private GameObject GizmoHandle(GizmoControl inControl, string name, Vector3 inOffset, Vector3 inAxis)
+		{
+			GameObject go = Child(inControl.gameObject, name);
+			go.transform.localPosition = inOffset;
+			go.transform.localRotation = Quaternion.LookRotation(inAxis, Mathf.Abs(inAxis.y) > 0.5f ? Vector3.forward : Vector3.up);
+			go.AddComponent<SphereCollider>().radius = 0.2f;
+			Interactable interactable = go.AddComponent<Interactable>();
+			GizmoHandle handle = go.AddComponent<GizmoHandle>();
+			StandIn.Set(handle, "m_Control", inControl);
+			StandIn.Set(handle, "m_Interactable", interactable);
+			StandIn.Set(handle, "m_ColorProperty", go.AddComponent<MeshRenderer>().gameObject.AddComponent<ColorPropertyBlock>());
+			return go;
+		}
+
+		#endregion // Gizmo
 
 		#region Desktop
 

@@ -80,5 +80,26 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Empty(manager.robots);
 		}
+	
+		[Fact]
+		public void ToolbarAndHotKeysPickTheTool()
+		{
+			PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			ToolBarUI toolbar = (ToolBarUI) player.UI.bottomBar.toolbar;
+
+			PlayerRun.Click(toolbar.FindItem(DesktopTool.ToolType.Erase).gameObject);
+			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+
+			PlayerRun.Tap(KeyCode.Alpha2);
+			Assert.Equal(DesktopTool.ToolType.Translate, player.tool.toolType);
+			Assert.Equal(TransformGizmo.Mode.Translate, TransformGizmo.I.mode);
+			Assert.True(toolbar.FindItem(DesktopTool.ToolType.Translate).selectable.isOn);
+			Assert.False(toolbar.FindItem(DesktopTool.ToolType.Erase).selectable.isOn);
+
+			PlayerRun.Tap(KeyCode.Alpha1);
+			Assert.Equal(DesktopTool.ToolType.Grab, player.tool.toolType);
+			Assert.Equal(TransformGizmo.Mode.None, TransformGizmo.I.mode);
+		}
 	}
 }

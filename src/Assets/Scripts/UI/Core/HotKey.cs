@@ -29,7 +29,7 @@ namespace Lorbetor
 		CANCEL = Cancel,
 
 		// Build tools
-		BuildToolGrab,
+		BuildToolGrab = EXIT_SAVE_SLOT + 1,
 		BuildToolTrans,
 		BuildToolRotate,
 		BuildToolResize,
