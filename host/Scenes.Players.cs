@@ -55,9 +55,9 @@ namespace Lorbetor.Host
 			TransformGizmo gizmo = go.AddComponent<TransformGizmo>();
 
 			TranslateGizmoControl translate = GizmoControl<TranslateGizmoControl>(gizmo, "Translate");
-			StandIn.Set(translate, "m_XHandle", GizmoHandle(translate, "X", Vector3.right, Vector3.right));
-			StandIn.Set(translate, "m_YHandle", GizmoHandle(translate, "Y", Vector3.up, Vector3.up));
-			StandIn.Set(translate, "m_ZHandle", GizmoHandle(translate, "Z", Vector3.forward, Vector3.forward));
+			StandIn.Set(translate, "m_XHandle", GizmoHandle(translate, "X", Vector3.zero, Vector3.right));
+			StandIn.Set(translate, "m_YHandle", GizmoHandle(translate, "Y", Vector3.zero, Vector3.up));
+			StandIn.Set(translate, "m_ZHandle", GizmoHandle(translate, "Z", Vector3.zero, Vector3.forward));
 
 			RotateGizmoControl rotate = GizmoControl<RotateGizmoControl>(gizmo, "Rotate");
 			StandIn.Set(rotate, "m_XHandle", GizmoHandle(rotate, "X", Vector3.zero, Vector3.right));
@@ -88,13 +88,18 @@ namespace Lorbetor.Host
 			return control;
 		}
 
-		/// <summary>A handle of a gizmo control at the given offset, facing along the given axis: a collider the hand hovers.</summary>
+		/// <summary>
+		/// A handle of a gizmo control at the given offset, facing along the given axis; the arrow (the collider the
+		/// hand hovers) lies one unit out along it. The translate arrows sit on the gizmo's center and point outwards.
+		/// </summary>
 		static private GameObject GizmoHandle(GizmoControl inControl, string name, Vector3 inOffset, Vector3 inAxis)
 		{
 			GameObject go = Child(inControl.gameObject, name);
 			go.transform.localPosition = inOffset;
 			go.transform.localRotation = Quaternion.LookRotation(inAxis, Mathf.Abs(inAxis.y) > 0.5f ? Vector3.forward : Vector3.up);
-			go.AddComponent<SphereCollider>().radius = 0.2f;
+			GameObject arrow = Child(go, "Arrow");
+			arrow.transform.localPosition = inOffset == Vector3.zero && inAxis != Vector3.forward ? Vector3.forward : Vector3.zero;
+			arrow.AddComponent<SphereCollider>().radius = 0.2f;
 			Interactable interactable = go.AddComponent<Interactable>();
 			GizmoHandle handle = go.AddComponent<GizmoHandle>();
 			StandIn.Set(handle, "m_Control", inControl);

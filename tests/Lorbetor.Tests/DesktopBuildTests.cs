@@ -101,5 +101,57 @@ namespace Lorbetor.Tests
 			Assert.Equal(DesktopTool.ToolType.Grab, player.tool.toolType);
 			Assert.Equal(TransformGizmo.Mode.None, TransformGizmo.I.mode);
 		}
+	
+		[Fact]
+		public void EraseToolTrashesTheClickedPart()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Part kept = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part erased = BuildRun.Spawn("Block", new Vector3(0, 1, 3));
+
+			PlayerRun.Tap(KeyCode.Alpha6);
+			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+			player.hand.HoverLock(erased.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			StandIn.Step();
+
+			Assert.Same(kept.robot, Assert.Single(manager.robots));
+			Assert.Null(erased.robot);
+		}
+	
+		[Fact]
+		public void GizmoToolMovesAndResizesTheSelection()
+		{
+			PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Camera cam = player.cameraController.camera;
+			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 0));
+			Vector3Int size = beam.resizer.size;
+
+			// the move tool: a click selects the beam, its gizmo shows; dragging the X handle moves it along X
+			PlayerRun.Tap(KeyCode.Alpha2);
+			player.hand.HoverLock(beam.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			player.hand.HoverUnlock(beam.interactable);
+			Assert.True(beam.isSelected);
+			Transform handle = TransformGizmo.I.transform.Find("Translate/X");
+			Assert.True(handle.gameObject.activeInHierarchy);
+			Vector3 start = beam.transform.position;
+			PlayerRun.DragHandle(player, handle, Vector3.right * 2);
+			Vector3 moved = beam.transform.position - start;
+			float unit = beam.robot.scale;
+			Assert.True(moved.x >= 1.5f && moved.x <= 2f && moved.y == 0 && moved.z == 0, moved.ToString());
+			Assert.Equal(0, moved.x % unit, 3);
+
+			// the resize tool: dragging the +X handle lengthens the beam by whole units; its -X end stays put
+			PlayerRun.Tap(KeyCode.Alpha4);
+			Assert.True(beam.isSelected);
+			Vector3 left = beam.transform.position - beam.transform.right * size.x * unit * 0.5f;
+			PlayerRun.DragHandle(player, TransformGizmo.I.transform.Find("Resize/XPos"), Vector3.right * 2);
+			Vector3Int resized = beam.resizer.size;
+			Assert.True(resized.x > size.x && resized.y == size.y && resized.z == size.z, resized.ToString());
+			Assert.True(left == beam.transform.position - beam.transform.right * resized.x * unit * 0.5f);
+		}
 	}
 }

@@ -77,6 +77,31 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 
+		/// <summary>
+		/// The desktop player drags a gizmo handle: the mouse over the handle, the hand hovering it (what the hover
+		/// raycast finds), the button down, the mouse moved to where the handle is to go, the button up.
+		/// </summary>
+		static public void DragHandle(DesktopPlayer inPlayer, Transform inHandle, Vector3 inMove)
+		{
+			Camera cam = inPlayer.cameraController.camera;
+			Interactable interactable = inHandle.GetComponent<Interactable>();
+			Vector3 from = inHandle.GetComponentInChildren<Collider>().transform.position;
+			Input.mousePosition = cam.WorldToScreenPoint(from);
+			inPlayer.hand.HoverLock(interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			// just past the drag threshold first, then on to the end
+			Vector3 end = cam.WorldToScreenPoint(from + inMove);
+			Input.mousePosition += (end - Input.mousePosition).normalized * 12;
+			StandIn.Step();
+			Input.mousePosition = end;
+			StandIn.Step(2);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step();
+			inPlayer.hand.HoverUnlock(interactable);
+			StandIn.Step();
+		}
+
 		static public PointerEventData Pointer(PointerEventData.InputButton inButton = PointerEventData.InputButton.Left)
 		{
 			return new PointerEventData(EventSystem.current) { button = inButton };
