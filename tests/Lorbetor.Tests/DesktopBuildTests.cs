@@ -153,5 +153,30 @@ namespace Lorbetor.Tests
 			Assert.True(resized.x > size.x && resized.y == size.y && resized.z == size.z, resized.ToString());
 			Assert.True(left == beam.transform.position - beam.transform.right * resized.x * unit * 0.5f);
 		}
+	
+		[Fact]
+		public void JointToolChangesTheClickedJoint()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			BuildJoint joint = PlayerRun.TwoJoinedBlocks();
+			Assert.Equal(JointType.Weld, joint.jointType);
+			JointType next = joint.GetNextJointType();
+
+			// the joint tool: a click on the joint selects it; the next-joint key moves it on to the next type
+			PlayerRun.Tap(KeyCode.Alpha5);
+			player.hand.HoverLock(joint.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.True(joint.isSelected);
+			PlayerRun.Tap(KeyCode.E);
+			Assert.Equal(next, joint.jointType);
+			Assert.Single(manager.robots);
+
+			// the previous-joint key goes back; the disconnect key clears it
+			PlayerRun.Tap(KeyCode.Q);
+			Assert.Equal(JointType.Weld, joint.jointType);
+			PlayerRun.Tap(KeyCode.R);
+			Assert.Equal(JointType.Nothing, joint.jointType);
+		}
 	}
 }

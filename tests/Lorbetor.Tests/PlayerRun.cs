@@ -43,6 +43,19 @@ namespace Lorbetor.Tests
 			return RobotManager.I;
 		}
 
+		/// <summary>Two blocks snapped into one robot, as a hand builds them; returns their build joint.</summary>
+		static public BuildJoint TwoJoinedBlocks()
+		{
+			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Hand hand = new GameObject("BuilderHand").AddComponent<Hand>();
+			BuildRun.Bring(hand, b, 0, a, 1);
+			hand.DetachObject(b.robot.gameObject);
+			StandIn.Step(3);
+			Object.Destroy(hand.gameObject);
+			return a.robot.buildJoints[0];
+		}
+
 		/// <summary>Presses a key for one frame, then releases it.</summary>
 		static public void Tap(KeyCode inKey)
 		{

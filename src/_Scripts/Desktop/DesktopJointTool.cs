@@ -44,7 +44,7 @@ namespace Lorbetor
         {
             base.GetHotKeyListeners(outList);
 
-            outList.Add(new DesktopTool.HotKeyListener(HotKeyCode.Delete, HotKeyEvent.Down, () =>
+            outList.Add(new DesktopTool.HotKeyListener(HotKeyCode.Leave, HotKeyEvent.Down, () =>
             {
                 if (selection.count != 0 && selection.CanClearJointTypes())
                 {
@@ -55,14 +55,14 @@ namespace Lorbetor
                 selection.Clear();
             }, CanHandleHotKey));
 
-            outList.Add(new DesktopTool.HotKeyListener(HotKeyCode.Z, HotKeyEvent.Down, () =>
+            outList.Add(new DesktopTool.HotKeyListener(HotKeyCode.PenDown, HotKeyEvent.Down, () =>
             {
                 m_RobotMgr.TryPrepareBuildEdit();
                 selection.ShiftJointTypes(true);
                 m_RobotMgr.TryCommitBuildEdit();
             }, CanHandleHotKey));
 
-            outList.Add(new DesktopTool.HotKeyListener(HotKeyCode.Y, HotKeyEvent.Down, () =>
+            outList.Add(new DesktopTool.HotKeyListener(HotKeyCode.PenUp, HotKeyEvent.Down, () =>
             {
                 m_RobotMgr.TryPrepareBuildEdit();
                 selection.ShiftJointTypes(false);
