@@ -150,6 +150,7 @@ namespace Lorbetor.Host
 
 			StandIn.Set(ui, "m_BottomBar", BuildBottomBar(go));
 			BuildCameraModeUI(go);
+			BuildCameraFocusUI(go);
 			StandIn.Set(ui, "m_PauseUI", BuildPauseUI(go));
 			return ui;
 		}
@@ -221,6 +222,25 @@ namespace Lorbetor.Host
 			StandIn.Set(modeUI, "m_Icon", UIChild<Image>(go, "Icon"));
 			StandIn.Set(modeUI, "m_ModeIcons", new Image[] { toggles[0].gameObject.AddComponent<Image>(), toggles[1].gameObject.AddComponent<Image>() });
 			return modeUI;
+		}
+
+		/// <summary>The picker of the RoBit the camera follows in live mode: a toggle template that it clones per RoBit.</summary>
+		static private DesktopCameraFocusUI BuildCameraFocusUI(GameObject parent)
+		{
+			DesktopCameraFocusUI focus = UIChild<DesktopCameraFocusUI>(parent, "CameraFocus");
+			GameObject go = focus.gameObject;
+			StandIn.Set(focus, "m_dropdown", UIChild<RectTransform>(go, "Dropdown").gameObject);
+			StandIn.Set(focus, "m_previewCamNumber", UIChild<TextMeshProUGUI>(go, "CamNumber"));
+			GameObject buttons = UIChild<RectTransform>(go, "Buttons").gameObject;
+			DesktopCameraFocusButton button = UIChild<DesktopCameraFocusButton>(buttons, "Button");
+			button.toggle = button.gameObject.AddComponent<Toggle>();
+			button.text = UIChild<TextMeshProUGUI>(button.gameObject, "Text");
+			button.camNum = UIChild<TextMeshProUGUI>(button.gameObject, "CamNum");
+			button.isOnObject = UIChild<RectTransform>(button.gameObject, "IsOn").gameObject;
+			button.isOnRadio = UIChild<RectTransform>(button.gameObject, "IsOnRadio").gameObject;
+			StandIn.Set(button, "m_Label", new I2.Loc.LocalizedString("camera/focus_robit"));
+			focus.ButtonToClone = button;
+			return focus;
 		}
 
 		static private PauseMenuUI BuildPauseUI(GameObject parent)

@@ -53,5 +53,36 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags);
 		}
+	
+		[Fact]
+		public void CameraFollowsTheRoBitPickedInLiveMode()
+		{
+			PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			DesktopCamera cam = player.cameraController;
+			BuildJoint axle = PlayerRun.TwoJoinedBlocks();
+			axle.SetJointType(JointType.Wheel);
+			Robot robot = axle.robot;
+
+			// V goes live: the robot splits in two RoBits; the camera follows the first, the picker lists both
+			PlayerRun.Tap(KeyCode.V);
+			GameRun.StepUntil(() => Playspace.liveMode, 120);
+			StandIn.Step(2);
+			Assert.Equal(2, robot.roBits.Count);
+			Assert.True(cam.focalPoint == robot.roBits[0].transform.position);
+			DesktopCameraFocusButton[] buttons = player.UI.GetComponentsInChildren<DesktopCameraFocusButton>();
+			Assert.Equal(2, buttons.Length);
+
+			// picking the second one focuses the camera on it, and it stays on it as it moves
+			PlayerRun.Click(buttons[1].gameObject);
+			StandIn.Step();
+			RoBit second = robot.roBits[1];
+			Assert.Equal(DesktopCamera.InteractionFlags.Focus, cam.interactionFlags);
+			Assert.True(cam.focalPoint == second.transform.position);
+			second.transform.position += Vector3.forward;
+			StandIn.Step();
+			Assert.True(cam.focalPoint == second.transform.position);
+			Assert.True(cam.transform.position + cam.transform.forward * Vector3.Distance(cam.transform.position, cam.focalPoint) == cam.focalPoint);
+		}
 	}
 }
