@@ -328,7 +328,8 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// A fallback hand as its prefab holds it: the mouse-and-keys input device, the hover sphere, the hand's
 		/// button UI (a button per input, the laser pointer) and the transmitter model it shows when it holds one.
-		/// The left hand is the anchor (its trigger is the space bar); the right one follows the mouse.
+		/// The left hand is the anchor (its trigger is the space bar, its pad the arrow keys, its grip F); the right one
+		/// follows the mouse (its trigger the left button, its pad I/J/K/L, its grip G).
 		/// </summary>
 		static private FallbackHand FallbackHandPrefab(Handedness inHandedness, bool inAnchor, VRToolResources inTools)
 		{
@@ -341,6 +342,17 @@ namespace Lorbetor.Host
 				hand.m_IsAnchor = inAnchor;
 
 				FallbackInputDevice input = Child<FallbackInputDevice>(go, "Input");
+				if (inAnchor)
+				{
+					// the anchor hand's pad, grip and buttons are keys of their own
+					input.leftKey = KeyCode.LeftArrow;
+					input.rightKey = KeyCode.RightArrow;
+					input.upKey = KeyCode.UpArrow;
+					input.downKey = KeyCode.DownArrow;
+					input.gripKey = KeyCode.F;
+					input.button1Key = KeyCode.B;
+					input.button2Key = KeyCode.V;
+				}
 				StandIn.Set(hand, "m_ControllerInput", input);
 
 				GameObject sphere = Child(go, "HoverSphere");

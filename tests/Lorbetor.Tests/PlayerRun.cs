@@ -115,6 +115,23 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
+		/// <summary>
+		/// Carries a fallback hand that holds something to the given point: the mouse over the point, and one turn of
+		/// the wheel that sets how far along the mouse's ray the hand is.
+		/// </summary>
+		static public void MoveFallbackHand(FallbackHand inHand, Vector3 inTo)
+		{
+			Camera cam = inHand.fallbackCamera;
+			Input.mousePosition = cam.WorldToScreenPoint(inTo);
+			Ray ray = cam.ScreenPointToRay(Input.mousePosition);
+			float from = inHand.interactorDistance;
+			float to = Vector3.Distance(ray.origin, inTo);
+			Input.mouseScrollDelta = new Vector2(0, (to - from) / Mathf.Clamp(from * from * 0.5f, 0.001f, 1f));
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
+			StandIn.Step();
+		}
+
 		static public PointerEventData Pointer(PointerEventData.InputButton inButton = PointerEventData.InputButton.Left)
 		{
 			return new PointerEventData(EventSystem.current) { button = inButton };
