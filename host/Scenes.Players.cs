@@ -38,8 +38,77 @@ namespace Lorbetor.Host
 			StandIn.Set(manager, "m_DesktopPlayer", BuildDesktopPlayer(root));
 			StandIn.Set(manager, "m_VRPlayer", BuildVRPlayer(root));
 			root.SetActive(true);
+			BuildTransformGizmo();
 			return manager;
 		}
+
+		#region Gizmo
+
+		/// <summary>
+		/// The transform gizmo of the build tools: a control per mode (translate, rotate, resize), each with its handles;
+		/// the gizmo turns on the control of its mode.
+		/// </summary>
+		static public TransformGizmo BuildTransformGizmo()
+		{
+			GameObject go = new GameObject("TransformGizmo");
+			go.SetActive(false);
+			TransformGizmo gizmo = go.AddComponent<TransformGizmo>();
+
+			TranslateGizmoControl translate = GizmoControl<TranslateGizmoControl>(gizmo, "Translate");
+			StandIn.Set(translate, "m_XHandle", GizmoHandle(translate, "X", Vector3.zero, Vector3.right));
+			StandIn.Set(translate, "m_YHandle", GizmoHandle(translate, "Y", Vector3.zero, Vector3.up));
+			StandIn.Set(translate, "m_ZHandle", GizmoHandle(translate, "Z", Vector3.zero, Vector3.forward));
+
+			RotateGizmoControl rotate = GizmoControl<RotateGizmoControl>(gizmo, "Rotate");
+			StandIn.Set(rotate, "m_XHandle", GizmoHandle(rotate, "X", Vector3.zero, Vector3.right));
+			StandIn.Set(rotate, "m_YHandle", GizmoHandle(rotate, "Y", Vector3.zero, Vector3.up));
+			StandIn.Set(rotate, "m_ZHandle", GizmoHandle(rotate, "Z", Vector3.zero, Vector3.forward));
+
+			ResizeGizmoControl resize = GizmoControl<ResizeGizmoControl>(gizmo, "Resize");
+			StandIn.Set(resize, "m_XNegHandle", GizmoHandle(resize, "XNeg", Vector3.left, Vector3.left));
+			StandIn.Set(resize, "m_XPosHandle", GizmoHandle(resize, "XPos", Vector3.right, Vector3.right));
+			StandIn.Set(resize, "m_YNegHandle", GizmoHandle(resize, "YNeg", Vector3.down, Vector3.down));
+			StandIn.Set(resize, "m_YPosHandle", GizmoHandle(resize, "YPos", Vector3.up, Vector3.up));
+			StandIn.Set(resize, "m_ZNegHandle", GizmoHandle(resize, "ZNeg", Vector3.back, Vector3.back));
+			StandIn.Set(resize, "m_ZPosHandle", GizmoHandle(resize, "ZPos", Vector3.forward, Vector3.forward));
+
+			StandIn.Set(gizmo, "m_TranslateControl", translate);
+			StandIn.Set(gizmo, "m_RotateControl", rotate);
+			StandIn.Set(gizmo, "m_ResizeControl", resize);
+			go.SetActive(true);
+			return gizmo;
+		}
+
+		static private T GizmoControl<T>(TransformGizmo inGizmo, string name) where T : GizmoControl
+		{
+			T control = Child<T>(inGizmo.gameObject, name);
+			control.gameObject.SetActive(false);
+			StandIn.Set(control, "m_Gizmo", inGizmo);
+			StandIn.Set(control, "m_PivotHandle", GizmoHandle(control, "Pivot", Vector3.zero, Vector3.forward));
+			return control;
+		}
+
+		/// <summary>
+		/// A handle of a gizmo control at the given offset, facing along the given axis; the arrow (the collider the
+		/// hand hovers) lies one unit out along it. The translate arrows sit on the gizmo's center and point outwards.
+		/// </summary>
+		static private GameObject GizmoHandle(GizmoControl inControl, string name, Vector3 inOffset, Vector3 inAxis)
+		{
+			GameObject go = Child(inControl.gameObject, name);
+			go.transform.localPosition = inOffset;
+			go.transform.localRotation = Quaternion.LookRotation(inAxis, Mathf.Abs(inAxis.y) > 0.5f ? Vector3.forward : Vector3.up);
+			GameObject arrow = Child(go, "Arrow");
+			arrow.transform.localPosition = inOffset == Vector3.zero && inAxis != Vector3.forward ? Vector3.forward : Vector3.zero;
+			arrow.AddComponent<SphereCollider>().radius = 0.2f;
+			Interactable interactable = go.AddComponent<Interactable>();
+			GizmoHandle handle = go.AddComponent<GizmoHandle>();
+			StandIn.Set(handle, "m_Control", inControl);
+			StandIn.Set(handle, "m_Interactable", interactable);
+			StandIn.Set(handle, "m_ColorProperty", go.AddComponent<MeshRenderer>().gameObject.AddComponent<ColorPropertyBlock>());
+			return go;
+		}
+
+		#endregion // Gizmo
 
 		#region Desktop
 
@@ -81,6 +150,7 @@ namespace Lorbetor.Host
 
 			StandIn.Set(ui, "m_BottomBar", BuildBottomBar(go));
 			BuildCameraModeUI(go);
+			BuildCameraFocusUI(go);
 			StandIn.Set(ui, "m_PauseUI", BuildPauseUI(go));
 			return ui;
 		}
@@ -152,6 +222,25 @@ namespace Lorbetor.Host
 			StandIn.Set(modeUI, "m_Icon", UIChild<Image>(go, "Icon"));
 			StandIn.Set(modeUI, "m_ModeIcons", new Image[] { toggles[0].gameObject.AddComponent<Image>(), toggles[1].gameObject.AddComponent<Image>() });
 			return modeUI;
+		}
+
+		/// <summary>The picker of the RoBit the camera follows in live mode: a toggle template that it clones per RoBit.</summary>
+		static private DesktopCameraFocusUI BuildCameraFocusUI(GameObject parent)
+		{
+			DesktopCameraFocusUI focus = UIChild<DesktopCameraFocusUI>(parent, "CameraFocus");
+			GameObject go = focus.gameObject;
+			StandIn.Set(focus, "m_dropdown", UIChild<RectTransform>(go, "Dropdown").gameObject);
+			StandIn.Set(focus, "m_previewCamNumber", UIChild<TextMeshProUGUI>(go, "CamNumber"));
+			GameObject buttons = UIChild<RectTransform>(go, "Buttons").gameObject;
+			DesktopCameraFocusButton button = UIChild<DesktopCameraFocusButton>(buttons, "Button");
+			button.toggle = button.gameObject.AddComponent<Toggle>();
+			button.text = UIChild<TextMeshProUGUI>(button.gameObject, "Text");
+			button.camNum = UIChild<TextMeshProUGUI>(button.gameObject, "CamNum");
+			button.isOnObject = UIChild<RectTransform>(button.gameObject, "IsOn").gameObject;
+			button.isOnRadio = UIChild<RectTransform>(button.gameObject, "IsOnRadio").gameObject;
+			StandIn.Set(button, "m_Label", new I2.Loc.LocalizedString("camera/focus_robit"));
+			focus.ButtonToClone = button;
+			return focus;
 		}
 
 		static private PauseMenuUI BuildPauseUI(GameObject parent)
@@ -239,7 +328,8 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// A fallback hand as its prefab holds it: the mouse-and-keys input device, the hover sphere, the hand's
 		/// button UI (a button per input, the laser pointer) and the transmitter model it shows when it holds one.
-		/// The left hand is the anchor (its trigger is the space bar); the right one follows the mouse.
+		/// The left hand is the anchor (its trigger is the space bar, its pad the arrow keys, its grip F); the right one
+		/// follows the mouse (its trigger the left button, its pad I/J/K/L, its grip G).
 		/// </summary>
 		static private FallbackHand FallbackHandPrefab(Handedness inHandedness, bool inAnchor, VRToolResources inTools)
 		{
@@ -252,6 +342,17 @@ namespace Lorbetor.Host
 				hand.m_IsAnchor = inAnchor;
 
 				FallbackInputDevice input = Child<FallbackInputDevice>(go, "Input");
+				if (inAnchor)
+				{
+					// the anchor hand's pad, grip and buttons are keys of their own
+					input.leftKey = KeyCode.LeftArrow;
+					input.rightKey = KeyCode.RightArrow;
+					input.upKey = KeyCode.UpArrow;
+					input.downKey = KeyCode.DownArrow;
+					input.gripKey = KeyCode.F;
+					input.button1Key = KeyCode.B;
+					input.button2Key = KeyCode.V;
+				}
 				StandIn.Set(hand, "m_ControllerInput", input);
 
 				GameObject sphere = Child(go, "HoverSphere");

@@ -1,0 +1,182 @@
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class DesktopBuildTests
+	{
+		[Fact]
+		public void GrabToolSelectsDragsAndSnapsAPart()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			DesktopHand hand = player.hand;
+			Camera cam = player.cameraController.camera;
+			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part held = BuildRun.Spawn("Block", new Vector3(0, 1, 3));
+			Robot heldRobot = held.robot;
+
+			// the mouse over the part: the hand hovers it (what the hover raycast finds); a click selects it
+			Input.mousePosition = cam.WorldToScreenPoint(held.transform.position);
+			hand.HoverLock(held.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.True(held.isSelected);
+
+			// dragging brings its back face onto the other part's front face
+			Vector3 move = fixedPart.snapZones[4].cachedTransform.position - held.snapZones[5].cachedTransform.position;
+			Vector3 handStart = hand.transform.position;
+			Input.mousePosition = cam.WorldToScreenPoint(handStart + move);
+			StandIn.Step(2);
+			Assert.Same(heldRobot.gameObject, hand.currentAttachedObject);
+			Assert.True(Vector3.Distance(fixedPart.snapZones[4].cachedTransform.position, held.snapZones[5].cachedTransform.position) < 0.01f);
+
+			// the faces touch: the snap shows; releasing the mouse drops the part, which joins the other
+			PlayerRun.TouchZones(held.snapZones[5], fixedPart.snapZones[4]);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+			Assert.True(hand.isEmpty);
+			Assert.Same(fixedPart.robot, held.robot);
+			Assert.True(heldRobot.isRecycled);
+			BuildJoint joint = Assert.Single(fixedPart.robot.buildJoints);
+			Assert.True(joint.IsPartConnected(fixedPart) && joint.IsPartConnected(held));
+		}
+	
+		[Fact]
+		public void GrabToolRotatesADraggedPartAndDeletesTheSelection()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Camera cam = player.cameraController.camera;
+			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+
+			// drag the part
+			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
+			player.hand.HoverLock(part.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition += new Vector3(0, 20, 0);
+			StandIn.Step(2);
+			Assert.False(player.hand.isEmpty);
+
+			// with Ctrl held, moving the mouse sideways turns it about the vertical; letting go of Ctrl squares it up
+			StandIn.PressKey(KeyCode.LeftControl);
+			StandIn.Step();
+			for (int i = 0; i < 3; i++)
+			{
+				Input.mousePosition += new Vector3(100, 0, 0);
+				StandIn.Step();
+			}
+			StandIn.ReleaseKey(KeyCode.LeftControl);
+			StandIn.Step();
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			Assert.True(player.hand.isEmpty);
+			Assert.True(Quaternion.Angle(Quaternion.Euler(0, -90, 0), part.transform.rotation) < 0.1f, part.transform.rotation.eulerAngles.ToString());
+
+			// Delete trashes the selected part
+			Assert.True(part.isSelected);
+			PlayerRun.Tap(KeyCode.Delete);
+			StandIn.Step();
+			Assert.Empty(manager.robots);
+		}
+	
+		[Fact]
+		public void ToolbarAndHotKeysPickTheTool()
+		{
+			PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			ToolBarUI toolbar = (ToolBarUI) player.UI.bottomBar.toolbar;
+
+			PlayerRun.Click(toolbar.FindItem(DesktopTool.ToolType.Erase).gameObject);
+			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+
+			PlayerRun.Tap(KeyCode.Alpha2);
+			Assert.Equal(DesktopTool.ToolType.Translate, player.tool.toolType);
+			Assert.Equal(TransformGizmo.Mode.Translate, TransformGizmo.I.mode);
+			Assert.True(toolbar.FindItem(DesktopTool.ToolType.Translate).selectable.isOn);
+			Assert.False(toolbar.FindItem(DesktopTool.ToolType.Erase).selectable.isOn);
+
+			PlayerRun.Tap(KeyCode.Alpha1);
+			Assert.Equal(DesktopTool.ToolType.Grab, player.tool.toolType);
+			Assert.Equal(TransformGizmo.Mode.None, TransformGizmo.I.mode);
+		}
+	
+		[Fact]
+		public void EraseToolTrashesTheClickedPart()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Part kept = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part erased = BuildRun.Spawn("Block", new Vector3(0, 1, 3));
+
+			PlayerRun.Tap(KeyCode.Alpha6);
+			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+			player.hand.HoverLock(erased.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			StandIn.Step();
+
+			Assert.Same(kept.robot, Assert.Single(manager.robots));
+			Assert.Null(erased.robot);
+		}
+	
+		[Fact]
+		public void GizmoToolMovesAndResizesTheSelection()
+		{
+			PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Camera cam = player.cameraController.camera;
+			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 0));
+			Vector3Int size = beam.resizer.size;
+
+			// the move tool: a click selects the beam, its gizmo shows; dragging the X handle moves it along X
+			PlayerRun.Tap(KeyCode.Alpha2);
+			player.hand.HoverLock(beam.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			player.hand.HoverUnlock(beam.interactable);
+			Assert.True(beam.isSelected);
+			Transform handle = TransformGizmo.I.transform.Find("Translate/X");
+			Assert.True(handle.gameObject.activeInHierarchy);
+			Vector3 start = beam.transform.position;
+			PlayerRun.DragHandle(player, handle, Vector3.right * 2);
+			Vector3 moved = beam.transform.position - start;
+			float unit = beam.robot.scale;
+			Assert.True(moved.x >= 1.5f && moved.x <= 2f && moved.y == 0 && moved.z == 0, moved.ToString());
+			Assert.Equal(0, moved.x % unit, 3);
+
+			// the resize tool: dragging the +X handle lengthens the beam by whole units; its -X end stays put
+			PlayerRun.Tap(KeyCode.Alpha4);
+			Assert.True(beam.isSelected);
+			Vector3 left = beam.transform.position - beam.transform.right * size.x * unit * 0.5f;
+			PlayerRun.DragHandle(player, TransformGizmo.I.transform.Find("Resize/XPos"), Vector3.right * 2);
+			Vector3Int resized = beam.resizer.size;
+			Assert.True(resized.x > size.x && resized.y == size.y && resized.z == size.z, resized.ToString());
+			Assert.True(left == beam.transform.position - beam.transform.right * resized.x * unit * 0.5f);
+		}
+	
+		[Fact]
+		public void JointToolChangesTheClickedJoint()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			BuildJoint joint = PlayerRun.TwoJoinedBlocks();
+			Assert.Equal(JointType.Weld, joint.jointType);
+			JointType next = joint.GetNextJointType();
+
+			// the joint tool: a click on the joint selects it; the next-joint key moves it on to the next type
+			PlayerRun.Tap(KeyCode.Alpha5);
+			player.hand.HoverLock(joint.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.True(joint.isSelected);
+			PlayerRun.Tap(KeyCode.E);
+			Assert.Equal(next, joint.jointType);
+			Assert.Single(manager.robots);
+
+			// the previous-joint key goes back; the disconnect key clears it
+			PlayerRun.Tap(KeyCode.Q);
+			Assert.Equal(JointType.Weld, joint.jointType);
+			PlayerRun.Tap(KeyCode.R);
+			Assert.Equal(JointType.Nothing, joint.jointType);
+		}
+	}
+}
