@@ -16,7 +16,8 @@ namespace Lorbetor.Host
 	{
 		static public Action<Scene> For(string scenePath)
 		{
-			MethodInfo build = typeof(Scenes).GetMethod("Build" + Path.GetFileNameWithoutExtension(scenePath), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+			// A cooked scene (the build's copy, "X_Cooked") is scene X.
+			MethodInfo build = typeof(Scenes).GetMethod("Build" + Path.GetFileNameWithoutExtension(Cooking.CookingUtil.GetUncookedPath(scenePath)), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
 			return build != null ? (Action<Scene>) Delegate.CreateDelegate(typeof(Action<Scene>), build) : null;
 		}
 
