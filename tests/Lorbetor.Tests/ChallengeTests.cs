@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Lorbetor.Scripting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,6 +68,58 @@ namespace Lorbetor.Tests
 			Assert.True(BitFilled(Card(FirstDelivery), 0));
 			Assert.False(BitFilled(Card(FirstDelivery), 1));
 			Assert.False(IsLocked(Card(Collector)));
+		}
+	
+
+		[Fact]
+		public void PenaltiesFillTheMeterAndItsLimitEndsTheRunAsFailed()
+		{
+			GameRun.BootToMainMenu();
+			Earned("FirstDelivery", 0);
+			ShowChallenges();
+			PlayToBuildPhase(Collector);
+			List<ObjectiveResults.State> states = new List<ObjectiveResults.State>();
+			BeauCast.Messenger.Root.Register<ObjectiveResults>(ObjectivesManager.Message.RequiredStateChanged, (r) => states.Add(r.requiredState));
+			FillBar meter = Field<FillBar>(Object.FindObjectOfType<PenaltyTitleUI>(), "m_FillBar");
+			GoLive();
+
+			Enter("Cone", "Gem1");
+			Assert.Equal(1 / 3f, Field<float>(meter, "m_FillAmount"), 3);
+			Assert.True(GameObject.Find("ConesObjective").GetComponent<RSObjective>().IsFailed());
+			Exit("Cone", "Gem1");
+			Enter("Cone", "Gem1");
+			Assert.Equal(2 / 3f, Field<float>(meter, "m_FillAmount"), 3);
+			Assert.True(Playspace.liveMode);
+			Exit("Cone", "Gem1");
+			Enter("Cone", "Gem1");
+
+			GameRun.StepUntil(() => !Playspace.liveMode, 60);
+			Assert.Equal(ObjectiveResults.State.Failed, states[0]);
+			StandIn.Step(2);
+			Assert.Equal(0, Field<float>(meter, "m_FillAmount"));
+		}
+
+		[Fact]
+		public void SpeedAndBudgetModesScoreTheRunOnTheResults()
+		{
+			GameRun.BootToMainMenu();
+			Earned("FirstDelivery", 0);
+			ShowChallenges();
+			PlayToBuildPhase(Collector);
+			GameModes.GameModeUIList modes = Field<GameModes.GameModeUIList>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_GameModesUI");
+			GoLive();
+
+			GameRun.StepUntil(() => Text(modes.items[1], "CurrentText") == "00:05");
+			foreach (string gem in new[] { "Gem1", "Gem2", "Gem3" })
+				Enter("Bin", gem);
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+
+			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			List<GameModes.GameModeResultsItem> items = Field<GameModes.GameModeResultsList>(results, "m_GameModesUI").items.ToList();
+			Assert.Equal(new[] { "$0", "2000" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
+			Assert.Equal(new[] { "00:05", "1882" }, new[] { Text(items[1], "CurrentText"), Text(items[1], "ScoreText") });
+			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5382");
 		}
 	}
 }

@@ -103,7 +103,7 @@ namespace Lorbetor {
 
 			if (totalScore > bits[2].threshold) {
 				var totalTime = m_FillTimeAfterFinalBit * (totalScore / (float)bits[2].threshold);
-				var numberInc = (totalScore - bits[2].threshold) / 100;
+				var numberInc = Mathf.Max(1, (totalScore - bits[2].threshold) / 100);
 
 				int counter = bits[2].threshold;
 				while (counter <= totalScore) {
@@ -111,6 +111,7 @@ namespace Lorbetor {
 					yield return Routine.WaitSeconds(totalTime / 100);
 					counter += numberInc;
 				}
+				m_TotalText.SetText("{0}", totalScore);
 			}
 		}
 
