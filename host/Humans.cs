@@ -108,6 +108,7 @@ namespace Lorbetor.Host
 			GameObject stopGO = Child(handRRb.gameObject, "EmergencyStop", new Vector3(0, 0.1f, 0));
 			EmergencyStopButton stop = stopGO.AddComponent<EmergencyStopButton>();
 			stop.pPartcies = Child(stopGO, "Particles", Vector3.zero).AddComponent<ParticleSystem>();
+			stop.pPartcies.gameObject.SetActive(false);
 			stop.clickingSound = Child(stopGO, "Clicking", Vector3.zero).AddComponent<HumanSoundPlayOneshot>();
 			GameObject trigger = Child(bodies.pelvisRb.gameObject, "RestartTrigger", Vector3.zero);
 			BoxCollider zone = trigger.AddComponent<BoxCollider>();

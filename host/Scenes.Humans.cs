@@ -10,8 +10,9 @@ namespace Lorbetor.Host
 	static public partial class Scenes
 	{
 		/// <summary>
-		/// A small level with a person in it: a human who walks a two-node path, a vase near her, and the level's
-		/// managers (see BuildHumanLevel).
+		/// A small level with a person in it: a human who walks a two-node path, a vase near her, a flower bed that sends
+		/// her into shutdown mode when a robot gets in it (its rule table in Resources/RuleTables/HumanPark), and the
+		/// level's managers (see BuildHumanLevel).
 		/// </summary>
 		static private void BuildHumanPark(Scene scene)
 		{
@@ -37,6 +38,13 @@ namespace Lorbetor.Host
 			StandIn.Set(destructible, "m_DestroyedObj", pieces);
 			destructible.breakLimit = 5;
 
+			GameObject keepOut = HumanLevelEntity("KeepOut", "HumanPark/KeepOut");
+			keepOut.transform.position = new Vector3(-10, 0, -10);
+			BoxCollider bed = keepOut.AddComponent<BoxCollider>();
+			bed.isTrigger = true;
+			bed.size = new Vector3(6, 2, 6);
+			keepOut.AddComponent<RSRobotTriggerVolume>();
+
 			RegisterHumanLevelEntities(scene, entities);
 		}
 
@@ -55,36 +63,36 @@ namespace Lorbetor.Host
 			Humans.PlaceAdult(prefab, "Alex", Vector3.zero, Quaternion.identity, path);
 			Humans.PlaceAdult(prefab, "Billie", new Vector3(3, 0, 0), Quaternion.identity);
 
-			GameObject cup = HumanStageEntity("Cup", null);
+			GameObject cup = HumanLevelEntity("Cup", null);
 			cup.transform.position = new Vector3(3.5f, 1.1f, -0.3f);
 			cup.AddComponent<Rigidbody>();
 			cup.AddComponent<BoxCollider>();
-			HumanStageEntity("Director", "Director");
-			HumanStageEntity("Talking", "Talking").AddComponent<RSBool>();
+			HumanLevelEntity("Director", "HumanStage/Director");
+			HumanLevelEntity("Talking", "HumanStage/Talking").AddComponent<RSBool>();
 			foreach (string counter in new[] { "Spoken", "MoodChanges" })
 			{
-				RSCounter count = HumanStageEntity(counter, null).AddComponent<RSCounter>();
+				RSCounter count = HumanLevelEntity(counter, null).AddComponent<RSCounter>();
 				StandIn.Set(count, "m_InitialValue", 0);
 				StandIn.Set(count, "m_MaxValue", 100);
 			}
-			HumanStageEntity("ShutdownHeard", null).AddComponent<RSBool>();
+			HumanLevelEntity("ShutdownHeard", null).AddComponent<RSBool>();
 
 			RegisterHumanLevelEntities(scene, entities);
 		}
 
-		/// <summary>An entity of the stage, named for lookups, with its rule table from Resources/RuleTables/HumanStage.</summary>
-		static private GameObject HumanStageEntity(string inName, string inTable)
+		/// <summary>An entity of a level with people, named for lookups, with its rule table from Resources/RuleTables.</summary>
+		static private GameObject HumanLevelEntity(string inName, string inTable)
 		{
 			GameObject go = new GameObject(inName);
 			StandIn.Set(go.AddComponent<RSEntity>(), "m_EntityName", inName);
 			if (inTable != null)
-				StandIn.Set(go.AddComponent<RSRuleTable>(), "m_Table", Resources.Load<RSRuleTable>("RuleTables/HumanStage/" + inTable).TableData);
+				StandIn.Set(go.AddComponent<RSRuleTable>(), "m_Table", Resources.Load<RSRuleTable>("RuleTables/" + inTable).TableData);
 			return go;
 		}
 
 		/// <summary>
-		/// The managers of a level with people: the rule-script system (started by the scene's preload), the Playspace,
-		/// the penalty and shutdown managers, the robot manager and the shutdown bar.
+		/// The managers of a level with people: the rule-script system (started by the scene's preload), the Playspace
+		/// with its prop manager, the penalty and shutdown managers, the robot manager and the shutdown bar.
 		/// </summary>
 		static private RSEntityMgr BuildHumanLevel()
 		{
@@ -99,19 +107,12 @@ namespace Lorbetor.Host
 
 			GameObject level = new GameObject("Level");
 			level.AddComponent<PreloadController>();
-			level.AddComponent<Playspace>();
+			StandIn.Set(level.AddComponent<Playspace>(), "m_PropManager", Child<PropManager>(level, "PropManager"));
 			StandIn.Set(level.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
 			StandIn.Set(level.AddComponent<PenaltyManager>(), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
 			level.AddComponent<ShutdownManager>();
 
-			GameObject robots = new GameObject("RobotManager");
-			RobotManager robotManager = robots.AddComponent<RobotManager>();
-			StandIn.Set(robotManager, "m_PoolRoot", Child(robots, "Pool").transform);
-			StandIn.Set(robotManager, "m_EmptyRobot", StandIn.CreatePrefab("Robot", go => go.AddComponent<Robot>()).GetComponent<Robot>());
-			StandIn.Set(robotManager, "m_RobotEntity", StandIn.CreatePrefab("RobotEntity", go => go.AddComponent<RSRobot>()).GetComponent<RSEntity>());
-			StandIn.Set(robotManager, "m_EmptyRoBit", StandIn.CreatePrefab("RoBit", go => go.AddComponent<RoBit>()).GetComponent<RoBit>());
-			StandIn.Set(robotManager, "m_BuildJoint", StandIn.CreatePrefab("BuildJoint", go => go.AddComponent<BuildJoint>()).GetComponent<BuildJoint>());
-			StandIn.Set(robotManager, "m_LinkRenderer", StandIn.CreatePrefab("LinkRenderer", go => go.AddComponent<ScriptHubLinkRenderer>()).GetComponent<ScriptHubLinkRenderer>());
+			AddRobotManager(level);
 
 			GameObject ui = new GameObject("ShutdownUI");
 			ShutdownUI shutdownUI = ui.AddComponent<ShutdownUI>();

@@ -25,7 +25,7 @@ namespace Lorbetor.Host
 			StandIn.Set(manager, "m_MetadataCache", go.AddComponent<RobotMetadataCache>());
 			StandIn.Set(manager, "m_EmptyRobot", RobotPrefab());
 			StandIn.Set(manager, "m_RobotEntity", StandIn.CreatePrefab("RobotEntity", (e) => { e.AddComponent<Scripting.RSEntity>(); e.AddComponent<Scripting.RSRobot>(); }).GetComponent<Scripting.RSEntity>());
-			StandIn.Set(manager, "m_EmptyRoBit", StandIn.CreatePrefab("RoBit", (e) => e.AddComponent<RoBit>()).GetComponent<RoBit>());
+			StandIn.Set(manager, "m_EmptyRoBit", StandIn.CreatePrefab("RoBit", (e) => { e.AddComponent<RoBit>(); e.AddComponent<Scripting.RSEntityProxy>(); }).GetComponent<RoBit>());
 			StandIn.Set(manager, "m_BuildJoint", BuildJointPrefab());
 			StandIn.Set(manager, "m_LinkRenderer", LinkRendererPrefab());
 			TransmitterManager transmitters = go.AddComponent<TransmitterManager>();

@@ -42,6 +42,18 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 
+		/// <summary>A claw robot, as a part button spawns it; in live mode its palm, fingers are RoBits.</summary>
+		static public MultiPart Claw(Vector3 inPosition)
+		{
+			return (MultiPart) BuildRun.Spawn("Claw", inPosition);
+		}
+
+		/// <summary>The collider of the claw's palm (its biggest RoBit in live mode).</summary>
+		static public Collider Palm(MultiPart inClaw)
+		{
+			return inClaw.subparts[0].GetComponentInChildren<Collider>();
+		}
+
 		/// <summary>A loose body that can hit things.</summary>
 		static public Collider Rock()
 		{
@@ -51,10 +63,10 @@ namespace Lorbetor.Tests
 			return rock.GetComponent<SphereCollider>() ?? rock.AddComponent<SphereCollider>();
 		}
 
-		/// <summary>Something hits the body at the given speed.</summary>
-		static public void Hit(Rigidbody inBody, float inSpeed)
+		/// <summary>Something (a rock if not said) hits the body at the given speed.</summary>
+		static public void Hit(Rigidbody inBody, float inSpeed, Collider inBy = null)
 		{
-			StandIn.Raise(inBody.gameObject, "OnCollisionEnter", new Collision(Rock(), Vector3.forward * inSpeed, Vector3.zero));
+			StandIn.Raise(inBody.gameObject, "OnCollisionEnter", new Collision(inBy ?? Rock(), Vector3.forward * inSpeed, Vector3.zero));
 			StandIn.Step();
 		}
 

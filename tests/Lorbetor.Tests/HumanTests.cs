@@ -1,3 +1,4 @@
+using System.Linq;
 using Lorbetor.Scripting;
 using Lorbetor.Humans;
 using Lorbetor.Humans.HumanTypes;
@@ -10,26 +11,74 @@ namespace Lorbetor.Tests
 	public class HumanTests
 	{
 		[Fact]
+		public void InLiveModeAHumanWalksSeesTheRobotAndReactsAndLeavingResetsHer()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -40));
+			HumanControllers c = alex.Controllers;
+			Animator animator = alex.GetComponent<Animator>();
+			MeshRenderer eyes = alex.GetComponentsInChildren<MeshRenderer>().First((r) => r.name == "Eyes");
+			Transform pelvis = alex.IOBehaviours.body.rigidbodies.pelvisRb.transform;
+			Vector3 start = pelvis.position;
+
+			HumanRun.SetLive(true);
+			Assert.True(alex.isPathing);
+			Assert.True(animator.GetBool("isWalking"));
+			Assert.Equal("PathA", c.gazeController.currentTarget.target.name);
+			pelvis.position = GameObject.Find("PathA").transform.position;
+			StandIn.Step();
+			Assert.Equal("PathB", c.gazeController.currentTarget.target.name);
+
+			Transform robot = claw.robot.FindBiggestRigidbody().transform;
+			robot.position = new Vector3(5, 1, -12);
+			StandIn.Step();
+			Assert.Equal(FacialAnimationKey.Intrigued, c.faceController.currentExpression);
+			MaterialPropertyBlock face = new MaterialPropertyBlock();
+			eyes.GetPropertyBlock(face);
+			Assert.Equal(new Vector4(1, 1, 0.5f, 1 / 6f), face.GetVector("_BaseMap_ST"));
+			pelvis.position = GameObject.Find("PathB").transform.position;
+			StandIn.Step();
+			Assert.False(alex.isPathing);
+			Assert.Same(robot, c.gazeController.currentTarget.target);
+
+			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 25, HumanRun.Palm(claw));
+			StandIn.Step(60);
+			Assert.True(alex.speechBubble.transform.localScale.x > 0);
+
+			HumanRun.SetLive(false);
+			Assert.Equal(start, pelvis.position);
+			Assert.False(animator.GetBool("isWalking"));
+			Assert.Equal(0, c.moodController.mood);
+			Assert.Equal(FacialAnimationKey.Happy, c.faceController.currentExpression);
+			Assert.Equal("DefaultStare", c.gazeController.currentTarget.target.name);
+			Assert.Equal(Vector3.zero, alex.speechBubble.transform.localScale);
+		}
+
+		[Fact]
 		public void UpsettingAHumanLowersItsMoodAndInvokesTheUpsetHumanPenalty()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
+			LiveRig.Bind(KeyCode.G, 3, claw);
 			HumanRun.SetLive(true);
+			LiveRig.TurnOnKeyboard();
 			HumanControllers c = alex.Controllers;
 
-			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 10);
+			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 10, HumanRun.Palm(claw));
 			Assert.Equal(FacialAnimationKey.Hit, c.faceController.currentExpression);
 			Assert.InRange(c.moodController.mood, -10, -9);
 			Assert.False(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
 
-			foreach (IClawGrabbable grabbed in alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponentsInParent<IClawGrabbable>(true))
-				grabbed.OnGrab(null);
-			StandIn.Step();
+			StandIn.Raise(claw.subparts[0].GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponent<Collider>());
+			LiveRig.Hold(KeyCode.G);
+			StandIn.Step(10);
+			Assert.NotNull(alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponent<FixedJoint>());
 			Assert.Equal(ArmAnimationKey.Scared, c.armsController.currentState);
 			Assert.True(c.moodController.mood < -20);
 			Assert.Equal(FacialAnimationKey.SpeakAngry, c.faceController.currentExpression);
 			Assert.True(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
 
-			StandIn.Raise(Object.FindObjectOfType<DestructibleObjectDetector>().gameObject, "OnCollisionEnter", new Collision(HumanRun.Rock(), Vector3.forward * 20, Vector3.forward * 20));
+			StandIn.Raise(Object.FindObjectOfType<DestructibleObjectDetector>().gameObject, "OnCollisionEnter", new Collision(HumanRun.Palm(claw), Vector3.forward * 20, Vector3.forward * 20));
 			GameRun.StepUntil(() => c.faceController.currentExpression == FacialAnimationKey.RandomShocked, 60);
 			Assert.Equal("Pieces", c.gazeController.currentTarget.target.name);
 		}
@@ -51,6 +100,36 @@ namespace Lorbetor.Tests
 			Assert.False(alex.isEntirelyLimp);
 			Assert.True(alex.isActivelyInShutdownMode);
 			Assert.Equal(FacialAnimationKey.Angry, alex.Controllers.faceController.currentExpression);
+		}
+
+		[Fact]
+		public void EmergencyStopStartsAShutdownTheHumanChasesTheRobotAndTheMeterEndsLiveMode()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -10));
+			EmergencyStopButton stop = alex.EmergencyStopButton;
+			Transform fill = Object.FindObjectOfType<ShutdownUI>().GetComponentsInChildren<UnityEngine.UI.Image>(true).First((i) => i.name == "FillBar").transform;
+			HumanRun.SetLive(true);
+
+			StandIn.Raise(GameObject.Find("KeepOut"), "OnTriggerEnter", HumanRun.Palm(claw));
+			StandIn.Step(2);
+			Assert.True(alex.isActivelyInShutdownMode);
+			Assert.False(stop.rsRestartTrigger.activeSelf);
+
+			GameRun.StepUntil(() => stop.rsRestartTrigger.activeSelf, 60 * 5);
+			Assert.True(stop.pPartcies.gameObject.activeSelf);
+			Assert.Equal(LegAnimationKey.Run, alex.Controllers.legsController.currentState);
+			Assert.Same(claw.robot.FindBiggestRigidbody().transform, alex.Controllers.gazeController.currentTarget.target);
+
+			claw.robot.FindBiggestRigidbody().transform.position = new Vector3(0, 1, -3);
+			StandIn.Raise(stop.rsRestartTrigger, "OnTriggerEnter", HumanRun.Palm(claw));
+			StandIn.Step(60);
+			Assert.InRange(fill.localScale.x, 0.1f, 0.5f);
+
+			GameRun.StepUntil(() => fill.localScale.x > 1, 60 * 5);
+			GameRun.StepUntil(() => !Playspace.liveMode, 60 * 2);
+			Assert.False(alex.isInShutdownMode);
+			Assert.False(stop.gameObject.activeSelf);
 		}
 
 		[Fact]

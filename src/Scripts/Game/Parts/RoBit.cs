@@ -104,6 +104,7 @@ namespace Lorbetor
         {
             robot = inRobot;
             isRecycled = false;
+            GetComponent<Scripting.RSEntityProxy>().Entity = inRobot.robotEntity;
 
             Transform t = cachedTransform;
             t.SetParent(inRobot.cachedTransform.parent, false);
