@@ -112,8 +112,7 @@ namespace Lorbetor.Tests
 			HumanRun.SetLive(true);
 
 			StandIn.Raise(GameObject.Find("KeepOut"), "OnTriggerEnter", HumanRun.Palm(claw));
-			StandIn.Step(2);
-			Assert.True(alex.isActivelyInShutdownMode);
+			GameRun.StepUntil(() => alex.isActivelyInShutdownMode, 10);
 			Assert.False(stop.rsRestartTrigger.activeSelf);
 
 			GameRun.StepUntil(() => stop.rsRestartTrigger.activeSelf, 60 * 5);
@@ -130,6 +129,23 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => !Playspace.liveMode, 60 * 2);
 			Assert.False(alex.isInShutdownMode);
 			Assert.False(stop.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void HumanWhoLosesSightOfTheRobotLowersTheButtonAndSearches()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -10));
+			HumanRun.SetLive(true);
+			StandIn.Raise(GameObject.Find("KeepOut"), "OnTriggerEnter", HumanRun.Palm(claw));
+			foreach (RoBit bit in claw.robot.roBits)
+				bit.transform.position = new Vector3(0, 1, 10);
+			GameRun.StepUntil(() => alex.isActivelyInShutdownMode, 10);
+
+			GameRun.StepUntil(() => !alex.isInShutdownMode, 60 * 8);
+			Assert.True(alex.isSearching);
+			Assert.False(alex.EmergencyStopButton.gameObject.activeSelf);
+			Assert.Equal(FacialAnimationKey.Concerned, alex.Controllers.faceController.currentExpression);
 		}
 
 		[Fact]
