@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// A level of props (not in the SceneLoaderConfig; the tests register it): the Playspace with its live mode,
+	/// A level of props (not in the SceneLoaderConfig; the tests register it): its robot space (the Playspace with its live mode),
 	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
 	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret)
 	/// the cafe (a cup of coffee under a coffee filler and a cream filler), a row of test vases that the `destructible`
@@ -23,9 +23,9 @@ namespace Lorbetor.Host
 		{
 			GameObject root = new GameObject("Props");
 			root.AddComponent<PreloadController>();
-			GameObject playspace = Child(root, "Playspace");
-			playspace.AddComponent<Playspace>();
-			playspace.AddComponent<SetLiveMode>();
+			root.AddComponent<InventoryPreloader>();
+			BuildRobotSpace(root);
+			root.GetComponentInChildren<Playspace>().gameObject.AddComponent<SetLiveMode>();
 
 			BuildDamagesHUD(root);
 			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
