@@ -74,12 +74,10 @@ namespace Lorbetor.Host
 		static public DebugConsole BuildDebugConsole(GameObject inRoot)
 		{
 			GameObject console = Child<Canvas>(inRoot, "DebugConsole").gameObject;
-			GameObject line = Child(console, "CommandLine");
-			KeyboardField field = TextField(line);
-
-			KeyboardDebugCommandComponent command = line.AddComponent<KeyboardDebugCommandComponent>();
+			KeyboardField field = BuildKeyboardField(console, "CommandLine", Keyboard.Mode.Standard, string.Empty);
+			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
-			StandIn.Set(command, "m_SubmitButton", Child<Button>(line, "Submit"));
+			StandIn.Set(command, "m_SubmitButton", Child<Button>(field.gameObject, "Submit"));
 
 			return console.AddComponent<DebugConsole>();
 		}
@@ -254,16 +252,6 @@ namespace Lorbetor.Host
 			return filler;
 		}
 	
-		/// <summary>A keyboard field on the given object: its input field and the text that shows it.</summary>
-		static private KeyboardField TextField(GameObject inGO)
-		{
-			KeyboardInputField input = inGO.AddComponent<KeyboardInputField>();
-			StandIn.Set(input, "m_TextComponent", Child<Text>(inGO, "Text"));
-			KeyboardField field = inGO.AddComponent<KeyboardField>();
-			StandIn.Set(field, "m_InputField", input);
-			return field;
-		}
-
 		/// <summary>The e-mail sign-up shown at the end of a session (hidden until shown): the e-mail field, the subscribe box, send and cancel.</summary>
 		static public EmailSignUpUI BuildEmailSignUp(GameObject inRoot)
 		{
@@ -273,7 +261,7 @@ namespace Lorbetor.Host
 			GameObject panel = Child(canvas, "Panel");
 			panel.SetActive(false);
 			EmailSignUpUI signUp = panel.AddComponent<EmailSignUpUI>();
-			StandIn.Set(signUp, "m_EmailField", TextField(Child(panel, "Email")));
+			StandIn.Set(signUp, "m_EmailField", BuildKeyboardField(panel, "Email", Keyboard.Mode.Standard, string.Empty));
 			StandIn.Set(signUp, "m_SubscribeToggle", Child<Toggle>(panel, "Subscribe"));
 			StandIn.Set(signUp, "m_CancelButton", Child<Button>(panel, "Cancel"));
 			StandIn.Set(signUp, "m_SendButton", Child<Button>(panel, "Send"));
