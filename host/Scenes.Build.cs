@@ -1,42 +1,108 @@
-using Lorbetor.Scripting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The robot-building part of a challenge or sandbox scene: the Playspace with its build zone, the RobotManager
-	/// (its pools' prefabs, transmitter and paint managers, metadata cache), the SnapArbiter with its preview pool,
-	/// the preloaders, and the scene's PreloadController that runs them.
+	/// (Scenes.Live.cs), the SnapArbiter with its preview pool and the autosave preloader; and the workshop scene,
+	/// a sandbox that holds only that, with its ChallengeManager and PreloadController.
 	/// </summary>
 	static public partial class Scenes
 	{
-		/// <summary>Path of the workshop scene: a bare build space (no challenge) for building and saving robots.</summary>
+		/// <summary>Path of the workshop scene: a bare sandbox for building, saving and running robots.</summary>
 		public const string WorkshopScenePath = "Assets/Scenes/Workshop.unity";
 
 		static private void BuildWorkshop(Scene scene)
 		{
 			GameObject root = new GameObject("Workshop");
 			root.AddComponent<PreloadController>();
-			BuildRobotSpace(root);
+			RobotManager manager = BuildRobotSpace(root);
+
+			ChallengeMetadata workshop = Resources.Load<ChallengeMetadata>("Challenges/Workshop");
+			ChallengeManager challenge = Child<ChallengeManager>(root, "ChallengeManager");
+			StandIn.Set(challenge, "m_InitCamera", Child<Camera>(challenge.gameObject, "InitCamera"));
+			StandIn.Set(challenge, "m_FallbackMetadata", workshop);
+			StandIn.Set(challenge, "m_ProgressionConfig", StandIn.CreateAsset<ProgressionConfig>((config) => {
+				StandIn.Set(config, "m_Campaigns", new Campaign[0]);
+				StandIn.Set(config, "m_Sandboxes", new ChallengeMetadata[] { workshop });
+			}));
+			StandIn.Set(root.GetComponentInChildren<Playspace>(), "m_ChallengeManager", challenge);
+
+			BuildTrashCan(root);
+			GameObject ui = Child(root, "BuildUI");
+			ui.AddComponent<Canvas>();
+			BuildConfirmPanels(ui);
+			BuildClearButton(ui);
+		}
+
+		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
+		static public TrashSlot BuildTrashCan(GameObject inRoot)
+		{
+			TrashSlot slot = Child<TrashSlot>(inRoot, "TrashCan");
+			slot.transform.localPosition = new Vector3(4, 1, 0);
+			GameObject icon = Child(slot.gameObject, "Icon");
+			StandIn.Set(slot, "m_TrashIcon", icon);
+			StandIn.Set(slot, "m_TrashSpriteIcon", Child<Image>(icon, "Sprite"));
+			StandIn.Set(slot, "m_TrashSpriteBackground", Child<Image>(icon, "Background"));
+			AttachZone zone = Child<AttachZone>(slot.gameObject, "Zone");
+			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			StandIn.Set(slot, "m_AttachZone", zone);
+			return slot;
+		}
+
+		/// <summary>The scene's confirm panels, found by the game through ConfirmPanelGetter.</summary>
+		static public ConfirmPanel BuildConfirmPanels(GameObject inParent)
+		{
+			ConfirmPanelGetter getter = Child<ConfirmPanelGetter>(inParent, "ConfirmPanels");
+			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
+			StandIn.Set(getter, "m_Panel", panel);
+			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
+			return panel;
+		}
+
+		static private ConfirmPanel ConfirmPanel(GameObject inParent, string inName)
+		{
+			ConfirmPanel panel = Child<ConfirmPanel>(inParent, inName);
+			StandIn.Set(panel, "m_TitleText", Child<TextMeshProUGUI>(panel.gameObject, "Title"));
+			StandIn.Set(panel, "m_ConfirmButton", Child<Button>(panel.gameObject, "Yes"));
+			StandIn.Set(panel, "m_CancelButton", Child<Button>(panel.gameObject, "No"));
+			return panel;
+		}
+
+		/// <summary>The build menu's "clear robot" button.</summary>
+		static private ClearBuildRobot BuildClearButton(GameObject inParent)
+		{
+			ClearBuildRobot clear = Child<ClearBuildRobot>(inParent, "ClearRobot");
+			Button button = clear.gameObject.AddComponent<Button>();
+			StandIn.Set(clear, "m_Button", button);
+			StandIn.Set(clear, "m_TrashIcon", Child<Image>(clear.gameObject, "Icon"));
+			StandIn.Set(clear, "m_Message", new I2.Loc.LocalizedString("ui_build/clear_robot_confirm"));
+			button.onClick.AddListener(clear.Invoke);
+			return clear;
 		}
 
 		/// <summary>
-		/// Builds the Playspace, its build zone, the RobotManager, the SnapArbiter and their preloaders under the given root.
+		/// Builds the Playspace (with the play and stop buttons' SetLiveMode), its build zone, the RobotManager,
+		/// the SnapArbiter and the autosave preloader under the given root.
 		/// </summary>
 		static public RobotManager BuildRobotSpace(GameObject inRoot)
 		{
 			BuildZone zone = BuildBuildZone(inRoot);
 			Playspace playspace = Child<Playspace>(inRoot, "Playspace");
+			playspace.gameObject.AddComponent<SetLiveMode>();
 			StandIn.Set(playspace, "m_StartingBuildZone", zone);
+			StandIn.Set(playspace, "m_PropManager", Child<PropManager>(inRoot, "PropManager"));
 
 			SnapPreviewPool previewPool = BuildSnapPreviewPool(inRoot);
 			SnapArbiter arbiter = Child<SnapArbiter>(inRoot, "SnapArbiter");
 			StandIn.Set(arbiter, "m_PreviewPool", previewPool);
 
-			RobotManager manager = BuildRobotManager(inRoot);
-			StandIn.Set(manager.gameObject.AddComponent<RobotManagerPreloader>(), "m_Manager", manager);
+			RobotManager manager = AddRobotManager(inRoot);
+			StandIn.Set(manager.gameObject.AddComponent<AutosavePreloader>(), "m_Manager", manager);
 			return manager;
 		}
 
@@ -45,7 +111,7 @@ namespace Lorbetor.Host
 			BuildZone zone = Child<BuildZone>(inRoot, "BuildZone");
 			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
 			box.isTrigger = true;
-			box.size = new Vector3(6, 4, 6);
+			box.size = new Vector3(12, 8, 12);
 			box.center = new Vector3(0, 2, 0);
 			StandIn.Set(zone, "m_Zone", box);
 			StandIn.Set(zone, "m_Animator", zone.gameObject.AddComponent<Animator>());
@@ -64,58 +130,35 @@ namespace Lorbetor.Host
 			}));
 			StandIn.Set(pool, "m_ZoneRefPrefab", StandIn.CreatePrefab("SnapZoneRef", null).transform);
 			StandIn.Set(pool, "m_VolumePrefab", Prefab<SnapVolumePreview>("SnapVolumePreview", (go, preview) => go.AddComponent<CapsuleCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_BoxPrefab", Prefab<ColliderPreview>("BoxPreview", (go, preview) => go.AddComponent<BoxCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_SpherePrefab", Prefab<ColliderPreview>("SpherePreview", (go, preview) => go.AddComponent<SphereCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_CapsulePrefab", Prefab<ColliderPreview>("CapsulePreview", (go, preview) => go.AddComponent<CapsuleCollider>().isTrigger = true));
-			StandIn.Set(pool, "m_MeshPrefab", Prefab<ColliderPreview>("MeshPreview", (go, preview) => go.AddComponent<MeshCollider>().isTrigger = true));
+			StandIn.Set(pool, "m_BoxPrefab", ColliderPreviewPrefab<BoxCollider>("BoxPreview"));
+			StandIn.Set(pool, "m_SpherePrefab", ColliderPreviewPrefab<SphereCollider>("SpherePreview"));
+			StandIn.Set(pool, "m_CapsulePrefab", ColliderPreviewPrefab<CapsuleCollider>("CapsulePreview"));
+			StandIn.Set(pool, "m_MeshPrefab", ColliderPreviewPrefab<MeshCollider>("MeshPreview"));
 			StandIn.Set(pool, "m_FaceHighlight", Prefab<PoolableRenderer>("FaceHighlight", (go, highlight) => highlight.renderer = go.AddComponent<SpriteRenderer>()));
 			StandIn.Set(pool, "m_RodHighlight", Prefab<PoolableRenderer>("RodHighlight", (go, highlight) => highlight.renderer = go.AddComponent<MeshRenderer>()));
 			return pool;
 		}
 
-		static private RobotManager BuildRobotManager(GameObject inRoot)
+		/// <summary>The line drawn from a microcontroller's port to the part it drives.</summary>
+		static private ScriptHubLinkRenderer LinkRendererPrefab()
 		{
-			RobotManager manager = Child<RobotManager>(inRoot, "RobotManager");
-			GameObject go = manager.gameObject;
-			StandIn.Set(manager, "m_RobotPoolCount", 4);
-			StandIn.Set(manager, "m_RoBitPoolCount", 8);
-			StandIn.Set(manager, "m_JointPoolCount", 16);
-			StandIn.Set(manager, "m_LinkRendererCount", 2);
-			GameObject pool = Child(go, "Pool");
-			pool.SetActive(false);
-			StandIn.Set(manager, "m_PoolRoot", pool.transform);
-			StandIn.Set(manager, "m_MetadataCache", go.AddComponent<RobotMetadataCache>());
-			StandIn.Set(manager, "m_TransmitterManager", Child<TransmitterManager>(go, "Transmitters"));
-			PaintThemeManager paint = Child<PaintThemeManager>(go, "Paint");
-			StandIn.Set(paint, "m_Resources", Resources.Load<PaintResources>("Paint/PaintResources"));
-			StandIn.Set(manager, "m_PaintThemeManager", paint);
-
-			StandIn.Set(manager, "m_EmptyRobot", Prefab<Robot>("Robot", null));
-			StandIn.Set(manager, "m_RobotEntity", Prefab<RSEntity>("RobotEntity", (entity, e) => entity.AddComponent<RSRobot>()));
-			StandIn.Set(manager, "m_EmptyRoBit", Prefab<RoBit>("RoBit", null));
-			StandIn.Set(manager, "m_BuildJoint", Prefab<BuildJoint>("BuildJoint", (jointGO, joint) => {
-				StandIn.Set(joint, "m_AttachThrowable", jointGO.GetComponent<AttachGrabbable>());
-				StandIn.Set(joint, "m_Interactable", jointGO.GetComponent<Interactable>());
-				StandIn.Set(joint, "m_CachedTransform", jointGO.transform);
-				SphereCollider col = jointGO.AddComponent<SphereCollider>();
-				col.isTrigger = true;
-				StandIn.Set(joint, "m_Collider", col);
-				BuildJointIcon icon = Child<BuildJointIcon>(jointGO, "Icon");
-				StandIn.Set(icon, "m_IconRenderer", Child<SpriteRenderer>(icon.gameObject, "Primary"));
-				StandIn.Set(icon, "m_SecondaryIconRenderer1", Child<SpriteRenderer>(icon.gameObject, "Secondary1"));
-				StandIn.Set(icon, "m_SecondaryIconRenderer2", Child<SpriteRenderer>(icon.gameObject, "Secondary2"));
-				StandIn.Set(icon, "m_Tooltip", icon.gameObject.AddComponent<Tooltip>());
-				StandIn.Set(icon, "m_Resources", Resources.Load<BuildJointResources>("Robots/BuildJointResources"));
-				StandIn.Set(joint, "m_Icon", icon);
-			}));
-			StandIn.Set(manager, "m_LinkRenderer", Prefab<ScriptHubLinkRenderer>("LinkRenderer", (link, l) => {
+			return Prefab<ScriptHubLinkRenderer>("LinkRenderer", (link, l) => {
 				StandIn.Set(l, "m_LinkLine", link.AddComponent<LineRenderer>());
 				StandIn.Set(l, "m_StartPoint", Child(link, "Start"));
 				StandIn.Set(l, "m_EndPoint", Child(link, "End"));
 				StandIn.Set(l, "m_EndCapPortNumber", Child<TextMeshPro>(link, "Port"));
 				StandIn.Set(l, "m_EndPointUI", Child<Canvas>(link, "PortUI"));
-			}));
-			return manager;
+			});
+		}
+
+		/// <summary>A trigger copy of a part's collider of the given shape, for snap previews.</summary>
+		static private ColliderPreview ColliderPreviewPrefab<T>(string name) where T : Collider
+		{
+			return Prefab<ColliderPreview>(name, (go, preview) => {
+				T collider = go.AddComponent<T>();
+				collider.isTrigger = true;
+				StandIn.Set(preview, "m_Collider", collider);
+			});
 		}
 
 		/// <summary>A prefab holding the component T on its root, built further by the given action.</summary>
