@@ -25,7 +25,6 @@ namespace Lorbetor.Host
 			root.AddComponent<PreloadController>();
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
-			root.GetComponentInChildren<Playspace>().gameObject.AddComponent<SetLiveMode>();
 
 			BuildDamagesHUD(root);
 			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
@@ -42,7 +41,7 @@ namespace Lorbetor.Host
 			BuildEmailSignUp(root);
 		}
 
-		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty.</summary>
+		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty that counts the objects the robot breaks.</summary>
 		static private void BuildObjectives(GameObject inRoot)
 		{
 			GameObject scripting = Child(inRoot, "RuleScript");
@@ -58,12 +57,12 @@ namespace Lorbetor.Host
 			Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
 			RSCounterObjective serve = Objective<RSCounterObjective>("ServeCups", RSObjectiveType.Required);
 			StandIn.Set(serve, "m_Ranks", new RSCounterObjectiveRankInfo[] { new RSCounterObjectiveRankInfo() { CounterThreshold = 2 }, new RSCounterObjectiveRankInfo() { CounterThreshold = 5 } });
-			Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty);
+			Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
 		}
 
-		static private T Objective<T>(string inName, RSObjectiveType inType) where T : RSObjective
+		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null) where T : RSObjective
 		{
-			T objective = ScriptEntity(inName, null).AddComponent<T>();
+			T objective = ScriptEntity(inName, inTable).AddComponent<T>();
 			RSObjectiveInfo info = new RSObjectiveInfo();
 			StandIn.Set(info, "m_Type", inType);
 			StandIn.Set(objective, "m_Info", info);

@@ -1,3 +1,4 @@
+using Lorbetor.Scripting;
 using UnityEngine;
 using Xunit;
 
@@ -7,9 +8,11 @@ namespace Lorbetor.Tests
 	public class PropsTests
 	{
 		[Fact]
-		public void ValuableBrokenInLiveModeSwapsToPiecesCountsDamagesAndComesBackWhole()
+		public void ValuableBrokenByTheRobotSwapsToPiecesCountsDamagesAndComesBackWhole()
 		{
 			PropsRun.Open();
+			Part wheel = LiveRig.Spawn("Block", new Vector3(1, 0, 0));
+			LiveRig.Snap(LiveRig.Spawn("DCMotor", Vector3.zero), 0, wheel, 1, JointType.Motor, JointRelationship.Perpendicular);
 			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase");
 			GameObject full = vase.transform.Find("Full").gameObject;
 			GameObject pieces = vase.transform.Find("Pieces").gameObject;
@@ -18,8 +21,9 @@ namespace Lorbetor.Tests
 			Assert.False(full.GetComponent<Rigidbody>().isKinematic);
 
 			full.transform.position += new Vector3(0, 0, 1);
-			PropsRun.Hit(full, PropsRun.Ball(), new Vector3(0, 6, 0));
+			PropsRun.Hit(full, wheel.colliders[0], new Vector3(0, 6, 0));
 			StandIn.Step(2);
+			Assert.True(RoBit.IsRobitRigidbody(wheel.colliders[0].attachedRigidbody));
 
 			Assert.True(vase.isBroken);
 			Assert.False(full.activeSelf);
@@ -28,6 +32,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(25f, damages.totalDamages);
 			Assert.Equal("$25.00", damages.damageTotal.text);
 			Assert.True(damages.tagRigidbody.gameObject.activeSelf);
+			Assert.Equal(1, PropsRun.Find<RSCounterObjective>("Breakage").CurrentCount());
 
 			PropsRun.SetLive(false);
 
@@ -64,6 +69,7 @@ namespace Lorbetor.Tests
 			PropsRun.Hit(full, PropsRun.Ball("Blade"), new Vector3(0, 0.6f, 0));
 			StandIn.Step(2);
 			Assert.True(vase.isBroken);
+			Assert.Equal(0, PropsRun.Find<RSCounterObjective>("Breakage").CurrentCount());
 		}
 
 		[Fact]
