@@ -23,6 +23,7 @@ namespace Lorbetor.Host
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
 			Parts.Register();
+			StreamingAssets.Install();
 			Dictionary<string, string> files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			List<string> assets = new List<string>();
 			List<string> prefabs = new List<string>();
