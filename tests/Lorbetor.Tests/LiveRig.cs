@@ -36,11 +36,17 @@ namespace Lorbetor.Tests
 			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) inKey, inSignal, MultiBool.True, inParts, false);
 		}
 
-		/// <summary>Turns on the keyboard transmitter with its toggle in the transmitter bar.</summary>
+		/// <summary>
+		/// Turns on the keyboard transmitter with its toggle in the transmitter bar; in a scene without the desktop screen,
+		/// with a keyboard input device, as the bar does with the desktop hand's.
+		/// </summary>
 		static public Transmitter TurnOnKeyboard()
 		{
 			Transmitter transmitter = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
-			TurnOn(transmitter);
+			if (PlayerManager.desktopPlayer != null && PlayerManager.desktopPlayer.UI.transmitterBar != null)
+				TurnOn(transmitter);
+			else
+				transmitter.Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
 			return transmitter;
 		}
 
