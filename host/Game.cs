@@ -10,6 +10,8 @@ namespace Lorbetor.Host
 		{
 			StandIn.Reset();
 			StandIn.SetDataRoot(dataRoot);
+			// a new start finds the platform anew: the headset's, or the desktop (the mode is static, and outlives a game that ends in the same process)
+			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
 			Assets.Register();
 			SceneLoaderConfig config = Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig");
 			foreach (string path in config.scenePaths)

@@ -88,9 +88,10 @@ namespace BeauRoutine
 	/// </summary>
 	static public class Async
 	{
-		private const double NormalBudgetMs = 4;
-		private const double HighBudgetMs = 8;
-		private const double LowBudgetMs = 2;
+		// Steps a job may take each frame: a count rather than a time, so that a run takes the same frames on any machine.
+		private const int NormalBudget = 256;
+		private const int HighBudget = 512;
+		private const int LowBudget = 128;
 
 		internal sealed class Job
 		{
@@ -322,16 +323,15 @@ namespace BeauRoutine
 
 			Job[] jobs = s_Jobs.ToArray();
 			float deltaTime = Time.deltaTime;
-			Stopwatch watch = Stopwatch.StartNew();
 			for (int rank = 0; rank < 3; rank++)
 			{
 				foreach (Job job in jobs)
 				{
 					if (Rank(job) != rank)
 						continue;
-					double budget = watch.Elapsed.TotalMilliseconds + Budget(job.Flags);
+					int steps = Budget(job.Flags);
 					float jobDelta = deltaTime;
-					while (job.Step(jobDelta) && watch.Elapsed.TotalMilliseconds < budget)
+					while (job.Step(jobDelta) && --steps > 0)
 						jobDelta = 0;
 				}
 			}
@@ -347,13 +347,13 @@ namespace BeauRoutine
 			return 1;
 		}
 
-		static private double Budget(AsyncFlags inFlags)
+		static private int Budget(AsyncFlags inFlags)
 		{
 			if ((inFlags & AsyncFlags.HighPriority) != 0)
-				return HighBudgetMs;
+				return HighBudget;
 			if ((inFlags & AsyncFlags.LowPriority) != 0)
-				return LowBudgetMs;
-			return NormalBudgetMs;
+				return LowBudget;
+			return NormalBudget;
 		}
 	}
 }

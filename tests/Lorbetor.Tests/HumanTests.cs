@@ -61,7 +61,7 @@ namespace Lorbetor.Tests
 			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
 			LiveRig.Bind(KeyCode.G, 3, claw);
 			HumanRun.SetLive(true);
-			LiveRig.TurnOnKeyboard();
+			RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
 			HumanControllers c = alex.Controllers;
 
 			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 10, HumanRun.Palm(claw));
