@@ -19,6 +19,7 @@ namespace Lorbetor.Host
 		static public void Register()
 		{
 			Assembly game = typeof(SceneLoader).Assembly;
+			Parts.Register();
 			Dictionary<string, string> assets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			List<KeyValuePair<string, string>> prefabs = new List<KeyValuePair<string, string>>();
 			foreach (string resource in game.GetManifestResourceNames())

@@ -1,0 +1,174 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The robot-building part of a challenge or sandbox scene: the Playspace with its build zone, the RobotManager
+	/// (Scenes.Live.cs), the SnapArbiter with its preview pool and the autosave preloader; and the workshop scene,
+	/// a sandbox that holds only that, with its ChallengeManager and PreloadController.
+	/// </summary>
+	static public partial class Scenes
+	{
+		/// <summary>Path of the workshop scene: a bare sandbox for building, saving and running robots.</summary>
+		public const string WorkshopScenePath = "Assets/Scenes/Workshop.unity";
+
+		static private void BuildWorkshop(Scene scene)
+		{
+			GameObject root = new GameObject("Workshop");
+			root.AddComponent<PreloadController>();
+			RobotManager manager = BuildRobotSpace(root);
+
+			ChallengeMetadata workshop = Resources.Load<ChallengeMetadata>("Challenges/Workshop");
+			ChallengeManager challenge = Child<ChallengeManager>(root, "ChallengeManager");
+			StandIn.Set(challenge, "m_InitCamera", Child<Camera>(challenge.gameObject, "InitCamera"));
+			StandIn.Set(challenge, "m_FallbackMetadata", workshop);
+			StandIn.Set(challenge, "m_ProgressionConfig", StandIn.CreateAsset<ProgressionConfig>((config) => {
+				StandIn.Set(config, "m_Campaigns", new Campaign[0]);
+				StandIn.Set(config, "m_Sandboxes", new ChallengeMetadata[] { workshop });
+			}));
+			StandIn.Set(root.GetComponentInChildren<Playspace>(), "m_ChallengeManager", challenge);
+
+			BuildTrashCan(root);
+			GameObject ui = Child(root, "BuildUI");
+			ui.AddComponent<Canvas>();
+			BuildConfirmPanels(ui);
+			BuildClearButton(ui);
+		}
+
+		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
+		static public TrashSlot BuildTrashCan(GameObject inRoot)
+		{
+			TrashSlot slot = Child<TrashSlot>(inRoot, "TrashCan");
+			slot.transform.localPosition = new Vector3(4, 1, 0);
+			GameObject icon = Child(slot.gameObject, "Icon");
+			StandIn.Set(slot, "m_TrashIcon", icon);
+			StandIn.Set(slot, "m_TrashSpriteIcon", Child<Image>(icon, "Sprite"));
+			StandIn.Set(slot, "m_TrashSpriteBackground", Child<Image>(icon, "Background"));
+			AttachZone zone = Child<AttachZone>(slot.gameObject, "Zone");
+			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			StandIn.Set(slot, "m_AttachZone", zone);
+			return slot;
+		}
+
+		/// <summary>The scene's confirm panels, found by the game through ConfirmPanelGetter.</summary>
+		static public ConfirmPanel BuildConfirmPanels(GameObject inParent)
+		{
+			ConfirmPanelGetter getter = Child<ConfirmPanelGetter>(inParent, "ConfirmPanels");
+			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
+			StandIn.Set(getter, "m_Panel", panel);
+			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
+			return panel;
+		}
+
+		static private ConfirmPanel ConfirmPanel(GameObject inParent, string inName)
+		{
+			ConfirmPanel panel = Child<ConfirmPanel>(inParent, inName);
+			StandIn.Set(panel, "m_TitleText", Child<TextMeshProUGUI>(panel.gameObject, "Title"));
+			StandIn.Set(panel, "m_ConfirmButton", Child<Button>(panel.gameObject, "Yes"));
+			StandIn.Set(panel, "m_CancelButton", Child<Button>(panel.gameObject, "No"));
+			return panel;
+		}
+
+		/// <summary>The build menu's "clear robot" button.</summary>
+		static private ClearBuildRobot BuildClearButton(GameObject inParent)
+		{
+			ClearBuildRobot clear = Child<ClearBuildRobot>(inParent, "ClearRobot");
+			Button button = clear.gameObject.AddComponent<Button>();
+			StandIn.Set(clear, "m_Button", button);
+			StandIn.Set(clear, "m_TrashIcon", Child<Image>(clear.gameObject, "Icon"));
+			StandIn.Set(clear, "m_Message", new I2.Loc.LocalizedString("ui_build/clear_robot_confirm"));
+			button.onClick.AddListener(clear.Invoke);
+			return clear;
+		}
+
+		/// <summary>
+		/// Builds the Playspace (with the play and stop buttons' SetLiveMode), its build zone, the RobotManager,
+		/// the SnapArbiter and the autosave preloader under the given root.
+		/// </summary>
+		static public RobotManager BuildRobotSpace(GameObject inRoot)
+		{
+			BuildZone zone = BuildBuildZone(inRoot);
+			Playspace playspace = Child<Playspace>(inRoot, "Playspace");
+			playspace.gameObject.AddComponent<SetLiveMode>();
+			StandIn.Set(playspace, "m_StartingBuildZone", zone);
+
+			SnapPreviewPool previewPool = BuildSnapPreviewPool(inRoot);
+			SnapArbiter arbiter = Child<SnapArbiter>(inRoot, "SnapArbiter");
+			StandIn.Set(arbiter, "m_PreviewPool", previewPool);
+
+			RobotManager manager = AddRobotManager(inRoot);
+			StandIn.Set(manager.gameObject.AddComponent<AutosavePreloader>(), "m_Manager", manager);
+			return manager;
+		}
+
+		static private BuildZone BuildBuildZone(GameObject inRoot)
+		{
+			BuildZone zone = Child<BuildZone>(inRoot, "BuildZone");
+			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.size = new Vector3(12, 8, 12);
+			box.center = new Vector3(0, 2, 0);
+			StandIn.Set(zone, "m_Zone", box);
+			StandIn.Set(zone, "m_Animator", zone.gameObject.AddComponent<Animator>());
+			return zone;
+		}
+
+		static private SnapPreviewPool BuildSnapPreviewPool(GameObject inRoot)
+		{
+			SnapPreviewPool pool = Child<SnapPreviewPool>(inRoot, "SnapPreviewPool");
+			StandIn.Set(pool, "m_PoolRoot", Child(pool.gameObject, "Pool").transform);
+			StandIn.Set(pool, "m_PreviewPrefab", Prefab<SnapPreview>("SnapPreview", null));
+			StandIn.Set(pool, "m_ZonePrefab", Prefab<SnapZonePreview>("SnapZonePreview", (go, preview) => {
+				BoxCollider box = go.AddComponent<BoxCollider>();
+				box.isTrigger = true;
+				StandIn.Set(preview, "m_BoxCollider", box);
+			}));
+			StandIn.Set(pool, "m_ZoneRefPrefab", StandIn.CreatePrefab("SnapZoneRef", null).transform);
+			StandIn.Set(pool, "m_VolumePrefab", Prefab<SnapVolumePreview>("SnapVolumePreview", (go, preview) => go.AddComponent<CapsuleCollider>().isTrigger = true));
+			StandIn.Set(pool, "m_BoxPrefab", ColliderPreviewPrefab<BoxCollider>("BoxPreview"));
+			StandIn.Set(pool, "m_SpherePrefab", ColliderPreviewPrefab<SphereCollider>("SpherePreview"));
+			StandIn.Set(pool, "m_CapsulePrefab", ColliderPreviewPrefab<CapsuleCollider>("CapsulePreview"));
+			StandIn.Set(pool, "m_MeshPrefab", ColliderPreviewPrefab<MeshCollider>("MeshPreview"));
+			StandIn.Set(pool, "m_FaceHighlight", Prefab<PoolableRenderer>("FaceHighlight", (go, highlight) => highlight.renderer = go.AddComponent<SpriteRenderer>()));
+			StandIn.Set(pool, "m_RodHighlight", Prefab<PoolableRenderer>("RodHighlight", (go, highlight) => highlight.renderer = go.AddComponent<MeshRenderer>()));
+			return pool;
+		}
+
+		/// <summary>The line drawn from a microcontroller's port to the part it drives.</summary>
+		static private ScriptHubLinkRenderer LinkRendererPrefab()
+		{
+			return Prefab<ScriptHubLinkRenderer>("LinkRenderer", (link, l) => {
+				StandIn.Set(l, "m_LinkLine", link.AddComponent<LineRenderer>());
+				StandIn.Set(l, "m_StartPoint", Child(link, "Start"));
+				StandIn.Set(l, "m_EndPoint", Child(link, "End"));
+				StandIn.Set(l, "m_EndCapPortNumber", Child<TextMeshPro>(link, "Port"));
+				StandIn.Set(l, "m_EndPointUI", Child<Canvas>(link, "PortUI"));
+			});
+		}
+
+		/// <summary>A trigger copy of a part's collider of the given shape, for snap previews.</summary>
+		static private ColliderPreview ColliderPreviewPrefab<T>(string name) where T : Collider
+		{
+			return Prefab<ColliderPreview>(name, (go, preview) => {
+				T collider = go.AddComponent<T>();
+				collider.isTrigger = true;
+				StandIn.Set(preview, "m_Collider", collider);
+			});
+		}
+
+		/// <summary>A prefab holding the component T on its root, built further by the given action.</summary>
+		static private T Prefab<T>(string name, System.Action<GameObject, T> build) where T : Component
+		{
+			T comp = null;
+			StandIn.CreatePrefab(name, (go) => {
+				comp = go.GetComponent<T>() ?? go.AddComponent<T>();
+				build?.Invoke(go, comp);
+			});
+			return comp;
+		}
+	}
+}
