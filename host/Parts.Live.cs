@@ -165,7 +165,7 @@ namespace Lorbetor.Host
 		static public PartMetadata Microcontroller()
 		{
 			Part prefab = null;
-			StandIn.CreatePrefab("Microcontroller", (go) => prefab = MakePart<Microcontroller>(go, PartType.Microcontroller, 0.3f, AllFaces));
+			StandIn.CreatePrefab("Microcontroller", (go) => prefab = ScriptHub(go));
 			return Metadata("Microcontroller", prefab, 10);
 		}
 

@@ -22,6 +22,7 @@ namespace Lorbetor.Host
 			Add(DCMotor());
 			Add(Battery());
 			Add(Microcontroller());
+			Add(Accelerometer());
 		}
 
 		static private void Add(PartMetadata metadata)

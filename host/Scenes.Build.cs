@@ -36,6 +36,7 @@ namespace Lorbetor.Host
 			ui.AddComponent<Canvas>();
 			BuildConfirmPanels(ui);
 			BuildClearButton(ui);
+			AddScripting(ui, manager);
 		}
 
 		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
@@ -61,6 +62,8 @@ namespace Lorbetor.Host
 			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
 			StandIn.Set(getter, "m_Panel", panel);
 			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
+			StandIn.Set(getter, "m_NamePanel", NamePanel(getter.gameObject));
+			StandIn.Set(getter, "m_ThreeButtonPanel", ThreeButtonPanel(getter.gameObject));
 			return panel;
 		}
 

@@ -18,6 +18,7 @@ namespace Lorbetor
 
         public ScriptHubPropertiesData()
         {
+            Add("name", new StringProperty(string.Empty));
             Add(scriptHubDataKey, m_ScriptHubData);
         }
 

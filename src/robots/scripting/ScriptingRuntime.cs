@@ -92,13 +92,6 @@ namespace robocode
 
 		private ScriptingRuntime()
 		{
-			string templateFolder = Path.Combine(Application.persistentDataPath, "Templates");
-			langInfo = new LanguageInfo()
-			{
-				name = "Python",
-				fileExt = ".py",
-				templateFileLocation = Path.Combine(templateFolder, "template.py")
-			};
 			config = new Config()
 			{
 				templateContents = TemplateScript,
@@ -107,7 +100,23 @@ namespace robocode
 			};
 		}
 
-		public LanguageInfo langInfo { get; private set; }
+		/// <summary>
+		/// The scripts' language: its file extension, and the template file new scripts start from (under the data path;
+		/// the game writes it from the config when it is missing).
+		/// </summary>
+		public LanguageInfo langInfo
+		{
+			get
+			{
+				return new LanguageInfo()
+				{
+					name = "Python",
+					fileExt = ".py",
+					templateFileLocation = Path.Combine(Application.persistentDataPath, "template.py")
+				};
+			}
+		}
+
 		public Config config { get; private set; }
 
 		/// <summary>
@@ -435,6 +444,10 @@ namespace robocode
 							if (!inRecord.quitting || !IsInterrupt(e))
 								WriteError(e.Format());
 						}
+						finally
+						{
+							FlushOutput();
+						}
 					}
 				}
 			}
@@ -446,6 +459,22 @@ namespace robocode
 			{
 				m_ThreadHandles.TryRemove(inRecord.pythonThreadId, out ScriptHandle _);
 				m_MainThreadQueue.Enqueue(() => EndScript(inRecord));
+			}
+		}
+
+		// Sends what the script printed after its last line break.
+		static private void FlushOutput()
+		{
+			try
+			{
+				using (PyObject sys = Py.Import("sys"))
+				{
+					sys.GetAttr("stdout").InvokeMethod("flush");
+					sys.GetAttr("stderr").InvokeMethod("flush");
+				}
+			}
+			catch (PythonException)
+			{
 			}
 		}
 
@@ -581,14 +610,12 @@ namespace robocode
 
 		static private void Print(string inText)
 		{
-			if (Messenger.Root)
-				Messenger.Root.Broadcast(ConsoleUI.Msg.PrintToConsole, inText);
+			ConsoleInfo.SendMessage(inText);
 		}
 
 		static private void PrintError(string inText)
 		{
-			if (Messenger.Root)
-				Messenger.Root.Broadcast(ConsoleUI.Msg.ErrorToConsole, inText);
+			ConsoleInfo.SendError(inText);
 		}
 
 		#endregion // Main thread
@@ -624,16 +651,27 @@ def _tid():
     return threading.get_ident()
 
 class _Output:
+    # each script's text is sent a line at a time
     def __init__(self, error):
         self._error = error
-    def write(self, text):
+        self._pending = {}
+    def _send(self, line):
         if self._error:
-            ScriptingRuntime.WriteError(str(text))
+            ScriptingRuntime.WriteError(line)
         else:
-            ScriptingRuntime.WriteOutput(str(text))
+            ScriptingRuntime.WriteOutput(line)
+    def write(self, text):
+        text = str(text)
+        lines = (self._pending.pop(_tid(), '') + text).split('\n')
+        if lines[-1]:
+            self._pending[_tid()] = lines[-1]
+        for line in lines[:-1]:
+            self._send(line)
         return len(text)
     def flush(self):
-        pass
+        rest = self._pending.pop(_tid(), '')
+        if rest:
+            self._send(rest)
 
 class _Input:
     def readline(self):
