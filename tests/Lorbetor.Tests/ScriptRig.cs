@@ -51,6 +51,14 @@ namespace Lorbetor.Tests
 			return data.scriptData.scriptPath.TryGetValue(out ScriptLocation location) ? location.FullPath() : null;
 		}
 
+		/// <summary>Presses play or stop, and waits (letting the scripts' threads work) until the change is done.</summary>
+		static public void SetLive(bool inLive)
+		{
+			Object.FindObjectOfType<SetLiveMode>().SetMode(inLive);
+			StepUntil(() => Playspace.liveMode == inLive);
+			StandIn.Step(3);
+		}
+
 		/// <summary>Opens the script console, as its toggle does.</summary>
 		static public void OpenConsole()
 		{

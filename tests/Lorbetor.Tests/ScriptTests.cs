@@ -66,5 +66,78 @@ while not lorbetor.is_quitting():
 				ScriptingRuntime.I.ForceQuitAllScripts();
 			}
 		}
+
+		/// <summary>A robot of the given microcontrollers, welded in a row and put down: the robot being built.</summary>
+		static private Part[] BuildBrains(int inCount)
+		{
+			Part[] micros = new Part[inCount];
+			for (int i = 0; i < inCount; i++)
+			{
+				micros[i] = LiveRig.Spawn("Microcontroller", Vector3.right * i);
+				if (i > 0)
+					LiveRig.Snap(micros[i - 1], 0, micros[i], 1, JointType.Weld, JointRelationship.Side);
+			}
+			ScriptRig.PutDown(micros[0]);
+			return micros;
+		}
+
+		/// <summary>Gives the microcontroller a new script of the given text, as the player writes it from the template.</summary>
+		static private void Program(Part inMicrocontroller, string inName, string inCode)
+		{
+			File.WriteAllText(ScriptRig.NewScript(ScriptRig.ShowProperties(inMicrocontroller), inMicrocontroller, inName), inCode);
+		}
+
+		[Fact]
+		public void ScriptErrorShowsInTheConsoleAndStopsTheScript()
+		{
+			BuildRun.Workshop();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				Program(micro, "jam", "import lorbetor\nwhile lorbetor.signal() == 0:\n    lorbetor.sleep()\nraise ValueError('wheel jammed')\n");
+				LiveRig.Bind(KeyCode.UpArrow, 0, micro);
+				ScriptRig.OpenConsole();
+				ScriptRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				Assert.True(RobotManager.I.scriptManager.scriptsActive);
+
+				StandIn.PressKey(KeyCode.UpArrow);
+				ScriptRig.StepUntil(() => !RobotManager.I.scriptManager.scriptsActive && ScriptRig.ConsoleText().Contains("ValueError: wheel jammed"));
+
+				Assert.Contains("<#ff0000>Traceback", ScriptRig.ConsoleText());
+				Assert.Equal("1", Object.FindObjectOfType<ConsoleUI>().transform.Find("ErrorCounter").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+				Assert.True(Playspace.liveMode);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		[Fact]
+		public void LeavingLiveModeStopsEveryScript()
+		{
+			BuildRun.Workshop();
+			try
+			{
+				Part[] micros = BuildBrains(2);
+				Program(micros[0], "polite", "import lorbetor\nlorbetor.require_force_close(False)\nprint('polite running')\nwhile not lorbetor.is_quitting():\n    lorbetor.sleep()\nprint('polite done')\n");
+				Program(micros[1], "stubborn", "import lorbetor\nprint('stubborn running')\nwhile True:\n    pass\n");
+				ScriptRig.OpenConsole();
+				ScriptRig.SetLive(true);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite running") && ScriptRig.ConsoleText().Contains("stubborn running"));
+
+				ScriptRig.SetLive(false);
+
+				Assert.False(RobotManager.I.scriptManager.scriptsActive);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite done"));
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
 	}
 }

@@ -164,7 +164,8 @@ namespace robocode
 			record.thread = new Thread(() => RunScript(record, code));
 			record.thread.IsBackground = true;
 			record.thread.Name = "Script " + record.handle.id;
-			record.thread.Start();
+			// runs from the next frame: the caller first hands the script its microcontroller and ports
+			m_MainThreadQueue.Enqueue(() => record.thread.Start());
 
 			return record.handle;
 		}
@@ -198,9 +199,12 @@ namespace robocode
 				Interrupt(record);
 			}
 
+			// threads not yet started start now, and end at once
+			Pump();
+
 			foreach (ScriptRecord record in records)
 			{
-				if (record.thread != null && record.thread != Thread.CurrentThread)
+				if (record.thread != null && record.thread != Thread.CurrentThread && record.thread.ThreadState != ThreadState.Unstarted)
 					record.thread.Join(2000);
 			}
 
@@ -505,12 +509,14 @@ namespace robocode
 
 		private void Interrupt(ScriptRecord inRecord)
 		{
-			if (!m_EngineReady || inRecord.pythonThreadId == 0 || inRecord.ended)
+			if (!m_EngineReady || inRecord.ended)
 				return;
 
+			// the script's thread notes its id and checks for quitting with Python's lock held
 			using (Py.GIL())
 			{
-				PythonEngine.Interrupt(inRecord.pythonThreadId);
+				if (inRecord.pythonThreadId != 0)
+					PythonEngine.Interrupt(inRecord.pythonThreadId);
 			}
 		}
 
