@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Algebraic;
 using robocode;
 using UnityEngine;
 using Xunit;
@@ -133,6 +134,80 @@ while not lorbetor.is_quitting():
 				Assert.False(RobotManager.I.scriptManager.scriptsActive);
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite done"));
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		/// <summary>Gives the microcontroller a script downloaded with a Steam Workshop robot, as such a robot loads with it.</summary>
+		static private void GiveWorkshopScript(Part inMicrocontroller, string inCode)
+		{
+			const ulong item = 4242;
+			Directory.CreateDirectory(SteamWorkshop.GetScriptsFolder(item));
+			File.WriteAllText(SteamWorkshop.GetScriptsFolder(item) + "/tank.py", inCode);
+			ScriptLocation location = new ScriptLocation() { root = ScriptRootDir.Workshop, relativePath = "tank.py", steamId = item };
+			inMicrocontroller.properties.Get<ScriptHubData>(ScriptHubPropertiesData.scriptHubDataKey).Value =
+				new ScriptHubData() { scriptData = new ScriptReferenceData(new QuickOption<ScriptLocation>(location)) };
+		}
+
+		/// <summary>Presses play: an untrusted script's prompt opens instead.</summary>
+		static private ThreeButtonConfirmationPanel PlayAndGetPrompt()
+		{
+			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			StandIn.Step(30);
+			return ConfirmPanelGetter.currentThreeButtonPanel;
+		}
+
+		[Fact]
+		public void UntrustedScriptAsksBeforeItRuns()
+		{
+			BuildRun.Workshop();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				GiveWorkshopScript(micro, "print('hello from the workshop')\n");
+				ScriptRig.OpenConsole();
+
+				ThreeButtonConfirmationPanel prompt = PlayAndGetPrompt();
+
+				Assert.True(prompt.isOpen);
+				Assert.Contains("only if you trust its author", prompt.transform.Find("Title").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.False(Playspace.liveMode);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+
+				ScriptRig.Click(prompt.transform.Find("Confirm"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello from the workshop"));
+				Assert.True(Playspace.liveMode);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		[Fact]
+		public void RefusedUntrustedScriptStaysInBuildModeAndATrustedOneIsNotAskedAgain()
+		{
+			BuildRun.Workshop();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				GiveWorkshopScript(micro, "print('tank ready')\n");
+				ScriptRig.OpenConsole();
+
+				ScriptRig.Click(PlayAndGetPrompt().transform.Find("Cancel"));
+				StandIn.Step(30);
+				Assert.False(Playspace.liveMode);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+
+				ScriptRig.Click(PlayAndGetPrompt().transform.Find("Confirm"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("tank ready"));
+				ScriptRig.SetLive(false);
+
+				Assert.False(PlayAndGetPrompt().isOpen);
+				ScriptRig.StepUntil(() => Playspace.liveMode);
 			}
 			finally
 			{
