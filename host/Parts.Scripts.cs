@@ -3,8 +3,7 @@ using UnityEngine;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// The parts robot scripts work with: the microcontroller (the script hub that runs a script) and a sensor whose
-	/// readouts scripts read.
+	/// The microcontroller: the part that runs a robot's script.
 	/// </summary>
 	static public partial class Parts
 	{
@@ -18,19 +17,6 @@ namespace Lorbetor.Host
 			StandIn.Set(part, "m_Properties", go.AddComponent<ScriptHubProperties>());
 			AddControllable<ScriptHubControllable>(part, 0.1f);
 			return part;
-		}
-
-		/// <summary>An accelerometer: reads the acceleration it feels, by default with gravity's pull.</summary>
-		static public PartMetadata Accelerometer()
-		{
-			Part prefab = null;
-			StandIn.CreatePrefab("Accelerometer", (go) =>
-			{
-				prefab = MakePart<Part>(go, PartType.Shim, 0.1f, AllFaces);
-				AddProperties(prefab, Text("name", "Accelerometer"), Bool("account_for_gravity", false));
-				AddControllable<Accelerometer>(prefab, 0.1f);
-			});
-			return Metadata("Accelerometer", prefab, 4);
 		}
 	}
 }

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Text.Json;
 using Lorbetor.Materials;
+using MassProperties;
 using UnityEngine;
 
 namespace Lorbetor.Host
@@ -7,9 +10,13 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// The parts' prefabs, as the editor's prefabs of the game hold them: a Part on the root with its collider,
 	/// its face snap zones and, for a resizable part, the resizer that scales its mesh, collider and zones; blank art.
-	/// Registered as Resources objects before the assets that point at them: a prefab at "PartPrefabs/&lt;name&gt;"
-	/// where its metadata (src/Assets/Resources/Parts) points, or a part built with its metadata in code at "Parts/&lt;name&gt;".
-	/// The parts database (src/Assets/Resources/Databases/PartsDatabase.json) lists them all.
+	/// A part is made one of two ways:
+	/// - in code (Register, before the data files): its prefab at "PartPrefabs/&lt;name&gt;" where its metadata
+	///   (src/Assets/Resources/Parts) points, or the part built with its metadata at "Parts/&lt;name&gt;" (Parts.Live.cs);
+	/// - from its data file (Resources/Parts/Prefabs/X.json, loaded by Assets): it names the part's component ("$type") and
+	///   holds its serialized fields; its box is "$size" grid units (1 by default), "$resizable" if it is, and its paint
+	///   is the preset at "$preset". It also has a tooltip and a blank mesh for each mass variant.
+	/// The parts database (src/Assets/Resources/Inventory/PartsDatabase.json) lists them all, by category.
 	/// </summary>
 	static public partial class Parts
 	{
@@ -22,7 +29,17 @@ namespace Lorbetor.Host
 			Add(DCMotor());
 			Add(Battery());
 			Add(Microcontroller());
+			Add(LED());
+			Add(Turret());
+			Add(BubbleMachine());
+			Add(Propeller());
+			Add(Claw());
+			Add(Piston());
+			Add(Gyroscope());
 			Add(Accelerometer());
+			Add(IMU());
+			Add(DistanceSensor());
+			Add(TouchSensor());
 		}
 
 		static private void Add(PartMetadata metadata)
@@ -36,27 +53,70 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
+		/// The prefab of a part from its data file.
+		/// </summary>
+		static public GameObject CreatePrefab(string name, Type type, string json)
+		{
+			Vector3Int size = Vector3Int.one;
+			bool resizable = false;
+			string preset = null;
+			using (JsonDocument doc = JsonDocument.Parse(json))
+			{
+				JsonElement value;
+				if (doc.RootElement.TryGetProperty("$size", out value))
+					size = JsonUtility.FromJson<Vector3Int>(value.GetRawText());
+				if (doc.RootElement.TryGetProperty("$resizable", out value))
+					resizable = value.GetBoolean();
+				if (doc.RootElement.TryGetProperty("$preset", out value))
+					preset = value.GetString();
+			}
+			return Box(name, type, size, resizable, preset != null ? Resources.Load<LorbetorMaterialPreset>(preset) : null,
+				(part) => JsonUtility.FromJsonOverwrite(json, part));
+		}
+
+		/// <summary>
 		/// A box part of the given size in grid units: one collider, a snap zone on each face, a resizer when resizable.
 		/// </summary>
 		static public GameObject Box(string name, PartType type, Vector3Int size, bool resizable)
 		{
+			return Box(name, typeof(Part), size, resizable, null, (part) => StandIn.Set(part, "m_PartType", type));
+		}
+
+		/// <summary>
+		/// A box part of the given component and size: one collider, a snap zone on each face, a resizer when resizable,
+		/// a tooltip, a blank mesh for each mass variant with the preset's paint on them (a paintable preset if none).
+		/// </summary>
+		static public GameObject Box(string name, Type type, Vector3Int size, bool resizable, LorbetorMaterialPreset preset, Action<Part> fill)
+		{
 			return StandIn.CreatePrefab(name, (go) => {
 				go.AddComponent<Interactable>();
-				Part part = go.AddComponent<Part>();
+				Part part = (Part) go.AddComponent(type);
+				fill?.Invoke(part);
 				AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
 				Highlightable highlight = go.AddComponent<Highlightable>();
 
 				GameObject mesh = Child(go, "Mesh");
 				mesh.transform.localScale = size;
-				mesh.AddComponent<MeshFilter>();
+				PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
+				Renderer[] renderers = new Renderer[variants.Length];
+				for (int i = 0; i < variants.Length; i++)
+				{
+					GameObject variant = Child(mesh, ((MassVariantTag) i).ToString());
+					variant.AddComponent<MeshFilter>();
+					renderers[i] = variant.AddComponent<MeshRenderer>();
+					variants[i] = variant.AddComponent<PartMeshVariant>();
+					StandIn.Set(variants[i], "m_MassVariantTag", (MassVariantTag) i);
+					variant.SetActive(i == 0);
+				}
 				LorbetorMaterialRenderer paint = go.AddComponent<LorbetorMaterialRenderer>();
-				StandIn.Set(paint, "m_Renderers", new Renderer[] { mesh.AddComponent<MeshRenderer>() });
-				StandIn.Set(paint, "m_Preset", PaintablePreset());
+				StandIn.Set(paint, "m_Renderers", renderers);
+				StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
 				StandIn.Set(part, "m_PartMaterial", paint);
 
 				GameObject colliderGO = Child(go, "Collider");
 				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
 				collider.size = size;
+				float volume = size.x * size.y * size.z;
 
 				GameObject snaps = Child(go, "Snaps");
 				List<SnapZoneBase> zones = new List<SnapZoneBase>();
@@ -64,9 +124,7 @@ namespace Lorbetor.Host
 				{
 					for (int side = 0; side < 2; side++)
 					{
-						Vector3 normal = Vector3.zero;
-						normal[axis] = side == 0 ? -1 : 1;
-						zones.Add(Face(snaps, normal, size, zones.Count));
+						zones.Add(Face(snaps, axis, side, size, zones.Count));
 					}
 				}
 
@@ -82,17 +140,17 @@ namespace Lorbetor.Host
 					snaps.AddComponent<SnapResizer>();
 				}
 
-				StandIn.Set(part, "m_PartType", type);
 				StandIn.Set(part, "m_Transform", go.transform);
 				StandIn.Set(part, "m_AttachThrowable", attach);
 				StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
 				StandIn.Set(part, "m_Highlightable", highlight);
+				StandIn.Set(part, "m_Tooltip", go.AddComponent<Tooltip>());
 				StandIn.Set(part, "m_SnapZones", zones.ToArray());
 				StandIn.Set(part, "m_Colliders", new Collider[] { collider });
 				StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
-				StandIn.Set(part, "m_Densities", new MassProperties.ColliderDensity[] { new MassProperties.ColliderDensity() { Collider = collider, Density = 1 } });
-				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { size.x * size.y * size.z });
-				StandIn.Set(part, "m_MeshVariants", new PartMeshVariant[0]);
+				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = 1 } });
+				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { volume });
+				StandIn.Set(part, "m_MeshVariants", variants);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
 			});
 		}
@@ -110,21 +168,23 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A face snap zone on the side of the box facing the normal; its forward is the normal, its grid the face's cells.
+		/// A face snap zone on the side of the box facing along the given axis: its forward is the face's normal,
+		/// its x and y the next two axes (as the resizer of its snap zones expects), its grid the face's cells.
 		/// </summary>
-		static private SnapZone Face(GameObject parent, Vector3 normal, Vector3Int size, int id)
+		static private SnapZone Face(GameObject parent, int axis, int side, Vector3Int size, int id)
 		{
 			GameObject go = Child(parent, "Snap" + id);
 			go.layer = Layers.faceSnap;
-			Vector3 half = (Vector3) size * 0.5f;
-			go.transform.localPosition = Vector3.Scale(normal, half);
-			Vector3 up = Mathf.Abs(normal.y) > 0.5f ? Vector3.forward : Vector3.up;
+			int u = (axis + 1) % 3, v = (axis + 2) % 3;
+			Vector3 normal = Vector3.zero, up = Vector3.zero;
+			normal[axis] = side == 0 ? -1 : 1;
+			up[v] = 1;
+			go.transform.localPosition = normal * (size[axis] * 0.5f);
 			go.transform.localRotation = Quaternion.LookRotation(normal, up);
 
-			Vector3 faceSize = Quaternion.Inverse(go.transform.localRotation) * (Vector3) size;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
-			box.size = new Vector3(Mathf.Abs(Mathf.Round(faceSize.x)), Mathf.Abs(Mathf.Round(faceSize.y)), 0.8f);
+			box.size = new Vector3(size[u], size[v], 0.8f);
 			SnapZone zone = go.AddComponent<SnapZone>();
 			zone.snapID = id;
 			return zone;

@@ -14,6 +14,12 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
+			return Enter();
+		}
+
+		/// <summary>From the main menu, loads the workshop scene as the sandbox it is.</summary>
+		static public RobotManager Enter()
+		{
 			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
 			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1);
 			StandIn.Step(5);
@@ -26,6 +32,33 @@ namespace Lorbetor.Tests
 			Robot robot = RobotManager.I.SpawnRobot();
 			robot.transform.position = inPosition;
 			return robot.SpawnPart(InventoryMetadata.HashOf(inPartId));
+		}
+
+		/// <summary>A new part let go where it was spawned, as a placed part: a robot of its own, the build robot if there is none.</summary>
+		static public Part Place(Hand inHand, string inPartId, Vector3 inPosition)
+		{
+			Part part = Spawn(inPartId, inPosition);
+			part.attachThrowable.ForceAttach(inHand);
+			inHand.DetachObject(part.robot.gameObject);
+			StandIn.Step(3);
+			return part;
+		}
+
+		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>
+		static public Robot Drag(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			Robot robot = Snap(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+			return robot;
+		}
+
+		/// <summary>Picks an action of the build's right-click menu and lets it run.</summary>
+		static public void Menu(ContextHotKeyMenuData.HotKeyMenuAction inAction)
+		{
+			ContextHotKeyHelper.GetActionForMenuAction(inAction, null)();
+			StandIn.Step(10);
 		}
 
 		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>
@@ -45,7 +78,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// The hand grabs the held part's robot and brings its zone onto the target's zone: the zones touch,
+		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the zones touch,
 		/// the snap preview shows up and the target zone enters the preview's zone triggers.
 		/// </summary>
 		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
@@ -53,7 +86,8 @@ namespace Lorbetor.Tests
 			inHeld.attachThrowable.ForceAttach(inHand);
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
 			Robot robot = inHeld.robot;
-			robot.transform.position += target.cachedTransform.position - held.cachedTransform.position;
+			inHand.transform.position += target.cachedTransform.position - held.cachedTransform.position;
+			StandIn.Step();
 			Touch(held.boxCollider, target.boxCollider);
 			StandIn.Step(2);
 

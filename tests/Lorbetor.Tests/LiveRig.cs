@@ -9,23 +9,12 @@ namespace Lorbetor.Tests
 	{
 		static public void OpenWorkshop()
 		{
-			GameRun.BootToMainMenu();
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
-			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && Object.FindObjectOfType<Playspace>() != null);
+			BuildRun.Workshop();
 		}
 
-		static public int Hash(string inPartId)
-		{
-			return InventoryManager.I.partsDatabase.FindLeaf((m) => m.id == inPartId, true).data.hashId;
-		}
-
-		/// <summary>A new robot of one part, placed at the given position.</summary>
 		static public Part Spawn(string inPartId, Vector3 inPosition)
 		{
-			Robot robot = RobotManager.I.SpawnRobot();
-			robot.transform.position = inPosition;
-			return robot.SpawnPart(Hash(inPartId));
+			return BuildRun.Spawn(inPartId, inPosition);
 		}
 
 		/// <summary>Snaps the robot of part B onto the robot of part A, joining the given snap zones as a dropped part would be.</summary>
@@ -64,6 +53,32 @@ namespace Lorbetor.Tests
 		{
 			StandIn.ReleaseKey(inKey);
 			StandIn.Step(3);
+		}
+
+		/// <summary>The build screen's controls tab, live-input list and battery meter, loaded as the screen's prefab.</summary>
+		static public GameObject OpenBuildScreen()
+		{
+			return Object.Instantiate(StandIn.CreatePrefab("BuildScreen", (go) =>
+			{
+				go.AddComponent<RectTransform>();
+				Scenes.BuildControlsTab(go.transform);
+				Scenes.BuildLiveInputList(go.transform);
+				Scenes.BuildPowerUI(go.transform);
+			}));
+		}
+
+		/// <summary>Clicks a button.</summary>
+		static public void Click(Component inButton)
+		{
+			inButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			StandIn.Step();
+		}
+
+		/// <summary>Turns a toggle on, as a click does.</summary>
+		static public void Check(Component inToggle)
+		{
+			inToggle.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+			StandIn.Step();
 		}
 
 		/// <summary>Goes live (or back) as the play and stop buttons do, and waits for the change to finish.</summary>

@@ -17,7 +17,7 @@ namespace Lorbetor.Tests
 			outMicrocontroller = LiveRig.Spawn("Microcontroller", Vector3.up);
 			LiveRig.Snap(outMotor, 2, outMicrocontroller, 3, JointType.Weld, JointRelationship.Side);
 			outSensor = LiveRig.Spawn("Accelerometer", Vector3.forward);
-			LiveRig.Snap(outMotor, 4, outSensor, 5, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(outMotor, 4, outSensor, 0, JointType.Weld, JointRelationship.Side);
 			ScriptRig.PutDown(outMotor);
 			return outMotor.robot;
 		}

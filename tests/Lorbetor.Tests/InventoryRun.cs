@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Linq;
+using BeauRoutine;
+using Lorbetor.Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>
+	/// Opens the inventory's sandbox scene from the main menu, waits for its preload, then activates the player as
+	/// a challenge does; and reads and drives the parts inventory as the player sees it.
+	/// </summary>
+	static public class InventoryRun
+	{
+		public const string SandboxPath = "Assets/Scenes/InventorySandbox.unity";
+
+		static public PartsUI LoadSandbox(string inDataRoot = null)
+		{
+			Game.Boot(inDataRoot ?? GameRun.NewDataRoot());
+			GameRun.StepUntil(Game.AtMainMenu);
+			GameSettings.ResetAll();
+			StandIn.RegisterScene(SandboxPath, Scenes.BuildInventorySandbox);
+			SceneManager.LoadScene(SandboxPath);
+			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == SandboxPath
+				&& PreloadController.current.state == PreloadController.State.Loaded);
+			PlayerManager manager = Object.FindObjectOfType<PlayerManager>();
+			Routine.Start(manager, PlayerManager.ActivatePlayer());
+			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
+			StandIn.Step();
+			return PlayerManager.desktopPlayer.UI.partsUI;
+		}
+
+		/// <summary>Names of the part buttons on the page shown.</summary>
+		static public List<string> Shown(PartsUI inUI)
+		{
+			return inUI.GetComponentsInChildren<PartButton>().Select((b) => b.metadata.id).ToList();
+		}
+
+		static public PartButton Button(PartsUI inUI, string inId)
+		{
+			return inUI.GetComponentsInChildren<PartButton>().First((b) => b.metadata.id == inId);
+		}
+
+		static public void SelectCategory(PartsUI inUI, string inName)
+		{
+			inUI.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == inName).selectable.isOn = true;
+			StandIn.Step();
+		}
+
+		static public TMP_InputField Field(Component inUI, string inName)
+		{
+			return inUI.GetComponentsInChildren<TMP_InputField>().First((f) => f.name == inName);
+		}
+
+		/// <summary>Types a value into a field and leaves it, as the player edits the filter's max cost or mass.</summary>
+		static public void Edit(TMP_InputField inField, string inText)
+		{
+			inField.ActivateInputField();
+			inField.text = inText;
+			inField.DeactivateInputField();
+			StandIn.Step(2);
+		}
+	
+		/// <summary>A left click in the build view: pressed for a frame, then let go.</summary>
+		static public void Click()
+		{
+			PlayerRun.Tap(KeyCode.Mouse0);
+			StandIn.Step(2);
+		}
+	
+		/// <summary>Opens the paint tab as its tab toggle does; returns its paint theme panel.</summary>
+		static public Transform OpenPaintThemes()
+		{
+			PaintTabUI tab = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintTabUI>(true);
+			tab.gameObject.SetActive(true);
+			StandIn.Step();
+			return tab.transform.Find("Themes");
+		}
+
+		static public void Press(Transform inRoot, string inButton)
+		{
+			inRoot.Find(inButton).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			StandIn.Step();
+		}
+
+		/// <summary>Picks a colour for a colour button: its toggle opens the palette, a swatch is clicked, the toggle closes it.</summary>
+		static public void PickColor(Transform inColorButton, Color inColor)
+		{
+			UnityEngine.UI.Toggle toggle = inColorButton.GetComponent<UnityEngine.UI.Toggle>();
+			toggle.isOn = true;
+			StandIn.Step();
+			Transform palette = PlayerManager.desktopPlayer.UI.GetComponentInChildren<ColorPalettePickerUI>().transform;
+			Press(palette, "Colors/" + ColorUtility.ToHtmlStringRGB(inColor));
+			toggle.isOn = false;
+			StandIn.Step();
+		}
+
+		/// <summary>Takes a part from the inventory and places it; returns the placed part.</summary>
+		static public Part PlacePart(PartsUI inUI, string inId)
+		{
+			PlayerRun.Click(Button(inUI, inId).gameObject);
+			StandIn.Step(2);
+			Part part = RobotManager.I.robots.Last().parts[0];
+			Click();
+			return part;
+		}
+	}
+}

@@ -1,0 +1,71 @@
+using Lorbetor.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class KeyboardTests
+	{
+		[Fact]
+		public void DesktopFieldTakesTypedText()
+		{
+			PlayerRun.Players();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			KeyboardField field = Scenes.BuildKeyboardField(player.UI.gameObject, "RobotName", Keyboard.Mode.Standard, "Bot");
+			string edited = null;
+			field.onEdited.AddListener((f) => edited = f.text);
+
+			// a click focuses the field, with its text selected
+			PlayerRun.Click(field.gameObject);
+			Assert.True(field.isFocused);
+
+			// typing replaces the selection; H goes to the field, not to the hot key that hides the UI
+			PlayerRun.Tap(KeyCode.H);
+			PlayerRun.Tap(KeyCode.I);
+			Assert.Equal("hi", field.text);
+			Assert.True(player.UI.visible);
+
+			PlayerRun.Tap(KeyCode.Return);
+			StandIn.Step();
+			Assert.False(field.isFocused);
+			Assert.Equal("hi", edited);
+
+			// with the field closed, H is the hot key again
+			PlayerRun.Tap(KeyCode.H);
+			Assert.False(player.UI.visible);
+		}
+
+		[Fact]
+		public void TypingOnVRKeyboardFillsField()
+		{
+			PlayerRun.Players(PlatformMode.VR);
+			VRHandBase hand = PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+			KeyboardField field = Scenes.BuildKeyboardField(new GameObject("Panel"), "RobotName", Keyboard.Mode.Standard, "Bot");
+			string edited = null;
+			field.onEdited.AddListener((f) => edited = f.text);
+
+			// the hand points at the field: it gets the field's tool; the trigger submits it and the keyboard opens by it
+			hand.HoverLock(field.GetComponent<Interactable>());
+			StandIn.Step();
+			Assert.IsType<InputFieldTool>(hand.UI.tool);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Keyboard keyboard = KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard);
+			Assert.True(keyboard.isOpen);
+			Assert.Same(field, keyboard.activeField);
+			StandIn.Step(40);
+
+			// the hand types on the pad: the first letter is shifted
+			KeyboardPad pad = keyboard.GetComponentInChildren<KeyboardPad>();
+			hand.HoverLock(pad.GetComponent<Interactable>());
+			PlayerRun.TypeOn(hand, pad, "h");
+			PlayerRun.TypeOn(hand, pad, "i");
+			Assert.Equal("Hi", field.text);
+			Assert.Null(edited);
+
+			PlayerRun.TypeOn(hand, pad, "Done");
+			StandIn.Step();
+			Assert.False(keyboard.isOpen);
+			Assert.Equal("Hi", edited);
+		}
+	}
+}
