@@ -2,10 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Lorbetor.Host;
 using robocode;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -14,6 +16,22 @@ namespace Lorbetor.Tests
 	/// <summary>Drives the workshop's scripting objects as the player does: the microcontroller's properties, the console, the prompts.</summary>
 	static public class ScriptRig
 	{
+		/// <summary>
+		/// The workshop with the players in it (the desktop player active), loaded from the main menu: its ChallengeManager
+		/// activates the player once the scene is loaded.
+		/// </summary>
+		static public RobotManager WorkshopWithPlayers()
+		{
+			GameRun.BootToMainMenu();
+			Platform.SetMode(PlatformMode.Desktop);
+			Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
+			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
+			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
+			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
+			StandIn.Step(5);
+			return RobotManager.I;
+		}
+
 		/// <summary>Picks the robot up by the given part and puts it down, as a hand does: it becomes the robot being built.</summary>
 		static public void PutDown(Part inPart)
 		{

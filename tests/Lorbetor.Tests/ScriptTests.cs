@@ -214,5 +214,35 @@ while not lorbetor.is_quitting():
 				ScriptingRuntime.I.ForceQuitAllScripts();
 			}
 		}
+
+		[Fact]
+		public void ControllableAssignedToAPortIsLinkedToTheMicrocontroller()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			Part micro = LiveRig.Spawn("Microcontroller", Vector3.up);
+			Part motor = LiveRig.Spawn("DCMotor", Vector3.zero);
+			Robot robot = LiveRig.Snap(motor, 2, micro, 3, JointType.Weld, JointRelationship.Side);
+			ScriptRig.PutDown(motor);
+			Transform port = ScriptRig.ShowProperties(micro).transform.Find("Ports/Port0");
+
+			// the port's assign button, then a click on the motor (the mouse over it: the hand hovers it)
+			PlayerRun.Click(port.Find("Assign").gameObject);
+			StandIn.Step(2);
+			PlayerManager.desktopPlayer.hand.HoverLock(motor.interactable);
+			StandIn.Step(2);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+
+			Assert.True(robot.TryGetPartLink(micro.runtimeId, out var links));
+			Assert.Equal(motor.runtimeId, links[1]);
+			Assert.Equal(motor.properties.Get<string>("name").Value, port.Find("Controllable").GetComponent<TMPro.TMP_Text>().text);
+			ScriptHubLinkRenderer link = Assert.Single(Object.FindObjectsOfType<ScriptHubLinkRenderer>());
+			LineRenderer line = link.GetComponent<LineRenderer>();
+			Assert.Equal(micro.worldCenter, line.GetPosition(0));
+			Assert.Equal(motor.worldCenter, line.GetPosition(1));
+			Assert.Equal("1", link.transform.Find("Port").GetComponent<TMPro.TMP_Text>().text);
+		}
 	}
 }

@@ -207,7 +207,8 @@ namespace UnityEngine
 
 	public sealed class LineRenderer : Renderer
 	{
-		private Vector3[] m_Positions = new Vector3[0];
+		// like Unity, a new line runs from the origin one unit forward
+		private Vector3[] m_Positions = new Vector3[] { Vector3.zero, Vector3.forward };
 
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
