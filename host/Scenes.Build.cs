@@ -36,6 +36,7 @@ namespace Lorbetor.Host
 			ui.AddComponent<Canvas>();
 			BuildConfirmPanels(ui);
 			BuildClearButton(ui);
+			BuildRobotBrowser(ui);
 			AddScripting(ui, manager);
 		}
 

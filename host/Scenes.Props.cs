@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// A level of props (not in the SceneLoaderConfig; the tests register it): the Playspace with its live mode,
+	/// A level of props (not in the SceneLoaderConfig; the tests register it): its robot space (the Playspace with its live mode),
 	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
 	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret)
 	/// the cafe (a cup of coffee under a coffee filler and a cream filler), a row of test vases that the `destructible`
@@ -23,9 +23,8 @@ namespace Lorbetor.Host
 		{
 			GameObject root = new GameObject("Props");
 			root.AddComponent<PreloadController>();
-			GameObject playspace = Child(root, "Playspace");
-			playspace.AddComponent<Playspace>();
-			playspace.AddComponent<SetLiveMode>();
+			root.AddComponent<InventoryPreloader>();
+			BuildRobotSpace(root);
 
 			BuildDamagesHUD(root);
 			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
@@ -42,7 +41,7 @@ namespace Lorbetor.Host
 			BuildEmailSignUp(root);
 		}
 
-		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty.</summary>
+		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty that counts the objects the robot breaks.</summary>
 		static private void BuildObjectives(GameObject inRoot)
 		{
 			GameObject scripting = Child(inRoot, "RuleScript");
@@ -58,12 +57,12 @@ namespace Lorbetor.Host
 			Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
 			RSCounterObjective serve = Objective<RSCounterObjective>("ServeCups", RSObjectiveType.Required);
 			StandIn.Set(serve, "m_Ranks", new RSCounterObjectiveRankInfo[] { new RSCounterObjectiveRankInfo() { CounterThreshold = 2 }, new RSCounterObjectiveRankInfo() { CounterThreshold = 5 } });
-			Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty);
+			Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
 		}
 
-		static private T Objective<T>(string inName, RSObjectiveType inType) where T : RSObjective
+		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null) where T : RSObjective
 		{
-			T objective = ScriptEntity(inName, null).AddComponent<T>();
+			T objective = ScriptEntity(inName, inTable).AddComponent<T>();
 			RSObjectiveInfo info = new RSObjectiveInfo();
 			StandIn.Set(info, "m_Type", inType);
 			StandIn.Set(objective, "m_Info", info);
@@ -74,12 +73,10 @@ namespace Lorbetor.Host
 		static public DebugConsole BuildDebugConsole(GameObject inRoot)
 		{
 			GameObject console = Child<Canvas>(inRoot, "DebugConsole").gameObject;
-			GameObject line = Child(console, "CommandLine");
-			KeyboardField field = TextField(line);
-
-			KeyboardDebugCommandComponent command = line.AddComponent<KeyboardDebugCommandComponent>();
+			KeyboardField field = BuildKeyboardField(console, "CommandLine", Keyboard.Mode.Standard, string.Empty);
+			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
-			StandIn.Set(command, "m_SubmitButton", Child<Button>(line, "Submit"));
+			StandIn.Set(command, "m_SubmitButton", Child<Button>(field.gameObject, "Submit"));
 
 			return console.AddComponent<DebugConsole>();
 		}
@@ -254,16 +251,6 @@ namespace Lorbetor.Host
 			return filler;
 		}
 	
-		/// <summary>A keyboard field on the given object: its input field and the text that shows it.</summary>
-		static private KeyboardField TextField(GameObject inGO)
-		{
-			KeyboardInputField input = inGO.AddComponent<KeyboardInputField>();
-			StandIn.Set(input, "m_TextComponent", Child<Text>(inGO, "Text"));
-			KeyboardField field = inGO.AddComponent<KeyboardField>();
-			StandIn.Set(field, "m_InputField", input);
-			return field;
-		}
-
 		/// <summary>The e-mail sign-up shown at the end of a session (hidden until shown): the e-mail field, the subscribe box, send and cancel.</summary>
 		static public EmailSignUpUI BuildEmailSignUp(GameObject inRoot)
 		{
@@ -273,7 +260,7 @@ namespace Lorbetor.Host
 			GameObject panel = Child(canvas, "Panel");
 			panel.SetActive(false);
 			EmailSignUpUI signUp = panel.AddComponent<EmailSignUpUI>();
-			StandIn.Set(signUp, "m_EmailField", TextField(Child(panel, "Email")));
+			StandIn.Set(signUp, "m_EmailField", BuildKeyboardField(panel, "Email", Keyboard.Mode.Standard, string.Empty));
 			StandIn.Set(signUp, "m_SubscribeToggle", Child<Toggle>(panel, "Subscribe"));
 			StandIn.Set(signUp, "m_CancelButton", Child<Button>(panel, "Cancel"));
 			StandIn.Set(signUp, "m_SendButton", Child<Button>(panel, "Send"));

@@ -17,15 +17,19 @@ namespace Lorbetor.Tests
 	static public class ScriptRig
 	{
 		/// <summary>
-		/// The workshop with the players in it (the desktop player active), loaded from the main menu: its ChallengeManager
-		/// activates the player once the scene is loaded.
+		/// The workshop with the players in it (the desktop player active, with the screen's transmitter bar and controls),
+		/// loaded from the main menu: its ChallengeManager activates the player once the scene is loaded.
 		/// </summary>
 		static public RobotManager WorkshopWithPlayers()
 		{
 			GameRun.BootToMainMenu();
 			Platform.SetMode(PlatformMode.Desktop);
 			Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
+			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) =>
+			{
+				workshop(scene);
+				Scenes.BuildControlsUI(Scenes.BuildPlayers().GetComponentInChildren<DesktopPlayer>(true));
+			});
 			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
 			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
 			StandIn.Step(5);

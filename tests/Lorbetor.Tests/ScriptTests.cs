@@ -41,7 +41,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void ScriptFromTemplateReadsSignalAndSensorDrivesMotorAndPrints()
 		{
-			BuildRun.Workshop();
+			ScriptRig.WorkshopWithPlayers();
 			try
 			{
 				Robot robot = BuildScriptedCar(out Part micro, out Part motor, out Part sensor);
@@ -91,7 +91,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void ScriptErrorShowsInTheConsoleAndStopsTheScript()
 		{
-			BuildRun.Workshop();
+			ScriptRig.WorkshopWithPlayers();
 			try
 			{
 				Part micro = BuildBrains(1)[0];
@@ -119,7 +119,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void LeavingLiveModeStopsEveryScript()
 		{
-			BuildRun.Workshop();
+			ScriptRig.WorkshopWithPlayers();
 			try
 			{
 				Part[] micros = BuildBrains(2);
@@ -163,7 +163,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void UntrustedScriptAsksBeforeItRuns()
 		{
-			BuildRun.Workshop();
+			ScriptRig.WorkshopWithPlayers();
 			try
 			{
 				Part micro = BuildBrains(1)[0];
@@ -190,7 +190,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void RefusedUntrustedScriptStaysInBuildModeAndATrustedOneIsNotAskedAgain()
 		{
-			BuildRun.Workshop();
+			ScriptRig.WorkshopWithPlayers();
 			try
 			{
 				Part micro = BuildBrains(1)[0];
