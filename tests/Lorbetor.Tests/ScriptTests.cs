@@ -1,0 +1,248 @@
+using System.IO;
+using System.Linq;
+using Algebraic;
+using robocode;
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class ScriptTests
+	{
+		/// <summary>A motor turning a wheel, with a microcontroller and an accelerometer welded on.</summary>
+		static private Robot BuildScriptedCar(out Part outMicrocontroller, out Part outMotor, out Part outSensor)
+		{
+			outMotor = LiveRig.Spawn("DCMotor", Vector3.zero);
+			Robot robot = LiveRig.Snap(outMotor, 0, LiveRig.Spawn("Block", Vector3.right), 1, JointType.Motor, JointRelationship.Perpendicular);
+			outMicrocontroller = LiveRig.Spawn("Microcontroller", Vector3.up);
+			LiveRig.Snap(outMotor, 2, outMicrocontroller, 3, JointType.Weld, JointRelationship.Side);
+			outSensor = LiveRig.Spawn("Accelerometer", Vector3.forward);
+			LiveRig.Snap(outMotor, 4, outSensor, 0, JointType.Weld, JointRelationship.Side);
+			ScriptRig.PutDown(outMotor);
+			return outMotor.robot;
+		}
+
+		private const string DriveScript =
+@"import lorbetor
+
+motor = lorbetor.port(1)
+sensor = lorbetor.port(2)
+done = False
+while not lorbetor.is_quitting():
+    signal = lorbetor.signal()
+    acceleration = sensor.readout('acceleration')
+    if signal > 0 and acceleration is not None and not done:
+        motor.set_signal(0, signal / 2)
+        print('signal', signal, 'up', round(acceleration.y, 1))
+        done = True
+    lorbetor.sleep()
+";
+
+		[Fact]
+		public void ScriptFromTemplateReadsSignalAndSensorDrivesMotorAndPrints()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			try
+			{
+				Robot robot = BuildScriptedCar(out Part micro, out Part motor, out Part sensor);
+
+				string path = ScriptRig.NewScript(ScriptRig.ShowProperties(micro), micro, "drive");
+				Assert.Equal(ScriptingRuntime.I.config.templateContents, File.ReadAllText(path));
+				File.WriteAllText(path, DriveScript);
+				robot.SetPartLink(micro.runtimeId, 1, motor.runtimeId);
+				robot.SetPartLink(micro.runtimeId, 2, sensor.runtimeId);
+				LiveRig.Bind(KeyCode.UpArrow, 0, micro);
+				ScriptRig.OpenConsole();
+
+				LiveRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+				StandIn.PressKey(KeyCode.UpArrow);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("signal 1.0 up 9.8") && axle.targetAngularVelocity.x != 0);
+
+				Assert.Equal(90 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		/// <summary>A robot of the given microcontrollers, welded in a row and put down: the robot being built.</summary>
+		static private Part[] BuildBrains(int inCount)
+		{
+			Part[] micros = new Part[inCount];
+			for (int i = 0; i < inCount; i++)
+			{
+				micros[i] = LiveRig.Spawn("Microcontroller", Vector3.right * i);
+				if (i > 0)
+					LiveRig.Snap(micros[i - 1], 0, micros[i], 1, JointType.Weld, JointRelationship.Side);
+			}
+			ScriptRig.PutDown(micros[0]);
+			return micros;
+		}
+
+		/// <summary>Gives the microcontroller a new script of the given text, as the player writes it from the template.</summary>
+		static private void Program(Part inMicrocontroller, string inName, string inCode)
+		{
+			File.WriteAllText(ScriptRig.NewScript(ScriptRig.ShowProperties(inMicrocontroller), inMicrocontroller, inName), inCode);
+		}
+
+		[Fact]
+		public void ScriptErrorShowsInTheConsoleAndStopsTheScript()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				Program(micro, "jam", "import lorbetor\nwhile lorbetor.signal() == 0:\n    lorbetor.sleep()\nraise ValueError('wheel jammed')\n");
+				LiveRig.Bind(KeyCode.UpArrow, 0, micro);
+				ScriptRig.OpenConsole();
+				ScriptRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				Assert.True(RobotManager.I.scriptManager.scriptsActive);
+
+				StandIn.PressKey(KeyCode.UpArrow);
+				ScriptRig.StepUntil(() => !RobotManager.I.scriptManager.scriptsActive && ScriptRig.ConsoleText().Contains("ValueError: wheel jammed"));
+
+				Assert.Contains("<#ff0000>Traceback", ScriptRig.ConsoleText());
+				Assert.Equal("1", Object.FindObjectOfType<ConsoleUI>().transform.Find("ErrorCounter").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+				Assert.True(Playspace.liveMode);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		[Fact]
+		public void LeavingLiveModeStopsEveryScript()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			try
+			{
+				Part[] micros = BuildBrains(2);
+				Program(micros[0], "polite", "import lorbetor\nlorbetor.require_force_close(False)\nprint('polite running')\nwhile not lorbetor.is_quitting():\n    lorbetor.sleep()\nprint('polite done')\n");
+				Program(micros[1], "stubborn", "import lorbetor\nprint('stubborn running')\nwhile True:\n    pass\n");
+				ScriptRig.OpenConsole();
+				ScriptRig.SetLive(true);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite running") && ScriptRig.ConsoleText().Contains("stubborn running"));
+
+				ScriptRig.SetLive(false);
+
+				Assert.False(RobotManager.I.scriptManager.scriptsActive);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite done"));
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		/// <summary>Gives the microcontroller a script downloaded with a Steam Workshop robot, as such a robot loads with it.</summary>
+		static private void GiveWorkshopScript(Part inMicrocontroller, string inCode)
+		{
+			const ulong item = 4242;
+			Directory.CreateDirectory(SteamWorkshop.GetScriptsFolder(item));
+			File.WriteAllText(SteamWorkshop.GetScriptsFolder(item) + "/tank.py", inCode);
+			ScriptLocation location = new ScriptLocation() { root = ScriptRootDir.Workshop, relativePath = "tank.py", steamId = item };
+			inMicrocontroller.properties.Get<ScriptHubData>(ScriptHubPropertiesData.scriptHubDataKey).Value =
+				new ScriptHubData() { scriptData = new ScriptReferenceData(new QuickOption<ScriptLocation>(location)) };
+		}
+
+		/// <summary>Presses play: an untrusted script's prompt opens instead.</summary>
+		static private ThreeButtonConfirmationPanel PlayAndGetPrompt()
+		{
+			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			StandIn.Step(30);
+			return ConfirmPanelGetter.currentThreeButtonPanel;
+		}
+
+		[Fact]
+		public void UntrustedScriptAsksBeforeItRuns()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				GiveWorkshopScript(micro, "print('hello from the workshop')\n");
+				ScriptRig.OpenConsole();
+
+				ThreeButtonConfirmationPanel prompt = PlayAndGetPrompt();
+
+				Assert.True(prompt.isOpen);
+				Assert.Contains("only if you trust its author", prompt.transform.Find("Title").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.False(Playspace.liveMode);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+
+				ScriptRig.Click(prompt.transform.Find("Confirm"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello from the workshop"));
+				Assert.True(Playspace.liveMode);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		[Fact]
+		public void RefusedUntrustedScriptStaysInBuildModeAndATrustedOneIsNotAskedAgain()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				GiveWorkshopScript(micro, "print('tank ready')\n");
+				ScriptRig.OpenConsole();
+
+				ScriptRig.Click(PlayAndGetPrompt().transform.Find("Cancel"));
+				StandIn.Step(30);
+				Assert.False(Playspace.liveMode);
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
+
+				ScriptRig.Click(PlayAndGetPrompt().transform.Find("Confirm"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("tank ready"));
+				ScriptRig.SetLive(false);
+
+				Assert.False(PlayAndGetPrompt().isOpen);
+				ScriptRig.StepUntil(() => Playspace.liveMode);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		[Fact]
+		public void ControllableAssignedToAPortIsLinkedToTheMicrocontroller()
+		{
+			ScriptRig.WorkshopWithPlayers();
+			Part micro = LiveRig.Spawn("Microcontroller", Vector3.up);
+			Part motor = LiveRig.Spawn("DCMotor", Vector3.zero);
+			Robot robot = LiveRig.Snap(motor, 2, micro, 3, JointType.Weld, JointRelationship.Side);
+			ScriptRig.PutDown(motor);
+			Transform port = ScriptRig.ShowProperties(micro).transform.Find("Ports/Port0");
+
+			// the port's assign button, then a click on the motor (the mouse over it: the hand hovers it)
+			PlayerRun.Click(port.Find("Assign").gameObject);
+			StandIn.Step(2);
+			PlayerManager.desktopPlayer.hand.HoverLock(motor.interactable);
+			StandIn.Step(2);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+
+			Assert.True(robot.TryGetPartLink(micro.runtimeId, out var links));
+			Assert.Equal(motor.runtimeId, links[1]);
+			Assert.Equal(motor.properties.Get<string>("name").Value, port.Find("Controllable").GetComponent<TMPro.TMP_Text>().text);
+			ScriptHubLinkRenderer link = Assert.Single(Object.FindObjectsOfType<ScriptHubLinkRenderer>());
+			LineRenderer line = link.GetComponent<LineRenderer>();
+			Assert.Equal(micro.worldCenter, line.GetPosition(0));
+			Assert.Equal(motor.worldCenter, line.GetPosition(1));
+			Assert.Equal("1", link.transform.Find("Port").GetComponent<TMPro.TMP_Text>().text);
+		}
+	}
+}
