@@ -10,8 +10,10 @@ namespace Lorbetor.Host
 		{
 			StandIn.Reset();
 			StandIn.SetDataRoot(dataRoot);
-			// a new start finds the platform anew: the headset's, or the desktop (the mode is static, and outlives a game that ends in the same process)
+			// a new process starts with the game's statics fresh; these outlive a game that ends in the same process (tests):
+			// the platform is found anew (the headset's, or the desktop) and nothing is copied
 			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
+			Pasteboard.Set(string.Empty);
 			Assets.Register();
 			SceneLoaderConfig config = Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig");
 			foreach (string path in config.scenePaths)
