@@ -16,8 +16,7 @@ namespace Lorbetor.Tests
 		static public PlayerManager Players(PlatformMode inMode = PlatformMode.Desktop)
 		{
 			GameRun.BootToMainMenu();
-			GameSettings.ResetAll();
-			Platform.SetMode(inMode);
+			FreshStart(inMode);
 			PlayerManager manager = Scenes.BuildPlayers();
 			StandIn.Step();
 			Routine.Start(manager, PlayerManager.ActivatePlayer());
@@ -33,14 +32,24 @@ namespace Lorbetor.Tests
 		static public RobotManager Workshop(PlatformMode inMode = PlatformMode.Desktop)
 		{
 			GameRun.BootToMainMenu();
-			GameSettings.ResetAll();
-			Platform.SetMode(inMode);
+			FreshStart(inMode);
 			System.Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
 			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
 			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
 			StandIn.Step(5);
 			return RobotManager.I;
+		}
+
+		/// <summary>
+		/// What a new start of the game has, that the process's earlier games may have changed: default settings,
+		/// an empty pasteboard (V pastes it when not empty), the given platform mode.
+		/// </summary>
+		static private void FreshStart(PlatformMode inMode)
+		{
+			GameSettings.ResetAll();
+			Pasteboard.Set(string.Empty);
+			Platform.SetMode(inMode);
 		}
 
 		/// <summary>Two blocks snapped into one robot, as a hand builds them; returns their build joint.</summary>
@@ -51,7 +60,7 @@ namespace Lorbetor.Tests
 			Hand hand = new GameObject("BuilderHand").AddComponent<Hand>();
 			BuildRun.Bring(hand, b, 0, a, 1);
 			hand.DetachObject(b.robot.gameObject);
-			StandIn.Step(3);
+			GameRun.StepUntil(() => !RobotManager.I.isProcessing && a.robot == b.robot, 60);
 			Object.Destroy(hand.gameObject);
 			return a.robot.buildJoints[0];
 		}
