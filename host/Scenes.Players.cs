@@ -175,39 +175,65 @@ namespace Lorbetor.Host
 		static private ToolBarUI BuildToolbar(GameObject parent)
 		{
 			ToolBarUI toolbar = UIChild<ToolBarUI>(parent, "Toolbar");
-			GameObject go = toolbar.gameObject;
-
-			EventToggleGroup group = go.AddComponent<EventToggleGroup>();
 			DesktopToolItem[] items = new DesktopToolItem[DesktopToolbarTools.Length];
-			Toggle[] toggles = new Toggle[items.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
-				DesktopToolItem item = UIChild<DesktopToolItem>(go, DesktopToolbarTools[i].ToString());
-				Toggle toggle = item.gameObject.AddComponent<Toggle>();
-				StandIn.Set(item, "m_Selectable", toggle);
-				StandIn.Set(item, "m_ToolType", DesktopToolbarTools[i]);
-				items[i] = item;
-				toggles[i] = toggle;
+				items[i] = UIChild<DesktopToolItem>(toolbar.gameObject, DesktopToolbarTools[i].ToString());
+				StandIn.Set(items[i], "m_ToolType", DesktopToolbarTools[i]);
+			}
+			StandIn.Set(toolbar, "m_Items", items);
+			FillToolbar(toolbar, items, PlatformMode.DesktopXR);
+			return toolbar;
+		}
+
+		static public readonly VRToolMode[] VRToolbarModes = {
+			VRToolMode.Select, VRToolMode.Translate, VRToolMode.Rotate, VRToolMode.Resize, VRToolMode.Joints, VRToolMode.Paint, VRToolMode.Erase
+		};
+
+		/// <summary>The tablet's tool bar: a toggle per VR tool mode.</summary>
+		static private VRToolBarUI BuildVRToolbar(GameObject parent)
+		{
+			VRToolBarUI toolbar = UIChild<VRToolBarUI>(parent, "Toolbar");
+			VRToolItem[] items = new VRToolItem[VRToolbarModes.Length];
+			for (int i = 0; i < items.Length; i++)
+			{
+				items[i] = UIChild<VRToolItem>(toolbar.gameObject, VRToolbarModes[i].ToString());
+				StandIn.Set(items[i], "m_ToolMode", VRToolbarModes[i]);
+			}
+			StandIn.Set(toolbar, "m_Items", items);
+			FillToolbar(toolbar, items, PlatformMode.VR);
+			return toolbar;
+		}
+
+		/// <summary>What every tool bar holds: its items' toggles in one group, the gizmo space picker, the joint mask, the floor and trash buttons.</summary>
+		static private void FillToolbar(AbstractToolBarUI inToolbar, BadgedToggleItem[] inItems, PlatformMode inPlatform)
+		{
+			GameObject go = inToolbar.gameObject;
+			EventToggleGroup group = go.AddComponent<EventToggleGroup>();
+			Toggle[] toggles = new Toggle[inItems.Length];
+			for (int i = 0; i < inItems.Length; i++)
+			{
+				toggles[i] = inItems[i].gameObject.AddComponent<Toggle>();
+				StandIn.Set(inItems[i], "m_Selectable", toggles[i]);
 			}
 			StandIn.Set(group, "m_Toggles", toggles);
-			StandIn.Set(toolbar, "m_Items", items);
-			StandIn.Set(toolbar, "m_ToggleGroup", group);
+			StandIn.Set(inToolbar, "m_ToggleGroup", group);
 
 			SpaceUI space = UIChild<SpaceUI>(go, "Space");
 			EventToggleGroup spaceGroup = space.gameObject.AddComponent<EventToggleGroup>();
 			StandIn.Set(spaceGroup, "m_Toggles", new Toggle[] { UIChild<Toggle>(space.gameObject, "World"), UIChild<Toggle>(space.gameObject, "Self") });
 			StandIn.Set(space, "m_ToggleGroup", spaceGroup);
 			StandIn.Set(space, "m_CanvasGroup", space.gameObject.AddComponent<CanvasGroup>());
-			StandIn.Set(toolbar, "m_SpaceUI", space);
+			StandIn.Set(space, "m_PlatformMode", inPlatform);
+			StandIn.Set(inToolbar, "m_SpaceUI", space);
 
 			JointMaskUI joints = UIChild<JointMaskUI>(go, "JointMask");
 			StandIn.Set(joints, "m_CanvasGroup", joints.gameObject.AddComponent<CanvasGroup>());
 			StandIn.Set(joints, "m_GuideToggle", UIChild<Toggle>(joints.gameObject, "Guide"));
-			StandIn.Set(toolbar, "m_JointMaskUI", joints);
+			StandIn.Set(inToolbar, "m_JointMaskUI", joints);
 
-			StandIn.Set(toolbar, "m_FloorButton", ButtonItem(go, "Floor"));
-			StandIn.Set(toolbar, "m_TrashButton", ButtonItem(go, "Trash"));
-			return toolbar;
+			StandIn.Set(inToolbar, "m_FloorButton", ButtonItem(go, "Floor"));
+			StandIn.Set(inToolbar, "m_TrashButton", ButtonItem(go, "Trash"));
 		}
 
 		/// <summary>The camera mode picker: one toggle per DesktopCameraMode from Standard on.</summary>
@@ -320,6 +346,7 @@ namespace Lorbetor.Host
 			Tablet tablet = tabletGO.AddComponent<Tablet>();
 			StandIn.Set(tablet, "m_Grabbable", tabletGrab);
 			StandIn.Set(tablet, "m_ViewRect", UIChild<RectTransform>(tabletGO, "View"));
+			StandIn.Set(tablet, "m_ToolBar", BuildVRToolbar(tabletGO));
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
 			StandIn.Set(player, "m_Tablet", tablet);
 			return player;

@@ -43,5 +43,35 @@ namespace Lorbetor.Tests
 			Assert.True(heldRobot.isRecycled);
 			Assert.Single(fixedPart.robot.buildJoints);
 		}
+	
+		[Fact]
+		public void HoverToolsSelectAPartAndChangeAJoint()
+		{
+			RobotManager manager = PlayerRun.Workshop(PlatformMode.VR);
+			VRPlayer player = PlayerManager.vrPlayer;
+			VRHandBase hand = player.hands[(int) Handedness.Right];
+			BuildJoint joint = PlayerRun.TwoJoinedBlocks();
+			Part part = joint.partA;
+
+			// hovering a part gives the hand the part tool: its down button selects the part
+			hand.HoverLock(part.interactable);
+			StandIn.Step();
+			Assert.IsType<PartTool>(hand.UI.tool);
+			PlayerRun.Tap(KeyCode.K);
+			Assert.True(part.isSelected);
+			hand.HoverUnlock(part.interactable);
+			StandIn.Step(2);
+			Assert.IsType<VRSelectTool>(hand.UI.tool);
+
+			// with the tablet's joint tool on, hovering a joint gives the joint tool: its right button moves it on to the next type
+			PlayerRun.Click(player.tablet.toolBar.transform.Find("Joints").gameObject);
+			Assert.Equal(VRToolMode.Joints, player.toolMode);
+			JointType next = joint.GetNextJointType();
+			hand.HoverLock(joint.interactable);
+			StandIn.Step();
+			Assert.IsType<JointTool>(hand.UI.tool);
+			PlayerRun.Tap(KeyCode.L);
+			Assert.Equal(next, joint.jointType);
+		}
 	}
 }
