@@ -73,5 +73,36 @@ namespace Lorbetor.Tests
 			PlayerRun.Tap(KeyCode.L);
 			Assert.Equal(next, joint.jointType);
 		}
+	
+		[Fact]
+		public void LaserPointerSummonsAPart()
+		{
+			PlayerRun.Workshop(PlatformMode.VR);
+			FallbackHand hand = (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+			Transform eye = hand.fallbackCamera.transform;
+			LaserPointer laser = hand.UI.laserPointer;
+
+			// button 1 turns the laser on: it points ahead, its sphere at its full reach
+			hand.transform.position = eye.position + eye.forward;
+			PlayerRun.Tap(KeyCode.M);
+			StandIn.Step(2);
+			Assert.True(laser.isOn);
+			Vector3 reach = eye.position + eye.forward * LaserPointer.MaxDistance;
+			Assert.True(Vector3.Distance(reach, hand.hoverSphereTransform.position) < 0.01f);
+
+			// a part out there: the laser's sphere on it, the trigger grabs it
+			Part part = BuildRun.Spawn("Block", reach);
+			hand.HoverLock(part.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.Same(part.robot.gameObject, hand.currentAttachedObject);
+
+			// button 1 now summons it: the part comes along the laser into the hand, and the laser goes off
+			PlayerRun.Tap(KeyCode.M);
+			GameRun.StepUntil(() => !laser.isOn, 240);
+			StandIn.Step(2);
+			Assert.Same(part.robot.gameObject, hand.currentAttachedObject);
+			Assert.True(Vector3.Distance(hand.transform.position, part.transform.position) < 1, part.transform.position.ToString());
+		}
 	}
 }
