@@ -104,5 +104,48 @@ namespace Lorbetor.Tests
 			Assert.Same(part.robot.gameObject, hand.currentAttachedObject);
 			Assert.True(Vector3.Distance(hand.transform.position, part.transform.position) < 1, part.transform.position.ToString());
 		}
+	
+		[Fact]
+		public void TwoGripsMoveThePlayer()
+		{
+			PlayerRun.Workshop(PlatformMode.VR);
+			VRPlayer player = PlayerManager.vrPlayer;
+			VRPlayerTransform space = player.transformController;
+			VRHandBase right = player.hands[(int) Handedness.Right];
+			VRHandBase left = player.hands[(int) Handedness.Left];
+			Vector3 start = space.transform.position;
+			right.transform.position = start + new Vector3(0, 1, 2);
+			StandIn.Step();
+
+			// both grips: the player takes hold of the world
+			StandIn.PressKey(KeyCode.G);
+			StandIn.PressKey(KeyCode.F);
+			StandIn.Step(4);
+			Assert.Equal(VRPlayerTransform.State.Listening, space.transformState);
+			Assert.IsType<VRPlayerTransformTool>(right.UI.tool);
+
+			// the hands move past the threshold together: it is a move
+			right.transform.position += Vector3.right * 1.5f;
+			left.transform.position += Vector3.right * 1.5f;
+			StandIn.Step(2);
+			Assert.Equal(VRPlayerTransform.State.Transforming, space.transformState);
+			Assert.Equal(VRTransformLock.Translate, space.transformLock);
+
+			// the hands pull on to the right: the player moves the other way, the hands stay where they hold the world
+			start = space.transform.position;
+			Vector3 hold = right.transform.position;
+			right.transform.position += Vector3.right * 3;
+			left.transform.position += Vector3.right * 3;
+			StandIn.Step(2);
+			Assert.True(Vector3.Distance(start + Vector3.left * 3, space.transform.position) < 0.01f, space.transform.position.ToString());
+			Assert.True(Vector3.Distance(hold, right.transform.position) < 0.01f);
+
+			// letting go ends it; the player stays there
+			StandIn.ReleaseKey(KeyCode.G);
+			StandIn.ReleaseKey(KeyCode.F);
+			StandIn.Step(2);
+			Assert.Equal(VRPlayerTransform.State.Idle, space.transformState);
+			Assert.True(Vector3.Distance(start + Vector3.left * 3, space.transform.position) < 0.01f);
+		}
 	}
 }
