@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using BeauRoutine;
 using Lorbetor.Host;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Lorbetor.Tests
 {
@@ -9,7 +11,7 @@ namespace Lorbetor.Tests
 	{
 		static public void OpenWorkshop()
 		{
-			BuildRun.Workshop();
+			OpenControlsSandbox();
 		}
 
 		static public Part Spawn(string inPartId, Vector3 inPosition)
@@ -34,11 +36,17 @@ namespace Lorbetor.Tests
 			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) inKey, inSignal, MultiBool.True, inParts, false);
 		}
 
-		/// <summary>Turns on the keyboard transmitter, as its toggle in the transmitter bar does with the desktop hand's keyboard.</summary>
+		/// <summary>
+		/// Turns on the keyboard transmitter with its toggle in the transmitter bar; in a scene without the desktop screen,
+		/// with a keyboard input device, as the bar does with the desktop hand's.
+		/// </summary>
 		static public Transmitter TurnOnKeyboard()
 		{
 			Transmitter transmitter = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
-			transmitter.Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
+			if (PlayerManager.desktopPlayer != null && PlayerManager.desktopPlayer.UI.transmitterBar != null)
+				TurnOn(transmitter);
+			else
+				transmitter.Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
 			return transmitter;
 		}
 
@@ -55,16 +63,31 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
-		/// <summary>The build screen's controls tab, live-input list and battery meter, loaded as the screen's prefab.</summary>
-		static public GameObject OpenBuildScreen()
+		public const string ControlsSandboxPath = "Assets/Scenes/ControlsSandbox.unity";
+
+		/// <summary>
+		/// Opens a sandbox with the players and the desktop screen's controls UI, waits for its preload, then activates
+		/// the player as a challenge does; returns the desktop screen.
+		/// </summary>
+		static public DesktopUI OpenControlsSandbox()
 		{
-			return Object.Instantiate(StandIn.CreatePrefab("BuildScreen", (go) =>
-			{
-				go.AddComponent<RectTransform>();
-				Scenes.BuildControlsTab(go.transform);
-				Scenes.BuildLiveInputList(go.transform);
-				Scenes.BuildPowerUI(go.transform);
-			}));
+			GameRun.BootToMainMenu();
+			GameSettings.ResetAll();
+			Platform.SetMode(PlatformMode.Desktop);
+			StandIn.RegisterScene(ControlsSandboxPath, Scenes.BuildControlsSandbox);
+			SceneManager.LoadScene(ControlsSandboxPath);
+			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == ControlsSandboxPath
+				&& PreloadController.current.state == PreloadController.State.Loaded);
+			Routine.Start(Object.FindObjectOfType<PlayerManager>(), PlayerManager.ActivatePlayer());
+			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
+			StandIn.Step();
+			return PlayerManager.desktopPlayer.UI;
+		}
+
+		/// <summary>Turns on a transmitter with its toggle in the desktop screen's transmitter bar.</summary>
+		static public void TurnOn(Transmitter inTransmitter)
+		{
+			Check(PlayerManager.desktopPlayer.UI.transmitterBar.FindItem(inTransmitter).toggle);
 		}
 
 		/// <summary>Clicks a button.</summary>
