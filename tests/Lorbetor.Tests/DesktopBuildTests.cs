@@ -178,5 +178,36 @@ namespace Lorbetor.Tests
 			PlayerRun.Tap(KeyCode.R);
 			Assert.Equal(JointType.Nothing, joint.jointType);
 		}
+	
+		[Fact]
+		public void HotKeysWaitForTheDragToEnd()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Camera cam = player.cameraController.camera;
+			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
+			player.hand.HoverLock(part.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition += new Vector3(0, 20, 0);
+			StandIn.Step(2);
+			Assert.False(player.hand.isEmpty);
+
+			// while the part is dragged, neither Delete nor a tool's key acts
+			PlayerRun.Tap(KeyCode.Delete);
+			PlayerRun.Tap(KeyCode.Alpha6);
+			Assert.Single(manager.robots);
+			Assert.Equal(DesktopTool.ToolType.Grab, player.tool.toolType);
+			Assert.False(player.hand.isEmpty);
+
+			// once dropped they do
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			PlayerRun.Tap(KeyCode.Delete);
+			Assert.Empty(manager.robots);
+			PlayerRun.Tap(KeyCode.Alpha6);
+			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+		}
 	}
 }
