@@ -4,8 +4,14 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	public class PlayerTests
+	public class PlayerTests : System.IDisposable
 	{
+		/// <summary>The platform mode outlives the game: the next test starts with no headset again.</summary>
+		public void Dispose()
+		{
+			Platform.SetMode(PlatformMode.Desktop);
+		}
+
 		[Fact]
 		public void PlatformModeSwapsActivePlayer()
 		{
@@ -34,6 +40,34 @@ namespace Lorbetor.Tests
 			Assert.Null(vr.activeContext);
 			Assert.IsType<DesktopBuildContext>(desktop.activeContext);
 			Assert.Equal(DesktopTool.ToolType.Grab, desktop.tool.toolType);
+		}
+
+		[Fact]
+		public void LiveModeTakesTheToolsAwayAndSwitchingPlatformEndsIt()
+		{
+			PlayerRun.Workshop();
+			DesktopPlayer desktop = PlayerManager.desktopPlayer;
+			PlayerRun.TwoJoinedBlocks();
+
+			// live: the desktop player has no tool and its live context
+			PlayerRun.Tap(KeyCode.V);
+			GameRun.StepUntil(() => Playspace.liveMode, 120);
+			StandIn.Step(2);
+			Assert.Null(desktop.tool);
+			Assert.IsType<DesktopLiveContext>(desktop.activeContext);
+
+			// asking for VR while live goes back to building first
+			PlayerRun.Click(PlatformButton(PlatformMode.VR));
+			StandIn.Step(2);
+			Assert.False(Playspace.liveMode);
+			Assert.Same(PlayerManager.vrPlayer, PlayerManager.activePlayer);
+			Assert.IsType<VRBuildContext>(PlayerManager.vrPlayer.activeContext);
+
+			// and back on the desktop, the grab tool is back
+			PlayerRun.Click(PlatformButton(PlatformMode.Desktop));
+			StandIn.Step(2);
+			Assert.Equal(DesktopTool.ToolType.Grab, desktop.tool.toolType);
+			Assert.IsType<DesktopBuildContext>(desktop.activeContext);
 		}
 
 		/// <summary>A menu button that switches the platform mode, as the options menu holds it.</summary>
