@@ -42,6 +42,27 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void EscapeGivesUpTheDesktopEdit()
+		{
+			PlayerRun.Players();
+			KeyboardField field = Scenes.BuildKeyboardField(PlayerManager.desktopPlayer.UI.gameObject, "RobotName", Keyboard.Mode.Standard, "Bot");
+			bool edited = false, cancelled = false;
+			field.onEdited.AddListener((f) => edited = true);
+			field.onCancelled.AddListener((f) => cancelled = true);
+
+			PlayerRun.Click(field.gameObject);
+			PlayerRun.Tap(KeyCode.X);
+			Assert.Equal("x", field.text);
+			PlayerRun.Tap(KeyCode.Escape);
+			StandIn.Step();
+
+			Assert.False(field.isFocused);
+			Assert.Equal("Bot", field.text);
+			Assert.True(cancelled);
+			Assert.False(edited);
+		}
+
+		[Fact]
 		public void TypingOnVRKeyboardFillsField()
 		{
 			PlayerRun.Players(PlatformMode.VR);

@@ -27,6 +27,7 @@ namespace Lorbetor
         [SerializeField] private TextEvent m_OnValueChanged = new TextEvent();
 
         private bool m_Focused;
+        private string m_OriginalText;
         private int m_Anchor;
         private int m_Focus;
 
@@ -101,6 +102,7 @@ namespace Lorbetor
                 return;
 
             m_Focused = true;
+            m_OriginalText = m_Text;
             m_Anchor = 0;
             m_Focus = m_Text.Length;
             m_OnBeginEdit.Invoke(m_Text);
@@ -160,6 +162,8 @@ namespace Lorbetor
 
             if (Input.GetKeyDown(KeyCode.Escape))
             {
+                // escape gives up the edit: the text it started with comes back
+                SetText(m_OriginalText, true);
                 DeactivateInputField();
                 return;
             }
