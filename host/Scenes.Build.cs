@@ -37,6 +37,7 @@ namespace Lorbetor.Host
 			BuildConfirmPanels(ui);
 			BuildClearButton(ui);
 			BuildRobotBrowser(ui);
+			AddScripting(ui, manager);
 		}
 
 		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
@@ -62,6 +63,8 @@ namespace Lorbetor.Host
 			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
 			StandIn.Set(getter, "m_Panel", panel);
 			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
+			StandIn.Set(getter, "m_NamePanel", NamePanel(getter.gameObject));
+			StandIn.Set(getter, "m_ThreeButtonPanel", ThreeButtonPanel(getter.gameObject));
 			return panel;
 		}
 
