@@ -43,7 +43,7 @@ namespace Lorbetor.Tests
 
 		/// <summary>
 		/// What a new start of the game has, that the process's earlier games may have changed: default settings,
-		/// an empty pasteboard (V pastes it when not empty), the given platform mode.
+		/// an empty pasteboard (V pastes it when not empty); then the given platform mode.
 		/// </summary>
 		static private void FreshStart(PlatformMode inMode)
 		{
@@ -163,13 +163,6 @@ namespace Lorbetor.Tests
 			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerDownHandler);
 			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerUpHandler);
 			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerClickHandler);
-		}
-
-		static public void DumpErrors()
-		{
-			foreach (var l in StandIn.Log)
-				if (l.Key == LogType.Exception || l.Key == LogType.Error || l.Key == LogType.Warning)
-					System.Console.WriteLine(l.Key + ": " + l.Value);
 		}
 	}
 }

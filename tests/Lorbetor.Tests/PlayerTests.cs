@@ -4,14 +4,8 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	public class PlayerTests : System.IDisposable
+	public class PlayerTests
 	{
-		/// <summary>The platform mode outlives the game: the next test starts with no headset again.</summary>
-		public void Dispose()
-		{
-			Platform.SetMode(PlatformMode.Desktop);
-		}
-
 		[Fact]
 		public void PlatformModeSwapsActivePlayer()
 		{

@@ -3,14 +3,8 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	public class VRPlayerTests : System.IDisposable
+	public class VRPlayerTests
 	{
-		/// <summary>The platform mode outlives the game: the next test starts with no headset again.</summary>
-		public void Dispose()
-		{
-			Platform.SetMode(PlatformMode.Desktop);
-		}
-
 		[Fact]
 		public void FallbackHandGrabsAPartAndSnapsIt()
 		{
