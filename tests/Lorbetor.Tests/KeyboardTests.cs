@@ -4,14 +4,8 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	public class KeyboardTests : System.IDisposable
+	public class KeyboardTests
 	{
-		/// <summary>The platform mode outlives the game: the next test starts with no headset again.</summary>
-		public void Dispose()
-		{
-			Platform.SetMode(PlatformMode.Desktop);
-		}
-
 		[Fact]
 		public void DesktopFieldTakesTypedText()
 		{
@@ -39,6 +33,27 @@ namespace Lorbetor.Tests
 			// with the field closed, H is the hot key again
 			PlayerRun.Tap(KeyCode.H);
 			Assert.False(player.UI.visible);
+		}
+
+		[Fact]
+		public void EscapeGivesUpTheDesktopEdit()
+		{
+			PlayerRun.Players();
+			KeyboardField field = Scenes.BuildKeyboardField(PlayerManager.desktopPlayer.UI.gameObject, "RobotName", Keyboard.Mode.Standard, "Bot");
+			bool edited = false, cancelled = false;
+			field.onEdited.AddListener((f) => edited = true);
+			field.onCancelled.AddListener((f) => cancelled = true);
+
+			PlayerRun.Click(field.gameObject);
+			PlayerRun.Tap(KeyCode.X);
+			Assert.Equal("x", field.text);
+			PlayerRun.Tap(KeyCode.Escape);
+			StandIn.Step();
+
+			Assert.False(field.isFocused);
+			Assert.Equal("Bot", field.text);
+			Assert.True(cancelled);
+			Assert.False(edited);
 		}
 
 		[Fact]
