@@ -1,0 +1,40 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The robot preview turntable of the results screen, in a challenge scene.</summary>
+	public class TurntableTests
+	{
+		[Fact]
+		public void ResultsTurntableShowsTheBuiltRobotAsItsDataSavesIt()
+		{
+			GameRun.BootToMainMenu();
+			ShowChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			Part block = BuildRun.Place(new GameObject("Hand").AddComponent<Hand>(), "Block", new Vector3(0, 1, 0));
+			Robot robot = LiveRig.Snap(block, 1, LiveRig.Spawn("Battery", new Vector3(1, 1, 0)), 0, JointType.Weld, JointRelationship.Side);
+			Assert.Same(robot, RobotManager.I.buildRobot);
+			Vector3 offset = robot.transform.InverseTransformPoint(robot.parts[1].transform.position) - robot.transform.InverseTransformPoint(robot.parts[0].transform.position);
+
+			GoLive();
+			Enter("Goal", "Package");
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+			Turntable turntable = Field<Turntable>(PlayerManager.activePlayer.playerUI.resultsUI, "m_RobotMount");
+			GameRun.StepUntil(() => turntable.loaded && turntable.GetComponentsInChildren<Part>().Length == 2);
+			StandIn.Step(10);
+
+			Part[] shown = turntable.GetComponentsInChildren<Part>();
+			Assert.Equal(robot.parts.Select((p) => p.metadata.id), shown.Select((p) => p.metadata.id));
+			Transform preview = shown[0].transform.parent;
+			Assert.True(Vector3.Distance(offset, preview.InverseTransformPoint(shown[1].transform.position) - preview.InverseTransformPoint(shown[0].transform.position)) < 1e-4f);
+			float angle = preview.parent.localEulerAngles.y;
+			StandIn.Step(30);
+			Assert.NotEqual(angle, preview.parent.localEulerAngles.y);
+		}
+	}
+}
