@@ -279,5 +279,43 @@ namespace Lorbetor.Host
 			StandIn.Set(version, "m_VersionFile", new StreamingAssetPath("version.txt"));
 			return version;
 		}
+
+		/// <summary>
+		/// The build HUD's command tips along the bottom of the desktop screen, one item per tip of Resources/UI/HotKeyHUD
+		/// (its divider and its localized text); the shift, ctrl and alt items take the resize tool's tips while it runs.
+		/// </summary>
+		static public ContextHotKeyHUDUI BuildContextHotKeyHUD(Transform inParent)
+		{
+			RectTransform hud = Menu.UI(inParent, "CommandTips");
+			string[] tips = { "SelectAll", "Delete", "Group", "Paint", "Place", "Orbit", "Shift", "Ctrl", "Alt" };
+			ContextHotKeyHUDItem[] items = new ContextHotKeyHUDItem[tips.Length];
+			for (int i = 0; i < tips.Length; i++)
+			{
+				ContextHotKeyHUDData data = Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/" + tips[i]);
+				RectTransform rect = Menu.UI(hud, tips[i]);
+				rect.sizeDelta = new Vector2(180, 40);
+				rect.localPosition = new Vector3(100 + i * 200, 40, 0);
+				items[i] = rect.gameObject.AddComponent<ContextHotKeyHUDItem>();
+				RectTransform text = Menu.UI(rect, "Tip");
+				text.gameObject.AddComponent<TextMeshProUGUI>();
+				I2.Loc.Localize localize = text.gameObject.AddComponent<I2.Loc.Localize>();
+				string term;
+				data.LocalizedTip.TryGetValue(out term);
+				StandIn.Set(localize, "mTerm", term);
+				StandIn.Set(items[i], "m_contextsData", data);
+				StandIn.Set(items[i], "m_divider", Menu.UI(rect, "Divider").gameObject);
+				StandIn.Set(items[i], "m_cameraBoundsRectTransform", rect);
+				StandIn.Set(items[i], "m_I2LocalizeText", localize);
+			}
+
+			ContextHotKeyHUDUI ui = hud.gameObject.AddComponent<ContextHotKeyHUDUI>();
+			StandIn.Set(ui, "m_contextHotKeyHUDItems", items);
+			StandIn.Set(ui, "m_dynamicShiftItem", items[6]);
+			StandIn.Set(ui, "m_dynamicCtrlItem", items[7]);
+			StandIn.Set(ui, "m_dynamicAltItem", items[8]);
+			StandIn.Set(ui, "m_resizeShiftData", Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/ResizeShift"));
+			StandIn.Set(ui, "m_resizeCtrlData", Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/ResizeCtrl"));
+			return ui;
+		}
 	}
 }

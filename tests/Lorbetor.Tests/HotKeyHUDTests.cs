@@ -1,0 +1,64 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The command tips of the build HUD (host/Scenes.Props.cs, on a challenge's desktop screen).</summary>
+	public class HotKeyHUDTests
+	{
+		/// <summary>The tips the HUD shows, left to right.</summary>
+		static private string[] Tips()
+		{
+			return Object.FindObjectOfType<ContextHotKeyHUDUI>().GetComponentsInChildren<ContextHotKeyHUDItem>()
+				.Select((i) => i.GetComponentInChildren<TMP_Text>().text).ToArray();
+		}
+
+		static private void Tool(DesktopTool.ToolType inType)
+		{
+			PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == inType).selectable.isOn = true;
+			StandIn.Step(2);
+		}
+
+		[Fact]
+		public void HUDShowsTheTipsOfTheSelectionAndTool()
+		{
+			GameRun.BootToMainMenu();
+			ShowChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			Assert.Equal(new[] { "Select all", "Orbit the camera" }, Tips());
+
+			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			RobotManager.I.partSelection.Set(new[] { a });
+			StandIn.Step();
+			Assert.Equal(new[] { "Delete", "Orbit the camera" }, Tips());
+
+			Tool(DesktopTool.ToolType.Paint);
+			Assert.Equal(new[] { "Delete", "Paint the part", "Orbit the camera" }, Tips());
+		}
+
+		[Fact]
+		public void HUDHidesInLiveModeAndWhenTipsAreTurnedOff()
+		{
+			GameRun.BootToMainMenu();
+			ShowChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			GameObject hud = Object.FindObjectOfType<ContextHotKeyHUDUI>().gameObject;
+
+			GoLive();
+			Assert.False(hud.activeSelf);
+			Press(KeyCode.V);
+			GameRun.StepUntil(() => !Playspace.liveMode, 60);
+			StandIn.Step(3);
+			Assert.True(hud.activeSelf);
+			Assert.Equal(new[] { "Select all", "Orbit the camera" }, Tips());
+
+			GameSettings.properties.showCommandTips.Value = false;
+			Assert.Empty(Tips());
+			GameSettings.properties.showCommandTips.Value = true;
+			Assert.Equal(new[] { "Select all", "Orbit the camera" }, Tips());
+		}
+	}
+}
