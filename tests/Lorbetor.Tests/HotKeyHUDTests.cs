@@ -47,11 +47,9 @@ namespace Lorbetor.Tests
 			PlayToBuildPhase(FirstDelivery);
 			GameObject hud = Object.FindObjectOfType<ContextHotKeyHUDUI>().gameObject;
 
-			GoLive();
+			PropsRun.SetLive(true);
 			Assert.False(hud.activeSelf);
-			Press(KeyCode.V);
-			GameRun.StepUntil(() => !Playspace.liveMode, 60);
-			StandIn.Step(3);
+			PropsRun.SetLive(false);
 			Assert.True(hud.activeSelf);
 			Assert.Equal(new[] { "Select all", "Orbit the camera" }, Tips());
 

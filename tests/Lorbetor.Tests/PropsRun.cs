@@ -21,6 +21,7 @@ namespace Lorbetor.Tests
 			return GameObject.Find(inPath).GetComponent<T>();
 		}
 
+		/// <summary>Goes live or back with the play and stop buttons (SetLiveMode), and waits for the change.</summary>
 		static public void SetLive(bool inLive)
 		{
 			Object.FindObjectOfType<SetLiveMode>().SetMode(inLive);

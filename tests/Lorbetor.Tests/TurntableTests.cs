@@ -20,7 +20,7 @@ namespace Lorbetor.Tests
 			Assert.Same(robot, RobotManager.I.buildRobot);
 			Vector3 offset = robot.transform.InverseTransformPoint(robot.parts[1].transform.position) - robot.transform.InverseTransformPoint(robot.parts[0].transform.position);
 
-			GoLive();
+			PropsRun.SetLive(true);
 			Enter("Goal", "Package");
 			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
 			GameRun.StepUntil(() => Session() is ResultsSession);
