@@ -448,6 +448,18 @@ namespace Lorbetor.Host
 			}, Text("name", "Distance Sensor"), Bool("visible_laser", true));
 		}
 
+		/// <summary>A colour sensor: its eye on the front face samples the colour of what it looks at (on the default layer).</summary>
+		static public PartMetadata ColorSensor()
+		{
+			return Sensor<ColorSensor>("ColorSensor", (go, sensor) =>
+			{
+				GameObject eye = Child(go, "Eye");
+				eye.transform.localPosition = Vector3.forward * 0.55f;
+				StandIn.Set(sensor, "m_SensorEye", eye.transform);
+				StandIn.Set(sensor, "m_LayerMask", (LayerMask) 1);
+			}, Text("name", "Color Sensor"));
+		}
+
 		/// <summary>
 		/// A touch sensor: a multi-part whose front plate springs on a slide against its base; pressed in, it reads the spring's force.
 		/// </summary>

@@ -40,6 +40,7 @@ namespace Lorbetor.Host
 			Add(IMU());
 			Add(DistanceSensor());
 			Add(TouchSensor());
+			Add(ColorSensor());
 		}
 
 		static private void Add(PartMetadata metadata)
@@ -84,7 +85,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// A box part of the given component and size: one collider, a snap zone on each face, a resizer when resizable,
-		/// a tooltip, a blank mesh for each mass variant with the preset's paint on them (a paintable preset if none).
+		/// a tooltip, a blank mesh for each mass variant (a cube whose vertex colours put it all in colour slot 0) with the
+		/// preset's paint on them (a paintable preset if none).
 		/// </summary>
 		static public GameObject Box(string name, Type type, Vector3Int size, bool resizable, LorbetorMaterialPreset preset, Action<Part> fill)
 		{
@@ -99,10 +101,11 @@ namespace Lorbetor.Host
 				mesh.transform.localScale = size;
 				PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
 				Renderer[] renderers = new Renderer[variants.Length];
+				Mesh cube = BlankCube();
 				for (int i = 0; i < variants.Length; i++)
 				{
 					GameObject variant = Child(mesh, ((MassVariantTag) i).ToString());
-					variant.AddComponent<MeshFilter>();
+					variant.AddComponent<MeshFilter>().sharedMesh = cube;
 					renderers[i] = variant.AddComponent<MeshRenderer>();
 					variants[i] = variant.AddComponent<PartMeshVariant>();
 					StandIn.Set(variants[i], "m_MassVariantTag", (MassVariantTag) i);
@@ -165,6 +168,37 @@ namespace Lorbetor.Host
 				for (int i = 0; i <= PaintThemeManager.HIGH_CUSTOM_COLORSLOT_IDX; ++i)
 					slots[i] = new LorbetorColorSlot(Color.gray, true);
 			});
+		}
+
+		/// <summary>
+		/// A unit cube centred on its origin, four vertices a face (texture coordinates across each face), white vertices:
+		/// the red channel of a vertex colour names its colour slot (1 for slot 0, 0.9 for slot 1...).
+		/// </summary>
+		static private Mesh BlankCube()
+		{
+			List<Vector3> vertices = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
+			List<int> triangles = new List<int>();
+			foreach (Vector3 normal in AllFaces)
+			{
+				Vector3 up = Mathf.Abs(normal.y) > 0.5f ? Vector3.forward : Vector3.up;
+				Vector3 right = Vector3.Cross(up, normal);
+				int first = vertices.Count;
+				for (int corner = 0; corner < 4; corner++)
+				{
+					Vector2 uv = new Vector2(corner == 1 || corner == 2 ? 1 : 0, corner >= 2 ? 1 : 0);
+					vertices.Add((normal + right * (uv.x * 2 - 1) + up * (uv.y * 2 - 1)) * 0.5f);
+					uvs.Add(uv);
+				}
+				triangles.AddRange(new int[] { first, first + 2, first + 1, first, first + 3, first + 2 });
+			}
+			Mesh mesh = new Mesh();
+			mesh.name = "BlankCube";
+			mesh.vertices = vertices.ToArray();
+			mesh.uv = uvs.ToArray();
+			mesh.colors = vertices.ConvertAll((v) => Color.white).ToArray();
+			mesh.triangles = triangles.ToArray();
+			return mesh;
 		}
 
 		/// <summary>

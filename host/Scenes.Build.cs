@@ -88,7 +88,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Builds the Playspace (with the play and stop buttons' SetLiveMode), its build zone, the RobotManager,
-		/// the SnapArbiter and the autosave preloader under the given root.
+		/// the SnapArbiter, the autosave preloader and the colour sampler under the given root.
 		/// </summary>
 		static public RobotManager BuildRobotSpace(GameObject inRoot)
 		{
@@ -104,6 +104,7 @@ namespace Lorbetor.Host
 
 			RobotManager manager = AddRobotManager(inRoot);
 			StandIn.Set(manager.gameObject.AddComponent<AutosavePreloader>(), "m_Manager", manager);
+			BuildColorSampler(inRoot);
 			return manager;
 		}
 

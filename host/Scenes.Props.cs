@@ -317,5 +317,41 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_resizeCtrlData", Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/ResizeCtrl"));
 			return ui;
 		}
+
+		/// <summary>
+		/// The colour sampler of a gameplay scene: its pools of precise mesh colliders (on a layer of their own) and of
+		/// sampling cameras (each rendering into a 1x1 target), and the eyedropper's cursor.
+		/// </summary>
+		static public ColorSamplerJobManager BuildColorSampler(GameObject inRoot)
+		{
+			int layer = LayerMask.NameToLayer("ColorSample");
+			GameObject go = Child(inRoot, "ColorSampler");
+			go.SetActive(false);
+			ColorSamplerJobManager sampler = go.AddComponent<ColorSamplerJobManager>();
+			Lorbetor.ColorSampling.PrecisionColliderManager.Config config = Lorbetor.ColorSampling.PrecisionColliderManager.Config.Default();
+			config.queryLayer = layer;
+			config.colliderPoolCapacity = 4;
+			config.meshPoolCapacity = 4;
+			StandIn.Set(sampler, "m_ColliderConfig", config);
+			StandIn.Set(sampler, "m_MeshColliderPrefab", StandIn.CreatePrefab("SampleCollider", (c) =>
+			{
+				c.layer = layer;
+				c.AddComponent<MeshCollider>();
+			}).GetComponent<MeshCollider>());
+			StandIn.Set(sampler, "m_CameraPrefab", StandIn.CreatePrefab("SampleCamera", (c) =>
+			{
+				Camera camera = c.AddComponent<Camera>();
+				camera.targetTexture = new RenderTexture(1, 1, 24);
+				camera.enabled = false;
+			}).GetComponent<Camera>());
+			StandIn.Set(sampler, "m_CameraPoolInitialCapicity", 2);
+			GameObject inactive = Child(go, "Inactive");
+			inactive.SetActive(false);
+			StandIn.Set(sampler, "m_InactivePoolTransform", inactive.transform);
+			StandIn.Set(sampler, "m_ActivePoolTransform", Child(go, "Active").transform);
+			sampler.EyedropperCursor = new Texture2D(32, 32);
+			go.SetActive(true);
+			return sampler;
+		}
 	}
 }

@@ -70,12 +70,18 @@ namespace UnityEngine
 		public Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
 		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
-		/// <summary>Casts against this collider's world bounds.</summary>
+		/// <summary>Casts against this collider's shape: its world bounds, a mesh collider's triangles.</summary>
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = default(RaycastHit);
 			if (!m_Enabled)
 				return false;
+			return RaycastShape(ray, out hitInfo, maxDistance);
+		}
+
+		internal virtual bool RaycastShape(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = default(RaycastHit);
 			float dist;
 			Bounds b = bounds;
 			if (!b.IntersectRay(ray, out dist) || dist > maxDistance)
@@ -123,5 +129,50 @@ namespace UnityEngine
 		public bool convex { get; set; }
 
 		internal override Bounds LocalBounds() { return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds(); }
+
+		/// <summary>The nearest triangle of the mesh the ray meets, with its index and the texture coordinate there; the bounds when the mesh has no triangles.</summary>
+		internal override bool RaycastShape(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			int[] triangles = sharedMesh != null ? sharedMesh.triangles : new int[0];
+			if (triangles.Length == 0)
+				return base.RaycastShape(ray, out hitInfo, maxDistance);
+
+			hitInfo = default(RaycastHit);
+			if (m_GameObject == null || !m_GameObject.activeInHierarchy)
+				return false;
+			Vector3[] vertices = sharedMesh.vertices;
+			Vector2[] uv = sharedMesh.uv;
+			Matrix4x4 toWorld = transform.localToWorldMatrix;
+			bool found = false;
+			for (int i = 0; i + 2 < triangles.Length; i += 3)
+			{
+				Vector3 a = toWorld.MultiplyPoint3x4(vertices[triangles[i]]);
+				Vector3 b = toWorld.MultiplyPoint3x4(vertices[triangles[i + 1]]);
+				Vector3 c = toWorld.MultiplyPoint3x4(vertices[triangles[i + 2]]);
+				Vector3 ab = b - a, ac = c - a;
+				Vector3 p = Vector3.Cross(ray.direction, ac);
+				float det = Vector3.Dot(ab, p);
+				if (Math.Abs(det) < 1e-9f)
+					continue;
+				Vector3 ao = ray.origin - a;
+				float u = Vector3.Dot(ao, p) / det;
+				if (u < 0 || u > 1)
+					continue;
+				Vector3 q = Vector3.Cross(ao, ab);
+				float v = Vector3.Dot(ray.direction, q) / det;
+				if (v < 0 || u + v > 1)
+					continue;
+				float dist = Vector3.Dot(ac, q) / det;
+				if (dist < 0 || dist > maxDistance || (found && dist >= hitInfo.distance))
+					continue;
+				Vector2 coord = uv.Length == vertices.Length ? uv[triangles[i]] * (1 - u - v) + uv[triangles[i + 1]] * u + uv[triangles[i + 2]] * v : Vector2.zero;
+				Vector3 normal = Vector3.Cross(ab, ac).normalized;
+				if (Vector3.Dot(normal, ray.direction) > 0)
+					normal = -normal;
+				hitInfo = new RaycastHit(this, ray.GetPoint(dist), normal, dist, i / 3, coord);
+				found = true;
+			}
+			return found;
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the world bounds of the colliders in the loaded scenes, other queries hit nothing; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), other queries hit nothing; settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,13 +15,16 @@ namespace UnityEngine
 		private Vector2 m_UV;
 
 		internal RaycastHit(Collider inCollider, Vector3 inPoint, Vector3 inNormal, float inDistance)
+			: this(inCollider, inPoint, inNormal, inDistance, -1, Vector2.zero) { }
+
+		internal RaycastHit(Collider inCollider, Vector3 inPoint, Vector3 inNormal, float inDistance, int inFaceID, Vector2 inUV)
 		{
 			m_Collider = inCollider;
 			m_Point = inPoint;
 			m_Normal = inNormal;
 			m_Distance = inDistance;
-			m_FaceID = -1;
-			m_UV = Vector2.zero;
+			m_FaceID = inFaceID;
+			m_UV = inUV;
 		}
 
 		public Collider collider { get { return m_Collider; } }
@@ -139,13 +142,28 @@ namespace UnityEngine
 			return false;
 		}
 
+		/// <summary>Every enabled collider on the layers that the ray hits (in no order, as many as the array holds), as Raycast finds them.</summary>
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			int count = 0;
+			foreach (Object obj in StandIn.FindAll(typeof(Collider), false))
+			{
+				if (count >= results.Length)
+					break;
+				Collider collider = (Collider) obj;
+				if ((layerMask & (1 << collider.gameObject.layer)) == 0 || (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore))
+					continue;
+				if (collider.bounds.Contains(ray.origin))
+					continue;
+				RaycastHit hit;
+				if (collider.Raycast(ray, out hit, maxDistance))
+					results[count++] = hit;
+			}
+			return count;
 		}
 		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			return RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
 		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default(Quaternion), int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -296,7 +296,7 @@ namespace Lorbetor {
 
         IEnumerable<LorbetorMaterialRenderer> IRenderedEntity.lorbetorRenderers => m_PartMaterial == null ? Enumerable.Empty<LorbetorMaterialRenderer>() : new[] { m_PartMaterial };
 
-        IEnumerable<Renderer> IRenderedEntity.otherRenderers { get; } = null;
+        IEnumerable<Renderer> IRenderedEntity.otherRenderers { get; } = Enumerable.Empty<Renderer>();
 
         public uint runtimeId { get; private set; }
 
