@@ -11,7 +11,7 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// A level of props (not in the SceneLoaderConfig; the tests register it): its robot space (the Playspace with its live mode),
 	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
-	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret)
+	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret),
 	/// the cafe (a cup of coffee under a coffee filler and a cream filler), a row of test vases that the `destructible`
 	/// debug command thins out, the level's objectives (its rule-script system) and the debug console.
 	/// </summary>
