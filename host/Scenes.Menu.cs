@@ -27,6 +27,8 @@ namespace Lorbetor.Host
 
 			Button creditsButton = Menu.UI<Button>(mainMenu.transform, "CreditsButton");
 			StandIn.AddPersistentListener(creditsButton.onClick, credits.SetActive, true);
+			Button sandboxButton = Menu.UI<Button>(mainMenu.transform, "SandboxButton");
+			StandIn.AddPersistentListener(sandboxButton.onClick, sandboxButton.gameObject.AddComponent<LoadSandboxTrigger>().LoadSandbox);
 
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
@@ -289,13 +291,23 @@ namespace Lorbetor.Host
 			RectTransform holder = UI(go, "Holder");
 			StandIn.Set(pause, "m_Holder", holder.gameObject);
 			StandIn.Set(pause, "m_CanvasGroup", holder.gameObject.AddComponent<CanvasGroup>());
+			Transform pauseButtons = WirePause(pause, false);
+			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
+			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));
+		}
+
+		/// <summary>
+		/// The pause menu's panels as the editor wires them: resume, the options panel (with the progress resets) and its back button,
+		/// the return-to texts. The options panel gives the confirm panel that the resets ask through while it is shown; in a level, it can also reset the tutorials.
+		/// </summary>
+		static public Transform WirePause(PauseMenuUI pause, bool inbInLevel)
+		{
+			Transform holder = ((GameObject) typeof(PauseMenuUI).GetField("m_Holder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pause)).transform;
 			RectTransform pauseButtons = UI(holder, "PauseButtons");
 			RectTransform options = UI(holder, "Options");
 			options.gameObject.SetActive(false);
 			StandIn.Set(pause, "m_OptionsDisable", new GameObject[] { pauseButtons.gameObject });
 			StandIn.Set(pause, "m_OptionsEnable", new GameObject[] { options.gameObject });
-			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
-			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));
 			StandIn.Set(pause, "m_ReturnToMenuString", new I2.Loc.LocalizedString("pause/return_to_menu"));
 			StandIn.Set(pause, "m_ReturnToChallengeString", new I2.Loc.LocalizedString("pause/return_to_challenges"));
 
@@ -305,6 +317,24 @@ namespace Lorbetor.Host
 			StandIn.AddPersistentListener(optionsButton.onClick, pause.SetOptionsPanel, true);
 			Button optionsBack = UI<Button>(options, "BackButton");
 			StandIn.AddPersistentListener(optionsBack.onClick, pause.ReturnFromOptions);
+
+			ResetSandboxSecrets resetSandbox = UI<ResetSandboxSecrets>(options, "ResetSandbox");
+			StandIn.Set(resetSandbox, "m_Message", new I2.Loc.LocalizedString("options/reset_sandbox"));
+			StandIn.Set(resetSandbox, "m_SandboxSceneGuids", new string[] { Challenge.SandboxSceneId });
+			StandIn.AddPersistentListener(resetSandbox.gameObject.AddComponent<Button>().onClick, resetSandbox.ShowResetConfirmation);
+			if (inbInLevel)
+			{
+				ResetTutorial resetTutorial = UI<ResetTutorial>(options, "ResetTutorial");
+				StandIn.Set(resetTutorial, "m_Message", new I2.Loc.LocalizedString("options/reset_tutorial"));
+				StandIn.AddPersistentListener(resetTutorial.gameObject.AddComponent<Button>().onClick, resetTutorial.ShowResetConfirmation);
+			}
+
+			ConfirmPanel confirm = UI<ConfirmPanel>(pause.transform, "ConfirmPanel");
+			StandIn.Set(confirm, "m_ConfirmButton", UI<Button>(confirm.transform, "Confirm"));
+			StandIn.Set(confirm, "m_CancelButton", UI<Button>(confirm.transform, "Cancel"));
+			StandIn.Set(confirm, "m_TitleText", UI<TextMeshProUGUI>(confirm.transform, "Title"));
+			StandIn.Set(options.gameObject.AddComponent<ConfirmPanelGetter>(), "m_Panel", confirm);
+			return pauseButtons;
 		}
 
 		/// <summary>The credits panel, hidden until the main menu's credits button shows it; its list loads while the scene preloads, then scrolls.</summary>

@@ -74,7 +74,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void PenaltiesFillTheMeterAndItsLimitEndsTheRunAsFailed()
 		{
-			GameRun.BootToMainMenu();
+			Boot();
 			Earned("FirstDelivery", 0);
 			ShowChallenges();
 			PlayToBuildPhase(Collector);
@@ -102,7 +102,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void SpeedAndBudgetModesScoreTheRunOnTheResults()
 		{
-			GameRun.BootToMainMenu();
+			Boot();
 			Earned("FirstDelivery", 0);
 			ShowChallenges();
 			PlayToBuildPhase(Collector);

@@ -20,6 +20,7 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			GameSettings.ResetAll();
+			Platform.SetMode(PlatformMode.Desktop);
 			StandIn.RegisterScene(SandboxPath, Scenes.BuildInventorySandbox);
 			SceneManager.LoadScene(SandboxPath);
 			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == SandboxPath

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.Linq;
+using Lorbetor.Scripting;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
+
+namespace Lorbetor.Tests
+{
+	public class MenuFlowTests
+	{
+		static private bool SecretFound()
+		{
+			return GameObject.Find("SecretObjective").GetComponent<RSObjective>().IsComplete();
+		}
+
+		static private bool SecretSaved()
+		{
+			IEnumerable<Progression.ObjectiveProgressData> saved;
+			ProgressionManager.I.data.GetSandboxObjectiveData(Resources.Load<ChallengeMetadata>("Challenges/Sandbox").id, out saved);
+			return saved != null && saved.Any(o => o.IsComplete);
+		}
+
+		static private void PlaySandbox()
+		{
+			Click(ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => Session() is ChallengeSession);
+		}
+
+		[Fact]
+		public void SandboxFromTheMenuKeepsItsFoundSecretUntilItsProgressIsReset()
+		{
+			string root = GameRun.NewDataRoot();
+			Restart(root);
+			PlaySandbox();
+			Assert.True(InventoryManager.I.isSandboxMode);
+			GoLive();
+			Enter("Secret", "Ball");
+			Assert.True(SecretFound());
+			Assert.True(SecretSaved());
+
+			Press(KeyCode.BackQuote);
+			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
+			Click(Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			StandIn.Step(60);
+			PlaySandbox();
+			Assert.True(SecretFound());
+
+			Press(KeyCode.BackQuote);
+			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
+			Click(Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			StandIn.Step(60);
+			Click(Field<Button>(Object.FindObjectOfType<global::MainMenuUI>(), "m_OptionsButton"));
+			Click(ButtonNamed("ResetSandbox"));
+			Click(ButtonNamed("Confirm"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ButtonNamed("SandboxButton") != null);
+			Assert.False(SecretSaved());
+
+			Restart(root);
+			Assert.False(SecretSaved());
+			PlaySandbox();
+			Assert.False(SecretFound());
+		}
+
+		[Fact]
+		public void ChallengePausesShowsItsOptionsAndReturnsToTheChallenges()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			PauseMenuUI pause = PlayerManager.activePlayer.playerUI.pauseUI;
+
+			Press(KeyCode.BackQuote);
+			Assert.True(Playspace.paused);
+			Assert.Equal("Return to challenges", Field<TMP_Text>(pause, "m_ReturnToText").text);
+			Click(ButtonNamed("OptionsButton"));
+			Assert.True(Field<GameObject[]>(pause, "m_OptionsEnable")[0].activeInHierarchy);
+			Assert.False(Field<GameObject[]>(pause, "m_OptionsDisable")[0].activeInHierarchy);
+			Click(ButtonNamed("BackButton"));
+			Assert.True(Field<GameObject[]>(pause, "m_OptionsDisable")[0].activeInHierarchy);
+
+			Click(Field<Button>(pause, "m_ReturnToButton"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
+			Assert.False(Playspace.paused);
+			Assert.Same(Resources.Load<ChallengeMetadata>("Challenges/FirstDelivery"), Object.FindObjectOfType<MainMenuManager>().sceneParameter.@return(default(MainMenuSceneParameter)).challenge);
+		}
+
+		[Fact]
+		public void CreditsOpenFromTheMenuAndScroll()
+		{
+			Boot();
+			Click(ButtonNamed("CreditsButton"));
+			CreditsLoader credits = Object.FindObjectOfType<CreditsLoader>();
+			Transform content = Field<Transform>(credits, "m_Root");
+			Assert.Contains(content.GetComponentsInChildren<TMP_Text>(), t => t.text == "The Lorbetor team");
+			float start = content.localPosition.y;
+
+			StandIn.Step(60);
+			Assert.True(content.localPosition.y > start);
+
+			Click(Field<Button>(credits, "m_BackBtn"));
+			Assert.False(credits.gameObject.activeSelf);
+		}
+	}
+}
