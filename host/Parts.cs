@@ -8,16 +8,53 @@ using UnityEngine;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// The parts' prefabs, as the editor's prefabs of the game hold them, with blank art. A part's data file
-	/// (Resources/Parts/Prefabs/X.json, where its metadata Resources/Parts/X.json points) names the part's component ("$type")
-	/// and holds its serialized fields; the prefab gets what the part's scripts need: the hand's handles (Interactable,
-	/// Highlightable, AttachGrabbable), a tooltip, a box collider of the part's size in grid units ("$size", 1 by default),
-	/// a snap zone on each face, a blank mesh for each mass variant with the Lorbetor material drawn on them ("$preset",
-	/// a Resources path) and, for a resizable part ("$resizable"), the resizer that scales its mesh, collider and zones.
-	/// The part's cached references are wired as the editor's tools would.
+	/// The parts' prefabs, as the editor's prefabs of the game hold them: a Part on the root with its collider,
+	/// its face snap zones and, for a resizable part, the resizer that scales its mesh, collider and zones; blank art.
+	/// A part is made one of two ways:
+	/// - in code (Register, before the data files): its prefab at "PartPrefabs/&lt;name&gt;" where its metadata
+	///   (src/Assets/Resources/Parts) points, or the part built with its metadata at "Parts/&lt;name&gt;" (Parts.Live.cs);
+	/// - from its data file (Resources/Parts/Prefabs/X.json, loaded by Assets): it names the part's component ("$type") and
+	///   holds its serialized fields; its box is "$size" grid units (1 by default), "$resizable" if it is, and its paint
+	///   is the preset at "$preset". It also has a tooltip and a blank mesh for each mass variant.
+	/// The parts database (src/Assets/Resources/Inventory/PartsDatabase.json) lists them all, by category.
 	/// </summary>
-	static public class Parts
+	static public partial class Parts
 	{
+		public const string PrefabFolder = "PartPrefabs/";
+
+		static public void Register()
+		{
+			Add(Box("Beam", PartType.Shim, new Vector3Int(3, 1, 1), true));
+			Add(Block());
+			Add(DCMotor());
+			Add(Battery());
+			Add(Microcontroller());
+			Add(LED());
+			Add(Turret());
+			Add(BubbleMachine());
+			Add(Propeller());
+			Add(Claw());
+			Add(Piston());
+			Add(Gyroscope());
+			Add(Accelerometer());
+			Add(IMU());
+			Add(DistanceSensor());
+			Add(TouchSensor());
+		}
+
+		static private void Add(PartMetadata metadata)
+		{
+			StandIn.RegisterResource("Parts/" + metadata.name, metadata);
+		}
+
+		static private void Add(GameObject prefab)
+		{
+			StandIn.RegisterResource(PrefabFolder + prefab.name, prefab);
+		}
+
+		/// <summary>
+		/// The prefab of a part from its data file.
+		/// </summary>
 		static public GameObject CreatePrefab(string name, Type type, string json)
 		{
 			Vector3Int size = Vector3Int.one;
@@ -40,6 +77,15 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// A box part of the given size in grid units: one collider, a snap zone on each face, a resizer when resizable.
 		/// </summary>
+		static public GameObject Box(string name, PartType type, Vector3Int size, bool resizable)
+		{
+			return Box(name, typeof(Part), size, resizable, null, (part) => StandIn.Set(part, "m_PartType", type));
+		}
+
+		/// <summary>
+		/// A box part of the given component and size: one collider, a snap zone on each face, a resizer when resizable,
+		/// a tooltip, a blank mesh for each mass variant with the preset's paint on them (a paintable preset if none).
+		/// </summary>
 		static public GameObject Box(string name, Type type, Vector3Int size, bool resizable, LorbetorMaterialPreset preset, Action<Part> fill)
 		{
 			return StandIn.CreatePrefab(name, (go) => {
@@ -48,7 +94,6 @@ namespace Lorbetor.Host
 				fill?.Invoke(part);
 				AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
 				Highlightable highlight = go.AddComponent<Highlightable>();
-				Tooltip tooltip = go.AddComponent<Tooltip>();
 
 				GameObject mesh = Child(go, "Mesh");
 				mesh.transform.localScale = size;
@@ -64,8 +109,9 @@ namespace Lorbetor.Host
 					variant.SetActive(i == 0);
 				}
 				LorbetorMaterialRenderer paint = go.AddComponent<LorbetorMaterialRenderer>();
-				StandIn.Set(paint, "m_Preset", preset);
 				StandIn.Set(paint, "m_Renderers", renderers);
+				StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
+				StandIn.Set(part, "m_PartMaterial", paint);
 
 				GameObject colliderGO = Child(go, "Collider");
 				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
@@ -78,9 +124,7 @@ namespace Lorbetor.Host
 				{
 					for (int side = 0; side < 2; side++)
 					{
-						Vector3 normal = Vector3.zero;
-						normal[axis] = side == 0 ? -1 : 1;
-						zones.Add(Face(snaps, normal, size, zones.Count));
+						zones.Add(Face(snaps, axis, side, size, zones.Count));
 					}
 				}
 
@@ -100,12 +144,11 @@ namespace Lorbetor.Host
 				StandIn.Set(part, "m_AttachThrowable", attach);
 				StandIn.Set(part, "m_Interactable", go.GetComponent<Interactable>());
 				StandIn.Set(part, "m_Highlightable", highlight);
-				StandIn.Set(part, "m_Tooltip", tooltip);
-				StandIn.Set(part, "m_PartMaterial", paint);
+				StandIn.Set(part, "m_Tooltip", go.AddComponent<Tooltip>());
 				StandIn.Set(part, "m_SnapZones", zones.ToArray());
 				StandIn.Set(part, "m_Colliders", new Collider[] { collider });
 				StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
-				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = part.GetVariantMass(MassVariantTag.Unspecified) / volume } });
+				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = 1 } });
 				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { volume });
 				StandIn.Set(part, "m_MeshVariants", variants);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
@@ -113,31 +156,38 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A face snap zone on the side of the box facing the normal; its forward is the normal, its grid the face's cells.
+		/// The paint of a paintable part: a base slot and the player's custom slots, all on.
 		/// </summary>
-		static private SnapZone Face(GameObject parent, Vector3 normal, Vector3Int size, int id)
+		static private LorbetorMaterialPreset PaintablePreset()
+		{
+			return StandIn.CreateAsset<LorbetorMaterialPreset>((preset) => {
+				LorbetorColorSlot[] slots = preset.definition.colorSlots;
+				for (int i = 0; i <= PaintThemeManager.HIGH_CUSTOM_COLORSLOT_IDX; ++i)
+					slots[i] = new LorbetorColorSlot(Color.gray, true);
+			});
+		}
+
+		/// <summary>
+		/// A face snap zone on the side of the box facing along the given axis: its forward is the face's normal,
+		/// its x and y the next two axes (as the resizer of its snap zones expects), its grid the face's cells.
+		/// </summary>
+		static private SnapZone Face(GameObject parent, int axis, int side, Vector3Int size, int id)
 		{
 			GameObject go = Child(parent, "Snap" + id);
 			go.layer = Layers.faceSnap;
-			Vector3 half = (Vector3) size * 0.5f;
-			go.transform.localPosition = Vector3.Scale(normal, half);
-			Vector3 up = Mathf.Abs(normal.y) > 0.5f ? Vector3.forward : Vector3.up;
+			int u = (axis + 1) % 3, v = (axis + 2) % 3;
+			Vector3 normal = Vector3.zero, up = Vector3.zero;
+			normal[axis] = side == 0 ? -1 : 1;
+			up[v] = 1;
+			go.transform.localPosition = normal * (size[axis] * 0.5f);
 			go.transform.localRotation = Quaternion.LookRotation(normal, up);
 
-			Vector3 faceSize = Quaternion.Inverse(go.transform.localRotation) * (Vector3) size;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
-			box.size = new Vector3(Mathf.Abs(Mathf.Round(faceSize.x)), Mathf.Abs(Mathf.Round(faceSize.y)), 0.8f);
+			box.size = new Vector3(size[u], size[v], 0.8f);
 			SnapZone zone = go.AddComponent<SnapZone>();
 			zone.snapID = id;
 			return zone;
-		}
-
-		static private GameObject Child(GameObject parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 	}
 }

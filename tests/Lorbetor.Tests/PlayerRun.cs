@@ -2,6 +2,7 @@ using BeauRoutine;
 using Lorbetor.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 namespace Lorbetor.Tests
 {
@@ -25,6 +26,36 @@ namespace Lorbetor.Tests
 			return manager;
 		}
 
+		/// <summary>
+		/// The workshop scene with the players in it, loaded from the main menu with the given platform mode:
+		/// its ChallengeManager activates the player once the scene is loaded.
+		/// </summary>
+		static public RobotManager Workshop(PlatformMode inMode = PlatformMode.Desktop)
+		{
+			GameRun.BootToMainMenu();
+			GameSettings.ResetAll();
+			Platform.SetMode(inMode);
+			System.Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
+			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
+			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
+			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
+			StandIn.Step(5);
+			return RobotManager.I;
+		}
+
+		/// <summary>Two blocks snapped into one robot, as a hand builds them; returns their build joint.</summary>
+		static public BuildJoint TwoJoinedBlocks()
+		{
+			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Hand hand = new GameObject("BuilderHand").AddComponent<Hand>();
+			BuildRun.Bring(hand, b, 0, a, 1);
+			hand.DetachObject(b.robot.gameObject);
+			StandIn.Step(3);
+			Object.Destroy(hand.gameObject);
+			return a.robot.buildJoints[0];
+		}
+
 		/// <summary>Presses a key for one frame, then releases it.</summary>
 		static public void Tap(KeyCode inKey)
 		{
@@ -40,6 +71,65 @@ namespace Lorbetor.Tests
 			inHand.transform.position = inPad.transform.Find("Keys/Key " + inKey).position;
 			StandIn.Step();
 			Tap(KeyCode.Mouse0);
+		}
+
+		/// <summary>
+		/// Plays the physics engine's part when a held part's snap zone reaches another's: the zones' triggers enter,
+		/// then the snap preview's zones enter the zone they lie on.
+		/// </summary>
+		static public void TouchZones(SnapZoneBase inHeld, SnapZoneBase inTarget)
+		{
+			BuildRun.Touch(inHeld.boxCollider, inTarget.boxCollider);
+			StandIn.Step(2);
+			Robot ghosted = inTarget.part.robot.previewActive ? inTarget.part.robot : inHeld.part.robot;
+			if (!ghosted.previewActive)
+				return;
+			Collider other = (ghosted == inHeld.part.robot ? inTarget : inHeld).boxCollider;
+			foreach (SnapZonePreview zone in ghosted.GetPreview().GetComponentsInChildren<SnapZonePreview>(true))
+				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
+			StandIn.Step(2);
+		}
+
+		/// <summary>
+		/// The desktop player drags a gizmo handle: the mouse over the handle, the hand hovering it (what the hover
+		/// raycast finds), the button down, the mouse moved to where the handle is to go, the button up.
+		/// </summary>
+		static public void DragHandle(DesktopPlayer inPlayer, Transform inHandle, Vector3 inMove)
+		{
+			Camera cam = inPlayer.cameraController.camera;
+			Interactable interactable = inHandle.GetComponent<Interactable>();
+			Vector3 from = inHandle.GetComponentInChildren<Collider>().transform.position;
+			Input.mousePosition = cam.WorldToScreenPoint(from);
+			inPlayer.hand.HoverLock(interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			// just past the drag threshold first, then on to the end
+			Vector3 end = cam.WorldToScreenPoint(from + inMove);
+			Input.mousePosition += (end - Input.mousePosition).normalized * 12;
+			StandIn.Step();
+			Input.mousePosition = end;
+			StandIn.Step(2);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step();
+			inPlayer.hand.HoverUnlock(interactable);
+			StandIn.Step();
+		}
+
+		/// <summary>
+		/// Carries a fallback hand that holds something to the given point: the mouse over the point, and one turn of
+		/// the wheel that sets how far along the mouse's ray the hand is.
+		/// </summary>
+		static public void MoveFallbackHand(FallbackHand inHand, Vector3 inTo)
+		{
+			Camera cam = inHand.fallbackCamera;
+			Input.mousePosition = cam.WorldToScreenPoint(inTo);
+			Ray ray = cam.ScreenPointToRay(Input.mousePosition);
+			float from = inHand.interactorDistance;
+			float to = Vector3.Distance(ray.origin, inTo);
+			Input.mouseScrollDelta = new Vector2(0, (to - from) / Mathf.Clamp(from * from * 0.5f, 0.001f, 1f));
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
+			StandIn.Step();
 		}
 
 		static public PointerEventData Pointer(PointerEventData.InputButton inButton = PointerEventData.InputButton.Left)

@@ -1,0 +1,398 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class LiveTests
+	{
+		/// <summary>A battery welded to a motor whose shaft turns a wheel.</summary>
+		static private Robot BuildCar(out Part outBattery, out Part outMotor, out Part outWheel)
+		{
+			outMotor = LiveRig.Spawn("DCMotor", Vector3.zero);
+			outWheel = LiveRig.Spawn("Block", Vector3.right);
+			outBattery = LiveRig.Spawn("Battery", Vector3.left);
+			LiveRig.Snap(outMotor, 0, outWheel, 1, JointType.Motor, JointRelationship.Perpendicular);
+			return LiveRig.Snap(outMotor, 1, outBattery, 0, JointType.Weld, JointRelationship.Side);
+		}
+
+		[Fact]
+		public void GoLiveAndBack()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			Vector3 wheelPos = wheel.transform.localPosition;
+			BuildJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor);
+
+			LiveRig.SetLive(true);
+
+			Assert.False(robot.isFrozen);
+			Assert.Equal(2, robot.roBits.Count);
+			Assert.Same(motor.roBit, battery.roBit);
+			Assert.Same(wheel.roBit.rigidbody, axle.liveJoint.connectedBody);
+			Assert.Same(motor.roBit.gameObject, axle.liveJoint.gameObject);
+			Assert.False(motor.roBit.rigidbody.isKinematic);
+			Assert.Equal(((Battery) battery).capacity, robot.batteryCharge);
+
+			LiveRig.SetLive(false);
+
+			Assert.True(robot.isFrozen);
+			Assert.Empty(robot.roBits);
+			Assert.Null(axle.liveJoint);
+			Assert.Same(robot.transform, wheel.transform.parent);
+			Assert.Equal(wheelPos, wheel.transform.localPosition);
+			Assert.True(robot.gameObject.activeSelf);
+		}
+	
+		[Fact]
+		public void KeyDrivesMotorForwardReverseAndBrakes()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			LiveRig.Bind(KeyCode.UpArrow, 0, motor);
+			LiveRig.Bind(KeyCode.DownArrow, 1, motor);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+			float speed = 180 * Mathf.Deg2Rad;
+
+			LiveRig.Hold(KeyCode.UpArrow);
+			Assert.Equal(speed, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+			float forward = Mathf.Sign(axle.targetAngularVelocity.x);
+			Assert.Equal(500, axle.angularXDrive.maximumForce);
+
+			LiveRig.Release(KeyCode.UpArrow);
+			Assert.Equal(Vector3.zero, axle.targetAngularVelocity);
+			Assert.Equal(200 * 100, axle.angularXDrive.positionSpring);
+
+			LiveRig.Hold(KeyCode.DownArrow);
+			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
+		}
+	
+		/// <summary>A motor turning a wheel, with a battery and a microcontroller welded on if asked; Up drives the motor.</summary>
+		static private BuildJoint BuildAxle(Vector3 inPosition, bool inBattery, bool inMicrocontroller)
+		{
+			Part motor = LiveRig.Spawn("DCMotor", inPosition);
+			Robot robot = LiveRig.Snap(motor, 0, LiveRig.Spawn("Block", inPosition + Vector3.right), 1, JointType.Motor, JointRelationship.Perpendicular);
+			if (inBattery)
+				LiveRig.Snap(motor, 1, LiveRig.Spawn("Battery", inPosition + Vector3.left), 0, JointType.Weld, JointRelationship.Side);
+			if (inMicrocontroller)
+				LiveRig.Snap(motor, 2, LiveRig.Spawn("Microcontroller", inPosition + Vector3.up), 3, JointType.Weld, JointRelationship.Side);
+			LiveRig.Bind(KeyCode.UpArrow, 0, motor);
+			return robot.buildJoints.First((j) => j.jointType == JointType.Motor);
+		}
+
+		[Fact]
+		public void ToggleSignalLatchesTheMotorOnUntilPressedAgain()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			LiveRig.Bind(KeyCode.T, 2, motor);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+
+			LiveRig.Hold(KeyCode.T);
+			LiveRig.Release(KeyCode.T);
+			StandIn.Step(10);
+			Assert.NotEqual(0, axle.targetAngularVelocity.x);
+
+			LiveRig.Hold(KeyCode.T);
+			LiveRig.Release(KeyCode.T);
+			Assert.Equal(Vector3.zero, axle.targetAngularVelocity);
+		}
+
+		[Fact]
+		public void HandInputDrivesMotorThroughAHandTransmitter()
+		{
+			LiveRig.OpenWorkshop();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOn(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2));
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+
+			LiveRig.Hold(KeyCode.W);
+			StandIn.Step(20);
+
+			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+		}
+
+		[Fact]
+		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
+		{
+			LiveRig.OpenWorkshop();
+			GameSettings.properties.requireBatteries.Value = true;
+			GameSettings.properties.requireMicrocontrollers.Value = true;
+			try
+			{
+				BuildJoint full = BuildAxle(Vector3.zero, true, true);
+				BuildJoint noBattery = BuildAxle(Vector3.forward * 4, false, true);
+				BuildJoint noBrain = BuildAxle(Vector3.back * 4, true, false);
+				LiveRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+
+				LiveRig.Hold(KeyCode.UpArrow);
+
+				Assert.NotEqual(0, full.liveJoint.targetAngularVelocity.x);
+				Assert.Equal(500, full.liveJoint.angularXDrive.maximumForce);
+				Assert.Equal(0, noBattery.liveJoint.angularXDrive.maximumForce);
+				Assert.Equal(Vector3.zero, noBrain.liveJoint.targetAngularVelocity);
+			}
+			finally
+			{
+				GameSettings.properties.requireBatteries.Value = false;
+				GameSettings.properties.requireMicrocontrollers.Value = false;
+			}
+		}
+	
+		[Fact]
+		public void KeysDriveLightTurretBubblesAndPropeller()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part led = LiveRig.Spawn("LED", Vector3.up);
+			Part turret = LiveRig.Spawn("Turret", Vector3.forward);
+			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
+			Part motor = LiveRig.Spawn("DCMotor", Vector3.right);
+			Part propeller = LiveRig.Spawn("Propeller", Vector3.right * 2);
+			LiveRig.Snap(body, 2, led, 3, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 4, turret, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 0, motor, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
+			LiveRig.Bind(KeyCode.L, 3, led);
+			LiveRig.Bind(KeyCode.Space, 3, turret);
+			LiveRig.Bind(KeyCode.B, 3, bubbles);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Light light = led.GetComponentInChildren<Light>();
+			Assert.False(light.enabled);
+
+			LiveRig.Hold(KeyCode.L);
+			Assert.True(light.enabled);
+			Assert.Equal(2, light.intensity);
+			LiveRig.Release(KeyCode.L);
+			Assert.False(light.enabled);
+
+			Vector3 forward = turret.transform.forward;
+			LiveRig.Hold(KeyCode.Space);
+			Assert.Single(Object.FindObjectsOfType<Pellet>(), (p) => Vector3.Dot(p.GetComponent<Rigidbody>().velocity, forward) > 0);
+			Assert.True(Vector3.Dot(turret.roBit.rigidbody.velocity, forward) < 0);
+
+			LiveRig.Hold(KeyCode.B);
+			Assert.True(bubbles.GetComponentInChildren<ParticleSystem>().particleCount > 0);
+
+			Rigidbody blades = propeller.roBit.rigidbody;
+			Vector3 axis = -propeller.transform.right;
+			blades.angularVelocity = axis * 10;
+			StandIn.Step(2);
+			Assert.True(Vector3.Dot(blades.velocity, axis) > 0);
+		}
+	
+		[Fact]
+		public void KeyClosesClawOnABallAndOpensIt()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
+			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
+			Collider ballCollider = ball.gameObject.AddComponent<SphereCollider>();
+			ball.transform.position = new Vector3(0, 0, 1);
+			LiveRig.Bind(KeyCode.G, 3, claw);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Part palm = claw.subparts[0];
+			ConfigurableJoint finger = claw.joints[0].liveJoint;
+			StandIn.Raise(palm.GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", ballCollider);
+
+			LiveRig.Hold(KeyCode.G);
+			StandIn.Step(10);
+
+			Assert.Same(palm.roBit.rigidbody, ball.GetComponent<FixedJoint>().connectedBody);
+			Assert.Equal(-60, finger.targetRotation.eulerAngles.x - 360, 1);
+			Assert.Equal(50, finger.angularXDrive.maximumForce);
+
+			LiveRig.Release(KeyCode.G);
+			StandIn.Step(20);
+
+			Assert.Null(ball.GetComponent<FixedJoint>());
+			Assert.Equal(Quaternion.identity, finger.targetRotation);
+		}
+	
+		[Fact]
+		public void KeyDrivesPistonOutAndHoldsIt()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart piston = (MultiPart) LiveRig.Spawn("Piston", Vector3.zero);
+			LiveRig.Bind(KeyCode.P, 0, piston);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			ConfigurableJoint slide = piston.joints[0].liveJoint;
+			float end = slide.linearLimit.limit;
+			Assert.Equal(end, slide.targetPosition.x, 3);
+
+			LiveRig.Hold(KeyCode.P);
+			Assert.True(slide.targetPosition.x < end);
+			Assert.True(slide.targetVelocity.x < 0);
+
+			LiveRig.Release(KeyCode.P);
+			Assert.Equal(end, slide.targetPosition.x, 3);
+			Assert.Equal(Vector3.zero, slide.targetVelocity);
+		}
+	
+		/// <summary>The readouts a running script sees: the script that has the part on a port references its hook.</summary>
+		static private robocode.ControllableScriptHook Watch(Part inSensor)
+		{
+			BeauUtil.RefCount.AcquireRef(inSensor.controllable.scriptHook, 1);
+			return inSensor.controllable.scriptHook;
+		}
+
+		[Fact]
+		public void SensorsReportDistanceSpinTurnAndAcceleration()
+		{
+			LiveRig.OpenWorkshop();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part eye = LiveRig.Spawn("DistanceSensor", Vector3.forward);
+			Part gyro = LiveRig.Spawn("Gyroscope", Vector3.up);
+			Part accel = LiveRig.Spawn("Accelerometer", Vector3.left);
+			Part imu = LiveRig.Spawn("IMU", Vector3.right);
+			Robot robot = LiveRig.Snap(body, 4, eye, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 2, gyro, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 1, accel, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(body, 0, imu, 0, JointType.Weld, JointRelationship.Side);
+			BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+			wall.transform.position = new Vector3(0, 0, 4);
+			LiveRig.SetLive(true);
+			var distance = Watch(eye).readoutData;
+			var spin = Watch(gyro).readoutData;
+			var acceleration = Watch(accel).readoutData;
+			var motion = Watch(imu).readoutData;
+			Rigidbody rb = robot.FindHeaviestRigibody();
+
+			StandIn.Step(5);
+			float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
+			Assert.Equal(toWall, (float) distance["distance"], 3);
+			Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
+
+			rb.angularVelocity = Vector3.up;
+			StandIn.Step(2);
+			Assert.True((Vector3) spin["velocity"] == Vector3.up);
+			Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
+
+			robot.transform.rotation = Quaternion.Euler(0, 90, 0);
+			StandIn.Step(2);
+			Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
+			Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
+		}
+	
+		[Fact]
+		public void TouchSensorFeelsItsPlatePressedIn()
+		{
+			LiveRig.OpenWorkshop();
+			MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
+			LiveRig.SetLive(true);
+			var touch = Watch(sensor).readoutData;
+			StandIn.Step(3);
+			Assert.False((bool) touch["touch"]);
+			Assert.Equal(0f, (float) touch["force"], 3);
+
+			ConfigurableJoint spring = sensor.joints[0].liveJoint;
+			Transform plate = sensor.subparts[1].roBit.transform;
+			plate.position += spring.transform.TransformDirection(spring.axis).normalized * spring.linearLimit.limit * 1.5f;
+			StandIn.Step(3);
+
+			Assert.True((bool) touch["touch"]);
+			Assert.True((float) touch["force"] > 0);
+		}
+	
+		/// <summary>
+		/// In the controls tab: adds the keyboard transmitter, adds an action and picks its key, then picks the part and the signal
+		/// the action sends it. Returns the tab's panel.
+		/// </summary>
+		static private Transform BindInControls(DesktopUI inScreen, Part inPart, KeyCode inKey, int inSignal, out TransmitterAction outAction)
+		{
+			ControlsTabUI tab = inScreen.GetComponentInChildren<ControlsTabUI>(true);
+			tab.SetVisible(true);
+			StandIn.Step();
+			Transform panel = tab.transform.parent;
+			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
+			LiveRig.Click(add.transform.Find("Open"));
+			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
+
+			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
+			LiveRig.Click(actions.items[0].transform.Find("Add"));
+			outAction = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).actions[0];
+			PickKey(panel, inKey);
+
+			LiveRig.Check(actions.items[0].item.selectToggle);
+			LiveRig.Check(panel.GetComponentInChildren<ControllablePartListUI>().items.First((i) => i.part == inPart).toggle);
+			LiveRig.Check(panel.GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == inSignal));
+			return panel;
+		}
+
+		/// <summary>Picks a key for the first action with its key picker.</summary>
+		static private void PickKey(Transform inPanel, KeyCode inKey)
+		{
+			LiveRig.Check(inPanel.GetComponentInChildren<TransmitterActionListUI>().items[0].inputPicker.transform.Find("Picker"));
+			LiveRig.Hold(inKey);
+			LiveRig.Release(inKey);
+		}
+
+		static private bool Sends(Part inPart, KeyCode inKey, int inSignal)
+		{
+			return inPart.controllable.data.signals.Exists((s) => s.transmitterID == TransmitterID.Keyboard && s.inputCode == (int) inKey && s.signal == inSignal);
+		}
+
+		[Fact]
+		public void EditedControlsDriveThePartAndTheLiveListAndBatteryFollow()
+		{
+			DesktopUI screen = LiveRig.OpenControlsSandbox();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
+			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
+
+			BindInControls(screen, bubbles, KeyCode.B, 3, out TransmitterAction action);
+			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
+			Assert.Equal((int) KeyCode.B, action.inputCode.Value);
+			Assert.True(Sends(bubbles, KeyCode.B, 3));
+
+			ControlsTabUI tab = screen.GetComponentInChildren<ControlsTabUI>(true);
+			tab.SetVisible(false);
+			GameSettings.properties.requireBatteries.Value = true;
+			try
+			{
+				LiveRig.SetLive(true);
+				LiveRig.TurnOn(keyboard);
+				StandIn.Step(2);
+				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
+				Assert.Contains(inputs.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), (t) => t.text == action.name.Value);
+				UnityEngine.UI.Text meter = screen.GetComponentInChildren<PowerUI>().GetComponentInChildren<UnityEngine.UI.Text>();
+				Assert.Equal("20 / 20", meter.text);
+
+				LiveRig.Hold(KeyCode.B);
+				StandIn.Step(30);
+
+				Assert.True(bubbles.GetComponentInChildren<ParticleSystem>().particleCount > 0);
+				Assert.NotEqual("20 / 20", meter.text);
+			}
+			finally
+			{
+				GameSettings.properties.requireBatteries.Value = false;
+			}
+		}
+	
+		[Fact]
+		public void PickingAnotherKeyForAnActionMovesItsSignals()
+		{
+			DesktopUI screen = LiveRig.OpenControlsSandbox();
+			Part led = LiveRig.Spawn("LED", Vector3.zero);
+			Transform panel = BindInControls(screen, led, KeyCode.L, 0, out TransmitterAction action);
+
+			PickKey(panel, KeyCode.K);
+
+			Assert.Equal((int) KeyCode.K, action.inputCode.Value);
+			Assert.True(Sends(led, KeyCode.K, 0));
+			Assert.False(Sends(led, KeyCode.L, 0));
+		}
+	}
+}

@@ -1,0 +1,191 @@
+using System.IO;
+using System.Linq;
+using Lorbetor.Host;
+using Lorbetor.Materials;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class RobotFileTests
+	{
+		/// <summary>
+		/// A block with a motor, another block and a paintable beam snapped on; the block and motor grouped,
+		/// a part link from the side block to the motor, a hand transmitter, the motor bound to a key, the beam painted.
+		/// </summary>
+		static private Robot BuildRobot(out Part outMotor, out Part outBeam)
+		{
+			RobotManager manager = RobotManager.I;
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part motor = BuildRun.Spawn("DCMotor", new Vector3(2, 1, 0));
+			Part side = BuildRun.Spawn("Block", new Vector3(-2, 1, 0));
+			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 3, 0));
+			BuildRun.Snap(hand, motor, 1, block, 0);
+			BuildRun.Snap(hand, side, 0, block, 1);
+			Robot robot = BuildRun.Snap(hand, beam, 2, block, 2);
+
+			manager.partSelection.Set(new[] { block, motor });
+			manager.partSelection.Group();
+			robot.SetPartLink(side.runtimeId, 1, motor.runtimeId);
+			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
+			manager.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) KeyCode.UpArrow, 0, MultiBool.True, new[] { motor }, false);
+			beam.material.OverrideColor(LorbetorMaterial.SlotName(1), Color.red);
+			beam.material.SyncChanges();
+			outMotor = motor;
+			outBeam = beam;
+			return robot;
+		}
+
+		[Fact]
+		public void RobotSavedInTheBrowserLoadsBackEqual()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			BuildRobot(out Part motor, out Part beam);
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Rover");
+			string path = IOUtil.GetRobotPath("Rover");
+			Assert.True(File.Exists(path));
+
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Load", 30);
+
+			Robot robot = Assert.Single(manager.robots);
+			Assert.Same(robot, manager.buildRobot);
+			Assert.Equal("Rover", manager.buildRobotName);
+			Assert.Equal(new[] { "Block", "DCMotor", "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.Equal(new[] { JointType.Motor, JointType.Weld, JointType.Weld }, robot.buildJoints.Select((j) => j.jointType));
+			Assert.Equal(new[] { robot.parts[0], robot.parts[1] }, Assert.Single(robot.groups).parts.OrderBy(robot.parts.IndexOf));
+			Assert.True(robot.TryGetPartLink(robot.parts[2].runtimeId, out var links));
+			Assert.Equal(robot.parts[1].runtimeId, links[1]);
+			Assert.Single(manager.transmitterManager.transmitters);
+			Assert.Equal(TransmitterID.Keyboard, Assert.Single(robot.parts[1].controllable.data.signals).transmitterID);
+			Assert.Equal(Color.red, robot.parts[3].material.GetColor(1));
+
+			BuildRun.SaveAs(browser, "Rover2");
+			Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(IOUtil.GetRobotPath("Rover2")));
+		}
+
+		[Fact]
+		public void RobotBrowserListsSearchesSortsOverwritesAndDeletesRobots()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			FileBrowser files = browser.GetComponentInChildren<FileBrowser>(true);
+			KeyboardField name = browser.GetComponentInChildren<KeyboardField>(true);
+			BuildRun.SaveAs(browser, "Rover");
+			BuildRun.SaveAs(browser, "Ant");
+			BuildRun.Click(browser, "Clear");
+			files.Reload();
+
+			// newest first, then by name either way
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			BuildRun.Find<Toggle>(browser, "AplhaIncreasing").isOn = true;
+			StandIn.Step(2);
+			Assert.Equal(new[] { "Rover", "Ant" }, files.items.Select((i) => i.fileName));
+			BuildRun.Find<Toggle>(browser, "AplhaDecreasing").isOn = true;
+			StandIn.Step(2);
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+
+			// typing a name that no file has searches for it
+			name.text = "ro";
+			StandIn.Step(2);
+			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			BuildRun.Click(browser, "Clear");
+			files.Reload();
+
+			// the selected robot is overwritten once the popup is confirmed
+			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Select(browser, "Rover");
+			Assert.False(BuildRun.Find<Button>(browser, "Save").gameObject.activeSelf);
+			BuildRun.Click(browser, "Overwrite");
+			OverwritePopup popup = browser.GetComponentInChildren<OverwritePopup>(true);
+			BuildRun.Click(popup, "Yes", 30);
+			RobotData saved = null;
+			Assert.True(BeauData.Serializer.ReadFile(ref saved, IOUtil.GetRobotPath("Rover")));
+			Assert.Equal(2, saved.parts.Count);
+
+			// deleting asks first
+			FileItem ant = BuildRun.Select(browser, "Ant");
+			BuildRun.Click(ant, "Delete");
+			Assert.True(File.Exists(IOUtil.GetRobotPath("Ant")));
+			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
+			Assert.False(File.Exists(IOUtil.GetRobotPath("Ant")));
+			Assert.False(File.Exists(Path.ChangeExtension(IOUtil.GetRobotPath("Ant"), IOUtil.RobotMetaExt)));
+			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+		}
+
+		[Fact]
+		public void RobotExportedAsAPackageImportsBack()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Rover");
+			byte[] robotFile = File.ReadAllBytes(IOUtil.GetRobotPath("Rover"));
+
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Package", 30);
+			string package = IOUtil.GetPackagePath("Rover");
+			Assert.True(File.Exists(package));
+
+			manager.Delete(IOUtil.GetRobotPath("Rover"));
+			string imported = null;
+			RobotManager.ImportPackage(package, () => imported = "", (name) => imported = name);
+			GameRun.StepUntil(() => imported != null, 120);
+			Assert.Equal("Rover", imported);
+			Assert.Equal(robotFile, File.ReadAllBytes(IOUtil.GetRobotPath("Rover")));
+		}
+
+		[Fact]
+		public void BuildIsAutosavedOnLeavingAndComesBackOnReturn()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+
+			BeauCast.Messenger.Root.Broadcast(ChallengeManager.Message.Cmd_LoadMainMenu);
+			GameRun.StepUntil(Game.AtMainMenu);
+			Assert.True(File.Exists(IOUtil.GetSteamAutosavePath("Workshop")));
+
+			RobotManager manager = BuildRun.Enter();
+			Robot robot = manager.buildRobot;
+			Assert.NotNull(robot);
+			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(robot.parts[1]));
+		}
+
+		[Fact]
+		public void PartsTheGameNoLongerHasAreLeftOutOfALoadedRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(0, 3, 0)), 2, block, 2);
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Rover");
+
+			// a robot file from a version of the game that had a part this one has not
+			string path = IOUtil.GetRobotPath("Rover");
+			RobotData data = null;
+			Assert.True(BeauData.Serializer.ReadFile(ref data, path));
+			((PartData) data.parts[1]).hashId = InventoryMetadata.HashOf("RetiredPart");
+			Assert.True(IOUtil.SaveData(data, path, BeauData.Serializer.Format.Binary));
+
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Load", 30);
+
+			Robot robot = manager.buildRobot;
+			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Assert.True(joint.IsPartConnected(robot.parts[0]) && joint.IsPartConnected(robot.parts[1]));
+		}
+	}
+}

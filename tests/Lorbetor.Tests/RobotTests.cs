@@ -1,0 +1,332 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	public class RobotTests
+	{
+		[Fact]
+		public void HeldPartDroppedOnAnotherSnapsIntoOneRobotWithABuildJoint()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part heldPart = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Robot heldRobot = heldPart.robot;
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+
+			SnapPreview preview = BuildRun.Bring(hand, heldPart, 0, fixedPart, 1);
+			Assert.NotNull(preview);
+			Assert.True(preview.gameObject.activeSelf);
+
+			hand.DetachObject(heldRobot.gameObject);
+			StandIn.Step(3);
+
+			Robot robot = fixedPart.robot;
+			Assert.Same(robot, heldPart.robot);
+			Assert.True(heldRobot.isRecycled);
+			Assert.Single(manager.robots);
+			Assert.Equal(2, robot.parts.Count);
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Assert.True(joint.IsPartConnected(fixedPart) && joint.IsPartConnected(heldPart));
+			Assert.Equal(JointType.Weld, joint.jointType);
+			Assert.True(heldPart.transform.localPosition - fixedPart.transform.localPosition == new Vector3(-1, 0, 0));
+			Assert.Same(robot, manager.buildRobot);
+		}
+
+		[Fact]
+		public void RobotLetGoInTheTrashCanIsTrashedAndRecycled()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Part part = BuildRun.Spawn("Block", new Vector3(3, 1, 0));
+			Robot robot = part.robot;
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			AttachZone trashZone = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>();
+
+			part.attachThrowable.ForceAttach(hand);
+			StandIn.Raise(trashZone.gameObject, "OnTriggerEnter", part.colliders[0]);
+			hand.DetachObject(robot.gameObject);
+			StandIn.Step(40);
+
+			Assert.True(robot.isRecycled);
+			Assert.Empty(manager.robots);
+			Assert.Null(part.robot);
+		}
+
+		[Fact]
+		public void DeletingASelectedPartOrClearingTheBuildRobotRemovesThem()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part top = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
+			BuildRun.Snap(hand, side, 0, block, 1);
+			Robot robot = BuildRun.Snap(hand, top, 3, block, 2);
+			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
+
+			manager.partSelection.Set(new[] { side });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+
+			Assert.Equal(new[] { block, top }, robot.parts);
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(top));
+			Assert.Null(side.robot);
+			Assert.True(manager.canUndo);
+
+			Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>().onClick.Invoke();
+			ConfirmPanel confirm = ConfirmPanelGetter.current;
+			Assert.True(confirm.isOpen);
+			StandIn.Step(30);
+			confirm.transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+			StandIn.Step(10);
+
+			Assert.True(robot.isRecycled);
+			Assert.Null(manager.buildRobot);
+			Assert.Empty(manager.robots);
+			Assert.Empty(manager.transmitterManager.transmitters);
+		}
+
+		[Fact]
+		public void UndoAndRedoASnapAndATrash()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = block.robot;
+			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			BuildRun.Drag(hand, side, 0, block, 1);
+			Assert.Equal(2, robot.parts.Count);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Same(robot, manager.buildRobot);
+			Assert.Equal(new[] { block }, robot.parts);
+			Assert.Empty(robot.buildJoints);
+			Assert.True(manager.canRedo);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Redo);
+			Assert.Equal(2, robot.parts.Count);
+			Part redone = robot.parts[1];
+			Assert.Equal("Block", redone.metadata.id);
+			Assert.True(redone.transform.localPosition - block.transform.localPosition == new Vector3(-1, 0, 0));
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(redone));
+
+			manager.partSelection.Set(new[] { redone });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+			Assert.Single(robot.parts);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(2, robot.parts.Count);
+			Assert.Single(robot.buildJoints);
+		}
+
+		[Fact]
+		public void CopyPasteAndDuplicateASelectionIntoTheBuildRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = block.robot;
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			Part beam = robot.parts[1];
+
+			manager.partSelection.Set(new[] { beam });
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Copy);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Paste);
+
+			Assert.Single(manager.robots);
+			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Part pasted = robot.parts[2];
+			Assert.Equal(new[] { pasted }, manager.partSelection.objects);
+			Assert.NotEqual(beam.runtimeId, pasted.runtimeId);
+			Assert.Equal(1f, (pasted.transform.position - beam.transform.position).y * (1 / robot.scale), 3);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(2, robot.parts.Count);
+
+			manager.partSelection.Set(new[] { beam });
+			manager.DuplicateSelection();
+			StandIn.Step(10);
+			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.True(robot.parts[2].transform.localPosition == beam.transform.localPosition);
+		}
+
+		/// <summary>The joint tool's hot keys: the next or previous type for the selected joints, as one recorded edit.</summary>
+		static private void ShiftJointTypes(bool inNext)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			RobotManager.I.jointSelection.ShiftJointTypes(inNext);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+		}
+
+		[Fact]
+		public void ChangingAJointsTypeChangesTheRobotsJointData()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildJoint joint = Assert.Single(robot.buildJoints);
+			Robot.EditMask edits = 0;
+			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
+			manager.jointSelection.Set(new[] { joint });
+
+			ShiftJointTypes(true);
+			Assert.Equal(JointType.Wheel, joint.jointType);
+			Assert.Equal(JointType.Wheel, robot.GetData(null).joints[0].jointType);
+			Assert.True((edits & Robot.EditMask.Joints) != 0);
+
+			ShiftJointTypes(false);
+			ShiftJointTypes(false);
+			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
+			Assert.Equal(JointType.Nothing, robot.GetData(null).joints[0].jointType);
+			Assert.Equal(JointType.Hatch, joint.clearedType);
+			Assert.True(robot.isBroken);
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
+			Assert.False(robot.isBroken);
+		}
+
+		[Fact]
+		public void BuildZoneMarksARobotOutOfItsBoundsAndKeepsItFromGoingLive()
+		{
+			BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			BuildZone zone = Playspace.activeBuildZone;
+			Part part = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Assert.True(zone.inBounds);
+
+			part.attachThrowable.ForceAttach(hand);
+			hand.transform.position += new Vector3(9, 0, 0);
+			StandIn.Step(20);
+			Assert.False(zone.inBounds);
+			Assert.True(part.highlightable.isInvalid);
+
+			hand.DetachObject(part.robot.gameObject);
+			StandIn.Step(5);
+			Assert.False(zone.inBounds);
+			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			StandIn.Step(20);
+			Assert.False(Playspace.liveMode);
+
+			part.attachThrowable.ForceAttach(hand);
+			hand.transform.position -= new Vector3(9, 0, 0);
+			StandIn.Step(2);
+			hand.DetachObject(part.robot.gameObject);
+			StandIn.Step(5);
+			Assert.True(zone.inBounds);
+			Assert.False(part.highlightable.isInvalid);
+		}
+
+		[Fact]
+		public void SelectGroupUngroupSplitOffCloneAndAlignParts()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part a = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part c = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
+			BuildRun.Drag(hand, b, 0, a, 1);
+			Robot robot = BuildRun.Drag(hand, c, 3, a, 2);
+
+			// selecting a grouped part selects its group
+			manager.partSelection.Set(new[] { a, b });
+			Assert.True(a.isSelected && a.highlightable.isSelected && !c.isSelected);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.GroupSelection);
+			Assert.Equal(2, Assert.Single(robot.groups).parts.Count);
+			manager.partSelection.Set(new[] { a });
+			Assert.Equal(2, manager.partSelection.count);
+			Assert.True(b.isSelected);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.UngroupSelection);
+			Assert.Empty(robot.groups);
+			Assert.Null(a.group);
+
+			// the selected part comes off in a robot of its own, its joint broken
+			manager.partSelection.Set(new[] { c });
+			bool split = false;
+			Robot off = manager.partSelection.BuildSelectionRobot(ref split);
+			Assert.NotSame(robot, off);
+			Assert.Equal(new[] { c }, off.parts);
+			Assert.Equal(new[] { a, b }, robot.parts);
+			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(b));
+
+			// the clone of a selection is a new robot in the hand, with the selection's joint
+			manager.partSelection.Set(new[] { a, b });
+			Robot clone = manager.partSelection.CloneSelectionAsync(out Part first);
+			first.attachThrowable.ForceAttach(hand);
+			StandIn.Step(5);
+			Assert.True(clone.isHeld);
+			Assert.Equal(new[] { "Block", "Block" }, clone.parts.Select((p) => p.metadata.id));
+			Assert.Single(clone.buildJoints);
+			Assert.Equal(clone.parts, manager.partSelection.objects);
+			Assert.Equal(2, robot.parts.Count);
+
+			// a turned robot squares up to the world axes about a part
+			robot.transform.rotation = Quaternion.Euler(0, 30, 10);
+			robot.AlignToWorldAxes(a);
+			Assert.True(Quaternion.Angle(Quaternion.identity, a.transform.rotation) < 0.01f);
+		}
+
+		/// <summary>A resize tool's drag: the part asked to take a size, as one recorded edit.</summary>
+		static private Vector3Int Resize(Part inPart, Vector3Int inSize)
+		{
+			RobotManager.I.TryPrepareBuildEdit();
+			Vector3Int size = inPart.resizer.Resize(inSize);
+			RobotManager.I.TryCommitBuildEdit();
+			StandIn.Step(3);
+			return size;
+		}
+
+		[Fact]
+		public void ResizingAPartIsConstrainedAndItsCollidersAndSnapZonesFollow()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part beam = BuildRun.Place(hand, "Beam", new Vector3(0, 1, 0));
+			BoxCollider body = (BoxCollider) beam.colliders[0];
+			SnapZoneBase end = beam.snapZones[1], side = beam.snapZones[3];
+			Assert.Equal(new Vector3Int(3, 1, 1), beam.resizer.size);
+			Assert.Equal(3, side.pivots.Count);
+
+			Assert.Equal(new Vector3Int(5, 2, 1), Resize(beam, new Vector3Int(5, 2, 1)));
+			Assert.True(body.size == new Vector3(5, 2, 1));
+			Assert.True(beam.transform.Find("Mesh").localScale == new Vector3(5, 2, 1));
+			Assert.True(end.cachedTransform.localPosition == new Vector3(2.5f, 0, 0));
+			Assert.Equal(2, end.pivots.Count);
+			Assert.Equal(5, side.pivots.Count);
+			Assert.True(beam.bounds.size == new Vector3(5, 2, 1));
+
+			Assert.Equal(new Vector3Int(10, 1, 1), Resize(beam, new Vector3Int(40, 0, 1)));
+			Assert.True(body.size == new Vector3(10, 1, 1));
+
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
+			Assert.Equal(new Vector3Int(5, 2, 1), beam.resizer.size);
+			Assert.True(body.size == new Vector3(5, 2, 1));
+		}
+
+		[Fact]
+		public void NoSnapWhereThePreviewOverlapsTheOtherRobot()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part fixedPart = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part heldPart = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			SnapPreview preview = BuildRun.Bring(hand, heldPart, 0, fixedPart, 1);
+			Part other = preview.robot == heldPart.robot ? fixedPart : heldPart;
+
+			foreach (ColliderPreview copy in preview.GetComponentsInChildren<ColliderPreview>(true))
+				StandIn.Raise(copy.gameObject, "OnTriggerEnter", other.colliders[0]);
+			StandIn.Step(2);
+			Assert.True(preview.isColliding);
+			hand.DetachObject(heldPart.robot.gameObject);
+			StandIn.Step(5);
+
+			Robot robot = Assert.Single(manager.robots);
+			Assert.Equal(2, robot.parts.Count);
+			Assert.Empty(robot.buildJoints);
+		}
+	}
+}
