@@ -37,19 +37,19 @@ namespace Lorbetor.Host
 			BuildControlsTab(ui.transform);
 			BuildLiveInputList(ui.transform);
 			BuildPowerUI(ui.transform);
-			StandIn.Set(player.hand, "m_LeftKeyboardInput", Panel<HandKeyboardDevice>(player.hand.transform, "LeftKeyboard"));
-			StandIn.Set(player.hand, "m_RightKeyboardInput", Panel<HandKeyboardDevice>(player.hand.transform, "RightKeyboard"));
+			StandIn.Set(player.hand, "m_LeftKeyboardInput", UI<HandKeyboardDevice>(player.hand.transform, "LeftKeyboard"));
+			StandIn.Set(player.hand, "m_RightKeyboardInput", UI<HandKeyboardDevice>(player.hand.transform, "RightKeyboard"));
 		}
 
 		/// <summary>The transmitter bar: the transmitters' toggles, left hand, keyboard and mouse, right hand.</summary>
 		static public TransmitterBarUI BuildTransmitterBar(Transform parent)
 		{
-			TransmitterBarUI bar = Panel<TransmitterBarUI>(parent, "TransmitterBar");
+			TransmitterBarUI bar = UI<TransmitterBarUI>(parent, "TransmitterBar");
 			StandIn.Set(bar, "m_PlatformMode", PlatformMode.Desktop);
-			StandIn.Set(bar, "m_LeftParent", Panel<RectTransform>(bar.transform, "Left"));
-			Transform center = Panel<RectTransform>(bar.transform, "Center");
+			StandIn.Set(bar, "m_LeftParent", UI<RectTransform>(bar.transform, "Left"));
+			Transform center = UI<RectTransform>(bar.transform, "Center");
 			StandIn.Set(bar, "m_CenterParent", center);
-			StandIn.Set(bar, "m_RightParent", Panel<RectTransform>(bar.transform, "Right"));
+			StandIn.Set(bar, "m_RightParent", UI<RectTransform>(bar.transform, "Right"));
 			StandIn.Set(bar, "m_Template", TransmitterToggle(center));
 			return bar;
 		}
@@ -62,11 +62,11 @@ namespace Lorbetor.Host
 		static public ControlsTabUI BuildControlsTab(Transform parent)
 		{
 			TransmitterResources resources = Resources.Load<TransmitterResources>(TransmitterResourcesPath);
-			Transform panel = Panel<RectTransform>(parent, "ControlsPanel");
+			Transform panel = UI<RectTransform>(parent, "ControlsPanel");
 			TransmitterListUI transmitters = BuildTransmitterList(panel);
 			TransmitterCategoryListPopUp add = BuildCategoryPopUp(panel, resources);
 			TransmitterUI transmitter = BuildTransmitterPanel(panel, resources);
-			ControlsTabUI tab = Panel<ControlsTabUI>(panel, "ControlsTab");
+			ControlsTabUI tab = UI<ControlsTabUI>(panel, "ControlsTab");
 			StandIn.Set(tab, "m_TransmittersListUI", transmitters);
 			StandIn.Set(tab, "m_CategoryPopUp", add);
 			StandIn.Set(tab, "m_TransmitterUI", transmitter);
@@ -77,19 +77,19 @@ namespace Lorbetor.Host
 		/// <summary>The list of the live robot's inputs, by transmitter, with the names of their actions.</summary>
 		static public LiveInputListUI BuildLiveInputList(Transform parent)
 		{
-			LiveInputListUI list = Panel<LiveInputListUI>(parent, "LiveInputs");
+			LiveInputListUI list = UI<LiveInputListUI>(parent, "LiveInputs");
 			StandIn.Set(list, "m_PlatformMode", PlatformMode.Desktop);
-			Transform pool = Panel<RectTransform>(list.transform, "Pool");
+			Transform pool = UI<RectTransform>(list.transform, "Pool");
 			StandIn.Set(list, "m_PoolRoot", pool);
-			ScrollRect scroll = Panel<ScrollRect>(list.transform, "Scroll");
+			ScrollRect scroll = UI<ScrollRect>(list.transform, "Scroll");
 			StandIn.Set(list, "m_ScrollView", scroll);
-			StandIn.Set(list, "m_ListRoot", Panel<RectTransform>(scroll.transform, "List"));
+			StandIn.Set(list, "m_ListRoot", UI<RectTransform>(scroll.transform, "List"));
 
-			StandIn.Set(list, "m_ActionItemTemplate", Panel<TextMeshProUGUI>(pool, "Action"));
-			LiveInputItem input = Panel<LiveInputItem>(pool, "Input");
+			StandIn.Set(list, "m_ActionItemTemplate", UI<TextMeshProUGUI>(pool, "Action"));
+			LiveInputItem input = UI<LiveInputItem>(pool, "Input");
 			StandIn.Set(input, "m_HotKeyLabel", Label(input.transform, "Key"));
-			StandIn.Set(input, "m_InputNameTextTMP", Panel<TextMeshProUGUI>(input.transform, "Name"));
-			StandIn.Set(input, "m_BG", Panel<Image>(input.transform, "Background"));
+			StandIn.Set(input, "m_InputNameTextTMP", UI<TextMeshProUGUI>(input.transform, "Name"));
+			StandIn.Set(input, "m_BG", UI<Image>(input.transform, "Background"));
 			StandIn.Set(list, "m_InputItemTemplate", input);
 			StandIn.Set(list, "m_CategoryItemTemplate", CategoryItem(pool));
 			return list;
@@ -98,11 +98,11 @@ namespace Lorbetor.Host
 		/// <summary>The battery meter of the live robot: a fill bar and its charge as text.</summary>
 		static public PowerUI BuildPowerUI(Transform parent)
 		{
-			PowerUI power = Panel<PowerUI>(parent, "Power");
-			RectTransform bar = Panel<RectTransform>(power.transform, "Bar");
+			PowerUI power = UI<PowerUI>(parent, "Power");
+			RectTransform bar = UI<RectTransform>(power.transform, "Bar");
 			bar.sizeDelta = new Vector2(100, 10);
-			StandIn.Set(power, "m_FillBar", Panel<RectTransform>(bar, "Fill"));
-			StandIn.Set(power, "m_Text", Panel<Text>(power.transform, "Charge"));
+			StandIn.Set(power, "m_FillBar", UI<RectTransform>(bar, "Fill"));
+			StandIn.Set(power, "m_Text", UI<Text>(power.transform, "Charge"));
 			return power;
 		}
 
@@ -110,12 +110,12 @@ namespace Lorbetor.Host
 
 		static private TransmitterListUI BuildTransmitterList(Transform parent)
 		{
-			TransmitterListUI list = Panel<TransmitterListUI>(parent, "Transmitters");
-			Transform pool = Panel<RectTransform>(list.transform, "Pool");
+			TransmitterListUI list = UI<TransmitterListUI>(parent, "Transmitters");
+			Transform pool = UI<RectTransform>(list.transform, "Pool");
 			StandIn.Set(list, "m_PoolRoot", pool);
-			StandIn.Set(list, "m_ListView", Panel<ItemView>(list.transform, "View"));
-			StandIn.Set(list, "m_ToggleGroup", Panel<SelectionToggleGroup>(list.transform, "Toggles"));
-			StandIn.Set(list, "m_Pages", Pages(list.transform));
+			StandIn.Set(list, "m_ListView", UI<ItemView>(list.transform, "View"));
+			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
+			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
 
 			StandIn.Set(list, "m_ItemTemplate", TransmitterToggle(pool));
 			return list;
@@ -123,10 +123,10 @@ namespace Lorbetor.Host
 
 		static private TransmitterItem TransmitterToggle(Transform parent)
 		{
-			TransmitterItem item = Panel<TransmitterItem>(parent, "Transmitter");
+			TransmitterItem item = UI<TransmitterItem>(parent, "Transmitter");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
-			StandIn.Set(item, "m_Icon", Panel<Image>(item.transform, "Icon"));
-			StandIn.Set(item, "m_ColorBar", Panel<Image>(item.transform, "ColorBar"));
+			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
+			StandIn.Set(item, "m_ColorBar", UI<Image>(item.transform, "ColorBar"));
 			StandIn.Set(item, "m_HotKeyLabel", Label(item.transform, "HotKey"));
 			StandIn.Set(item, "m_Tooltip", item.gameObject.AddComponent<Tooltip>());
 			return item;
@@ -134,10 +134,10 @@ namespace Lorbetor.Host
 
 		static private TransmitterCategoryListPopUp BuildCategoryPopUp(Transform parent, TransmitterResources resources)
 		{
-			TransmitterCategoryListPopUp popup = Panel<TransmitterCategoryListPopUp>(parent, "AddTransmitter");
+			TransmitterCategoryListPopUp popup = UI<TransmitterCategoryListPopUp>(parent, "AddTransmitter");
 			StandIn.Set(popup, "m_Resources", resources);
-			StandIn.Set(popup, "m_OpenButton", Panel<Button>(popup.transform, "Open"));
-			RectTransform list = Panel<RectTransform>(popup.transform, "Categories");
+			StandIn.Set(popup, "m_OpenButton", UI<Button>(popup.transform, "Open"));
+			RectTransform list = UI<RectTransform>(popup.transform, "Categories");
 			StandIn.Set(popup, "m_ListRoot", list);
 			StandIn.Set(popup, "m_ItemTemplate", CategoryItem(list));
 			return popup;
@@ -145,18 +145,18 @@ namespace Lorbetor.Host
 
 		static private TransmitterCategoryItem CategoryItem(Transform parent)
 		{
-			TransmitterCategoryItem item = Panel<TransmitterCategoryItem>(parent, "Category");
+			TransmitterCategoryItem item = UI<TransmitterCategoryItem>(parent, "Category");
 			StandIn.Set(item, "m_Button", item.gameObject.AddComponent<Button>());
-			StandIn.Set(item, "m_Text", Panel<TextMeshProUGUI>(item.transform, "Name"));
-			StandIn.Set(item, "m_Icon", Panel<Image>(item.transform, "Icon"));
+			StandIn.Set(item, "m_Text", UI<TextMeshProUGUI>(item.transform, "Name"));
+			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
 			return item;
 		}
 
 		static private TransmitterUI BuildTransmitterPanel(Transform parent, TransmitterResources resources)
 		{
-			TransmitterUI panel = Panel<TransmitterUI>(parent, "Transmitter");
+			TransmitterUI panel = UI<TransmitterUI>(parent, "Transmitter");
 			StandIn.Set(panel, "m_ActionList", BuildActionList(panel.transform, resources));
-			GameObject signals = Panel<RectTransform>(panel.transform, "Signals").gameObject;
+			GameObject signals = UI<RectTransform>(panel.transform, "Signals").gameObject;
 			StandIn.Set(panel, "m_SignalsRoot", signals);
 			StandIn.Set(panel, "m_PartList", BuildControllableList(signals.transform));
 			StandIn.Set(panel, "m_SignalList", BuildSignalList(signals.transform));
@@ -166,25 +166,25 @@ namespace Lorbetor.Host
 
 		static private TransmitterActionListUI BuildActionList(Transform parent, TransmitterResources resources)
 		{
-			TransmitterActionListUI list = Panel<TransmitterActionListUI>(parent, "Actions");
-			StandIn.Set(list, "m_Pages", Pages(list.transform));
-			StandIn.Set(list, "m_ClearParent", Panel<RectTransform>(list.transform, "Cleared"));
-			StandIn.Set(list, "m_DeselectButton", Panel<Button>(list.transform, "Deselect"));
+			TransmitterActionListUI list = UI<TransmitterActionListUI>(parent, "Actions");
+			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
+			StandIn.Set(list, "m_ClearParent", UI<RectTransform>(list.transform, "Cleared"));
+			StandIn.Set(list, "m_DeselectButton", UI<Button>(list.transform, "Deselect"));
 			StandIn.Set(list, "m_OptionsToggleGroup", list.gameObject.AddComponent<EventToggleGroup>());
 
-			TransmitterActionItemSlot slot = Panel<TransmitterActionItemSlot>(list.transform, "Slot");
+			TransmitterActionItemSlot slot = UI<TransmitterActionItemSlot>(list.transform, "Slot");
 			StandIn.Set(slot, "m_InputPicker", InputCodeControl(slot.transform, resources));
-			TransmitterActionItem item = Panel<TransmitterActionItem>(slot.transform, "Action");
+			TransmitterActionItem item = UI<TransmitterActionItem>(slot.transform, "Action");
 			StandIn.Set(item, "m_SelectToggle", item.gameObject.AddComponent<Toggle>());
-			StandIn.Set(item, "m_OptionsToggle", Panel<Toggle>(item.transform, "Options"));
-			StandIn.Set(item, "m_Background", Panel<Image>(item.transform, "Background"));
-			StandIn.Set(item, "m_SelectedBackground", Panel<Image>(item.transform, "Selected"));
-			StandIn.Set(item, "m_OptionsBackground", Panel<Image>(item.transform, "OptionsBackground"));
-			StandIn.Set(item, "m_NameText", Panel<TextMeshProUGUI>(item.transform, "Name"));
+			StandIn.Set(item, "m_OptionsToggle", UI<Toggle>(item.transform, "Options"));
+			StandIn.Set(item, "m_Background", UI<Image>(item.transform, "Background"));
+			StandIn.Set(item, "m_SelectedBackground", UI<Image>(item.transform, "Selected"));
+			StandIn.Set(item, "m_OptionsBackground", UI<Image>(item.transform, "OptionsBackground"));
+			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(slot, "m_Item", item);
-			Button add = Panel<Button>(slot.transform, "Add");
+			Button add = UI<Button>(slot.transform, "Add");
 			StandIn.Set(slot, "m_AddButton", add);
-			StandIn.Set(slot, "m_AddButtonText", Panel<TextMeshProUGUI>(add.transform, "Text"));
+			StandIn.Set(slot, "m_AddButtonText", UI<TextMeshProUGUI>(add.transform, "Text"));
 			StandIn.Set(list, "m_ItemTemplate", slot);
 			return list;
 		}
@@ -192,13 +192,13 @@ namespace Lorbetor.Host
 		/// <summary>The key of an action: its name, and the picker that takes the next key pressed.</summary>
 		static private InputCodePropertyControl InputCodeControl(Transform parent, TransmitterResources resources)
 		{
-			InputCodePropertyControl control = Panel<InputCodePropertyControl>(parent, "Input");
-			StandIn.Set(control, "m_Label", Panel<TextMeshProUGUI>(control.transform, "Label"));
-			StandIn.Set(control, "m_KeyText", Panel<TextMeshProUGUI>(control.transform, "Key"));
+			InputCodePropertyControl control = UI<InputCodePropertyControl>(parent, "Input");
+			StandIn.Set(control, "m_Label", UI<TextMeshProUGUI>(control.transform, "Label"));
+			StandIn.Set(control, "m_KeyText", UI<TextMeshProUGUI>(control.transform, "Key"));
 			StandIn.Set(control, "m_TransmitterResources", resources);
-			HotKeyPicker picker = Panel<HotKeyPicker>(control.transform, "Picker");
+			HotKeyPicker picker = UI<HotKeyPicker>(control.transform, "Picker");
 			Toggle toggle = picker.GetComponent<Toggle>() ?? picker.gameObject.AddComponent<Toggle>();
-			toggle.graphic = Panel<Image>(picker.transform, "Pulse");
+			toggle.graphic = UI<Image>(picker.transform, "Pulse");
 			StandIn.Set(picker, "m_Toggle", toggle);
 			StandIn.Set(picker, "m_PulseGraphic", toggle.graphic);
 			StandIn.Set(control, "m_KeyPicker", picker);
@@ -207,47 +207,47 @@ namespace Lorbetor.Host
 
 		static private ControllablePartListUI BuildControllableList(Transform parent)
 		{
-			ControllablePartListUI list = Panel<ControllablePartListUI>(parent, "Parts");
-			StandIn.Set(list, "m_Pages", Pages(list.transform));
-			StandIn.Set(list, "m_ClearParent", Panel<RectTransform>(list.transform, "Cleared"));
-			StandIn.Set(list, "m_ToggleGroup", Panel<SelectionToggleGroup>(list.transform, "Toggles"));
+			ControllablePartListUI list = UI<ControllablePartListUI>(parent, "Parts");
+			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
+			StandIn.Set(list, "m_ClearParent", UI<RectTransform>(list.transform, "Cleared"));
+			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
 
-			ControllableItem item = Panel<ControllableItem>(list.transform, "Part");
+			ControllableItem item = UI<ControllableItem>(list.transform, "Part");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
-			StandIn.Set(item, "m_Icon", Panel<Image>(item.transform, "Icon"));
-			StandIn.Set(item, "m_Text", Panel<TextMeshProUGUI>(item.transform, "Name"));
-			StandIn.Set(item, "m_SelectedBackground", Panel<Image>(item.transform, "Selected"));
-			StandIn.Set(item, "m_SignalBar", Panel<Image>(item.transform, "SignalBar"));
-			Image iconBackground = Panel<Image>(item.transform, "SignalIconBackground");
+			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
+			StandIn.Set(item, "m_Text", UI<TextMeshProUGUI>(item.transform, "Name"));
+			StandIn.Set(item, "m_SelectedBackground", UI<Image>(item.transform, "Selected"));
+			StandIn.Set(item, "m_SignalBar", UI<Image>(item.transform, "SignalBar"));
+			Image iconBackground = UI<Image>(item.transform, "SignalIconBackground");
 			StandIn.Set(item, "m_IconBackground", iconBackground);
-			StandIn.Set(item, "m_SignalIcon", Panel<Image>(iconBackground.transform, "SignalIcon"));
+			StandIn.Set(item, "m_SignalIcon", UI<Image>(iconBackground.transform, "SignalIcon"));
 			StandIn.Set(list, "m_ItemTemplate", item);
 			return list;
 		}
 
 		static private SignalListUI BuildSignalList(Transform parent)
 		{
-			SignalListUI list = Panel<SignalListUI>(parent, "SignalList");
-			SignalItem item = Panel<SignalItem>(list.transform, "Signal");
+			SignalListUI list = UI<SignalListUI>(parent, "SignalList");
+			SignalItem item = UI<SignalItem>(list.transform, "Signal");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
-			StandIn.Set(item, "m_NameText", Panel<TextMeshProUGUI>(item.transform, "Name"));
-			StandIn.Set(item, "m_SelectedBackground", Panel<Image>(item.transform, "Selected"));
-			StandIn.Set(item, "m_Icon", Panel<Image>(item.transform, "Icon"));
+			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
+			StandIn.Set(item, "m_SelectedBackground", UI<Image>(item.transform, "Selected"));
+			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
 			StandIn.Set(list, "m_ItemTemplate", item);
 			return list;
 		}
 
 		static private ControlPropertiesUI BuildControlProperties(Transform parent, TransmitterResources resources)
 		{
-			ControlPropertiesUI properties = Panel<ControlPropertiesUI>(parent, "ActionProperties");
-			Transform pool = Panel<RectTransform>(properties.transform, "Pool");
+			ControlPropertiesUI properties = UI<ControlPropertiesUI>(parent, "ActionProperties");
+			Transform pool = UI<RectTransform>(properties.transform, "Pool");
 			StandIn.Set(properties, "m_PoolRoot", pool);
-			StandIn.Set(properties, "m_ControlRoot", Panel<RectTransform>(properties.transform, "Controls"));
-			StandIn.Set(properties, "m_DeleteButton", Panel<Button>(properties.transform, "Delete"));
+			StandIn.Set(properties, "m_ControlRoot", UI<RectTransform>(properties.transform, "Controls"));
+			StandIn.Set(properties, "m_DeleteButton", UI<Button>(properties.transform, "Delete"));
 
-			PropertyInputField field = Panel<PropertyInputField>(pool, "Field");
-			StandIn.Set(field, "m_Label", Panel<TextMeshProUGUI>(field.transform, "Label"));
-			KeyboardField input = Panel<KeyboardField>(field.transform, "Input");
+			PropertyInputField field = UI<PropertyInputField>(pool, "Field");
+			StandIn.Set(field, "m_Label", UI<TextMeshProUGUI>(field.transform, "Label"));
+			KeyboardField input = UI<KeyboardField>(field.transform, "Input");
 			StandIn.Set(input, "m_InputFieldTMP", input.gameObject.AddComponent<TMP_InputField>());
 			StandIn.Set(field, "m_InputField", input);
 			StandIn.Set(properties, "m_FieldTemplate", field);
@@ -257,32 +257,13 @@ namespace Lorbetor.Host
 
 		#endregion // Controls tab
 
-		static private PagesControl Pages(Transform parent)
-		{
-			PagesControl pages = Panel<PagesControl>(parent, "Pages");
-			RectTransform root = Panel<RectTransform>(pages.transform, "Root");
-			StandIn.Set(pages, "m_Root", root);
-			StandIn.Set(pages, "m_Template", Panel<RectTransform>(root, "Page"));
-			GameObject controls = Panel<RectTransform>(pages.transform, "Controls").gameObject;
-			StandIn.Set(pages, "m_ControlsHolder", controls);
-			StandIn.Set(pages, "m_PageTextTMP", Panel<TextMeshProUGUI>(controls.transform, "PageText"));
-			StandIn.Set(pages, "m_NextButton", Panel<Button>(controls.transform, "Next"));
-			StandIn.Set(pages, "m_PrevButton", Panel<Button>(controls.transform, "Prev"));
-			return pages;
-		}
 
 		static private HotKeyLabel Label(Transform parent, string name)
 		{
-			HotKeyLabel label = Panel<HotKeyLabel>(parent, name);
+			HotKeyLabel label = UI<HotKeyLabel>(parent, name);
 			StandIn.Set(label, "m_TextTMP", label.gameObject.AddComponent<TextMeshProUGUI>());
 			return label;
 		}
 
-		static private T Panel<T>(Transform parent, string name) where T : Component
-		{
-			GameObject go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
-		}
 	}
 }

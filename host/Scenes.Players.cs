@@ -143,10 +143,10 @@ namespace Lorbetor.Host
 			DesktopUI ui = go.AddComponent<DesktopUI>();
 			StandIn.Set(ui, "m_CanvasGroup", go.AddComponent<CanvasGroup>());
 
-			DesktopViewport viewport = UIChild<DesktopViewport>(go, "Viewport");
+			DesktopViewport viewport = UI<DesktopViewport>(go.transform, "Viewport");
 			StandIn.Set(viewport, "m_RectTransform", viewport.GetComponent<RectTransform>());
 			StandIn.Set(ui, "m_Viewport", viewport);
-			StandIn.Set(ui, "m_SelectBox", UIChild<RectTransform>(go, "SelectBox"));
+			StandIn.Set(ui, "m_SelectBox", UI<RectTransform>(go.transform, "SelectBox"));
 
 			StandIn.Set(ui, "m_BottomBar", BuildBottomBar(go));
 			BuildCameraModeUI(go);
@@ -157,28 +157,28 @@ namespace Lorbetor.Host
 
 		static private BottomBarUI BuildBottomBar(GameObject parent)
 		{
-			BottomBarUI bar = UIChild<BottomBarUI>(parent, "BottomBar");
+			BottomBarUI bar = UI<BottomBarUI>(parent.transform, "BottomBar");
 			GameObject go = bar.gameObject;
 			StandIn.Set(bar, "m_Platform", PlatformMode.Desktop);
-			GameObject edit = UIChild<RectTransform>(go, "Edit").gameObject;
-			GameObject live = UIChild<RectTransform>(go, "Live").gameObject;
+			GameObject edit = UI<RectTransform>(go.transform, "Edit").gameObject;
+			GameObject live = UI<RectTransform>(go.transform, "Live").gameObject;
 			StandIn.Set(bar, "m_EditHolder", edit);
 			StandIn.Set(bar, "m_LiveHolder", live);
-			StandIn.Set(bar, "m_RaycastBlocker", UIChild<Image>(go, "RaycastBlocker").gameObject);
+			StandIn.Set(bar, "m_RaycastBlocker", UI<Image>(go.transform, "RaycastBlocker").gameObject);
 			StandIn.Set(bar, "m_PlayButton", ButtonItem(edit, "Play"));
 			StandIn.Set(bar, "m_StopButton", ButtonItem(live, "Stop"));
 			StandIn.Set(bar, "m_Toolbar", BuildToolbar(edit));
-			StandIn.Set(bar, "m_ScriptCancelationButton", UIChild<ScriptCancelationButton>(live, "CancelScripts"));
+			StandIn.Set(bar, "m_ScriptCancelationButton", UI<ScriptCancelationButton>(live.transform, "CancelScripts"));
 			return bar;
 		}
 
 		static private ToolBarUI BuildToolbar(GameObject parent)
 		{
-			ToolBarUI toolbar = UIChild<ToolBarUI>(parent, "Toolbar");
+			ToolBarUI toolbar = UI<ToolBarUI>(parent.transform, "Toolbar");
 			DesktopToolItem[] items = new DesktopToolItem[DesktopToolbarTools.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
-				items[i] = UIChild<DesktopToolItem>(toolbar.gameObject, DesktopToolbarTools[i].ToString());
+				items[i] = UI<DesktopToolItem>(toolbar.gameObject.transform, DesktopToolbarTools[i].ToString());
 				StandIn.Set(items[i], "m_ToolType", DesktopToolbarTools[i]);
 			}
 			StandIn.Set(toolbar, "m_Items", items);
@@ -193,11 +193,11 @@ namespace Lorbetor.Host
 		/// <summary>The tablet's tool bar: a toggle per VR tool mode.</summary>
 		static private VRToolBarUI BuildVRToolbar(GameObject parent)
 		{
-			VRToolBarUI toolbar = UIChild<VRToolBarUI>(parent, "Toolbar");
+			VRToolBarUI toolbar = UI<VRToolBarUI>(parent.transform, "Toolbar");
 			VRToolItem[] items = new VRToolItem[VRToolbarModes.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
-				items[i] = UIChild<VRToolItem>(toolbar.gameObject, VRToolbarModes[i].ToString());
+				items[i] = UI<VRToolItem>(toolbar.gameObject.transform, VRToolbarModes[i].ToString());
 				StandIn.Set(items[i], "m_ToolMode", VRToolbarModes[i]);
 			}
 			StandIn.Set(toolbar, "m_Items", items);
@@ -219,17 +219,17 @@ namespace Lorbetor.Host
 			StandIn.Set(group, "m_Toggles", toggles);
 			StandIn.Set(inToolbar, "m_ToggleGroup", group);
 
-			SpaceUI space = UIChild<SpaceUI>(go, "Space");
+			SpaceUI space = UI<SpaceUI>(go.transform, "Space");
 			EventToggleGroup spaceGroup = space.gameObject.AddComponent<EventToggleGroup>();
-			StandIn.Set(spaceGroup, "m_Toggles", new Toggle[] { UIChild<Toggle>(space.gameObject, "World"), UIChild<Toggle>(space.gameObject, "Self") });
+			StandIn.Set(spaceGroup, "m_Toggles", new Toggle[] { UI<Toggle>(space.gameObject.transform, "World"), UI<Toggle>(space.gameObject.transform, "Self") });
 			StandIn.Set(space, "m_ToggleGroup", spaceGroup);
 			StandIn.Set(space, "m_CanvasGroup", space.gameObject.AddComponent<CanvasGroup>());
 			StandIn.Set(space, "m_PlatformMode", inPlatform);
 			StandIn.Set(inToolbar, "m_SpaceUI", space);
 
-			JointMaskUI joints = UIChild<JointMaskUI>(go, "JointMask");
+			JointMaskUI joints = UI<JointMaskUI>(go.transform, "JointMask");
 			StandIn.Set(joints, "m_CanvasGroup", joints.gameObject.AddComponent<CanvasGroup>());
-			StandIn.Set(joints, "m_GuideToggle", UIChild<Toggle>(joints.gameObject, "Guide"));
+			StandIn.Set(joints, "m_GuideToggle", UI<Toggle>(joints.gameObject.transform, "Guide"));
 			StandIn.Set(inToolbar, "m_JointMaskUI", joints);
 
 			StandIn.Set(inToolbar, "m_FloorButton", ButtonItem(go, "Floor"));
@@ -239,13 +239,13 @@ namespace Lorbetor.Host
 		/// <summary>The camera mode picker: one toggle per DesktopCameraMode from Standard on.</summary>
 		static private DesktopCameraModeUI BuildCameraModeUI(GameObject parent)
 		{
-			DesktopCameraModeUI modeUI = UIChild<DesktopCameraModeUI>(parent, "CameraMode");
+			DesktopCameraModeUI modeUI = UI<DesktopCameraModeUI>(parent.transform, "CameraMode");
 			GameObject go = modeUI.gameObject;
 			EventToggleGroup group = go.AddComponent<EventToggleGroup>();
-			Toggle[] toggles = { UIChild<Toggle>(go, "Standard"), UIChild<Toggle>(go, "Builder") };
+			Toggle[] toggles = { UI<Toggle>(go.transform, "Standard"), UI<Toggle>(go.transform, "Builder") };
 			StandIn.Set(group, "m_Toggles", toggles);
 			StandIn.Set(modeUI, "m_ToggleGroup", group);
-			StandIn.Set(modeUI, "m_Icon", UIChild<Image>(go, "Icon"));
+			StandIn.Set(modeUI, "m_Icon", UI<Image>(go.transform, "Icon"));
 			StandIn.Set(modeUI, "m_ModeIcons", new Image[] { toggles[0].gameObject.AddComponent<Image>(), toggles[1].gameObject.AddComponent<Image>() });
 			return modeUI;
 		}
@@ -253,17 +253,17 @@ namespace Lorbetor.Host
 		/// <summary>The picker of the RoBit the camera follows in live mode: a toggle template that it clones per RoBit.</summary>
 		static private DesktopCameraFocusUI BuildCameraFocusUI(GameObject parent)
 		{
-			DesktopCameraFocusUI focus = UIChild<DesktopCameraFocusUI>(parent, "CameraFocus");
+			DesktopCameraFocusUI focus = UI<DesktopCameraFocusUI>(parent.transform, "CameraFocus");
 			GameObject go = focus.gameObject;
-			StandIn.Set(focus, "m_dropdown", UIChild<RectTransform>(go, "Dropdown").gameObject);
-			StandIn.Set(focus, "m_previewCamNumber", UIChild<TextMeshProUGUI>(go, "CamNumber"));
-			GameObject buttons = UIChild<RectTransform>(go, "Buttons").gameObject;
-			DesktopCameraFocusButton button = UIChild<DesktopCameraFocusButton>(buttons, "Button");
+			StandIn.Set(focus, "m_dropdown", UI<RectTransform>(go.transform, "Dropdown").gameObject);
+			StandIn.Set(focus, "m_previewCamNumber", UI<TextMeshProUGUI>(go.transform, "CamNumber"));
+			GameObject buttons = UI<RectTransform>(go.transform, "Buttons").gameObject;
+			DesktopCameraFocusButton button = UI<DesktopCameraFocusButton>(buttons.transform, "Button");
 			button.toggle = button.gameObject.AddComponent<Toggle>();
-			button.text = UIChild<TextMeshProUGUI>(button.gameObject, "Text");
-			button.camNum = UIChild<TextMeshProUGUI>(button.gameObject, "CamNum");
-			button.isOnObject = UIChild<RectTransform>(button.gameObject, "IsOn").gameObject;
-			button.isOnRadio = UIChild<RectTransform>(button.gameObject, "IsOnRadio").gameObject;
+			button.text = UI<TextMeshProUGUI>(button.gameObject.transform, "Text");
+			button.camNum = UI<TextMeshProUGUI>(button.gameObject.transform, "CamNum");
+			button.isOnObject = UI<RectTransform>(button.gameObject.transform, "IsOn").gameObject;
+			button.isOnRadio = UI<RectTransform>(button.gameObject.transform, "IsOnRadio").gameObject;
 			StandIn.Set(button, "m_Label", new I2.Loc.LocalizedString("camera/focus_robit"));
 			focus.ButtonToClone = button;
 			return focus;
@@ -271,28 +271,21 @@ namespace Lorbetor.Host
 
 		static private PauseMenuUI BuildPauseUI(GameObject parent)
 		{
-			PauseMenuUI pause = UIChild<PauseMenuUI>(parent, "Pause");
-			StandIn.Set(pause, "m_Holder", UIChild<RectTransform>(pause.gameObject, "Holder").gameObject);
+			PauseMenuUI pause = UI<PauseMenuUI>(parent.transform, "Pause");
+			StandIn.Set(pause, "m_Holder", UI<RectTransform>(pause.gameObject.transform, "Holder").gameObject);
 			StandIn.Set(pause, "m_CanvasGroup", pause.gameObject.AddComponent<CanvasGroup>());
-			StandIn.Set(pause, "m_ReturnToText", UIChild<TextMeshProUGUI>(pause.gameObject, "ReturnTo"));
-			StandIn.Set(pause, "m_ReturnToButton", UIChild<Button>(pause.gameObject, "ReturnToButton"));
+			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pause.gameObject.transform, "ReturnTo"));
+			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pause.gameObject.transform, "ReturnToButton"));
 			return pause;
 		}
 
 		static private BadgedButtonItem ButtonItem(GameObject parent, string name)
 		{
-			BadgedButtonItem item = UIChild<BadgedButtonItem>(parent, name);
+			BadgedButtonItem item = UI<BadgedButtonItem>(parent.transform, name);
 			StandIn.Set(item, "m_Selectable", item.gameObject.AddComponent<Button>());
 			return item;
 		}
 
-		static private T UIChild<T>(GameObject parent, string name) where T : Component
-		{
-			GameObject go = new GameObject(name);
-			go.AddComponent<RectTransform>();
-			go.transform.SetParent(parent.transform, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
-		}
 
 		#endregion // Desktop
 
@@ -345,7 +338,7 @@ namespace Lorbetor.Host
 			Grabbable tabletGrab = tabletGO.AddComponent<Grabbable>();
 			Tablet tablet = tabletGO.AddComponent<Tablet>();
 			StandIn.Set(tablet, "m_Grabbable", tabletGrab);
-			StandIn.Set(tablet, "m_ViewRect", UIChild<RectTransform>(tabletGO, "View"));
+			StandIn.Set(tablet, "m_ViewRect", UI<RectTransform>(tabletGO.transform, "View"));
 			StandIn.Set(tablet, "m_ToolBar", BuildVRToolbar(tabletGO));
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
 			StandIn.Set(player, "m_Tablet", tablet);
@@ -439,7 +432,7 @@ namespace Lorbetor.Host
 			((RectTransform) go.transform).sizeDelta = new Vector2(160, 30);
 
 			KeyboardInputField input = go.AddComponent<KeyboardInputField>();
-			Text text = UIChild<Text>(go, "Text");
+			Text text = UI<Text>(go.transform, "Text");
 			StandIn.Set(input, "m_TextComponent", text);
 			StandIn.Set(input, "m_Text", inText);
 			text.text = inText;
@@ -510,7 +503,7 @@ namespace Lorbetor.Host
 				KeyboardPad pad = padGO.AddComponent<KeyboardPad>();
 
 				int columns = 10;
-				RectTransform keys = UIChild<RectTransform>(padGO, "Keys");
+				RectTransform keys = UI<RectTransform>(padGO.transform, "Keys");
 				keys.sizeDelta = new Vector2(columns * KeySize, (inRows.Length + 1) * KeySize);
 				padGO.AddComponent<BoxCollider>().size = new Vector3(keys.sizeDelta.x, keys.sizeDelta.y, KeySize);
 				StandIn.Set(pad, "m_KeysTransform", keys);
@@ -541,7 +534,7 @@ namespace Lorbetor.Host
 		/// <summary>A key at the given cell of the pad's grid (row 0 at the top).</summary>
 		static private KeyboardKey Key(RectTransform inKeys, string inName, KeyboardKey.Behavior inBehavior, string inChar, string inShifted, int inColumn, int inRow, int inRowCount)
 		{
-			KeyboardKey key = UIChild<KeyboardKey>(inKeys.gameObject, "Key " + inName);
+			KeyboardKey key = UI<KeyboardKey>(inKeys.gameObject.transform, "Key " + inName);
 			RectTransform rect = (RectTransform) key.transform;
 			rect.sizeDelta = new Vector2(KeySize, KeySize);
 			rect.localPosition = new Vector3((inColumn + 0.5f) * KeySize - inKeys.sizeDelta.x * 0.5f, inKeys.sizeDelta.y * 0.5f - (inRow + 0.5f) * KeySize, 0);
@@ -550,7 +543,7 @@ namespace Lorbetor.Host
 			StandIn.Set(key, "m_Character", inChar);
 			StandIn.Set(key, "m_ShiftCharacter", inShifted);
 			StandIn.Set(key, "m_Repeats", inBehavior == KeyboardKey.Behavior.Backspace);
-			Text label = UIChild<Text>(key.gameObject, "Label");
+			Text label = UI<Text>(key.gameObject.transform, "Label");
 			label.text = inChar;
 			StandIn.Set(key, "m_Text", label);
 			StandIn.Set(key, "m_Background", key.gameObject.AddComponent<Image>());

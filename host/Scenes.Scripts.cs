@@ -29,45 +29,45 @@ namespace Lorbetor.Host
 		/// <summary>The script console: the scripts' output and errors, and a line to type their input.</summary>
 		static private ConsoleUI BuildConsole(GameObject inParent)
 		{
-			ConsoleUI console = RectChild<ConsoleUI>(inParent, "Console");
+			ConsoleUI console = UI<ConsoleUI>(inParent.transform, "Console");
 			GameObject go = console.gameObject;
-			StandIn.Set(console, "m_Text", RectChild<TMP_InputField>(go, "Text"));
-			StandIn.Set(console, "m_InputText", RectChild<TMP_InputField>(go, "Input"));
-			StandIn.Set(console, "m_ScrollRect", RectChild<ScrollRectWithOutClickAndDrag>(go, "Scroll"));
-			StandIn.Set(console, "m_ErrorCounter", RectChild<TextMeshProUGUI>(go, "ErrorCounter"));
-			StandIn.Set(console, "m_ErrorIcon", RectChild<RectTransform>(go, "ErrorIcon").gameObject);
-			GameObject menu = RectChild<RectTransform>(go, "RightClickMenu").gameObject;
+			StandIn.Set(console, "m_Text", UI<TMP_InputField>(go.transform, "Text"));
+			StandIn.Set(console, "m_InputText", UI<TMP_InputField>(go.transform, "Input"));
+			StandIn.Set(console, "m_ScrollRect", UI<ScrollRectWithOutClickAndDrag>(go.transform, "Scroll"));
+			StandIn.Set(console, "m_ErrorCounter", UI<TextMeshProUGUI>(go.transform, "ErrorCounter"));
+			StandIn.Set(console, "m_ErrorIcon", UI<RectTransform>(go.transform, "ErrorIcon").gameObject);
+			GameObject menu = UI<RectTransform>(go.transform, "RightClickMenu").gameObject;
 			menu.SetActive(false);
 			StandIn.Set(console, "m_RightClickMenu", menu);
-			StandIn.Set(console, "m_RightClickCopy", RectChild<RightClickCopy>(menu, "Copy"));
-			GameObject pause = RectChild<RectTransform>(go, "PauseHeader").gameObject;
+			StandIn.Set(console, "m_RightClickCopy", UI<RightClickCopy>(menu.transform, "Copy"));
+			GameObject pause = UI<RectTransform>(go.transform, "PauseHeader").gameObject;
 			pause.SetActive(false);
 			StandIn.Set(console, "m_PauseHeader", pause);
-			StandIn.Set(console, "m_Toggle", RectChild<Toggle>(go, "Pause"));
+			StandIn.Set(console, "m_Toggle", UI<Toggle>(go.transform, "Pause"));
 			return console;
 		}
 
 		/// <summary>The panel asking for a name (a new script's), with its text field.</summary>
 		static private NameConfirmationPanel NamePanel(GameObject inParent)
 		{
-			NameConfirmationPanel panel = RectChild<NameConfirmationPanel>(inParent, "Name");
-			StandIn.Set(panel, "m_TitleText", RectChild<TextMeshProUGUI>(panel.gameObject, "Title"));
-			StandIn.Set(panel, "m_InputField", RectChild<TMP_InputField>(panel.gameObject, "Field"));
-			StandIn.Set(panel, "m_ConfirmButton", RectChild<Button>(panel.gameObject, "Yes"));
-			StandIn.Set(panel, "m_CancelButton", RectChild<Button>(panel.gameObject, "No"));
+			NameConfirmationPanel panel = UI<NameConfirmationPanel>(inParent.transform, "Name");
+			StandIn.Set(panel, "m_TitleText", UI<TextMeshProUGUI>(panel.gameObject.transform, "Title"));
+			StandIn.Set(panel, "m_InputField", UI<TMP_InputField>(panel.gameObject.transform, "Field"));
+			StandIn.Set(panel, "m_ConfirmButton", UI<Button>(panel.gameObject.transform, "Yes"));
+			StandIn.Set(panel, "m_CancelButton", UI<Button>(panel.gameObject.transform, "No"));
 			return panel;
 		}
 
 		/// <summary>The panel with three choices (trust an untrusted script, inspect it or cancel; copy or move a script).</summary>
 		static private ThreeButtonConfirmationPanel ThreeButtonPanel(GameObject inParent)
 		{
-			ThreeButtonConfirmationPanel panel = RectChild<ThreeButtonConfirmationPanel>(inParent, "ThreeButtons");
-			StandIn.Set(panel, "m_TitleText", RectChild<TextMeshProUGUI>(panel.gameObject, "Title"));
+			ThreeButtonConfirmationPanel panel = UI<ThreeButtonConfirmationPanel>(inParent.transform, "ThreeButtons");
+			StandIn.Set(panel, "m_TitleText", UI<TextMeshProUGUI>(panel.gameObject.transform, "Title"));
 			foreach (string button in new string[] { "Confirm", "Other", "Cancel" })
 			{
-				Button b = RectChild<Button>(panel.gameObject, button);
+				Button b = UI<Button>(panel.gameObject.transform, button);
 				StandIn.Set(panel, "m_" + button + "Button", b);
-				StandIn.Set(panel, "m_" + button + "Text", RectChild<TextMeshProUGUI>(b.gameObject, "Text"));
+				StandIn.Set(panel, "m_" + button + "Text", UI<TextMeshProUGUI>(b.gameObject.transform, "Text"));
 			}
 			return panel;
 		}
@@ -78,19 +78,19 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private PropertyScriptHub BuildScriptHubControl(GameObject inParent)
 		{
-			PropertyScriptHub control = RectChild<PropertyScriptHub>(inParent, "ScriptHubControl");
+			PropertyScriptHub control = UI<PropertyScriptHub>(inParent.transform, "ScriptHubControl");
 			GameObject go = control.gameObject;
-			StandIn.Set(control, "m_Label", RectChild<TextMeshProUGUI>(go, "Label"));
+			StandIn.Set(control, "m_Label", UI<TextMeshProUGUI>(go.transform, "Label"));
 			StandIn.Set(control, "m_LayoutElement", go.AddComponent<LayoutElement>());
 
-			ScriptAssignmentUI script = RectChild<ScriptAssignmentUI>(go, "Script");
-			StandIn.Set(script, "m_NewTemplateButton", RectChild<Button>(script.gameObject, "NewTemplate"));
-			StandIn.Set(script, "m_LoadFileButton", RectChild<Button>(script.gameObject, "LoadFile"));
-			StandIn.Set(script, "m_OpenScriptFolderButton", RectChild<Button>(script.gameObject, "OpenFolder"));
-			RectTransform file = RectChild<RectTransform>(script.gameObject, "File");
+			ScriptAssignmentUI script = UI<ScriptAssignmentUI>(go.transform, "Script");
+			StandIn.Set(script, "m_NewTemplateButton", UI<Button>(script.gameObject.transform, "NewTemplate"));
+			StandIn.Set(script, "m_LoadFileButton", UI<Button>(script.gameObject.transform, "LoadFile"));
+			StandIn.Set(script, "m_OpenScriptFolderButton", UI<Button>(script.gameObject.transform, "OpenFolder"));
+			RectTransform file = UI<RectTransform>(script.gameObject.transform, "File");
 			StandIn.Set(script, "m_FileNameParent", file);
-			StandIn.Set(script, "m_FileNameText", RectChild<TextMeshProUGUI>(file.gameObject, "Name"));
-			StandIn.Set(script, "m_FileNameCancel", RectChild<Button>(file.gameObject, "Clear"));
+			StandIn.Set(script, "m_FileNameText", UI<TextMeshProUGUI>(file.gameObject.transform, "Name"));
+			StandIn.Set(script, "m_FileNameCancel", UI<Button>(file.gameObject.transform, "Clear"));
 			StandIn.Set(script, "m_ChooseNameText", new LocalizedString("scripts/choose_name"));
 			StandIn.Set(script, "m_StartingTemplateName", new LocalizedString("scripts/new_script_name"));
 			StandIn.Set(script, "m_OverrideConfirmString", new LocalizedString("scripts/replace_script"));
@@ -98,15 +98,15 @@ namespace Lorbetor.Host
 			StandIn.Set(script, "m_NoPeriodsString", new LocalizedString("scripts/no_periods"));
 			StandIn.Set(control, "m_ScriptUI", script);
 
-			PortAssignmentUI ports = RectChild<PortAssignmentUI>(go, "Ports");
+			PortAssignmentUI ports = UI<PortAssignmentUI>(go.transform, "Ports");
 			PortFieldUI[] fields = new PortFieldUI[4];
 			for (int i = 0; i < fields.Length; i++)
 				fields[i] = PortField(ports.gameObject, "Port" + i);
 			StandIn.Set(ports, "m_Fields", fields);
 			StandIn.Set(ports, "m_PortCount", 8);
-			StandIn.Set(ports, "m_PrevPageButton", RectChild<Button>(ports.gameObject, "PrevPage"));
-			StandIn.Set(ports, "m_NextPageButton", RectChild<Button>(ports.gameObject, "NextPage"));
-			StandIn.Set(ports, "m_PageLabel", RectChild<TextMeshProUGUI>(ports.gameObject, "Page"));
+			StandIn.Set(ports, "m_PrevPageButton", UI<Button>(ports.gameObject.transform, "PrevPage"));
+			StandIn.Set(ports, "m_NextPageButton", UI<Button>(ports.gameObject.transform, "NextPage"));
+			StandIn.Set(ports, "m_PageLabel", UI<TextMeshProUGUI>(ports.gameObject.transform, "Page"));
 			StandIn.Set(control, "m_PortUI", ports);
 			return control;
 		}
@@ -114,19 +114,19 @@ namespace Lorbetor.Host
 		/// <summary>One port's row: its number, the part linked to it, a button to pick a part and one to clear it.</summary>
 		static private PortFieldUI PortField(GameObject inParent, string inName)
 		{
-			PortFieldUI field = RectChild<PortFieldUI>(inParent, inName);
+			PortFieldUI field = UI<PortFieldUI>(inParent.transform, inName);
 			GameObject go = field.gameObject;
-			StandIn.Set(field, "m_ControllableTitle", RectChild<TextMeshProUGUI>(go, "Controllable"));
-			StandIn.Set(field, "m_AssignButton", RectChild<HandCapturingButton>(go, "Assign"));
-			StandIn.Set(field, "m_ClearButton", RectChild<Button>(go, "Clear"));
-			StandIn.Set(field, "m_AssigningCover", RectChild<RectTransform>(go, "AssigningCover"));
-			RectTransform numberCover = RectChild<RectTransform>(go, "PortNumberCover");
+			StandIn.Set(field, "m_ControllableTitle", UI<TextMeshProUGUI>(go.transform, "Controllable"));
+			StandIn.Set(field, "m_AssignButton", UI<HandCapturingButton>(go.transform, "Assign"));
+			StandIn.Set(field, "m_ClearButton", UI<Button>(go.transform, "Clear"));
+			StandIn.Set(field, "m_AssigningCover", UI<RectTransform>(go.transform, "AssigningCover"));
+			RectTransform numberCover = UI<RectTransform>(go.transform, "PortNumberCover");
 			StandIn.Set(field, "m_PortNumberCover", numberCover);
-			StandIn.Set(field, "m_PortNumberCoverText", RectChild<TextMeshProUGUI>(numberCover.gameObject, "Number"));
-			StandIn.Set(field, "m_PortLabel", RectChild<TextMeshProUGUI>(go, "PortLabel"));
-			StandIn.Set(field, "m_PortNumber", RectChild<TextMeshProUGUI>(go, "PortNumber"));
+			StandIn.Set(field, "m_PortNumberCoverText", UI<TextMeshProUGUI>(numberCover.gameObject.transform, "Number"));
+			StandIn.Set(field, "m_PortLabel", UI<TextMeshProUGUI>(go.transform, "PortLabel"));
+			StandIn.Set(field, "m_PortNumber", UI<TextMeshProUGUI>(go.transform, "PortNumber"));
 			StandIn.Set(field, "m_Tooltips", new Tooltip[] { go.AddComponent<Tooltip>() });
-			StandIn.Set(field, "m_ControllableCover", RectChild<RectTransform>(go, "ControllableCover"));
+			StandIn.Set(field, "m_ControllableCover", UI<RectTransform>(go.transform, "ControllableCover"));
 			StandIn.Set(field, "m_PortLocKey", new LocalizedString("scripts/port"));
 			StandIn.Set(field, "m_MissingRefKey", new LocalizedString("scripts/missing_part"));
 			StandIn.Set(field, "m_TooltipTitle", new LocalizedString("scripts/port_title"));
@@ -136,21 +136,13 @@ namespace Lorbetor.Host
 
 		static private ScriptPreviewPanel BuildScriptPreview(GameObject inParent)
 		{
-			ScriptPreviewPanel preview = RectChild<ScriptPreviewPanel>(inParent, "ScriptPreview");
-			GameObject panel = RectChild<RectTransform>(preview.gameObject, "Panel").gameObject;
+			ScriptPreviewPanel preview = UI<ScriptPreviewPanel>(inParent.transform, "ScriptPreview");
+			GameObject panel = UI<RectTransform>(preview.gameObject.transform, "Panel").gameObject;
 			StandIn.Set(preview, "m_Panel", panel);
-			StandIn.Set(preview, "m_FileNameText", RectChild<TextMeshProUGUI>(panel, "FileName"));
-			StandIn.Set(preview, "m_ContentsText", RectChild<TextMeshProUGUI>(panel, "Contents"));
+			StandIn.Set(preview, "m_FileNameText", UI<TextMeshProUGUI>(panel.transform, "FileName"));
+			StandIn.Set(preview, "m_ContentsText", UI<TextMeshProUGUI>(panel.transform, "Contents"));
 			return preview;
 		}
 
-		/// <summary>A UI child (with a RectTransform) holding the given component.</summary>
-		static private T RectChild<T>(GameObject inParent, string inName) where T : Component
-		{
-			GameObject go = new GameObject(inName, typeof(RectTransform));
-			go.transform.SetParent(inParent.transform, false);
-			T component = go.GetComponent<T>();
-			return component != null ? component : go.AddComponent<T>();
-		}
 	}
 }
