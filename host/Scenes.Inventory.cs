@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -33,6 +34,7 @@ namespace Lorbetor.Host
 			DesktopUI ui = player.UI;
 			StandIn.Set(ui, "m_BadgeNodeManager", BuildBadgeNodeManager(ui.transform));
 			StandIn.Set(ui, "m_PartsUI", BuildPartsUI(ui.transform, PlatformMode.Desktop));
+			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
 			BuildConfirmPanels(ui.transform);
@@ -310,7 +312,7 @@ namespace Lorbetor.Host
 			StandIn.Set(categories, "m_ItemTemplate", CategoryItemTemplate(categories.transform));
 			StandIn.Set(parts, "m_CategoryListUI", categories);
 
-			StandIn.Set(parts, "m_FilterUI", BuildPartFilterUI(parts.transform));
+			StandIn.Set(parts, "m_FilterUI", BuildFilterUI<PartFilterUI, PartFilterItem>(parts.transform));
 
 			ItemView view = UI<ItemView>(parts.transform, "Items");
 			StandIn.Set(parts, "m_ItemView", view);
@@ -320,6 +322,88 @@ namespace Lorbetor.Host
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
 			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton(go, categories)).GetComponent<PartButton>());
 			return parts;
+		}
+
+		/// <summary>
+		/// The constructs page: category list, filter, pages of construct buttons, and the transmitter picker whose
+		/// transmitter the picked construct's controls are mapped to.
+		/// </summary>
+		static public ConstructsUI BuildConstructsUI(Transform parent, PlatformMode platform)
+		{
+			ConstructsUI constructs = UI<ConstructsUI>(parent, "ConstructsUI");
+			constructs.gameObject.SetActive(false);
+			StandIn.Set(constructs, "m_PlatformMode", platform);
+			StandIn.Set(constructs, "m_Title", UI<TextMeshProUGUI>(constructs.transform, "Title"));
+			CategoryListUI categories = UI<CategoryListUI>(constructs.transform, "Categories");
+			StandIn.Set(categories, "m_ToggleGroup", categories.gameObject.AddComponent<EventToggleGroup>());
+			StandIn.Set(categories, "m_ItemTemplate", CategoryItemTemplate(categories.transform));
+			StandIn.Set(constructs, "m_CategoryListUI", categories);
+			StandIn.Set(constructs, "m_FilterUI", BuildFilterUI<ConstructFilterUI, ConstructFilterItem>(constructs.transform));
+			StandIn.Set(constructs, "m_ItemView", UI<ItemView>(constructs.transform, "Items"));
+			StandIn.Set(constructs, "m_Pages", BuildPages(constructs.transform));
+			StandIn.Set(constructs, "m_PoolRoot", UI<RectTransform>(constructs.transform, "ButtonPool"));
+			StandIn.Set(constructs, "m_DummyItemParent", UI<RectTransform>(constructs.transform, "DummyNodes"));
+			StandIn.Set(constructs, "m_DummyItemNode", StandIn.CreatePrefab("ConstructDummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
+			StandIn.Set(constructs, "m_ButtonTemplate", StandIn.CreatePrefab("ConstructButton", (go) => BuildConstructButton(go, categories)).GetComponent<ConstructButton>());
+			StandIn.Set(constructs, "m_TransmitterPicker", BuildTransmitterIDPicker(constructs.transform));
+			StandIn.Set(constructs, "m_TransmitterBackground", UI<Image>(constructs.transform, "TransmitterBackground"));
+			StandIn.Set(constructs, "m_TransmitterIcon", UI<Image>(constructs.transform, "TransmitterIcon"));
+			return constructs;
+		}
+
+		/// <summary>The transmitter picker: a toggle for each hand transmitter, and the left and right hand tabs.</summary>
+		static private TransmitterIDPicker BuildTransmitterIDPicker(Transform parent)
+		{
+			TransmitterIDPicker picker = UI<TransmitterIDPicker>(parent, "TransmitterPicker");
+			EventToggleGroup group = picker.gameObject.AddComponent<EventToggleGroup>();
+			List<TransmitterIDItem> items = new List<TransmitterIDItem>();
+			for (TransmitterID id = TransmitterID.Left1; id <= TransmitterID.Right5; id++)
+			{
+				TransmitterIDItem item = UI<TransmitterIDItem>(picker.transform, id.ToString());
+				item.value = id;
+				Toggle toggle = item.gameObject.AddComponent<Toggle>();
+				StandIn.Set(item, "m_Toggle", toggle);
+				StandIn.Set(item, "m_Background", item.gameObject.AddComponent<Image>());
+				items.Add(item);
+			}
+			StandIn.Set(group, "m_Toggles", items.ConvertAll((i) => i.toggle).ToArray());
+			StandIn.Set(picker, "m_ToggleGroup", group);
+			StandIn.Set(picker, "m_Items", items.ToArray());
+			StandIn.Set(picker, "m_Value", TransmitterID.Left1);
+			RectTransform indicator = UI<RectTransform>(picker.transform, "Indicator");
+			StandIn.Set(picker, "m_Indicator", indicator);
+			StandIn.Set(picker, "m_IndicatorIcon", UI<Image>(indicator, "Icon"));
+			foreach (string hand in new[] { "Left", "Right" })
+			{
+				BadgedToggleItem tab = UI<BadgedToggleItem>(picker.transform, hand + "Hand");
+				StandIn.Set(tab, "m_Selectable", tab.gameObject.AddComponent<Toggle>());
+				StandIn.Set(picker, "m_" + hand + "HandToggle", tab);
+				StandIn.Set(picker, "m_" + hand + "HandNodeChild", UI<RectTransform>(tab.transform, "Node").gameObject);
+			}
+			return picker;
+		}
+
+		/// <summary>A construct button: a part button's parts, and the transmitter its controls go to, with its tooltip.</summary>
+		static private void BuildConstructButton(GameObject go, CategoryListUI categories)
+		{
+			go.AddComponent<RectTransform>();
+			ConstructButton button = go.AddComponent<ConstructButton>();
+			button.targetGraphic = go.AddComponent<Image>();
+			StandIn.Set(button, "m_Icon", UI<Image>(go.transform, "Icon"));
+			Image locked = UI<Image>(go.transform, "Locked");
+			locked.gameObject.SetActive(false);
+			StandIn.Set(button, "m_LockedIcon", locked);
+			StandIn.Set(button, "m_Tooltip", go.AddComponent<Tooltip>());
+			StandIn.Set(button, "m_CategoryListUI", categories);
+			Image transmitter = UI<Image>(go.transform, "Transmitter");
+			StandIn.Set(button, "m_TransmitterBackground", transmitter);
+			StandIn.Set(button, "m_TransmitterIcon", UI<Image>(transmitter.transform, "Icon"));
+			StandIn.Set(button, "m_TransmitterTooltip", transmitter.gameObject.AddComponent<Tooltip>());
+			BadgeNode node = UI<BadgeNode>(go.transform, "Badge");
+			StandIn.Set(node, "m_OptionalNewBadge", Badge(node.transform, "New"));
+			StandIn.Set(node, "m_OptionalGiftBadge", Badge(node.transform, "Gift"));
+			StandIn.Set(node, "m_OptionalFeaturedBadge", Badge(node.transform, "Featured"));
+			StandIn.Set(button, "m_Node", node);
 		}
 
 		static private CategoryItem CategoryItemTemplate(Transform parent)
@@ -332,19 +416,19 @@ namespace Lorbetor.Host
 			return item;
 		}
 
-		static private PartFilterUI BuildPartFilterUI(Transform parent)
+		static private F BuildFilterUI<F, I>(Transform parent) where F : Component where I : Component
 		{
-			PartFilterUI filter = UI<PartFilterUI>(parent, "Filter");
+			F filter = UI<F>(parent, "Filter");
 			StandIn.Set(filter, "m_SearchField", Field(filter.transform, "Search", Keyboard.Mode.Standard));
 			StandIn.Set(filter, "m_CostField", Field(filter.transform, "MaxCost", Keyboard.Mode.Numpad));
 			StandIn.Set(filter, "m_MassField", Field(filter.transform, "MaxMass", Keyboard.Mode.Numpad));
-			filter.m_ClearButton = UI<Button>(filter.transform, "Clear");
-			filter.m_FilterIndicator = UI<Image>(filter.transform, "Indicator").gameObject;
+			StandIn.Set(filter, "m_ClearButton", UI<Button>(filter.transform, "Clear"));
+			StandIn.Set(filter, "m_FilterIndicator", UI<Image>(filter.transform, "Indicator").gameObject);
 			RectTransform popup = UI<RectTransform>(filter.transform, "Flags");
 			StandIn.Set(filter, "m_PopupObject", popup);
 			StandIn.Set(filter, "m_InventoryFilterConfig", Resources.Load<InventoryFilterConfig>("Inventory/FilterConfig"));
 
-			PartFilterItem flag = UI<PartFilterItem>(popup, "Flag");
+			I flag = UI<I>(popup, "Flag");
 			Toggle toggle = flag.gameObject.AddComponent<Toggle>();
 			toggle.targetGraphic = UI<Image>(flag.transform, "Border");
 			toggle.graphic = UI<Image>(flag.transform, "Check");

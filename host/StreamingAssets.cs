@@ -1,11 +1,13 @@
 using System.IO;
+using BeauData;
 using UnityEngine;
 
 namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The game's StreamingAssets folder, as a build installs it under the data path: the default robot preview
-	/// (shown for a robot saved without one) is a blank placeholder.
+	/// (shown for a robot saved without one) is a blank placeholder; the constructs' robot files (Robots/Constructs, where
+	/// their metadata points) are written as the editor saved them.
 	/// </summary>
 	static public class StreamingAssets
 	{
@@ -16,6 +18,21 @@ namespace Lorbetor.Host
 			string preview = Path.Combine(robots, "Default_robot_preview.png");
 			if (!File.Exists(preview))
 				File.WriteAllBytes(preview, new Texture2D(4, 4).EncodeToPNG());
+
+			string constructs = Path.Combine(robots, "Constructs");
+			Directory.CreateDirectory(constructs);
+			Serializer.WriteFile(Construct(("Block", Vector3.zero, Vector3Int.zero), ("Beam", new Vector3(2, 0, 0), new Vector3Int(3, 1, 1))), Path.Combine(constructs, "Pair." + IOUtil.RobotExt));
+		}
+
+		/// <summary>A construct's robot, placed by its first part's first snap zone: the given parts at their positions, resized to the given size (zero if not resizable).</summary>
+		static private RobotData Construct(params (string id, Vector3 position, Vector3Int size)[] parts)
+		{
+			RobotData data = new RobotData();
+			foreach (var part in parts)
+				data.parts.Add(new PartData() { hashId = InventoryMetadata.HashOf(part.id), position = part.position, resizerSize = part.size });
+			data.placePart = 0;
+			data.placeSnapZone = 0;
+			return data;
 		}
 	}
 }

@@ -81,6 +81,28 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void ConstructPickedOnTheConstructsPageIsPlacedAsItsRobot()
+		{
+			LoadSandbox();
+			ConstructsUI constructs = PlayerManager.desktopPlayer.UI.constructsUI;
+			constructs.gameObject.SetActive(true);
+			StandIn.Step(2);
+			ConstructButton pair = Assert.Single(constructs.GetComponentsInChildren<ConstructButton>());
+			Assert.Equal("Pair", pair.metadata.id);
+
+			PlayerRun.Click(pair.gameObject);
+			StandIn.Step(2);
+			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
+			Robot robot = Assert.Single(RobotManager.I.robots);
+			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+
+			Click();
+			Assert.False(robot.isHeld);
+			Assert.Same(robot, Assert.Single(RobotManager.I.robots));
+			Assert.Equal(2, robot.parts.Count);
+		}
+
+		[Fact]
 		public void PartTakenFromInventoryIsThrownAwayOnRightClick()
 		{
 			PartsUI ui = LoadSandbox();
