@@ -121,5 +121,31 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "00:05", "1882" }, new[] { Text(items[1], "CurrentText"), Text(items[1], "ScoreText") });
 			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5382");
 		}
+	
+
+		[Fact]
+		public void TutorialStepsCompleteOnTheirObjectivesAndUnlockWhatTheyHoldBack()
+		{
+			OpenChallenges();
+			Play<IntroSession>(FirstDelivery);
+			Press(KeyCode.Escape);
+			GameRun.StepUntil(() => Session() is TutorialSession);
+			TutorialUI tutorial = PlayerManager.activePlayer.playerUI.tutorialUI;
+			Button reset = Field<Button>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_ResetButton");
+			Assert.True(HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.V));
+
+			GameRun.StepUntil(() => Field<TextMeshProUGUI>(tutorial, "m_Title").text == "Tools", 300);
+			Assert.Equal("2 / 3", Field<TextMeshProUGUI>(tutorial, "m_FillText").text);
+			Assert.False(reset.gameObject.activeSelf);
+
+			GameRun.StepUntil(() => Object.FindObjectOfType<MessageObjective>().isListening, 60);
+			Press(KeyCode.Alpha2);
+			GameRun.StepUntil(() => Field<TextMeshProUGUI>(tutorial, "m_Title").text == "Ready", 300);
+			Assert.False(HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.V));
+			Assert.True(reset.gameObject.activeSelf);
+
+			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
+			Assert.True(ProgressionManager.IsTutorialComplete(Resources.Load<TutorialMetadata>("Tutorials/FirstDelivery").guid));
+		}
 	}
 }
