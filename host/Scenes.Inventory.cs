@@ -467,6 +467,7 @@ namespace Lorbetor.Host
 		{
 			go.AddComponent<RectTransform>();
 			PartButton button = go.AddComponent<PartButton>();
+			go.AddComponent<Interactable>();
 			button.targetGraphic = go.AddComponent<Image>();
 			StandIn.Set(button, "m_Icon", UI<Image>(go.transform, "Icon"));
 			Image locked = UI<Image>(go.transform, "Locked");

@@ -341,6 +341,8 @@ namespace Lorbetor.Host
 			StandIn.Set(tablet, "m_ViewRect", UI<RectTransform>(tabletGO.transform, "View"));
 			StandIn.Set(tablet, "m_ToolBar", BuildVRToolbar(tabletGO));
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
+			StandIn.Set(tablet, "m_BadgeManager", BuildBadgeNodeManager(tabletGO.transform));
+			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
 			StandIn.Set(player, "m_Tablet", tablet);
 			return player;
 		}

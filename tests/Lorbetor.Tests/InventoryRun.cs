@@ -16,12 +16,12 @@ namespace Lorbetor.Tests
 	{
 		public const string SandboxPath = "Assets/Scenes/InventorySandbox.unity";
 
-		static public PartsUI LoadSandbox(string inDataRoot = null)
+		static public PartsUI LoadSandbox(string inDataRoot = null, PlatformMode inMode = PlatformMode.Desktop)
 		{
 			Game.Boot(inDataRoot ?? GameRun.NewDataRoot());
 			GameRun.StepUntil(Game.AtMainMenu);
 			GameSettings.ResetAll();
-			Platform.SetMode(PlatformMode.Desktop);
+			Platform.SetMode(inMode);
 			StandIn.RegisterScene(SandboxPath, Scenes.BuildInventorySandbox);
 			SceneManager.LoadScene(SandboxPath);
 			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == SandboxPath
@@ -30,7 +30,7 @@ namespace Lorbetor.Tests
 			Routine.Start(manager, PlayerManager.ActivatePlayer());
 			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
 			StandIn.Step();
-			return PlayerManager.desktopPlayer.UI.partsUI;
+			return PlayerManager.activePlayer.playerUI.partsUI;
 		}
 
 		/// <summary>Names of the part buttons on the page shown.</summary>

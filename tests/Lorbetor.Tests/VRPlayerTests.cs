@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +37,22 @@ namespace Lorbetor.Tests
 			Assert.Same(fixedPart.robot, held.robot);
 			Assert.True(heldRobot.isRecycled);
 			Assert.Single(fixedPart.robot.buildJoints);
+		}
+	
+		[Fact]
+		public void FallbackHandTakesAPartFromTheTablet()
+		{
+			PartsUI parts = InventoryRun.LoadSandbox(null, PlatformMode.VR);
+			FallbackHand hand = (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+			PartButton button = InventoryRun.Button(parts, "Block");
+
+			// the hand on the tablet's part button: the trigger takes a new robot of that part into the hand
+			hand.HoverLock(button.GetComponent<Interactable>());
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Robot robot = RobotManager.I.robots.Last();
+			Assert.Same(robot.gameObject, hand.currentAttachedObject);
+			Assert.Equal("Block", robot.parts[0].metadata.id);
 		}
 	
 		[Fact]

@@ -150,6 +150,14 @@ namespace UnityEngine.EventSystems
 
 		protected virtual void OnApplicationFocus(bool hasFocus) { }
 
+		/// <summary>The current event system has its input module process the frame's pointers.</summary>
+		protected virtual void Update()
+		{
+			BaseInputModule module = currentInputModule;
+			if (current == this && module != null && module.isActiveAndEnabled)
+				module.Process();
+		}
+
 		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)

@@ -111,6 +111,8 @@ namespace Lorbetor
                 {
                     m_HandState = PointerEventData.FramePressState.Pressed;
                     m_HandPressed = hand.hoveringInteractable != null ? hand.hoveringInteractable.gameObject : null;
+                    if (m_HandPressed != null)
+                        ExecuteEvents.ExecuteHierarchy(m_HandPressed, CreateHandEventData(m_HandPressed), ExecuteEvents.pointerDownHandler);
                 }
                 else if (hand.input.GetTriggerUp())
                 {
