@@ -147,5 +147,32 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.True(ProgressionManager.IsTutorialComplete(Resources.Load<TutorialMetadata>("Tutorials/FirstDelivery").guid));
 		}
+	
+
+		[Fact]
+		public void TutorialStepsCompleteOnTheCameraTurnedAndOnThePartPlaced()
+		{
+			Boot();
+			Earned("FirstDelivery", 0);
+			ShowChallenges();
+			Play<TutorialSession>(Collector);
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Assert.True(HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.BuildToolTrans));
+
+			GameRun.StepUntil(() => Object.FindObjectOfType<DesktopCameraObjective>().isListening, 60);
+			PlayerRun.Drag(player.UI.viewport.gameObject, UnityEngine.EventSystems.PointerEventData.InputButton.Right, new Vector2(100, 0));
+			StandIn.Step(2);
+			Assert.True(Object.FindObjectOfType<DesktopCameraObjective>().isComplete);
+
+			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
+			PlayerRun.Click(InventoryRun.Button(player.UI.partsUI, "Beam").gameObject);
+			StandIn.Step(2);
+			InventoryRun.Click();
+			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isComplete, 10);
+			GameRun.StepUntil(() => !HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.BuildToolTrans), 120);
+
+			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
+			Assert.Single(RobotManager.I.robots);
+		}
 	}
 }
