@@ -100,13 +100,17 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void SpeedAndBudgetModesScoreTheRunOnTheResults()
+		public void SpeedAndBudgetModesScoreTheRobotsRunOnTheResults()
 		{
 			Boot();
 			Earned("FirstDelivery", 0);
 			ShowChallenges();
 			PlayToBuildPhase(Collector);
 			GameModes.GameModeUIList modes = Field<GameModes.GameModeUIList>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_GameModesUI");
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			Assert.Equal("$4", Text(modes.items[0], "CurrentText"));
 			GoLive();
 
 			GameRun.StepUntil(() => Text(modes.items[1], "CurrentText") == "00:05");
@@ -117,9 +121,9 @@ namespace Lorbetor.Tests
 
 			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
 			List<GameModes.GameModeResultsItem> items = Field<GameModes.GameModeResultsList>(results, "m_GameModesUI").items.ToList();
-			Assert.Equal(new[] { "$0", "2000" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
+			Assert.Equal(new[] { "$4", "1724" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
 			Assert.Equal(new[] { "00:05", "1882" }, new[] { Text(items[1], "CurrentText"), Text(items[1], "ScoreText") });
-			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5382");
+			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5106");
 		}
 	
 
