@@ -114,8 +114,11 @@ namespace Lorbetor.Tests
 			GoLive();
 
 			GameRun.StepUntil(() => Text(modes.items[1], "CurrentText") == "00:05");
-			foreach (string gem in new[] { "Gem1", "Gem2", "Gem3" })
-				Enter("Bin", gem);
+			Enter("Bin", "Gem1");
+			ObjectiveItem collect = Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_RequiredUI").items[0];
+			Assert.Equal("1 / 3", Field<TextMeshProUGUI>(collect, "m_TopText").text);
+			Enter("Bin", "Gem2");
+			Enter("Bin", "Gem3");
 			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
 			GameRun.StepUntil(() => Session() is ResultsSession);
 
@@ -177,6 +180,19 @@ namespace Lorbetor.Tests
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.Single(RobotManager.I.robots);
+		}
+	
+
+		[Fact]
+		public void ChallengeSceneLoadedWithoutItsParameterFindsItsChallengeByItsScenePath()
+		{
+			Boot();
+			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), "Assets/Scenes/Challenges/Collector.unity");
+			GameRun.StepUntil(() => Session() is TutorialSession);
+
+			ChallengeManager manager = Object.FindObjectOfType<ChallengeManager>();
+			Assert.True(manager.IsCurrentChallengeOfType(ChallengeTag.Challenge));
+			Assert.Equal("Return to challenges", Field<TMP_Text>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToText").text);
 		}
 	}
 }
