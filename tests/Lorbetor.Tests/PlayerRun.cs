@@ -35,6 +35,7 @@ namespace Lorbetor.Tests
 			GameRun.BootToMainMenu();
 			GameSettings.ResetAll();
 			Platform.SetMode(inMode);
+			Pasteboard.Set(null); // nothing copied yet (the pasteboard is process-wide, and V also pastes)
 			System.Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
 			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
