@@ -242,7 +242,7 @@ namespace Lorbetor.Host
 		static public PartMetadata Microcontroller()
 		{
 			Part prefab = null;
-			StandIn.CreatePrefab("Microcontroller", (go) => prefab = MakePart<Microcontroller>(go, PartType.Microcontroller, 0.3f, AllFaces));
+			StandIn.CreatePrefab("Microcontroller", (go) => prefab = ScriptHub(go));
 			return Metadata("Microcontroller", prefab, 10);
 		}
 
@@ -446,6 +446,18 @@ namespace Lorbetor.Host
 				StandIn.Set(sensor, "m_SensorEye", eye.transform);
 				StandIn.Set(sensor, "m_Laser", Child(eye, "Laser").AddComponent<LaserBeam>());
 			}, Text("name", "Distance Sensor"), Bool("visible_laser", true));
+		}
+
+		/// <summary>A colour sensor: its eye on the front face samples the colour of what it looks at (on the default layer).</summary>
+		static public PartMetadata ColorSensor()
+		{
+			return Sensor<ColorSensor>("ColorSensor", (go, sensor) =>
+			{
+				GameObject eye = Child(go, "Eye");
+				eye.transform.localPosition = Vector3.forward * 0.55f;
+				StandIn.Set(sensor, "m_SensorEye", eye.transform);
+				StandIn.Set(sensor, "m_LayerMask", (LayerMask) 1);
+			}, Text("name", "Color Sensor"));
 		}
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// A level of props (not in the SceneLoaderConfig; the tests register it): its robot space (the Playspace with its live mode),
 	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
-	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret)
+	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret),
 	/// the cafe (a cup of coffee under a coffee filler and a cream filler), a row of test vases that the `destructible`
 	/// debug command thins out, the level's objectives (its rule-script system) and the debug console.
 	/// </summary>
@@ -278,6 +278,80 @@ namespace Lorbetor.Host
 			StandIn.Set(version, "m_Text", go.AddComponent<TextMeshProUGUI>());
 			StandIn.Set(version, "m_VersionFile", new StreamingAssetPath("version.txt"));
 			return version;
+		}
+
+		/// <summary>
+		/// The build HUD's command tips along the bottom of the desktop screen, one item per tip of Resources/UI/HotKeyHUD
+		/// (its divider and its localized text); the shift, ctrl and alt items take the resize tool's tips while it runs.
+		/// </summary>
+		static public ContextHotKeyHUDUI BuildContextHotKeyHUD(Transform inParent)
+		{
+			RectTransform hud = Menu.UI(inParent, "CommandTips");
+			string[] tips = { "SelectAll", "Delete", "Group", "Paint", "Place", "Orbit", "Shift", "Ctrl", "Alt" };
+			ContextHotKeyHUDItem[] items = new ContextHotKeyHUDItem[tips.Length];
+			for (int i = 0; i < tips.Length; i++)
+			{
+				ContextHotKeyHUDData data = Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/" + tips[i]);
+				RectTransform rect = Menu.UI(hud, tips[i]);
+				rect.sizeDelta = new Vector2(180, 40);
+				rect.localPosition = new Vector3(100 + i * 200, 40, 0);
+				items[i] = rect.gameObject.AddComponent<ContextHotKeyHUDItem>();
+				RectTransform text = Menu.UI(rect, "Tip");
+				text.gameObject.AddComponent<TextMeshProUGUI>();
+				I2.Loc.Localize localize = text.gameObject.AddComponent<I2.Loc.Localize>();
+				string term;
+				data.LocalizedTip.TryGetValue(out term);
+				StandIn.Set(localize, "mTerm", term);
+				StandIn.Set(items[i], "m_contextsData", data);
+				StandIn.Set(items[i], "m_divider", Menu.UI(rect, "Divider").gameObject);
+				StandIn.Set(items[i], "m_cameraBoundsRectTransform", rect);
+				StandIn.Set(items[i], "m_I2LocalizeText", localize);
+			}
+
+			ContextHotKeyHUDUI ui = hud.gameObject.AddComponent<ContextHotKeyHUDUI>();
+			StandIn.Set(ui, "m_contextHotKeyHUDItems", items);
+			StandIn.Set(ui, "m_dynamicShiftItem", items[6]);
+			StandIn.Set(ui, "m_dynamicCtrlItem", items[7]);
+			StandIn.Set(ui, "m_dynamicAltItem", items[8]);
+			StandIn.Set(ui, "m_resizeShiftData", Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/ResizeShift"));
+			StandIn.Set(ui, "m_resizeCtrlData", Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/ResizeCtrl"));
+			return ui;
+		}
+
+		/// <summary>
+		/// The colour sampler of a gameplay scene: its pools of precise mesh colliders (on a layer of their own) and of
+		/// sampling cameras (each rendering into a 1x1 target), and the eyedropper's cursor.
+		/// </summary>
+		static public ColorSamplerJobManager BuildColorSampler(GameObject inRoot)
+		{
+			int layer = LayerMask.NameToLayer("ColorSample");
+			GameObject go = Child(inRoot, "ColorSampler");
+			go.SetActive(false);
+			ColorSamplerJobManager sampler = go.AddComponent<ColorSamplerJobManager>();
+			Lorbetor.ColorSampling.PrecisionColliderManager.Config config = Lorbetor.ColorSampling.PrecisionColliderManager.Config.Default();
+			config.queryLayer = layer;
+			config.colliderPoolCapacity = 4;
+			config.meshPoolCapacity = 4;
+			StandIn.Set(sampler, "m_ColliderConfig", config);
+			StandIn.Set(sampler, "m_MeshColliderPrefab", StandIn.CreatePrefab("SampleCollider", (c) =>
+			{
+				c.layer = layer;
+				c.AddComponent<MeshCollider>();
+			}).GetComponent<MeshCollider>());
+			StandIn.Set(sampler, "m_CameraPrefab", StandIn.CreatePrefab("SampleCamera", (c) =>
+			{
+				Camera camera = c.AddComponent<Camera>();
+				camera.targetTexture = new RenderTexture(1, 1, 24);
+				camera.enabled = false;
+			}).GetComponent<Camera>());
+			StandIn.Set(sampler, "m_CameraPoolInitialCapicity", 2);
+			GameObject inactive = Child(go, "Inactive");
+			inactive.SetActive(false);
+			StandIn.Set(sampler, "m_InactivePoolTransform", inactive.transform);
+			StandIn.Set(sampler, "m_ActivePoolTransform", Child(go, "Active").transform);
+			sampler.EyedropperCursor = new Texture2D(32, 32);
+			go.SetActive(true);
+			return sampler;
 		}
 	}
 }
