@@ -100,26 +100,33 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void SpeedAndBudgetModesScoreTheRunOnTheResults()
+		public void SpeedAndBudgetModesScoreTheRobotsRunOnTheResults()
 		{
 			Boot();
 			Earned("FirstDelivery", 0);
 			ShowChallenges();
 			PlayToBuildPhase(Collector);
 			GameModes.GameModeUIList modes = Field<GameModes.GameModeUIList>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_GameModesUI");
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			Assert.Equal("$4", Text(modes.items[0], "CurrentText"));
 			GoLive();
 
 			GameRun.StepUntil(() => Text(modes.items[1], "CurrentText") == "00:05");
-			foreach (string gem in new[] { "Gem1", "Gem2", "Gem3" })
-				Enter("Bin", gem);
+			Enter("Bin", "Gem1");
+			ObjectiveItem collect = Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_RequiredUI").items[0];
+			Assert.Equal("1 / 3", Field<TextMeshProUGUI>(collect, "m_TopText").text);
+			Enter("Bin", "Gem2");
+			Enter("Bin", "Gem3");
 			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
 			GameRun.StepUntil(() => Session() is ResultsSession);
 
 			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
 			List<GameModes.GameModeResultsItem> items = Field<GameModes.GameModeResultsList>(results, "m_GameModesUI").items.ToList();
-			Assert.Equal(new[] { "$0", "2000" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
+			Assert.Equal(new[] { "$4", "1724" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
 			Assert.Equal(new[] { "00:05", "1882" }, new[] { Text(items[1], "CurrentText"), Text(items[1], "ScoreText") });
-			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5382");
+			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5106");
 		}
 	
 
@@ -146,6 +153,46 @@ namespace Lorbetor.Tests
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.True(ProgressionManager.IsTutorialComplete(Resources.Load<TutorialMetadata>("Tutorials/FirstDelivery").guid));
+		}
+	
+
+		[Fact]
+		public void TutorialStepsCompleteOnTheCameraTurnedAndOnThePartPlaced()
+		{
+			Boot();
+			Earned("FirstDelivery", 0);
+			ShowChallenges();
+			Play<TutorialSession>(Collector);
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Assert.True(HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.BuildToolTrans));
+
+			GameRun.StepUntil(() => Object.FindObjectOfType<DesktopCameraObjective>().isListening, 60);
+			PlayerRun.Drag(player.UI.viewport.gameObject, UnityEngine.EventSystems.PointerEventData.InputButton.Right, new Vector2(100, 0));
+			StandIn.Step(2);
+			Assert.True(Object.FindObjectOfType<DesktopCameraObjective>().isComplete);
+
+			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
+			PlayerRun.Click(InventoryRun.Button(player.UI.partsUI, "Beam").gameObject);
+			StandIn.Step(2);
+			InventoryRun.Click();
+			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isComplete, 10);
+			GameRun.StepUntil(() => !HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.BuildToolTrans), 120);
+
+			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
+			Assert.Single(RobotManager.I.robots);
+		}
+	
+
+		[Fact]
+		public void ChallengeSceneLoadedWithoutItsParameterFindsItsChallengeByItsScenePath()
+		{
+			Boot();
+			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), "Assets/Scenes/Challenges/Collector.unity");
+			GameRun.StepUntil(() => Session() is TutorialSession);
+
+			ChallengeManager manager = Object.FindObjectOfType<ChallengeManager>();
+			Assert.True(manager.IsCurrentChallengeOfType(ChallengeTag.Challenge));
+			Assert.Equal("Return to challenges", Field<TMP_Text>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToText").text);
 		}
 	}
 }
