@@ -9,8 +9,14 @@ using static Lorbetor.Tests.ChallengeRun;
 
 namespace Lorbetor.Tests
 {
-	public class ChallengeTests
+	public class ChallengeTests : System.IDisposable
 	{
+		/// <summary>Settings outlive the game in this process: the next test starts with a fresh install's.</summary>
+		public void Dispose()
+		{
+			GameSettings.ResetAll();
+		}
+
 		[Fact]
 		public void ChallengePlayedFromItsPopupRunsIntroAndTutorialThenReachesItsBuildPhase()
 		{
@@ -56,6 +62,7 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Field<TMP_Text>(Field<BitTotalAnim>(results, "m_BitTotal"), "m_TotalText").text == "4");
 			Assert.Equal(new[] { "Budget", "Time" }, Field<GameModes.GameModeResultsList>(results, "m_GameModesUI").items.Select(i => Field<TMP_Text>(i, "m_TitleText").text));
 
+			Assert.False(Field<Button>(results, "m_DoneButton").interactable);
 			Click(Field<Toggle>(results, "m_SaveOnContinue"));
 			Click(Field<Button>(results, "m_DoneButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
@@ -193,6 +200,29 @@ namespace Lorbetor.Tests
 			ChallengeManager manager = Object.FindObjectOfType<ChallengeManager>();
 			Assert.True(manager.IsCurrentChallengeOfType(ChallengeTag.Challenge));
 			Assert.Equal("Return to challenges", Field<TMP_Text>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToText").text);
+		}
+	
+
+		[Fact]
+		public void IntroAndTutorialRunOnlyWhenDue()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			Press(KeyCode.BackQuote);
+			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
+			StandIn.Step(60);
+			GameSettings.properties.skipLevelIntros.Value = true;
+
+			List<System.Type> sessions = new List<System.Type>();
+			Click(Field<Button>(OpenPopup(FirstDelivery), "m_PlayButton"));
+			GameRun.StepUntil(() =>
+			{
+				if (Session() != null && !sessions.Contains(Session().GetType()))
+					sessions.Add(Session().GetType());
+				return Session() is ChallengeSession;
+			});
+			Assert.Equal(new[] { typeof(ChallengeSession) }, sessions);
 		}
 	}
 }
