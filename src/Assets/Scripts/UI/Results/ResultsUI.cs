@@ -143,7 +143,7 @@ namespace Lorbetor
                 m_BitTotal.Show();
             }
 
-            m_OpenRoutine.Replace(this, OpenRoutine(collected, fillAnim, sendBitAnim)).SetPhase(RoutinePhase.RealtimeUpdate);
+            m_OpenRoutine.Replace(this, OpenRoutine(collected, fillAnim, sendBitAnim)).SetPhase(RoutinePhase.Manual);
 
             m_SaveUI.AddObjectiveTags(m_ChallengeMetadata, m_Results);
         }
@@ -180,7 +180,7 @@ namespace Lorbetor
 
             foreach (ObjectiveItem item in collectibles)
             {
-                Routine.Start(this, item.bitAnimation.PlayFlyTo(m_BitTotal.bitTarget)).SetPhase(RoutinePhase.RealtimeUpdate).OnComplete(
+                Routine.Start(this, item.bitAnimation.PlayFlyTo(m_BitTotal.bitTarget)).SetPhase(RoutinePhase.Manual).OnComplete(
                     () =>
                     {
                         m_Messenger.Broadcast(Message.OnCollectBit);
@@ -242,7 +242,7 @@ namespace Lorbetor
             {
                 m_TagBadgeUI.gameObject.SetActive(false);
                 HotKeyManager.I.SetContextActive(this, false);
-                Routine.Start(this, ShipItSequence()).SetPhase(RoutinePhase.RealtimeUpdate);
+                Routine.Start(this, ShipItSequence()).SetPhase(RoutinePhase.Manual);
             }
         }
 
