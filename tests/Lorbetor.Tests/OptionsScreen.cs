@@ -86,17 +86,11 @@ namespace Lorbetor.Tests
 			return screen;
 		}
 
-		/// <summary>Clicks a button or a toggle, as the pointer would.</summary>
-		static public void Click(Component control)
-		{
-			StandIn.Raise(control.gameObject, "OnPointerClick", new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-		}
-
 		/// <summary>Answers the open confirm panel once its buttons are live, and lets it close.</summary>
 		public void Answer(bool inConfirm)
 		{
 			StandIn.Step(30);
-			Click(inConfirm ? confirmButton : cancelButton);
+			ChallengeRun.Click(inConfirm ? confirmButton : cancelButton);
 			StandIn.Step(30);
 		}
 

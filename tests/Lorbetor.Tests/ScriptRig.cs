@@ -57,11 +57,11 @@ namespace Lorbetor.Tests
 		/// <summary>Makes a new script from the template with the new template button and the name panel; returns its file.</summary>
 		static public string NewScript(PropertyScriptHub inControl, Part inMicrocontroller, string inName)
 		{
-			Click(inControl.transform.Find("Script/NewTemplate"));
+			ChallengeRun.Click(inControl.transform.Find("Script/NewTemplate"));
 			NameConfirmationPanel panel = ConfirmPanelGetter.currentNamePanel;
 			StandIn.Step(30);
 			panel.transform.Find("Field").GetComponent<TMP_InputField>().text = inName;
-			Click(panel.transform.Find("Yes"));
+			ChallengeRun.Click(panel.transform.Find("Yes"));
 			StandIn.Step(30);
 			return ScriptPath(inMicrocontroller);
 		}
@@ -104,12 +104,6 @@ namespace Lorbetor.Tests
 				StandIn.Step();
 				Thread.Sleep(2);
 			}
-		}
-
-		/// <summary>Clicks a button, as the pointer would.</summary>
-		static public void Click(Component inControl)
-		{
-			StandIn.Raise(inControl.gameObject, "OnPointerClick", new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 		}
 	}
 }

@@ -177,7 +177,7 @@ while not lorbetor.is_quitting():
 				Assert.False(Playspace.liveMode);
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 
-				ScriptRig.Click(prompt.transform.Find("Confirm"));
+				ChallengeRun.Click(prompt.transform.Find("Confirm"));
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello from the workshop"));
 				Assert.True(Playspace.liveMode);
 			}
@@ -197,12 +197,12 @@ while not lorbetor.is_quitting():
 				GiveWorkshopScript(micro, "print('tank ready')\n");
 				ScriptRig.OpenConsole();
 
-				ScriptRig.Click(PlayAndGetPrompt().transform.Find("Cancel"));
+				ChallengeRun.Click(PlayAndGetPrompt().transform.Find("Cancel"));
 				StandIn.Step(30);
 				Assert.False(Playspace.liveMode);
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 
-				ScriptRig.Click(PlayAndGetPrompt().transform.Find("Confirm"));
+				ChallengeRun.Click(PlayAndGetPrompt().transform.Find("Confirm"));
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("tank ready"));
 				ScriptRig.SetLive(false);
 

@@ -35,7 +35,7 @@ namespace Lorbetor.Tests
 			OptionsScreen options = OptionsScreen.Open();
 
 			options.soundSlider.value = 0.25f;
-			OptionsScreen.Click(options.tooltipGuidesToggle);
+			ChallengeRun.Click(options.tooltipGuidesToggle);
 			options.languageDropdown.value = 1;
 			options.shadowsDropdown.value = 1;
 			Assert.True(options.restartNeeded.gameObject.activeSelf);
@@ -60,23 +60,23 @@ namespace Lorbetor.Tests
 			GameSettingsProperties settings = GameSettings.properties;
 			options.soundSlider.value = 0.25f;
 			options.musicSlider.value = 0.5f;
-			OptionsScreen.Click(options.tooltipGuidesToggle);
+			ChallengeRun.Click(options.tooltipGuidesToggle);
 			options.shadowsDropdown.value = 1;
 
-			OptionsScreen.Click(options.audioReset);
+			ChallengeRun.Click(options.audioReset);
 			options.Answer(false);
 			Assert.Equal(0.25f, settings.soundVolume.Value);
 
-			OptionsScreen.Click(options.audioReset);
+			ChallengeRun.Click(options.audioReset);
 			options.Answer(true);
 			Assert.Equal(1f, options.soundSlider.value);
 			Assert.Equal(1f, settings.musicVolume.Value);
 			Assert.False(options.tooltipGuidesToggle.isOn);
 			Assert.Equal(Quality.Low, settings.shadowQuality.Value);
 
-			OptionsScreen.Click(options.hudReset);
+			ChallengeRun.Click(options.hudReset);
 			options.Answer(true);
-			OptionsScreen.Click(options.videoReset);
+			ChallengeRun.Click(options.videoReset);
 			options.Answer(true);
 			Assert.True(options.tooltipGuidesToggle.isOn);
 			Assert.Equal(Quality.High, settings.shadowQuality.Value);
@@ -100,7 +100,7 @@ namespace Lorbetor.Tests
 			Assert.Equal("Esc", label.text);
 
 			// R is already the key of "Results: Replay": the picker asks first
-			OptionsScreen.Click(back.Find("Picker").GetComponent<Toggle>());
+			ChallengeRun.Click(back.Find("Picker").GetComponent<Toggle>());
 			StandIn.Step();
 			Tap(KeyCode.R);
 			Assert.True(options.confirmPanel.isOpen);
@@ -109,7 +109,7 @@ namespace Lorbetor.Tests
 			Assert.Equal("R", label.text);
 
 			// Back cancels a confirm panel: now with R, no longer with Escape
-			OptionsScreen.Click(options.keysReset);
+			ChallengeRun.Click(options.keysReset);
 			StandIn.Step(30);
 			Tap(KeyCode.Escape);
 			Assert.True(options.confirmPanel.isOpen);
@@ -118,7 +118,7 @@ namespace Lorbetor.Tests
 			Assert.False(options.confirmPanel.isOpen);
 			Assert.Equal(KeyCode.R, GameSettings.hotKeyBindings.Get(HotKeyCode.Back).Value.key);
 
-			OptionsScreen.Click(options.keysReset);
+			ChallengeRun.Click(options.keysReset);
 			options.Answer(true);
 			Assert.Equal(KeyCode.Escape, GameSettings.hotKeyBindings.Get(HotKeyCode.Back).Value.key);
 			Assert.Equal("Esc", label.text);
@@ -136,17 +136,17 @@ namespace Lorbetor.Tests
 			Toggle picker = delete.Find("Picker").GetComponent<Toggle>();
 			TextMeshProUGUI label = delete.Find("PickerLabel").GetComponent<TextMeshProUGUI>();
 
-			OptionsScreen.Click(picker);
+			ChallengeRun.Click(picker);
 			StandIn.Step();
 			Tap(KeyCode.Escape);
-			OptionsScreen.Click(picker);
+			ChallengeRun.Click(picker);
 			StandIn.Step();
 			Tap(KeyCode.C);
 			options.Answer(false);
 			Assert.Equal(KeyCode.Delete, GameSettings.hotKeyBindings.Get(HotKeyCode.Delete).Value.key);
 			Assert.True(label.gameObject.activeSelf);
 
-			OptionsScreen.Click(picker);
+			ChallengeRun.Click(picker);
 			StandIn.Step();
 			StandIn.PressKey(KeyCode.LeftControl);
 			Tap(KeyCode.K);
