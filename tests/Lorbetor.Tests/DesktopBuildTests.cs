@@ -47,17 +47,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Camera cam = player.cameraController.camera;
-			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-
-			// drag the part
-			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
-			player.hand.HoverLock(part.interactable);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
-			Input.mousePosition += new Vector3(0, 20, 0);
-			StandIn.Step(2);
-			Assert.False(player.hand.isEmpty);
+			Part part = DragNewBlock(player);
 
 			// with Ctrl held, moving the mouse sideways turns it about the vertical; letting go of Ctrl squares it up
 			StandIn.PressKey(KeyCode.LeftControl);
@@ -184,15 +174,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Camera cam = player.cameraController.camera;
-			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
-			player.hand.HoverLock(part.interactable);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
-			Input.mousePosition += new Vector3(0, 20, 0);
-			StandIn.Step(2);
-			Assert.False(player.hand.isEmpty);
+			Part part = DragNewBlock(player);
 
 			// while the part is dragged, neither Delete nor a tool's key acts
 			PlayerRun.Tap(KeyCode.Delete);
@@ -208,6 +190,21 @@ namespace Lorbetor.Tests
 			Assert.Empty(manager.robots);
 			PlayerRun.Tap(KeyCode.Alpha6);
 			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+		}
+
+		/// <summary>Spawns a block and starts dragging it with the grab tool: pressed over it, the mouse moved on.</summary>
+		static private Part DragNewBlock(DesktopPlayer inPlayer)
+		{
+			Camera cam = inPlayer.cameraController.camera;
+			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
+			inPlayer.hand.HoverLock(part.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition += new Vector3(0, 20, 0);
+			StandIn.Step(2);
+			Assert.False(inPlayer.hand.isEmpty);
+			return part;
 		}
 	}
 }
