@@ -117,20 +117,32 @@ namespace BeauData
 
 		#endregion // Values
 
+		/// <summary>
+		/// Reading: takes the node stored under the key. False when there is none (the value stays as it is)
+		/// or when null was stored (the value becomes null).
+		/// </summary>
+		private bool TakeStored<T>(string inKey, ref T ioData, out DataNode outNode) where T : class
+		{
+			outNode = Current.Take(inKey);
+			if (outNode == null)
+				return false;
+			if (outNode.Kind == DataKind.Null)
+			{
+				ioData = null;
+				return false;
+			}
+			return true;
+		}
+
 		#region Collections of values
 
 		public void Array<T>(string inKey, ref List<T> ioData)
 		{
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				List<T> list = ioData ?? new List<T>();
 				list.Clear();
 				foreach (DataNode item in ItemsOf(node))
@@ -147,14 +159,9 @@ namespace BeauData
 		{
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				if (typeof(T) == typeof(byte) && node.Kind == DataKind.Bytes)
 				{
 					ioData = (T[]) (object) node.Bytes;
@@ -176,14 +183,9 @@ namespace BeauData
 		{
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				HashSet<T> set = ioData ?? new HashSet<T>();
 				set.Clear();
 				foreach (DataNode item in ItemsOf(node))
@@ -210,14 +212,9 @@ namespace BeauData
 				throw new ArgumentException(typeof(T).Name + " is not the size of an int");
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				List<T> list = ioData ?? new List<T>();
 				list.Clear();
 				foreach (DataNode item in ItemsOf(node))
@@ -288,14 +285,9 @@ namespace BeauData
 		{
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				List<T> list = ioData ?? new List<T>();
 				list.Clear();
 				foreach (DataNode item in ItemsOf(node))
@@ -327,14 +319,9 @@ namespace BeauData
 		{
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				List<DataNode> items = ItemsOf(node);
 				T[] array = new T[items.Count];
 				for (int i = 0; i < array.Length; i++)
@@ -362,14 +349,9 @@ namespace BeauData
 		{
 			if (m_Reading)
 			{
-				DataNode node = Current.Take(inKey);
-				if (node == null)
+				DataNode node;
+				if (!TakeStored(inKey, ref ioData, out node))
 					return;
-				if (node.Kind == DataKind.Null)
-				{
-					ioData = null;
-					return;
-				}
 				Dictionary<K, V> map = ioData ?? new Dictionary<K, V>();
 				map.Clear();
 				foreach (DataNode entry in ItemsOf(node))
