@@ -73,7 +73,6 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			GameSettings.ResetAll();
-			Platform.SetMode(PlatformMode.Desktop);
 			StandIn.RegisterScene(ControlsSandboxPath, Scenes.BuildControlsSandbox);
 			SceneManager.LoadScene(ControlsSandboxPath);
 			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == ControlsSandboxPath

@@ -42,13 +42,12 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// What a new start of the game has, that the process's earlier games may have changed: default settings,
-		/// an empty pasteboard (V pastes it when not empty); then the given platform mode.
+		/// What a new start of the game has, that the process's earlier games may have changed (default settings);
+		/// then the given platform mode.
 		/// </summary>
 		static private void FreshStart(PlatformMode inMode)
 		{
 			GameSettings.ResetAll();
-			Pasteboard.Set(string.Empty);
 			Platform.SetMode(inMode);
 		}
 

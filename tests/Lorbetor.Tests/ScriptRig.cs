@@ -23,7 +23,6 @@ namespace Lorbetor.Tests
 		static public RobotManager WorkshopWithPlayers()
 		{
 			GameRun.BootToMainMenu();
-			Platform.SetMode(PlatformMode.Desktop);
 			Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
 			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) =>
 			{
