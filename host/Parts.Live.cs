@@ -44,7 +44,7 @@ namespace Lorbetor.Host
 			if (inMass <= 0)
 				return part;
 
-			BoxCollider body = Child(go, "Collider").AddComponent<BoxCollider>();
+			BoxCollider body = Scenes.Child(go, "Collider").AddComponent<BoxCollider>();
 			body.size = Vector3.one;
 			StandIn.Set(part, "m_Colliders", new Collider[] { body });
 			StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = body, Density = inMass } });
@@ -59,7 +59,7 @@ namespace Lorbetor.Host
 			SnapZoneBase[] zones = new SnapZoneBase[inFaces.Length];
 			for (int i = 0; i < inFaces.Length; i++)
 			{
-				GameObject snap = Child(go, "Snap" + i);
+				GameObject snap = Scenes.Child(go, "Snap" + i);
 				snap.layer = Layers.faceSnap;
 				snap.transform.localPosition = inFaces[i] * 0.5f;
 				snap.transform.localRotation = Quaternion.LookRotation(inFaces[i], Mathf.Abs(inFaces[i].y) > 0.5f ? Vector3.forward : Vector3.up);
@@ -74,7 +74,7 @@ namespace Lorbetor.Host
 		/// <summary>A subpart of a multi-part: a part of its own under the root, that comes back to its place when the robot is restored.</summary>
 		static private Part Subpart(MultiPart inRoot, string inName, Vector3 inPosition, float inMass)
 		{
-			GameObject go = Child(inRoot.gameObject, inName);
+			GameObject go = Scenes.Child(inRoot.gameObject, inName);
 			go.transform.localPosition = inPosition;
 			Part part = MakeBody<Part>(go, inMass);
 			StandIn.Set(part, "m_MultiPart", inRoot);
@@ -86,7 +86,7 @@ namespace Lorbetor.Host
 		/// <summary>A joint between two subparts of a multi-part, set up by the preset; its x (the joint's axis) points along the given direction.</summary>
 		static private MultiPartJoint Hinge(MultiPart inRoot, string inName, Part inA, Part inB, JointType inType, JointPreset inPreset, Vector3 inAxis)
 		{
-			GameObject go = Child(inRoot.gameObject, inName);
+			GameObject go = Scenes.Child(inRoot.gameObject, inName);
 			go.transform.position = inB.transform.position;
 			go.transform.localRotation = Quaternion.FromToRotation(Vector3.right, inAxis);
 			MultiPartJoint joint = go.AddComponent<MultiPartJoint>();
@@ -100,7 +100,7 @@ namespace Lorbetor.Host
 		/// <summary>A trigger zone of a claw, on the given part.</summary>
 		static private ClawTrigger ClawZone(Part inPart, MultiPartJoint inJoint)
 		{
-			GameObject go = Child(inPart.gameObject, "Trigger");
+			GameObject go = Scenes.Child(inPart.gameObject, "Trigger");
 			go.transform.localPosition = Vector3.forward * 0.5f;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
@@ -189,13 +189,6 @@ namespace Lorbetor.Host
 			return signals;
 		}
 
-		static private GameObject Child(GameObject inParent, string inName)
-		{
-			GameObject go = new GameObject(inName);
-			go.transform.SetParent(inParent.transform, false);
-			return go;
-		}
-
 		#endregion // Building blocks
 
 		#region Live parts
@@ -219,7 +212,7 @@ namespace Lorbetor.Host
 					Float("force", 500), Float("maxVelocity", 180), Float("accelerationTime", 0),
 					Float("brakeTime", 0), Float("brakeForce", 200));
 				DCMotor motor = AddControllable<DCMotor>(prefab, 1);
-				GameObject arrow = Child(go, "Arrow");
+				GameObject arrow = Scenes.Child(go, "Arrow");
 				StandIn.Set(motor, "m_Arrow", arrow.transform);
 				StandIn.Set(motor, "m_ArrowSprite", arrow.AddComponent<SpriteRenderer>());
 			});
@@ -256,10 +249,10 @@ namespace Lorbetor.Host
 				ConfigurableProperties props = AddProperties(prefab, Text("name", "LED"), Bool("startOn", false), Bool("pulse", false), Float("pulseTime", 1));
 				props.data.data.Add("color", new Property<Color>(Color.red));
 				LED led = AddControllable<LED>(prefab, 0.1f);
-				Light light = Child(go, "Light").AddComponent<Light>();
+				Light light = Scenes.Child(go, "Light").AddComponent<Light>();
 				light.intensity = 2;
 				StandIn.Set(led, "m_Light", light);
-				StandIn.Set(led, "m_Glow", Child(go, "Glow").AddComponent<SpriteRenderer>());
+				StandIn.Set(led, "m_Glow", Scenes.Child(go, "Glow").AddComponent<SpriteRenderer>());
 			});
 			return Metadata("LED", prefab, 2, FourWaySignals());
 		}
@@ -280,7 +273,7 @@ namespace Lorbetor.Host
 				prefab = MakePart<Part>(go, PartType.Shim, 0.5f, Vector3.back, Vector3.down);
 				AddProperties(prefab, Text("name", "Turret"), Float("power", 1), Bool("startOn", false), Float("emitRate", 5));
 				ControllableTurret turret = AddControllable<ControllableTurret>(prefab, 2);
-				GameObject muzzle = Child(go, "Muzzle");
+				GameObject muzzle = Scenes.Child(go, "Muzzle");
 				muzzle.transform.localPosition = Vector3.forward * 0.6f;
 				StandIn.Set(turret, "pelletPrefab", pellet);
 				StandIn.Set(turret, "m_PelletSpawnPoint", muzzle.transform);
@@ -298,7 +291,7 @@ namespace Lorbetor.Host
 				prefab = MakePart<Part>(go, PartType.Shim, 0.4f, Vector3.back, Vector3.down);
 				AddProperties(prefab, Text("name", "Bubble Machine"), Bool("startOn", false), Float("emitRate", 5), Float("perEmission", 2));
 				ControllableBubbleMachine machine = AddControllable<ControllableBubbleMachine>(prefab, 2);
-				StandIn.Set(machine, "m_particleSystem", Child(go, "Bubbles").AddComponent<ParticleSystem>());
+				StandIn.Set(machine, "m_particleSystem", Scenes.Child(go, "Bubbles").AddComponent<ParticleSystem>());
 			});
 			return Metadata("BubbleMachine", prefab, 6, FourWaySignals());
 		}
@@ -350,10 +343,10 @@ namespace Lorbetor.Host
 				StandIn.Set(controllable, "m_BasePart", palm);
 				StandIn.Set(controllable, "m_MainTrigger", ClawZone(palm, null));
 				StandIn.Set(controllable, "m_Triggers", new ClawTrigger[] { ClawZone(left, leftHinge), ClawZone(right, rightHinge) });
-				StandIn.Set(controllable, "m_ParticlesGrab", Child(go, "GrabParticles").AddComponent<ParticleSystem>());
-				StandIn.Set(controllable, "m_ParticlesBreak", Child(go, "BreakParticles").AddComponent<ParticleSystem>());
-				StandIn.Set(controllable, "m_soundAttach", Child(go, "AttachSound").AddComponent<SoundPlayOneShot>());
-				StandIn.Set(controllable, "m_soundBreak", Child(go, "BreakSound").AddComponent<SoundPlayOneShot>());
+				StandIn.Set(controllable, "m_ParticlesGrab", Scenes.Child(go, "GrabParticles").AddComponent<ParticleSystem>());
+				StandIn.Set(controllable, "m_ParticlesBreak", Scenes.Child(go, "BreakParticles").AddComponent<ParticleSystem>());
+				StandIn.Set(controllable, "m_soundAttach", Scenes.Child(go, "AttachSound").AddComponent<SoundPlayOneShot>());
+				StandIn.Set(controllable, "m_soundBreak", Scenes.Child(go, "BreakSound").AddComponent<SoundPlayOneShot>());
 				prefab = claw;
 			});
 			return Metadata("Claw", prefab, 12, FourWaySignals());
@@ -382,7 +375,7 @@ namespace Lorbetor.Host
 					StandIn.Set(zone, "m_Subpart", barrel);
 
 				ScaleResizer resizer = go.AddComponent<ScaleResizer>();
-				StandIn.Set(resizer, "m_MeshTransform", Child(go, "Mesh").transform);
+				StandIn.Set(resizer, "m_MeshTransform", Scenes.Child(go, "Mesh").transform);
 				StandIn.Set(resizer, "m_ResizeMask", AxisMask.Z);
 				StandIn.Set(resizer, "m_Size", new Vector3Int(1, 1, 2));
 				StandIn.Set(resizer, "m_MinSize", new Vector3Int(1, 1, 2));
@@ -428,9 +421,9 @@ namespace Lorbetor.Host
 		{
 			return Sensor<IMU>("IMU", (go, imu) => StandIn.Set(imu, "m_SpinningParts", new IMU.SpinningParts()
 			{
-				X = Child(go, "RingX").transform,
-				Y = Child(go, "RingY").transform,
-				Z = Child(go, "RingZ").transform,
+				X = Scenes.Child(go, "RingX").transform,
+				Y = Scenes.Child(go, "RingY").transform,
+				Z = Scenes.Child(go, "RingZ").transform,
 				adjustSpeed = 90,
 				spinSpeed = 180
 			}), Text("name", "IMU"), Bool("account_for_gravity", false));
@@ -441,10 +434,10 @@ namespace Lorbetor.Host
 		{
 			return Sensor<DistanceSensor>("DistanceSensor", (go, sensor) =>
 			{
-				GameObject eye = Child(go, "Eye");
+				GameObject eye = Scenes.Child(go, "Eye");
 				eye.transform.localPosition = Vector3.forward * 0.55f;
 				StandIn.Set(sensor, "m_SensorEye", eye.transform);
-				StandIn.Set(sensor, "m_Laser", Child(eye, "Laser").AddComponent<LaserBeam>());
+				StandIn.Set(sensor, "m_Laser", Scenes.Child(eye, "Laser").AddComponent<LaserBeam>());
 			}, Text("name", "Distance Sensor"), Bool("visible_laser", true));
 		}
 
@@ -453,7 +446,7 @@ namespace Lorbetor.Host
 		{
 			return Sensor<ColorSensor>("ColorSensor", (go, sensor) =>
 			{
-				GameObject eye = Child(go, "Eye");
+				GameObject eye = Scenes.Child(go, "Eye");
 				eye.transform.localPosition = Vector3.forward * 0.55f;
 				StandIn.Set(sensor, "m_SensorEye", eye.transform);
 				StandIn.Set(sensor, "m_LayerMask", (LayerMask) 1);
@@ -484,7 +477,7 @@ namespace Lorbetor.Host
 				AddProperties(sensor, Text("name", "Touch Sensor"), Float("max_force", 10));
 				TouchSensor touch = AddControllable<TouchSensor>(sensor, 0.1f);
 				StandIn.Set(touch, "m_JointReference", joint);
-				GameObject top = Child(plate.gameObject, "TopEdge");
+				GameObject top = Scenes.Child(plate.gameObject, "TopEdge");
 				top.transform.localPosition = Vector3.forward * 0.2f;
 				StandIn.Set(touch, "m_TopEdge", top.transform);
 				StandIn.Set(touch, "m_BotEdge", plate.transform);

@@ -97,14 +97,14 @@ namespace Lorbetor.Host
 				AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
 				Highlightable highlight = go.AddComponent<Highlightable>();
 
-				GameObject mesh = Child(go, "Mesh");
+				GameObject mesh = Scenes.Child(go, "Mesh");
 				mesh.transform.localScale = size;
 				PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
 				Renderer[] renderers = new Renderer[variants.Length];
 				Mesh cube = BlankCube();
 				for (int i = 0; i < variants.Length; i++)
 				{
-					GameObject variant = Child(mesh, ((MassVariantTag) i).ToString());
+					GameObject variant = Scenes.Child(mesh, ((MassVariantTag) i).ToString());
 					variant.AddComponent<MeshFilter>().sharedMesh = cube;
 					renderers[i] = variant.AddComponent<MeshRenderer>();
 					variants[i] = variant.AddComponent<PartMeshVariant>();
@@ -116,12 +116,12 @@ namespace Lorbetor.Host
 				StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
 				StandIn.Set(part, "m_PartMaterial", paint);
 
-				GameObject colliderGO = Child(go, "Collider");
+				GameObject colliderGO = Scenes.Child(go, "Collider");
 				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
 				collider.size = size;
 				float volume = size.x * size.y * size.z;
 
-				GameObject snaps = Child(go, "Snaps");
+				GameObject snaps = Scenes.Child(go, "Snaps");
 				List<SnapZoneBase> zones = new List<SnapZoneBase>();
 				for (int axis = 0; axis < 3; axis++)
 				{
@@ -207,7 +207,7 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private SnapZone Face(GameObject parent, int axis, int side, Vector3Int size, int id)
 		{
-			GameObject go = Child(parent, "Snap" + id);
+			GameObject go = Scenes.Child(parent, "Snap" + id);
 			go.layer = Layers.faceSnap;
 			int u = (axis + 1) % 3, v = (axis + 2) % 3;
 			Vector3 normal = Vector3.zero, up = Vector3.zero;

@@ -21,14 +21,16 @@ namespace Lorbetor.Host
 			return build != null ? (Action<Scene>) Delegate.CreateDelegate(typeof(Action<Scene>), build) : null;
 		}
 
-		static private T Child<T>(GameObject parent, string name) where T : Component
+		/// <summary>A child object holding the component.</summary>
+		static internal T Child<T>(GameObject parent, string name) where T : Component
 		{
 			GameObject go = new GameObject(name);
 			go.transform.SetParent(parent.transform, false);
 			return go.AddComponent<T>();
 		}
 
-		static private GameObject Child(GameObject parent, string name)
+		/// <summary>An empty child object.</summary>
+		static internal GameObject Child(GameObject parent, string name)
 		{
 			GameObject go = new GameObject(name);
 			go.transform.SetParent(parent.transform, false);
