@@ -41,6 +41,7 @@ namespace Lorbetor.Host
 			Add(DistanceSensor());
 			Add(TouchSensor());
 			Add(ColorSensor());
+			RegisterGadgets();
 		}
 
 		static private void Add(PartMetadata metadata)
@@ -71,7 +72,7 @@ namespace Lorbetor.Host
 				if (doc.RootElement.TryGetProperty("$preset", out value))
 					preset = value.GetString();
 			}
-			return Box(name, type, size, resizable, preset != null ? Resources.Load<LorbetorMaterialPreset>(preset) : null,
+			return Box(name, type, size, resizable ? typeof(ScaleResizer) : null, preset != null ? Resources.Load<LorbetorMaterialPreset>(preset) : null,
 				(part) => JsonUtility.FromJsonOverwrite(json, part));
 		}
 
@@ -80,28 +81,30 @@ namespace Lorbetor.Host
 		/// </summary>
 		static public GameObject Box(string name, PartType type, Vector3Int size, bool resizable)
 		{
-			return Box(name, typeof(Part), size, resizable, null, (part) => StandIn.Set(part, "m_PartType", type));
+			return Box(name, typeof(Part), size, resizable ? typeof(ScaleResizer) : null, null, (part) => StandIn.Set(part, "m_PartType", type));
 		}
 
 		/// <summary>
-		/// A box part of the given component and size: one collider, a snap zone on each face, a resizer when resizable,
-		/// a tooltip, a blank mesh for each mass variant (a cube whose vertex colours put it all in colour slot 0) with the
-		/// preset's paint on them (a paintable preset if none).
+		/// A box part of the given component and size: one collider, a snap zone on each face, the resizer of the given
+		/// type if any (a scale resizer scales the mesh and collider; a mesh resizer moves the mesh's and the mesh
+		/// collider's outer vertices), a tooltip, a blank mesh for each mass variant (a cube whose vertex colours put it
+		/// all in colour slot 0) with the preset's paint on them (a paintable preset if none); then the fill's own pieces.
 		/// </summary>
-		static public GameObject Box(string name, Type type, Vector3Int size, bool resizable, LorbetorMaterialPreset preset, Action<Part> fill)
+		static public GameObject Box(string name, Type type, Vector3Int size, Type resizerType, LorbetorMaterialPreset preset, Action<Part> fill)
 		{
 			return StandIn.CreatePrefab(name, (go) => {
 				go.AddComponent<Interactable>();
 				Part part = (Part) go.AddComponent(type);
-				fill?.Invoke(part);
 				AttachGrabbable attach = go.AddComponent<AttachGrabbable>();
 				Highlightable highlight = go.AddComponent<Highlightable>();
+				bool meshResized = resizerType != null && typeof(MeshResizer).IsAssignableFrom(resizerType);
 
 				GameObject mesh = Scenes.Child(go, "Mesh");
-				mesh.transform.localScale = size;
+				if (!meshResized)
+					mesh.transform.localScale = size;
 				PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
 				Renderer[] renderers = new Renderer[variants.Length];
-				Mesh cube = BlankCube();
+				Mesh cube = BlankCube(meshResized ? (Vector3) size : Vector3.one);
 				for (int i = 0; i < variants.Length; i++)
 				{
 					GameObject variant = Scenes.Child(mesh, ((MassVariantTag) i).ToString());
@@ -117,8 +120,12 @@ namespace Lorbetor.Host
 				StandIn.Set(part, "m_PartMaterial", paint);
 
 				GameObject colliderGO = Scenes.Child(go, "Collider");
-				BoxCollider collider = colliderGO.AddComponent<BoxCollider>();
-				collider.size = size;
+				Collider collider;
+				if (meshResized)
+					colliderGO.AddComponent<MeshCollider>().sharedMesh = cube;
+				else
+					colliderGO.AddComponent<BoxCollider>().size = size;
+				collider = colliderGO.GetComponent<Collider>();
 				float volume = size.x * size.y * size.z;
 
 				GameObject snaps = Scenes.Child(go, "Snaps");
@@ -131,15 +138,21 @@ namespace Lorbetor.Host
 					}
 				}
 
-				if (resizable)
+				if (resizerType != null)
 				{
-					ScaleResizer resizer = go.AddComponent<ScaleResizer>();
+					ResizerBase resizer = (ResizerBase) go.AddComponent(resizerType);
 					StandIn.Set(resizer, "m_MeshTransform", mesh.transform);
 					StandIn.Set(resizer, "m_Size", size);
 					StandIn.Set(resizer, "m_MinSize", Vector3Int.one);
 					StandIn.Set(resizer, "m_MaxSize", new Vector3Int(10, 10, 10));
 					StandIn.Set(part, "m_ResizerComp", resizer);
-					colliderGO.AddComponent<BoxColliderResizer>();
+					if (meshResized)
+					{
+						StandIn.Set(resizer, "m_Slice", new Bounds(Vector3.zero, (Vector3) size * 0.5f));
+						colliderGO.AddComponent<MeshColliderResizer>();
+					}
+					else
+						colliderGO.AddComponent<BoxColliderResizer>();
 					snaps.AddComponent<SnapResizer>();
 				}
 
@@ -155,6 +168,7 @@ namespace Lorbetor.Host
 				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { volume });
 				StandIn.Set(part, "m_MeshVariants", variants);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
+				fill?.Invoke(part);
 			});
 		}
 
@@ -174,10 +188,11 @@ namespace Lorbetor.Host
 		/// A unit cube centred on its origin, four vertices a face (texture coordinates across each face), white vertices:
 		/// the red channel of a vertex colour names its colour slot (1 for slot 0, 0.9 for slot 1...).
 		/// </summary>
-		static private Mesh BlankCube()
+		static private Mesh BlankCube(Vector3 inSize)
 		{
 			List<Vector3> vertices = new List<Vector3>();
 			List<Vector2> uvs = new List<Vector2>();
+			List<Vector3> normals = new List<Vector3>();
 			List<int> triangles = new List<int>();
 			foreach (Vector3 normal in AllFaces)
 			{
@@ -187,8 +202,9 @@ namespace Lorbetor.Host
 				for (int corner = 0; corner < 4; corner++)
 				{
 					Vector2 uv = new Vector2(corner == 1 || corner == 2 ? 1 : 0, corner >= 2 ? 1 : 0);
-					vertices.Add((normal + right * (uv.x * 2 - 1) + up * (uv.y * 2 - 1)) * 0.5f);
+					vertices.Add(Vector3.Scale(normal + right * (uv.x * 2 - 1) + up * (uv.y * 2 - 1), inSize) * 0.5f);
 					uvs.Add(uv);
+					normals.Add(normal);
 				}
 				triangles.AddRange(new int[] { first, first + 2, first + 1, first, first + 3, first + 2 });
 			}
@@ -196,6 +212,7 @@ namespace Lorbetor.Host
 			mesh.name = "BlankCube";
 			mesh.vertices = vertices.ToArray();
 			mesh.uv = uvs.ToArray();
+			mesh.normals = normals.ToArray();
 			mesh.colors = vertices.ConvertAll((v) => Color.white).ToArray();
 			mesh.triangles = triangles.ToArray();
 			return mesh;

@@ -320,7 +320,8 @@ namespace Lorbetor.Host
 			StandIn.Set(parts, "m_PoolRoot", UI<RectTransform>(parts.transform, "ButtonPool"));
 			StandIn.Set(parts, "m_DummyItemParent", UI<RectTransform>(parts.transform, "DummyNodes"));
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
-			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton(go, categories)).GetComponent<PartButton>());
+			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton<PartButton>(go, categories)).GetComponent<PartButton>());
+			StandIn.Set(parts, "m_SingletonButtonTemplate", StandIn.CreatePrefab("SingletonButton", (go) => BuildPartButton<SingletonButton>(go, categories)).GetComponent<SingletonButton>());
 			return parts;
 		}
 
@@ -463,10 +464,10 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// A part button: icon, lock icon, tooltip, badge node with its "new", "gift" and "featured" badges.
 		/// </summary>
-		static private void BuildPartButton(GameObject go, CategoryListUI categories)
+		static private void BuildPartButton<T>(GameObject go, CategoryListUI categories) where T : PartButton
 		{
 			go.AddComponent<RectTransform>();
-			PartButton button = go.AddComponent<PartButton>();
+			PartButton button = go.AddComponent<T>();
 			go.AddComponent<Interactable>();
 			button.targetGraphic = go.AddComponent<Image>();
 			StandIn.Set(button, "m_Icon", UI<Image>(go.transform, "Icon"));

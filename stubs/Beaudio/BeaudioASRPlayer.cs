@@ -1,8 +1,9 @@
-// Replacement of Beaudio's BeaudioASRPlayer, written from how Lorbetor calls it: plays an attack, a sustained loop and a release event on an audio object.
+// Replacement of Beaudio's BeaudioASRPlayer, written from how Lorbetor calls it: plays an attack, a sustained loop and a release event on an audio object;
+// a value, as the game holds it: one not yet created stops nothing.
 // It sits in the global namespace: Lorbetor's callers reach it without importing Beaudio.
 using Beaudio;
 
-public sealed class BeaudioASRPlayer
+public struct BeaudioASRPlayer
 {
 	public struct FadeSettings
 	{
