@@ -24,6 +24,7 @@ namespace Lorbetor.Host
 			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
 			Menu.BuildOptions(canvas);
 			GameObject credits = Menu.BuildCredits(canvas);
+			MenuExtras.BuildSceneList(canvas);
 
 			Button creditsButton = Menu.UI<Button>(mainMenu.transform, "CreditsButton");
 			StandIn.AddPersistentListener(creditsButton.onClick, credits.SetActive, true);

@@ -1,6 +1,8 @@
+using System.Linq;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Lorbetor.Tests.ChallengeRun;
@@ -24,6 +26,19 @@ namespace Lorbetor.Tests
 			Assert.Equal(FirstDelivery, Field<TMP_Text>(popup, "m_TitleText").text);
 			Assert.Equal("Deliver the package to the goal", Field<TMP_Text[]>(popup, "m_ObjectiveDescr")[0].text);
 			Assert.True(Field<Button>(popup, "m_PlayButton").interactable);
+		}
+
+		[Fact]
+		public void SceneListShowsTheBuildsScenesAndLoadsTheOneClicked()
+		{
+			Boot();
+			SceneListUI list = Object.FindObjectOfType<SceneListUI>();
+			Assert.Equal(new[] { "Splash", "Loader", "MainMenu", "FirstDelivery_Cooked", "Collector_Cooked", "Sandbox_Cooked" }, list.items.Select(b => b.label.text));
+
+			Click(list.items.First(b => b.label.text == "Collector_Cooked"));
+			GameRun.StepUntil(() => Session() is IntroSession || Session() is TutorialSession);
+			Assert.Equal("Assets/Scenes/Challenges/Collector_Cooked.unity", SceneManager.GetActiveScene().path);
+			Assert.Same(Resources.Load<ChallengeMetadata>("Challenges/Collector"), Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata"));
 		}
 	}
 }
