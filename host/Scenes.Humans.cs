@@ -16,7 +16,7 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private void BuildHumanPark(Scene scene)
 		{
-			RSEntityMgr entities = BuildHumanLevel();
+			RSEntityMgr entities = BuildHumanLevel("HumanPark");
 
 			Transform pathA = new GameObject("PathA").transform;
 			pathA.position = new Vector3(0, 0, -10);
@@ -55,7 +55,7 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private void BuildHumanStage(Scene scene)
 		{
-			RSEntityMgr entities = BuildHumanLevel();
+			RSEntityMgr entities = BuildHumanLevel("HumanStage");
 
 			HumanAdultController prefab = Humans.AdultPrefab();
 			Transform path = new GameObject("PathA").transform;
@@ -94,7 +94,7 @@ namespace Lorbetor.Host
 		/// The managers of a level with people: the rule-script system (started by the scene's preload), the Playspace
 		/// with its prop manager, the penalty and shutdown managers, the robot manager and the shutdown bar.
 		/// </summary>
-		static private RSEntityMgr BuildHumanLevel()
+		static private RSEntityMgr BuildHumanLevel(string inLevel)
 		{
 			GameObject scripting = new GameObject("RuleScript");
 			RSSystem system = scripting.AddComponent<RSSystem>();
@@ -107,12 +107,12 @@ namespace Lorbetor.Host
 
 			GameObject level = new GameObject("Level");
 			level.AddComponent<PreloadController>();
-			StandIn.Set(level.AddComponent<Playspace>(), "m_PropManager", Child<PropManager>(level, "PropManager"));
+			level.AddComponent<InventoryPreloader>();
+			BuildRobotSpace(level);
+			BuildLevelPlayers(level, inLevel);
 			StandIn.Set(level.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
 			StandIn.Set(level.AddComponent<PenaltyManager>(), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
 			level.AddComponent<ShutdownManager>();
-
-			AddRobotManager(level);
 
 			GameObject ui = new GameObject("ShutdownUI");
 			ShutdownUI shutdownUI = ui.AddComponent<ShutdownUI>();

@@ -25,6 +25,7 @@ namespace Lorbetor.Host
 			root.AddComponent<PreloadController>();
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
+			BuildLevelPlayers(root, "Props");
 
 			BuildDamagesHUD(root);
 			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
@@ -37,8 +38,29 @@ namespace Lorbetor.Host
 				BuildDestructible(row.gameObject, "TestVase" + i, new Vector3(i, 0, 3), 5f, 5f, 2);
 
 			BuildObjectives(root);
-			BuildDebugConsole(root);
 			BuildEmailSignUp(root);
+		}
+
+		/// <summary>
+		/// The players of a level, with the desktop screen that the challenges have (its play and stop buttons take the level live and back),
+		/// and the level's ChallengeManager, which starts the player once the level is loaded (its metadata in Resources/Challenges).
+		/// </summary>
+		static private PlayerManager BuildLevelPlayers(GameObject inRoot, string inLevel)
+		{
+			ChallengeManager manager = Child<ChallengeManager>(inRoot, "ChallengeManager");
+			StandIn.Set(manager, "m_InitCamera", Child<Camera>(manager.gameObject, "InitCamera"));
+			StandIn.Set(manager, "m_ProgressionConfig", Resources.Load<ProgressionConfig>("Progression/ProgressionConfig"));
+			StandIn.Set(manager, "m_FallbackMetadata", Resources.Load<ChallengeMetadata>("Challenges/" + inLevel));
+			StandIn.Set(inRoot.GetComponentInChildren<Playspace>(), "m_ChallengeManager", manager);
+
+			PlayerManager players = BuildPlayers();
+			DesktopPlayer desktop = players.GetComponentInChildren<DesktopPlayer>(true);
+			BuildInventoryUI(desktop);
+			DesktopUI ui = desktop.UI;
+			SetLiveMode setLive = ui.bottomBar.gameObject.AddComponent<SetLiveMode>();
+			StandIn.AddPersistentListener(((Button) ui.bottomBar.playButton.selectable).onClick, setLive.SetMode, true);
+			StandIn.AddPersistentListener(((Button) ui.bottomBar.stopButton.selectable).onClick, setLive.SetMode, false);
+			return players;
 		}
 
 		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty that counts the objects the robot breaks.</summary>
@@ -69,16 +91,20 @@ namespace Lorbetor.Host
 			return objective;
 		}
 
-		/// <summary>The debug console: a command line (a keyboard field, focused when the console opens) and its submit button.</summary>
+		/// <summary>The debug console: its panel (hidden until the console's key opens it) with a command line (a keyboard field, focused when the console opens) and its submit button.</summary>
 		static public DebugConsole BuildDebugConsole(GameObject inRoot)
 		{
-			GameObject console = Child<Canvas>(inRoot, "DebugConsole").gameObject;
-			KeyboardField field = BuildKeyboardField(console, "CommandLine", Keyboard.Mode.Standard, string.Empty);
+			GameObject console = Child(inRoot, "DebugConsole");
+			GameObject panel = Child<Canvas>(console, "Panel").gameObject;
+			KeyboardField field = BuildKeyboardField(panel, "CommandLine", Keyboard.Mode.Standard, string.Empty);
 			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
 			StandIn.Set(command, "m_SubmitButton", Child<Button>(field.gameObject, "Submit"));
+			panel.SetActive(false);
 
-			return console.AddComponent<DebugConsole>();
+			DebugConsole debug = console.AddComponent<DebugConsole>();
+			StandIn.Set(debug, "m_Panel", panel);
+			return debug;
 		}
 
 		/// <summary>The HUD's damages tag: a bar that drops in, a swinging tag with the total, and the amounts that float up.</summary>
@@ -91,6 +117,7 @@ namespace Lorbetor.Host
 			damages.tagRigidbody = Child<Rigidbody>(go, "Tag");
 			damages.damageTotal = Child<Text>(damages.tagRigidbody.gameObject, "Total");
 			damages.poolRoot = Child(canvas, "FloatingPool").transform;
+			damages.poolRoot.gameObject.SetActive(false);
 
 			Text amount = Child<Text>(canvas, "Amount");
 			amount.transform.localPosition = new Vector3(0, 40, 0);

@@ -22,7 +22,9 @@ namespace Lorbetor.Host
 
 			GameObject root = new GameObject("Level");
 			root.AddComponent<PreloadController>();
-			root.AddComponent<Playspace>();
+			root.AddComponent<InventoryPreloader>();
+			BuildRobotSpace(root);
+			BuildLevelPlayers(root, "RuleScriptLevel");
 			StandIn.Set(root.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
 
 			GameObject counter = ScriptEntity("Counter", "RuleScriptLevel/Counter");

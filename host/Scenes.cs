@@ -18,7 +18,11 @@ namespace Lorbetor.Host
 		{
 			// A cooked scene (the build's copy, "X_Cooked") is scene X.
 			MethodInfo build = typeof(Scenes).GetMethod("Build" + Path.GetFileNameWithoutExtension(Cooking.CookingUtil.GetUncookedPath(scenePath)), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-			return build != null ? (Action<Scene>) Delegate.CreateDelegate(typeof(Action<Scene>), build) : null;
+			if (build == null)
+				return null;
+			Action<Scene> buildScene = (Action<Scene>) Delegate.CreateDelegate(typeof(Action<Scene>), build);
+			// the game keeps its debug console in every scene
+			return (scene) => { buildScene(scene); BuildDebugConsole(new GameObject("Debug")); };
 		}
 
 		/// <summary>A child object holding the component.</summary>

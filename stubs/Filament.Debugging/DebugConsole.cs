@@ -5,25 +5,40 @@ using UnityEngine;
 namespace Filament.Debugging
 {
 	/// <summary>
-	/// The debug console: it starts the console components below it and updates those that are open.
+	/// The debug console: it starts the console components below it; its key shows its panel and opens the components
+	/// that start open, and hides it again; it updates those that are open.
 	/// </summary>
 	public class DebugConsole : MonoBehaviour
 	{
+		[SerializeField] private KeyCode m_ToggleKey = KeyCode.F12;
+		[SerializeField] private GameObject m_Panel = null;
+
 		private readonly List<ConsoleComponent> m_Components = new List<ConsoleComponent>();
 
 		private void Awake()
 		{
 			GetComponentsInChildren(true, m_Components);
 			foreach (ConsoleComponent component in m_Components)
-			{
 				component.Initialize(this);
-				if (component.StartOpen())
-					component.SetOpen(true);
+		}
+
+		private void SetOpen(bool inbOpen)
+		{
+			if (inbOpen)
+				m_Panel.SetActive(true);
+			foreach (ConsoleComponent component in m_Components)
+			{
+				if (!inbOpen || component.StartOpen())
+					component.SetOpen(inbOpen);
 			}
+			if (!inbOpen)
+				m_Panel.SetActive(false);
 		}
 
 		private void Update()
 		{
+			if (Input.GetKeyDown(m_ToggleKey))
+				SetOpen(!m_Panel.activeSelf);
 			for (int i = 0; i < m_Components.Count; i++)
 			{
 				ConsoleComponent component = m_Components[i];

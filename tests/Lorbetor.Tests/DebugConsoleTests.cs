@@ -5,12 +5,13 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>The debug console of the props level (host/Scenes.Props.cs): commands typed on its command line run.</summary>
+	/// <summary>The debug console that every scene holds (host/Scenes.Props.cs): opened by its key, the commands typed on its command line run.</summary>
 	public class DebugConsoleTests
 	{
-		/// <summary>Types the text on the keyboard, a key at a time, and presses Return.</summary>
+		/// <summary>Opens the console with its key, types the text on the keyboard, a key at a time, presses Return and closes the console.</summary>
 		static private void Type(string inText)
 		{
+			ChallengeRun.Press(KeyCode.F12);
 			foreach (char c in inText + "\n")
 			{
 				KeyCode key = c == ' ' ? KeyCode.Space : c == '\n' ? KeyCode.Return
@@ -25,6 +26,7 @@ namespace Lorbetor.Tests
 					StandIn.ReleaseKey(KeyCode.LeftShift);
 				StandIn.Step();
 			}
+			ChallengeRun.Press(KeyCode.F12);
 		}
 
 		static private bool[] ActiveVases()
@@ -45,28 +47,29 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void AutoWinCompletesTheRequiredObjectivesOnly()
+		public void InAChallengeAutoWinCompletesTheRequiredObjectivesAndAMistypedCommandWarnsAndDoesNothing()
 		{
-			PropsRun.Open();
+			ChallengeRun.OpenChallenges();
+			ChallengeRun.PlayToBuildPhase(ChallengeRun.FirstDelivery);
+			RSBoolObjective deliver = PropsRun.Find<RSBoolObjective>("DeliverObjective");
+
+			Type("autoWim");
+			Assert.False(deliver.IsComplete());
+			Assert.Contains(StandIn.Log, (l) => l.Key == LogType.Warning && l.Value.Contains("autowim does not exist"));
 
 			Type("autoWin");
-
-			Assert.True(PropsRun.Find<RSBoolObjective>("MakeCoffee").IsComplete());
-			Assert.Equal(5, PropsRun.Find<RSCounterObjective>("ServeCups").CurrentCount());
-			Assert.False(PropsRun.Find<RSBoolObjective>("SecretCup").IsComplete());
-			Assert.Equal(0, PropsRun.Find<RSCounterObjective>("Breakage").CurrentCount());
+			Assert.True(deliver.IsComplete());
+			Assert.False(PropsRun.Find<RSBoolObjective>("BellObjective").IsComplete());
 		}
 
 		[Fact]
-		public void UnknownCommandOrBadArgumentRunsNothing()
+		public void BadArgumentRunsNothing()
 		{
 			PropsRun.Open();
 
-			Type("destructibles 1");
 			Type("destructible x");
 
 			Assert.Equal(new[] { true, true, true }, ActiveVases());
-			Assert.Contains(StandIn.Log, (l) => l.Key == LogType.Warning && l.Value.Contains("destructibles does not exist"));
 		}
 	}
 }

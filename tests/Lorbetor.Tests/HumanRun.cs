@@ -12,13 +12,15 @@ namespace Lorbetor.Tests
 	{
 		static public HumanAdultController Park(string inHuman)
 		{
-			Open("Assets/Scenes/Tests/HumanPark.unity");
+			GameRun.BootToMainMenu();
+			PropsRun.Load("HumanPark");
 			return GameObject.Find(inHuman).GetComponent<HumanAdultController>();
 		}
 
 		static public HumanAdultController Stage(string inHuman)
 		{
-			Open("Assets/Scenes/Tests/HumanStage.unity");
+			GameRun.BootToMainMenu();
+			PropsRun.Load("HumanStage");
 			return GameObject.Find(inHuman).GetComponent<HumanAdultController>();
 		}
 
@@ -27,19 +29,10 @@ namespace Lorbetor.Tests
 			return GameObject.Find(inName).GetComponent<T>();
 		}
 
-		static private void Open(string inPath)
-		{
-			GameRun.BootToMainMenu();
-			StandIn.RegisterScene(inPath, Scenes.For(inPath));
-			SceneManager.LoadScene(inPath);
-			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == inPath && PreloadController.current.state == PreloadController.State.Loaded);
-		}
-
-		/// <summary>Goes live (or back) at once, as the shutdown meter does.</summary>
+		/// <summary>Goes live (or back) with the desktop screen's play and stop buttons.</summary>
 		static public void SetLive(bool inLive)
 		{
-			Playspace.SetLiveMode(inLive, true);
-			StandIn.Step(2);
+			PropsRun.SetLive(inLive);
 		}
 
 		/// <summary>A claw robot, as a part button spawns it; in live mode its palm, fingers are RoBits.</summary>

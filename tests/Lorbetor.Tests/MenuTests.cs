@@ -33,7 +33,7 @@ namespace Lorbetor.Tests
 		{
 			Boot();
 			SceneListUI list = Object.FindObjectOfType<SceneListUI>();
-			Assert.Equal(new[] { "Splash", "Loader", "MainMenu", "FirstDelivery_Cooked", "Collector_Cooked", "Sandbox_Cooked" }, list.items.Select(b => b.label.text));
+			Assert.Equal(new[] { "Splash", "Loader", "MainMenu", "FirstDelivery_Cooked", "Collector_Cooked", "Sandbox_Cooked", "Props", "HumanPark", "HumanStage", "RuleScriptLevel" }, list.items.Select(b => b.label.text));
 
 			Click(list.items.First(b => b.label.text == "Collector_Cooked"));
 			GameRun.StepUntil(() => Session() is IntroSession || Session() is TutorialSession);

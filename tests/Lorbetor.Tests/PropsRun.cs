@@ -1,4 +1,4 @@
-using Lorbetor.Host;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -10,10 +10,15 @@ namespace Lorbetor.Tests
 		static public void Open()
 		{
 			GameRun.BootToMainMenu();
-			if (SceneUtility.GetBuildIndexByScenePath(Scenes.PropsScenePath) < 0)
-				StandIn.RegisterScene(Scenes.PropsScenePath, Scenes.For(Scenes.PropsScenePath));
-			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), Scenes.PropsScenePath);
-			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
+			Load("Props");
+		}
+
+		/// <summary>From the main menu, clicks the level on the scene list and waits until it is loaded.</summary>
+		static public void Load(string inScene)
+		{
+			ChallengeRun.Click(Object.FindObjectOfType<SceneListUI>().items.First((b) => b.label.text == inScene));
+			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded
+				&& SceneManager.GetActiveScene().name == inScene && PlayerManager.activePlayer != null);
 		}
 
 		static public T Find<T>(string inPath) where T : Component
@@ -21,10 +26,11 @@ namespace Lorbetor.Tests
 			return GameObject.Find(inPath).GetComponent<T>();
 		}
 
-		/// <summary>Goes live or back with the play and stop buttons (SetLiveMode), and waits for the change.</summary>
+		/// <summary>Goes live or back with the desktop screen's play and stop buttons, and waits for the change.</summary>
 		static public void SetLive(bool inLive)
 		{
-			Object.FindObjectOfType<SetLiveMode>().SetMode(inLive);
+			BottomBarUI bar = PlayerManager.desktopPlayer.UI.bottomBar;
+			ChallengeRun.Click((inLive ? bar.playButton : bar.stopButton).selectable);
 			GameRun.StepUntil(() => Playspace.liveMode == inLive, 120);
 			StandIn.Step(3);
 		}

@@ -42,6 +42,8 @@ namespace Lorbetor.Tests
 			Assert.Equal(Vector3.zero, full.transform.localPosition);
 			Assert.Equal(0f, damages.totalDamages);
 			Assert.False(damages.tagRigidbody.gameObject.activeSelf);
+			StandIn.Step(90);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Value.Contains("InvalidOperationException"));
 		}
 
 		[Fact]

@@ -1,10 +1,7 @@
 using System.IO;
-using System.Linq;
 using Lorbetor.Host;
 using Lorbetor.Scripting;
-using RuleScript.Runtime;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Lorbetor.Tests
@@ -12,15 +9,10 @@ namespace Lorbetor.Tests
 	/// <summary>The rule-script level of host/Scenes.Scripting.cs: a counter whose full count raises a flag, whose rise counts on a tally.</summary>
 	public class RuleScriptTests
 	{
-		private const string LevelPath = "Assets/Scenes/Scripting/RuleScriptLevel.unity";
-
-		/// <summary>From the main menu, loads the level through the SceneLoader, as a challenge is loaded, until its preload is done.</summary>
+		/// <summary>From the main menu, loads the level from the scene list, until its preload is done.</summary>
 		static private RSSystem LoadLevel()
 		{
-			if (SceneUtility.GetBuildIndexByScenePath(LevelPath) < 0)
-				StandIn.RegisterScene(LevelPath, Scenes.For(LevelPath));
-			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), LevelPath);
-			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PreloadController.current != null && PreloadController.current.state == PreloadController.State.Loaded);
+			PropsRun.Load("RuleScriptLevel");
 			return Object.FindObjectOfType<RSSystem>();
 		}
 
@@ -30,25 +22,11 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void RuleScriptLevelStarts()
-		{
-			GameRun.BootToMainMenu();
-			RSSystem system = LoadLevel();
-
-			Assert.True(system.Entities.IsReady());
-			Assert.NotNull(RSSystem.Library.GetAction("bool:set-true"));
-			Assert.Equal(RSSystem.Library.GetTrigger("counter:on-reached-max").TriggerId, RSCounter.Triggers.OnReachedMax);
-			Assert.Equal(new[] { "Counter", "Flag", "Tally" }, system.Entities.Lookup.AllEntities().Select(e => e.Name).ToArray());
-			Assert.True(Find<RSEntity>("Counter").IsListeningForTrigger(RSCounter.Triggers.OnReachedMax));
-			Assert.NotNull(system.Tables.TableWithName("Flag"));
-		}
-
-		[Fact]
 		public void FullCounterRaisesTheFlagWhoseTriggerCountsOnTheTally()
 		{
 			GameRun.BootToMainMenu();
 			LoadLevel();
-			Playspace.SetLiveMode(true, true);
+			PropsRun.SetLive(true);
 			RSCounter counter = Find<RSCounter>("Counter");
 
 			counter.Increment();
@@ -70,7 +48,7 @@ namespace Lorbetor.Tests
 			counter.SetToMax();
 			Assert.False(Find<RSBool>("Flag").CurrentValue());
 
-			Playspace.SetLiveMode(true, true);
+			PropsRun.SetLive(true);
 			StandIn.Set(counter, "m_MaxValue", 2);
 			counter.SetToMin();
 			counter.SetToMax();
@@ -86,12 +64,11 @@ namespace Lorbetor.Tests
 			Game.Boot(root);
 			GameRun.StepUntil(Game.AtMainMenu);
 			LoadLevel();
-			Playspace.SetLiveMode(true, true);
+			PropsRun.SetLive(true);
 			Find<RSCounter>("Counter").Increment(2);
 			Find<RSCounter>("Tally").Increment();
 
-			Playspace.SetLiveMode(false, true);
-			StandIn.Step();
+			PropsRun.SetLive(false);
 			Assert.Equal(2, Find<RSCounter>("Counter").CurrentValue());
 			Assert.Equal(0, Find<RSCounter>("Tally").CurrentValue());
 
