@@ -219,12 +219,16 @@ namespace Lorbetor.Host
 			return completion;
 		}
 
-		/// <summary>The challenge card: its button opens the challenge popup (wired in the scene), then tells it the challenge.</summary>
+		/// <summary>
+		/// The challenge card: its button opens the challenge popup (wired in the scene), then tells it the challenge.
+		/// The button is the card's unlocked look: a locked card shows its lock instead, and can't be selected.
+		/// </summary>
 		static private Component ChallengeCard(Transform poolRoot, ScrollRect scroll, GameObject popup)
 		{
 			RectTransform card = UI(poolRoot, "ChallengeSelectItem");
 			Component item = Add(card.gameObject, "Lorbetor.ChallengeSelectItem");
-			Button select = card.gameObject.AddComponent<Button>();
+			ChallengeUIItem_Anim anim = LockAnim<ChallengeUIItem_Anim>(card);
+			Button select = card.Find("Unlocked").gameObject.AddComponent<Button>();
 			StandIn.AddPersistentListener(select.onClick, popup.SetActive, true);
 			StandIn.Set(item, "m_SelectButton", select);
 			StandIn.Set(item, "m_TitleText", UI<TextMeshProUGUI>(card, "Title"));
@@ -235,7 +239,7 @@ namespace Lorbetor.Host
 			StandIn.Set(item, "m_ThumbnailImage", UI<Image>(card, "Thumbnail"));
 			StandIn.Set(item, "m_ThumbnailBackground", UI<Image>(card, "ThumbnailBackground"));
 			StandIn.Set(item, "m_ObjectiveCompletion", Completion(card));
-			StandIn.Set(item, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));
+			StandIn.Set(item, "m_ChallengeAnim", anim);
 			StandIn.Set(item, "m_ScrollRect", scroll);
 			RectTransform unavailable = UI(card, "Unavailable");
 			unavailable.gameObject.SetActive(false);

@@ -125,7 +125,7 @@ namespace Lorbetor.Host
 			return field;
 		}
 
-		static private OverwritePopup BuildOverwritePopup(GameObject inParent, RobotTagLibrary inTags)
+		static internal OverwritePopup BuildOverwritePopup(GameObject inParent, RobotTagLibrary inTags)
 		{
 			OverwritePopup popup = BrowserChild<OverwritePopup>(inParent, "OverwritePopup");
 			GameObject go = popup.gameObject;

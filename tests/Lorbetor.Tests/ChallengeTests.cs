@@ -224,5 +224,59 @@ namespace Lorbetor.Tests
 			});
 			Assert.Equal(new[] { typeof(ChallengeSession) }, sessions);
 		}
+	
+		[Fact]
+		public void LockedCardCantBePlayedUntilFirstDeliveryIsDone()
+		{
+			string root = GameRun.NewDataRoot();
+			Restart(root);
+			ShowChallenges();
+			Assert.True(IsLocked(Card(Collector)));
+			Click(Card(Collector).transform);
+			StandIn.Step(2);
+			Assert.False(Object.FindObjectOfType<ChallengePopupUI>(true).gameObject.activeSelf);
+
+			Earned("FirstDelivery", 0);
+			Restart(root);
+			ShowChallenges();
+			GameRun.StepUntil(() => !IsLocked(Card(Collector)));
+			Play<TutorialSession>(Collector);
+		}
+
+		[Fact]
+		public void DoneOnTheHudWaitsForTheRequiredObjectives()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			ObjectivesCompleteUI complete = Object.FindObjectOfType<ObjectivesCompleteUI>();
+			Click(Field<Button>(complete, "m_DoneButton"));
+			StandIn.Step(10);
+			Assert.IsType<ChallengeSession>(Session());
+
+			GoLive();
+			Enter("Goal", "Package");
+			Click(Field<Button>(complete, "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+		}
+
+		[Fact]
+		public void ResultsSaveTheNamedRobotOnDoneAndReturnToTheChallenges()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			BuildRun.Place(new GameObject("Hand").AddComponent<Hand>(), "Block", new Vector3(0, 1, 0));
+			GoLive();
+			Enter("Goal", "Package");
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			Assert.True(Field<Toggle>(results, "m_SaveOnContinue").isOn);
+
+			Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField").text = "Courier";
+			StandIn.Step(2);
+			Click(Field<Button>(results, "m_DoneButton"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
+			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));
+		}
 	}
 }
