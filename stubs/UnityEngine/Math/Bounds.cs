@@ -40,6 +40,12 @@ namespace UnityEngine
 			return point.x >= aMin.x && point.x <= aMax.x && point.y >= aMin.y && point.y <= aMax.y && point.z >= aMin.z && point.z <= aMax.z;
 		}
 
+		public bool Intersects(Bounds bounds)
+		{
+			Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
+			return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
+		}
+
 		public Vector3 ClosestPoint(Vector3 point)
 		{
 			Vector3 aMin = min, aMax = max;

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), other queries hit nothing; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), overlaps meet their world bounds; settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -108,7 +108,8 @@ namespace UnityEngine
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return false;
+			RaycastHit hitInfo;
+			return Raycast(origin, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 		}
 		/// <summary>The nearest enabled collider on the layers whose world bounds the ray enters; like PhysX, a ray does not hit a shape it starts in.</summary>
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -116,11 +117,8 @@ namespace UnityEngine
 			hitInfo = default(RaycastHit);
 			bool found = false;
 			Ray ray = new Ray(origin, direction);
-			foreach (Object obj in StandIn.FindAll(typeof(Collider), false))
+			foreach (Collider collider in Queried(layerMask, queryTriggerInteraction))
 			{
-				Collider collider = (Collider) obj;
-				if ((layerMask & (1 << collider.gameObject.layer)) == 0 || (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore))
-					continue;
 				if (collider.bounds.Contains(origin))
 					continue;
 				RaycastHit hit;
@@ -134,25 +132,33 @@ namespace UnityEngine
 		}
 		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return false;
+			RaycastHit hitInfo;
+			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 		}
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			hitInfo = default(RaycastHit);
-			return false;
+			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+		}
+
+		/// <summary>The enabled colliders of the loaded scenes on the layers, less the triggers when the query ignores them.</summary>
+		static private IEnumerable<Collider> Queried(int inLayerMask, QueryTriggerInteraction inTriggers)
+		{
+			foreach (Object obj in StandIn.FindAll(typeof(Collider), false))
+			{
+				Collider collider = (Collider) obj;
+				if (collider.enabled && (inLayerMask & (1 << collider.gameObject.layer)) != 0 && !(collider.isTrigger && inTriggers == QueryTriggerInteraction.Ignore))
+					yield return collider;
+			}
 		}
 
 		/// <summary>Every enabled collider on the layers that the ray hits (in no order, as many as the array holds), as Raycast finds them.</summary>
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			int count = 0;
-			foreach (Object obj in StandIn.FindAll(typeof(Collider), false))
+			foreach (Collider collider in Queried(layerMask, queryTriggerInteraction))
 			{
 				if (count >= results.Length)
 					break;
-				Collider collider = (Collider) obj;
-				if ((layerMask & (1 << collider.gameObject.layer)) == 0 || (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore))
-					continue;
 				if (collider.bounds.Contains(ray.origin))
 					continue;
 				RaycastHit hit;
@@ -166,13 +172,47 @@ namespace UnityEngine
 			return RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
+		/// <summary>The enabled colliders on the layers whose world bounds meet the oriented box (as many as the array holds).</summary>
 		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default(Quaternion), int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			Vector3[] axes = { orientation * Vector3.right, orientation * Vector3.up, orientation * Vector3.forward };
+			int count = 0;
+			foreach (Collider collider in Queried(mask, queryTriggerInteraction))
+				if (count < results.Length && BoxMeetsBounds(center, halfExtents, axes, collider.bounds))
+					results[count++] = collider;
+			return count;
 		}
+		/// <summary>The enabled colliders on the layers whose world bounds come within the radius of the position (as many as the array holds).</summary>
 		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			int count = 0;
+			foreach (Collider collider in Queried(layerMask, queryTriggerInteraction))
+				if (count < results.Length && (collider.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius)
+					results[count++] = collider;
+			return count;
+		}
+
+		/// <summary>Separating axes between a box with the given axes and an axis-aligned one: they meet when no axis parts them.</summary>
+		static private bool BoxMeetsBounds(Vector3 inCenter, Vector3 inHalfExtents, Vector3[] inAxes, Bounds inBounds)
+		{
+			Vector3[] world = { Vector3.right, Vector3.up, Vector3.forward };
+			List<Vector3> tests = new List<Vector3>(world);
+			tests.AddRange(inAxes);
+			foreach (Vector3 a in inAxes)
+				foreach (Vector3 w in world)
+					tests.Add(Vector3.Cross(a, w));
+			Vector3 between = inBounds.center - inCenter;
+			foreach (Vector3 axis in tests)
+			{
+				if (axis.sqrMagnitude < 1e-8f)
+					continue;
+				float reach = 0;
+				for (int i = 0; i < 3; i++)
+					reach += Mathf.Abs(Vector3.Dot(inAxes[i], axis)) * inHalfExtents[i] + Mathf.Abs(axis[i]) * inBounds.extents[i];
+				if (Mathf.Abs(Vector3.Dot(between, axis)) > reach)
+					return false;
+			}
+			return true;
 		}
 	}
 }
