@@ -11,10 +11,12 @@ namespace Lorbetor.Host
 			StandIn.Reset();
 			StandIn.SetDataRoot(dataRoot);
 			// a new process starts with the game's statics fresh; these outlive a game that ends in the same process (tests):
-			// the platform is found anew (the headset's, or the desktop) and nothing is copied
+			// the platform is found anew (the headset's, or the desktop), nothing is copied, and the language is the table's first
+			// until the saved settings apply theirs
 			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
 			Pasteboard.Set(string.Empty);
 			Assets.Register();
+			I2.Loc.LocalizationManager.CurrentLanguage = I2.Loc.LocalizationManager.GetAllLanguages()[0];
 			SceneLoaderConfig config = Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig");
 			foreach (string path in config.scenePaths)
 				StandIn.RegisterScene(path, Scenes.For(path));

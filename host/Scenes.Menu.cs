@@ -298,7 +298,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The pause menu's panels as the editor wires them: resume, the options panel (with the progress resets) and its back button,
+		/// The pause menu's panels as the editor wires them: resume, the options panel (the settings, the key bindings, the progress resets) and its back button,
 		/// the return-to texts. The options panel gives the confirm panel that the resets ask through while it is shown; in a level, it can also reset the tutorials.
 		/// </summary>
 		static public Transform WirePause(PauseMenuUI pause, bool inbInLevel)
@@ -329,6 +329,8 @@ namespace Lorbetor.Host
 				StandIn.Set(resetTutorial, "m_Message", new I2.Loc.LocalizedString("options/reset_tutorial"));
 				StandIn.AddPersistentListener(resetTutorial.gameObject.AddComponent<Button>().onClick, resetTutorial.ShowResetConfirmation);
 			}
+
+			MenuExtras.BuildSettings(options);
 
 			ConfirmPanel confirm = UI<ConfirmPanel>(pause.transform, "ConfirmPanel");
 			StandIn.Set(confirm, "m_ConfirmButton", UI<Button>(confirm.transform, "Confirm"));

@@ -1,15 +1,95 @@
+using I2.Loc;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Lorbetor.Host
 {
-	/// <summary>The main menu's own pieces: the debug scene list.</summary>
+	/// <summary>
+	/// The options panel's settings (audio, gameplay, view, video, key bindings), as the main menu and the pause menu hold them,
+	/// and the main menu's own pieces: the debug scene list.
+	/// </summary>
 	static internal class MenuExtras
 	{
-		/// <summary>The technical scene list: a button for each scene of the build (SceneLoaderConfig) that loads it.</summary>
-		static public SceneListUI BuildSceneList(Transform canvas)
+		/// <summary>The settings panels and the key bindings, inside the options panel; their resets ask through the options' confirm panel.</summary>
+		static public void BuildSettings(Transform inOptions)
 		{
-			RectTransform go = Menu.UI(canvas, "SceneList");
+			AudioSettingsUI audio = Menu.UI<AudioSettingsUI>(inOptions, "Audio");
+			StandIn.Set(audio, "m_SoundSlider", PropertySlider(audio.transform, "Sound"));
+			StandIn.Set(audio, "m_MusicSlider", PropertySlider(audio.transform, "Music"));
+			ResetButton(audio, "settings/reset_audio");
+
+			GameplaySettingsUI gameplay = Menu.UI<GameplaySettingsUI>(inOptions, "Gameplay");
+			StandIn.Set(gameplay, "m_LanguageDropdown", Menu.UI<TMP_Dropdown>(gameplay.transform, "Language"));
+			StandIn.Set(gameplay, "m_RestartNeededText", Menu.UI<TextMeshProUGUI>(gameplay.transform, "RestartNeeded"));
+			StandIn.Set(gameplay, "m_ResetHUDButton", Menu.UI<Button>(gameplay.transform, "ResetHUD"));
+			StandIn.Set(gameplay, "m_ResetHUDMessage", new LocalizedString("settings/reset_hud"));
+			ResetButton(gameplay, "settings/reset_gameplay");
+
+			ViewOptionsUI view = Menu.UI<ViewOptionsUI>(inOptions, "View");
+			foreach (string field in new string[] { "m_ShowBoundsToggle", "m_ShowRodXRaysToggle", "m_ShowTooltipGuidesToggle", "m_CommandTipsToggle", "m_GuideLinesToggle" })
+				StandIn.Set(view, field, Menu.UI<Toggle>(view.transform, field.Substring(2)));
+
+			VideoSettingsUI video = Menu.UI<VideoSettingsUI>(inOptions, "Video");
+			foreach (string field in new string[] { "m_ResolutionDropdown", "m_FullScreenModeDropdown", "m_VSyncDropdown", "m_ShadowsDropdown", "m_AmbientOcclusionDropdown", "m_AntialiasingDropdown", "m_ProfileDropdown", "m_FrameRateDropdown" })
+				StandIn.Set(video, field, Menu.UI<TMP_Dropdown>(video.transform, field.Substring(2)));
+			StandIn.Set(video, "m_Metadata", Resources.Load<VideoSettingsMetadata>("Settings/VideoSettingsMetadata"));
+			ResetButton(video, "settings/reset_video");
+
+			KeyBindingsUI keys = Menu.UI<KeyBindingsUI>(inOptions, "KeyBindings");
+			StandIn.Set(keys, "m_ListView", Menu.UI<ItemView>(keys.transform, "List"));
+			StandIn.Set(keys, "m_ItemTemplate", StandIn.CreatePrefab("HotKeyItem", HotKeyItemPrefab).GetComponent<HotKeyItem>());
+			StandIn.Set(keys, "m_HeaderTemplate", StandIn.CreatePrefab("Header", (go) => { go.AddComponent<RectTransform>(); go.AddComponent<TextMeshProUGUI>(); }).GetComponent<TextMeshProUGUI>());
+			StandIn.Set(keys, "m_PoolRoot", Menu.UI(keys.transform, "Pool"));
+			StandIn.Set(keys, "m_Names", Resources.Load<KeyCodeNames>("Settings/KeyCodeNames"));
+			ResetButton(keys, "settings/reset_keys");
+		}
+
+		static private void ResetButton(MonoBehaviour inPanel, string inMessage)
+		{
+			Button button = Menu.UI<Button>(inPanel.transform, "Reset");
+			StandIn.Set(inPanel, "m_ResetButton", button);
+			StandIn.Set(inPanel, "m_ResetButtonText", Menu.UI<TextMeshProUGUI>(button.transform, "Text"));
+			StandIn.Set(inPanel, "m_ResetTitle", new LocalizedString("settings/reset"));
+			StandIn.Set(inPanel, "m_ResetMessage", new LocalizedString(inMessage));
+		}
+
+		static private PropertySlider PropertySlider(Transform inParent, string inName)
+		{
+			PropertySlider control = Menu.UI<PropertySlider>(inParent, inName);
+			Slider slider = Menu.UI<Slider>(control.transform, "Slider");
+			slider.fillRect = Menu.UI(slider.transform, "Fill");
+			slider.handleRect = Menu.UI(slider.transform, "Handle");
+			StandIn.Set(control, "m_Slider", slider);
+			return control;
+		}
+
+		/// <summary>A key binding's row: its name, and a picker for its key and one for its other key.</summary>
+		static private void HotKeyItemPrefab(GameObject inGO)
+		{
+			inGO.AddComponent<RectTransform>();
+			HotKeyItem item = inGO.AddComponent<HotKeyItem>();
+			StandIn.Set(item, "m_Picker", Picker(inGO.transform, "Picker"));
+			StandIn.Set(item, "m_PickerLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "PickerLabel"));
+			StandIn.Set(item, "m_AltPicker", Picker(inGO.transform, "AltPicker"));
+			StandIn.Set(item, "m_AltPickerLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "AltPickerLabel"));
+			StandIn.Set(item, "m_NameLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "Name"));
+		}
+
+		static private HotKeyPicker Picker(Transform inParent, string inName)
+		{
+			HotKeyPicker picker = Menu.UI<HotKeyPicker>(inParent, inName);
+			Toggle toggle = picker.GetComponent<Toggle>();
+			toggle.graphic = Menu.UI<Image>(picker.transform, "Pulse");
+			StandIn.Set(picker, "m_Toggle", toggle);
+			StandIn.Set(picker, "m_PulseGraphic", toggle.graphic);
+			return picker;
+		}
+
+		/// <summary>The technical scene list: a button for each scene of the build (SceneLoaderConfig) that loads it.</summary>
+		static public SceneListUI BuildSceneList(Transform inCanvas)
+		{
+			RectTransform go = Menu.UI(inCanvas, "SceneList");
 			RectTransform content = Menu.UI(go, "Content");
 			global::LabeledButton template = Menu.UI<global::LabeledButton>(content, "SceneButton");
 			StandIn.Set(template, "m_Label", Menu.UI<Text>(template.transform, "Label"));

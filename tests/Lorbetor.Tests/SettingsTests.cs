@@ -6,178 +6,242 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
 
 namespace Lorbetor.Tests
 {
+	/// <summary>The options panel (host/Scenes.Options.cs) as the player opens it from the main menu or the pause menu.</summary>
+	static public class OptionsRun
+	{
+		static public void OpenFromMainMenu()
+		{
+			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<global::MainMenuUI>(), "m_OptionsButton"));
+			StandIn.Step();
+		}
+
+		/// <summary>A control of the shown settings panel of the given type, by its serialized field.</summary>
+		static public T Control<T>(Type inPanel, string inField)
+		{
+			return Field<T>(UnityEngine.Object.FindObjectOfType(inPanel), inField);
+		}
+
+		static public Slider Slider(string inField)
+		{
+			return Field<Slider>(Control<PropertySlider>(typeof(AudioSettingsUI), inField), "m_Slider");
+		}
+
+		/// <summary>Answers the open confirm panel once its buttons are live, and lets it close.</summary>
+		static public void Answer(bool inConfirm)
+		{
+			StandIn.Step(30);
+			Click(Field<Button>(ConfirmPanelGetter.current, inConfirm ? "m_ConfirmButton" : "m_CancelButton"));
+			StandIn.Step(30);
+		}
+
+		/// <summary>The listed row of a hot key, by its name.</summary>
+		static public Transform HotKeyRow(string inName)
+		{
+			foreach (RectTransform row in Control<ItemView>(typeof(KeyBindingsUI), "m_ListView").items)
+				if (row.GetComponent<HotKeyItem>() && row.Find("Name").GetComponent<TextMeshProUGUI>().text == inName)
+					return row;
+			return null;
+		}
+
+		/// <summary>Clicks the row's key picker and presses the key.</summary>
+		static public void Pick(Transform inRow, KeyCode inKey)
+		{
+			Click(inRow.Find("Picker").GetComponent<Toggle>());
+			StandIn.Step();
+			Press(inKey);
+		}
+
+		static public string KeyLabel(Transform inRow)
+		{
+			return inRow.Find("PickerLabel").GetComponent<TextMeshProUGUI>().text;
+		}
+	}
+
 	public class SettingsTests : IDisposable
 	{
-		// The settings live for the whole process, as for the whole run of the game: each test leaves them as it found them.
+		// The language lives for the whole process, as for the whole run of the game: each test leaves it as it found it.
 		public void Dispose()
 		{
 			GameSettings.ResetAll();
 			LocalizationManager.CurrentLanguageCode = "en";
 		}
 
-		static private void Tap(KeyCode key)
-		{
-			StandIn.PressKey(key);
-			StandIn.Step();
-			StandIn.ReleaseKey(key);
-			StandIn.Step();
-		}
-
 		[Fact]
-		public void OptionsChangedOnTheScreenAreKeptAfterARestart()
+		public void VolumesAndLanguageChosenInTheOptionsApplyAtTheNextStartUntilReset()
 		{
 			string data = GameRun.NewDataRoot();
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
-			OptionsScreen options = OptionsScreen.Open();
-
-			options.soundSlider.value = 0.25f;
-			ChallengeRun.Click(options.tooltipGuidesToggle);
-			options.languageDropdown.value = 1;
-			options.shadowsDropdown.value = 1;
-			Assert.True(options.restartNeeded.gameObject.activeSelf);
+			OptionsRun.OpenFromMainMenu();
+			OptionsRun.Slider("m_SoundSlider").value = 0.25f;
+			OptionsRun.Slider("m_MusicSlider").value = 0.5f;
+			OptionsRun.Control<TMP_Dropdown>(typeof(GameplaySettingsUI), "m_LanguageDropdown").value = 1;
+			Assert.True(OptionsRun.Control<TMP_Text>(typeof(GameplaySettingsUI), "m_RestartNeededText").gameObject.activeSelf);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
 
 			Game.Boot(data);
-			GameSettingsProperties restarted = new GameSettingsProperties();
-			restarted.Load();
+			GameRun.StepUntil(Game.AtMainMenu);
+			Assert.Equal(0.25f, AudioListener.volume);
+			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<global::MainMenuUI>(), "m_ChallengeButton"));
+			GameRun.StepUntil(() => Card("Première livraison") != null);
+			Assert.Equal("Formation des robots", Field<TMP_Text>(UnityEngine.Object.FindObjectOfType<ChallengeSelectSource>(), "m_TitleText").text);
+			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			StandIn.Step(60);
+			OptionsRun.OpenFromMainMenu();
+			Assert.Equal(0.25f, OptionsRun.Slider("m_SoundSlider").value);
+			Assert.Equal(0.5f, OptionsRun.Slider("m_MusicSlider").value);
 
-			Assert.Equal(0.25f, restarted.soundVolume.Value);
-			Assert.False(restarted.showTooltipGuides.Value);
-			Assert.Equal("fr", restarted.languageCode.Value);
-			Assert.Equal("fr", LocalizationManager.CurrentLanguageCode);
-			Assert.Equal(Quality.Low, restarted.shadowQuality.Value);
+			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
+			OptionsRun.Answer(true);
+			Click(OptionsRun.Control<Button>(typeof(GameplaySettingsUI), "m_ResetButton"));
+			OptionsRun.Answer(true);
+			Assert.Equal(1f, OptionsRun.Slider("m_MusicSlider").value);
+			Assert.Equal(1f, AudioListener.volume);
+			Game.Boot(data);
+			GameRun.StepUntil(Game.AtMainMenu);
+			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
+			Assert.Equal(1f, GameSettings.properties.soundVolume.Value);
+		}
+	
+		/// <summary>The hint that the loader shows, while it shows one.</summary>
+		static private string Hint()
+		{
+			LoadingHintUI hint = UnityEngine.Object.FindObjectOfType<LoadingHintUI>();
+			return hint != null ? hint.GetComponentInChildren<TextMeshProUGUI>().text : null;
 		}
 
+		[Fact]
+		public void KeysReboundInTheOptionsActInTheSandboxAndShowInTheLoadingHints()
+		{
+			Boot();
+			OptionsRun.OpenFromMainMenu();
+			StandIn.Step();
+			Transform move = OptionsRun.HotKeyRow("Move Tool");
+			Transform hide = OptionsRun.HotKeyRow("Hide Interface");
+			string moveKey = OptionsRun.KeyLabel(move);
+
+			// 3 is the Rotate Tool's key: the picker offers to take it, and cancelling keeps the key
+			OptionsRun.Pick(move, KeyCode.Alpha3);
+			Assert.True(ConfirmPanelGetter.current.isOpen);
+			OptionsRun.Answer(false);
+			Assert.Equal("3 is already bound to Rotate Tool. Use it here instead?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			Assert.Equal(moveKey, OptionsRun.KeyLabel(move));
+			OptionsRun.Pick(move, KeyCode.F6);
+			OptionsRun.Pick(hide, KeyCode.F7);
+			Assert.Equal("F6", OptionsRun.KeyLabel(move));
+			Assert.Equal("F7", OptionsRun.KeyLabel(hide));
+			Click(ButtonNamed("BackButton"));
+
+			// every trip through the loader shows one of its hints, at random: some name the new keys
+			string hinted = null;
+			for (int trip = 0; trip < 12 && hinted == null; trip++)
+			{
+				Click(ButtonNamed("SandboxButton"));
+				GameRun.StepUntil(() => { string h = Hint(); if (h != null && (h.Contains("F6") || h.Contains("F7"))) hinted = h; return Session() is ChallengeSession; });
+				if (trip == 0)
+				{
+					Press(KeyCode.F6);
+					Assert.Equal(DesktopTool.ToolType.Translate, PlayerManager.desktopPlayer.tool.toolType);
+					Press(KeyCode.F7);
+					Assert.False(PlayerManager.desktopPlayer.UI.visible);
+					Press(KeyCode.F7);
+				}
+				Press(KeyCode.BackQuote);
+				Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+				GameRun.StepUntil(() => { string h = Hint(); if (h != null && (h.Contains("F6") || h.Contains("F7"))) hinted = h; return Game.AtMainMenu(); });
+				Click(Field<Button>(UnityEngine.Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+				StandIn.Step(60);
+			}
+			Assert.True(hinted == "Press F7 to hide the interface and admire your robot." || hinted.StartsWith("Press 1 to grab parts, F6 to move them"), hinted);
+
+			OptionsRun.OpenFromMainMenu();
+			StandIn.Step();
+			Click(OptionsRun.Control<Button>(typeof(KeyBindingsUI), "m_ResetButton"));
+			OptionsRun.Answer(true);
+			Assert.Equal(moveKey, OptionsRun.KeyLabel(OptionsRun.HotKeyRow("Move Tool")));
+			Assert.Equal(KeyCode.H, GameSettings.hotKeyBindings.Get(HotKeyCode.H).Value.key);
+		}
+	
 		[Fact]
 		public void ResettingAGroupBringsBackOnlyItsDefaults()
 		{
-			GameRun.BootToMainMenu();
-			OptionsScreen options = OptionsScreen.Open();
+			Boot();
+			OptionsRun.OpenFromMainMenu();
 			GameSettingsProperties settings = GameSettings.properties;
-			options.soundSlider.value = 0.25f;
-			options.musicSlider.value = 0.5f;
-			ChallengeRun.Click(options.tooltipGuidesToggle);
-			options.shadowsDropdown.value = 1;
+			Toggle tooltipGuides = OptionsRun.Control<Toggle>(typeof(ViewOptionsUI), "m_ShowTooltipGuidesToggle");
+			TMP_Dropdown shadows = OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ShadowsDropdown");
+			OptionsRun.Slider("m_SoundSlider").value = 0.25f;
+			Click(tooltipGuides);
+			shadows.value = 1;
 
-			ChallengeRun.Click(options.audioReset);
-			options.Answer(false);
+			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
+			OptionsRun.Answer(false);
 			Assert.Equal(0.25f, settings.soundVolume.Value);
-
-			ChallengeRun.Click(options.audioReset);
-			options.Answer(true);
-			Assert.Equal(1f, options.soundSlider.value);
-			Assert.Equal(1f, settings.musicVolume.Value);
-			Assert.False(options.tooltipGuidesToggle.isOn);
+			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
+			OptionsRun.Answer(true);
+			Assert.Equal(1f, OptionsRun.Slider("m_SoundSlider").value);
+			Assert.False(tooltipGuides.isOn);
 			Assert.Equal(Quality.Low, settings.shadowQuality.Value);
 
-			ChallengeRun.Click(options.hudReset);
-			options.Answer(true);
-			ChallengeRun.Click(options.videoReset);
-			options.Answer(true);
-			Assert.True(options.tooltipGuidesToggle.isOn);
-			Assert.Equal(Quality.High, settings.shadowQuality.Value);
-			Assert.Equal("High", options.shadowsDropdown.options[options.shadowsDropdown.value].text);
+			Click(OptionsRun.Control<Button>(typeof(GameplaySettingsUI), "m_ResetHUDButton"));
+			OptionsRun.Answer(true);
+			Click(OptionsRun.Control<Button>(typeof(VideoSettingsUI), "m_ResetButton"));
+			OptionsRun.Answer(true);
+			Assert.True(tooltipGuides.isOn);
+			Assert.Equal("High", shadows.options[shadows.value].text);
 			Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
-
-			GameSettingsProperties restarted = new GameSettingsProperties();
-			restarted.Load();
-			Assert.Equal(1f, restarted.soundVolume.Value);
-			Assert.True(restarted.showTooltipGuides.Value);
 		}
 
 		[Fact]
-		public void RebindingAHotKeyAsksOnAConflictAndTheNewKeyFiresTheAction()
-		{
-			GameRun.BootToMainMenu();
-			OptionsScreen options = OptionsScreen.Open();
-			StandIn.Step();
-			Transform back = options.HotKeyRow("Back");
-			TextMeshProUGUI label = back.Find("PickerLabel").GetComponent<TextMeshProUGUI>();
-			Assert.Equal("Esc", label.text);
-
-			// R is already the key of "Results: Replay": the picker asks first
-			ChallengeRun.Click(back.Find("Picker").GetComponent<Toggle>());
-			StandIn.Step();
-			Tap(KeyCode.R);
-			Assert.True(options.confirmPanel.isOpen);
-			options.Answer(true);
-			Assert.Equal("R is already bound to Results: Replay. Use it here instead?", options.confirmTitle.text);
-			Assert.Equal("R", label.text);
-
-			// Back cancels a confirm panel: now with R, no longer with Escape
-			ChallengeRun.Click(options.keysReset);
-			StandIn.Step(30);
-			Tap(KeyCode.Escape);
-			Assert.True(options.confirmPanel.isOpen);
-			Tap(KeyCode.R);
-			StandIn.Step(30);
-			Assert.False(options.confirmPanel.isOpen);
-			Assert.Equal(KeyCode.R, GameSettings.hotKeyBindings.Get(HotKeyCode.Back).Value.key);
-
-			ChallengeRun.Click(options.keysReset);
-			options.Answer(true);
-			Assert.Equal(KeyCode.Escape, GameSettings.hotKeyBindings.Get(HotKeyCode.Back).Value.key);
-			Assert.Equal("Esc", label.text);
-		}
-
-		[Fact]
-		public void ThePickerKeepsTheKeyOnEscapeOrARefusedConflictAndSavesModifiers()
+		public void ThePickerKeepsTheKeyOnEscapeAndSavesModifiers()
 		{
 			string data = GameRun.NewDataRoot();
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
-			OptionsScreen options = OptionsScreen.Open();
+			OptionsRun.OpenFromMainMenu();
 			StandIn.Step();
-			Transform delete = options.HotKeyRow("Delete");
-			Toggle picker = delete.Find("Picker").GetComponent<Toggle>();
-			TextMeshProUGUI label = delete.Find("PickerLabel").GetComponent<TextMeshProUGUI>();
+			Transform delete = OptionsRun.HotKeyRow("Delete");
 
-			ChallengeRun.Click(picker);
-			StandIn.Step();
-			Tap(KeyCode.Escape);
-			ChallengeRun.Click(picker);
-			StandIn.Step();
-			Tap(KeyCode.C);
-			options.Answer(false);
+			OptionsRun.Pick(delete, KeyCode.Escape);
 			Assert.Equal(KeyCode.Delete, GameSettings.hotKeyBindings.Get(HotKeyCode.Delete).Value.key);
-			Assert.True(label.gameObject.activeSelf);
+			Assert.True(delete.Find("PickerLabel").gameObject.activeSelf);
 
-			ChallengeRun.Click(picker);
+			Click(delete.Find("Picker").GetComponent<Toggle>());
 			StandIn.Step();
 			StandIn.PressKey(KeyCode.LeftControl);
-			Tap(KeyCode.K);
+			Press(KeyCode.K);
 			StandIn.ReleaseKey(KeyCode.LeftControl);
 			StandIn.Step();
-			Assert.Equal("Ctrl+K", label.text);
+			Assert.Equal("Ctrl+K", OptionsRun.KeyLabel(delete));
 
 			Game.Boot(data);
-			HotKey restarted = new HotKeyBindings(GameSettings.defaultHotKeys).Get(HotKeyCode.Delete).Value;
+			GameRun.StepUntil(Game.AtMainMenu);
+			HotKey restarted = GameSettings.hotKeyBindings.Get(HotKeyCode.Delete).Value;
 			Assert.Equal(KeyCode.K, restarted.key);
 			Assert.Equal(ModifierMask.Control, restarted.modifiers);
 			Assert.Equal(KeyCode.Backspace, restarted.altKey);
 		}
-
+	
 		[Fact]
-		public void TheLoaderShowsAHintWithThePlayersKeys()
+		public void ThePauseMenusOptionsHoldTheSamePanels()
 		{
-			GameRun.BootToMainMenu();
-			LoadingHintConfig config = Resources.Load<LoadingHintConfig>("Loading/LoadingHintConfig");
-			HotKeyCode[] codes = config.LoadingHintData.SelectMany(h => h.DescriptionHotKeys).Distinct().ToArray();
-			for (int i = 0; i < codes.Length; i++)
-				GameSettings.hotKeyBindings.Get(codes[i]).Value = new HotKey(codes[i], KeyCode.F1 + i);
+			Boot();
+			Click(ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => Session() is ChallengeSession);
+			Press(KeyCode.BackQuote);
+			Click(ButtonNamed("OptionsButton"));
+			StandIn.Step();
 
-			SceneLoader.I.LoadMainMenu();
-			LoadingHintUI hint = null;
-			GameRun.StepUntil(() => (hint = UnityEngine.Object.FindObjectOfType<LoadingHintUI>()) != null && !string.IsNullOrEmpty(hint.GetComponentInChildren<TextMeshProUGUI>().text));
-
-			string text = hint.GetComponentInChildren<TextMeshProUGUI>().text;
-			LoadingHintData shown = config.LoadingHintData.Single(h => config.FormatHint(h, GameSettings.hotKeyBindings) == text);
-			Assert.NotEmpty(shown.DescriptionHotKeys);
-			Assert.All(shown.DescriptionHotKeys, (code) => Assert.Contains("F" + (Array.IndexOf(codes, code) + 1), text));
+			Transform options = Field<GameObject[]>(PlayerManager.activePlayer.playerUI.pauseUI, "m_OptionsEnable")[0].transform;
+			foreach (Type panel in new[] { typeof(AudioSettingsUI), typeof(GameplaySettingsUI), typeof(ViewOptionsUI), typeof(VideoSettingsUI), typeof(KeyBindingsUI) })
+				Assert.True(((Component) UnityEngine.Object.FindObjectOfType(panel)).transform.IsChildOf(options));
+			OptionsRun.Slider("m_MusicSlider").value = 0.5f;
+			Assert.Equal(0.5f, GameSettings.properties.musicVolume.Value);
+			Assert.Equal("Esc", OptionsRun.KeyLabel(OptionsRun.HotKeyRow("Back")));
 		}
 	}
 }

@@ -5,6 +5,15 @@ namespace UnityEngine
 {
 	public sealed class SerializeField : Attribute { }
 
+	public enum RuntimeInitializeLoadType { BeforeSceneLoad }
+
+	/// <summary>A static method that the engine calls when the game starts, before its first scene loads.</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+	{
+		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
+	}
+
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeReference : Attribute { }
 

@@ -1,4 +1,4 @@
-// Stand-in of Unity's AudioSource and AudioClip for running Lorbetor off the engine: no sound; a source plays for its clip's length.
+// Stand-in of Unity's AudioSource, AudioClip and AudioListener for running Lorbetor off the engine: no sound; a source plays for its clip's length.
 namespace UnityEngine
 {
 	public sealed class AudioClip : Object
@@ -88,5 +88,11 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
+	}
+
+	/// <summary>The listener's master volume: kept as given (nothing is heard).</summary>
+	public sealed class AudioListener : Behaviour
+	{
+		public static float volume { get; set; } = 1f;
 	}
 }

@@ -61,6 +61,17 @@ namespace Lorbetor {
 			}
 		}
 
+		/// <summary>
+		/// Reads the saved settings when the game starts, so that they apply from its first scene (language, volume, video).
+		/// </summary>
+		[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+		static private void LoadOnStart() {
+			s_DefaultHotKeys = null;
+			s_HotKeyBindings = null;
+			s_Properties = new GameSettingsProperties();
+			s_Properties.Load();
+		}
+
 		#region Reset
 
 		/// <summary>
@@ -301,10 +312,11 @@ namespace Lorbetor {
 			frameRateTarget.OnValueChanged += (r) => Application.targetFrameRate = r;
 			antialiasing.OnValueChanged += (s) => QualitySettings.antiAliasing = s;
 			shadowQuality.OnValueChanged += (q) => QualitySettings.shadows = ToShadowQuality(q);
+			soundVolume.OnValueChanged += (v) => AudioListener.volume = v;
 		}
 
 		/// <summary>
-		/// Reads the saved settings, applies the video settings and the language.
+		/// Reads the saved settings, applies the video settings, the sound volume and the language.
 		/// </summary>
 		public void Load() {
 			for (int i = 0; i < m_Settings.Count; ++i)
@@ -316,6 +328,7 @@ namespace Lorbetor {
 			Application.targetFrameRate = frameRateTarget.Value;
 			QualitySettings.antiAliasing = antialiasing.Value;
 			QualitySettings.shadows = ToShadowQuality(shadowQuality.Value);
+			AudioListener.volume = soundVolume.Value;
 
 			if (!string.IsNullOrEmpty(languageCode.Value))
 				LocalizationManager.CurrentLanguageCode = languageCode.Value;
