@@ -24,6 +24,7 @@ namespace Lorbetor.Host
 			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
 			Menu.BuildOptions(canvas);
 			GameObject credits = Menu.BuildCredits(canvas);
+			MenuExtras.BuildSceneList(canvas);
 
 			Button creditsButton = Menu.UI<Button>(mainMenu.transform, "CreditsButton");
 			StandIn.AddPersistentListener(creditsButton.onClick, credits.SetActive, true);
@@ -219,12 +220,16 @@ namespace Lorbetor.Host
 			return completion;
 		}
 
-		/// <summary>The challenge card: its button opens the challenge popup (wired in the scene), then tells it the challenge.</summary>
+		/// <summary>
+		/// The challenge card: its button opens the challenge popup (wired in the scene), then tells it the challenge.
+		/// The button is the card's unlocked look: a locked card shows its lock instead, and can't be selected.
+		/// </summary>
 		static private Component ChallengeCard(Transform poolRoot, ScrollRect scroll, GameObject popup)
 		{
 			RectTransform card = UI(poolRoot, "ChallengeSelectItem");
 			Component item = Add(card.gameObject, "Lorbetor.ChallengeSelectItem");
-			Button select = card.gameObject.AddComponent<Button>();
+			ChallengeUIItem_Anim anim = LockAnim<ChallengeUIItem_Anim>(card);
+			Button select = card.Find("Unlocked").gameObject.AddComponent<Button>();
 			StandIn.AddPersistentListener(select.onClick, popup.SetActive, true);
 			StandIn.Set(item, "m_SelectButton", select);
 			StandIn.Set(item, "m_TitleText", UI<TextMeshProUGUI>(card, "Title"));
@@ -235,7 +240,7 @@ namespace Lorbetor.Host
 			StandIn.Set(item, "m_ThumbnailImage", UI<Image>(card, "Thumbnail"));
 			StandIn.Set(item, "m_ThumbnailBackground", UI<Image>(card, "ThumbnailBackground"));
 			StandIn.Set(item, "m_ObjectiveCompletion", Completion(card));
-			StandIn.Set(item, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));
+			StandIn.Set(item, "m_ChallengeAnim", anim);
 			StandIn.Set(item, "m_ScrollRect", scroll);
 			RectTransform unavailable = UI(card, "Unavailable");
 			unavailable.gameObject.SetActive(false);
@@ -297,7 +302,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The pause menu's panels as the editor wires them: resume, the options panel (with the progress resets) and its back button,
+		/// The pause menu's panels as the editor wires them: resume, the options panel (the settings, the key bindings, the progress resets) and its back button,
 		/// the return-to texts. The options panel gives the confirm panel that the resets ask through while it is shown; in a level, it can also reset the tutorials.
 		/// </summary>
 		static public Transform WirePause(PauseMenuUI pause, bool inbInLevel)
@@ -328,6 +333,8 @@ namespace Lorbetor.Host
 				StandIn.Set(resetTutorial, "m_Message", new I2.Loc.LocalizedString("options/reset_tutorial"));
 				StandIn.AddPersistentListener(resetTutorial.gameObject.AddComponent<Button>().onClick, resetTutorial.ShowResetConfirmation);
 			}
+
+			MenuExtras.BuildSettings(options);
 
 			ConfirmPanel confirm = UI<ConfirmPanel>(pause.transform, "ConfirmPanel");
 			StandIn.Set(confirm, "m_ConfirmButton", UI<Button>(confirm.transform, "Confirm"));
