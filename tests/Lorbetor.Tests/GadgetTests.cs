@@ -8,16 +8,6 @@ namespace Lorbetor.Tests
 	/// <summary>The gadget, gear, sensor and shape parts: taken from the inventory, snapped, resized, and at work live.</summary>
 	public class GadgetTests
 	{
-		/// <summary>A resize tool's drag: the part asked to take a size, as one recorded edit.</summary>
-		static private Vector3Int Resize(Part inPart, Vector3Int inSize)
-		{
-			RobotManager.I.TryPrepareBuildEdit();
-			Vector3Int size = inPart.resizer.Resize(inSize);
-			RobotManager.I.TryCommitBuildEdit();
-			StandIn.Step(3);
-			return size;
-		}
-
 		[Fact]
 		public void EachPartIsTakenFromItsCategorySnappedOntoARobotAndResized()
 		{
@@ -44,16 +34,16 @@ namespace Lorbetor.Tests
 			}
 
 			Part ramp = RobotManager.I.robots.SelectMany((r) => r.parts).First((p) => p is Ramp);
-			Assert.Equal(new Vector3Int(2, 3, 1), Resize(ramp, new Vector3Int(2, 3, 1)));
+			Assert.Equal(new Vector3Int(2, 3, 1), RobotTests.Resize(ramp, new Vector3Int(2, 3, 1)));
 			Assert.True(ramp.GetComponentInChildren<MeshCollider>().sharedMesh.bounds.size == new Vector3(2, 3, 1));
 			Assert.True(ramp.placeSnapVolume.boxCollider.size == new Vector3(2, 3, 1));
 
 			Part rack = RobotManager.I.robots.SelectMany((r) => r.parts).First((p) => p is RackGear);
-			Assert.Equal(new Vector3Int(5, 1, 1), Resize(rack, new Vector3Int(5, 1, 1)));
+			Assert.Equal(new Vector3Int(5, 1, 1), RobotTests.Resize(rack, new Vector3Int(5, 1, 1)));
 			Assert.True(rack.GetComponentInChildren<MeshFilter>().sharedMesh.bounds.size == new Vector3(5, 1, 1));
 
 			Cockpit cockpit = (Cockpit) RobotManager.I.robots.SelectMany((r) => r.parts).First((p) => p is Cockpit);
-			Resize(cockpit, new Vector3Int(4, 1, 2));
+			RobotTests.Resize(cockpit, new Vector3Int(4, 1, 2));
 			Assert.True(cockpit.playerScaleObj.transform.parent.localPosition == new Vector3(1.5f, 0, 0.5f));
 		}
 	}

@@ -20,7 +20,7 @@ namespace Lorbetor.Tests
 			Assert.Equal("1 / 2", ui.transform.Find("Pages/Controls/PageText").GetComponent<TextMeshProUGUI>().text);
 
 			ui.transform.Find("Pages/Controls/Next").GetComponent<Button>().onClick.Invoke();
-			Assert.Equal(new[] { "Hub", "LightBlock", "HeavyBlock" }, Shown(ui));
+			Assert.Equal(new[] { "Hub", "LightBlock", "HeavyBlock", "Ramp" }, Shown(ui));
 
 			SelectCategory(ui, "Power");
 			Assert.Equal(new[] { "Battery" }, Shown(ui));

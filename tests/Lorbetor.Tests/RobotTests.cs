@@ -271,7 +271,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>A resize tool's drag: the part asked to take a size, as one recorded edit.</summary>
-		static private Vector3Int Resize(Part inPart, Vector3Int inSize)
+		static internal Vector3Int Resize(Part inPart, Vector3Int inSize)
 		{
 			RobotManager.I.TryPrepareBuildEdit();
 			Vector3Int size = inPart.resizer.Resize(inSize);
