@@ -36,7 +36,7 @@ namespace Lorbetor.Host
 			ui.AddComponent<Canvas>();
 			BuildConfirmPanels(ui);
 			BuildClearButton(ui);
-			BuildRobotBrowser(ui);
+			BuildRobotBrowser(ui, ui);
 			AddScripting(ui, manager);
 		}
 
@@ -57,7 +57,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>The scene's confirm panels, found by the game through ConfirmPanelGetter.</summary>
-		static public ConfirmPanel BuildConfirmPanels(GameObject inParent)
+		static public ConfirmPanelGetter BuildConfirmPanels(GameObject inParent)
 		{
 			ConfirmPanelGetter getter = Child<ConfirmPanelGetter>(inParent, "ConfirmPanels");
 			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
@@ -65,7 +65,7 @@ namespace Lorbetor.Host
 			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
 			StandIn.Set(getter, "m_NamePanel", NamePanel(getter.gameObject));
 			StandIn.Set(getter, "m_ThreeButtonPanel", ThreeButtonPanel(getter.gameObject));
-			return panel;
+			return getter;
 		}
 
 		static private ConfirmPanel ConfirmPanel(GameObject inParent, string inName)
@@ -78,15 +78,16 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>The build menu's "clear robot" button.</summary>
-		static private ClearBuildRobot BuildClearButton(GameObject inParent)
+		static private BadgedButtonItem BuildClearButton(GameObject inParent)
 		{
-			ClearBuildRobot clear = Child<ClearBuildRobot>(inParent, "ClearRobot");
-			Button button = clear.gameObject.AddComponent<Button>();
+			BadgedButtonItem item = ButtonItem(inParent, "ClearRobot");
+			ClearBuildRobot clear = item.gameObject.AddComponent<ClearBuildRobot>();
+			Button button = item.selectable;
 			StandIn.Set(clear, "m_Button", button);
 			StandIn.Set(clear, "m_TrashIcon", Child<Image>(clear.gameObject, "Icon"));
 			StandIn.Set(clear, "m_Message", new I2.Loc.LocalizedString("ui_build/clear_robot_confirm"));
 			button.onClick.AddListener(clear.Invoke);
-			return clear;
+			return item;
 		}
 
 		/// <summary>

@@ -1,31 +1,16 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// The inventory's part of a challenge or sandbox scene: the desktop player with its screen UI (the parts inventory,
-	/// the badge nodes, the tooltip), and the scene's preload (the inventory's 3D icons).
+	/// The inventory's part of the desktop screen (Scenes.Desktop.cs): the parts and constructs pages, the paint tab,
+	/// the badge nodes and the tooltip.
 	/// </summary>
 	static public partial class Scenes
 	{
-		/// <summary>
-		/// A sandbox scene holding what the inventory needs: the scene's preload, the robot space, the players,
-		/// and the desktop player's inventory.
-		/// </summary>
-		static public void BuildInventorySandbox(Scene scene)
-		{
-			GameObject root = new GameObject("Sandbox");
-			root.AddComponent<PreloadController>();
-			root.AddComponent<InventoryPreloader>();
-			BuildRobotSpace(root);
-			PlayerManager players = BuildPlayers();
-			BuildInventoryUI(players.GetComponentInChildren<DesktopPlayer>(true));
-		}
-
 		/// <summary>
 		/// The desktop screen's inventory: the badge nodes, the parts tab, and the tooltip the mouse hand opens.
 		/// </summary>
@@ -37,7 +22,6 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
-			BuildConfirmPanels(ui.transform);
 		}
 
 		#region Paint
@@ -227,11 +211,10 @@ namespace Lorbetor.Host
 			return picker;
 		}
 
-		/// <summary>The confirmation panels the paint themes ask through (ConfirmPanelGetter).</summary>
-		static private void BuildConfirmPanels(Transform parent)
+		/// <summary>The confirmation panel of the paint themes (ConfirmPanelGetter.currentPaintThemePanel).</summary>
+		static private PaintThemeConfirmationPanel PaintThemePanel(Transform parent)
 		{
-			ConfirmPanelGetter getter = UI<ConfirmPanelGetter>(parent, "ConfirmPanels");
-			PaintThemeConfirmationPanel panel = UI<PaintThemeConfirmationPanel>(UI<RectTransform>(getter.transform, "Holder"), "PaintThemePanel");
+			PaintThemeConfirmationPanel panel = UI<PaintThemeConfirmationPanel>(parent, "PaintThemePanel");
 			foreach (string button in new[] { "GreenConfirm", "RedConfirm", "Cancel" })
 				StandIn.Set(panel, "m_" + button + "Button", UI<Button>(panel.transform, button));
 			StandIn.Set(panel, "m_MainContentObject", UI<RectTransform>(panel.transform, "Main").gameObject);
@@ -245,7 +228,7 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_OverwriteLabel", new I2.Loc.LocalizedString("paint/overwrite"));
 			StandIn.Set(panel, "m_ConfirmLabel", new I2.Loc.LocalizedString("paint/confirm"));
 			StandIn.Set(panel, "m_DeleteLabel", new I2.Loc.LocalizedString("paint/delete"));
-			StandIn.Set(getter, "m_PaintThemePanel", panel);
+			return panel;
 		}
 
 		#endregion // Paint

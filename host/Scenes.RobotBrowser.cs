@@ -11,7 +11,7 @@ namespace Lorbetor.Host
 	/// </summary>
 	static public partial class Scenes
 	{
-		static public RobotSaveLoadUI BuildRobotBrowser(GameObject inParent)
+		static public RobotSaveLoadUI BuildRobotBrowser(GameObject inParent, GameObject inToggleParent)
 		{
 			RobotTagLibrary tags = Resources.Load<RobotTagLibrary>("Robots/RobotTagLibrary");
 			GameObject go = BrowserObject(inParent, "RobotBrowser");
@@ -41,8 +41,10 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_LorbetorRepairButton", BrowserChild<Button>(go, "LorbetorRepair"));
 			StandIn.Set(ui, "m_StreamingAssets", Resources.Load<StreamingAssetsManifest>("Robots/StreamingAssetsManifest"));
 			StandIn.Set(ui, "m_MetadataUI", BuildMetadataPanel(go, tags));
-			BadgedToggleItem toggle = BrowserChild<BadgedToggleItem>(inParent, "RobotBrowserToggle");
-			StandIn.Set(toggle, "m_Selectable", toggle.gameObject.AddComponent<Toggle>());
+			BadgedToggleItem toggle = BrowserChild<BadgedToggleItem>(inToggleParent, "RobotBrowserToggle");
+			Toggle opener = toggle.gameObject.AddComponent<Toggle>();
+			StandIn.Set(toggle, "m_Selectable", opener);
+			StandIn.AddPersistentListener<bool>(opener.onValueChanged, go.SetActive);
 			StandIn.Set(ui, "m_Toggle", toggle);
 			StandIn.Set(ui, "m_Description", BrowserChild<TMP_InputField>(go, "Description"));
 			StandIn.Set(ui, "m_TagText", BrowserChild<TextMeshProUGUI>(go, "Tags"));

@@ -1,28 +1,32 @@
 using Lorbetor.Host;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Lorbetor.Tests
 {
 	/// <summary>
-	/// Opens the workshop scene (a bare build space) from the main menu, and plays the physics engine's part
-	/// where building needs it: the trigger messages of snap zones that touch.
+	/// Opens the sandbox from the main menu, and plays the physics engine's part where building needs it: the trigger
+	/// messages of snap zones that touch.
 	/// </summary>
 	static public class BuildRun
 	{
 		static public RobotManager Workshop()
 		{
 			GameRun.BootToMainMenu();
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, Scenes.For(Scenes.WorkshopScenePath));
 			return Enter();
 		}
 
-		/// <summary>From the main menu, loads the workshop scene as the sandbox it is.</summary>
+		/// <summary>From the main menu (or the challenges screen that a return from a scene opens), plays the sandbox until its build phase.</summary>
 		static public RobotManager Enter()
 		{
-			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1);
+			ChallengesUI challenges = Object.FindObjectOfType<ChallengesUI>();
+			if (challenges != null)
+			{
+				ChallengeRun.Click(ChallengeRun.Field<Button>(challenges, "m_BackButton"));
+				StandIn.Step(60);
+			}
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => ChallengeRun.Session() is ChallengeSession && PlayerManager.activePlayer != null);
 			StandIn.Step(5);
 			return RobotManager.I;
 		}

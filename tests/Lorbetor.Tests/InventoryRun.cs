@@ -9,27 +9,27 @@ using UnityEngine.SceneManagement;
 namespace Lorbetor.Tests
 {
 	/// <summary>
-	/// Opens the inventory's sandbox scene from the main menu, waits for its preload, then activates the player as
-	/// a challenge does; and reads and drives the parts inventory as the player sees it.
+	/// Opens the sandbox from the main menu with the given platform mode; and reads and drives the parts inventory as
+	/// the player sees it.
 	/// </summary>
 	static public class InventoryRun
 	{
-		public const string SandboxPath = "Assets/Scenes/InventorySandbox.unity";
-
 		static public PartsUI LoadSandbox(string inDataRoot = null, PlatformMode inMode = PlatformMode.Desktop)
 		{
 			Game.Boot(inDataRoot ?? GameRun.NewDataRoot());
 			GameRun.StepUntil(Game.AtMainMenu);
 			GameSettings.ResetAll();
 			Platform.SetMode(inMode);
-			StandIn.RegisterScene(SandboxPath, Scenes.BuildInventorySandbox);
-			SceneManager.LoadScene(SandboxPath);
-			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == SandboxPath
-				&& PreloadController.current.state == PreloadController.State.Loaded);
-			PlayerManager manager = Object.FindObjectOfType<PlayerManager>();
-			Routine.Start(manager, PlayerManager.ActivatePlayer());
-			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
-			StandIn.Step();
+			BuildRun.Enter();
+			return PlayerManager.activePlayer.playerUI.partsUI;
+		}
+
+		/// <summary>Plays the first challenge from the main menu on the given data folder, to its build phase (the inventory keeps its locks there).</summary>
+		static public PartsUI LoadChallenge(string inDataRoot = null)
+		{
+			ChallengeRun.Restart(inDataRoot ?? GameRun.NewDataRoot());
+			ChallengeRun.ShowChallenges();
+			ChallengeRun.PlayToBuildPhase(ChallengeRun.FirstDelivery);
 			return PlayerManager.activePlayer.playerUI.partsUI;
 		}
 

@@ -40,7 +40,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void LockedPartShowsLockedThenItsGiftAndNewBadgeUntilSeen()
 		{
-			PartsUI ui = LoadSandbox();
+			PartsUI ui = LoadChallenge();
 			SelectCategory(ui, "Cosmetics");
 			PartButton hat = Button(ui, "TopHat");
 			Assert.True(hat.transform.Find("Locked").gameObject.activeSelf);
@@ -264,11 +264,11 @@ namespace Lorbetor.Tests
 		public void LockStatesAreSavedAndComeBackNextRun()
 		{
 			string dataRoot = GameRun.NewDataRoot();
-			LoadSandbox(dataRoot);
+			LoadChallenge(dataRoot);
 			InventoryManager.I.UnlockInventoryGroup(Resources.Load<InventoryGroup>("Inventory/LockedCosmetics"));
 			InventoryManager.I.partsLockStateTable.SetState(InventoryMetadata.HashOf("Battery"), LockState.Owned);
 
-			LoadSandbox(dataRoot);
+			LoadChallenge(dataRoot);
 			Assert.Equal(LockState.GiftLocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
 			Assert.Equal(LockState.Owned, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Battery")));
 			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Block")));
@@ -278,7 +278,7 @@ namespace Lorbetor.Tests
 		public void SandboxUnlocksEveryPartUntilItEndsWithoutSavingIt()
 		{
 			string dataRoot = GameRun.NewDataRoot();
-			PartsUI ui = LoadSandbox(dataRoot);
+			PartsUI ui = LoadChallenge(dataRoot);
 			SelectCategory(ui, "Cosmetics");
 			PartButton hat = Button(ui, "TopHat");
 
@@ -294,7 +294,7 @@ namespace Lorbetor.Tests
 
 			InventoryManager.I.SwitchToSandboxMode();
 			InventoryManager.I.SaveLockStates();
-			LoadSandbox(dataRoot);
+			LoadChallenge(dataRoot);
 			Assert.Equal(LockState.Locked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
 		}
 

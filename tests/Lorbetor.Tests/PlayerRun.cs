@@ -25,20 +25,12 @@ namespace Lorbetor.Tests
 			return manager;
 		}
 
-		/// <summary>
-		/// The workshop scene with the players in it, loaded from the main menu with the given platform mode:
-		/// its ChallengeManager activates the player once the scene is loaded.
-		/// </summary>
+		/// <summary>The sandbox with the players in it, played from the main menu with the given platform mode.</summary>
 		static public RobotManager Workshop(PlatformMode inMode = PlatformMode.Desktop)
 		{
 			GameRun.BootToMainMenu();
 			FreshStart(inMode);
-			System.Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
-			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
-			StandIn.Step(5);
-			return RobotManager.I;
+			return BuildRun.Enter();
 		}
 
 		/// <summary>

@@ -152,7 +152,7 @@ namespace Lorbetor.Tests
 
 			BeauCast.Messenger.Root.Broadcast(ChallengeManager.Message.Cmd_LoadMainMenu);
 			GameRun.StepUntil(Game.AtMainMenu);
-			Assert.True(File.Exists(IOUtil.GetSteamAutosavePath("Workshop")));
+			Assert.True(File.Exists(IOUtil.GetSteamAutosavePath("Sandbox")));
 
 			RobotManager manager = BuildRun.Enter();
 			Robot robot = manager.buildRobot;
