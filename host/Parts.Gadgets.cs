@@ -114,13 +114,13 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A force sensor: a multi-part whose plate is held to its base by a fixed joint; it reads the force and torque that
+		/// A force sensor: a multi-part whose plate is held to its base by a slider joint that its preset locks; it reads the force and torque that
 		/// the plate's side puts through that joint, in the base's frame. It joins by the base's back face.
 		/// </summary>
 		static public PartMetadata ForceSensor()
 		{
-			JointPreset weld = StandIn.CreateAsset<JointPreset>((p) => { });
-			weld.name = "ForceSensorJoint";
+			JointPreset locked = StandIn.CreateAsset<JointPreset>((p) => { });
+			locked.name = "ForceSensorJoint";
 
 			Part prefab = null;
 			StandIn.CreatePrefab("ForceSensor", (go) =>
@@ -129,7 +129,7 @@ namespace Lorbetor.Host
 				StandIn.Set(sensor, "m_SnapZones", MakeSnaps(go, new Vector3[] { Vector3.back, Vector3.forward }));
 				Part body = Subpart(sensor, "Base", Vector3.zero, 0.1f);
 				Part plate = Subpart(sensor, "Plate", Vector3.forward * 0.5f, 0.05f);
-				MultiPartJoint joint = Hinge(sensor, "Joint", body, plate, JointType.Fixed, weld, Vector3.forward);
+				MultiPartJoint joint = Hinge(sensor, "Joint", body, plate, JointType.Slider, locked, Vector3.forward);
 				StandIn.Set(sensor, "m_Subparts", new Part[] { body, plate });
 				StandIn.Set(sensor, "m_Joints", new MultiPartJointBase[] { joint });
 				StandIn.Set(sensor.snapZones[0], "m_Subpart", body);

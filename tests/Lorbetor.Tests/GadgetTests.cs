@@ -46,5 +46,54 @@ namespace Lorbetor.Tests
 			RobotTests.Resize(cockpit, new Vector3Int(4, 1, 2));
 			Assert.True(cockpit.playerScaleObj.transform.parent.localPosition == new Vector3(1.5f, 0, 0.5f));
 		}
+
+		[Fact]
+		public void LiveTheLaserShinesTheAttractorPullsTheVacuumSucksAndTheForceSensorReads()
+		{
+			LiveRig.OpenWorkshop();
+			Part battery = LiveRig.Spawn("Battery", new Vector3(0, 3, 0));
+			Part laser = LiveRig.Spawn("Laser", new Vector3(0, 5, 0));
+			Part attractor = LiveRig.Spawn("Attractor", new Vector3(0, 1, 0));
+			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(2, 3, 0));
+			MultiPart sensor = (MultiPart) LiveRig.Spawn("ForceSensor", new Vector3(0, 3, -2));
+			Part weight = LiveRig.Spawn("Block", new Vector3(0, 3, -4));
+			LiveRig.Snap(battery, 2, laser, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 3, attractor, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 5, sensor, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(sensor, 1, weight, 4, JointType.Weld, JointRelationship.Side);
+			LiveRig.Bind(KeyCode.UpArrow, 3, laser);
+			LiveRig.Bind(KeyCode.A, 0, attractor);
+			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
+			Rigidbody dust = new GameObject("Dust").AddComponent<Rigidbody>();
+			dust.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+			dust.transform.position = vacuum.transform.position + Vector3.right * 2.5f;
+			BeauUtil.RefCount.AcquireRef(sensor.controllable.scriptHook, 1);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			StandIn.Step(3);
+			GameObject beam = laser.GetComponentInChildren<LineRenderer>(true).gameObject;
+			Assert.False(beam.activeSelf);
+
+			LiveRig.Hold(KeyCode.UpArrow);
+			Assert.True(beam.activeSelf);
+			LiveRig.Release(KeyCode.UpArrow);
+			Assert.False(beam.activeSelf);
+
+			LiveRig.Hold(KeyCode.A);
+			Attractor pull = (Attractor) attractor.controllable;
+			Assert.True(pull.isAttracting && !pull.isRepelling);
+			Assert.True(attractor.transform.Find("AttractIcon").gameObject.activeSelf);
+
+			LiveRig.Hold(KeyCode.DownArrow);
+			Assert.True((bool) vacuum.controllable.scriptHook.readoutData["isOn"]);
+			Assert.True(dust.velocity.x < 0);
+			LiveRig.Release(KeyCode.DownArrow);
+			Assert.False((bool) vacuum.controllable.scriptHook.readoutData["isOn"]);
+
+			Rigidbody plate = sensor.joints[0].liveJoint.connectedBody;
+			Vector3 force = (Vector3) sensor.controllable.scriptHook.readoutData["force"];
+			Assert.Equal(plate.mass * Physics.gravity.magnitude, force.magnitude, 3);
+		}
 	}
 }

@@ -75,9 +75,13 @@ namespace UnityEngine
 		public bool enablePreprocessing { get; set; } = true;
 		public float massScale { get; set; } = 1f;
 		public float connectedMassScale { get; set; } = 1f;
-		/// <summary>No simulation: no force goes through the joint.</summary>
-		public Vector3 currentForce { get { return Vector3.zero; } }
-		public Vector3 currentTorque { get { return Vector3.zero; } }
+		/// <summary>No simulation: the connected body rests on the joint, which carries its weight (the force the body puts on it).</summary>
+		public Vector3 currentForce { get { return m_ConnectedBody ? m_ConnectedBody.mass * Physics.gravity : Vector3.zero; } }
+		/// <summary>That weight's turn about the joint's anchor.</summary>
+		public Vector3 currentTorque
+		{
+			get { return m_ConnectedBody ? Vector3.Cross(m_ConnectedBody.worldCenterOfMass - transform.TransformPoint(anchor), currentForce) : Vector3.zero; }
+		}
 
 		internal virtual void OnConnected() { }
 	}
