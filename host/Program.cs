@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Lorbetor.Host
 {
-	/// <summary>`dotnet run --project host`: starts the game from its first scene and runs frames until the main menu is up.</summary>
+	/// <summary>`dotnet run --project host`: starts the game from its first scene and runs frames until the main menu is up, or until the game quits.</summary>
 	static public class Program
 	{
 		private const int MaxFrames = 60 * 120;
@@ -12,8 +12,19 @@ namespace Lorbetor.Host
 		static public int Main(string[] args)
 		{
 			Game.Boot(Path.Combine(AppContext.BaseDirectory, "data"));
-			for (int frame = 0; frame < MaxFrames && !StandIn.QuitRequested; frame++)
+			return Run();
+		}
+
+		/// <summary>Runs the frame loop of the started game: ends 0 when the game quits or its main menu is up, 1 if neither comes.</summary>
+		static public int Run()
+		{
+			for (int frame = 0; frame < MaxFrames; frame++)
 			{
+				if (StandIn.QuitRequested)
+				{
+					Debug.Log("[Host] The game quit");
+					return 0;
+				}
 				StandIn.Step();
 				if (Game.AtMainMenu())
 				{

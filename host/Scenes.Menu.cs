@@ -9,8 +9,8 @@ namespace Lorbetor.Host
 	static public partial class Scenes
 	{
 		/// <summary>
-		/// The main menu: its manager, the main menu panel (challenges, options, credits), the challenges panel
-		/// (campaigns, their challenge cards, the challenge popup), the options (pause menu) and the credits.
+		/// The main menu: its manager, the main menu panel (challenges, options, credits, quit), the challenges panel
+		/// (campaigns, their challenge cards, the challenge popup), the options (pause menu), the credits, the scene list and the version label.
 		/// </summary>
 		static private void BuildMainMenu(Scene scene)
 		{
@@ -22,9 +22,11 @@ namespace Lorbetor.Host
 			RectTransform canvas = Menu.Canvas("Canvas");
 			global::MainMenuUI mainMenu = Menu.BuildMainMenuPanel(canvas);
 			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
-			Menu.BuildOptions(canvas);
+			ConfirmPanel confirm = Menu.BuildOptions(canvas);
 			GameObject credits = Menu.BuildCredits(canvas);
 			MenuExtras.BuildSceneList(canvas);
+			MenuExtras.BuildQuit(mainMenu.transform, confirm);
+			BuildVersionLabel(canvas.gameObject);
 
 			Button creditsButton = Menu.UI<Button>(mainMenu.transform, "CreditsButton");
 			StandIn.AddPersistentListener(creditsButton.onClick, credits.SetActive, true);
@@ -288,8 +290,8 @@ namespace Lorbetor.Host
 			return go.gameObject;
 		}
 
-		/// <summary>The options, opened from the main menu: the pause menu showing its options panel.</summary>
-		static public void BuildOptions(Transform canvas)
+		/// <summary>The options, opened from the main menu: the pause menu showing its options panel. Gives its confirm panel.</summary>
+		static public ConfirmPanel BuildOptions(Transform canvas)
 		{
 			RectTransform go = UI(canvas, "PauseMenu");
 			PauseMenuUI pause = go.gameObject.AddComponent<PauseMenuUI>();
@@ -299,6 +301,7 @@ namespace Lorbetor.Host
 			Transform pauseButtons = WirePause(pause, false);
 			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
 			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));
+			return go.Find("ConfirmPanel").GetComponent<ConfirmPanel>();
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The options panel's settings (audio, gameplay, view, video, key bindings), as the main menu and the pause menu hold them,
-	/// and the main menu's own pieces: the debug scene list.
+	/// and the main menu's own pieces: the quit button and the debug scene list.
 	/// </summary>
 	static internal class MenuExtras
 	{
@@ -84,6 +84,16 @@ namespace Lorbetor.Host
 			StandIn.Set(picker, "m_Toggle", toggle);
 			StandIn.Set(picker, "m_PulseGraphic", toggle.graphic);
 			return picker;
+		}
+
+		/// <summary>The quit button of the main menu: it asks through the menu's confirm panel, then quits.</summary>
+		static public void BuildQuit(Transform inPanel, ConfirmPanel inConfirm)
+		{
+			StandIn.Set(inPanel.gameObject.AddComponent<ConfirmPanelGetter>(), "m_Panel", inConfirm);
+			Button button = Menu.UI<Button>(inPanel, "QuitButton");
+			QuitApplication quit = button.gameObject.AddComponent<QuitApplication>();
+			StandIn.Set(quit, "m_Message", new LocalizedString("menu/quit"));
+			StandIn.AddPersistentListener(button.onClick, quit.Quit);
 		}
 
 		/// <summary>The technical scene list: a button for each scene of the build (SceneLoaderConfig) that loads it.</summary>

@@ -5,7 +5,8 @@ using UnityEngine;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// The game's StreamingAssets folder, as a build installs it under the data path: the default robot preview
+	/// The game's StreamingAssets folder, as a build installs it under the data path: the files shipped under
+	/// src/Assets/StreamingAssets (the version file); the default robot preview
 	/// (shown for a robot saved without one) is a blank placeholder; the constructs' robot files (Robots/Constructs, where
 	/// their metadata points) are written as the editor saved them.
 	/// </summary>
@@ -13,6 +14,17 @@ namespace Lorbetor.Host
 	{
 		static public void Install()
 		{
+			System.Reflection.Assembly game = typeof(Lorbetor.SceneLoader).Assembly;
+			foreach (string resource in game.GetManifestResourceNames())
+			{
+				if (!resource.StartsWith("StreamingAssets/"))
+					continue;
+				string path = Path.Combine(Application.streamingAssetsPath, resource.Substring("StreamingAssets/".Length));
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				using (Stream file = File.Create(path))
+					game.GetManifestResourceStream(resource).CopyTo(file);
+			}
+
 			string robots = Path.Combine(Application.streamingAssetsPath, "Robots");
 			Directory.CreateDirectory(robots);
 			string preview = Path.Combine(robots, "Default_robot_preview.png");

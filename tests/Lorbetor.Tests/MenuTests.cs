@@ -40,5 +40,31 @@ namespace Lorbetor.Tests
 			Assert.Equal("Assets/Scenes/Challenges/Collector_Cooked.unity", SceneManager.GetActiveScene().path);
 			Assert.Same(Resources.Load<ChallengeMetadata>("Challenges/Collector"), Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata"));
 		}
+
+		[Fact]
+		public void VersionLabelShowsTheShippedVersion()
+		{
+			Boot();
+			Assert.Equal("1.0.0", Object.FindObjectOfType<VersionText>().GetComponent<TMP_Text>().text);
+		}
+
+		[Fact]
+		public void QuitAsksToConfirmAndEndsTheProgram()
+		{
+			Boot();
+			Click(ButtonNamed("QuitButton"));
+			StandIn.Step(30);
+			Assert.Equal("Quit Lorbetor?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			Click(Field<Button>(ConfirmPanelGetter.current, "m_CancelButton"));
+			StandIn.Step(30);
+			Assert.False(StandIn.QuitRequested);
+			Assert.True(Game.AtMainMenu());
+
+			Click(ButtonNamed("QuitButton"));
+			StandIn.Step(30);
+			Click(Field<Button>(ConfirmPanelGetter.current, "m_ConfirmButton"));
+			Assert.Equal(0, Program.Run());
+			Assert.Contains(StandIn.Log, l => l.Value == "[Host] The game quit");
+		}
 	}
 }

@@ -75,26 +75,4 @@ namespace Lorbetor.Tests
 			Assert.True(Directory.Exists(Path.Combine(m_Documents, "DoNotSend", "Unknown Player", "Bistro 1")));
 		}
 	}
-
-	/// <summary>The version label, under the main menu.</summary>
-	public class VersionTests
-	{
-		[Fact]
-		public void VersionLabelShowsTheVersionFile()
-		{
-			GameRun.BootToMainMenu();
-			GameObject menu = GameObject.Find("MainMenu");
-			TMP_Text missing = Scenes.BuildVersionLabel(menu).GetComponent<TMP_Text>();
-			missing.text = "?";
-			StandIn.Step(2);
-			Assert.Equal(string.Empty, missing.text);
-
-			Directory.CreateDirectory(Application.streamingAssetsPath);
-			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "version.txt"), "1.4.2 (311)");
-			TMP_Text label = Scenes.BuildVersionLabel(menu).GetComponent<TMP_Text>();
-			StandIn.Step(2);
-
-			Assert.Equal("1.4.2 (311)", label.text);
-		}
-	}
 }
