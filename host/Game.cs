@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -11,7 +12,8 @@ namespace Lorbetor.Host
 			StandIn.Reset();
 			StandIn.SetDataRoot(dataRoot);
 			// a new process starts with the game's statics fresh; these outlive a game that ends in the same process (tests):
-			// the platform is found anew (the headset's, or the desktop) and nothing is copied
+			// the platform is found anew (the headset's, or the desktop: the XR stand-in's setting) and nothing is copied
+			typeof(Platform).GetField("s_Initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
 			Pasteboard.Set(string.Empty);
 			Assets.Register();

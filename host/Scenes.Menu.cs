@@ -29,6 +29,7 @@ namespace Lorbetor.Host
 			StandIn.AddPersistentListener(creditsButton.onClick, credits.SetActive, true);
 			Button sandboxButton = Menu.UI<Button>(mainMenu.transform, "SandboxButton");
 			StandIn.AddPersistentListener(sandboxButton.onClick, sandboxButton.gameObject.AddComponent<LoadSandboxTrigger>().LoadSandbox);
+			BuildPlatformSwitch(mainMenu.gameObject, PlatformMode.VR, PlatformMode.Desktop);
 
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);

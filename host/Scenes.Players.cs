@@ -152,6 +152,7 @@ namespace Lorbetor.Host
 			BuildCameraModeUI(go);
 			BuildCameraFocusUI(go);
 			StandIn.Set(ui, "m_PauseUI", BuildPauseUI(go));
+			BuildPlatformSwitch(go, PlatformMode.VR);
 			return ui;
 		}
 
@@ -443,13 +444,20 @@ namespace Lorbetor.Host
 			StandIn.Set(field, "m_Mode", inMode);
 			StandIn.Set(field, "m_InputField", input);
 
-			go.AddComponent<BoxCollider>().size = new Vector3(160, 30, 1);
+			TargetableField(field);
+			go.SetActive(true);
+			return field;
+		}
+
+		/// <summary>What lets a VR hand hover and submit a field: a collider over its rectangle, an Interactable and a UIElement.</summary>
+		static private void TargetableField(KeyboardField inField)
+		{
+			GameObject go = inField.gameObject;
+			Vector2 size = ((RectTransform) go.transform).sizeDelta;
+			go.AddComponent<BoxCollider>().size = new Vector3(size.x, size.y, 1);
 			Interactable interactable = go.AddComponent<Interactable>();
 			UIElement element = go.AddComponent<UIElement>();
 			StandIn.Set(element, "m_Interactable", interactable);
-
-			go.SetActive(true);
-			return field;
 		}
 
 		#endregion // Fields

@@ -1,3 +1,4 @@
+using System.Linq;
 using Lorbetor.Host;
 using UnityEngine;
 using Xunit;
@@ -57,36 +58,34 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void TypingOnVRKeyboardFillsField()
+		public void TabletSearchFieldTypedOnTheVRKeyboardFiltersTheParts()
 		{
-			PlayerRun.Players(PlatformMode.VR);
-			VRHandBase hand = PlayerManager.vrPlayer.hands[(int) Handedness.Right];
-			KeyboardField field = Scenes.BuildKeyboardField(new GameObject("Panel"), "RobotName", Keyboard.Mode.Standard, "Bot");
-			string edited = null;
-			field.onEdited.AddListener((f) => edited = f.text);
+			FallbackHand hand = PlayerRun.VRSandbox();
+			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
+			KeyboardField search = parts.GetComponentsInChildren<KeyboardField>().First((f) => f.name == "Search");
+			Assert.Contains("Beam", InventoryRun.Shown(parts));
 
-			// the hand points at the field: it gets the field's tool; the trigger submits it and the keyboard opens by it
-			hand.HoverLock(field.GetComponent<Interactable>());
+			// the hand on the search field: it gets the field's tool; the trigger opens the keyboard by it
+			hand.HoverLock(search.GetComponent<Interactable>());
 			StandIn.Step();
 			Assert.IsType<InputFieldTool>(hand.UI.tool);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			Keyboard keyboard = KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard);
 			Assert.True(keyboard.isOpen);
-			Assert.Same(field, keyboard.activeField);
+			Assert.Same(search, keyboard.activeField);
 			StandIn.Step(40);
 
-			// the hand types on the pad: the first letter is shifted
+			// the hand types on the pad: the page shows the parts whose names hold the text
 			KeyboardPad pad = keyboard.GetComponentInChildren<KeyboardPad>();
 			hand.HoverLock(pad.GetComponent<Interactable>());
-			PlayerRun.TypeOn(hand, pad, "h");
-			PlayerRun.TypeOn(hand, pad, "i");
-			Assert.Equal("Hi", field.text);
-			Assert.Null(edited);
-
+			PlayerRun.TypeOn(hand, pad, "b");
+			PlayerRun.TypeOn(hand, pad, "l");
 			PlayerRun.TypeOn(hand, pad, "Done");
-			StandIn.Step();
+			StandIn.Step(2);
 			Assert.False(keyboard.isOpen);
-			Assert.Equal("Hi", edited);
+			Assert.Equal("Bl", search.text);
+			Assert.Contains("Block", InventoryRun.Shown(parts));
+			Assert.DoesNotContain("Beam", InventoryRun.Shown(parts));
 		}
 	}
 }

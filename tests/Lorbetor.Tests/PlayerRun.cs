@@ -42,6 +42,41 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
+		/// The game started with a headset plugged in (the XR stand-in's setting, read once as the game starts), up to the
+		/// main menu, with a fresh install's settings.
+		/// </summary>
+		static public void HeadsetToMainMenu()
+		{
+			System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, "OpenVR");
+			try
+			{
+				GameRun.BootToMainMenu();
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, null);
+			}
+			GameSettings.ResetAll();
+		}
+
+		/// <summary>From the main menu, the sandbox button loads the sandbox; its challenge manager activates the player.</summary>
+		static public RobotManager OpenSandbox()
+		{
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null && RobotManager.I != null);
+			StandIn.Step(5);
+			return RobotManager.I;
+		}
+
+		/// <summary>The sandbox with a headset: the VR player on the rig it picks without controllers; its right (mouse) hand.</summary>
+		static public FallbackHand VRSandbox()
+		{
+			HeadsetToMainMenu();
+			OpenSandbox();
+			return (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+		}
+
+		/// <summary>
 		/// What a new start of the game has, that the process's earlier games may have changed (default settings);
 		/// then the given platform mode.
 		/// </summary>

@@ -9,9 +9,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void FallbackHandGrabsAPartAndSnapsIt()
 		{
-			RobotManager manager = PlayerRun.Workshop(PlatformMode.VR);
-			VRPlayer player = PlayerManager.vrPlayer;
-			FallbackHand hand = (FallbackHand) player.hands[(int) Handedness.Right];
+			FallbackHand hand = PlayerRun.VRSandbox();
 			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 4));
 			Part held = BuildRun.Spawn("Block", new Vector3(1, 1, 6));
 			Robot heldRobot = held.robot;
@@ -42,8 +40,8 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void FallbackHandTakesAPartFromTheTablet()
 		{
-			PartsUI parts = InventoryRun.LoadSandbox(null, PlatformMode.VR);
-			FallbackHand hand = (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+			FallbackHand hand = PlayerRun.VRSandbox();
+			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
 			PartButton button = InventoryRun.Button(parts, "Block");
 
 			// the hand on the tablet's part button: the trigger takes a new robot of that part into the hand
@@ -58,9 +56,8 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void HoverToolsSelectAPartAndChangeAJoint()
 		{
-			RobotManager manager = PlayerRun.Workshop(PlatformMode.VR);
+			VRHandBase hand = PlayerRun.VRSandbox();
 			VRPlayer player = PlayerManager.vrPlayer;
-			VRHandBase hand = player.hands[(int) Handedness.Right];
 			BuildJoint joint = PlayerRun.TwoJoinedBlocks();
 			Part part = joint.partA;
 
@@ -88,8 +85,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void LaserPointerSummonsAPart()
 		{
-			PlayerRun.Workshop(PlatformMode.VR);
-			FallbackHand hand = (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
+			FallbackHand hand = PlayerRun.VRSandbox();
 			Transform eye = hand.fallbackCamera.transform;
 			LaserPointer laser = hand.UI.laserPointer;
 
@@ -119,7 +115,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void TwoGripsMoveThePlayer()
 		{
-			PlayerRun.Workshop(PlatformMode.VR);
+			PlayerRun.VRSandbox();
 			VRPlayer player = PlayerManager.vrPlayer;
 			VRPlayerTransform space = player.transformController;
 			VRHandBase right = player.hands[(int) Handedness.Right];

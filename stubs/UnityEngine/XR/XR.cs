@@ -1,4 +1,5 @@
-// Stand-in of Unity's XR input and XR management for running Lorbetor off the engine: no headset or controller is present.
+// Stand-in of Unity's XR input and XR management for running Lorbetor off the engine: a headset is present only when the
+// environment variable LORBETOR_XR_HEADSET names one (its loaded device, say "OpenVR"); no controller is ever present.
 using System;
 using System.Collections.Generic;
 
@@ -95,8 +96,11 @@ namespace UnityEngine.XR
 
 	public static class XRSettings
 	{
-		public static bool isDeviceActive { get { return false; } }
-		public static string loadedDeviceName { get { return string.Empty; } }
+		/// <summary>The setting that stands for a connected headset: its value is the loaded device's name.</summary>
+		public const string HeadsetVariable = "LORBETOR_XR_HEADSET";
+
+		public static bool isDeviceActive { get { return loadedDeviceName.Length > 0; } }
+		public static string loadedDeviceName { get { return Environment.GetEnvironmentVariable(HeadsetVariable) ?? string.Empty; } }
 	}
 }
 

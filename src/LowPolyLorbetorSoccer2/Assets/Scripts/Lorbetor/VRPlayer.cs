@@ -256,7 +256,7 @@ namespace Lorbetor {
 
         private void ActivateDefaultRig() {
             if (m_ActiveRig == null) {
-                if (Platform.vrAvailable) {
+                if (Platform.vrAvailable && m_VRRig.initialized) {
                     ActivateRig(m_VRRig);
                 }
                 else {

@@ -10,7 +10,7 @@ namespace Lorbetor
 
 		private void OnEnable()
 		{
-			UpdateVRAvailable(true);
+			UpdateVRAvailable(Platform.vrAvailable);
 		}
 
 		private void UpdateVRAvailable(bool inbVRAvailable)
