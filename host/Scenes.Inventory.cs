@@ -443,7 +443,6 @@ namespace Lorbetor.Host
 			KeyboardField field = UI<KeyboardField>(parent, name);
 			StandIn.Set(field, "m_Mode", mode);
 			StandIn.Set(field, "m_InputFieldTMP", field.gameObject.AddComponent<TMP_InputField>());
-			TargetableField(field);
 			return field;
 		}
 

@@ -334,7 +334,10 @@ namespace Lorbetor.Host
 			StandIn.Set(selectBox, "m_InsideMeshFilter", Child<MeshFilter>(selectBox.gameObject, "Inside"));
 			StandIn.Set(player, "m_SelectBox", selectBox);
 
+			// the tablet's canvas: a hand's width wide, held to the left of the player
 			GameObject tabletGO = Child(space.gameObject, "Tablet");
+			tabletGO.transform.localPosition = new Vector3(-0.3f, 0, 0.5f);
+			tabletGO.transform.localScale = Vector3.one * 0.001f;
 			tabletGO.AddComponent<Interactable>();
 			Grabbable tabletGrab = tabletGO.AddComponent<Grabbable>();
 			Tablet tablet = tabletGO.AddComponent<Tablet>();
@@ -344,6 +347,8 @@ namespace Lorbetor.Host
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
 			StandIn.Set(tablet, "m_BadgeManager", BuildBadgeNodeManager(tabletGO.transform));
 			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
+			foreach (KeyboardField field in tablet.partsUI.GetComponentsInChildren<KeyboardField>(true))
+				TargetableField(field);
 			StandIn.Set(player, "m_Tablet", tablet);
 			return player;
 		}
