@@ -145,8 +145,11 @@ namespace Lorbetor.Host
 			return controllable;
 		}
 
-		/// <summary>The inventory asset of a part prefab, with the given id.</summary>
-		static public PartMetadata Metadata(string inId, Part inPrefab, float inCost, SignalMetadata[] inSignals = null)
+		/// <summary>
+		/// The inventory asset of a part prefab, with the given id: its signals, and the properties that the properties tab
+		/// lists (basic, then advanced), with the control of each.
+		/// </summary>
+		static public PartMetadata Metadata(string inId, Part inPrefab, float inCost, SignalMetadata[] inSignals = null, PropertyMetadata[] inBasic = null, PropertyMetadata[] inAdvanced = null)
 		{
 			PartMetadata meta = StandIn.CreateAsset<PartMetadata>((m) =>
 			{
@@ -155,12 +158,70 @@ namespace Lorbetor.Host
 				StandIn.Set(m, "m_Prefab", inPrefab);
 				StandIn.Set(m, "m_Cost", inCost);
 				StandIn.Set(m, "m_IsPaintable", false);
-				StandIn.Set(m, "m_BasicPropertiesMetadata", new PropertyMetadata[0]);
-				StandIn.Set(m, "m_AdvancedPropertiesMetadata", new PropertyMetadata[0]);
+				StandIn.Set(m, "m_BasicPropertiesMetadata", inBasic ?? new PropertyMetadata[0]);
+				StandIn.Set(m, "m_AdvancedPropertiesMetadata", inAdvanced ?? new PropertyMetadata[0]);
 				StandIn.Set(m, "m_SignalMetadata", inSignals ?? new SignalMetadata[0]);
 			});
 			meta.name = inId;
 			return meta;
+		}
+
+		/// <summary>A property as a part's inspector lists it: the kind of control (the metadata type), the key of the value it edits, its title, then its settings.</summary>
+		static private PropertyMetadata Property<T>(string inKey, string inTitle, System.Action<T> inSettings = null) where T : PropertyMetadata
+		{
+			T meta = StandIn.CreateAsset<T>((m) =>
+			{
+				StandIn.Set(m, "m_Key", inKey);
+				StandIn.Set(m, "m_LocTitle", new I2.Loc.LocalizedString(inTitle));
+				StandIn.Set(m, "m_LocDescription", new I2.Loc.LocalizedString(inTitle));
+				inSettings?.Invoke(m);
+			});
+			meta.name = inKey;
+			return meta;
+		}
+
+		/// <summary>The part's name, typed in a field.</summary>
+		static private PropertyMetadata NameProperty()
+		{
+			return Property<StringPropertyMetadata>("name", "Name");
+		}
+
+		/// <summary>Whether the part works with no signal: a toggle.</summary>
+		static private PropertyMetadata AlwaysOnProperty()
+		{
+			return Property<AlwaysOnPropertyMetadata>("startOn", "Always On");
+		}
+
+		static private PropertyMetadata BoolProperty(string inKey, string inTitle)
+		{
+			return Property<BoolPropertyMetadata>(inKey, inTitle);
+		}
+
+		/// <summary>A value between the given bounds, set with a slider in the given steps.</summary>
+		static private PropertyMetadata SliderProperty(string inKey, string inTitle, float inMin, float inMax, float inIncrement)
+		{
+			return Property<FloatPropertyMetadata>(inKey, inTitle, (m) =>
+			{
+				StandIn.Set(m, "m_MinValue", inMin);
+				StandIn.Set(m, "m_MaxValue", inMax);
+				StandIn.Set(m, "m_DisplayIncrement", inIncrement);
+			});
+		}
+
+		/// <summary>
+		/// A value whose highest setting grows with the part's size, from the given lowest to the given highest
+		/// (a slider from the given minimum; or read only, when it is always at its highest).
+		/// </summary>
+		static private PropertyMetadata SizedProperty<T>(string inKey, string inTitle, float inLowest, float inHighest, bool inAtMax) where T : PropertyMetadata
+		{
+			return Property<T>(inKey, inTitle, (m) =>
+			{
+				StandIn.Set(m, "m_LowestDynamicMax", inLowest);
+				StandIn.Set(m, "m_HighestDynamicMax", inHighest);
+				StandIn.Set(m, "m_AutoSnapToMaxOnAdjust", inAtMax);
+				if (m is DynamicMaxFloatSliderPropertyMetadata)
+					StandIn.Set(m, "m_MinSliderValue", 0.5f);
+			});
 		}
 
 		/// <summary>The signals of a four-way switch (lights, claws, turrets, bubble machines): toggle, on, off, hold.</summary>
@@ -216,7 +277,11 @@ namespace Lorbetor.Host
 				StandIn.Set(motor, "m_Arrow", arrow.transform);
 				StandIn.Set(motor, "m_ArrowSprite", arrow.AddComponent<SpriteRenderer>());
 			});
-			return Metadata("DCMotor", prefab, 5, SevenWaySignals());
+			return Metadata("DCMotor", prefab, 5, SevenWaySignals(),
+				new PropertyMetadata[] { NameProperty(), Property<FlipPropertyMetadata>("isFlipped", "Flip"), AlwaysOnProperty(),
+					SliderProperty("maxVelocity", "Speed", 0, 720, 10), SliderProperty("force", "Torque", 0, 2000, 10) },
+				new PropertyMetadata[] { SliderProperty("accelerationTime", "Acceleration Time", 0, 5, 0.1f),
+					SliderProperty("brakeTime", "Brake Time", 0, 5, 0.1f), SliderProperty("brakeForce", "Brake Force", 0, 2000, 10) });
 		}
 
 		/// <summary>A battery cell.</summary>
@@ -236,7 +301,8 @@ namespace Lorbetor.Host
 		{
 			Part prefab = null;
 			StandIn.CreatePrefab("Microcontroller", (go) => prefab = ScriptHub(go));
-			return Metadata("Microcontroller", prefab, 10);
+			return Metadata("Microcontroller", prefab, 10, null,
+				new PropertyMetadata[] { NameProperty(), Property<ScriptHubPropertyMetadata>(ScriptHubPropertiesData.scriptHubDataKey, "Script") });
 		}
 
 		/// <summary>An LED: a light and its glow, coloured by its colour property.</summary>
@@ -254,7 +320,8 @@ namespace Lorbetor.Host
 				StandIn.Set(led, "m_Light", light);
 				StandIn.Set(led, "m_Glow", Scenes.Child(go, "Glow").AddComponent<SpriteRenderer>());
 			});
-			return Metadata("LED", prefab, 2, FourWaySignals());
+			return Metadata("LED", prefab, 2, FourWaySignals(),
+				new PropertyMetadata[] { NameProperty(), AlwaysOnProperty(), BoolProperty("pulse", "Pulse"), SliderProperty("pulseTime", "Pulse Time", 0.1f, 5, 0.1f) });
 		}
 
 		/// <summary>A turret: shoots pellets from its front face, out of a pool of its own.</summary>
@@ -279,7 +346,8 @@ namespace Lorbetor.Host
 				StandIn.Set(turret, "m_PelletSpawnPoint", muzzle.transform);
 				StandIn.Set(turret, "m_pelletLimit", 4);
 			});
-			return Metadata("Turret", prefab, 8, FourWaySignals());
+			return Metadata("Turret", prefab, 8, FourWaySignals(),
+				new PropertyMetadata[] { NameProperty(), AlwaysOnProperty(), SliderProperty("power", "Power", 0.1f, 2, 0.1f), SliderProperty("emitRate", "Fire Rate", 1, 10, 1) });
 		}
 
 		/// <summary>A bubble machine: its particle system emits bubbles.</summary>
@@ -293,7 +361,8 @@ namespace Lorbetor.Host
 				ControllableBubbleMachine machine = AddControllable<ControllableBubbleMachine>(prefab, 2);
 				StandIn.Set(machine, "m_particleSystem", Scenes.Child(go, "Bubbles").AddComponent<ParticleSystem>());
 			});
-			return Metadata("BubbleMachine", prefab, 6, FourWaySignals());
+			return Metadata("BubbleMachine", prefab, 6, FourWaySignals(),
+				new PropertyMetadata[] { NameProperty(), AlwaysOnProperty(), SliderProperty("emitRate", "Rate", 1, 20, 1), SliderProperty("perEmission", "Bubbles", 1, 10, 1) });
 		}
 
 		/// <summary>A propeller: spun about its axis (its left, where a motor's shaft holds it), it pushes along that axis.</summary>
@@ -349,7 +418,8 @@ namespace Lorbetor.Host
 				StandIn.Set(controllable, "m_soundBreak", Scenes.Child(go, "BreakSound").AddComponent<SoundPlayOneShot>());
 				prefab = claw;
 			});
-			return Metadata("Claw", prefab, 12, FourWaySignals());
+			return Metadata("Claw", prefab, 12, FourWaySignals(),
+				new PropertyMetadata[] { NameProperty(), AlwaysOnProperty(), SliderProperty("force", "Grip Force", 10, 500, 10) });
 		}
 
 		/// <summary>
@@ -385,13 +455,24 @@ namespace Lorbetor.Host
 				AddProperties(piston, Text("name", "Piston"), Float("force", 200), Float("maxVelocity", 2), Float("accelerationTime", 0),
 					Bool("startOn", false), Bool("returnToOrigin", false), Bool("oscillate", false), Bool("mapToInput", false));
 				StandIn.Set(AddControllable<Piston>(piston, 1), "m_DriveJoints", new MultiPartJointBase[] { drive });
+				DynamicPropertiesByResize sized = go.AddComponent<DynamicPropertiesByResize>();
+				StandIn.Set(sized, "m_Part", piston);
+				StandIn.Set(sized, "m_MinVolume", 2f);
+				StandIn.Set(sized, "m_MaxVolume", 8f);
+				StandIn.Set(sized, "m_Increased", new I2.Loc.LocalizedString("{0} increased"));
+				StandIn.Set(sized, "m_Decreased", new I2.Loc.LocalizedString("{0} decreased"));
+				StandIn.Set(piston, "m_DynamicResizePropsComp", sized);
 				prefab = piston;
 			});
-			return Metadata("Piston", prefab, 10, SevenWaySignals());
+			return Metadata("Piston", prefab, 10, SevenWaySignals(),
+				new PropertyMetadata[] { NameProperty(), AlwaysOnProperty(), SizedProperty<DynamicMaxFloatSliderPropertyMetadata>("maxVelocity", "Speed", 2, 8, false),
+					SizedProperty<DynamicMaxFloatReadOnlyPropertyMetadata>("force", "Force", 200, 800, true),
+					BoolProperty("returnToOrigin", "Return To Origin"), BoolProperty("oscillate", "Oscillate") },
+				new PropertyMetadata[] { SliderProperty("accelerationTime", "Acceleration Time", 0, 5, 0.1f), BoolProperty("mapToInput", "Map To Input") });
 		}
 
 		/// <summary>A sensor part: one cell with the given sensor as its controllable, joining by its back face.</summary>
-		static private PartMetadata Sensor<T>(string inId, System.Action<GameObject, T> inBuild, params ConfigurablePropertiesData.Entry[] inProperties) where T : ControllableBase
+		static private PartMetadata Sensor<T>(string inId, System.Action<GameObject, T> inBuild, PropertyMetadata[] inMetadata, params ConfigurablePropertiesData.Entry[] inProperties) where T : ControllableBase
 		{
 			Part prefab = null;
 			StandIn.CreatePrefab(inId, (go) =>
@@ -401,19 +482,25 @@ namespace Lorbetor.Host
 				T sensor = AddControllable<T>(prefab, 0.1f);
 				inBuild?.Invoke(go, sensor);
 			});
-			return Metadata(inId, prefab, 3);
+			return Metadata(inId, prefab, 3, null, inMetadata);
 		}
 
 		/// <summary>A gyroscope: reads its body's spin and turn since going live.</summary>
 		static public PartMetadata Gyroscope()
 		{
-			return Sensor<Gyroscope>("Gyroscope", null, Text("name", "Gyroscope"));
+			return Sensor<Gyroscope>("Gyroscope", null, new PropertyMetadata[] { NameProperty() }, Text("name", "Gyroscope"));
 		}
 
 		/// <summary>An accelerometer: reads its body's acceleration (gravity left out unless asked for).</summary>
 		static public PartMetadata Accelerometer()
 		{
-			return Sensor<Accelerometer>("Accelerometer", null, Text("name", "Accelerometer"), Bool("account_for_gravity", false));
+			return Sensor<Accelerometer>("Accelerometer", null, GravityProperties(), Text("name", "Accelerometer"), Bool("account_for_gravity", false));
+		}
+
+		/// <summary>The properties of a sensor of acceleration: its name, and whether it counts gravity in.</summary>
+		static private PropertyMetadata[] GravityProperties()
+		{
+			return new PropertyMetadata[] { NameProperty(), BoolProperty("account_for_gravity", "Account For Gravity") };
 		}
 
 		/// <summary>An IMU: acceleration, spin and turn, with its three spinning rings.</summary>
@@ -426,7 +513,7 @@ namespace Lorbetor.Host
 				Z = Scenes.Child(go, "RingZ").transform,
 				adjustSpeed = 90,
 				spinSpeed = 180
-			}), Text("name", "IMU"), Bool("account_for_gravity", false));
+			}), GravityProperties(), Text("name", "IMU"), Bool("account_for_gravity", false));
 		}
 
 		/// <summary>A distance sensor: its eye on the front face casts a ray forward; its laser shows the ray.</summary>
@@ -438,7 +525,7 @@ namespace Lorbetor.Host
 				eye.transform.localPosition = Vector3.forward * 0.55f;
 				StandIn.Set(sensor, "m_SensorEye", eye.transform);
 				StandIn.Set(sensor, "m_Laser", Scenes.Child(eye, "Laser").AddComponent<LaserBeam>());
-			}, Text("name", "Distance Sensor"), Bool("visible_laser", true));
+			}, new PropertyMetadata[] { NameProperty(), BoolProperty("visible_laser", "Visible Laser") }, Text("name", "Distance Sensor"), Bool("visible_laser", true));
 		}
 
 		/// <summary>A colour sensor: its eye on the front face samples the colour of what it looks at (on the default layer).</summary>
@@ -450,7 +537,7 @@ namespace Lorbetor.Host
 				eye.transform.localPosition = Vector3.forward * 0.55f;
 				StandIn.Set(sensor, "m_SensorEye", eye.transform);
 				StandIn.Set(sensor, "m_LayerMask", (LayerMask) 1);
-			}, Text("name", "Color Sensor"));
+			}, new PropertyMetadata[] { NameProperty() }, Text("name", "Color Sensor"));
 		}
 
 		/// <summary>
@@ -483,7 +570,7 @@ namespace Lorbetor.Host
 				StandIn.Set(touch, "m_BotEdge", plate.transform);
 				prefab = sensor;
 			});
-			return Metadata("TouchSensor", prefab, 3);
+			return Metadata("TouchSensor", prefab, 3, null, new PropertyMetadata[] { NameProperty(), SliderProperty("max_force", "Max Force", 1, 100, 1) });
 		}
 
 		#endregion // Live parts

@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Lorbetor.Host
@@ -14,19 +13,6 @@ namespace Lorbetor.Host
 		public const string TransmitterResourcesPath = "Transmitters/TransmitterResources";
 
 		/// <summary>
-		/// A sandbox scene holding what a robot's controls need: the scene's preload, the robot space, the players,
-		/// and the desktop player's controls UI.
-		/// </summary>
-		static public void BuildControlsSandbox(Scene scene)
-		{
-			GameObject root = new GameObject("Sandbox");
-			root.AddComponent<PreloadController>();
-			BuildRobotSpace(root);
-			PlayerManager players = BuildPlayers();
-			BuildControlsUI(players.GetComponentInChildren<DesktopPlayer>(true));
-		}
-
-		/// <summary>
 		/// The desktop screen's controls: the transmitter bar (a toggle per transmitter, live), the controls tab,
 		/// the live-input list and the battery meter; and the hand's two keyboard halves that stand for the hand controllers.
 		/// </summary>
@@ -34,7 +20,7 @@ namespace Lorbetor.Host
 		{
 			DesktopUI ui = player.UI;
 			StandIn.Set(ui, "m_TransmitterBar", BuildTransmitterBar(ui.transform));
-			BuildControlsTab(ui.transform);
+			StandIn.Set(ui, "m_ControlsUI", BuildControlsTab(ui.transform));
 			BuildLiveInputList(ui.transform);
 			BuildPowerUI(ui.transform);
 			StandIn.Set(player.hand, "m_LeftKeyboardInput", UI<HandKeyboardDevice>(player.hand.transform, "LeftKeyboard"));
@@ -207,21 +193,12 @@ namespace Lorbetor.Host
 
 		static private ControllablePartListUI BuildControllableList(Transform parent)
 		{
-			ControllablePartListUI list = UI<ControllablePartListUI>(parent, "Parts");
-			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
-			StandIn.Set(list, "m_ClearParent", UI<RectTransform>(list.transform, "Cleared"));
-			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
-
-			ControllableItem item = UI<ControllableItem>(list.transform, "Part");
-			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
-			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
-			StandIn.Set(item, "m_Text", UI<TextMeshProUGUI>(item.transform, "Name"));
+			ControllablePartListUI list = PartList<ControllablePartListUI, ControllableItem>(parent, out ControllableItem item);
 			StandIn.Set(item, "m_SelectedBackground", UI<Image>(item.transform, "Selected"));
 			StandIn.Set(item, "m_SignalBar", UI<Image>(item.transform, "SignalBar"));
 			Image iconBackground = UI<Image>(item.transform, "SignalIconBackground");
 			StandIn.Set(item, "m_IconBackground", iconBackground);
 			StandIn.Set(item, "m_SignalIcon", UI<Image>(iconBackground.transform, "SignalIcon"));
-			StandIn.Set(list, "m_ItemTemplate", item);
 			return list;
 		}
 

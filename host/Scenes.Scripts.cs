@@ -20,8 +20,9 @@ namespace Lorbetor.Host
 			StandIn.Set(inManager, "m_InspectScriptString", new LocalizedString("scripts/inspect"));
 			StandIn.Set(inManager, "m_CancelString", new LocalizedString("scripts/cancel"));
 
-			BuildConsole(inUI);
-			BuildScriptHubControl(inUI);
+			// the console's toggle opens and closes it
+			ConsoleUI console = BuildConsole(inUI);
+			UI<Toggle>(inUI.transform, "ConsoleToggle").onValueChanged.AddListener(console.gameObject.SetActive);
 			BuildScriptPreview(inUI);
 			Child<PortAssignmentManager>(inUI, "PortAssignment");
 		}
@@ -73,7 +74,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The properties tab's control of a microcontroller: the script it runs (new from the template, load,
+		/// The properties tab's control (its template) of a microcontroller: the script it runs (new from the template, load,
 		/// open the folder, clear) and its ports, four to a page.
 		/// </summary>
 		static private PropertyScriptHub BuildScriptHubControl(GameObject inParent)

@@ -1,17 +1,24 @@
 using System.Collections.Generic;
-using BeauRoutine;
-using Lorbetor.Host;
+using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>Opens the workshop scene from the main menu and builds robots in it as the snap tools do.</summary>
+	/// <summary>
+	/// Opens the sandbox from the main menu, builds robots in it as the snap tools do, and drives the desktop screen's
+	/// controls as the player does: the controls tab, the transmitter bar, the play and stop buttons.
+	/// </summary>
 	static public class LiveRig
 	{
-		static public void OpenWorkshop()
+		/// <summary>From the program's start, the sandbox from the main menu, in its build phase; returns the desktop screen.</summary>
+		static public DesktopUI OpenSandbox()
 		{
-			OpenControlsSandbox();
+			ChallengeRun.Boot();
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => ChallengeRun.Session() is ChallengeSession);
+			StandIn.Step(5);
+			return PlayerManager.desktopPlayer.UI;
 		}
 
 		static public Part Spawn(string inPartId, Vector3 inPosition)
@@ -30,23 +37,63 @@ namespace Lorbetor.Tests
 			return robot;
 		}
 
-		/// <summary>Binds a key of the keyboard transmitter to a signal of the given parts, as the controls tab does.</summary>
-		static public void Bind(KeyCode inKey, int inSignal, params Part[] inParts)
+		/// <summary>Opens a tab of the desktop screen with its toggle in the tab bar.</summary>
+		static public void OpenTab(Component inTab)
 		{
-			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) inKey, inSignal, MultiBool.True, inParts, false);
+			Toggle toggle = PlayerManager.desktopPlayer.UI.topToggleTabGroup.FindToggle(inTab.gameObject);
+			if (!toggle.isOn)
+				Click(toggle);
+		}
+
+		/// <summary>Opens the controls tab and adds the keyboard transmitter with its add pop-up, if it is not there; returns the tab's panel.</summary>
+		static public Transform OpenControls()
+		{
+			ControlsTabUI tab = PlayerManager.desktopPlayer.UI.controlsUI;
+			OpenTab(tab);
+			Transform panel = tab.transform.parent;
+			if (RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard) == null)
+			{
+				TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
+				Click(add.transform.Find("Open"));
+				Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
+			}
+			return panel;
 		}
 
 		/// <summary>
-		/// Turns on the keyboard transmitter with its toggle in the transmitter bar; in a scene without the desktop screen,
-		/// with a keyboard input device, as the bar does with the desktop hand's.
+		/// In the controls tab: adds an action to the keyboard transmitter and picks its key, then picks the part and the signal
+		/// that the action sends it. Returns the action.
 		/// </summary>
+		static public TransmitterAction Bind(KeyCode inKey, int inSignal, params Part[] inParts)
+		{
+			Transform panel = OpenControls();
+			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
+			int slot = actions.items.Count - 1;
+			Click(actions.items[slot].transform.Find("Add"));
+			PickKey(slot, inKey);
+			Check(actions.items[slot].item.selectToggle);
+			foreach (Part part in inParts)
+				Check(panel.GetComponentInChildren<ControllablePartListUI>().items.First((i) => i.part == part).toggle);
+			Check(panel.GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == inSignal));
+			return RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).actions[slot];
+		}
+
+		/// <summary>Picks a key for the action of the given slot with its key picker, in the controls tab.</summary>
+		static public void PickKey(int inSlot, KeyCode inKey)
+		{
+			TransmitterActionListUI actions = OpenControls().GetComponentInChildren<TransmitterActionListUI>();
+			Transform picker = actions.items[inSlot].inputPicker.transform.Find("Picker");
+			if (!picker.GetComponent<Toggle>().isOn)
+				Click(picker);
+			Hold(inKey);
+			Release(inKey);
+		}
+
+		/// <summary>Turns on the keyboard transmitter with its toggle in the transmitter bar.</summary>
 		static public Transmitter TurnOnKeyboard()
 		{
 			Transmitter transmitter = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
-			if (PlayerManager.desktopPlayer != null && PlayerManager.desktopPlayer.UI.transmitterBar != null)
-				TurnOn(transmitter);
-			else
-				transmitter.Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
+			TurnOn(transmitter);
 			return transmitter;
 		}
 
@@ -63,50 +110,31 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
-		public const string ControlsSandboxPath = "Assets/Scenes/ControlsSandbox.unity";
-
-		/// <summary>
-		/// Opens a sandbox with the players and the desktop screen's controls UI, waits for its preload, then activates
-		/// the player as a challenge does; returns the desktop screen.
-		/// </summary>
-		static public DesktopUI OpenControlsSandbox()
-		{
-			GameRun.BootToMainMenu();
-			GameSettings.ResetAll();
-			StandIn.RegisterScene(ControlsSandboxPath, Scenes.BuildControlsSandbox);
-			SceneManager.LoadScene(ControlsSandboxPath);
-			GameRun.StepUntil(() => PreloadController.current != null && PreloadController.current.gameObject.scene.path == ControlsSandboxPath
-				&& PreloadController.current.state == PreloadController.State.Loaded);
-			Routine.Start(Object.FindObjectOfType<PlayerManager>(), PlayerManager.ActivatePlayer());
-			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
-			StandIn.Step();
-			return PlayerManager.desktopPlayer.UI;
-		}
-
 		/// <summary>Turns on a transmitter with its toggle in the desktop screen's transmitter bar.</summary>
 		static public void TurnOn(Transmitter inTransmitter)
 		{
 			Check(PlayerManager.desktopPlayer.UI.transmitterBar.FindItem(inTransmitter).toggle);
 		}
 
-		/// <summary>Clicks a button.</summary>
-		static public void Click(Component inButton)
+		/// <summary>Clicks a button or a toggle.</summary>
+		static public void Click(Component inControl)
 		{
-			inButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			ChallengeRun.Click(inControl);
 			StandIn.Step();
 		}
 
-		/// <summary>Turns a toggle on, as a click does.</summary>
+		/// <summary>Clicks a toggle that is off.</summary>
 		static public void Check(Component inToggle)
 		{
-			inToggle.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-			StandIn.Step();
+			if (!inToggle.GetComponent<Toggle>().isOn)
+				Click(inToggle);
 		}
 
-		/// <summary>Goes live (or back) as the play and stop buttons do, and waits for the change to finish.</summary>
+		/// <summary>Goes live with the play button or back with the stop button, and waits for the change to finish.</summary>
 		static public void SetLive(bool inLive)
 		{
-			Object.FindObjectOfType<SetLiveMode>().SetMode(inLive);
+			BottomBarUI bar = PlayerManager.desktopPlayer.UI.bottomBar;
+			ChallengeRun.Click((inLive ? bar.playButton : bar.stopButton).selectable);
 			GameRun.StepUntil(() => Playspace.liveMode == inLive, 120);
 			StandIn.Step(3);
 		}

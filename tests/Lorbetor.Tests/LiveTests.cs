@@ -19,7 +19,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void GoLiveAndBack()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			Vector3 wheelPos = wheel.transform.localPosition;
 			BuildJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor);
@@ -47,7 +47,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void KeyDrivesMotorForwardReverseAndBrakes()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			LiveRig.Bind(KeyCode.UpArrow, 0, motor);
 			LiveRig.Bind(KeyCode.DownArrow, 1, motor);
@@ -69,7 +69,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
 		}
 	
-		/// <summary>A motor turning a wheel, with a battery and a microcontroller welded on if asked; Up drives the motor.</summary>
+		/// <summary>A motor turning a wheel, with a battery and a microcontroller welded on if asked.</summary>
 		static private BuildJoint BuildAxle(Vector3 inPosition, bool inBattery, bool inMicrocontroller)
 		{
 			Part motor = LiveRig.Spawn("DCMotor", inPosition);
@@ -78,14 +78,13 @@ namespace Lorbetor.Tests
 				LiveRig.Snap(motor, 1, LiveRig.Spawn("Battery", inPosition + Vector3.left), 0, JointType.Weld, JointRelationship.Side);
 			if (inMicrocontroller)
 				LiveRig.Snap(motor, 2, LiveRig.Spawn("Microcontroller", inPosition + Vector3.up), 3, JointType.Weld, JointRelationship.Side);
-			LiveRig.Bind(KeyCode.UpArrow, 0, motor);
 			return robot.buildJoints.First((j) => j.jointType == JointType.Motor);
 		}
 
 		[Fact]
 		public void ToggleSignalLatchesTheMotorOnUntilPressedAgain()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			LiveRig.Bind(KeyCode.T, 2, motor);
 			LiveRig.SetLive(true);
@@ -105,7 +104,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void HandInputDrivesMotorThroughAHandTransmitter()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
 			LiveRig.SetLive(true);
@@ -121,7 +120,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			GameSettings.properties.requireBatteries.Value = true;
 			GameSettings.properties.requireMicrocontrollers.Value = true;
 			try
@@ -129,10 +128,15 @@ namespace Lorbetor.Tests
 				BuildJoint full = BuildAxle(Vector3.zero, true, true);
 				BuildJoint noBattery = BuildAxle(Vector3.forward * 4, false, true);
 				BuildJoint noBrain = BuildAxle(Vector3.back * 4, true, false);
+				LiveRig.Bind(KeyCode.U, 0, full.partA);
+				LiveRig.Bind(KeyCode.I, 0, noBattery.partA);
+				LiveRig.Bind(KeyCode.O, 0, noBrain.partA);
 				LiveRig.SetLive(true);
 				LiveRig.TurnOnKeyboard();
 
-				LiveRig.Hold(KeyCode.UpArrow);
+				StandIn.PressKey(KeyCode.U);
+				StandIn.PressKey(KeyCode.I);
+				LiveRig.Hold(KeyCode.O);
 
 				Assert.NotEqual(0, full.liveJoint.targetAngularVelocity.x);
 				Assert.Equal(500, full.liveJoint.angularXDrive.maximumForce);
@@ -146,23 +150,27 @@ namespace Lorbetor.Tests
 			}
 		}
 	
+		/// <summary>A new part welded by its given snap zone onto the given snap zone of the body, on that side of it.</summary>
+		static private Part Weld(Part inBody, int inBodySnap, string inPartId, int inPartSnap)
+		{
+			Part part = LiveRig.Spawn(inPartId, inBody.snapZones[inBodySnap].transform.position * 2 - inBody.transform.position);
+			LiveRig.Snap(inBody, inBodySnap, part, inPartSnap, JointType.Weld, JointRelationship.Side);
+			return part;
+		}
+
 		[Fact]
 		public void KeysDriveLightTurretBubblesAndPropeller()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Part body = LiveRig.Spawn("Battery", Vector3.zero);
-			Part led = LiveRig.Spawn("LED", Vector3.up);
-			Part turret = LiveRig.Spawn("Turret", Vector3.forward);
-			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
-			Part motor = LiveRig.Spawn("DCMotor", Vector3.right);
+			Part led = Weld(body, 2, "LED", 3);
+			Part turret = Weld(body, 4, "Turret", 0);
+			Part bubbles = Weld(body, 3, "BubbleMachine", 1);
+			Part motor = Weld(body, 0, "DCMotor", 1);
 			Part propeller = LiveRig.Spawn("Propeller", Vector3.right * 2);
-			LiveRig.Snap(body, 2, led, 3, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(body, 4, turret, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(body, 0, motor, 1, JointType.Weld, JointRelationship.Side);
 			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
 			LiveRig.Bind(KeyCode.L, 3, led);
-			LiveRig.Bind(KeyCode.Space, 3, turret);
+			LiveRig.Bind(KeyCode.F, 3, turret);
 			LiveRig.Bind(KeyCode.B, 3, bubbles);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
@@ -176,7 +184,7 @@ namespace Lorbetor.Tests
 			Assert.False(light.enabled);
 
 			Vector3 forward = turret.transform.forward;
-			LiveRig.Hold(KeyCode.Space);
+			LiveRig.Hold(KeyCode.F);
 			Assert.Single(Object.FindObjectsOfType<Pellet>(), (p) => Vector3.Dot(p.GetComponent<Rigidbody>().velocity, forward) > 0);
 			Assert.True(Vector3.Dot(turret.roBit.rigidbody.velocity, forward) < 0);
 
@@ -193,7 +201,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void KeyClosesClawOnABallAndOpensIt()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
 			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
 			Collider ballCollider = ball.gameObject.AddComponent<SphereCollider>();
@@ -222,7 +230,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void KeyDrivesPistonOutAndHoldsIt()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			MultiPart piston = (MultiPart) LiveRig.Spawn("Piston", Vector3.zero);
 			LiveRig.Bind(KeyCode.P, 0, piston);
 			LiveRig.SetLive(true);
@@ -250,7 +258,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void SensorsReportDistanceSpinTurnAndAcceleration()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Part body = LiveRig.Spawn("Battery", Vector3.zero);
 			Part eye = LiveRig.Spawn("DistanceSensor", Vector3.forward);
 			Part gyro = LiveRig.Spawn("Gyroscope", Vector3.up);
@@ -288,7 +296,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void TouchSensorFeelsItsPlatePressedIn()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
 			LiveRig.SetLive(true);
 			var touch = Watch(sensor).readoutData;
@@ -305,64 +313,61 @@ namespace Lorbetor.Tests
 			Assert.True((float) touch["force"] > 0);
 		}
 	
-		/// <summary>
-		/// In the controls tab: adds the keyboard transmitter, adds an action and picks its key, then picks the part and the signal
-		/// the action sends it. Returns the tab's panel.
-		/// </summary>
-		static private Transform BindInControls(DesktopUI inScreen, Part inPart, KeyCode inKey, int inSignal, out TransmitterAction outAction)
+		[Fact]
+		public void KeysBoundInTheControlsTabDriveTheirPartsAndARepickedKeyDrivesItsPart()
 		{
-			ControlsTabUI tab = inScreen.GetComponentInChildren<ControlsTabUI>(true);
-			tab.SetVisible(true);
-			StandIn.Step();
-			Transform panel = tab.transform.parent;
-			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
-			LiveRig.Click(add.transform.Find("Open"));
-			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
+			LiveRig.OpenSandbox();
+			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part led = Weld(body, 2, "LED", 3);
+			Part bubbles = Weld(body, 3, "BubbleMachine", 1);
+			TransmitterAction light = LiveRig.Bind(KeyCode.L, 3, led);
+			TransmitterAction blow = LiveRig.Bind(KeyCode.B, 3, bubbles);
 
-			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
-			LiveRig.Click(actions.items[0].transform.Find("Add"));
-			outAction = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).actions[0];
-			PickKey(panel, inKey);
+			LiveRig.PickKey(1, KeyCode.L);
+			Assert.Equal((int) KeyCode.B, blow.inputCode.Value);
+			LiveRig.PickKey(1, KeyCode.B);
 
-			LiveRig.Check(actions.items[0].item.selectToggle);
-			LiveRig.Check(panel.GetComponentInChildren<ControllablePartListUI>().items.First((i) => i.part == inPart).toggle);
-			LiveRig.Check(panel.GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == inSignal));
-			return panel;
-		}
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			Light lamp = led.GetComponentInChildren<Light>();
+			ParticleSystem bubbler = bubbles.GetComponentInChildren<ParticleSystem>();
+			LiveRig.Hold(KeyCode.K);
+			Assert.False(lamp.enabled);
+			Assert.Equal(0, bubbler.particleCount);
+			LiveRig.Release(KeyCode.K);
+			LiveRig.Hold(KeyCode.L);
+			Assert.True(lamp.enabled);
+			Assert.Equal(0, bubbler.particleCount);
+			LiveRig.Release(KeyCode.L);
+			LiveRig.Hold(KeyCode.B);
+			Assert.False(lamp.enabled);
+			Assert.True(bubbler.particleCount > 0);
+			LiveRig.Release(KeyCode.B);
 
-		/// <summary>Picks a key for the first action with its key picker.</summary>
-		static private void PickKey(Transform inPanel, KeyCode inKey)
-		{
-			LiveRig.Check(inPanel.GetComponentInChildren<TransmitterActionListUI>().items[0].inputPicker.transform.Find("Picker"));
-			LiveRig.Hold(inKey);
-			LiveRig.Release(inKey);
-		}
+			LiveRig.SetLive(false);
+			LiveRig.PickKey(0, KeyCode.J);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
 
-		static private bool Sends(Part inPart, KeyCode inKey, int inSignal)
-		{
-			return inPart.controllable.data.signals.Exists((s) => s.transmitterID == TransmitterID.Keyboard && s.inputCode == (int) inKey && s.signal == inSignal);
+			Assert.Equal((int) KeyCode.J, light.inputCode.Value);
+			LiveRig.Hold(KeyCode.L);
+			Assert.False(lamp.enabled);
+			LiveRig.Release(KeyCode.L);
+			LiveRig.Hold(KeyCode.J);
+			Assert.True(lamp.enabled);
 		}
 
 		[Fact]
-		public void EditedControlsDriveThePartAndTheLiveListAndBatteryFollow()
+		public void LiveInputListNamesTheBoundActionsAndTheBatteryMeterRunsDown()
 		{
-			DesktopUI screen = LiveRig.OpenControlsSandbox();
-			Part body = LiveRig.Spawn("Battery", Vector3.zero);
-			Part bubbles = LiveRig.Spawn("BubbleMachine", Vector3.down);
-			LiveRig.Snap(body, 3, bubbles, 1, JointType.Weld, JointRelationship.Side);
-
-			BindInControls(screen, bubbles, KeyCode.B, 3, out TransmitterAction action);
-			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
-			Assert.Equal((int) KeyCode.B, action.inputCode.Value);
-			Assert.True(Sends(bubbles, KeyCode.B, 3));
-
-			ControlsTabUI tab = screen.GetComponentInChildren<ControlsTabUI>(true);
-			tab.SetVisible(false);
+			DesktopUI screen = LiveRig.OpenSandbox();
+			Part bubbles = Weld(LiveRig.Spawn("Battery", Vector3.zero), 3, "BubbleMachine", 1);
+			TransmitterAction action = LiveRig.Bind(KeyCode.B, 3, bubbles);
 			GameSettings.properties.requireBatteries.Value = true;
 			try
 			{
 				LiveRig.SetLive(true);
-				LiveRig.TurnOn(keyboard);
+				LiveRig.TurnOnKeyboard();
 				StandIn.Step(2);
 				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
 				Assert.Contains(inputs.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), (t) => t.text == action.name.Value);
@@ -372,7 +377,6 @@ namespace Lorbetor.Tests
 				LiveRig.Hold(KeyCode.B);
 				StandIn.Step(30);
 
-				Assert.True(bubbles.GetComponentInChildren<ParticleSystem>().particleCount > 0);
 				Assert.NotEqual("20 / 20", meter.text);
 			}
 			finally
@@ -380,19 +384,34 @@ namespace Lorbetor.Tests
 				GameSettings.properties.requireBatteries.Value = false;
 			}
 		}
-	
-		[Fact]
-		public void PickingAnotherKeyForAnActionMovesItsSignals()
+
+		/// <summary>The control of the given title in the properties tab's pages.</summary>
+		static private T Property<T>(DesktopUI inScreen, string inTitle) where T : Component
 		{
-			DesktopUI screen = LiveRig.OpenControlsSandbox();
-			Part led = LiveRig.Spawn("LED", Vector3.zero);
-			Transform panel = BindInControls(screen, led, KeyCode.L, 0, out TransmitterAction action);
+			return inScreen.propertiesUI.GetComponentsInChildren<T>().First((c) => c.transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text == inTitle);
+		}
 
-			PickKey(panel, KeyCode.K);
+		[Fact]
+		public void AMotorsSpeedSetInThePropertiesTabDrivesItLive()
+		{
+			DesktopUI screen = LiveRig.OpenSandbox();
+			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
+			LiveRig.OpenTab(screen.propertiesUI);
+			LiveRig.Click(screen.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>().items.First((i) => i.part == motor).toggle);
 
-			Assert.Equal((int) KeyCode.K, action.inputCode.Value);
-			Assert.True(Sends(led, KeyCode.K, 0));
-			Assert.False(Sends(led, KeyCode.L, 0));
+			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
+				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
+			UnityEngine.UI.Slider speed = Property<PropertySlider>(screen, "Speed").slider;
+			Assert.Equal(180, speed.value);
+			speed.value = 90;
+			LiveRig.Click(Property<PropertyToggle>(screen, "Always On").transform.Find("Toggle"));
+			Assert.Equal(90, motor.properties.Get<float>("maxVelocity").Value);
+
+			LiveRig.SetLive(true);
+			StandIn.Step(10);
+
+			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+			Assert.Equal(90 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
 		}
 	}
 }

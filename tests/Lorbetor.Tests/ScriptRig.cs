@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Lorbetor.Host;
 using robocode;
@@ -13,28 +14,9 @@ using Object = UnityEngine.Object;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>Drives the workshop's scripting objects as the player does: the microcontroller's properties, the console, the prompts.</summary>
+	/// <summary>Drives the scripting objects of the sandbox's desktop screen as the player does: the microcontroller's properties, the console, the prompts.</summary>
 	static public class ScriptRig
 	{
-		/// <summary>
-		/// The workshop with the players in it (the desktop player active, with the screen's transmitter bar and controls),
-		/// loaded from the main menu: its ChallengeManager activates the player once the scene is loaded.
-		/// </summary>
-		static public RobotManager WorkshopWithPlayers()
-		{
-			GameRun.BootToMainMenu();
-			Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) =>
-			{
-				workshop(scene);
-				Scenes.BuildControlsUI(Scenes.BuildPlayers().GetComponentInChildren<DesktopPlayer>(true));
-			});
-			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
-			StandIn.Step(5);
-			return RobotManager.I;
-		}
-
 		/// <summary>Picks the robot up by the given part and puts it down, as a hand does: it becomes the robot being built.</summary>
 		static public void PutDown(Part inPart)
 		{
@@ -44,13 +26,40 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
-		/// <summary>Shows the microcontroller in the properties tab's script hub control, as the tab does when the part is selected.</summary>
+		/// <summary>
+		/// Opens the properties tab with its toggle in the tab bar and picks the microcontroller in its list of parts:
+		/// returns the script hub control that shows its script and ports.
+		/// </summary>
 		static public PropertyScriptHub ShowProperties(Part inMicrocontroller)
 		{
-			PropertyScriptHub control = Object.FindObjectOfType<PropertyScriptHub>();
-			control.RecievePart(inMicrocontroller);
-			control.properties = new PropertyArray<ScriptHubData>(inMicrocontroller.properties.Get<ScriptHubData>(ScriptHubPropertiesData.scriptHubDataKey));
-			return control;
+			PropertiesTabUI tab = PlayerManager.desktopPlayer.UI.propertiesUI;
+			LiveRig.OpenTab(tab);
+			LiveRig.Check(tab.GetComponentInChildren<ConfigurablePartListUI>().items.First((i) => i.part == inMicrocontroller).toggle);
+			return tab.GetComponentInChildren<PropertyScriptHub>();
+		}
+
+		/// <summary>Picks a script file with the load button and the system's file dialog.</summary>
+		static public void LoadScript(PropertyScriptHub inControl, string inPath)
+		{
+			Crosstales.FB.FileBrowser.Instance.AnswerWith(inPath);
+			ChallengeRun.Click(inControl.transform.Find("Script/LoadFile"));
+			StandIn.Step(3);
+		}
+
+		/// <summary>Links a port (of the control's page, from 0) to a part: the port's assign button, then a click on the part (the mouse over it: the hand hovers it).</summary>
+		static public Transform AssignPort(PropertyScriptHub inControl, int inField, Part inPart)
+		{
+			Transform port = inControl.transform.Find("Ports/Port" + inField);
+			PlayerRun.Click(port.Find("Assign").gameObject);
+			StandIn.Step(2);
+			PlayerManager.desktopPlayer.hand.HoverLock(inPart.interactable);
+			StandIn.Step(2);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+			PlayerManager.desktopPlayer.hand.HoverUnlock(inPart.interactable);
+			return port;
 		}
 
 		/// <summary>Makes a new script from the template with the new template button and the name panel; returns its file.</summary>
@@ -75,15 +84,16 @@ namespace Lorbetor.Tests
 		/// <summary>Presses play or stop, and waits (letting the scripts' threads work) until the change is done.</summary>
 		static public void SetLive(bool inLive)
 		{
-			Object.FindObjectOfType<SetLiveMode>().SetMode(inLive);
+			BottomBarUI bar = PlayerManager.desktopPlayer.UI.bottomBar;
+			ChallengeRun.Click((inLive ? bar.playButton : bar.stopButton).selectable);
 			StepUntil(() => Playspace.liveMode == inLive);
 			StandIn.Step(3);
 		}
 
-		/// <summary>Opens the script console, as its toggle does.</summary>
+		/// <summary>Opens the script console with its toggle.</summary>
 		static public void OpenConsole()
 		{
-			Object.FindObjectOfType<ConsoleUI>(true).gameObject.SetActive(true);
+			LiveRig.Check(PlayerManager.desktopPlayer.UI.transform.Find("ConsoleToggle"));
 		}
 
 		/// <summary>The console's text.</summary>

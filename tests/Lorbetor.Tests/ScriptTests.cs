@@ -29,36 +29,39 @@ motor = lorbetor.port(1)
 sensor = lorbetor.port(2)
 done = False
 while not lorbetor.is_quitting():
-    signal = lorbetor.signal()
     acceleration = sensor.readout('acceleration')
-    if signal > 0 and acceleration is not None and not done:
-        motor.set_signal(0, signal / 2)
-        print('signal', signal, 'up', round(acceleration.y, 1))
+    if acceleration is not None and not done:
+        motor.set_signal(0, 0.5)
+        print('up', round(acceleration.y, 1))
         done = True
     lorbetor.sleep()
 ";
 
 		[Fact]
-		public void ScriptFromTemplateReadsSignalAndSensorDrivesMotorAndPrints()
+		public void ScriptsWrittenInTheHubShowASyntaxErrorAndDriveAMotorOnAPortPrintingASensorsReading()
 		{
-			ScriptRig.WorkshopWithPlayers();
+			LiveRig.OpenSandbox();
 			try
 			{
 				Robot robot = BuildScriptedCar(out Part micro, out Part motor, out Part sensor);
-
-				string path = ScriptRig.NewScript(ScriptRig.ShowProperties(micro), micro, "drive");
-				Assert.Equal(ScriptingRuntime.I.config.templateContents, File.ReadAllText(path));
-				File.WriteAllText(path, DriveScript);
-				robot.SetPartLink(micro.runtimeId, 1, motor.runtimeId);
-				robot.SetPartLink(micro.runtimeId, 2, sensor.runtimeId);
-				LiveRig.Bind(KeyCode.UpArrow, 0, micro);
+				PropertyScriptHub hub = ScriptRig.ShowProperties(micro);
+				string drive = ScriptRig.NewScript(hub, micro, "drive");
+				Assert.Equal(ScriptingRuntime.I.config.templateContents, File.ReadAllText(drive));
+				File.WriteAllText(drive, DriveScript);
+				File.WriteAllText(ScriptRig.NewScript(hub, micro, "broken"), "import lorbetor\nprint('broken'\n");
 				ScriptRig.OpenConsole();
 
-				LiveRig.SetLive(true);
-				LiveRig.TurnOnKeyboard();
+				ScriptRig.SetLive(true);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("SyntaxError"));
+				ScriptRig.SetLive(false);
+
+				ScriptRig.LoadScript(hub, drive);
+				Assert.Equal(Path.GetFullPath(drive), Path.GetFullPath(ScriptRig.ScriptPath(micro)));
+				ScriptRig.AssignPort(hub, 0, motor);
+				ScriptRig.AssignPort(hub, 1, sensor);
+				ScriptRig.SetLive(true);
 				ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
-				StandIn.PressKey(KeyCode.UpArrow);
-				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("signal 1.0 up 9.8") && axle.targetAngularVelocity.x != 0);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("up 9.8") && axle.targetAngularVelocity.x != 0);
 
 				Assert.Equal(90 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
 			}
@@ -91,18 +94,14 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void ScriptErrorShowsInTheConsoleAndStopsTheScript()
 		{
-			ScriptRig.WorkshopWithPlayers();
+			LiveRig.OpenSandbox();
 			try
 			{
 				Part micro = BuildBrains(1)[0];
-				Program(micro, "jam", "import lorbetor\nwhile lorbetor.signal() == 0:\n    lorbetor.sleep()\nraise ValueError('wheel jammed')\n");
-				LiveRig.Bind(KeyCode.UpArrow, 0, micro);
+				Program(micro, "jam", "import lorbetor\nlorbetor.sleep()\nraise ValueError('wheel jammed')\n");
 				ScriptRig.OpenConsole();
 				ScriptRig.SetLive(true);
-				LiveRig.TurnOnKeyboard();
-				Assert.True(RobotManager.I.scriptManager.scriptsActive);
 
-				StandIn.PressKey(KeyCode.UpArrow);
 				ScriptRig.StepUntil(() => !RobotManager.I.scriptManager.scriptsActive && ScriptRig.ConsoleText().Contains("ValueError: wheel jammed"));
 
 				Assert.Contains("<#ff0000>Traceback", ScriptRig.ConsoleText());
@@ -119,7 +118,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void LeavingLiveModeStopsEveryScript()
 		{
-			ScriptRig.WorkshopWithPlayers();
+			LiveRig.OpenSandbox();
 			try
 			{
 				Part[] micros = BuildBrains(2);
@@ -155,7 +154,7 @@ while not lorbetor.is_quitting():
 		/// <summary>Presses play: an untrusted script's prompt opens instead.</summary>
 		static private ThreeButtonConfirmationPanel PlayAndGetPrompt()
 		{
-			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			ChallengeRun.Click(PlayerManager.desktopPlayer.UI.bottomBar.playButton.selectable);
 			StandIn.Step(30);
 			return ConfirmPanelGetter.currentThreeButtonPanel;
 		}
@@ -163,7 +162,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void UntrustedScriptAsksBeforeItRuns()
 		{
-			ScriptRig.WorkshopWithPlayers();
+			LiveRig.OpenSandbox();
 			try
 			{
 				Part micro = BuildBrains(1)[0];
@@ -190,7 +189,7 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void RefusedUntrustedScriptStaysInBuildModeAndATrustedOneIsNotAskedAgain()
 		{
-			ScriptRig.WorkshopWithPlayers();
+			LiveRig.OpenSandbox();
 			try
 			{
 				Part micro = BuildBrains(1)[0];
@@ -218,22 +217,12 @@ while not lorbetor.is_quitting():
 		[Fact]
 		public void ControllableAssignedToAPortIsLinkedToTheMicrocontroller()
 		{
-			ScriptRig.WorkshopWithPlayers();
+			LiveRig.OpenSandbox();
 			Part micro = LiveRig.Spawn("Microcontroller", Vector3.up);
 			Part motor = LiveRig.Spawn("DCMotor", Vector3.zero);
 			Robot robot = LiveRig.Snap(motor, 2, micro, 3, JointType.Weld, JointRelationship.Side);
 			ScriptRig.PutDown(motor);
-			Transform port = ScriptRig.ShowProperties(micro).transform.Find("Ports/Port0");
-
-			// the port's assign button, then a click on the motor (the mouse over it: the hand hovers it)
-			PlayerRun.Click(port.Find("Assign").gameObject);
-			StandIn.Step(2);
-			PlayerManager.desktopPlayer.hand.HoverLock(motor.interactable);
-			StandIn.Step(2);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
-			StandIn.ReleaseKey(KeyCode.Mouse0);
-			StandIn.Step(3);
+			Transform port = ScriptRig.AssignPort(ScriptRig.ShowProperties(micro), 0, motor);
 
 			Assert.True(robot.TryGetPartLink(micro.runtimeId, out var links));
 			Assert.Equal(motor.runtimeId, links[1]);

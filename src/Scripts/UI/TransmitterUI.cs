@@ -200,10 +200,15 @@ namespace Lorbetor {
             if (action == null)
                 return;
 
-            int oldCode = action == m_SelectedAction ? m_SelectedInputCode : 0;
+            // the action's code before this pick is its handle's, selected or not
+            int index = m_Handles.FindIndex((h) => h.action == action);
+            TransmitterActionHandle handle = m_Handles[index];
+            int oldCode = handle.inputCode;
             int newCode = action.inputCode.Value;
             if (oldCode != 0 && oldCode != newCode)
                 RemapSignals(oldCode, newCode);
+            handle.inputCode = newCode;
+            m_Handles[index] = handle;
 
             if (action == m_SelectedAction)
                 m_SelectedInputCode = newCode;

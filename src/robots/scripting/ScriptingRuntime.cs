@@ -445,8 +445,9 @@ namespace robocode
 						}
 						catch (PythonException e)
 						{
+							// a syntax error has no traceback to format: its type and message tell it
 							if (!inRecord.quitting || !IsInterrupt(e))
-								WriteError(e.Format());
+								WriteError(e.Traceback != null ? e.Format() : e.Type.Name + ": " + e.Message);
 						}
 						finally
 						{

@@ -1,0 +1,193 @@
+using I2.Loc;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The desktop screen's properties tab: the list of the robots' parts that have properties, and the selected parts'
+	/// properties, one control of each kind (field, slider, toggle, flip, angle limits, read-only value, script hub),
+	/// cloned from its template per property.
+	/// </summary>
+	static public partial class Scenes
+	{
+		/// <summary>
+		/// What the desktop screen holds for the robots' parts: the controls (transmitter bar, controls tab, live
+		/// inputs, battery), the properties tab, and the scripting objects (console, port assignment, prompts);
+		/// the two tabs get their toggles in the screen's tab bar.
+		/// </summary>
+		static public void BuildPartScreens(DesktopPlayer inPlayer, RobotManager inManager)
+		{
+			DesktopUI ui = inPlayer.UI;
+			BuildControlsUI(inPlayer);
+			PropertiesTabUI properties = BuildPropertiesTab(ui.transform);
+			StandIn.Set(ui, "m_PropertiesUI", properties);
+			AddScripting(ui.gameObject, inManager);
+			ConfirmPanelGetter prompts = ui.GetComponentInChildren<ConfirmPanelGetter>(true);
+			StandIn.Set(prompts, "m_NamePanel", NamePanel(prompts.gameObject));
+			StandIn.Set(prompts, "m_ThreeButtonPanel", ThreeButtonPanel(prompts.gameObject));
+
+			ToggleTabGroup tabs = UI<ToggleTabGroup>(ui.transform, "Tabs");
+			StandIn.Set(tabs, "m_AllowSwitchOff", true);
+			ToggleTabGroup.Tab propertiesTab = Tab(tabs, properties);
+			StandIn.Set(tabs, "m_Tabs", new ToggleTabGroup.Tab[] { propertiesTab, Tab(tabs, ui.controlsUI) });
+			StandIn.Set(ui, "m_TopToggleTabGroup", tabs);
+			StandIn.Set(ui.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", propertiesTab.toggle);
+		}
+
+		/// <summary>A tab of the tab bar: its toggle (the tab's own, that its SetVisible turns on) opens the tab's object.</summary>
+		static private ToggleTabGroup.Tab Tab(ToggleTabGroup inTabs, Component inTab)
+		{
+			BadgedToggleItem item = UI<BadgedToggleItem>(inTabs.transform, inTab.name + "Toggle");
+			Toggle toggle = item.gameObject.AddComponent<Toggle>();
+			StandIn.Set(item, "m_Selectable", toggle);
+			StandIn.Set(inTab, "m_Toggle", item);
+			return new ToggleTabGroup.Tab() { toggle = toggle, gameObject = inTab.gameObject };
+		}
+
+		/// <summary>
+		/// The properties tab (closed): the list of configurable parts, the pages of controls with the advanced toggle
+		/// and the message line, and the hidden templates of the controls.
+		/// </summary>
+		static public PropertiesTabUI BuildPropertiesTab(Transform parent)
+		{
+			GameObject go = new GameObject("PropertiesTab", typeof(RectTransform));
+			go.SetActive(false);
+			go.transform.SetParent(parent, false);
+			PropertiesTabUI tab = go.AddComponent<PropertiesTabUI>();
+			StandIn.Set(tab, "m_PlatformMode", PlatformMode.Desktop);
+			StandIn.Set(tab, "m_PartListUIField", PartList<ConfigurablePartListUI, PartItem>(go.transform, out PartItem _));
+
+			VerticalLayoutGroup layout = UI<VerticalLayoutGroup>(go.transform, "Properties");
+			((RectTransform) layout.transform).sizeDelta = new Vector2(300, 600);
+			StandIn.Set(tab, "m_LayoutGroup", layout);
+			StandIn.Set(tab, "m_PropertyPages", BuildPages(layout.transform));
+			StandIn.Set(tab, "m_AdvancedToggle", UI<Toggle>(go.transform, "Advanced"));
+			StandIn.Set(tab, "m_MessageText", UI<TextMeshProUGUI>(go.transform, "Message"));
+			StandIn.Set(tab, "m_NoSelectionString", new LocalizedString("properties/no_selection"));
+			StandIn.Set(tab, "m_NoMultiEditString", new LocalizedString("properties/no_multi_edit"));
+			StandIn.Set(tab, "m_NoPropertiesString", new LocalizedString("properties/no_properties"));
+			StandIn.Set(tab, "m_BasicTitleString", new LocalizedString("properties/basic"));
+			StandIn.Set(tab, "m_AdvancedTitleString", new LocalizedString("properties/advanced"));
+
+			Transform hidden = UI<RectTransform>(go.transform, "HiddenControls");
+			StandIn.Set(tab, "m_HiddenControls", hidden);
+			LayoutText title = UI<LayoutText>(hidden, "Title");
+			StandIn.Set(title, "m_Text", title.gameObject.AddComponent<TextMeshProUGUI>());
+			StandIn.Set(title, "m_LayoutElement", Layout(title, 30));
+			StandIn.Set(tab, "m_TitleTemplate", title);
+			StandIn.Set(tab, "m_FieldTemplate", FieldControl(hidden));
+			StandIn.Set(tab, "m_SliderTemplate", SliderControl(hidden));
+			StandIn.Set(tab, "m_ToggleTemplate", ToggleControl<PropertyToggle>(hidden, "Toggle"));
+			FlipPropertyToggle flip = ToggleControl<FlipPropertyToggle>(hidden, "Flip");
+			StandIn.Set(flip, "m_FlipButton", UI<Button>(flip.transform, "FlipButton"));
+			StandIn.Set(tab, "m_FlipToggleTemplate", flip);
+			StandIn.Set(tab, "m_AnglesSliderTemplate", AnglesControl(hidden));
+			PropertyReadOnlyFloat readOnly = Control<PropertyReadOnlyFloat>(hidden, "ReadOnlyFloat", 40);
+			StandIn.Set(readOnly, "m_ValueText", UI<TextMeshProUGUI>(readOnly.transform, "Value"));
+			StandIn.Set(tab, "m_ReadOnlyFloatTemplate", readOnly);
+			PropertyScriptHub hub = BuildScriptHubControl(hidden.gameObject);
+			Control(hub, 300);
+			StandIn.Set(tab, "m_ScriptHubTemplate", hub);
+			return tab;
+		}
+
+		/// <summary>
+		/// A list of the robots' parts, by pages, its toggles in one group; its item template, a toggle with the part's
+		/// icon and name, comes out with it.
+		/// </summary>
+		static private L PartList<L, I>(Transform parent, out I outItem) where L : Component where I : Component
+		{
+			L list = UI<L>(parent, "Parts");
+			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
+			StandIn.Set(list, "m_ClearParent", UI<RectTransform>(list.transform, "Cleared"));
+			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
+
+			outItem = UI<I>(list.transform, "Part");
+			StandIn.Set(outItem, "m_Toggle", outItem.gameObject.AddComponent<Toggle>());
+			StandIn.Set(outItem, "m_Icon", UI<Image>(outItem.transform, "Icon"));
+			StandIn.Set(outItem, "m_Text", UI<TextMeshProUGUI>(outItem.transform, "Name"));
+			StandIn.Set(list, "m_ItemTemplate", outItem);
+			return list;
+		}
+
+		#region Controls
+
+		/// <summary>A property control: its label, its tooltip and its height in the pages.</summary>
+		static private T Control<T>(Transform parent, string name, float inHeight) where T : Component
+		{
+			T control = UI<T>(parent, name);
+			Control(control, inHeight);
+			return control;
+		}
+
+		static private void Control(Component inControl, float inHeight)
+		{
+			if (inControl.transform.Find("Label") == null)
+				StandIn.Set(inControl, "m_Label", UI<TextMeshProUGUI>(inControl.transform, "Label"));
+			StandIn.Set(inControl, "m_Tooltip", inControl.gameObject.AddComponent<Tooltip>());
+			StandIn.Set(inControl, "m_LayoutElement", Layout(inControl, inHeight));
+		}
+
+		static private LayoutElement Layout(Component inControl, float inHeight)
+		{
+			LayoutElement element = inControl.GetComponent<LayoutElement>() ?? inControl.gameObject.AddComponent<LayoutElement>();
+			element.preferredHeight = inHeight;
+			return element;
+		}
+
+		static private PropertyInputField FieldControl(Transform parent)
+		{
+			PropertyInputField field = Control<PropertyInputField>(parent, "Field", 40);
+			StandIn.Set(field, "m_InputField", BuildKeyboardField(field.gameObject, "Input", Keyboard.Mode.Standard, ""));
+			return field;
+		}
+
+		/// <summary>A slider with its typed value, and the hand's copy, paste and increments on it.</summary>
+		static private PropertySlider SliderControl(Transform parent)
+		{
+			PropertySlider control = Control<PropertySlider>(parent, "Slider", 50);
+			Slider slider = UI<Slider>(control.transform, "Slider");
+			slider.fillRect = UI<RectTransform>(slider.transform, "Fill");
+			slider.handleRect = UI<RectTransform>(slider.transform, "Handle");
+			StandIn.Set(control, "m_PointerEvents", slider.gameObject.AddComponent<EventTrigger>());
+			StandIn.Set(control, "m_Slider", slider);
+			StandIn.Set(slider.gameObject.AddComponent<SliderCopyPaste>(), "m_Slider", slider);
+			StandIn.Set(control, "m_InputField", BuildKeyboardField(control.gameObject, "Value", Keyboard.Mode.Numpad, ""));
+			return control;
+		}
+
+		static private T ToggleControl<T>(Transform parent, string name) where T : PropertyToggle
+		{
+			T control = Control<T>(parent, name, 40);
+			Toggle toggle = UI<Toggle>(control.transform, "Toggle");
+			StandIn.Set(control, "m_Toggle", toggle);
+			StandIn.Set(control, "m_OnImage", UI<Image>(toggle.transform, "On"));
+			StandIn.Set(control, "m_OffImage", UI<Image>(toggle.transform, "Off"));
+			StandIn.Set(control, "m_MixedDash", UI<RectTransform>(toggle.transform, "Mixed").gameObject);
+			return control;
+		}
+
+		/// <summary>The angle limits: a dial with a handle for each limit, its fills, and each limit typed.</summary>
+		static private PropertyAnglesSlider AnglesControl(Transform parent)
+		{
+			PropertyAnglesSlider control = Control<PropertyAnglesSlider>(parent, "Angles", 200);
+			AnglesSlider dial = UI<AnglesSlider>(control.transform, "Dial");
+			StandIn.Set(dial, "m_MinHandle", UI<RectTransform>(dial.transform, "MinHandle"));
+			StandIn.Set(dial, "m_MaxHandle", UI<RectTransform>(dial.transform, "MaxHandle"));
+			StandIn.Set(dial, "m_MinFill", UI<Image>(dial.transform, "MinFill"));
+			StandIn.Set(dial, "m_MaxFill", UI<Image>(dial.transform, "MaxFill"));
+			StandIn.Set(control, "m_Slider", dial);
+			StandIn.Set(control, "m_MinLabel", UI<TextMeshProUGUI>(control.transform, "MinLabel"));
+			StandIn.Set(control, "m_MinInputField", BuildKeyboardField(control.gameObject, "Min", Keyboard.Mode.Numpad, ""));
+			StandIn.Set(control, "m_MaxLabel", UI<TextMeshProUGUI>(control.transform, "MaxLabel"));
+			StandIn.Set(control, "m_MaxInputField", BuildKeyboardField(control.gameObject, "Max", Keyboard.Mode.Numpad, ""));
+			StandIn.Set(control, "m_FlipButton", UI<Button>(control.transform, "Flip"));
+			return control;
+		}
+
+		#endregion // Controls
+	}
+}
