@@ -59,7 +59,7 @@ namespace Lorbetor.Tests
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
 			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
-			LiveRig.Bind(KeyCode.G, 3, claw);
+			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) KeyCode.G, 3, MultiBool.True, new Part[] { claw }, false);
 			HumanRun.SetLive(true);
 			RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
 			HumanControllers c = alex.Controllers;
