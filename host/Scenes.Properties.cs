@@ -15,36 +15,26 @@ namespace Lorbetor.Host
 	{
 		/// <summary>
 		/// What the desktop screen holds for the robots' parts: the controls (transmitter bar, controls tab, live
-		/// inputs, battery), the properties tab, and the scripting objects (console, port assignment, prompts);
-		/// the two tabs get their toggles in the screen's tab bar.
+		/// inputs, battery), the properties tab, and the scripting objects (console, port assignment, script preview).
 		/// </summary>
 		static public void BuildPartScreens(DesktopPlayer inPlayer, RobotManager inManager)
 		{
 			DesktopUI ui = inPlayer.UI;
 			BuildControlsUI(inPlayer);
-			PropertiesTabUI properties = BuildPropertiesTab(ui.transform);
-			StandIn.Set(ui, "m_PropertiesUI", properties);
+			StandIn.Set(ui, "m_PropertiesUI", BuildPropertiesTab(ui.transform));
 			AddScripting(ui.gameObject, inManager);
-			ConfirmPanelGetter prompts = ui.GetComponentInChildren<ConfirmPanelGetter>(true);
-			StandIn.Set(prompts, "m_NamePanel", NamePanel(prompts.gameObject));
-			StandIn.Set(prompts, "m_ThreeButtonPanel", ThreeButtonPanel(prompts.gameObject));
-
-			ToggleTabGroup tabs = UI<ToggleTabGroup>(ui.transform, "Tabs");
-			StandIn.Set(tabs, "m_AllowSwitchOff", true);
-			ToggleTabGroup.Tab propertiesTab = Tab(tabs, properties);
-			StandIn.Set(tabs, "m_Tabs", new ToggleTabGroup.Tab[] { propertiesTab, Tab(tabs, ui.controlsUI) });
-			StandIn.Set(ui, "m_TopToggleTabGroup", tabs);
-			StandIn.Set(ui.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", propertiesTab.toggle);
 		}
 
-		/// <summary>A tab of the tab bar: its toggle (the tab's own, that its SetVisible turns on) opens the tab's object.</summary>
-		static private ToggleTabGroup.Tab Tab(ToggleTabGroup inTabs, Component inTab)
+		/// <summary>
+		/// Hangs the properties and controls tabs on their toggles in the top bar: a tab shown by the game turns its
+		/// toggle on, and the port assignment brings the properties tab back when it ends.
+		/// </summary>
+		static public void HangPartTabs(DesktopUI inUI)
 		{
-			BadgedToggleItem item = UI<BadgedToggleItem>(inTabs.transform, inTab.name + "Toggle");
-			Toggle toggle = item.gameObject.AddComponent<Toggle>();
-			StandIn.Set(item, "m_Selectable", toggle);
-			StandIn.Set(inTab, "m_Toggle", item);
-			return new ToggleTabGroup.Tab() { toggle = toggle, gameObject = inTab.gameObject };
+			Transform bar = inUI.transform.Find("TopBar");
+			StandIn.Set(inUI.propertiesUI, "m_Toggle", bar.Find("PropertiesTab").GetComponent<BadgedToggleItem>());
+			StandIn.Set(inUI.controlsUI, "m_Toggle", bar.Find("ControlsTab").GetComponent<BadgedToggleItem>());
+			StandIn.Set(inUI.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", inUI.topToggleTabGroup.FindToggle(inUI.propertiesUI.gameObject));
 		}
 
 		/// <summary>
