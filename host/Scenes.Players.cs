@@ -152,6 +152,7 @@ namespace Lorbetor.Host
 			BuildCameraModeUI(go);
 			BuildCameraFocusUI(go);
 			StandIn.Set(ui, "m_PauseUI", BuildPauseUI(go));
+			BuildPlatformSwitch(go, PlatformMode.VR);
 			return ui;
 		}
 
@@ -333,7 +334,10 @@ namespace Lorbetor.Host
 			StandIn.Set(selectBox, "m_InsideMeshFilter", Child<MeshFilter>(selectBox.gameObject, "Inside"));
 			StandIn.Set(player, "m_SelectBox", selectBox);
 
+			// the tablet's canvas: a hand's width wide, held to the left of the player
 			GameObject tabletGO = Child(space.gameObject, "Tablet");
+			tabletGO.transform.localPosition = new Vector3(-0.3f, 0, 0.5f);
+			tabletGO.transform.localScale = Vector3.one * 0.001f;
 			tabletGO.AddComponent<Interactable>();
 			Grabbable tabletGrab = tabletGO.AddComponent<Grabbable>();
 			Tablet tablet = tabletGO.AddComponent<Tablet>();
@@ -343,6 +347,8 @@ namespace Lorbetor.Host
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
 			StandIn.Set(tablet, "m_BadgeManager", BuildBadgeNodeManager(tabletGO.transform));
 			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
+			foreach (KeyboardField field in tablet.partsUI.GetComponentsInChildren<KeyboardField>(true))
+				TargetableField(field);
 			StandIn.Set(player, "m_Tablet", tablet);
 			return player;
 		}
@@ -443,13 +449,20 @@ namespace Lorbetor.Host
 			StandIn.Set(field, "m_Mode", inMode);
 			StandIn.Set(field, "m_InputField", input);
 
-			go.AddComponent<BoxCollider>().size = new Vector3(160, 30, 1);
+			TargetableField(field);
+			go.SetActive(true);
+			return field;
+		}
+
+		/// <summary>What lets a VR hand hover and submit a field: a collider over its rectangle, an Interactable and a UIElement.</summary>
+		static private void TargetableField(KeyboardField inField)
+		{
+			GameObject go = inField.gameObject;
+			Vector2 size = ((RectTransform) go.transform).sizeDelta;
+			go.AddComponent<BoxCollider>().size = new Vector3(size.x, size.y, 1);
 			Interactable interactable = go.AddComponent<Interactable>();
 			UIElement element = go.AddComponent<UIElement>();
 			StandIn.Set(element, "m_Interactable", interactable);
-
-			go.SetActive(true);
-			return field;
 		}
 
 		#endregion // Fields
