@@ -50,7 +50,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void LiveTheLaserShinesTheAttractorPullsTheVacuumSucksAndTheForceSensorReads()
 		{
-			LiveRig.OpenWorkshop();
+			LiveRig.OpenSandbox();
 			Part battery = LiveRig.Spawn("Battery", new Vector3(0, 3, 0));
 			Part laser = LiveRig.Spawn("Laser", new Vector3(0, 5, 0));
 			Part attractor = LiveRig.Spawn("Attractor", new Vector3(0, 1, 0));
