@@ -32,6 +32,7 @@ namespace Lorbetor.Host
 			BuildDoor(root);
 			BuildCourse(root);
 			BuildCafe(root);
+			BuildLivingRoom(root);
 
 			DestructibleObjectsTest row = Child<DestructibleObjectsTest>(root, "DestructibleTest");
 			for (int i = 0; i < 3; i++)

@@ -35,6 +35,33 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
+		/// <summary>Moves the body onto the other object, as a push would move it, with the trigger messages that the physics engine sends to both.</summary>
+		static public void Push(Component inBody, Component inOther)
+		{
+			inBody.transform.position = inOther.transform.position;
+			Touch(inBody, inOther, "OnTriggerEnter");
+		}
+
+		/// <summary>Moves the body off the other object, with the trigger messages that the physics engine sends to both.</summary>
+		static public void PushOut(Component inBody, Component inOther)
+		{
+			inBody.transform.position = inOther.transform.position + new Vector3(0, 0, 20);
+			Touch(inBody, inOther, "OnTriggerExit");
+		}
+
+		static private void Touch(Component inBody, Component inOther, string inMessage)
+		{
+			StandIn.Raise(inOther.gameObject, inMessage, inBody.GetComponentInChildren<Collider>());
+			StandIn.Raise(inBody.gameObject, inMessage, inOther.GetComponentInChildren<Collider>());
+			StandIn.Step(3);
+		}
+
+		/// <summary>The body of the live robot that holds the part.</summary>
+		static public Rigidbody Body(Part inPart)
+		{
+			return inPart.colliders[0].attachedRigidbody;
+		}
+
 		/// <summary>A loose ball to hit things with.</summary>
 		static public Collider Ball(string inTag = "Untagged")
 		{

@@ -111,5 +111,88 @@ namespace Lorbetor.Tests
 			Assert.Equal(closed, door.rotation);
 			Assert.Equal(23, door.gameObject.layer);
 		}
+
+		[Fact]
+		public void LighterPushedIntoTheCandleLightsItAndStopPutsItOut()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			Candle candle = PropsRun.Find<Candle>("Candle");
+
+			PropsRun.Push(PropsRun.Find<Lighter>("Lighter"), candle);
+			Assert.True(candle.flameLight.activeSelf);
+			Assert.True(candle.flameParticles.activeSelf);
+
+			PropsRun.SetLive(false);
+			Assert.False(candle.flameLight.activeSelf);
+		}
+
+		[Fact]
+		public void RobotOnTheRemoteTurnsTheTVOnAndStopTurnsItOff()
+		{
+			PropsRun.Open();
+			Part block = LiveRig.Spawn("Block", Vector3.zero);
+			PropsRun.SetLive(true);
+			TV_Remote remote = PropsRun.Find<TV_Remote>("TVRemote");
+
+			PropsRun.Push(PropsRun.Body(block), remote);
+			Assert.True(remote.TVScreen.activeSelf);
+
+			PropsRun.SetLive(false);
+			Assert.False(remote.TVScreen.activeSelf);
+		}
+
+		[Fact]
+		public void RobotInTheGooIsDraggedUntilItLeavesAndFallingOutOfBoundsEndsLiveMode()
+		{
+			PropsRun.Open();
+			Part block = LiveRig.Spawn("Block", Vector3.zero);
+			PropsRun.SetLive(true);
+			Rigidbody body = PropsRun.Body(block);
+
+			ToxicGoo goo = PropsRun.Find<ToxicGoo>("ToxicGoo");
+			PropsRun.Push(body, goo);
+			Assert.Equal(20f, body.drag);
+			PropsRun.PushOut(body, goo);
+			Assert.Equal(0f, body.drag);
+
+			PropsRun.Push(body, PropsRun.Find<OutOfBounds>("OutOfBounds"));
+			GameRun.StepUntil(() => !Playspace.liveMode, 60);
+		}
+
+		[Fact]
+		public void DusterWipesTheShelfADustLevelAtATime()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			Duster duster = PropsRun.Find<Duster>("Duster");
+			Cleanliness shelf = PropsRun.Find<Cleanliness>("Shelf");
+
+			PropsRun.Push(duster, shelf);
+			Assert.Equal(9f, shelf.dustLevel);
+			Assert.True(duster.particles_Dust.isPlaying);
+			Assert.Equal(0.9f, shelf.GetComponent<Renderer>().material.GetFloat("_Blend1"), 4);
+
+			PropsRun.PushOut(duster, shelf);
+			Assert.False(duster.particles_Dust.isPlaying);
+		}
+
+		[Fact]
+		public void BowDrawnFastAcrossTheCelloPlaysItsMusic()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			Cello cello = PropsRun.Find<Cello>("Cello");
+			Rigidbody bow = cello.bow.GetComponent<Rigidbody>();
+
+			bow.velocity = new Vector3(0, 0, 3);
+			bow.transform.position = cello.transform.position + new Vector3(0, 1, 0);
+			StandIn.Step(2);
+			Assert.True(cello.celloAudioSource.isPlaying);
+			Assert.Same(cello.celloMusic, cello.celloAudioSource.clip);
+
+			PropsRun.SetLive(false);
+			Assert.False(cello.celloAudioSource.isPlaying);
+		}
 	}
 }

@@ -1,0 +1,100 @@
+using Lorbetor.Scripting;
+using UnityEngine;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// The props level's gadgets beside its vase, door, course and cafe: the living room (a candle and its lighter, a TV
+	/// and its remote, a cello and its bow, a dance floor, a dusty shelf and its duster, a toxic goo tank, a see-through
+	/// cabinet, a tiny person, a funding tag, a transmitter's listening glows), the lab's scanner door, the course's start
+	/// and end platforms, a block that freezes on the robot's touch, and the level's ground and its out-of-bounds volume.
+	/// </summary>
+	static public partial class Scenes
+	{
+		static private void BuildLivingRoom(GameObject inRoot)
+		{
+			GameObject room = Child(inRoot, "LivingRoom");
+			room.transform.position = new Vector3(-10, 0, 0);
+
+			Candle candle = Child<Candle>(room, "Candle");
+			candle.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			candle.flameLight = Child<Light>(candle.gameObject, "FlameLight").gameObject;
+			candle.flameParticles = Child<ParticleSystem>(candle.gameObject, "FlameParticles").gameObject;
+			candle.flameLight.SetActive(false);
+			candle.flameParticles.SetActive(false);
+			GameObject lighter = Child(room, "Lighter");
+			lighter.transform.localPosition = new Vector3(0, 0, 3);
+			lighter.AddComponent<Rigidbody>();
+			lighter.AddComponent<BoxCollider>();
+			lighter.AddComponent<Lighter>();
+
+			TV_Remote remote = Child<TV_Remote>(room, "TVRemote");
+			remote.transform.localPosition = new Vector3(2, 0, 0);
+			remote.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			remote.TVScreen = Child(room, "TVScreen");
+			remote.TVScreen.SetActive(false);
+
+			Cello cello = Child<Cello>(room, "Cello");
+			cello.transform.localPosition = new Vector3(4, 0, 0);
+			cello.celloAudioSource = cello.gameObject.AddComponent<AudioSource>();
+			cello.celloMusic = new AudioClip() { name = "CelloMusic", length = 60 };
+			cello.particles = Child<ParticleSystem>(cello.gameObject, "Notes");
+			cello.bow = Child(room, "Bow");
+			cello.bow.transform.localPosition = new Vector3(4, 0, 10);
+			cello.bow.AddComponent<Rigidbody>();
+			cello.bow.AddComponent<BoxCollider>();
+
+			DiscoFloorOnly disco = Child<DiscoFloorOnly>(room, "DanceFloor");
+			disco.discoFloor = Child<MeshRenderer>(disco.gameObject, "Floor");
+			disco.discoFloor.sharedMaterial = new Material(Shader.Find("Standard")) { name = "DiscoFloor" };
+
+			GameObject shelf = Child(room, "Shelf");
+			shelf.transform.localPosition = new Vector3(6, 0, 0);
+			shelf.AddComponent<BoxCollider>();
+			shelf.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Dusty" };
+			shelf.AddComponent<MeshFilter>();
+			shelf.AddComponent<Cleanliness>();
+			Duster duster = Child<Duster>(room, "Duster");
+			duster.transform.localPosition = new Vector3(6, 0, 3);
+			duster.gameObject.AddComponent<Rigidbody>();
+			duster.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			duster.particles_Dust = Child<ParticleSystem>(duster.gameObject, "Dust");
+			duster.particles_Shine = Child<ParticleSystem>(duster.gameObject, "Shine");
+
+			ToxicGoo goo = Child<ToxicGoo>(room, "ToxicGoo");
+			goo.transform.localPosition = new Vector3(-4, 0, 0);
+			goo.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			goo.enterParticles = Child<ParticleSystem>(goo.gameObject, "Splash");
+			goo.audioObject = Child<Beaudio.AudioObject>(goo.gameObject, "Audio");
+
+			TransparentCollider cabinet = Child<TransparentCollider>(room, "Cabinet");
+			cabinet.transform.localPosition = new Vector3(-4, 0, 4);
+			cabinet.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			cabinet.transparentMaterial = new Material(Shader.Find("Transparent")) { name = "SeeThrough" };
+
+			TinyPerson tiny = Child<TinyPerson>(room, "TinyPerson");
+			tiny.transform.localPosition = new Vector3(-6, 1, 0);
+			tiny.gameObject.AddComponent<Rigidbody>();
+			tiny.gameObject.AddComponent<CapsuleCollider>();
+
+			TransmitterListening listening = Child<TransmitterListening>(room, "Listening");
+			Child<SpriteRenderer>(listening.gameObject, "Glow1");
+			Child<SpriteRenderer>(listening.gameObject, "Glow2");
+
+			GameObject frozen = Child(room, "FreezeBlock");
+			frozen.transform.localPosition = new Vector3(-6, 0, 4);
+			frozen.AddComponent<Rigidbody>();
+			frozen.AddComponent<BoxCollider>();
+			StandIn.Set(frozen.AddComponent<FreezeOnRobotCollision>(), "m_Detector", frozen.AddComponent<RobotContactDetector>());
+
+			GameObject ground = Child(inRoot, "Ground");
+			ground.AddComponent<GroundPlane>();
+			ground.AddComponent<BoxCollider>().size = new Vector3(60, 0.1f, 60);
+			GameObject outOfBounds = Child<OutOfBounds>(inRoot, "OutOfBounds").gameObject;
+			outOfBounds.transform.position = new Vector3(0, -20, 0);
+			BoxCollider bounds = outOfBounds.AddComponent<BoxCollider>();
+			bounds.isTrigger = true;
+			bounds.size = new Vector3(200, 10, 200);
+		}
+	}
+}
