@@ -96,5 +96,61 @@ namespace Lorbetor.Host
 			bounds.isTrigger = true;
 			bounds.size = new Vector3(200, 10, 200);
 		}
+
+		/// <summary>
+		/// The course's start and end platforms (a robot standing on the start is the platform's robot; the end's button
+		/// and zone), the lab's scanner door (opened once its scanner is turned past its angle), the funding board's tag
+		/// and the elevator floors whose colliders ignore each other.
+		/// </summary>
+		static private void BuildCoursePlatforms(GameObject inCourse, Course_Elevator inElevator)
+		{
+			StartPlatform start = Child<StartPlatform>(inCourse, "StartPlatform");
+			start.transform.localPosition = new Vector3(-6, 0, 0);
+			start.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			StandIn.Set(start, "m_Text", Child<TextMesh>(start.gameObject, "Text"));
+			StandIn.Set(start, "m_LoadingIcon", Child(start.gameObject, "Loading"));
+			start.sprite = Child(start.gameObject, "Sprite");
+			Child<StartPlatformMount>(start.gameObject, "Mount");
+
+			EndPlatform end = Child<EndPlatform>(inCourse, "EndPlatform");
+			end.transform.localPosition = new Vector3(6, 0, 0);
+			end.matRed = new Material(Shader.Find("Standard")) { name = "Red" };
+			end.matGreen = new Material(Shader.Find("Standard")) { name = "Green" };
+			end.ps1 = Child<ParticleSystem>(end.gameObject, "Confetti1");
+			end.ps2 = Child<ParticleSystem>(end.gameObject, "Confetti2");
+			Rigidbody button = Child<Rigidbody>(end.gameObject, "Button");
+			button.isKinematic = true;
+			end.button = button.transform;
+			StandIn.Set(end, "m_ButtonRigidbody", button);
+			StandIn.Set(end, "m_ButtonRenderer", button.gameObject.AddComponent<MeshRenderer>());
+			StandIn.Set(end, "m_Text", Child<TextMesh>(end.gameObject, "Text"));
+			end.endzone = Child<EndZone>(end.gameObject, "EndZone");
+			end.endzone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			end.endZoneMesh = end.endzone.gameObject.AddComponent<MeshRenderer>();
+			end.sprite = Child(end.gameObject, "Sprite");
+			Child<EndPlatformMount>(end.gameObject, "Mount");
+
+			GameObject frame = Child(inCourse, "ScannerDoor");
+			frame.transform.localPosition = new Vector3(0, 0, 6);
+			Rigidbody door = Child<Rigidbody>(frame, "Door");
+			door.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 2, 0.1f);
+			DoorScanner scanner = Child<DoorScanner>(frame, "Scanner");
+			scanner.transform.localEulerAngles = new Vector3(0, 0, 180);
+			scanner.gameObject.layer = 23;
+			scanner.doorRb = door;
+
+			GameObject board = Child(inCourse, "FundingBoard");
+			board.transform.localPosition = new Vector3(0, 1, -4);
+			GameObject tag = Child(board, "FundingTag");
+			tag.SetActive(false);
+			tag.AddComponent<Rigidbody>();
+			tag.AddComponent<BoxCollider>();
+			tag.AddComponent<Grabbable>();
+			tag.AddComponent<FundingTag>();
+			tag.SetActive(true);
+
+			Collider[] floors = { inElevator.floors[0].gameObject.AddComponent<BoxCollider>(), inElevator.floors[1].gameObject.AddComponent<BoxCollider>() };
+			StandIn.Set(inCourse.AddComponent<IgnoreCollisionList>(), "m_Colliders", floors);
+		}
 	}
 }

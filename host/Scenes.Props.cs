@@ -26,6 +26,7 @@ namespace Lorbetor.Host
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
 			BuildLevelPlayers(root, "Props");
+			BuildObjectives(root);
 
 			BuildDamagesHUD(root);
 			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
@@ -38,7 +39,6 @@ namespace Lorbetor.Host
 			for (int i = 0; i < 3; i++)
 				BuildDestructible(row.gameObject, "TestVase" + i, new Vector3(i, 0, 3), 5f, 5f, 2);
 
-			BuildObjectives(root);
 			BuildEmailSignUp(root);
 		}
 
@@ -246,6 +246,8 @@ namespace Lorbetor.Host
 			turret.projectileLimit = 3;
 			turret.firingFrequency = 0.5f;
 			turret.firingForce = 10;
+
+			BuildCoursePlatforms(course, elevator);
 		}
 
 		/// <summary>The cafe: a cup of coffee, a coffee filler and a cream filler (trigger zones under their spouts).</summary>
@@ -267,6 +269,56 @@ namespace Lorbetor.Host
 
 			BuildFiller(cafe, "CoffeeFiller", new Color(0.4f, 0.2f, 0.1f), new Color(0.6f, 0.4f, 0.2f));
 			BuildFiller(cafe, "CreamFiller", new Color(1f, 1f, 0.9f), new Color(1f, 1f, 1f));
+			BuildCafeMachines(cafe, spiller);
+		}
+
+		/// <summary>
+		/// The cafe's rule-script pieces: the cup's entity, whose rule table (Resources/RuleTables/Props/Cup) turns its liquid
+		/// to cream when a condiment shaker is shaken; the shaker; the espresso machine's valve, whose turns count on its counter;
+		/// and the espresso glass, whose liquid takes the coffee's tint while that counter is above nothing.
+		/// </summary>
+		static private void BuildCafeMachines(GameObject inCafe, LiquidSpiller inCup)
+		{
+			GameObject cup = inCup.gameObject;
+			StandIn.Set(cup.AddComponent<RSEntity>(), "m_EntityName", "Cup");
+			StandIn.Set(cup.AddComponent<RSRuleTable>(), "m_Table", Resources.Load<RSRuleTable>("RuleTables/Props/Cup").TableData);
+			CoffeeCreamHack cream = cup.AddComponent<CoffeeCreamHack>();
+			MeshRenderer creamLiquid = Child<MeshRenderer>(cup, "CreamLiquid");
+			creamLiquid.sharedMaterial = new Material(Shader.Find("Liquid")) { name = "Cream" };
+			StandIn.Set(cream, "m_Spiller", inCup);
+			StandIn.Set(cream, "m_Renderers", new CoffeeCreamHack.LiquidRenderers[] { new CoffeeCreamHack.LiquidRenderers() {
+				label = "cream", particlesSpilling = Child<ParticleSystem>(cup, "CreamSpill"), particlesSplashing = Child<ParticleSystem>(cup, "CreamSplash"), liquidMaterial = creamLiquid } });
+
+			GameObject shaker = ScriptEntity("Shaker", null);
+			shaker.transform.SetParent(inCafe.transform, false);
+			shaker.transform.localPosition = new Vector3(2, 1, 0);
+			shaker.AddComponent<Rigidbody>();
+			shaker.AddComponent<BoxCollider>();
+			StandIn.Set(shaker.AddComponent<CondimentShaker>(), "m_ParticleSystem", Child<ParticleSystem>(shaker, "Pepper"));
+
+			GameObject machine = Child(inCafe, "EspressoMachine");
+			machine.transform.localPosition = new Vector3(-2, 1, 0);
+			Rigidbody stem = Child<Rigidbody>(machine, "Stem");
+			stem.isKinematic = true;
+			GameObject valve = ScriptEntity("EspressoValve", null);
+			valve.transform.SetParent(machine.transform, false);
+			HingeJoint hinge = valve.AddComponent<HingeJoint>();
+			hinge.axis = Vector3.forward;
+			hinge.connectedBody = stem;
+			RSCounter turns = valve.AddComponent<RSCounter>();
+			StandIn.Set(turns, "m_InitialValue", 0);
+			StandIn.Set(turns, "m_MaxValue", 100);
+			ValveJoint valveJoint = valve.AddComponent<ValveJoint>();
+			StandIn.Set(valveJoint, "m_HingeJoint", hinge);
+			StandIn.Set(valveJoint, "m_Counter", turns);
+			StandIn.Set(valveJoint, "m_AudioObject", valve.AddComponent<Beaudio.AudioObject>());
+
+			LiquidMixer espresso = Child<LiquidMixer>(machine, "Espresso");
+			espresso.liquidMaterial = Child<MeshRenderer>(espresso.gameObject, "Liquid");
+			espresso.liquidMaterial.sharedMaterial = new Material(Shader.Find("Liquid")) { name = "Water" };
+			espresso.tintFillColor = new Color(0.3f, 0.15f, 0.05f);
+			espresso.tintTopColor = new Color(0.5f, 0.35f, 0.2f);
+			espresso.m_rsFillCounter = turns;
 		}
 
 		static private LiquidFiller BuildFiller(GameObject inCafe, string inName, Color inFill, Color inTop)

@@ -67,5 +67,46 @@ namespace Lorbetor.Tests
 			StandIn.Step(5);
 			Assert.True(cup.fillPercent <= 0);
 		}
+
+		[Fact]
+		public void ShakerShakenUpsideDownPeppersAndTheCupsRuleTurnsItsLiquidToCream()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			LiquidSpiller cup = PropsRun.Find<LiquidSpiller>("Cup");
+			Renderer coffee = cup.liquidMaterial;
+			CondimentShaker shaker = PropsRun.Find<CondimentShaker>("Shaker");
+			ParticleSystem pepper = shaker.transform.Find("Pepper").GetComponent<ParticleSystem>();
+
+			shaker.transform.position += Vector3.down * 0.5f;
+			StandIn.Step();
+			shaker.transform.localEulerAngles = new Vector3(180, 0, 0);
+			shaker.transform.position += Vector3.up * 0.5f;
+			StandIn.Step();
+
+			Assert.True(pepper.isPlaying);
+			Assert.Equal("CreamLiquid", cup.liquidMaterial.name);
+
+			PropsRun.SetLive(false);
+			Assert.Same(coffee, cup.liquidMaterial);
+		}
+
+		[Fact]
+		public void EspressoValveTurnedCountsItsTurnsAndTintsTheEspresso()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			RSCounter turns = PropsRun.Find<RSCounter>("EspressoValve");
+			LiquidMixer espresso = PropsRun.Find<LiquidMixer>("Espresso");
+
+			for (int i = 0; i < 20; i++)
+			{
+				turns.transform.localRotation *= Quaternion.Euler(0, 0, 30);
+				StandIn.Step();
+			}
+
+			Assert.Equal(60, turns.CurrentValue());
+			Assert.Equal(espresso.tintFillColor, espresso.liquidMaterial.material.GetColor("_Tint"));
+		}
 	}
 }

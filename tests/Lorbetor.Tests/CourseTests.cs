@@ -125,5 +125,41 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Empty(Object.FindObjectsOfType<SphereCollider>());
 		}
+
+		[Fact]
+		public void RobotPushedOntoTheStartPlatformIsItsRobotUntilItLeaves()
+		{
+			PropsRun.Open();
+			Part block = LiveRig.Spawn("Block", Vector3.zero);
+			PropsRun.SetLive(true);
+			StartPlatform start = PropsRun.Find<StartPlatform>("StartPlatform");
+
+			PropsRun.Push(PropsRun.Body(block), start);
+			Assert.Same(block.robot, start.robot);
+
+			PropsRun.PushOut(PropsRun.Body(block), start);
+			Assert.Null(start.robot);
+		}
+
+		[Fact]
+		public void ScannerTurnedPastItsAngleOpensTheDoorAndStopClosesIt()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			DoorScanner scanner = PropsRun.Find<DoorScanner>("Scanner");
+
+			scanner.transform.localEulerAngles = new Vector3(0, 0, 225);
+			StandIn.Step(3);
+			Assert.False(scanner.doorRb.isKinematic);
+			Assert.Equal(0, scanner.gameObject.layer);
+
+			scanner.transform.localEulerAngles = new Vector3(0, 0, 180);
+			scanner.doorRb.transform.localEulerAngles = new Vector3(0, 70, 0);
+			StandIn.Step(3);
+			Assert.False(scanner.doorRb.isKinematic);
+			PropsRun.SetLive(false);
+			Assert.True(scanner.doorRb.isKinematic);
+			Assert.Equal(23, scanner.gameObject.layer);
+		}
 	}
 }
