@@ -129,9 +129,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void RobotPushedOntoTheStartPlatformIsItsRobotUntilItLeaves()
 		{
-			PropsRun.Open();
-			Part block = LiveRig.Spawn("Block", Vector3.zero);
-			PropsRun.SetLive(true);
+			Part block = PropsRun.OpenLiveWithBlock();
 			StartPlatform start = PropsRun.Find<StartPlatform>("StartPlatform");
 
 			PropsRun.Push(PropsRun.Body(block), start);

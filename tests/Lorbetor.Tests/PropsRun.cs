@@ -13,6 +13,15 @@ namespace Lorbetor.Tests
 			Load("Props");
 		}
 
+		/// <summary>Opens the props level with a robot of one block built in it, and takes it live with the play button; returns the block.</summary>
+		static public Part OpenLiveWithBlock()
+		{
+			Open();
+			Part block = LiveRig.Spawn("Block", Vector3.zero);
+			SetLive(true);
+			return block;
+		}
+
 		/// <summary>From the main menu, clicks the level on the scene list and waits until it is loaded.</summary>
 		static public void Load(string inScene)
 		{

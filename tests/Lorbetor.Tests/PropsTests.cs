@@ -130,9 +130,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void RobotOnTheRemoteTurnsTheTVOnAndStopTurnsItOff()
 		{
-			PropsRun.Open();
-			Part block = LiveRig.Spawn("Block", Vector3.zero);
-			PropsRun.SetLive(true);
+			Part block = PropsRun.OpenLiveWithBlock();
 			TV_Remote remote = PropsRun.Find<TV_Remote>("TVRemote");
 
 			PropsRun.Push(PropsRun.Body(block), remote);
@@ -145,9 +143,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void RobotInTheGooIsDraggedUntilItLeavesAndFallingOutOfBoundsEndsLiveMode()
 		{
-			PropsRun.Open();
-			Part block = LiveRig.Spawn("Block", Vector3.zero);
-			PropsRun.SetLive(true);
+			Part block = PropsRun.OpenLiveWithBlock();
 			Rigidbody body = PropsRun.Body(block);
 
 			ToxicGoo goo = PropsRun.Find<ToxicGoo>("ToxicGoo");
