@@ -13,6 +13,15 @@ namespace Lorbetor.Tests
 			Load("Props");
 		}
 
+		/// <summary>Opens the props level with a robot of one block built in it, and takes it live with the play button; returns the block.</summary>
+		static public Part OpenLiveWithBlock()
+		{
+			Open();
+			Part block = LiveRig.Spawn("Block", Vector3.zero);
+			SetLive(true);
+			return block;
+		}
+
 		/// <summary>From the main menu, clicks the level on the scene list and waits until it is loaded.</summary>
 		static public void Load(string inScene)
 		{
@@ -33,6 +42,33 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click((inLive ? bar.playButton : bar.stopButton).selectable);
 			GameRun.StepUntil(() => Playspace.liveMode == inLive, 120);
 			StandIn.Step(3);
+		}
+
+		/// <summary>Moves the body onto the other object, as a push would move it, with the trigger messages that the physics engine sends to both.</summary>
+		static public void Push(Component inBody, Component inOther)
+		{
+			inBody.transform.position = inOther.transform.position;
+			Touch(inBody, inOther, "OnTriggerEnter");
+		}
+
+		/// <summary>Moves the body off the other object, with the trigger messages that the physics engine sends to both.</summary>
+		static public void PushOut(Component inBody, Component inOther)
+		{
+			inBody.transform.position = inOther.transform.position + new Vector3(0, 0, 20);
+			Touch(inBody, inOther, "OnTriggerExit");
+		}
+
+		static private void Touch(Component inBody, Component inOther, string inMessage)
+		{
+			StandIn.Raise(inOther.gameObject, inMessage, inBody.GetComponentInChildren<Collider>());
+			StandIn.Raise(inBody.gameObject, inMessage, inOther.GetComponentInChildren<Collider>());
+			StandIn.Step(3);
+		}
+
+		/// <summary>The body of the live robot that holds the part.</summary>
+		static public Rigidbody Body(Part inPart)
+		{
+			return inPart.colliders[0].attachedRigidbody;
 		}
 
 		/// <summary>A loose ball to hit things with.</summary>
