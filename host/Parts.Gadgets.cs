@@ -43,7 +43,7 @@ namespace Lorbetor.Host
 				StandIn.Set(laser, "m_Glow", Scenes.Child(go, "Glow").AddComponent<SpriteRenderer>());
 				StandIn.Set(laser, "m_AudioObject", go.AddComponent<Beaudio.AudioObject>());
 			});
-			return Metadata("Laser", prefab, 6, FourWaySignals());
+			return Metadata("Laser", prefab, 6, FourWaySignals(), new PropertyMetadata[] { NameProperty(), AlwaysOnProperty() });
 		}
 
 		/// <summary>
@@ -91,7 +91,8 @@ namespace Lorbetor.Host
 				StandIn.Set(vacuum, "m_Bag", bag);
 				StandIn.Set(vacuum, "m_DebugShowRays", false);
 			});
-			return Metadata("Vacuum", prefab, 8, Signals("Toggle", "On", "Off", "Hold", "Flip (Toggle)", "Flip (On)", "Flip (Off)", "Flip (Hold)"));
+			return Metadata("Vacuum", prefab, 8, Signals("Toggle", "On", "Off", "Hold", "Flip (Toggle)", "Flip (On)", "Flip (Off)", "Flip (Hold)"),
+				new PropertyMetadata[] { NameProperty(), Property<FlipPropertyMetadata>("isFlipped", "Flip"), AlwaysOnProperty(), SliderProperty("power", "Power", 1, 10, 1) });
 		}
 
 		/// <summary>An attractor: pulls or pushes by its seven-way signal, showing which by its icons.</summary>
@@ -110,7 +111,7 @@ namespace Lorbetor.Host
 				StandIn.Set(attractor, "m_AttractIcon", attract);
 				StandIn.Set(attractor, "m_RepelIcon", repel);
 			});
-			return Metadata("Attractor", prefab, 8, SevenWaySignals());
+			return Metadata("Attractor", prefab, 8, SevenWaySignals(), new PropertyMetadata[] { NameProperty() });
 		}
 
 		/// <summary>
@@ -145,7 +146,7 @@ namespace Lorbetor.Host
 				StandIn.Set(force, "m_Weights", AnimationCurve.Linear(0, 1, 1, 0));
 				prefab = sensor;
 			});
-			return Metadata("ForceSensor", prefab, 4);
+			return Metadata("ForceSensor", prefab, 4, null, new PropertyMetadata[] { NameProperty() });
 		}
 
 		/// <summary>A gear two cells across, turning about its forward axis; its teeth's trigger rings it.</summary>
