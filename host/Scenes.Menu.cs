@@ -32,6 +32,7 @@ namespace Lorbetor.Host
 
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
+			BuildMenuScenery(root, mainMenu, challenges);
 		}
 	}
 

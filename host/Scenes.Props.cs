@@ -77,6 +77,7 @@ namespace Lorbetor.Host
 			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
 			StandIn.Set(command, "m_SubmitButton", Child<Button>(field.gameObject, "Submit"));
+			BuildDebugTools(console);
 
 			return console.AddComponent<DebugConsole>();
 		}

@@ -1,0 +1,71 @@
+using Lorbetor.Scripting;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	static public partial class Scenes
+	{
+		/// <summary>
+		/// The debug tools beside the debug console: the FPS counter, the player log, the objectives' debug list, the debug
+		/// settings' toggles with the green screen, the rule-script commands, and the follow and record cameras.
+		/// </summary>
+		static public void BuildDebugTools(GameObject inConsole)
+		{
+			GameObject tools = Child(inConsole, "DebugTools");
+			FPSCounter fps = Child<FPSCounter>(tools, "FPSCounter");
+			fps.tm = fps.gameObject.AddComponent<TextMesh>();
+			BuildPlayerLog(tools);
+			BuildDebugObjectiveList(tools);
+			foreach (string setting in new string[] { "skipRobotValidation", "requireMicrocontrollers", "requireBatteries", "enforceBuildZoneBounds", "showExportButtons", "greenScreen" })
+				Child<Toggle>(tools, setting).gameObject.AddComponent<DebugSettingsToggle>().m_PropertyName = setting;
+
+			GreenScreenUI greenScreen = Child<GreenScreenUI>(tools, "GreenScreen");
+			StandIn.Set(greenScreen, "root", Child(greenScreen.gameObject, "Backdrop"));
+			StandIn.Set(greenScreen, "turntable", Child<Turntable>(greenScreen.gameObject, "Turntable"));
+
+			tools.AddComponent<RuleScriptCommands>();
+			Child<FollowRobot>(tools, "FollowRobot");
+			Child<RecordCam>(tools, "RecordCam");
+		}
+
+		/// <summary>The player log: the messages that the game logs for the player, one fading item each.</summary>
+		static private void BuildPlayerLog(GameObject inParent)
+		{
+			GameObject log = Child(inParent, "PlayerLog");
+			GameObject pool = Child(log, "Pool");
+			PlayerLogInternal.PlayerLogItem item = Child<PlayerLogInternal.PlayerLogItem>(pool, "Item");
+			StandIn.Set(item, "m_Text", Child<TextMeshProUGUI>(item.gameObject, "Text"));
+			StandIn.Set(item, "m_CanvasGroup", item.gameObject.AddComponent<CanvasGroup>());
+			Component ui = Menu.Add(log, "Lorbetor.PlayerLogInternal.PlayerLogUI");
+			StandIn.Set(ui, "m_ListRoot", Child(log, "List").transform);
+			StandIn.Set(ui, "m_PoolRoot", pool.transform);
+			StandIn.Set(ui, "m_ItemTemplate", item);
+		}
+
+		/// <summary>The objectives' debug list: a row per objective (complete it, set its counter) and per penalty (invoke it).</summary>
+		static private void BuildDebugObjectiveList(GameObject inParent)
+		{
+			GameObject list = Child(inParent, "DebugObjectives");
+			DebugObjectiveItem item = Child<DebugObjectiveItem>(list, "Item");
+			GameObject go = item.gameObject;
+			StandIn.Set(item, "m_Title", Child<TextMeshProUGUI>(go, "Title"));
+			StandIn.Set(item, "m_Toggle", Child<Toggle>(go, "Toggle"));
+			DebugCounterButtons counter = Child<DebugCounterButtons>(go, "Counter");
+			StandIn.Set(counter, "m_MinusButton", Child<Button>(counter.gameObject, "Minus"));
+			StandIn.Set(counter, "m_PlusButton", Child<Button>(counter.gameObject, "Plus"));
+			StandIn.Set(counter, "m_ValueText", Child<TextMeshProUGUI>(counter.gameObject, "Value"));
+			StandIn.Set(item, "m_CounterButtons", counter);
+			DebugNumberList numbers = Child<DebugNumberList>(go, "Amounts");
+			StandIn.Set(numbers, "m_ButtonTemplate", Child<Button>(numbers.gameObject, "Amount"));
+			StandIn.Set(item, "m_NumberList", numbers);
+
+			list.AddComponent<CanvasGroup>();
+			DebugObjectiveListUI ui = list.AddComponent<DebugObjectiveListUI>();
+			StandIn.Set(ui, "m_ItemTemplate", item);
+			StandIn.Set(ui, "m_CanvasGroup", list.GetComponent<CanvasGroup>());
+			StandIn.Set(ui, "m_PenaltyButtonAmounts", new int[] { 1, 5 });
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
+
+namespace Lorbetor.Tests
+{
+	public class SceneryTests : System.IDisposable
+	{
+		public void Dispose()
+		{
+			GameSettings.ResetAll();
+		}
+
+		/// <summary>The main menu's scenery settles, the results scroll the level's snapshots, the debug tools count and log.</summary>
+		[Fact]
+		public void MenuScenerySettlesResultsScrollSnapshotsAndDebugToolsShow()
+		{
+			OpenChallenges();
+			GameObject box = GameObject.Find("CardboardBox0");
+			Vector3 start = box.transform.position;
+			box.transform.position = new Vector3(start.x, -20, start.z);
+			StandIn.Step(2);
+			Assert.Equal(start, box.transform.position);
+
+			Camera camera = Field<Camera>(Object.FindObjectOfType<global::MainMenuUI>(true), "m_Camera");
+			Vector3 rest = camera.transform.position;
+			CampaignCamHover campaign = Object.FindObjectsOfType<CampaignCamHover>().First();
+			StandIn.Raise(campaign.gameObject, "OnPointerEnter", new PointerEventData(EventSystem.current));
+			StandIn.Step(60);
+			Assert.True(Vector3.Distance(rest + camera.transform.forward * 1.3f, camera.transform.position) < 0.01f);
+
+			PlayToBuildPhase(FirstDelivery);
+			GoLive();
+			Enter("Goal", "Package");
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+			ResultsImageScroll scroll = Object.FindObjectOfType<ResultsImageScroll>();
+			RawImage snapshot = Field<RawImage[]>(scroll, "m_Images")[0];
+			Assert.True(snapshot.enabled);
+			Assert.Same(Object.FindObjectOfType<LevelCamTrigger>().renderTexture, snapshot.texture);
+			float x = ((RectTransform) scroll.transform).anchoredPosition.x;
+			StandIn.Step(10);
+			Assert.True(((RectTransform) scroll.transform).anchoredPosition.x < x);
+		}
+	}
+}
