@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Playables;
 using UnityEngine.UI;
 
 namespace Lorbetor.Host
@@ -39,10 +40,11 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The level's snapshot camera: a robot part entering its volume in live mode takes its picture, and the results
-		/// scroll the level's pictures.
+		/// The level's cameras and labels: the snapshot camera (a robot part entering its volume in live mode takes its picture,
+		/// and the results scroll the level's pictures), the level camera, the screenshot camera, the film director and the
+		/// follow camera that follow the robot live, and the labels over the level's volumes and bodies, facing the player.
 		/// </summary>
-		static public void BuildLevelSnapshots(GameObject inRoot, ResultsUI inResults)
+		static public void BuildLevelCameras(GameObject inRoot, ResultsUI inResults)
 		{
 			BoxCollider volume = Child<BoxCollider>(Child<LevelCamManager>(inRoot, "LevelCams").gameObject, "LevelCam");
 			volume.size = new Vector3(20, 10, 20);
@@ -58,6 +60,27 @@ namespace Lorbetor.Host
 			ResultsImageScroll scroll = grid.gameObject.AddComponent<ResultsImageScroll>();
 			StandIn.Set(scroll, "m_LayoutGroup", grid);
 			StandIn.Set(scroll, "m_Images", images);
+
+			GameObject cameras = Child(inRoot, "Cameras");
+			LorbetorCam levelCam = Child<LorbetorCam>(cameras, "LevelCamera");
+			levelCam.renderCam = levelCam.gameObject.AddComponent<Camera>();
+			ChallengeScreenShotBehaviour screenshot = Child<ChallengeScreenShotBehaviour>(cameras, "ScreenshotCamera");
+			StandIn.Set(screenshot, "m_Camera", screenshot.gameObject.AddComponent<Camera>());
+			FilmDirector film = Child<FilmDirector>(cameras, "FilmDirector");
+			film.gameObject.AddComponent<PlayableDirector>();
+			film.focusRobot = Child(film.gameObject, "Focus").transform;
+			film.debugHandle = Child(film.gameObject, "DebugHandle");
+			Child<FollowObject>(cameras, "FollowCamera").lockAxis = FollowObject.LockAxis.Y;
+
+			Transform level = inRoot.transform.Find("Level");
+			foreach (Collider collider in level != null ? level.GetComponentsInChildren<Collider>() : new Collider[0])
+			{
+				Rigidbody body = collider.GetComponent<Rigidbody>();
+				if (body == null)
+					Child<Billboard>(collider.gameObject, "Label");
+				else
+					StandIn.Set(Child<BillboardWithVelocityOffset>(collider.gameObject, "Label"), "m_Rigidbody", body);
+			}
 		}
 	}
 }
