@@ -23,7 +23,10 @@ namespace Lorbetor.Host
 
 			GreenScreenUI greenScreen = Child<GreenScreenUI>(tools, "GreenScreen");
 			StandIn.Set(greenScreen, "root", Child(greenScreen.gameObject, "Backdrop"));
-			StandIn.Set(greenScreen, "turntable", Child<Turntable>(greenScreen.gameObject, "Turntable"));
+			Turntable turntable = Menu.UI<Turntable>(greenScreen.transform, "Turntable");
+			StandIn.Set(turntable, "m_Mount", Child(turntable.gameObject, "Mount").transform);
+			StandIn.Set(turntable, "m_BoxCollider", turntable.gameObject.AddComponent<BoxCollider>());
+			StandIn.Set(greenScreen, "turntable", turntable);
 
 			tools.AddComponent<RuleScriptCommands>();
 			Child<FollowRobot>(tools, "FollowRobot");

@@ -32,6 +32,9 @@ namespace Lorbetor.Host
 			StandIn.Set(transmitters, "m_Resources", Resources.Load<TransmitterResources>(TransmitterResourcesPath));
 			StandIn.Set(manager, "m_TransmitterManager", transmitters);
 			StandIn.Set(manager, "m_PaintThemeManager", PaintThemes(go));
+			foreach (string name in new string[] { "ModifyBuild", "UndoSingle", "UndidSingle", "UndoMultiple", "UndidMultiple", "RedoSingle", "RedidSingle", "RedoMultiple", "RedidMultiple", "FailedLoad", "Autosaving" })
+				StandIn.Set(manager, "m_" + name + "String", new I2.Loc.LocalizedString("robot/" + name));
+			StandIn.Set(manager, "m_FailedToPaste", new I2.Loc.LocalizedString("robot/FailedToPaste"));
 
 			RobotManagerPreloader preloader = go.AddComponent<RobotManagerPreloader>();
 			StandIn.Set(preloader, "m_Manager", manager);

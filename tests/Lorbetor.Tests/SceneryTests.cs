@@ -33,6 +33,14 @@ namespace Lorbetor.Tests
 			Assert.True(Vector3.Distance(rest + camera.transform.forward * 1.3f, camera.transform.position) < 0.01f);
 
 			PlayToBuildPhase(FirstDelivery);
+			InventoryRun.PlacePart(PlayerManager.activePlayer.playerUI.partsUI, "Block");
+			Press(KeyCode.Z);
+			Press(KeyCode.F12);
+			StandIn.Step(30);
+			Assert.StartsWith("FPS: ", Object.FindObjectOfType<FPSCounter>().tm.text);
+			Assert.Contains(Object.FindObjectsOfType<TMPro.TMP_Text>(), t => t.name == "Text" && t.text.StartsWith("Undid Modify Build"));
+			Press(KeyCode.F12);
+
 			GoLive();
 			Enter("Goal", "Package");
 			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
