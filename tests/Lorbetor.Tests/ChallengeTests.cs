@@ -92,6 +92,8 @@ namespace Lorbetor.Tests
 
 			Enter("Cone", "Gem1");
 			Assert.Equal(1 / 3f, Field<float>(meter, "m_FillAmount"), 3);
+			Penalty.PenaltyItem cone = Field<Penalty.PenaltyListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_PenaltyListUI").items.Single(i => i.gameObject.activeSelf);
+			Assert.Equal("Knocked over a cone", cone.description.text);
 			Assert.True(GameObject.Find("ConesObjective").GetComponent<RSObjective>().IsFailed());
 			Exit("Cone", "Gem1");
 			Enter("Cone", "Gem1");
@@ -278,5 +280,25 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));
 		}
-	}
+	
+		[Fact]
+		public void EarnedBitsShowAsEarnedOnTheHudAndTheResults()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			GoLive();
+			Enter("Gift", "Package");
+			ObjectiveItem gift = Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_SecretsUI").items.Single();
+			Assert.Equal(BitAnimation.State.Complete, gift.bitAnimation.state);
+
+			Enter("Bell", "Package");
+			Enter("Goal", "Package");
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			StandIn.Step(600);
+			ObjectiveItem[] items = new[] { "m_RequiredUI", "m_OptionalUI" }.Select(l => Field<ResultsObjectiveUIList>(results, l).items.Single().item).ToArray();
+			Assert.All(items, i => Assert.Equal(BitAnimation.State.Complete, i.bitAnimation.state));
+		}
+}
 }

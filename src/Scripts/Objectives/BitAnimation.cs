@@ -5,7 +5,7 @@ namespace Lorbetor
 {
     /// <summary>
     /// The bit an objective (or a score threshold) gives: shown empty when already collected, active while it can be earned,
-    /// complete once earned, disabled when it can't be; it grows when earned and flies to the bit total when collected.
+    /// complete once earned, disabled when it can't be; it grows when earned and flies to the bit total when collected, then shows earned in its place.
     /// </summary>
     public class BitAnimation : MonoBehaviour
     {
@@ -74,7 +74,7 @@ namespace Lorbetor
         }
 
         /// <summary>
-        /// Flies the bit to the target, where it is collected; it shows empty afterwards.
+        /// Flies the bit to the target, where it is collected; it shows earned in its place afterwards.
         /// </summary>
         public IEnumerator PlayFlyTo(Transform inTarget)
         {
@@ -88,7 +88,7 @@ namespace Lorbetor
             }
             transform.position = start;
             transform.localScale = m_BaseScale;
-            SetState(State.Empty);
+            SetState(State.Complete);
         }
 
         private IEnumerator ShrinkBack()

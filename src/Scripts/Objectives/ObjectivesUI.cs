@@ -69,7 +69,7 @@ namespace Lorbetor
             SetVisible(ObjectiveUIMethods.PopulateObjectives(inArgs, m_RequiredUI, m_OptionalUI, m_SecretsUI));
 
             //If any objectives are bit blocked, attach the bit anim to these objectives
-            ObjectiveUIMethods.SetBitAnimStatus(m_RequiredUI.items, m_OptionalUI.items);
+            ObjectiveUIMethods.SetBitAnimStatus(m_RequiredUI.items, m_OptionalUI.items.Concat(m_SecretsUI.items));
         }
 
         void OnObjectiveUpdated()
@@ -77,7 +77,7 @@ namespace Lorbetor
             Show();
 
             //If any objectives are bit blocked, attach the bit anim to these objectives
-            ObjectiveUIMethods.SetBitAnimStatus(m_RequiredUI.items, m_OptionalUI.items);
+            ObjectiveUIMethods.SetBitAnimStatus(m_RequiredUI.items, m_OptionalUI.items.Concat(m_SecretsUI.items));
         }
 
         public void SetVisible(bool inVisible)
