@@ -300,5 +300,21 @@ namespace Lorbetor.Tests
 			ObjectiveItem[] items = new[] { "m_RequiredUI", "m_OptionalUI" }.Select(l => Field<ResultsObjectiveUIList>(results, l).items.Single().item).ToArray();
 			Assert.All(items, i => Assert.Equal(BitAnimation.State.Complete, i.bitAnimation.state));
 		}
+
+		[Fact]
+		public void ChallengePlaysItsMusicAtTheSettingsMusicVolume()
+		{
+			OpenChallenges();
+			GameSettings.properties.musicVolume.Value = 0.4f;
+			PlayToBuildPhase(FirstDelivery);
+			MusicManager music = Object.FindObjectOfType<MusicManager>();
+			Assert.Equal(Beaudio.AudioEventID.mus_first_delivery_build, Field<Beaudio.AudioEventID>(music, "m_CurrentEvent"));
+			Assert.True(Field<Beaudio.AudioHandle>(music, "m_Current").IsPlaying());
+			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetVolume());
+
+			GoLive();
+			Assert.Equal(Beaudio.AudioEventID.mus_first_delivery_live, Field<Beaudio.AudioEventID>(music, "m_CurrentEvent"));
+			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetVolume());
+		}
 }
 }
