@@ -220,7 +220,7 @@ namespace Lorbetor.Host
 			turret.firingForce = 10;
 		}
 
-		/// <summary>The cafe: a cup of coffee, a coffee filler and a cream filler (trigger zones under their spouts).</summary>
+		/// <summary>The cafe: a cup of coffee, a coffee filler and a cream filler (trigger zones under their spouts, beside the cup).</summary>
 		static private void BuildCafe(GameObject inRoot)
 		{
 			GameObject cafe = Child(inRoot, "Cafe");
@@ -237,13 +237,14 @@ namespace Lorbetor.Host
 			spiller.liquidMaterial = Child<MeshRenderer>(cup, "Liquid");
 			spiller.liquidMaterial.sharedMaterial = new Material(Shader.Find("Liquid")) { name = "Coffee" };
 
-			BuildFiller(cafe, "CoffeeFiller", new Color(0.4f, 0.2f, 0.1f), new Color(0.6f, 0.4f, 0.2f));
-			BuildFiller(cafe, "CreamFiller", new Color(1f, 1f, 0.9f), new Color(1f, 1f, 1f));
+			BuildFiller(cafe, "CoffeeFiller", new Vector3(2, 0, 0), new Color(0.4f, 0.2f, 0.1f), new Color(0.6f, 0.4f, 0.2f));
+			BuildFiller(cafe, "CreamFiller", new Vector3(-2, 0, 0), new Color(1f, 1f, 0.9f), new Color(1f, 1f, 1f));
 		}
 
-		static private LiquidFiller BuildFiller(GameObject inCafe, string inName, Color inFill, Color inTop)
+		static private LiquidFiller BuildFiller(GameObject inCafe, string inName, Vector3 inPosition, Color inFill, Color inTop)
 		{
 			LiquidFiller filler = Child<LiquidFiller>(inCafe, inName);
+			filler.transform.localPosition = inPosition;
 			filler.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 			filler.m_FillColor = inFill;
 			filler.m_TopColor = inTop;

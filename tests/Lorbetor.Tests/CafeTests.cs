@@ -24,15 +24,15 @@ namespace Lorbetor.Tests
 			Assert.False(cup.particlesSpilling.isPlaying);
 
 			cup.transform.localEulerAngles = Vector3.zero;
-			StandIn.Raise(coffee.gameObject, "OnTriggerEnter", cup.GetComponent<Collider>());
-			StandIn.Step();
+			cup.transform.position = coffee.transform.position;
+			StandIn.Step(2);
 			Assert.True(cup.liquidMaterial.enabled);
 			Assert.True(cup.fillPercent > 0);
 			Assert.Equal(coffee.m_FillColor, cup.liquidMaterial.material.GetColor("_Tint"));
 			Assert.Equal(cup.liquidMaterial.sharedMaterial.GetFloat("_FillAmount"), cup.Map(cup.fillPercent, cup.minFill, cup.maxFill, 0, 1), 4);
 
-			StandIn.Raise(cream.gameObject, "OnTriggerEnter", cup.GetComponent<Collider>());
-			StandIn.Step();
+			cup.transform.position = cream.transform.position;
+			StandIn.Step(2);
 			Assert.Equal((coffee.m_FillColor + cream.m_FillColor) / 2, cup.liquidMaterial.material.GetColor("_Tint"));
 			Assert.Equal((coffee.m_TopColor + cream.m_TopColor) / 2, cup.liquidMaterial.material.GetColor("_TopColor"));
 
@@ -63,7 +63,7 @@ namespace Lorbetor.Tests
 			cup.transform.localEulerAngles = new Vector3(100, 0, 0);
 			GameRun.StepUntil(() => cup.fillPercent <= 0, 30);
 			LiquidFiller coffee = PropsRun.Find<LiquidFiller>("CoffeeFiller");
-			StandIn.Raise(coffee.gameObject, "OnTriggerEnter", cup.GetComponent<Collider>());
+			cup.transform.position = coffee.transform.position;
 			StandIn.Step(5);
 			Assert.True(cup.fillPercent <= 0);
 		}

@@ -196,14 +196,13 @@ namespace Lorbetor.Tests
 			LiveRig.OpenWorkshop();
 			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
 			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
-			Collider ballCollider = ball.gameObject.AddComponent<SphereCollider>();
-			ball.transform.position = new Vector3(0, 0, 1);
+			ball.gameObject.AddComponent<SphereCollider>().radius = 0.1f;
+			ball.transform.position = new Vector3(0, 0, 0.2f);
 			LiveRig.Bind(KeyCode.G, 3, claw);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
 			Part palm = claw.subparts[0];
 			ConfigurableJoint finger = claw.joints[0].liveJoint;
-			StandIn.Raise(palm.GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", ballCollider);
 
 			LiveRig.Hold(KeyCode.G);
 			StandIn.Step(10);

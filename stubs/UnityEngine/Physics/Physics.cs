@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), overlaps meet their world bounds; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), overlaps meet their world bounds; trigger messages are sent on the fixed step when bounds start, keep or stop meeting a trigger's; settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -99,6 +99,50 @@ namespace UnityEngine
 			else
 				s_Ignored.Remove(key);
 		}
+
+		static private HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+
+		/// <summary>
+		/// The trigger messages of a fixed step: OnTriggerEnter, OnTriggerStay and OnTriggerExit to both sides of each pair of enabled
+		/// colliders, one a trigger, whose world bounds start, keep or stop meeting, with a Rigidbody on one side (not the same one).
+		/// As in Unity, a collider disabled or destroyed while inside sends no exit.
+		/// </summary>
+		static internal void StepTriggers()
+		{
+			List<Collider> colliders = new List<Collider>(Queried(AllLayers, QueryTriggerInteraction.Collide));
+			HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+			foreach (Collider trigger in colliders)
+			{
+				if (!trigger.isTrigger)
+					continue;
+				Bounds bounds = trigger.bounds;
+				Rigidbody body = trigger.attachedRigidbody;
+				foreach (Collider other in colliders)
+				{
+					Rigidbody otherBody = other.attachedRigidbody;
+					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || !bounds.Intersects(other.bounds))
+						continue;
+					touching.Add(trigger.GetInstanceID() < other.GetInstanceID() ? (trigger, other) : (other, trigger));
+				}
+			}
+			foreach ((Collider, Collider) pair in touching)
+				SendTrigger(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+			foreach ((Collider, Collider) pair in s_Touching)
+				if (!touching.Contains(pair) && pair.Item1 && pair.Item2 && Meets(pair.Item1) && Meets(pair.Item2))
+					SendTrigger(pair, "OnTriggerExit");
+			s_Touching = touching;
+		}
+
+		static private bool Meets(Collider inCollider) { return inCollider.enabled && inCollider.gameObject.activeInHierarchy; }
+
+		/// <summary>The message to each collider's object and its Rigidbody's, with the other collider; disabled behaviours get it too.</summary>
+		static private void SendTrigger((Collider, Collider) inPair, string inMessage)
+		{
+			StandIn.RaiseOnAll(inPair.Item1, inMessage, inPair.Item2);
+			StandIn.RaiseOnAll(inPair.Item2, inMessage, inPair.Item1);
+		}
+
+		static internal void ForgetTriggers() { s_Touching.Clear(); }
 
 		static private (int, int) PairOf(Collider a, Collider b)
 		{
