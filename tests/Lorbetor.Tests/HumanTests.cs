@@ -69,7 +69,7 @@ namespace Lorbetor.Tests
 			Assert.InRange(c.moodController.mood, -10, -9);
 			Assert.False(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
 
-			StandIn.Raise(claw.subparts[0].GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponent<Collider>());
+			Push(claw, alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponent<Collider>().bounds.center - claw.subparts[0].GetComponentInChildren<ClawTrigger>().collider.bounds.center);
 			LiveRig.Hold(KeyCode.G);
 			StandIn.Step(10);
 			Assert.NotNull(alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponent<FixedJoint>());
@@ -106,12 +106,12 @@ namespace Lorbetor.Tests
 		public void EmergencyStopStartsAShutdownTheHumanChasesTheRobotAndTheMeterEndsLiveMode()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -10));
+			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -2));
 			EmergencyStopButton stop = alex.EmergencyStopButton;
 			Transform fill = Object.FindObjectOfType<ShutdownUI>().GetComponentsInChildren<UnityEngine.UI.Image>(true).First((i) => i.name == "FillBar").transform;
 			HumanRun.SetLive(true);
 
-			StandIn.Raise(GameObject.Find("KeepOut"), "OnTriggerEnter", HumanRun.Palm(claw));
+			Push(claw, new Vector3(0, 0, -8));
 			GameRun.StepUntil(() => alex.isActivelyInShutdownMode, 10);
 			Assert.False(stop.rsRestartTrigger.activeSelf);
 
@@ -121,7 +121,7 @@ namespace Lorbetor.Tests
 			Assert.Same(claw.robot.FindBiggestRigidbody().transform, alex.Controllers.gazeController.currentTarget.target);
 
 			claw.robot.FindBiggestRigidbody().transform.position = new Vector3(0, 1, -3);
-			StandIn.Raise(stop.rsRestartTrigger, "OnTriggerEnter", HumanRun.Palm(claw));
+			StandIn.Step(2);
 			StandIn.Step(60);
 			Assert.InRange(fill.localScale.x, 0.1f, 0.5f);
 
@@ -135,9 +135,9 @@ namespace Lorbetor.Tests
 		public void HumanWhoLosesSightOfTheRobotLowersTheButtonAndSearches()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -10));
+			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -2));
 			HumanRun.SetLive(true);
-			StandIn.Raise(GameObject.Find("KeepOut"), "OnTriggerEnter", HumanRun.Palm(claw));
+			Push(claw, new Vector3(0, 0, -8));
 			foreach (RoBit bit in claw.robot.roBits)
 				bit.transform.position = new Vector3(0, 1, 10);
 			GameRun.StepUntil(() => alex.isActivelyInShutdownMode, 10);
@@ -199,6 +199,14 @@ namespace Lorbetor.Tests
 			Assert.True(billie.isInShutdownMode);
 			Assert.Equal(2, HumanRun.Entity<RSCounter>("Spoken").CurrentValue());
 			Assert.True(HumanRun.Entity<RSCounter>("MoodChanges").CurrentValue() > 0);
+		}
+
+		/// <summary>The live robot pushed by the given move (into a volume, onto a body).</summary>
+		static private void Push(MultiPart inClaw, Vector3 inBy)
+		{
+			foreach (RoBit bit in inClaw.robot.roBits)
+				bit.transform.position += inBy;
+			StandIn.Step(2);
 		}
 	}
 }

@@ -100,17 +100,28 @@ namespace UnityEngine
 				s_Ignored.Remove(key);
 		}
 
-		static private HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+		static private HashSet<Contact> s_Touching = new HashSet<Contact>();
+
+		/// <summary>Two colliders that meet, with the bodies they belonged to then (a collider moved to another body is a new shape to PhysX).</summary>
+		private struct Contact : System.IEquatable<Contact>
+		{
+			public Collider a, b;
+			public Rigidbody bodyA, bodyB;
+
+			public bool Equals(Contact other) { return a == other.a && b == other.b && bodyA == other.bodyA && bodyB == other.bodyB; }
+			public override int GetHashCode() { return a.GetHashCode() ^ b.GetHashCode(); }
+			public bool Lasts { get { return a && b && a.enabled && b.enabled && a.gameObject.activeInHierarchy && b.gameObject.activeInHierarchy && a.attachedRigidbody == bodyA && b.attachedRigidbody == bodyB; } }
+		}
 
 		/// <summary>
 		/// The trigger messages of a fixed step: OnTriggerEnter, OnTriggerStay and OnTriggerExit to both sides of each pair of enabled
 		/// colliders, one a trigger, whose world bounds start, keep or stop meeting, with a Rigidbody on one side (not the same one).
-		/// As in Unity, a collider disabled or destroyed while inside sends no exit.
+		/// As in Unity, a collider disabled, destroyed or moved to another body while inside sends no exit.
 		/// </summary>
 		static internal void StepTriggers()
 		{
 			List<Collider> colliders = new List<Collider>(Queried(AllLayers, QueryTriggerInteraction.Collide));
-			HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+			HashSet<Contact> touching = new HashSet<Contact>();
 			foreach (Collider trigger in colliders)
 			{
 				if (!trigger.isTrigger)
@@ -122,24 +133,23 @@ namespace UnityEngine
 					Rigidbody otherBody = other.attachedRigidbody;
 					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || !bounds.Intersects(other.bounds))
 						continue;
-					touching.Add(trigger.GetInstanceID() < other.GetInstanceID() ? (trigger, other) : (other, trigger));
+					bool first = trigger.GetInstanceID() < other.GetInstanceID();
+					touching.Add(first ? new Contact() { a = trigger, b = other, bodyA = body, bodyB = otherBody } : new Contact() { a = other, b = trigger, bodyA = otherBody, bodyB = body });
 				}
 			}
-			foreach ((Collider, Collider) pair in touching)
+			foreach (Contact pair in touching)
 				SendTrigger(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
-			foreach ((Collider, Collider) pair in s_Touching)
-				if (!touching.Contains(pair) && pair.Item1 && pair.Item2 && Meets(pair.Item1) && Meets(pair.Item2))
+			foreach (Contact pair in s_Touching)
+				if (!touching.Contains(pair) && pair.Lasts)
 					SendTrigger(pair, "OnTriggerExit");
 			s_Touching = touching;
 		}
 
-		static private bool Meets(Collider inCollider) { return inCollider.enabled && inCollider.gameObject.activeInHierarchy; }
-
 		/// <summary>The message to each collider's object and its Rigidbody's, with the other collider; disabled behaviours get it too.</summary>
-		static private void SendTrigger((Collider, Collider) inPair, string inMessage)
+		static private void SendTrigger(Contact inPair, string inMessage)
 		{
-			StandIn.RaiseOnAll(inPair.Item1, inMessage, inPair.Item2);
-			StandIn.RaiseOnAll(inPair.Item2, inMessage, inPair.Item1);
+			StandIn.RaiseOnAll(inPair.a, inMessage, inPair.b);
+			StandIn.RaiseOnAll(inPair.b, inMessage, inPair.a);
 		}
 
 		static internal void ForgetTriggers() { s_Touching.Clear(); }
