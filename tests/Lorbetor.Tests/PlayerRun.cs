@@ -25,20 +25,47 @@ namespace Lorbetor.Tests
 			return manager;
 		}
 
-		/// <summary>
-		/// The workshop scene with the players in it, loaded from the main menu with the given platform mode:
-		/// its ChallengeManager activates the player once the scene is loaded.
-		/// </summary>
+		/// <summary>The sandbox with the players in it, played from the main menu with the given platform mode.</summary>
 		static public RobotManager Workshop(PlatformMode inMode = PlatformMode.Desktop)
 		{
 			GameRun.BootToMainMenu();
 			FreshStart(inMode);
-			System.Action<Scene> workshop = Scenes.For(Scenes.WorkshopScenePath);
-			StandIn.RegisterScene(Scenes.WorkshopScenePath, (scene) => { workshop(scene); Scenes.BuildPlayers(); });
-			SceneLoader.I.LoadScene(new SandboxSceneParameter(Resources.Load<ChallengeMetadata>("Challenges/Workshop")), Scenes.WorkshopScenePath);
-			GameRun.StepUntil(() => SceneManager.GetActiveScene().path == Scenes.WorkshopScenePath && SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null);
+			return BuildRun.Enter();
+		}
+
+		/// <summary>
+		/// The game started with a headset plugged in (the XR stand-in's setting, read once as the game starts), up to the
+		/// main menu, with a fresh install's settings.
+		/// </summary>
+		static public void HeadsetToMainMenu()
+		{
+			System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, "OpenVR");
+			try
+			{
+				GameRun.BootToMainMenu();
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, null);
+			}
+			GameSettings.ResetAll();
+		}
+
+		/// <summary>From the main menu, the sandbox button loads the sandbox; its challenge manager activates the player.</summary>
+		static public RobotManager OpenSandbox()
+		{
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null && RobotManager.I != null);
 			StandIn.Step(5);
 			return RobotManager.I;
+		}
+
+		/// <summary>The sandbox with a headset: the VR player on the rig it picks without controllers; its right (mouse) hand.</summary>
+		static public FallbackHand VRSandbox()
+		{
+			HeadsetToMainMenu();
+			OpenSandbox();
+			return (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
 		}
 
 		/// <summary>
