@@ -30,6 +30,7 @@ namespace Lorbetor.Tests
 					Robot robot = BuildRun.Drag(hand, block, facing, part, 0);
 					Assert.Same(robot, block.robot);
 					Assert.Contains(robot.buildJoints, (j) => j.IsPartConnected(part) && j.IsPartConnected(block));
+					robot.transform.position += new Vector3(0, 0, 6 * RobotManager.I.robots.Count);
 				}
 			}
 
