@@ -202,10 +202,10 @@ namespace Lorbetor.Tests
 		public void KeyClosesClawOnABallAndOpensIt()
 		{
 			LiveRig.OpenSandbox();
-			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(3, 1, -3));
 			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
 			ball.gameObject.AddComponent<SphereCollider>().radius = 0.1f;
-			ball.transform.position = new Vector3(0, 0, 0.2f);
+			ball.transform.position = new Vector3(3, 1, -2.8f);
 			LiveRig.Bind(KeyCode.G, 3, claw);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
