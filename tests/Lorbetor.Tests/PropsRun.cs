@@ -44,24 +44,17 @@ namespace Lorbetor.Tests
 			StandIn.Step(3);
 		}
 
-		/// <summary>Moves the body onto the other object, as a push would move it, with the trigger messages that the physics engine sends to both.</summary>
+		/// <summary>Moves the body onto the other object, as a push would move it, which sends the trigger messages.</summary>
 		static public void Push(Component inBody, Component inOther)
 		{
 			inBody.transform.position = inOther.transform.position;
-			Touch(inBody, inOther, "OnTriggerEnter");
+			StandIn.Step(3);
 		}
 
-		/// <summary>Moves the body off the other object, with the trigger messages that the physics engine sends to both.</summary>
+		/// <summary>Moves the body off the other object, which sends the trigger messages.</summary>
 		static public void PushOut(Component inBody, Component inOther)
 		{
 			inBody.transform.position = inOther.transform.position + new Vector3(0, 0, 20);
-			Touch(inBody, inOther, "OnTriggerExit");
-		}
-
-		static private void Touch(Component inBody, Component inOther, string inMessage)
-		{
-			StandIn.Raise(inOther.gameObject, inMessage, inBody.GetComponentInChildren<Collider>());
-			StandIn.Raise(inBody.gameObject, inMessage, inOther.GetComponentInChildren<Collider>());
 			StandIn.Step(3);
 		}
 
