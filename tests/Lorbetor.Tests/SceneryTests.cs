@@ -19,6 +19,12 @@ namespace Lorbetor.Tests
 		public void MenuScenerySettlesResultsScrollSnapshotsAndDebugToolsShow()
 		{
 			OpenChallenges();
+			GameObject box = GameObject.Find("CardboardBox0");
+			Vector3 start = box.transform.position;
+			box.transform.position = new Vector3(start.x, -20, start.z);
+			StandIn.Step(2);
+			Assert.Equal(start, box.transform.position);
+
 			Camera camera = Field<Camera>(Object.FindObjectOfType<global::MainMenuUI>(true), "m_Camera");
 			Vector3 rest = camera.transform.position;
 			CampaignCamHover campaign = Object.FindObjectsOfType<CampaignCamHover>().First();
