@@ -96,6 +96,11 @@ namespace Lorbetor.Host
 			rig.bipedalBase = Child(rig.gameObject, "BipedalBase", Vector3.zero).transform;
 			StandIn.Set(rig, "m_Config", config);
 			StandIn.Set(rig, "m_Body", body);
+			HumanPoseController poses = rig.gameObject.AddComponent<HumanPoseController>();
+			HumanPoseLibrary library = StandIn.CreateAsset<HumanPoseLibrary>((l) => StandIn.Set(l, "m_Poses", new HumanPose[0]));
+			StandIn.Set(poses, "m_UpperRig", new HumanPoseController.Rig() { layer = HumanPoseController.UpperRigLayer, rigidbodies = new[] { bodies.headRb, bodies.backRb, handLRb, handRRb }, targets = new[] { rig.handLTarget, rig.handRTarget }, library = library });
+			StandIn.Set(poses, "m_LowerRig", new HumanPoseController.Rig() { layer = HumanPoseController.LowerRigLayer, rigidbodies = new[] { bodies.pelvisRb, bodies.footLeftRb, bodies.footRightRb }, targets = new[] { rig.footLTarget, rig.footRTarget }, library = library });
+			StandIn.Set(rig, "m_PoseController", poses);
 			StandIn.Set(rig, "m_ForceTargets", new HumanTargetsRig.HumanBodyForceTargets()
 			{
 				headPos = Child(head, "HeadPos", Vector3.zero).transform,
@@ -122,7 +127,10 @@ namespace Lorbetor.Host
 
 			// reactions
 			List<HumanReactionField> reactions = new List<HumanReactionField>();
-			foreach (HumanReactionBehaviour reaction in new HumanReactionBehaviour[] { root.AddComponent<HumanGrabReactionBehaviour>(), root.AddComponent<HumanReactionToRobotBehaviour>(), root.AddComponent<HumanReactionToBrokenObjects>(), root.AddComponent<HumanReactionToKnockOut>() })
+			HumanSeatReactionBehaviour seat = root.AddComponent<HumanSeatReactionBehaviour>();
+			StandIn.Set(seat, "m_PelvisTag", bodies.pelvisRb.gameObject.AddComponent<HumanSeatTag>());
+			foreach (HumanReactionBehaviour reaction in new HumanReactionBehaviour[] { root.AddComponent<HumanGrabReactionBehaviour>(), root.AddComponent<HumanReactionToRobotBehaviour>(), root.AddComponent<HumanReactionToBrokenObjects>(), root.AddComponent<HumanReactionToKnockOut>(),
+				root.AddComponent<HumanReactionToBladesBehaviour>(), root.AddComponent<HumanReactionToFireBehaviour>(), root.AddComponent<HumanReactionToObjectives>(), seat })
 				reactions.Add(new HumanReactionField() { enabled = true, reaction = reaction });
 			root.AddComponent<HumanImpactProcessor>();
 			HumanContactWithRobotDetector contact = root.AddComponent<HumanContactWithRobotDetector>();

@@ -45,6 +45,7 @@ namespace Lorbetor.Host
 			bed.size = new Vector3(6, 2, 6);
 			keepOut.AddComponent<RSRobotTriggerVolume>();
 
+			BuildParkGadgets();
 			RegisterHumanLevelEntities(scene, entities);
 		}
 
@@ -76,6 +77,17 @@ namespace Lorbetor.Host
 				StandIn.Set(count, "m_MaxValue", 100);
 			}
 			HumanLevelEntity("ShutdownHeard", null).AddComponent<RSBool>();
+			cup.AddComponent<HumanCatchable>();
+
+			// Billie counts down aloud from live mode's start
+			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
+			Child<HumanSpeechCounter>(billie.gameObject, "Countdown").speechBubble = billie.speechBubble;
+
+			// a bench whose seat zone sits a human down
+			GameObject bench = new GameObject("Bench");
+			bench.transform.position = new Vector3(-6, 0, 0);
+			bench.AddComponent<BoxCollider>().isTrigger = true;
+			bench.AddComponent<SeatTriggerZone>();
 
 			RegisterHumanLevelEntities(scene, entities);
 		}
@@ -131,6 +143,23 @@ namespace Lorbetor.Host
 			foreach (GameObject root in scene.GetRootGameObjects())
 				foreach (RSEntity entity in root.GetComponentsInChildren<RSEntity>(true))
 					entities.RegisterEntity(entity);
+		}
+
+		/// <summary>
+		/// The park's gadgets: a barbecue whose fire makes her nervous, and the
+		/// stargate over the pond that lifts gravity off what enters it.
+		/// </summary>
+		static private void BuildParkGadgets()
+		{
+			GameObject barbecue = new GameObject("Barbecue");
+			barbecue.transform.position = new Vector3(-20, 0, 20);
+			Child<HumanFireReactionTag>(barbecue, "Fire");
+
+			StargateEffect stargate = new GameObject("Stargate").AddComponent<StargateEffect>();
+			stargate.transform.position = new Vector3(20, 0, 20);
+			BoxCollider gate = stargate.gameObject.AddComponent<BoxCollider>();
+			gate.isTrigger = true;
+			gate.size = new Vector3(4, 4, 4);
 		}
 	}
 }

@@ -200,5 +200,46 @@ namespace Lorbetor.Tests
 			Assert.Equal(2, HumanRun.Entity<RSCounter>("Spoken").CurrentValue());
 			Assert.True(HumanRun.Entity<RSCounter>("MoodChanges").CurrentValue() > 0);
 		}
+
+		[Fact]
+		public void HumanNearTheBarbecueFireSweats()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			HumanRun.SetLive(true);
+
+			alex.IOBehaviours.body.rigidbodies.headRb.position = GameObject.Find("Fire").transform.position + new Vector3(0, 1.8f, -3);
+			StandIn.Step(3);
+			Assert.Equal(FacialAnimationKey.NervousSweat, alex.Controllers.faceController.currentExpression);
+
+			HumanRun.SetLive(false);
+			Assert.Equal(FacialAnimationKey.Happy, alex.Controllers.faceController.currentExpression);
+		}
+
+		[Fact]
+		public void RobotThroughTheStargateLosesItsGravity()
+		{
+			HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -40));
+			HumanRun.SetLive(true);
+			Rigidbody robot = claw.robot.FindBiggestRigidbody();
+
+			PropsRun.Push(robot, Object.FindObjectOfType<StargateEffect>());
+			Assert.False(robot.useGravity);
+		}
+
+		[Fact]
+		public void OnStageBillieCountsDownInHerSpeechBubbleAndSitsDownOnTheBench()
+		{
+			HumanRun.Stage("Alex");
+			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
+			HumanRun.SetLive(true);
+
+			GameRun.StepUntil(() => billie.speechBubble.bubbleText.text == "8", 60 * 4);
+
+			PropsRun.Push(billie.IOBehaviours.body.rigidbodies.pelvisRb, GameObject.Find("Bench").transform);
+			GameRun.StepUntil(() => billie.Controllers.legsController.currentState == LegAnimationKey.Sit, 60 * 5);
+			HumanRun.SetLive(false);
+			Assert.NotEqual(LegAnimationKey.Sit, billie.Controllers.legsController.currentState);
+		}
 	}
 }
