@@ -38,6 +38,46 @@ namespace Lorbetor.Host
 			RSCounter tally = ScriptEntity("Tally", null).AddComponent<RSCounter>();
 			StandIn.Set(tally, "m_InitialValue", 0);
 			StandIn.Set(tally, "m_MaxValue", 10);
+
+			BuildFinale();
+		}
+
+		/// <summary>
+		/// What the raised flag's rule table sets going: a lamp it powers on (whose own table then writes on the sign), confetti,
+		/// a gong, a crate it pins in place, a door it animates open and a notebook where it writes the number of raises.
+		/// </summary>
+		static private void BuildFinale()
+		{
+			GameObject lamp = ScriptEntity("Lamp", "RuleScriptLevel/Lamp");
+			lamp.AddComponent<PoweredProp>();
+			lamp.AddComponent<RSPoweredProp>();
+
+			StandIn.Set(ScriptEntity("Sign", null).AddComponent<RSTextRenderer>(), "m_TextMesh", new GameObject("SignText").AddComponent<TextMesh>());
+
+			GameObject confetti = ScriptEntity("Confetti", null);
+			StandIn.Set(confetti.AddComponent<RSParticleEffect>(), "m_ParticleSystems", new[] { Child<ParticleSystem>(confetti, "Particles") });
+
+			GameObject gong = ScriptEntity("Gong", null);
+			gong.AddComponent<Beaudio.AudioObject>();
+			AudioSource ring = gong.AddComponent<AudioSource>();
+			ring.clip = new AudioClip() { name = "Gong", length = 3 };
+			StandIn.Set(gong.AddComponent<RSSound>(), "m_AudioSource", ring);
+
+			GameObject crate = ScriptEntity("Crate", null);
+			crate.transform.position = new Vector3(3, 1, 0);
+			StandIn.Set(crate.AddComponent<LiveRigidbody>(), "m_Rigidbody", crate.AddComponent<Rigidbody>());
+			crate.AddComponent<BoxCollider>();
+			crate.AddComponent<RSRigidbody>();
+
+			GameObject door = ScriptEntity("Door", null);
+			StandIn.Set(door.AddComponent<RSAnimator>(), "m_Animator", door.AddComponent<Animator>());
+
+			ScriptEntity("Notebook", null).AddComponent<RSVariableTable>();
+
+			// the editor's caching of component references
+			foreach (string name in new[] { "Lamp", "Sign", "Confetti", "Gong", "Crate", "Door", "Notebook" })
+				foreach (ICacheRefs cache in GameObject.Find(name).GetComponents<ICacheRefs>())
+					cache.CacheRefs();
 		}
 
 		/// <summary>An RSEntity named for lookups, with the rule table shipped under Resources/RuleTables at the given path.</summary>

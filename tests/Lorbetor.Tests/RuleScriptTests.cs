@@ -82,5 +82,24 @@ namespace Lorbetor.Tests
 			Assert.Equal(2, Find<RSCounter>("Counter").CurrentValue());
 			Assert.True(Find<RSPersist>("Counter").HasData());
 		}
+
+		[Fact]
+		public void RaisedFlagsRulePowersTheLampWhoseRuleWritesTheSignAndSetsTheFinaleGoing()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			PropsRun.SetLive(true);
+
+			Find<RSCounter>("Counter").Increment(3);
+			StandIn.Step(2);
+
+			Assert.True(Find<PoweredProp>("Lamp").power);
+			Assert.Equal("Full!", Find<TextMesh>("SignText").text);
+			Assert.True(Find<ParticleSystem>("Particles").isPlaying);
+			Assert.True(Find<AudioSource>("Gong").isPlaying);
+			Assert.True(Find<Rigidbody>("Crate").isKinematic);
+			Assert.True(Find<Animator>("Door").GetBool("Open"));
+			Assert.Equal(1, Find<RSVariableTable>("Notebook").GetInt("raises"));
+		}
 	}
 }
