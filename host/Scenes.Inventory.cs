@@ -83,7 +83,37 @@ namespace Lorbetor.Host
 			StandIn.Set(modes, "m_TexturePickerToolItem", UI<RectTransform>(modes.transform, "TextureItem").gameObject);
 			StandIn.Set(modes, "m_TexturePickerButton", TextureButton(modes.transform));
 			StandIn.Set(modes, "m_HotbarToolIcon", UI<Image>(modes.transform, "ToolIcon"));
+
+			ThemeSpawnPartUI spawnTheme = UI<ThemeSpawnPartUI>(tab.transform, "SpawnTheme");
+			ThemePickerButton spawnButton = UI<ThemePickerButton>(spawnTheme.transform, "Theme");
+			spawnButton.gameObject.AddComponent<Toggle>();
+			StandIn.Set(spawnButton, "m_PreviewItem", ThemeItem(spawnButton.transform, "Preview"));
+			StandIn.Set(spawnTheme, "m_ThemePickerUI", picker);
+			StandIn.Set(spawnTheme, "m_ThemePickerButton", spawnButton);
+			BuildWeightMaterials(tab.transform);
 			return tab;
+		}
+
+		/// <summary>
+		/// The weight-material picker: an item for each built-in material (light, medium, heavy) and one for the first
+		/// custom one; the picked material's options (pattern, mass multiplier) and its buttons.
+		/// </summary>
+		static private WeightMaterialUI BuildWeightMaterials(Transform parent)
+		{
+			WeightMaterialUI materials = UI<WeightMaterialUI>(parent, "WeightMaterials");
+			foreach (string item in new[] { "Light", "Medium", "Heavy", "FirstCustom" })
+			{
+				WeightMaterialItem wm = UI<WeightMaterialItem>(materials.transform, item);
+				StandIn.Set(wm, "m_Toggle", wm.gameObject.AddComponent<Toggle>());
+				StandIn.Set(wm, "m_PatternImage", UI<RawImage>(wm.transform, "Pattern"));
+				StandIn.Set(wm, "m_NameText", UI<TextMeshProUGUI>(wm.transform, "Name"));
+				StandIn.Set(materials, item == "FirstCustom" ? "m_FirstCustomItem" : "m_" + item + "Material", wm);
+			}
+			StandIn.Set(materials, "m_PatternPreviewImage", UI<RawImage>(materials.transform, "Pattern"));
+			StandIn.Set(materials, "m_MassMultiplierText", UI<TMP_InputField>(materials.transform, "MassMultiplier"));
+			foreach (string button in new[] { "NewMaterial", "ApplyToSelection", "DeleteMaterial", "SelectPartsWithMaterial" })
+				StandIn.Set(materials, "m_" + button + "Button", UI<Button>(materials.transform, button));
+			return materials;
 		}
 
 		/// <summary>
@@ -303,7 +333,8 @@ namespace Lorbetor.Host
 			StandIn.Set(parts, "m_PoolRoot", UI<RectTransform>(parts.transform, "ButtonPool"));
 			StandIn.Set(parts, "m_DummyItemParent", UI<RectTransform>(parts.transform, "DummyNodes"));
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
-			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton(go, categories)).GetComponent<PartButton>());
+			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton<PartButton>(go, categories)).GetComponent<PartButton>());
+			StandIn.Set(parts, "m_SingletonButtonTemplate", StandIn.CreatePrefab("SingletonButton", (go) => BuildPartButton<SingletonButton>(go, categories)).GetComponent<SingletonButton>());
 			return parts;
 		}
 
@@ -446,10 +477,10 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// A part button: icon, lock icon, tooltip, badge node with its "new", "gift" and "featured" badges.
 		/// </summary>
-		static private void BuildPartButton(GameObject go, CategoryListUI categories)
+		static private void BuildPartButton<T>(GameObject go, CategoryListUI categories) where T : PartButton
 		{
 			go.AddComponent<RectTransform>();
-			PartButton button = go.AddComponent<PartButton>();
+			PartButton button = go.AddComponent<T>();
 			go.AddComponent<Interactable>();
 			button.targetGraphic = go.AddComponent<Image>();
 			StandIn.Set(button, "m_Icon", UI<Image>(go.transform, "Icon"));

@@ -165,11 +165,36 @@ namespace Lorbetor.Host
 			StandIn.Set(bar, "m_EditHolder", edit);
 			StandIn.Set(bar, "m_LiveHolder", live);
 			StandIn.Set(bar, "m_RaycastBlocker", UI<Image>(go.transform, "RaycastBlocker").gameObject);
-			StandIn.Set(bar, "m_PlayButton", ButtonItem(edit, "Play"));
+			BadgedButtonItem play = ButtonItem(edit, "Play");
+			StandIn.Set(bar, "m_PlayButton", play);
 			StandIn.Set(bar, "m_StopButton", ButtonItem(live, "Stop"));
 			StandIn.Set(bar, "m_Toolbar", BuildToolbar(edit));
 			StandIn.Set(bar, "m_ScriptCancelationButton", UI<ScriptCancelationButton>(live.transform, "CancelScripts"));
+
+			// the play button warns when the robot is out of the build zone's bounds
+			LiveModeButtonControl liveControl = play.gameObject.AddComponent<LiveModeButtonControl>();
+			StandIn.Set(liveControl, "m_BoundsWarning", UI<Image>(play.transform, "BoundsWarning").gameObject);
+			StandIn.Set(liveControl, "m_Tooltip", play.gameObject.AddComponent<Tooltip>());
+			StandIn.Set(liveControl, "m_LiveModeString", new I2.Loc.LocalizedString("ui_build/live_mode"));
+			StandIn.Set(liveControl, "m_OutOfBoundsString", new I2.Loc.LocalizedString("ui_build/out_of_bounds"));
+
+			Toggle pause = UI<Toggle>(live.transform, "Pause");
+			StandIn.AddPersistentListener<bool>(pause.onValueChanged, pause.gameObject.AddComponent<SetPaused>().SetMode);
+
+			UndoButtonControl undo = UI<UndoButtonControl>(edit.transform, "UndoRedo");
+			StandIn.Set(undo, "m_UndoButton", TooltipButtonItem(undo.gameObject, "Undo"));
+			StandIn.Set(undo, "m_RedoButton", TooltipButtonItem(undo.gameObject, "Redo"));
+			StandIn.Set(undo, "m_UndoString", new I2.Loc.LocalizedString("ui_build/undo"));
+			StandIn.Set(undo, "m_RedoString", new I2.Loc.LocalizedString("ui_build/redo"));
+			StandIn.Set(bar, "m_UndoButtons", undo);
 			return bar;
+		}
+
+		static private BadgedButtonItem TooltipButtonItem(GameObject parent, string name)
+		{
+			BadgedButtonItem item = ButtonItem(parent, name);
+			StandIn.Set(item, "m_Tooltip", item.gameObject.AddComponent<Tooltip>());
+			return item;
 		}
 
 		static private ToolBarUI BuildToolbar(GameObject parent)
@@ -183,6 +208,13 @@ namespace Lorbetor.Host
 			}
 			StandIn.Set(toolbar, "m_Items", items);
 			FillToolbar(toolbar, items, PlatformMode.DesktopXR);
+
+			// the floor button puts the selection down on the build zone's floor; the trash button deletes it
+			BadgedButtonItem floor = toolbar.transform.Find("Floor").GetComponent<BadgedButtonItem>();
+			MoveToGround ground = floor.gameObject.AddComponent<MoveToGround>();
+			StandIn.Set(ground, "m_Button", floor);
+			StandIn.AddPersistentListener(floor.selectable.onClick, ground.Invoke);
+			toolbar.transform.Find("Trash").GetComponent<Button>().onClick.AddListener(() => ContextHotKeyHelper.GetActionForMenuAction(ContextHotKeyMenuData.HotKeyMenuAction.Clear, null)());
 			return toolbar;
 		}
 
@@ -230,6 +262,15 @@ namespace Lorbetor.Host
 			JointMaskUI joints = UI<JointMaskUI>(go.transform, "JointMask");
 			StandIn.Set(joints, "m_CanvasGroup", joints.gameObject.AddComponent<CanvasGroup>());
 			StandIn.Set(joints, "m_GuideToggle", UI<Toggle>(joints.gameObject.transform, "Guide"));
+			JointMask[] masks = { JointMask.Static, JointMask.Actuator, JointMask.Autoconfigured, JointMask.Arm };
+			JointMaskItem[] maskItems = new JointMaskItem[masks.Length];
+			for (int i = 0; i < masks.Length; i++)
+			{
+				maskItems[i] = UI<JointMaskItem>(joints.gameObject.transform, masks[i].ToString());
+				StandIn.Set(maskItems[i], "m_Toggle", maskItems[i].gameObject.AddComponent<Toggle>());
+				StandIn.Set(maskItems[i], "m_Flag", masks[i]);
+			}
+			StandIn.Set(joints, "m_Items", maskItems);
 			StandIn.Set(inToolbar, "m_JointMaskUI", joints);
 
 			StandIn.Set(inToolbar, "m_FloorButton", ButtonItem(go, "Floor"));

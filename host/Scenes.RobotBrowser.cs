@@ -34,7 +34,9 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_DirectoryButton", BrowserChild<Button>(go, "Directory"));
 			StandIn.Set(ui, "m_DirectoryLabel", BrowserChild<TextMeshProUGUI>(go, "DirectoryLabel"));
 			StandIn.Set(ui, "m_DeleteMessage", new I2.Loc.LocalizedString("ui_build/delete_robot_confirm"));
-			StandIn.Set(ui, "m_steamWorkshop", BrowserChild<SteamWorkshop>(go, "SteamWorkshop"));
+			SteamWorkshop workshop = BrowserChild<SteamWorkshop>(go, "SteamWorkshop");
+			StandIn.Set(workshop, "m_Panel", BuildWorkshopPanel(go));
+			StandIn.Set(ui, "m_steamWorkshop", workshop);
 
 			StandIn.Set(ui, "m_PackageRobotButton", BrowserChild<Button>(go, "Package"));
 			StandIn.Set(ui, "m_PrebuiltButton", BrowserChild<Button>(go, "Prebuilt"));
@@ -51,6 +53,28 @@ namespace Lorbetor.Host
 			BuildSortOptions(go);
 			StandIn.Set(ui, "m_ScriptedTag", JsonUtility.FromJson<RobotTag>("{ \"m_Id\": \"5b9e0c42-6f1d-4a3b-8e2c-7d4f1a9b0c31\", \"m_Category\": \"Trait\" }"));
 			return ui;
+		}
+
+		/// <summary>
+		/// The workshop panel (closed): the robot's name and preview, the upload, cancel, retry, close and open buttons,
+		/// the uploading icon and the texts of each step, the error of a failed upload.
+		/// </summary>
+		static private SteamWorkshopPanel BuildWorkshopPanel(GameObject inParent)
+		{
+			GameObject go = BrowserObject(inParent, "WorkshopPanel");
+			go.SetActive(false);
+			SteamWorkshopPanel panel = go.AddComponent<SteamWorkshopPanel>();
+			foreach (string button in new[] { "Close", "Retry", "Cancel", "Open" })
+				StandIn.Set(panel, "m_" + button + "Button", BrowserChild<Button>(go, button));
+			StandIn.Set(panel, "m_UploadButton", TextButton(go, "Upload"));
+			StandIn.Set(panel, "m_UploadingIcon", BrowserObject(go, "UploadingIcon"));
+			foreach (string text in new[] { "ErrorText", "ErrorLabel", "UploadText", "UploadLabel", "UploadSuccess", "LabelConfirming", "LabelUploading" })
+				StandIn.Set(panel, "m_" + text, BrowserChild<TextMeshProUGUI>(go, text));
+			StandIn.Set(panel, "m_UploadString", new I2.Loc.LocalizedString("ui_build/upload"));
+			StandIn.Set(panel, "m_ReuploadString", new I2.Loc.LocalizedString("ui_build/reupload"));
+			StandIn.Set(panel, "m_SteamResultMessageConfig", StandIn.CreateAsset<SteamResultMessageConfig>(null));
+			StandIn.Set(panel, "m_PreviewImage", BrowserChild<RawImage>(go, "Preview"));
+			return panel;
 		}
 
 		/// <summary>The sort menu: one toggle per order, each showing its label as the chosen one.</summary>
@@ -107,13 +131,15 @@ namespace Lorbetor.Host
 				StandIn.Set(item, "m_NameText", BrowserChild<TextMeshProUGUI>(go, "Name"));
 				StandIn.Set(item, "m_DeleteButton", BrowserChild<Button>(go, "Delete"));
 				StandIn.Set(item, "m_UnsubscribeButton", BrowserChild<Button>(go, "Unsubscribe"));
-				StandIn.Set(item, "m_Toggle", go.AddComponent<Toggle>());
+				Toggle toggle = go.AddComponent<Toggle>();
+				StandIn.Set(item, "m_Toggle", toggle);
+				StandIn.Set(go.AddComponent<ShiftSelection>(), "m_Toggle", toggle);
 				item.m_LoadingIcon = BrowserChild<Image>(go, "Loading");
 				item.m_LorbetorPreBuiltIcon = BrowserChild<Image>(go, "Prebuilt");
 				item.m_ScriptedIcon = BrowserChild<Image>(go, "Scripted");
 				item.m_SteamIcon = BrowserChild<Image>(go, "Steam");
 				StandIn.Set(item, "m_Badges", new TagBadgeUI[0]);
-				StandIn.Set(item, "m_MoreBadgesText", BrowserChild<TextMeshProUGUI>(go, "MoreBadges"));
+				StandIn.Set(item, "m_MoreBadgesText", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreBadges"), "Text"));
 				StandIn.Set(item, "m_TagLibrary", inTags);
 			});
 			return item;
@@ -140,9 +166,9 @@ namespace Lorbetor.Host
 			StandIn.Set(popup, "m_NewLoadingIndicator", BrowserChild<RectTransform>(go, "NewLoading"));
 			StandIn.Set(popup, "m_TagLibrary", inTags);
 			StandIn.Set(popup, "m_BadgesCurrent", new TagBadgeUI[0]);
-			StandIn.Set(popup, "m_MoreBadgesTextCurrent", BrowserChild<TextMeshProUGUI>(go, "MoreCurrent"));
+			StandIn.Set(popup, "m_MoreBadgesTextCurrent", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreCurrent"), "Text"));
 			StandIn.Set(popup, "m_BadgesNew", new TagBadgeUI[0]);
-			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(go, "MoreNew"));
+			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreNew"), "Text"));
 			popup.m_Popup = BrowserChild<RectTransform>(go, "Popup");
 			popup.m_Background = BrowserChild<RectTransform>(go, "Background");
 			return popup;

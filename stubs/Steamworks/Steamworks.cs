@@ -8,8 +8,36 @@ namespace Steamworks
 		k_EResultIPBanned = 105, k_EResultRegionLocked = 94, k_EResultParentalControlRestricted = 95, k_EResultGSOwnerDenied = 103
 	}
 
+	/// <summary>The client's API: it starts only where a Steam client runs, and none runs here.</summary>
+	public static class SteamAPI
+	{
+		public static bool Init()
+		{
+			return false;
+		}
+	}
+
+	public struct CSteamID
+	{
+		public ulong m_SteamID;
+	}
+
+	/// <summary>The user logged in to the client: none, with no client running.</summary>
+	public static class SteamUser
+	{
+		public static CSteamID GetSteamID()
+		{
+			return new CSteamID();
+		}
+	}
+
 	public static class SteamFriends
 	{
+		public static string GetPersonaName()
+		{
+			return string.Empty;
+		}
+
 		public static void ActivateGameOverlayToWebPage(string pchURL)
 		{
 			UnityEngine.Debug.LogWarning("Steam is not running: cannot open " + pchURL);

@@ -59,20 +59,53 @@ namespace Lorbetor.Tests
 			return robot;
 		}
 
-		/// <summary>Picks an action of the build's right-click menu and lets it run.</summary>
+		/// <summary>
+		/// Picks an action of the build's right-click menu and lets it run: a right click opens the menu, on the first
+		/// selected part or joint (with the joint tool) for an action on a selection, on nothing for the others; a click
+		/// picks the action's item.
+		/// </summary>
 		static public void Menu(ContextHotKeyMenuData.HotKeyMenuAction inAction)
 		{
-			ContextHotKeyHelper.GetActionForMenuAction(inAction, null)();
+			RobotManager manager = RobotManager.I;
+			bool onSelection = inAction != ContextHotKeyMenuData.HotKeyMenuAction.Undo && inAction != ContextHotKeyMenuData.HotKeyMenuAction.Redo;
+			if (onSelection && manager.jointSelection.count != 0)
+			{
+				BuildJoint joint = manager.jointSelection.objects[0];
+				PlayerRun.Tap(KeyCode.Alpha5);
+				manager.jointSelection.Set(new[] { joint });
+				RightClick(joint.interactable);
+			}
+			else
+				RightClick(onSelection && manager.partSelection.count != 0 ? manager.partSelection.objects[0].interactable : null);
+			ChallengeRun.Click(MenuItem(inAction));
 			StandIn.Step(10);
 		}
 
-		/// <summary>Opens the robot browser, as its toggle in the build menu does.</summary>
+		/// <summary>A right click in the build view, the mouse over the object (over nothing if none).</summary>
+		static public void RightClick(Interactable inTarget)
+		{
+			DesktopHand hand = PlayerManager.desktopPlayer.hand;
+			if (inTarget != null)
+				hand.HoverLock(inTarget);
+			PlayerRun.Tap(KeyCode.Mouse1);
+			if (inTarget != null)
+				hand.HoverUnlock(inTarget);
+			StandIn.Step();
+		}
+
+		/// <summary>The toggle of the action's item in the open right-click menu; null if it does not offer it.</summary>
+		static public Toggle MenuItem(ContextHotKeyMenuData.HotKeyMenuAction inAction)
+		{
+			Transform item = PlayerManager.desktopPlayer.UI.transform.Find("ContextMenu/Holder/" + inAction);
+			return item != null ? item.GetComponent<Toggle>() : null;
+		}
+
+		/// <summary>Opens the robot browser with its toggle on the top bar.</summary>
 		static public RobotSaveLoadUI OpenRobotBrowser()
 		{
-			RobotSaveLoadUI browser = Object.FindObjectOfType<RobotSaveLoadUI>(true);
-			browser.gameObject.SetActive(true);
+			ChallengeRun.Click(Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
 			StandIn.Step(3);
-			return browser;
+			return Object.FindObjectOfType<RobotSaveLoadUI>();
 		}
 
 		/// <summary>The UI control of the given name under the root.</summary>
@@ -87,7 +120,7 @@ namespace Lorbetor.Tests
 		/// <summary>Clicks the named button under the root and lets the frames run.</summary>
 		static public void Click(Component inRoot, string inButton, int inFrames = 10)
 		{
-			Find<Button>(inRoot, inButton).onClick.Invoke();
+			ChallengeRun.Click(Find<Button>(inRoot, inButton));
 			StandIn.Step(inFrames);
 		}
 
@@ -106,7 +139,7 @@ namespace Lorbetor.Tests
 			foreach (FileItem file in inBrowser.GetComponentInChildren<FileBrowser>(true).items)
 				if (file.fileName == inName)
 					item = file;
-			item.toggle.isOn = true;
+			ChallengeRun.Click(item);
 			StandIn.Step(3);
 			return item;
 		}

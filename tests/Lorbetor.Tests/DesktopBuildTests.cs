@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -190,6 +191,57 @@ namespace Lorbetor.Tests
 			Assert.Empty(manager.robots);
 			PlayerRun.Tap(KeyCode.Alpha6);
 			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
+		}
+
+		[Fact]
+		public void PartsAreTrashedInTheCanAndFromTheToolBarAndTheBottomBarUndoesAndRedoes()
+		{
+			PartsUI ui = InventoryRun.LoadSandbox();
+			RobotManager manager = RobotManager.I;
+			DesktopUI screen = PlayerManager.desktopPlayer.UI;
+			// a part let go in the trash can beside the build zone is trashed
+			Part canned = BuildRun.Spawn("Block", new Vector3(3, 1, 0));
+			Hand hand = new GameObject("Hand").AddComponent<Hand>();
+			canned.attachThrowable.ForceAttach(hand);
+			StandIn.Raise(Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().gameObject, "OnTriggerEnter", canned.colliders[0]);
+			hand.DetachObject(canned.robot.gameObject);
+			StandIn.Step(40);
+			Assert.Null(canned.robot);
+			Part kept = InventoryRun.PlacePart(ui, "Beam");
+
+			// the tool bar's trash button deletes the selected part
+			manager.partSelection.Set(kept);
+			BuildRun.Click(screen.bottomBar.toolbar, "Trash");
+			Assert.Empty(manager.robots);
+
+			// the bottom bar's undo brings it back, its redo deletes it again
+			BuildRun.Click(screen.bottomBar, "Undo");
+			Assert.Equal("Beam", Assert.Single(Assert.Single(manager.robots).parts).metadata.id);
+			BuildRun.Click(screen.bottomBar, "Redo");
+			Assert.Empty(manager.robots);
+		}
+
+		[Fact]
+		public void RightClickMenuOffersAPartsActionsAndCopiesAndPastesIt()
+		{
+			PartsUI ui = InventoryRun.LoadSandbox();
+			Part beam = InventoryRun.PlacePart(ui, "Beam");
+
+			BuildRun.RightClick(beam.interactable);
+			Assert.True(beam.isSelected);
+			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).interactable);
+			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear).interactable);
+			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
+			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));
+			StandIn.Step(2);
+			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));
+
+			// on nothing: paste places the copy
+			BuildRun.RightClick(null);
+			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Paste));
+			StandIn.Step(10);
+			InventoryRun.Click();
+			Assert.Equal(new[] { "Beam", "Beam" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
 		}
 
 		/// <summary>Spawns a block and starts dragging it with the grab tool: pressed over it, the mouse moved on.</summary>

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using BeauRoutine;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Lorbetor.Tests
 {
@@ -71,13 +70,18 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 	
-		/// <summary>Opens the paint tab as its tab toggle does; returns its paint theme panel.</summary>
+		/// <summary>Opens a tab of the desktop screen with its toggle on the top bar.</summary>
+		static public void OpenTab(string inTab)
+		{
+			ChallengeRun.Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, inTab));
+			StandIn.Step(2);
+		}
+
+		/// <summary>Opens the paint tab from the top bar; returns its paint theme panel.</summary>
 		static public Transform OpenPaintThemes()
 		{
-			PaintTabUI tab = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintTabUI>(true);
-			tab.gameObject.SetActive(true);
-			StandIn.Step();
-			return tab.transform.Find("Themes");
+			OpenTab("PaintTab");
+			return PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintTabUI>().transform.Find("Themes");
 		}
 
 		static public void Press(Transform inRoot, string inButton)

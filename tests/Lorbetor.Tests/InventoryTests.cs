@@ -81,25 +81,34 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void ConstructPickedOnTheConstructsPageIsPlacedAsItsRobot()
+		public void PaintTabAndConstructsPageOpenFromTheTabBar()
 		{
-			LoadSandbox();
-			ConstructsUI constructs = PlayerManager.desktopPlayer.UI.constructsUI;
-			constructs.gameObject.SetActive(true);
-			StandIn.Step(2);
-			ConstructButton pair = Assert.Single(constructs.GetComponentsInChildren<ConstructButton>());
-			Assert.Equal("Pair", pair.metadata.id);
+			PartsUI ui = LoadSandbox();
+			Part plate = PlacePart(ui, "Plate");
 
+			// the paint tab takes the inventory's place; a new theme applied to the selected plate paints it
+			Transform themes = OpenPaintThemes();
+			Assert.False(ui.gameObject.activeInHierarchy);
+			Press(themes, "NewTheme");
+			PickColor(themes.Find("PrimaryColor"), Color.green);
+			RobotManager.I.partSelection.Set(plate);
+			Press(themes, "ApplyThemeToSelection");
+			Assert.Equal(RobotManager.I.paintThemeManager.userPaintThemes[0].themeGuid, plate.paintThemeId);
+			Assert.Equal(Color.green, plate.material.GetColor(1));
+
+			// the constructs page takes the paint tab's place; the construct picked there is placed as its robot
+			OpenTab("ConstructsTab");
+			Assert.False(themes.gameObject.activeInHierarchy);
+			ConstructButton pair = Assert.Single(PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>());
+			Assert.Equal("Pair", pair.metadata.id);
 			PlayerRun.Click(pair.gameObject);
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
-			Robot robot = Assert.Single(RobotManager.I.robots);
+			Robot robot = RobotManager.I.robots.Last();
 			Assert.Equal(new[] { "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
-
 			Click();
 			Assert.False(robot.isHeld);
-			Assert.Same(robot, Assert.Single(RobotManager.I.robots));
-			Assert.Equal(2, robot.parts.Count);
+			Assert.Equal(new[] { "Beam", "Block", "Plate" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id).OrderBy((id) => id));
 		}
 
 		[Fact]
@@ -242,22 +251,27 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void WeightMaterialChangesPartMassAndCost()
+		public void WeightMaterialPickerShowsAMaterialsMassAndSelectsThePartsCarryingIt()
 		{
 			PartsUI ui = LoadSandbox();
-			Field(ui, "Search").text = "block";
-			StandIn.Step();
 			Part block = PlacePart(ui, "Block");
-			Part light = PlacePart(ui, "LightBlock");
-			Part heavy = PlacePart(ui, "HeavyBlock");
+			OpenPaintThemes();
+			Transform materials = PlayerManager.desktopPlayer.UI.GetComponentInChildren<WeightMaterialUI>().transform;
+			TMP_InputField mass = materials.Find("MassMultiplier").GetComponent<TMP_InputField>();
+			Assert.Equal("1.0", mass.text);
 
-			Assert.Equal(0.2f, block.mass, 3);
-			Assert.Equal(0.1f, light.mass, 3);
-			Assert.Equal(0.4f, heavy.mass, 3);
-			Assert.Equal(1f, light.cost);
-			Assert.Equal(2f, heavy.cost);
-			Assert.True(heavy.transform.Find("Mesh/Large").gameObject.activeSelf);
-			Assert.False(heavy.transform.Find("Mesh/Unspecified").gameObject.activeSelf);
+			ChallengeRun.Click(materials.Find("Heavy").GetComponent<Toggle>());
+			StandIn.Step();
+			Assert.Equal("2.0", mass.text);
+
+			// with the paint tool on and the block selected, the select button goes back to the grab tool and selects
+			// the parts that carry the heavy material: no part carries one
+			PlayerRun.Tap(KeyCode.Alpha7);
+			Assert.IsType<PaintTool>(PlayerManager.desktopPlayer.tool);
+			RobotManager.I.partSelection.Set(block);
+			Press(materials, "SelectPartsWithMaterial");
+			Assert.IsType<GrabTool>(PlayerManager.desktopPlayer.tool);
+			Assert.Empty(RobotManager.I.partSelection.objects);
 		}
 
 		[Fact]

@@ -39,6 +39,37 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void RobotsSavedInTheBrowserAreLoadedDeletedAndStillListedAfterARestart()
+		{
+			string root = GameRun.NewDataRoot();
+			PartsUI ui = InventoryRun.LoadSandbox(root);
+			Part block = InventoryRun.PlacePart(ui, "Block");
+			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
+			Assert.True(browser.gameObject.activeInHierarchy);
+			Assert.False(BuildRun.Find<Button>(browser, "Save").interactable);
+			BuildRun.SaveAs(browser, "Rover");
+			BuildRun.Drag(new GameObject("Hand").AddComponent<Hand>(), BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			BuildRun.SaveAs(browser, "Ant");
+			BuildRun.Click(browser, "Clear");
+			Assert.Equal(new[] { "Ant", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+
+			// the robot picked in the list and loaded comes back as it was saved
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Load", 30);
+			Assert.False(browser.gameObject.activeInHierarchy);
+			Assert.Equal("Block", Assert.Single(RobotManager.I.buildRobot.parts).metadata.id);
+
+			browser = BuildRun.OpenRobotBrowser();
+			BuildRun.Click(BuildRun.Select(browser, "Ant"), "Delete");
+			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
+			Assert.Equal(new[] { "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+
+			InventoryRun.LoadSandbox(root);
+			browser = BuildRun.OpenRobotBrowser();
+			Assert.Equal(new[] { "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+		}
+
+		[Fact]
 		public void RobotSavedInTheBrowserLoadsBackEqual()
 		{
 			RobotManager manager = BuildRun.Workshop();
@@ -63,6 +94,8 @@ namespace Lorbetor.Tests
 			Assert.Equal(TransmitterID.Keyboard, Assert.Single(robot.parts[1].controllable.data.signals).transmitterID);
 			Assert.Equal(Color.red, robot.parts[3].material.GetColor(1));
 
+			// loading closed the browser
+			browser = BuildRun.OpenRobotBrowser();
 			BuildRun.SaveAs(browser, "Rover2");
 			Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(IOUtil.GetRobotPath("Rover2")));
 		}
@@ -122,6 +155,7 @@ namespace Lorbetor.Tests
 		public void RobotExportedAsAPackageImportsBack()
 		{
 			RobotManager manager = BuildRun.Workshop();
+			GameSettings.properties.showExportButtons.Value = true;
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
 			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);

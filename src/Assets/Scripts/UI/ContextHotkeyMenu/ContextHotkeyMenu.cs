@@ -44,6 +44,7 @@ namespace Lorbetor
             {
                 Action action = ContextHotKeyHelper.GetActionForMenuAction(entry.action, inClicked);
                 ContextHotkeyMenuItem item = Instantiate(m_ItemTemplate, m_Holder);
+                item.name = entry.action.ToString();
                 item.gameObject.SetActive(true);
                 item.SetContent(entry.data, action == null ? (Action) null : () => { Close(); action(); }, action != null);
                 m_Items.Add(item);

@@ -23,6 +23,7 @@ namespace Lorbetor
         }
 
         [SerializeField] private string m_WorkshopURL = "https://steamcommunity.com/app/0/workshop/";
+        [SerializeField] private SteamWorkshopPanel m_Panel = null;
 
         private Messenger m_Messenger;
         private FileItem m_UploadItem;
@@ -146,13 +147,13 @@ namespace Lorbetor
         #region Upload
 
         /// <summary>
-        /// Starts uploading the robot once the player confirms in the workshop panel.
+        /// Opens the workshop panel for the robot; it is uploaded once the player confirms there.
         /// </summary>
         public void UploadClicked(FileItem inItem)
         {
             m_UploadItem = inItem;
-            if (!SteamManager.initialized)
-                Debug.LogWarning("[SteamWorkshop] Steam is not running: robots cannot be uploaded.");
+            m_Panel.gameObject.SetActive(true);
+            m_Panel.OpenPanel(inItem.fileName, inItem.preview, inItem.workshopID != 0);
         }
 
         private void OnUploadConfirmed(bool inCheckConnection)
@@ -160,6 +161,7 @@ namespace Lorbetor
             if (m_UploadItem == null || !SteamManager.initialized)
             {
                 m_Uploading = false;
+                m_Panel.InternetConnectionFailed();
                 return;
             }
             m_Uploading = true;
