@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -11,8 +12,9 @@ namespace Lorbetor.Host
 			StandIn.Reset();
 			StandIn.SetDataRoot(dataRoot);
 			// a new process starts with the game's statics fresh; these outlive a game that ends in the same process (tests):
-			// the platform is found anew (the headset's, or the desktop), nothing is copied, and the language is the table's first
+			// the platform is found anew (the headset's, or the desktop: the XR stand-in's setting), nothing is copied, and the language is the table's first
 			// until the saved settings apply theirs
+			typeof(Platform).GetField("s_Initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
 			Pasteboard.Set(string.Empty);
 			Assets.Register();

@@ -18,11 +18,11 @@ namespace Lorbetor.Host
 			DesktopUI ui = inPlayer.UI;
 			GameObject go = ui.gameObject;
 			BuildInventoryUI(inPlayer);
-			BuildControlsUI(inPlayer);
-			StandIn.Set(ui, "m_ControlsUI", ui.GetComponentInChildren<ControlsTabUI>(true));
+			BuildPartScreens(inPlayer, inRoot.GetComponentInChildren<RobotManager>(true));
 			ConfirmPanelGetter panels = BuildConfirmPanels(go);
 			StandIn.Set(panels, "m_PaintThemePanel", PaintThemePanel(panels.transform));
 			BuildTopBar(ui);
+			HangPartTabs(ui);
 			BuildContextMenu(go);
 			BuildCameraGizmo(go, inPlayer.GetComponentInChildren<DesktopCamera>(true));
 			ResizeUI resize = UI<ResizeUI>(go.transform, "ResizeLabel");
