@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), overlaps meet their world bounds; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), overlaps meet their world bounds; trigger messages are sent on the fixed step when bounds start, keep or stop meeting a trigger's; settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -99,6 +99,60 @@ namespace UnityEngine
 			else
 				s_Ignored.Remove(key);
 		}
+
+		static private HashSet<Contact> s_Touching = new HashSet<Contact>();
+
+		/// <summary>Two colliders that meet, with the bodies they belonged to then (a collider moved to another body is a new shape to PhysX).</summary>
+		private struct Contact : System.IEquatable<Contact>
+		{
+			public Collider a, b;
+			public Rigidbody bodyA, bodyB;
+
+			public bool Equals(Contact other) { return a == other.a && b == other.b && bodyA == other.bodyA && bodyB == other.bodyB; }
+			public override int GetHashCode() { return a.GetHashCode() ^ b.GetHashCode(); }
+			public bool Lasts { get { return a && b && a.enabled && b.enabled && a.gameObject.activeInHierarchy && b.gameObject.activeInHierarchy && a.attachedRigidbody == bodyA && b.attachedRigidbody == bodyB; } }
+		}
+
+		/// <summary>
+		/// The trigger messages of a fixed step: OnTriggerEnter, OnTriggerStay and OnTriggerExit to both sides of each pair of enabled
+		/// colliders, one a trigger, whose world bounds start, keep or stop meeting, with a Rigidbody on one side (not the same one).
+		/// As in Unity, a collider disabled, destroyed or moved to another body while inside sends no exit.
+		/// </summary>
+		static internal void StepTriggers()
+		{
+			List<Collider> colliders = new List<Collider>(Queried(AllLayers, QueryTriggerInteraction.Collide));
+			HashSet<Contact> touching = new HashSet<Contact>();
+			foreach (Collider trigger in colliders)
+			{
+				if (!trigger.isTrigger)
+					continue;
+				Bounds bounds = trigger.bounds;
+				Rigidbody body = trigger.attachedRigidbody;
+				foreach (Collider other in colliders)
+				{
+					Rigidbody otherBody = other.attachedRigidbody;
+					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || !bounds.Intersects(other.bounds))
+						continue;
+					bool first = trigger.GetInstanceID() < other.GetInstanceID();
+					touching.Add(first ? new Contact() { a = trigger, b = other, bodyA = body, bodyB = otherBody } : new Contact() { a = other, b = trigger, bodyA = otherBody, bodyB = body });
+				}
+			}
+			foreach (Contact pair in touching)
+				SendTrigger(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+			foreach (Contact pair in s_Touching)
+				if (!touching.Contains(pair) && pair.Lasts)
+					SendTrigger(pair, "OnTriggerExit");
+			s_Touching = touching;
+		}
+
+		/// <summary>The message to each collider's object and its Rigidbody's, with the other collider; disabled behaviours get it too.</summary>
+		static private void SendTrigger(Contact inPair, string inMessage)
+		{
+			StandIn.RaiseOnAll(inPair.a, inMessage, inPair.b);
+			StandIn.RaiseOnAll(inPair.b, inMessage, inPair.a);
+		}
+
+		static internal void ForgetTriggers() { s_Touching.Clear(); }
 
 		static private (int, int) PairOf(Collider a, Collider b)
 		{
