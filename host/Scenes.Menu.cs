@@ -34,6 +34,7 @@ namespace Lorbetor.Host
 			StandIn.AddPersistentListener(sandboxButton.onClick, sandboxButton.gameObject.AddComponent<LoadSandboxTrigger>().LoadSandbox);
 			BuildPlatformSwitch(mainMenu.gameObject, PlatformMode.VR, PlatformMode.Desktop);
 
+			StandIn.Set(Scenes.Child<MainMenuMusic>(root, "Music"), "m_MenuMusic", Beaudio.AudioEventID.mus_main_menu);
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
 			BuildMenuScenery(root, mainMenu, challenges);

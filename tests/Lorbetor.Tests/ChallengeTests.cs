@@ -279,6 +279,11 @@ namespace Lorbetor.Tests
 			Click(Field<Button>(results, "m_DoneButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));
+
+			StandIn.Step(60);
+			PlayToBuildPhase(FirstDelivery);
+			FileBrowser files = BuildRun.OpenRobotBrowser().GetComponentInChildren<FileBrowser>(true);
+			GameRun.StepUntil(() => files.items.Any(f => f.fileName == "Courier"), 120);
 		}
 	
 		[Fact]
