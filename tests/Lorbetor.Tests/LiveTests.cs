@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -248,69 +249,97 @@ namespace Lorbetor.Tests
 			Assert.Equal(Vector3.zero, slide.targetVelocity);
 		}
 	
-		/// <summary>The readouts a running script sees: the script that has the part on a port references its hook.</summary>
-		static private robocode.ControllableScriptHook Watch(Part inSensor)
+		/// <summary>
+		/// Welds a microcontroller onto the body by the given snap zone, links the sensors to its ports (from port 1) in its
+		/// properties, and gives it a script that waits: running, it holds them on its ports, so that they write the readouts
+		/// it sees.
+		/// </summary>
+		static private void Watch(Part inBody, int inSnap, params Part[] inSensors)
 		{
-			BeauUtil.RefCount.AcquireRef(inSensor.controllable.scriptHook, 1);
-			return inSensor.controllable.scriptHook;
+			Part micro = Weld(inBody, inSnap, "Microcontroller", 4);
+			ScriptRig.PutDown(inBody);
+			PropertyScriptHub hub = ScriptRig.ShowProperties(micro);
+			for (int i = 0; i < inSensors.Length; i++)
+				ScriptRig.AssignPort(hub, i, inSensors[i]);
+			File.WriteAllText(ScriptRig.NewScript(hub, micro, "watch"), "import lorbetor\nwhile not lorbetor.is_quitting():\n    lorbetor.sleep()\n");
+		}
+
+		/// <summary>Goes live and waits for the script to hold the sensor; returns the readouts the script sees.</summary>
+		static private System.Collections.Generic.IReadOnlyDictionary<string, object> Readouts(Part inSensor)
+		{
+			ScriptRig.StepUntil(() => inSensor.controllable.scriptHook.isReferenced);
+			return inSensor.controllable.scriptHook.readoutData;
 		}
 
 		[Fact]
 		public void SensorsReportDistanceSpinTurnAndAcceleration()
 		{
 			LiveRig.OpenSandbox();
-			Part body = LiveRig.Spawn("Battery", Vector3.zero);
-			Part eye = LiveRig.Spawn("DistanceSensor", Vector3.forward);
-			Part gyro = LiveRig.Spawn("Gyroscope", Vector3.up);
-			Part accel = LiveRig.Spawn("Accelerometer", Vector3.left);
-			Part imu = LiveRig.Spawn("IMU", Vector3.right);
-			Robot robot = LiveRig.Snap(body, 4, eye, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(body, 2, gyro, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(body, 1, accel, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(body, 0, imu, 0, JointType.Weld, JointRelationship.Side);
-			BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
-			wall.transform.position = new Vector3(0, 0, 4);
-			LiveRig.SetLive(true);
-			var distance = Watch(eye).readoutData;
-			var spin = Watch(gyro).readoutData;
-			var acceleration = Watch(accel).readoutData;
-			var motion = Watch(imu).readoutData;
-			Rigidbody rb = robot.FindHeaviestRigibody();
+			try
+			{
+				Part body = LiveRig.Spawn("Battery", Vector3.zero);
+				Part eye = Weld(body, 4, "DistanceSensor", 0);
+				Part gyro = Weld(body, 2, "Gyroscope", 0);
+				Part accel = Weld(body, 1, "Accelerometer", 0);
+				Part imu = Weld(body, 0, "IMU", 0);
+				Robot robot = body.robot;
+				BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+				wall.transform.position = new Vector3(0, 0, 4);
+				Watch(body, 5, eye, gyro, accel, imu);
+				ScriptRig.SetLive(true);
+				var distance = Readouts(eye);
+				var spin = Readouts(gyro);
+				var acceleration = Readouts(accel);
+				var motion = Readouts(imu);
+				Rigidbody rb = robot.FindHeaviestRigibody();
 
-			StandIn.Step(5);
-			float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
-			Assert.Equal(toWall, (float) distance["distance"], 3);
-			Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
+				StandIn.Step(5);
+				float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
+				Assert.Equal(toWall, (float) distance["distance"], 3);
+				Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
 
-			rb.angularVelocity = Vector3.up;
-			StandIn.Step(2);
-			Assert.True((Vector3) spin["velocity"] == Vector3.up);
-			Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
+				rb.angularVelocity = Vector3.up;
+				StandIn.Step(2);
+				Assert.True((Vector3) spin["velocity"] == Vector3.up);
+				Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
 
-			robot.transform.rotation = Quaternion.Euler(0, 90, 0);
-			StandIn.Step(2);
-			Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
-			Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
+				robot.transform.rotation = Quaternion.Euler(0, 90, 0);
+				StandIn.Step(2);
+				Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
+				Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
+			}
+			finally
+			{
+				robocode.ScriptingRuntime.I.ForceQuitAllScripts();
+			}
 		}
 	
 		[Fact]
 		public void TouchSensorFeelsItsPlatePressedIn()
 		{
 			LiveRig.OpenSandbox();
-			MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
-			LiveRig.SetLive(true);
-			var touch = Watch(sensor).readoutData;
-			StandIn.Step(3);
-			Assert.False((bool) touch["touch"]);
-			Assert.Equal(0f, (float) touch["force"], 3);
+			try
+			{
+				MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
+				Watch(sensor, 0, sensor);
+				ScriptRig.SetLive(true);
+				var touch = Readouts(sensor);
+				StandIn.Step(3);
+				Assert.False((bool) touch["touch"]);
+				Assert.Equal(0f, (float) touch["force"], 3);
 
-			ConfigurableJoint spring = sensor.joints[0].liveJoint;
-			Transform plate = sensor.subparts[1].roBit.transform;
-			plate.position += spring.transform.TransformDirection(spring.axis).normalized * spring.linearLimit.limit * 1.5f;
-			StandIn.Step(3);
+				ConfigurableJoint spring = sensor.joints[0].liveJoint;
+				Transform plate = sensor.subparts[1].roBit.transform;
+				plate.position += spring.transform.TransformDirection(spring.axis).normalized * spring.linearLimit.limit * 1.5f;
+				StandIn.Step(3);
 
-			Assert.True((bool) touch["touch"]);
-			Assert.True((float) touch["force"] > 0);
+				Assert.True((bool) touch["touch"]);
+				Assert.True((float) touch["force"] > 0);
+			}
+			finally
+			{
+				robocode.ScriptingRuntime.I.ForceQuitAllScripts();
+			}
 		}
 	
 		[Fact]
