@@ -36,6 +36,7 @@ namespace Lorbetor.Host
 
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
+			BuildMenuScenery(root, mainMenu, challenges);
 		}
 	}
 
