@@ -203,16 +203,15 @@ namespace Lorbetor.Tests
 		public void KeyClosesClawOnABallAndOpensIt()
 		{
 			LiveRig.OpenSandbox();
-			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", Vector3.zero);
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(3, 1, -3));
 			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
-			Collider ballCollider = ball.gameObject.AddComponent<SphereCollider>();
-			ball.transform.position = new Vector3(0, 0, 1);
+			ball.gameObject.AddComponent<SphereCollider>().radius = 0.1f;
+			ball.transform.position = new Vector3(3, 1, -2.8f);
 			LiveRig.Bind(KeyCode.G, 3, claw);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
 			Part palm = claw.subparts[0];
 			ConfigurableJoint finger = claw.joints[0].liveJoint;
-			StandIn.Raise(palm.GetComponentInChildren<ClawTrigger>().gameObject, "OnTriggerEnter", ballCollider);
 
 			LiveRig.Hold(KeyCode.G);
 			StandIn.Step(10);
