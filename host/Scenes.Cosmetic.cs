@@ -8,7 +8,8 @@ namespace Lorbetor.Host
 	{
 		/// <summary>
 		/// The main menu's scenery: the campaign camera that slides in and zooms on a hovered campaign, the cardboard boxes
-		/// with the volume below them that puts a fallen box back, and the sign that faces the player.
+		/// with the volume below them that puts a fallen box back, the sign that faces the player and pulses, the challenge
+		/// list that keeps its scroll position, and the challenges button's animator.
 		/// </summary>
 		static public void BuildMenuScenery(GameObject inRoot, global::MainMenuUI inMenu, ChallengesUI inChallenges)
 		{
@@ -36,15 +37,30 @@ namespace Lorbetor.Host
 			resetter.isTrigger = true;
 			resetter.gameObject.AddComponent<BoxResetterMainMenu>();
 
-			Child<LookAtPlayer>(scenery, "Sign");
+			LookAtPlayer sign = Child<LookAtPlayer>(scenery, "Sign");
+			sign.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader) null);
+			sign.gameObject.AddComponent<PulsingSeethru>();
+
+			// the challenge list keeps its scroll position between visits
+			ScrollRect scroll = inChallenges.GetComponentInChildren<ScrollRect>(true);
+			scroll.horizontal = false;
+			scroll.verticalScrollbar = Menu.UI<Scrollbar>(scroll.transform, "Scrollbar");
+			PersistentScrollValue keep = scroll.gameObject.AddComponent<PersistentScrollValue>();
+			StandIn.Set(keep, "m_ScrollRect", scroll);
+			StandIn.Set(keep, "m_ScrollValue", StandIn.CreateAsset<FloatRef>((f) => f.val = 1));
+
+			Button challengesButton = (Button) typeof(global::MainMenuUI).GetField("m_ChallengeButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(inMenu);
+			LorbetorButtonAnimator animator = challengesButton.gameObject.AddComponent<LorbetorButtonAnimator>();
+			StandIn.Set(animator, "m_Background", challengesButton.gameObject.AddComponent<Image>());
 		}
 
 		/// <summary>
 		/// The level's cameras and labels: the snapshot camera (a robot part entering its volume in live mode takes its picture,
 		/// and the results scroll the level's pictures), the level camera, the screenshot camera, the film director and the
-		/// follow camera that follow the robot live, and the labels over the level's volumes and bodies, facing the player.
+		/// follow camera that follow the robot live, the labels over the level's volumes and bodies, facing the player, and the
+		/// bodies' collision sounds.
 		/// </summary>
-		static public void BuildLevelCameras(GameObject inRoot, ResultsUI inResults)
+		static public void BuildLevelCameras(GameObject inRoot, DesktopUI inUI)
 		{
 			BoxCollider volume = Child<BoxCollider>(Child<LevelCamManager>(inRoot, "LevelCams").gameObject, "LevelCam");
 			volume.size = new Vector3(20, 10, 20);
@@ -55,7 +71,7 @@ namespace Lorbetor.Host
 			StandIn.Set(trigger, "m_Camera", camera);
 			StandIn.Set(trigger, "m_Collider", volume);
 
-			GridLayoutGroup grid = Menu.UI<GridLayoutGroup>(Menu.UI(inResults.transform, "Snapshots"), "Content");
+			GridLayoutGroup grid = Menu.UI<GridLayoutGroup>(Menu.UI(inUI.resultsUI.transform, "Snapshots"), "Content");
 			RawImage[] images = Menu.Many<RawImage>(grid.transform, "Snapshot", 3);
 			ResultsImageScroll scroll = grid.gameObject.AddComponent<ResultsImageScroll>();
 			StandIn.Set(scroll, "m_LayoutGroup", grid);
@@ -72,6 +88,8 @@ namespace Lorbetor.Host
 			film.debugHandle = Child(film.gameObject, "DebugHandle");
 			Child<FollowObject>(cameras, "FollowCamera").lockAxis = FollowObject.LockAxis.Y;
 
+			BuildChallengeFeedback(inUI);
+
 			Transform level = inRoot.transform.Find("Level");
 			foreach (Collider collider in level != null ? level.GetComponentsInChildren<Collider>() : new Collider[0])
 			{
@@ -79,8 +97,12 @@ namespace Lorbetor.Host
 				if (body == null)
 					Child<Billboard>(collider.gameObject, "Label");
 				else
+				{
 					StandIn.Set(Child<BillboardWithVelocityOffset>(collider.gameObject, "Label"), "m_Rigidbody", body);
+					StandIn.Set(collider.gameObject.AddComponent<CollisionSound>(), "m_Rigidbody", body);
+				}
 			}
+			Child<CollisionSoundArbiter>(inRoot, "CollisionSounds");
 		}
 	}
 }

@@ -30,6 +30,7 @@ namespace Lorbetor.Host
 			StandIn.Set(resize, "m_Holder", holder);
 			StandIn.Set(resize, "m_Label", UI<TextMeshProUGUI>(holder, "Size"));
 			BuildTrashCan(inRoot);
+			BuildScreenFeedback(inRoot, ui);
 		}
 
 		/// <summary>

@@ -439,7 +439,9 @@ namespace Lorbetor.Host
 			GameObject controls = UI<RectTransform>(pages.transform, "Controls").gameObject;
 			StandIn.Set(pages, "m_ControlsHolder", controls);
 			StandIn.Set(pages, "m_PageTextTMP", UI<TextMeshProUGUI>(controls.transform, "PageText"));
-			StandIn.Set(pages, "m_NextButton", UI<Button>(controls.transform, "Next"));
+			Button next = UI<Button>(controls.transform, "Next");
+			StandIn.Set(pages, "m_NextButton", next);
+			StandIn.Set(pages, "m_NextButtonSounds", next.gameObject.AddComponent<ButtonSounds>());
 			StandIn.Set(pages, "m_PrevButton", UI<Button>(controls.transform, "Prev"));
 			return pages;
 		}

@@ -60,6 +60,7 @@ namespace Lorbetor.Host
 			Slider slider = Menu.UI<Slider>(control.transform, "Slider");
 			slider.fillRect = Menu.UI(slider.transform, "Fill");
 			slider.handleRect = Menu.UI(slider.transform, "Handle");
+			slider.gameObject.AddComponent<SliderAudio>();
 			StandIn.Set(control, "m_Slider", slider);
 			return control;
 		}

@@ -24,6 +24,7 @@ namespace Lorbetor.Host
 			GameObject go = new GameObject("EventSystem");
 			EventSystem system = go.AddComponent<VREventSystem>();
 			go.AddComponent<VRInputModule>();
+			StandIn.Set(go.AddComponent<PlatformDragThreshold>(), "m_EventSystem", system);
 			return system;
 		}
 

@@ -124,6 +124,10 @@ namespace Lorbetor.Host
 			KeyboardField field = BrowserChild<KeyboardField>(inParent, "Name");
 			TMP_InputField input = field.gameObject.AddComponent<TMP_InputField>();
 			StandIn.Set(field, "m_InputFieldTMP", input);
+			// a robot's name is its file's name: the characters that a file name can't hold are refused
+			InputFieldFilter filter = field.gameObject.AddComponent<InputFieldFilter>();
+			StandIn.Set(filter, "m_InputField", input);
+			StandIn.Set(filter, "m_BlackList", StandIn.CreateAsset<CharList>((l) => StandIn.Set(l, "m_List", "/\\:*?\"<>|".ToCharArray())));
 			return field;
 		}
 

@@ -71,6 +71,7 @@ namespace Lorbetor.Host
 			LoadingHintUI hint = hintCanvas.AddComponent<LoadingHintUI>();
 			StandIn.Set(hint, "m_hintText", Child<TextMeshProUGUI>(hintCanvas, "Hint"));
 			StandIn.Set(hint, "m_hintConfig", Resources.Load<LoadingHintConfig>("Loading/LoadingHintConfig"));
+			Child<Spin>(hintCanvas, "Spinner");
 		}
 	}
 }
