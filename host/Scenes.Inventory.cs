@@ -83,7 +83,37 @@ namespace Lorbetor.Host
 			StandIn.Set(modes, "m_TexturePickerToolItem", UI<RectTransform>(modes.transform, "TextureItem").gameObject);
 			StandIn.Set(modes, "m_TexturePickerButton", TextureButton(modes.transform));
 			StandIn.Set(modes, "m_HotbarToolIcon", UI<Image>(modes.transform, "ToolIcon"));
+
+			ThemeSpawnPartUI spawnTheme = UI<ThemeSpawnPartUI>(tab.transform, "SpawnTheme");
+			ThemePickerButton spawnButton = UI<ThemePickerButton>(spawnTheme.transform, "Theme");
+			spawnButton.gameObject.AddComponent<Toggle>();
+			StandIn.Set(spawnButton, "m_PreviewItem", ThemeItem(spawnButton.transform, "Preview"));
+			StandIn.Set(spawnTheme, "m_ThemePickerUI", picker);
+			StandIn.Set(spawnTheme, "m_ThemePickerButton", spawnButton);
+			BuildWeightMaterials(tab.transform);
 			return tab;
+		}
+
+		/// <summary>
+		/// The weight-material picker: an item for each built-in material (light, medium, heavy) and one for the first
+		/// custom one; the picked material's options (pattern, mass multiplier) and its buttons.
+		/// </summary>
+		static private WeightMaterialUI BuildWeightMaterials(Transform parent)
+		{
+			WeightMaterialUI materials = UI<WeightMaterialUI>(parent, "WeightMaterials");
+			foreach (string item in new[] { "Light", "Medium", "Heavy", "FirstCustom" })
+			{
+				WeightMaterialItem wm = UI<WeightMaterialItem>(materials.transform, item);
+				StandIn.Set(wm, "m_Toggle", wm.gameObject.AddComponent<Toggle>());
+				StandIn.Set(wm, "m_PatternImage", UI<RawImage>(wm.transform, "Pattern"));
+				StandIn.Set(wm, "m_NameText", UI<TextMeshProUGUI>(wm.transform, "Name"));
+				StandIn.Set(materials, item == "FirstCustom" ? "m_FirstCustomItem" : "m_" + item + "Material", wm);
+			}
+			StandIn.Set(materials, "m_PatternPreviewImage", UI<RawImage>(materials.transform, "Pattern"));
+			StandIn.Set(materials, "m_MassMultiplierText", UI<TMP_InputField>(materials.transform, "MassMultiplier"));
+			foreach (string button in new[] { "NewMaterial", "ApplyToSelection", "DeleteMaterial", "SelectPartsWithMaterial" })
+				StandIn.Set(materials, "m_" + button + "Button", UI<Button>(materials.transform, button));
+			return materials;
 		}
 
 		/// <summary>
