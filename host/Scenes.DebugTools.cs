@@ -8,8 +8,8 @@ namespace Lorbetor.Host
 	static public partial class Scenes
 	{
 		/// <summary>
-		/// The debug tools beside the debug console: the FPS counter, the player log, the objectives' debug list, the debug
-		/// settings' toggles with the green screen, the rule-script commands, and the follow and record cameras.
+		/// The debug tools beside the debug console: the FPS counter, the player log, the objectives' debug list and the debug
+		/// settings' toggles on two tabs, the green screen, the rule-script commands, and the follow and record cameras.
 		/// </summary>
 		static public void BuildDebugTools(GameObject inConsole)
 		{
@@ -17,9 +17,19 @@ namespace Lorbetor.Host
 			FPSCounter fps = Child<FPSCounter>(tools, "FPSCounter");
 			fps.tm = fps.gameObject.AddComponent<TextMesh>();
 			BuildPlayerLog(tools);
-			BuildDebugObjectiveList(tools);
+			GameObject objectives = BuildDebugObjectiveList(tools);
+			GameObject settings = Child(tools, "Settings");
 			foreach (string setting in new string[] { "skipRobotValidation", "requireMicrocontrollers", "requireBatteries", "enforceBuildZoneBounds", "showExportButtons", "greenScreen" })
-				Child<Toggle>(tools, setting).gameObject.AddComponent<DebugSettingsToggle>().m_PropertyName = setting;
+				Child<Toggle>(settings, setting).gameObject.AddComponent<DebugSettingsToggle>().m_PropertyName = setting;
+
+			// the objectives and the settings are two tabs, the selection mark moving to the open one
+			ToggleTabGroupMoveSelection tabs = Child<ToggleTabGroupMoveSelection>(tools, "Tabs");
+			StandIn.Set(tabs, "m_Selection", Child(tabs.gameObject, "Selection").transform);
+			StandIn.Set(tabs, "m_SelectionImage", Child<Image>(tabs.gameObject, "SelectionImage"));
+			StandIn.Set(tabs, "m_Tabs", new ToggleTabGroupMoveSelection.Tab[] {
+				new ToggleTabGroupMoveSelection.Tab() { toggle = Child<Toggle>(tabs.gameObject, "ObjectivesTab"), gameObject = objectives, startOn = true },
+				new ToggleTabGroupMoveSelection.Tab() { toggle = Child<Toggle>(tabs.gameObject, "SettingsTab"), gameObject = settings },
+			});
 
 			GreenScreenUI greenScreen = Child<GreenScreenUI>(tools, "GreenScreen");
 			StandIn.Set(greenScreen, "root", Child(greenScreen.gameObject, "Backdrop"));
@@ -48,7 +58,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>The objectives' debug list: a row per objective (complete it, set its counter) and per penalty (invoke it).</summary>
-		static private void BuildDebugObjectiveList(GameObject inParent)
+		static private GameObject BuildDebugObjectiveList(GameObject inParent)
 		{
 			GameObject list = Child(inParent, "DebugObjectives");
 			DebugObjectiveItem item = Child<DebugObjectiveItem>(list, "Item");
@@ -69,6 +79,7 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_ItemTemplate", item);
 			StandIn.Set(ui, "m_CanvasGroup", list.GetComponent<CanvasGroup>());
 			StandIn.Set(ui, "m_PenaltyButtonAmounts", new int[] { 1, 5 });
+			return list;
 		}
 	}
 }

@@ -100,7 +100,13 @@ namespace Lorbetor.Host
 			KeyboardField field = BuildKeyboardField(panel, "CommandLine", Keyboard.Mode.Standard, string.Empty);
 			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
-			StandIn.Set(command, "m_SubmitButton", Child<Button>(field.gameObject, "Submit"));
+			Button submit = Child<Button>(field.gameObject, "Submit");
+			StandIn.Set(command, "m_SubmitButton", submit);
+			ToggleButton look = submit.gameObject.AddComponent<ToggleButton>();
+			StandIn.Set(look, "m_Button", submit);
+			StandIn.Set(look, "m_Text", Child<Text>(submit.gameObject, "Label"));
+			StandIn.Set(look, "m_OnGraphic", Child<Image>(submit.gameObject, "On"));
+			StandIn.Set(look, "m_OffGraphic", Child<Image>(submit.gameObject, "Off"));
 			BuildDebugTools(panel);
 			panel.SetActive(false);
 
