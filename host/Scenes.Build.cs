@@ -1,45 +1,16 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The robot-building part of a challenge or sandbox scene: the Playspace with its build zone, the RobotManager
-	/// (Scenes.Live.cs), the SnapArbiter with its preview pool and the autosave preloader; and the workshop scene,
-	/// a sandbox that holds only that, with its ChallengeManager and PreloadController.
+	/// (Scenes.Live.cs), the SnapArbiter with its preview pool and the autosave preloader; the trash can, the confirm
+	/// panels and the clear-robot button of the desktop screen (Scenes.Desktop.cs).
 	/// </summary>
 	static public partial class Scenes
 	{
-		/// <summary>Path of the workshop scene: a bare sandbox for building, saving and running robots.</summary>
-		public const string WorkshopScenePath = "Assets/Scenes/Workshop.unity";
-
-		static private void BuildWorkshop(Scene scene)
-		{
-			GameObject root = new GameObject("Workshop");
-			root.AddComponent<PreloadController>();
-			RobotManager manager = BuildRobotSpace(root);
-
-			ChallengeMetadata workshop = Resources.Load<ChallengeMetadata>("Challenges/Workshop");
-			ChallengeManager challenge = Child<ChallengeManager>(root, "ChallengeManager");
-			StandIn.Set(challenge, "m_InitCamera", Child<Camera>(challenge.gameObject, "InitCamera"));
-			StandIn.Set(challenge, "m_FallbackMetadata", workshop);
-			StandIn.Set(challenge, "m_ProgressionConfig", StandIn.CreateAsset<ProgressionConfig>((config) => {
-				StandIn.Set(config, "m_Campaigns", new Campaign[0]);
-				StandIn.Set(config, "m_Sandboxes", new ChallengeMetadata[] { workshop });
-			}));
-			StandIn.Set(root.GetComponentInChildren<Playspace>(), "m_ChallengeManager", challenge);
-
-			BuildTrashCan(root);
-			GameObject ui = Child(root, "BuildUI");
-			ui.AddComponent<Canvas>();
-			BuildConfirmPanels(ui);
-			BuildClearButton(ui);
-			BuildRobotBrowser(ui, ui);
-			AddScripting(ui, manager);
-		}
-
 		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
 		static public TrashSlot BuildTrashCan(GameObject inRoot)
 		{
