@@ -110,6 +110,8 @@ namespace Lorbetor.Host
 					GameObject variant = Scenes.Child(mesh, ((MassVariantTag) i).ToString());
 					variant.AddComponent<MeshFilter>().sharedMesh = cube;
 					renderers[i] = variant.AddComponent<MeshRenderer>();
+					variant.AddComponent<HighlightRenderer>();
+					variant.AddComponent<RendererPropertyBlock>();
 					variants[i] = variant.AddComponent<PartMeshVariant>();
 					StandIn.Set(variants[i], "m_MassVariantTag", (MassVariantTag) i);
 					variant.SetActive(i == 0);

@@ -9,7 +9,7 @@ namespace Lorbetor.Host
 	static public partial class Scenes
 	{
 		/// <summary>
-		/// The desktop screen's feedback, as the editor wires it: the layer that badges fly in, the fade overlay, the bottom
+		/// The desktop screen's feedback, as the editor wires it: the camera's highlight settings, the layer that badges fly in, the fade overlay, the bottom
 		/// bar greyed while it can't be used, the tints that the live mode, the pause, the required objectives and the
 		/// tutorial switch through their relays, the undo key's label, the top bar's width fit and its robot browser
 		/// toggle's look and the label that follows the trash can.
@@ -17,6 +17,9 @@ namespace Lorbetor.Host
 		static public void BuildScreenFeedback(GameObject inRoot, DesktopUI inUI)
 		{
 			Transform screen = inUI.transform;
+			// the player's camera draws the highlights of what is hovered, selected, frozen or invalid
+			CameraHighlight highlight = inUI.transform.parent.GetComponentInChildren<Camera>(true).gameObject.AddComponent<CameraHighlight>();
+			highlight.settings = StandIn.CreateAsset<HighlightSettings>((s) => { });
 			UI<BadgeLayer>(screen, "BadgeLayer");
 			UIFade fade = UI<UIFade>(screen, "Fade");
 			StandIn.Set(fade, "m_Image", UI<Image>(fade.transform, "Image"));
