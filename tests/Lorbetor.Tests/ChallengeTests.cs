@@ -295,6 +295,7 @@ namespace Lorbetor.Tests
 			Enter("Gift", "Package");
 			ObjectiveItem gift = Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_SecretsUI").items.Single();
 			Assert.Equal(BitAnimation.State.Complete, gift.bitAnimation.state);
+			Assert.Equal("1 / 1", Field<TMP_Text>(Object.FindObjectOfType<SecretListUI>(), "m_CounterText").text);
 
 			Enter("Bell", "Package");
 			Enter("Goal", "Package");
