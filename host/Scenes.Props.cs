@@ -56,7 +56,7 @@ namespace Lorbetor.Host
 
 			PlayerManager players = BuildPlayers();
 			DesktopPlayer desktop = players.GetComponentInChildren<DesktopPlayer>(true);
-			BuildInventoryUI(desktop);
+			BuildDesktopScreen(inRoot, desktop);
 			DesktopUI ui = desktop.UI;
 			SetLiveMode setLive = ui.bottomBar.gameObject.AddComponent<SetLiveMode>();
 			StandIn.AddPersistentListener(((Button) ui.bottomBar.playButton.selectable).onClick, setLive.SetMode, true);

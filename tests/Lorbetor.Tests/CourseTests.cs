@@ -106,6 +106,11 @@ namespace Lorbetor.Tests
 			Assert.True(slider.lightOn.activeSelf);
 		}
 
+		static private int Pellets()
+		{
+			return System.Array.FindAll(Object.FindObjectsOfType<SphereCollider>(), (c) => c.name == "Pellet(Clone)").Length;
+		}
+
 		[Fact]
 		public void TurretFiresPelletsUpToItsLimitAndClearsThemInBuildMode()
 		{
@@ -119,11 +124,11 @@ namespace Lorbetor.Tests
 			Assert.Equal(turret.turret.up * 20, first.velocity);
 
 			StandIn.Step(120);
-			Assert.Equal(3, Object.FindObjectsOfType<SphereCollider>().Length);
+			Assert.Equal(3, Pellets());
 
 			PropsRun.SetLive(false);
 			StandIn.Step();
-			Assert.Empty(Object.FindObjectsOfType<SphereCollider>());
+			Assert.Equal(0, Pellets());
 		}
 
 		[Fact]
