@@ -44,7 +44,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// What the raised flag's rule table sets going: a lamp it powers on (whose own table then writes on the sign), confetti,
-		/// a gong, a crate it pins in place, a door it animates open and a notebook where it writes the number of raises.
+		/// a gong, a crate it pins in place, a door it animates open and a notebook where it writes the number of raises; and a jar whose breaking counts on the shards.
 		/// </summary>
 		static private void BuildFinale()
 		{
@@ -74,8 +74,17 @@ namespace Lorbetor.Host
 
 			ScriptEntity("Notebook", null).AddComponent<RSVariableTable>();
 
+			// a jar whose body is a breakable entity: its rule table counts its breaking on the shards counter
+			GameObject jar = BuildDestructible(new GameObject("Shelf"), "Jar", new Vector3(-3, 1, 0), 10f, 5f, 2).transform.Find("Full").gameObject;
+			StandIn.Set(jar.AddComponent<RSEntity>(), "m_EntityName", "Jar");
+			StandIn.Set(jar.AddComponent<RSRuleTable>(), "m_Table", Resources.Load<RSRuleTable>("RuleTables/RuleScriptLevel/Jar").TableData);
+			jar.AddComponent<RSBreakable>();
+			RSCounter shards = ScriptEntity("Shards", null).AddComponent<RSCounter>();
+			StandIn.Set(shards, "m_InitialValue", 0);
+			StandIn.Set(shards, "m_MaxValue", 10);
+
 			// the editor's caching of component references
-			foreach (string name in new[] { "Lamp", "Sign", "Confetti", "Gong", "Crate", "Door", "Notebook" })
+			foreach (string name in new[] { "Lamp", "Sign", "Confetti", "Gong", "Crate", "Door", "Notebook", "Jar" })
 				foreach (ICacheRefs cache in GameObject.Find(name).GetComponents<ICacheRefs>())
 					cache.CacheRefs();
 		}

@@ -101,5 +101,19 @@ namespace Lorbetor.Tests
 			Assert.True(Find<Animator>("Door").GetBool("Open"));
 			Assert.Equal(1, Find<RSVariableTable>("Notebook").GetInt("raises"));
 		}
+
+		[Fact]
+		public void JarBrokenByAHardHitCountsOnTheShardsByItsRule()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			PropsRun.SetLive(true);
+
+			PropsRun.Hit(GameObject.Find("Jar").transform.Find("Full").gameObject, PropsRun.Ball(), new Vector3(0, 8, 0));
+			StandIn.Step(2);
+
+			Assert.True(Find<DestructibleObject>("Jar").isBroken);
+			Assert.Equal(1, Find<RSCounter>("Shards").CurrentValue());
+		}
 	}
 }
