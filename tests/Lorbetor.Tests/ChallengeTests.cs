@@ -186,9 +186,7 @@ namespace Lorbetor.Tests
 			InventoryRun.Click();
 			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isComplete, 10);
 			GameRun.StepUntil(() => !HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.BuildToolTrans), 120);
-
-			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
-			Assert.Single(RobotManager.I.robots);
+			GameRun.StepUntil(() => Object.FindObjectOfType<ResizeToolObjective>().isListening, 300);
 		}
 	
 

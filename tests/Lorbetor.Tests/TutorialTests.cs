@@ -1,0 +1,74 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The Collector tutorial's later steps, each completed by the player's action in the desktop screen.</summary>
+	public class TutorialTests : System.IDisposable
+	{
+		public void Dispose()
+		{
+			GameSettings.ResetAll();
+		}
+
+		[Fact]
+		public void CollectorStepsCompleteOnTheResizeTheConstructsTabTheTransmitterPickedAndTheKeyboardTurnedOn()
+		{
+			Boot();
+			Earned("FirstDelivery", 0);
+			ShowChallenges();
+			Play<TutorialSession>(Collector);
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+
+			GameRun.StepUntil(() => Object.FindObjectOfType<DesktopCameraObjective>().isListening, 60);
+			PlayerRun.Drag(player.UI.viewport.gameObject, UnityEngine.EventSystems.PointerEventData.InputButton.Right, new Vector2(100, 0));
+			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
+			Part beam = InventoryRun.PlacePart(player.UI.partsUI, "Beam");
+			// carried into view, where the move tool would take it
+			Transform cam = player.cameraController.camera.transform;
+			beam.robot.transform.position = cam.position + cam.forward * 10;
+
+			// the resize tool: the beam selected, its +X handle dragged until it is 4 long or more
+			ResizeToolObjective resize = Object.FindObjectOfType<ResizeToolObjective>();
+			GameRun.StepUntil(() => resize.isListening, 300);
+			PlayerRun.Tap(KeyCode.Alpha2);
+			player.hand.HoverLock(beam.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			player.hand.HoverUnlock(beam.interactable);
+			PlayerRun.Tap(KeyCode.Alpha4);
+			Assert.True(beam.isSelected);
+			Transform handle = TransformGizmo.I.transform.Find("Resize/XPos");
+			PlayerRun.DragHandle(player, handle, beam.transform.right * 2);
+			GameRun.StepUntil(() => resize.isComplete, 10);
+
+			// the constructs tab opened: its category is shown
+			StringMessageObjective constructs = Object.FindObjectOfType<StringMessageObjective>();
+			GameRun.StepUntil(() => constructs.isListening, 300);
+			InventoryRun.OpenTab("ConstructsTab");
+			GameRun.StepUntil(() => constructs.isComplete, 10);
+
+			// a right hand transmitter picked for the constructs
+			TransmitterMessageObjective picked = Object.FindObjectOfType<TransmitterMessageObjective>();
+			GameRun.StepUntil(() => picked.isListening, 300);
+			Transform picker = player.UI.constructsUI.transform.Find("TransmitterPicker");
+			LiveRig.Click(picker.Find("Left2"));
+			StandIn.Step(3);
+			Assert.False(picked.isComplete);
+			LiveRig.Click(picker.Find("Right1"));
+			GameRun.StepUntil(() => picked.isComplete, 10);
+
+			// the keyboard added in the controls tab and turned on in the transmitter bar
+			ActivateTransmitterObjective on = Object.FindObjectOfType<ActivateTransmitterObjective>();
+			GameRun.StepUntil(() => on.isListening, 300);
+			LiveRig.OpenControls();
+			Assert.False(on.isComplete);
+			LiveRig.TurnOnKeyboard();
+			GameRun.StepUntil(() => on.isComplete, 10);
+
+			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
+			Assert.Single(RobotManager.I.robots);
+		}
+	}
+}
