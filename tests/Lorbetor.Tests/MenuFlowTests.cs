@@ -30,6 +30,15 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void AChallengesMainMenuButtonReturnsToTheMainMenu()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			Click(ButtonNamed("MainMenuButton"));
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
+		}
+
+		[Fact]
 		public void SandboxFromTheMenuKeepsItsFoundSecretUntilItsProgressIsReset()
 		{
 			string root = GameRun.NewDataRoot();
