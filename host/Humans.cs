@@ -63,6 +63,10 @@ namespace Lorbetor.Host
 			GameObject mouth = Child(head, "Mouth", new Vector3(0, -0.05f, -0.12f));
 			face.mouthRenderer = mouth.AddComponent<MeshRenderer>();
 			face.mouthAudioObject = mouth.AddComponent<Beaudio.AudioObject>();
+			// the clothes' meshes merge into one, drawn with the human's material (blank art: nothing to merge)
+			CombineSkinnedMeshes clothes = Child(bodyGO, "Clothes", Vector3.zero).AddComponent<CombineSkinnedMeshes>();
+			clothes.skinnedMeshes = new System.Collections.Generic.List<SkinnedMeshRenderer>();
+			clothes.meshFilters = new System.Collections.Generic.List<MeshFilter>();
 
 			StandIn.Set(body, "m_Rigidbodies", bodies);
 			StandIn.Set(body, "m_Colliders", colliders);

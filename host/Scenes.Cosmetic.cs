@@ -58,7 +58,7 @@ namespace Lorbetor.Host
 		/// The level's cameras and labels: the snapshot camera (a robot part entering its volume in live mode takes its picture,
 		/// and the results scroll the level's pictures), the level camera, the screenshot camera, the film director and the
 		/// follow camera that follow the robot live, the labels over the level's volumes and bodies, facing the player, and the
-		/// bodies' collision sounds.
+		/// bodies' collision sounds (the level's bodies live through live mode).
 		/// </summary>
 		static public void BuildLevelCameras(GameObject inRoot, DesktopUI inUI)
 		{
@@ -100,6 +100,7 @@ namespace Lorbetor.Host
 				{
 					StandIn.Set(Child<BillboardWithVelocityOffset>(collider.gameObject, "Label"), "m_Rigidbody", body);
 					StandIn.Set(collider.gameObject.AddComponent<CollisionSound>(), "m_Rigidbody", body);
+					StandIn.Set(collider.gameObject.AddComponent<ExemptLiveRigidbody>(), "m_Rigidbody", body);
 				}
 			}
 			Child<CollisionSoundArbiter>(inRoot, "CollisionSounds");
