@@ -20,8 +20,19 @@ namespace Lorbetor.Host
 			Add(RecordCam());
 			Add(Box("Ramp", typeof(Ramp), Vector3Int.one, typeof(RampResizer), null, (part) => PlaceVolume(part, Vector3Int.one)));
 			Add(Box("Cockpit", typeof(Cockpit), new Vector3Int(2, 1, 2), typeof(AnchoredResizer), null, (part) => Seat((Cockpit) part)));
-			Add(Box("FaceScreen", typeof(Part), Vector3Int.one, null, null, (part) => part.gameObject.AddComponent<Part_FaceScreen>()));
-			Add(Box("CameraScreen", typeof(Part), new Vector3Int(2, 1, 1), null, null, (part) => part.gameObject.AddComponent<CameraScreen>()));
+			Add(Box("FaceScreen", typeof(Part), Vector3Int.one, null, null, (part) => {
+				part.gameObject.AddComponent<Part_FaceScreen>();
+				// the eye's shutter animates while live
+				Scenes.Child<Animator>(part.gameObject, "Eye").gameObject.AddComponent<Part_Shutter_Eye>();
+			}));
+			Add(Box("CameraScreen", typeof(Part), new Vector3Int(2, 1, 1), typeof(ScaleResizer), null, (part) => {
+				part.gameObject.AddComponent<CameraScreen>();
+				// the screen's canvas keeps the part's size
+				CanvasSizeMatcher matcher = Scenes.Child<CanvasSizeMatcher>(part.gameObject, "Screen");
+				StandIn.Set(matcher, "m_Resizer", part.GetComponent<ResizerBase>());
+				StandIn.Set(matcher, "m_Canvas", Menu.UI<Canvas>(matcher.transform, "Canvas"));
+				StandIn.Set(matcher, "m_SizeModifier", new Vector2(100, 100));
+			}));
 		}
 
 		/// <summary>A laser: its beam out of the front face, on while its signal holds; coloured by its colour property.</summary>

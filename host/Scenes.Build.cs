@@ -24,6 +24,9 @@ namespace Lorbetor.Host
 			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			StandIn.Set(slot, "m_AttachZone", zone);
+			// the can's fill ring
+			SpriteRenderer fill = Child<SpriteRenderer>(slot.gameObject, "Fill");
+			StandIn.Set(fill.gameObject.AddComponent<SpriteRadialFill>(), "m_Renderer", fill);
 			return slot;
 		}
 

@@ -105,5 +105,11 @@ namespace Lorbetor.Host
 			}
 			Child<CollisionSoundArbiter>(inRoot, "CollisionSounds");
 		}
+
+		/// <summary>The level's dust: particles that a live vacuum's colliders pull in.</summary>
+		static public void BuildLevelDust(GameObject inRoot)
+		{
+			Child<ParticleSystem>(inRoot, "Dust").gameObject.AddComponent<VacuumableParticles>();
+		}
 	}
 }
