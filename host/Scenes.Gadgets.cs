@@ -1,5 +1,6 @@
 using Lorbetor.Scripting;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Lorbetor.Host
 {
@@ -81,6 +82,11 @@ namespace Lorbetor.Host
 			Child<SpriteRenderer>(listening.gameObject, "Glow1");
 			Child<SpriteRenderer>(listening.gameObject, "Glow2");
 
+			Canvas listeningUI = Child<Canvas>(room, "ListeningUI");
+			Child<Image>(listeningUI.gameObject, "Glow1");
+			Child<Image>(listeningUI.gameObject, "Glow2");
+			listeningUI.gameObject.AddComponent<TransmitterListeningUI>();
+
 			GameObject frozen = Child(room, "FreezeBlock");
 			frozen.transform.localPosition = new Vector3(-6, 0, 4);
 			frozen.AddComponent<Rigidbody>();
@@ -95,6 +101,56 @@ namespace Lorbetor.Host
 			BoxCollider bounds = outOfBounds.AddComponent<BoxCollider>();
 			bounds.isTrigger = true;
 			bounds.size = new Vector3(200, 10, 200);
+		}
+
+		/// <summary>
+		/// The disco corner: the disco ball (a trigger: something pushed in while live cuts the lights with the breaker's sound, then
+		/// lights the ball, the floor and its lights with its music; the backquote key switches to its film camera), a shiny bauble
+		/// that a baby stares at, a scoop's trigger, and a balancer and a seeker that steady or pull a robot they are built into.
+		/// </summary>
+		static private void BuildDiscoCorner(GameObject inRoot, GameObject inMainCamera)
+		{
+			GameObject corner = Child(inRoot, "DiscoCorner");
+			corner.transform.position = new Vector3(-2, 1, -6);
+
+			Disco disco = Child<Disco>(corner, "Disco");
+			disco.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			disco.colors = new Color[] { Color.red, Color.green, Color.blue };
+			disco.discoBall = Child<MeshRenderer>(disco.gameObject, "Ball");
+			disco.discoBall.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Ball" };
+			disco.discoFloor = Child<MeshRenderer>(disco.gameObject, "Floor");
+			disco.discoFloor.sharedMaterial = new Material(Shader.Find("Standard")) { name = "DiscoFloor" };
+			disco.spotlight = Child<Light>(disco.gameObject, "Spotlight").gameObject;
+			disco.discoLights = Child(disco.gameObject, "Lights");
+			disco.discoLights.SetActive(false);
+			disco.audioSource = disco.gameObject.AddComponent<AudioSource>();
+			disco.breakerSound = new AudioClip() { name = "Breaker", length = 1 };
+			disco.music = new AudioClip() { name = "DiscoMusic", length = 60 };
+			disco.offLightsColor = Color.black;
+			disco.cineCam = Child<Camera>(disco.gameObject, "CineCam").gameObject;
+			disco.mainCam = inMainCamera;
+
+			GameObject shiney = Child(corner, "Shiney");
+			shiney.transform.localPosition = new Vector3(3, 0, 0);
+			shiney.AddComponent<BoxCollider>().isTrigger = true;
+			shiney.AddComponent<Shiney>();
+
+			ScoopTrigger scoop = Child<ScoopTrigger>(corner, "Scoop");
+			scoop.transform.localPosition = new Vector3(-3, 0, 0);
+			BoxCollider scoopZone = scoop.gameObject.AddComponent<BoxCollider>();
+			scoopZone.isTrigger = true;
+			scoop.trigger = scoopZone;
+
+			GameObject balancer = Child(corner, "Balancer");
+			balancer.transform.localPosition = new Vector3(0, 0, -3);
+			balancer.AddComponent<Rigidbody>();
+			balancer.AddComponent<BoxCollider>();
+			balancer.AddComponent<ForceCorrection>();
+			GameObject seeker = Child(corner, "Seeker");
+			seeker.transform.localPosition = new Vector3(3, 0, -3);
+			seeker.AddComponent<Rigidbody>();
+			seeker.AddComponent<BoxCollider>();
+			seeker.AddComponent<ForceTowardsPosition>().lookAtTransform = disco.transform;
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace Lorbetor.Host
 			root.AddComponent<PreloadController>();
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
-			BuildLevelPlayers(root, "Props");
+			PlayerManager players = BuildLevelPlayers(root, "Props");
 			BuildObjectives(root);
 
 			BuildDamagesHUD(root);
@@ -34,6 +34,7 @@ namespace Lorbetor.Host
 			BuildCourse(root);
 			BuildCafe(root);
 			BuildLivingRoom(root);
+			BuildDiscoCorner(root, players.GetComponentInChildren<DesktopPlayer>(true).cameraController.gameObject);
 
 			DestructibleObjectsTest row = Child<DestructibleObjectsTest>(root, "DestructibleTest");
 			for (int i = 0; i < 3; i++)

@@ -190,5 +190,22 @@ namespace Lorbetor.Tests
 			PropsRun.SetLive(false);
 			Assert.False(cello.celloAudioSource.isPlaying);
 		}
+
+		[Fact]
+		public void RobotPushedIntoTheDiscoCutsTheLightsThenDancesAndStopEndsIt()
+		{
+			Part block = PropsRun.OpenLiveWithBlock();
+			Disco disco = PropsRun.Find<Disco>("Disco");
+
+			PropsRun.Push(PropsRun.Body(block), disco);
+			Assert.Equal(disco.offLightsColor, RenderSettings.ambientEquatorColor);
+			GameRun.StepUntil(() => disco.discoLights.activeSelf, 300);
+			Assert.True(disco.audioSource.isPlaying);
+			Assert.Same(disco.music, disco.audioSource.clip);
+
+			PropsRun.SetLive(false);
+			Assert.False(disco.discoLights.activeSelf);
+			Assert.False(disco.audioSource.isPlaying);
+		}
 	}
 }
