@@ -59,6 +59,7 @@ namespace Lorbetor.Host
 		{
 			return StandIn.CreatePrefab("BuildJoint", (go) =>
 			{
+				go.layer = Layers.buildJoint;
 				BuildJoint joint = go.AddComponent<BuildJoint>();
 				SphereCollider collider = go.AddComponent<SphereCollider>();
 				collider.isTrigger = true;

@@ -191,15 +191,22 @@ namespace Lorbetor.Host
 			VRToolMode.Select, VRToolMode.Translate, VRToolMode.Rotate, VRToolMode.Resize, VRToolMode.Joints, VRToolMode.Paint, VRToolMode.Erase
 		};
 
-		/// <summary>The tablet's tool bar: a toggle per VR tool mode.</summary>
+		/// <summary>The tablet's tool bar along its top edge: a toggle per VR tool mode, side by side.</summary>
 		static private VRToolBarUI BuildVRToolbar(GameObject parent)
 		{
 			VRToolBarUI toolbar = UI<VRToolBarUI>(parent.transform, "Toolbar");
+			RectTransform bar = (RectTransform) toolbar.transform;
+			bar.sizeDelta = new Vector2(VRToolbarModes.Length * 60, 60);
+			bar.localPosition = new Vector3(0, 300, 0);
 			VRToolItem[] items = new VRToolItem[VRToolbarModes.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
 				items[i] = UI<VRToolItem>(toolbar.gameObject.transform, VRToolbarModes[i].ToString());
 				StandIn.Set(items[i], "m_ToolMode", VRToolbarModes[i]);
+				RectTransform rect = (RectTransform) items[i].transform;
+				rect.sizeDelta = new Vector2(60, 60);
+				rect.localPosition = new Vector3((i + 0.5f) * 60 - bar.sizeDelta.x * 0.5f, 0, 0);
+				items[i].gameObject.AddComponent<Image>();
 			}
 			StandIn.Set(toolbar, "m_Items", items);
 			FillToolbar(toolbar, items, PlatformMode.VR);
@@ -341,14 +348,15 @@ namespace Lorbetor.Host
 			tabletGO.AddComponent<Interactable>();
 			Grabbable tabletGrab = tabletGO.AddComponent<Grabbable>();
 			Tablet tablet = tabletGO.AddComponent<Tablet>();
+			tabletGO.AddComponent<Canvas>();
+			StandIn.Set(tabletGO.AddComponent<VRGraphicRaycaster>(), "m_EventCamera", fallbackCam);
 			StandIn.Set(tablet, "m_Grabbable", tabletGrab);
 			StandIn.Set(tablet, "m_ViewRect", UI<RectTransform>(tabletGO.transform, "View"));
 			StandIn.Set(tablet, "m_ToolBar", BuildVRToolbar(tabletGO));
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
 			StandIn.Set(tablet, "m_BadgeManager", BuildBadgeNodeManager(tabletGO.transform));
 			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
-			foreach (KeyboardField field in tablet.partsUI.GetComponentsInChildren<KeyboardField>(true))
-				TargetableField(field);
+			LayOutTabletFilter(tablet.partsUI.transform.Find("Filter"));
 			StandIn.Set(player, "m_Tablet", tablet);
 			return player;
 		}
@@ -368,6 +376,8 @@ namespace Lorbetor.Host
 				StandIn.Set(hand, "m_Controller", VRController.Fallback);
 				StandIn.Set(hand, "m_HasJoystick", false);
 				hand.m_IsAnchor = inAnchor;
+				// the snap volumes are for snapping, not for hovering
+				hand.hoverLayerMask = ~(1 << Layers.faceSnap | 1 << Layers.rodSnap);
 
 				FallbackInputDevice input = Child<FallbackInputDevice>(go, "Input");
 				if (inAnchor)
@@ -412,6 +422,20 @@ namespace Lorbetor.Host
 				StandIn.Set(hand, "m_UI", ui);
 			});
 			return hand;
+		}
+
+		/// <summary>The parts page's filter above its pages: its fields side by side, each one a hand can touch.</summary>
+		static private void LayOutTabletFilter(Transform inFilter)
+		{
+			inFilter.localPosition = new Vector3(0, 200, 0);
+			KeyboardField[] fields = inFilter.GetComponentsInChildren<KeyboardField>(true);
+			for (int i = 0; i < fields.Length; i++)
+			{
+				RectTransform rect = (RectTransform) fields[i].transform;
+				rect.sizeDelta = new Vector2(160, 30);
+				rect.localPosition = new Vector3((i - 1) * 180, 0, 0);
+				TargetableField(fields[i]);
+			}
 		}
 
 		static private VRToolButton ToolButton(GameObject parent, string name)
@@ -509,7 +533,9 @@ namespace Lorbetor.Host
 				StandIn.Set(keyboard, "m_Attach", attach);
 				StandIn.Set(keyboard, "m_Transform", go.transform);
 
+				// the keys open below the field they type into, a little toward the player
 				GameObject holder = Child(go, "Holder");
+				holder.transform.localPosition = new Vector3(0, -0.25f, -0.05f);
 				StandIn.Set(keyboard, "m_Holder", holder.transform);
 
 				GameObject padGO = Child(holder, "Pad");

@@ -1,4 +1,3 @@
-using System.Linq;
 using Lorbetor.Host;
 using UnityEngine;
 using Xunit;
@@ -55,37 +54,6 @@ namespace Lorbetor.Tests
 			Assert.Equal("Bot", field.text);
 			Assert.True(cancelled);
 			Assert.False(edited);
-		}
-
-		[Fact]
-		public void TabletSearchFieldTypedOnTheVRKeyboardFiltersTheParts()
-		{
-			FallbackHand hand = PlayerRun.VRSandbox();
-			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
-			KeyboardField search = parts.GetComponentsInChildren<KeyboardField>().First((f) => f.name == "Search");
-			Assert.Contains("Beam", InventoryRun.Shown(parts));
-
-			// the hand on the search field: it gets the field's tool; the trigger opens the keyboard by it
-			hand.HoverLock(search.GetComponent<Interactable>());
-			StandIn.Step();
-			Assert.IsType<InputFieldTool>(hand.UI.tool);
-			PlayerRun.Tap(KeyCode.Mouse0);
-			Keyboard keyboard = KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard);
-			Assert.True(keyboard.isOpen);
-			Assert.Same(search, keyboard.activeField);
-			StandIn.Step(40);
-
-			// the hand types on the pad: the page shows the parts whose names hold the text
-			KeyboardPad pad = keyboard.GetComponentInChildren<KeyboardPad>();
-			hand.HoverLock(pad.GetComponent<Interactable>());
-			PlayerRun.TypeOn(hand, pad, "b");
-			PlayerRun.TypeOn(hand, pad, "l");
-			PlayerRun.TypeOn(hand, pad, "Done");
-			StandIn.Step(2);
-			Assert.False(keyboard.isOpen);
-			Assert.Equal("Bl", search.text);
-			Assert.Contains("Block", InventoryRun.Shown(parts));
-			Assert.DoesNotContain("Beam", InventoryRun.Shown(parts));
 		}
 	}
 }

@@ -12,11 +12,11 @@ namespace Lorbetor.Tests
 	/// </summary>
 	static public class PlayerRun
 	{
-		/// <summary>The players with the given platform mode; the settings are a fresh install's.</summary>
-		static public PlayerManager Players(PlatformMode inMode = PlatformMode.Desktop)
+		/// <summary>The players on the desktop; the settings are a fresh install's.</summary>
+		static public PlayerManager Players()
 		{
 			GameRun.BootToMainMenu();
-			FreshStart(inMode);
+			GameSettings.ResetAll();
 			PlayerManager manager = Scenes.BuildPlayers();
 			StandIn.Step();
 			Routine.Start(manager, PlayerManager.ActivatePlayer());
@@ -25,11 +25,11 @@ namespace Lorbetor.Tests
 			return manager;
 		}
 
-		/// <summary>The sandbox with the players in it, played from the main menu with the given platform mode.</summary>
-		static public RobotManager Workshop(PlatformMode inMode = PlatformMode.Desktop)
+		/// <summary>The sandbox with the players in it, played from the main menu on the desktop.</summary>
+		static public RobotManager Workshop()
 		{
 			GameRun.BootToMainMenu();
-			FreshStart(inMode);
+			GameSettings.ResetAll();
 			return BuildRun.Enter();
 		}
 
@@ -51,38 +51,32 @@ namespace Lorbetor.Tests
 			GameSettings.ResetAll();
 		}
 
-		/// <summary>From the main menu, the sandbox button loads the sandbox; its challenge manager activates the player.</summary>
-		static public RobotManager OpenSandbox()
-		{
-			ChallengeRun.Click(ChallengeRun.ButtonNamed("SandboxButton"));
-			GameRun.StepUntil(() => SceneLoader.I.loadingIndex == -1 && PlayerManager.activePlayer != null && RobotManager.I != null);
-			StandIn.Step(5);
-			return RobotManager.I;
-		}
-
 		/// <summary>The sandbox with a headset: the VR player on the rig it picks without controllers; its right (mouse) hand.</summary>
 		static public FallbackHand VRSandbox()
 		{
 			HeadsetToMainMenu();
-			OpenSandbox();
+			BuildRun.Enter();
 			return (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
 		}
 
 		/// <summary>
-		/// What a new start of the game has, that the process's earlier games may have changed (default settings);
-		/// then the given platform mode.
+		/// The fallback rig's mouse hand reaches the given point: the mouse over it, and the hand as far along the mouse's ray
+		/// as the camera's physics raycaster puts it on what is there; the hand hovers what it touches.
 		/// </summary>
-		static private void FreshStart(PlatformMode inMode)
+		static public void Touch(FallbackHand inHand, Vector3 inAt)
 		{
-			GameSettings.ResetAll();
-			Platform.SetMode(inMode);
+			Camera cam = inHand.fallbackCamera;
+			Input.mousePosition = cam.WorldToScreenPoint(inAt);
+			inHand.interactorDistance = Vector3.Distance(cam.ScreenPointToRay(Input.mousePosition).origin, inAt);
+			inHand.transform.position = inAt;
+			StandIn.Step(2);
 		}
 
-		/// <summary>Two blocks snapped into one robot, as a hand builds them; returns their build joint.</summary>
-		static public BuildJoint TwoJoinedBlocks()
+		/// <summary>Two blocks snapped into one robot, as a hand builds them, the first at the given point; returns their build joint.</summary>
+		static public BuildJoint TwoJoinedBlocks(Vector3 inAt = default(Vector3))
 		{
-			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part a = BuildRun.Spawn("Block", inAt + new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", inAt + new Vector3(2, 1, 0));
 			Hand hand = new GameObject("BuilderHand").AddComponent<Hand>();
 			BuildRun.Bring(hand, b, 0, a, 1);
 			hand.DetachObject(b.robot.gameObject);
@@ -100,11 +94,10 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		/// <summary>A VR hand types a key of the keyboard pad it hovers: it moves over the key and pulls the trigger.</summary>
-		static public void TypeOn(VRHandBase inHand, KeyboardPad inPad, string inKey)
+		/// <summary>A VR hand types a key of the keyboard pad: it touches the key and pulls the trigger.</summary>
+		static public void TypeOn(FallbackHand inHand, KeyboardPad inPad, string inKey)
 		{
-			inHand.transform.position = inPad.transform.Find("Keys/Key " + inKey).position;
-			StandIn.Step();
+			Touch(inHand, inPad.transform.Find("Keys/Key " + inKey).position);
 			Tap(KeyCode.Mouse0);
 		}
 

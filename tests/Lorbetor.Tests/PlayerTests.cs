@@ -15,7 +15,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(PlatformMode.Desktop, Platform.mode);
 
 			// the sandbox starts on the desktop, its screen holds the VR button
-			PlayerRun.OpenSandbox();
+			BuildRun.Enter();
 			DesktopPlayer desktop = PlayerManager.desktopPlayer;
 			VRPlayer vr = PlayerManager.vrPlayer;
 			Assert.Same(desktop, PlayerManager.activePlayer);
@@ -38,7 +38,7 @@ namespace Lorbetor.Tests
 		{
 			PlayerRun.HeadsetToMainMenu();
 			ChallengeRun.Click(ChallengeRun.ButtonNamed("DesktopButton"));
-			PlayerRun.OpenSandbox();
+			BuildRun.Enter();
 			PlayerRun.TwoJoinedBlocks();
 			PlayerRun.Tap(KeyCode.V);
 			GameRun.StepUntil(() => Playspace.liveMode, 120);
@@ -56,7 +56,7 @@ namespace Lorbetor.Tests
 		public void WithoutAHeadsetThePlatformButtonsStayHidden()
 		{
 			ChallengeRun.Boot();
-			PlayerRun.OpenSandbox();
+			BuildRun.Enter();
 			Assert.Equal(PlatformMode.Desktop, Platform.mode);
 			Assert.False(PlayerManager.desktopPlayer.UI.transform.Find("PlatformSwitch/Buttons").gameObject.activeSelf);
 		}

@@ -15,8 +15,7 @@ namespace Lorbetor.Tests
 			Robot heldRobot = held.robot;
 
 			// the hand on the part: the trigger grabs it
-			hand.transform.position = held.transform.position;
-			hand.HoverLock(held.interactable);
+			PlayerRun.Touch(hand, held.transform.position);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
 			Assert.Same(heldRobot.gameObject, hand.currentAttachedObject);
@@ -38,68 +37,94 @@ namespace Lorbetor.Tests
 		}
 	
 		[Fact]
-		public void FallbackHandTakesAPartFromTheTablet()
+		public void TabletSearchTypedOnTheVRKeyboardFiltersThePartsToTake()
 		{
 			FallbackHand hand = PlayerRun.VRSandbox();
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
-			PartButton button = InventoryRun.Button(parts, "Block");
+			KeyboardField search = parts.GetComponentsInChildren<KeyboardField>().First((f) => f.name == "Search");
+			Assert.Equal(4, InventoryRun.Shown(parts).Count);
 
-			// the hand on the tablet's part button: the trigger takes a new robot of that part into the hand
-			hand.HoverLock(button.GetComponent<Interactable>());
+			// the hand touches the search field: it gets the field's tool; the trigger opens the keyboard by it
+			PlayerRun.Touch(hand, search.transform.position);
+			Assert.IsType<InputFieldTool>(hand.UI.tool);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Keyboard keyboard = KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard);
+			Assert.True(keyboard.isOpen);
+			Assert.Same(search, keyboard.activeField);
+			StandIn.Step(40);
+
+			// the hand types on the pad: the page shows the parts whose names hold the text
+			KeyboardPad pad = keyboard.GetComponentInChildren<KeyboardPad>();
+			foreach (string key in new string[] { "b", "e", "a", "m", "Done" })
+				PlayerRun.TypeOn(hand, pad, key);
+			StandIn.Step(2);
+			Assert.False(keyboard.isOpen);
+			Assert.Equal("Beam", search.text);
+			Assert.Equal(new[] { "Beam" }, InventoryRun.Shown(parts));
+
+			// the laser on the part's button: the trigger takes a new robot of that part into the hand
+			Vector3 button = InventoryRun.Button(parts, "Beam").transform.position;
+			PlayerRun.Touch(hand, button);
+			PlayerRun.Tap(KeyCode.M);
+			PlayerRun.Touch(hand, button);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
 			Robot robot = RobotManager.I.robots.Last();
 			Assert.Same(robot.gameObject, hand.currentAttachedObject);
-			Assert.Equal("Block", robot.parts[0].metadata.id);
+			Assert.Equal("Beam", robot.parts[0].metadata.id);
 		}
 	
 		[Fact]
-		public void HoverToolsSelectAPartAndChangeAJoint()
+		public void StartsInVRAndTheHandsHoverAndGrabByTouch()
 		{
-			VRHandBase hand = PlayerRun.VRSandbox();
+			FallbackHand hand = PlayerRun.VRSandbox();
 			VRPlayer player = PlayerManager.vrPlayer;
-			BuildJoint joint = PlayerRun.TwoJoinedBlocks();
+			Assert.Equal(PlatformMode.VR, Platform.mode);
+			Assert.Same(player, PlayerManager.activePlayer);
+			BuildJoint joint = PlayerRun.TwoJoinedBlocks(new Vector3(0, 0, 4));
 			Part part = joint.partA;
 
-			// hovering a part gives the hand the part tool: its down button selects the part
-			hand.HoverLock(part.interactable);
-			StandIn.Step();
+			// the hand touches a part: it hovers it and gets the part tool; the trigger grabs its robot
+			PlayerRun.Touch(hand, part.transform.position);
+			Assert.Same(part.interactable, hand.hoveringInteractable);
 			Assert.IsType<PartTool>(hand.UI.tool);
-			PlayerRun.Tap(KeyCode.K);
-			Assert.True(part.isSelected);
-			hand.HoverUnlock(part.interactable);
-			StandIn.Step(2);
-			Assert.IsType<VRSelectTool>(hand.UI.tool);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.Same(part.robot.gameObject, hand.currentAttachedObject);
+			Assert.IsType<TransformTool>(hand.UI.tool);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+			Assert.True(hand.isEmpty);
 
-			// with the tablet's joint tool on, hovering a joint gives the joint tool: its right button moves it on to the next type
+			// with the tablet's joint tool on, touching the joint gives the joint tool: its right button moves it on to the next type
 			PlayerRun.Click(player.tablet.toolBar.transform.Find("Joints").gameObject);
 			Assert.Equal(VRToolMode.Joints, player.toolMode);
 			JointType next = joint.GetNextJointType();
-			hand.HoverLock(joint.interactable);
-			StandIn.Step();
+			PlayerRun.Touch(hand, joint.transform.position);
+			Assert.Same(joint.interactable, hand.hoveringInteractable);
 			Assert.IsType<JointTool>(hand.UI.tool);
 			PlayerRun.Tap(KeyCode.L);
 			Assert.Equal(next, joint.jointType);
 		}
 	
 		[Fact]
-		public void LaserPointerSummonsAPart()
+		public void LaserGrabsAndSummonsAPartAndPressesATabletButton()
 		{
 			FallbackHand hand = PlayerRun.VRSandbox();
+			VRPlayer player = PlayerManager.vrPlayer;
 			Transform eye = hand.fallbackCamera.transform;
 			LaserPointer laser = hand.UI.laserPointer;
 
-			// button 1 turns the laser on: it points ahead, its sphere at its full reach
-			hand.transform.position = eye.position + eye.forward;
+			// button 1 turns the laser on
 			PlayerRun.Tap(KeyCode.M);
 			StandIn.Step(2);
 			Assert.True(laser.isOn);
-			Vector3 reach = eye.position + eye.forward * LaserPointer.MaxDistance;
-			Assert.True(Vector3.Distance(reach, hand.hoverSphereTransform.position) < 0.01f);
 
-			// a part out there: the laser's sphere on it, the trigger grabs it
-			Part part = BuildRun.Spawn("Block", reach);
-			hand.HoverLock(part.interactable);
+			// pointed at a part out ahead: the laser's sphere lands on it and the hand hovers it; the trigger grabs it
+			Part part = BuildRun.Spawn("Block", eye.position + eye.forward * 50);
+			PlayerRun.Touch(hand, part.transform.position);
+			Assert.True(Vector3.Distance(part.transform.position, hand.hoverSphereTransform.position) < 1);
+			Assert.Same(part.interactable, hand.hoveringInteractable);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
 			Assert.Same(part.robot.gameObject, hand.currentAttachedObject);
@@ -110,6 +135,14 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 			Assert.Same(part.robot.gameObject, hand.currentAttachedObject);
 			Assert.True(Vector3.Distance(hand.transform.position, part.transform.position) < 1, part.transform.position.ToString());
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+
+			// the laser on the tablet's joint tool button: the trigger presses it
+			PlayerRun.Tap(KeyCode.M);
+			PlayerRun.Touch(hand, player.tablet.toolBar.transform.Find("Joints").position);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.Equal(VRToolMode.Joints, player.toolMode);
 		}
 	
 		[Fact]

@@ -21,6 +21,21 @@ namespace Lorbetor
             get { return m_EventCamera; }
         }
 
+        private void Awake()
+        {
+            BeauCast.Messenger.Require(this).Register<VRPlayer.Rig>(VRPlayer.Message.RigActivated, OnRigActivated);
+        }
+
+        // the hands of the rig that comes on point their lasers at this canvas
+        private void OnRigActivated(VRPlayer.Rig inRig)
+        {
+            foreach (VRHandBase hand in inRig.hands)
+            {
+                if (hand != null)
+                    hand.graphicsRaycaster = this;
+            }
+        }
+
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             VRHandBase hand = eventData.GetHand();

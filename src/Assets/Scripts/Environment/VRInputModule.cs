@@ -20,6 +20,8 @@ namespace Lorbetor
         private GameObject m_MouseOver;
         private PointerEventData.FramePressState m_HandState = PointerEventData.FramePressState.NotChanged;
         private GameObject m_HandPressed;
+        private VRHandBase m_LaserHand;
+        private GameObject m_LaserPressed;
 
         #region Process
 
@@ -107,19 +109,59 @@ namespace Lorbetor
                 if (hand == null || hand.input == null)
                     continue;
 
+                GameObject pointed = PointedGraphic(hand);
                 if (hand.input.GetTriggerDown())
                 {
                     m_HandState = PointerEventData.FramePressState.Pressed;
                     m_HandPressed = hand.hoveringInteractable != null ? hand.hoveringInteractable.gameObject : null;
                     if (m_HandPressed != null)
                         ExecuteEvents.ExecuteHierarchy(m_HandPressed, CreateHandEventData(m_HandPressed), ExecuteEvents.pointerDownHandler);
+                    else if (pointed != null)
+                    {
+                        m_LaserHand = hand;
+                        m_LaserPressed = ExecuteEvents.ExecuteHierarchy(pointed, PointerData(hand, pointed), ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed);
+                    }
                 }
                 else if (hand.input.GetTriggerUp())
                 {
                     m_HandState = PointerEventData.FramePressState.Released;
                     m_HandPressed = null;
+                    if (hand == m_LaserHand)
+                    {
+                        if (m_LaserPressed != null)
+                        {
+                            ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, pointed), ExecuteEvents.pointerUpHandler);
+                            if (pointed != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed) == m_LaserPressed)
+                                ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, pointed), ExecuteEvents.pointerClickHandler);
+                        }
+                        m_LaserHand = null;
+                        m_LaserPressed = null;
+                    }
                 }
             }
+        }
+
+        /// <summary>
+        /// The graphic of a world canvas that the hand's laser points at, when the laser is on and the hand hovers nothing:
+        /// the top one that the hand's graphics raycaster finds.
+        /// </summary>
+        private GameObject PointedGraphic(VRHandBase inHand)
+        {
+            if (inHand.graphicsRaycaster == null || inHand.hoveringInteractable != null || inHand.UI == null || inHand.UI.laserPointer == null || !inHand.UI.laserPointer.isOn)
+                return null;
+
+            m_Results.Clear();
+            inHand.graphicsRaycaster.Raycast(PointerData(inHand, null), m_Results);
+            return m_Results.Count > 0 ? m_Results[m_Results.Count - 1].gameObject : null;
+        }
+
+        private PointerEventData PointerData(VRHandBase inHand, GameObject inOver)
+        {
+            VRPointerEventData data = new VRPointerEventData(eventSystem);
+            data.hand = inHand;
+            data.button = PointerEventData.InputButton.Left;
+            data.pointerEnter = inOver;
+            return data;
         }
 
         #endregion // Process
