@@ -92,6 +92,8 @@ namespace Lorbetor.Tests
 
 			Enter("Cone", "Gem1");
 			Assert.Equal(1 / 3f, Field<float>(meter, "m_FillAmount"), 3);
+			Penalty.PenaltyItem cone = Field<Penalty.PenaltyListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_PenaltyListUI").items.Single(i => i.gameObject.activeSelf);
+			Assert.Equal("Knocked over a cone", cone.description.text);
 			Assert.True(GameObject.Find("ConesObjective").GetComponent<RSObjective>().IsFailed());
 			Exit("Cone", "Gem1");
 			Enter("Cone", "Gem1");
@@ -278,5 +280,41 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));
 		}
-	}
+	
+		[Fact]
+		public void EarnedBitsShowAsEarnedOnTheHudAndTheResults()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			GoLive();
+			Enter("Gift", "Package");
+			ObjectiveItem gift = Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_SecretsUI").items.Single();
+			Assert.Equal(BitAnimation.State.Complete, gift.bitAnimation.state);
+
+			Enter("Bell", "Package");
+			Enter("Goal", "Package");
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			StandIn.Step(600);
+			ObjectiveItem[] items = new[] { "m_RequiredUI", "m_OptionalUI" }.Select(l => Field<ResultsObjectiveUIList>(results, l).items.Single().item).ToArray();
+			Assert.All(items, i => Assert.Equal(BitAnimation.State.Complete, i.bitAnimation.state));
+		}
+
+		[Fact]
+		public void ChallengePlaysItsMusicAtTheSettingsMusicVolume()
+		{
+			OpenChallenges();
+			GameSettings.properties.musicVolume.Value = 0.4f;
+			PlayToBuildPhase(FirstDelivery);
+			MusicManager music = Object.FindObjectOfType<MusicManager>();
+			Assert.Equal(Beaudio.AudioEventID.mus_first_delivery_build, Field<Beaudio.AudioEventID>(music, "m_CurrentEvent"));
+			Assert.True(Field<Beaudio.AudioHandle>(music, "m_Current").IsPlaying());
+			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetVolume());
+
+			GoLive();
+			Assert.Equal(Beaudio.AudioEventID.mus_first_delivery_live, Field<Beaudio.AudioEventID>(music, "m_CurrentEvent"));
+			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetVolume());
+		}
+}
 }
