@@ -83,10 +83,37 @@ namespace Lorbetor.Host
 			StandIn.Set(shards, "m_InitialValue", 0);
 			StandIn.Set(shards, "m_MaxValue", 10);
 
+			BuildFinaleStage();
+
 			// the editor's caching of component references
-			foreach (string name in new[] { "Lamp", "Sign", "Confetti", "Gong", "Crate", "Door", "Notebook", "Jar" })
+			foreach (string name in new[] { "Lamp", "Sign", "Confetti", "Gong", "Crate", "Door", "Notebook", "Jar", "Banner", "Platform", "Playlist", "Basket", "Annex" })
 				foreach (ICacheRefs cache in GameObject.Find(name).GetComponents<ICacheRefs>())
 					cache.CacheRefs();
+		}
+
+		/// <summary>
+		/// The raised flag's stage: a banner whose rule turns it gold, a platform it lifts, a playlist it starts,
+		/// a basket of the crate and the door that it empties, and an annex build zone it makes the active one.
+		/// </summary>
+		static private void BuildFinaleStage()
+		{
+			GameObject banner = ScriptEntity("Banner", null);
+			banner.AddComponent<MeshFilter>().sharedMesh = new Mesh() { name = "Banner" };
+			banner.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader) null) { name = "Plain" };
+			StandIn.Set(banner.AddComponent<RSMeshRenderer>(), "m_AvailableMaterials", new[] { new Material((Shader) null) { name = "Gold" } });
+
+			GameObject platform = ScriptEntity("Platform", null);
+			platform.transform.position = new Vector3(5, 0, 0);
+			platform.AddComponent<RSTweenableTransform>();
+
+			StandIn.Set(ScriptEntity("Playlist", null).AddComponent<RSEventList>(), "m_Events", new[] { new RSEventList.Event() { Name = "Fanfare" }, new RSEventList.Event() { Name = "Encore" } });
+
+			StandIn.Set(ScriptEntity("Basket", null).AddComponent<RSEntitySet>(), "m_InitialEntities", new[] { GameObject.Find("Crate").GetComponent<RSEntity>(), GameObject.Find("Door").GetComponent<RSEntity>() });
+
+			GameObject annex = BuildBuildZone(new GameObject("AnnexSite")).gameObject;
+			annex.name = "Annex";
+			StandIn.Set(annex.AddComponent<RSEntity>(), "m_EntityName", "Annex");
+			annex.AddComponent<RSBuildZone>();
 		}
 
 		/// <summary>An RSEntity named for lookups, with the rule table shipped under Resources/RuleTables at the given path.</summary>

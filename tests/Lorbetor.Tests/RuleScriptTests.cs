@@ -100,6 +100,11 @@ namespace Lorbetor.Tests
 			Assert.True(Find<Rigidbody>("Crate").isKinematic);
 			Assert.True(Find<Animator>("Door").GetBool("Open"));
 			Assert.Equal(1, Find<RSVariableTable>("Notebook").GetInt("raises"));
+			Assert.Equal("Gold", Find<MeshRenderer>("Banner").sharedMaterial.name);
+			Assert.Equal(new Vector3(5, 2, 0), GameObject.Find("Platform").transform.position);
+			Assert.Equal("Fanfare", Find<RSEventList>("Playlist").CurrentEventName());
+			Assert.Equal(0, Find<RSEntitySet>("Basket").EntityCount());
+			Assert.Same(Find<BuildZone>("Annex"), Playspace.activeBuildZone);
 		}
 
 		[Fact]
