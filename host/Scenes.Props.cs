@@ -1,6 +1,7 @@
 using Filament.Debugging;
 using Filament.Debugging.Internal;
 using Lorbetor.Scripting;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -29,12 +30,14 @@ namespace Lorbetor.Host
 			BuildObjectives(root);
 
 			BuildDamagesHUD(root);
-			BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
+			DestructibleObject vase = BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
 			BuildDoor(root);
 			BuildCourse(root);
 			BuildCafe(root);
 			BuildLivingRoom(root);
 			BuildDiscoCorner(root, players.GetComponentInChildren<DesktopPlayer>(true).cameraController.gameObject);
+
+			BuildPropManager(root, vase);
 
 			DestructibleObjectsTest row = Child<DestructibleObjectsTest>(root, "DestructibleTest");
 			for (int i = 0; i < 3; i++)
@@ -77,11 +80,38 @@ namespace Lorbetor.Host
 			StandIn.Set(system, "m_InitializeOnAwake", false);
 			StandIn.Set(inRoot.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
 
-			Objective<RSBoolObjective>("MakeCoffee", RSObjectiveType.Required);
+			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required);
+			RSObjectiveRankInfo tier = new RSObjectiveRankInfo();
+			StandIn.Set(tier, "m_RankConfig", Resources.Load<RSObjectiveRankConfig>("Objectives/RankComplete"));
+			StandIn.Set(main, "m_Tiers", new RSObjectiveRankInfo[] { tier });
 			Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
 			RSCounterObjective serve = Objective<RSCounterObjective>("ServeCups", RSObjectiveType.Required);
 			StandIn.Set(serve, "m_Ranks", new RSCounterObjectiveRankInfo[] { new RSCounterObjectiveRankInfo() { CounterThreshold = 2 }, new RSCounterObjectiveRankInfo() { CounterThreshold = 5 } });
-			Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
+			RSCounterObjective breakage = Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
+			BuildAdaptiveMusic(inRoot, main, breakage);
+		}
+
+		/// <summary>The level's music: its edit, live, moving, penalty and win tracks and the penalty's hit, turned up and down by the main objective and the breakage counter.</summary>
+		static private void BuildAdaptiveMusic(GameObject inRoot, RSTieredObjective inMain, RSCounterObjective inPenalty)
+		{
+			AdaptiveMusic music = Child<AdaptiveMusic>(inRoot, "AdaptiveMusic");
+			music.music_track_editMode = MusicTrack(music, "EditMode");
+			music.music_track_liveMode = MusicTrack(music, "LiveMode");
+			music.music_track_moving = MusicTrack(music, "Moving");
+			music.music_track_penalty = MusicTrack(music, "Penalty");
+			music.music_track_win = MusicTrack(music, "Win");
+			music.music_penaltyHit = MusicTrack(music, "PenaltyHit");
+			music.rs_mainObjective = inMain;
+			music.rs_penaltyObjective = inPenalty;
+		}
+
+		static private AudioSource MusicTrack(AdaptiveMusic inMusic, string inName)
+		{
+			AudioSource track = Child<AudioSource>(inMusic.gameObject, inName);
+			track.clip = new AudioClip() { name = inName, length = 60 };
+			track.loop = true;
+			track.volume = 0;
+			return track;
 		}
 
 		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null) where T : RSObjective
@@ -91,6 +121,25 @@ namespace Lorbetor.Host
 			StandIn.Set(info, "m_Type", inType);
 			StandIn.Set(objective, "m_Info", info);
 			return objective;
+		}
+
+		/// <summary>The level's props as the prop manager holds them: the vase, a prop of the props database (Resources/Inventory/PropsDatabase), whose collider names it.</summary>
+		static private void BuildPropManager(GameObject inRoot, DestructibleObject inVase)
+		{
+			Prop prop = inVase.gameObject.AddComponent<Prop>();
+			StandIn.Set(prop, "m_Metadata", Resources.Load<PropMetadata>("Inventory/Props/Vase"));
+			StandIn.Set(prop, "m_ColliderList", new List<Collider>(inVase.GetComponentsInChildren<Collider>(true)));
+			StandIn.Set(prop, "m_RigidbodyManagerRefs", new Algebraic.RigidBodyManagerRefsOption(new Algebraic.RigidBodyManagerRefsOption.Refs() {
+				destructibleObjs = new List<DestructibleObjectDetector>() { inVase.GetComponentInChildren<DestructibleObjectDetector>(true) },
+				pieces = new List<DestructibleObjectPieces>() { inVase.GetComponentInChildren<DestructibleObjectPieces>(true) } }, true));
+			StandIn.Set(prop, "m_OtherRenderers", new Algebraic.OtherRenderersOption());
+			StandIn.Set(prop, "m_LorbetorRenderers", new Algebraic.LorbetorMaterialOption());
+
+			PropManager manager = inRoot.GetComponentInChildren<PropManager>(true);
+			StandIn.Set(manager, "m_Database", Resources.Load<PropsDatabase>("Inventory/PropsDatabase"));
+			StandIn.Set(manager, "m_PropsInScene", new Prop[] { prop });
+			StandIn.Set(manager, "m_CollisionTriggersInScene", new Impact.Triggers.ImpactCollisionTrigger3D[0]);
+			StandIn.Set(manager, "m_SlideTriggersInScene", new Impact.Triggers.ImpactSlideAndRollTrigger3D[0]);
 		}
 
 		/// <summary>The debug console: its panel (hidden until the console's key opens it) with a command line (a keyboard field, focused when the console opens) and its submit button.</summary>

@@ -33,8 +33,11 @@ namespace Lorbetor.Tests
 			Assert.Equal("$25.00", damages.damageTotal.text);
 			Assert.True(damages.tagRigidbody.gameObject.activeSelf);
 			Assert.Equal(1, PropsRun.Find<RSCounterObjective>("Breakage").CurrentCount());
+			AdaptiveMusic music = PropsRun.Find<AdaptiveMusic>("AdaptiveMusic");
+			Assert.Equal(0.5f, music.music_track_penalty.volume);
 
 			PropsRun.SetLive(false);
+			Assert.Equal(0f, music.music_track_penalty.volume);
 
 			Assert.False(vase.isBroken);
 			Assert.True(full.activeSelf);
@@ -206,6 +209,24 @@ namespace Lorbetor.Tests
 			PropsRun.SetLive(false);
 			Assert.False(disco.discoLights.activeSelf);
 			Assert.False(disco.audioSource.isPlaying);
+		}
+
+		[Fact]
+		public void VacuumOnTheRobotSwallowsTheVaseProp()
+		{
+			PropsRun.Open();
+			Part battery = LiveRig.Spawn("Battery", new Vector3(-4, 3, -2));
+			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(-2, 3, -2));
+			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
+			PropsRun.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			LiveRig.Hold(KeyCode.DownArrow);
+
+			Rigidbody vase = PropsRun.Find<DestructibleObject>("Vase").GetComponentInChildren<Rigidbody>();
+			PropsRun.Push(vase, vacuum.transform.Find("Mouth"));
+			Assert.True(vase.isKinematic);
+			Assert.False(vase.GetComponent<Collider>().enabled);
 		}
 	}
 }
