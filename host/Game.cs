@@ -22,6 +22,8 @@ namespace Lorbetor.Host
 			SceneLoaderConfig config = Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig");
 			foreach (string path in config.scenePaths)
 				StandIn.RegisterScene(path, Scenes.For(path));
+			// the robot preview scene, in the build settings for the preview renderer to load beside the playing scene
+			StandIn.RegisterScene(Resources.Load<Preview.PreviewRenderer>("Singletons/PreviewRenderer").scenePath, Scenes.BuildPreview);
 			SceneManager.LoadScene(0);
 		}
 
