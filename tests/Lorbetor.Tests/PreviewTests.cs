@@ -28,7 +28,6 @@ namespace Lorbetor.Tests
 			Camera camera = preview.GetComponentInChildren<Camera>(true);
 			Bounds bounds = RobotUtil.CalculateBounds(block.robot.parts, camera.transform);
 			float distance = camera.transform.localPosition.magnitude;
-			System.Console.WriteLine("PREVIEW " + distance + " " + bounds.extents + " " + camera.transform.localPosition);
 			Assert.True(distance > bounds.extents.magnitude, "the camera stands back to fit the robot in frame");
 			Assert.Equal(RobotMetadata.PreviewCameraRotation * Vector3.back * distance, camera.transform.localPosition);
 
