@@ -113,13 +113,13 @@ namespace Lorbetor.Host
 			StandIn.Set(challenges, "m_Anim", anim);
 			StandIn.Set(challenges, "m_BackButton", UI<Button>(panel, "BackButton"));
 			StandIn.Set(challenges, "m_CurrentBitsText", UI<TextMeshProUGUI>(panel, "CurrentBits"));
-			GameObject repair = UI(panel, "LorbetorRepairUI").gameObject;
-			repair.SetActive(false);
+			GameObject repair = MenuExtras.BuildRepairPopup(panel);
 			StandIn.Set(challenges, "LorbetorRepairUI", repair);
 
 			Transform poolRoot = UI(panel, "PoolRoot");
 			GameObject popup = BuildChallengePopup(panel);
 			ChallengeSelectSource source = BuildChallengeSource(panel, challengeView, scroll, poolRoot, popup);
+			MenuExtras.WireRepairGroupCard(poolRoot.Find("LorbetorRepairGroup").GetComponent<LorbetorRepairSelectionGroup>(), repair);
 			BuildCampaigns(panel, source);
 			return challenges;
 		}
@@ -188,7 +188,7 @@ namespace Lorbetor.Host
 			return source;
 		}
 
-		static private ChallengeUIObjective_Anim BitIcon(Transform parent, string name)
+		static public ChallengeUIObjective_Anim BitIcon(Transform parent, string name)
 		{
 			RectTransform icon = UI(parent, name);
 			ChallengeUIObjective_Anim anim = icon.gameObject.AddComponent<ChallengeUIObjective_Anim>();
@@ -205,7 +205,7 @@ namespace Lorbetor.Host
 			return anim;
 		}
 
-		static private ObjectiveCompletionUI Completion(Transform parent)
+		static public ObjectiveCompletionUI Completion(Transform parent)
 		{
 			RectTransform go = UI(parent, "ObjectiveCompletion");
 			ObjectiveCompletionUI completion = go.gameObject.AddComponent<ObjectiveCompletionUI>();

@@ -7,7 +7,7 @@ namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The options panel's settings (audio, gameplay, view, video, key bindings), as the main menu and the pause menu hold them,
-	/// and the main menu's own pieces: the quit button and the debug scene list.
+	/// the main menu's own pieces (the quit button, the debug scene list) and the challenges screen's repair popup.
 	/// </summary>
 	static internal class MenuExtras
 	{
@@ -84,6 +84,57 @@ namespace Lorbetor.Host
 			StandIn.Set(picker, "m_Toggle", toggle);
 			StandIn.Set(picker, "m_PulseGraphic", toggle.graphic);
 			return picker;
+		}
+
+		/// <summary>
+		/// The Lorbetor-repair popup of the challenges screen, shown by a repair group's card: the group's title and bits,
+		/// its challenges listed, the play button and the back button that hides it.
+		/// </summary>
+		static public GameObject BuildRepairPopup(Transform inPanel)
+		{
+			RectTransform go = Menu.UI(inPanel, "LorbetorRepairUI");
+			go.gameObject.SetActive(false);
+			LorbetorRepairPopUpUI popup = go.gameObject.AddComponent<LorbetorRepairPopUpUI>();
+			StandIn.Set(popup, "m_ThumbnailImage", Menu.UI<Image>(go, "Thumbnail"));
+			StandIn.Set(popup, "m_TitleText", Menu.UI<TextMeshProUGUI>(go, "Title"));
+			ChallengeUIObjective_Anim[] bits = new ChallengeUIObjective_Anim[3];
+			for (int i = 0; i < bits.Length; i++)
+				bits[i] = Menu.BitIcon(go, "HeaderBit" + i);
+			StandIn.Set(popup, "m_HeaderBits", bits);
+			Button play = Menu.UI<Button>(go, "PlayButton");
+			StandIn.Set(popup, "m_PlayButton", play);
+			Button back = Menu.UI<Button>(go, "BackButton");
+			StandIn.AddPersistentListener(back.onClick, go.gameObject.SetActive, false);
+
+			ScrollRect scroll = Menu.UI<ScrollRect>(go, "Scroll");
+			scroll.viewport = Menu.UI(scroll.transform, "Viewport");
+			ItemView view = Menu.UI<ItemView>(scroll.viewport, "Content");
+			scroll.content = (RectTransform) view.transform;
+			Transform poolRoot = Menu.UI(go, "PoolRoot");
+			RectTransform item = Menu.UI(poolRoot, "RepairSelectItem");
+			LorbetorRepairSelectItem selectItem = item.gameObject.AddComponent<LorbetorRepairSelectItem>();
+			StandIn.Set(selectItem, "m_TitleText", Menu.UI<TextMeshProUGUI>(item, "Title"));
+			StandIn.Set(selectItem, "m_DescriptionText", Menu.UI<TextMeshProUGUI>(item, "Description"));
+			StandIn.Set(selectItem, "m_ThumbnailImage", Menu.UI<Image>(item, "Thumbnail"));
+			StandIn.Set(selectItem, "m_ScrollRect", scroll);
+			StandIn.Set(selectItem, "m_ObjectiveCompletion", Menu.Completion(item));
+
+			LorbetorRepairSelectionSource source = go.gameObject.AddComponent<LorbetorRepairSelectionSource>();
+			StandIn.Set(source, "m_ItemView", view);
+			StandIn.Set(source, "m_LorbetorRepairSelectItem", selectItem);
+			StandIn.Set(source, "m_PoolRoot", poolRoot);
+			StandIn.Set(source, "m_PlayButton", play);
+			StandIn.Set(source, "m_BackButton", back);
+			StandIn.Set(source, "m_ScrollView", scroll);
+			return go.gameObject;
+		}
+
+		/// <summary>The repair group's card (the pool's template): its button shows the popup, then fills it with the group.</summary>
+		static public void WireRepairGroupCard(LorbetorRepairSelectionGroup inCard, GameObject inPopup)
+		{
+			Button select = inCard.GetComponent<Button>();
+			StandIn.AddPersistentListener(select.onClick, inPopup.SetActive, true);
+			StandIn.AddPersistentListener(select.onClick, inCard.UpdateLorbetorRepairPopUp);
 		}
 
 		/// <summary>The quit button of the main menu: it asks through the menu's confirm panel, then quits.</summary>

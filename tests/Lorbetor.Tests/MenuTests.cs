@@ -66,5 +66,22 @@ namespace Lorbetor.Tests
 			Assert.Equal(0, Program.Run());
 			Assert.Contains(StandIn.Log, l => l.Value == "[Host] The game quit");
 		}
+
+		[Fact]
+		public void RepairGroupOpensItsPopupListingItsChallenges()
+		{
+			OpenChallenges();
+			LorbetorRepairSelectionGroup group = Object.FindObjectOfType<LorbetorRepairSelectionGroup>();
+			Assert.Equal("Lorbetor Repair", Text(group, "Title"));
+
+			Click(group.GetComponent<Button>());
+			StandIn.Step(5);
+			LorbetorRepairPopUpUI popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
+			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
+			Assert.Equal(new[] { "Repair the Delivery Bot" }, Object.FindObjectsOfType<LorbetorRepairSelectItem>().Select(i => Text(i, "Title")));
+
+			Click(Field<Button>(Object.FindObjectOfType<LorbetorRepairSelectionSource>(), "m_BackButton"));
+			Assert.False(popup.gameObject.activeSelf);
+		}
 	}
 }
