@@ -121,6 +121,7 @@ namespace UnityEngine
 			m_Running = run;
 			if (run)
 			{
+				StandIn.s_StartsPending |= !m_Started;
 				StandIn.Send(this, "OnEnable");
 			}
 			else
