@@ -187,8 +187,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A unit cube centred on its origin, four vertices a face (texture coordinates across each face), white vertices:
-		/// the red channel of a vertex colour names its colour slot (1 for slot 0, 0.9 for slot 1...).
+		/// A unit cube centred on its origin, four vertices a face (texture coordinates across each face), its faces in
+		/// colour slot 1, the first that the paint fill writes: the red channel of a vertex colour names its colour slot
+		/// (1 for slot 0, 0.9 for slot 1...).
 		/// </summary>
 		static private Mesh BlankCube(Vector3 inSize)
 		{
@@ -215,7 +216,7 @@ namespace Lorbetor.Host
 			mesh.vertices = vertices.ToArray();
 			mesh.uv = uvs.ToArray();
 			mesh.normals = normals.ToArray();
-			mesh.colors = vertices.ConvertAll((v) => Color.white).ToArray();
+			mesh.colors = vertices.ConvertAll((v) => new Color(0.9f, 1, 1)).ToArray();
 			mesh.triangles = triangles.ToArray();
 			return mesh;
 		}

@@ -19,7 +19,7 @@ namespace Lorbetor.Tests
 			Part sensor = LiveRig.Spawn("ColorSensor", new Vector3(0, 1, 1));
 			LiveRig.Snap(battery, 4, sensor, 0, JointType.Weld, JointRelationship.Side);
 			outPlate = LiveRig.Spawn("Plate", new Vector3(0, 1, 4));
-			outPlate.material.OverrideColor(LorbetorMaterial.SlotName(0), inPlateColor);
+			outPlate.material.OverrideColor(LorbetorMaterial.SlotName(1), inPlateColor);
 			PropsRun.SetLive(true);
 			BeauUtil.RefCount.AcquireRef(sensor.controllable.scriptHook, 1);
 			StandIn.Step(5);
@@ -41,7 +41,7 @@ namespace Lorbetor.Tests
 			Color seen = (Color) readout["color"];
 			Assert.NotEqual(Color.white, seen);
 
-			plate.material.OverrideColor(LorbetorMaterial.SlotName(0), Teal);
+			plate.material.OverrideColor(LorbetorMaterial.SlotName(1), Teal);
 			StandIn.Step(6);
 			Assert.Equal(Teal, (Color) readout["color"]);
 
@@ -55,10 +55,8 @@ namespace Lorbetor.Tests
 		{
 			PartsUI ui = InventoryRun.LoadSandbox();
 			Part plate = InventoryRun.PlacePart(ui, "Plate");
-			// the plate's art puts its faces in colour slot 2
-			Mesh art = plate.GetComponentInChildren<MeshFilter>().sharedMesh;
-			art.colors = System.Array.ConvertAll(art.colors, (c) => new Color(0.8f, 1, 1));
-			plate.material.OverrideColor(LorbetorMaterial.SlotName(2), Teal);
+			// the plate's art puts its faces in colour slot 1, the first that the paint fill writes
+			plate.material.OverrideColor(LorbetorMaterial.SlotName(1), Teal);
 			Camera cam = PlayerManager.desktopPlayer.cameraController.camera;
 			plate.robot.transform.position = cam.transform.position + cam.transform.forward * 8;
 			Transform colorButton = InventoryRun.OpenPaintThemes().parent.Find("PaintModes/Color");
