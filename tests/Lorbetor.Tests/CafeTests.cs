@@ -104,6 +104,8 @@ namespace Lorbetor.Tests
 				turns.transform.localRotation *= Quaternion.Euler(0, 0, 30);
 				StandIn.Step();
 			}
+			// the valve counts its turn on the fixed step: let one pass after the last turn
+			StandIn.Step(3);
 
 			Assert.Equal(60, turns.CurrentValue());
 			Assert.Equal(espresso.tintFillColor, espresso.liquidMaterial.material.GetColor("_Tint"));
