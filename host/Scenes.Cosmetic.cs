@@ -88,8 +88,6 @@ namespace Lorbetor.Host
 			film.debugHandle = Child(film.gameObject, "DebugHandle");
 			Child<FollowObject>(cameras, "FollowCamera").lockAxis = FollowObject.LockAxis.Y;
 
-			BuildChallengeFeedback(inUI);
-
 			Transform level = inRoot.transform.Find("Level");
 			foreach (Collider collider in level != null ? level.GetComponentsInChildren<Collider>() : new Collider[0])
 			{

@@ -66,7 +66,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>The challenge screens' feedback: the results' robot view and bit particles, and the tutorial's videos.</summary>
-		static private void BuildChallengeFeedback(DesktopUI inUI)
+		static public void BuildChallengeFeedback(DesktopUI inUI)
 		{
 			Transform results = inUI.resultsUI.transform;
 			UIRenderTexture view = UI<UIRenderTexture>(results, "RobotView");

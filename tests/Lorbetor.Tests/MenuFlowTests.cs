@@ -29,6 +29,16 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Session() is ChallengeSession);
 		}
 
+		/// <summary>From the sandbox back to the main menu through the pause menu, its challenges screen closed.</summary>
+		static private void ReturnToMainMenu()
+		{
+			Press(KeyCode.BackQuote);
+			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
+			Click(Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			StandIn.Step(60);
+		}
+
 		[Fact]
 		public void AChallengesMainMenuButtonReturnsToTheMainMenu()
 		{
@@ -50,19 +60,11 @@ namespace Lorbetor.Tests
 			Assert.True(SecretFound());
 			Assert.True(SecretSaved());
 
-			Press(KeyCode.BackQuote);
-			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
-			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
-			Click(Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
-			StandIn.Step(60);
+			ReturnToMainMenu();
 			PlaySandbox();
 			Assert.True(SecretFound());
 
-			Press(KeyCode.BackQuote);
-			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
-			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
-			Click(Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
-			StandIn.Step(60);
+			ReturnToMainMenu();
 			Click(Field<Button>(Object.FindObjectOfType<global::MainMenuUI>(), "m_OptionsButton"));
 			Click(ButtonNamed("ResetSandbox"));
 			Click(ButtonNamed("Confirm"));
