@@ -528,7 +528,7 @@ namespace Lorbetor.Host
 			}, new PropertyMetadata[] { NameProperty(), BoolProperty("visible_laser", "Visible Laser") }, Text("name", "Distance Sensor"), Bool("visible_laser", true));
 		}
 
-		/// <summary>A colour sensor: its eye on the front face samples the colour of what it looks at (on the default layer).</summary>
+		/// <summary>A colour sensor: its eye on the front face samples the colour of what it looks at (on the default and level layers, parts drawn on the highlight layer).</summary>
 		static public PartMetadata ColorSensor()
 		{
 			return Sensor<ColorSensor>("ColorSensor", (go, sensor) =>
@@ -536,7 +536,7 @@ namespace Lorbetor.Host
 				GameObject eye = Scenes.Child(go, "Eye");
 				eye.transform.localPosition = Vector3.forward * 0.55f;
 				StandIn.Set(sensor, "m_SensorEye", eye.transform);
-				StandIn.Set(sensor, "m_LayerMask", (LayerMask) 1);
+				StandIn.Set(sensor, "m_LayerMask", (LayerMask) (1 | 1 << Layers.environment | 1 << Layers.highlight));
 			}, new PropertyMetadata[] { NameProperty() }, Text("name", "Color Sensor"));
 		}
 

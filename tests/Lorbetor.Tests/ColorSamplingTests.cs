@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Lorbetor.Materials;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,7 +12,7 @@ namespace Lorbetor.Tests
 	{
 		static private readonly Color Teal = new Color(0.1f, 0.3f, 0.35f);
 
-		/// <summary>A battery with a colour sensor on its front, looking at a plate; the robot space goes live.</summary>
+		/// <summary>A battery with a colour sensor on its front, looking at a plate painted as the paint tool paints; the robot space goes live.</summary>
 		static private IDictionary<string, object> SensorBeforePlate(Color inPlateColor, out Part outPlate)
 		{
 			PropsRun.Open();
@@ -19,59 +20,71 @@ namespace Lorbetor.Tests
 			Part sensor = LiveRig.Spawn("ColorSensor", new Vector3(0, 1, 1));
 			LiveRig.Snap(battery, 4, sensor, 0, JointType.Weld, JointRelationship.Side);
 			outPlate = LiveRig.Spawn("Plate", new Vector3(0, 1, 4));
-			outPlate.material.OverrideColor(LorbetorMaterial.SlotName(1), inPlateColor);
+			Paint(outPlate, inPlateColor);
 			PropsRun.SetLive(true);
 			BeauUtil.RefCount.AcquireRef(sensor.controllable.scriptHook, 1);
 			StandIn.Step(5);
 			return sensor.controllable.scriptHook.readoutData;
 		}
 
-		[Fact]
-		public void ColorSensorReadsTheColourSlotOfThePartBeforeIt()
+		/// <summary>Paints the plate's colour slot 1 (where its art puts its faces) and draws it, as the paint tool does.</summary>
+		static private void Paint(Part inPlate, Color inColor)
 		{
-			IDictionary<string, object> readout = SensorBeforePlate(Teal, out Part plate);
-
-			Assert.Equal(Teal, (Color) readout["color"]);
+			inPlate.material.OverrideColor(LorbetorMaterial.SlotName(1), inColor);
+			inPlate.material.SyncChanges();
 		}
 
 		[Fact]
-		public void ColorSensorTakesWhatItsCameraSeesWhenTheSlotIsFarFromItOrNothingIsAhead()
+		public void ColorSensorReadsThePaintedColourOfThePartBeforeItAndWhatItsCameraSeesWhenNoneIs()
 		{
 			IDictionary<string, object> readout = SensorBeforePlate(Color.white, out Part plate);
-			Color seen = (Color) readout["color"];
-			Assert.NotEqual(Color.white, seen);
+			Assert.Equal(Color.white, (Color) readout["color"]);
 
-			plate.material.OverrideColor(LorbetorMaterial.SlotName(1), Teal);
+			Paint(plate, Teal);
 			StandIn.Step(6);
 			Assert.Equal(Teal, (Color) readout["color"]);
 
 			plate.robot.transform.position += Vector3.right * 5;
 			StandIn.Step(6);
-			Assert.Equal(seen, (Color) readout["color"]);
+			// nothing is drawn ahead of it now: its camera sees the clear target
+			Assert.Equal(Color.clear, (Color) readout["color"]);
 		}
 
 		[Fact]
-		public void EyedropperPicksTheColourSlotOfThePartUnderTheMouse()
+		public void EyedropperPicksThePaintedColourOfEachPartUnderTheMouse()
 		{
 			PartsUI ui = InventoryRun.LoadSandbox();
-			Part plate = InventoryRun.PlacePart(ui, "Plate");
-			// the plate's art puts its faces in colour slot 1, the first that the paint fill writes
-			plate.material.OverrideColor(LorbetorMaterial.SlotName(1), Teal);
 			Camera cam = PlayerManager.desktopPlayer.cameraController.camera;
-			plate.robot.transform.position = cam.transform.position + cam.transform.forward * 8;
-			Transform colorButton = InventoryRun.OpenPaintThemes().parent.Find("PaintModes/Color");
-			colorButton.GetComponent<Toggle>().isOn = true;
-			StandIn.Step();
+			// the two parts are placed where they are seen, apart
+			Part[] parts = { InventoryRun.PlacePart(ui, "Plate"), InventoryRun.PlacePart(ui, "Beam") };
+			for (int i = 0; i < parts.Length; i++)
+				parts[i].transform.position = new Vector3(i * 4 - 2, 1, 0);
+			Color[] colors = { Color.red, Color.yellow };
+			Transform modes = InventoryRun.OpenPaintThemes().parent.Find("PaintModes");
+			LiveRig.Check(modes.Find("VertexFill"));
+			LiveRig.Check(PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable);
+			for (int i = 0; i < parts.Length; i++)
+			{
+				InventoryRun.PickColor(modes.Find("Color"), colors[i]);
+				Input.mousePosition = cam.WorldToScreenPoint(parts[i].transform.position);
+				StandIn.Step(2);
+				InventoryRun.Click();
+				Assert.Equal(colors[i], parts[i].material.GetColor(1));
+			}
+
+			LiveRig.Check(modes.Find("Color"));
 			Transform palette = PlayerManager.desktopPlayer.UI.GetComponentInChildren<ColorPalettePickerUI>().transform;
+			for (int i = 0; i < parts.Length; i++)
+			{
+				InventoryRun.Press(palette, "EyedropperButton");
+				Input.mousePosition = cam.WorldToScreenPoint(parts[i].transform.position);
+				StandIn.Step(5);
+				Assert.Equal(colors[i], palette.Find("VertexEyedropper/Preview/Color").GetComponent<Image>().color);
 
-			InventoryRun.Press(palette, "EyedropperButton");
-			Input.mousePosition = cam.WorldToScreenPoint(plate.transform.position);
-			StandIn.Step(5);
-			Assert.Equal(Teal, palette.Find("VertexEyedropper/Preview/Color").GetComponent<Image>().color);
-
-			InventoryRun.Press(palette, "VertexEyedropper/InputBlocker");
-			Assert.Equal(Teal, palette.GetComponentInChildren<AdvancedColorPicker.ColorPicker>(true).CurrentColor);
-			Assert.False(palette.Find("VertexEyedropper/InputBlocker").gameObject.activeSelf);
+				InventoryRun.Press(palette, "VertexEyedropper/InputBlocker");
+				Assert.Equal(colors[i], palette.GetComponentInChildren<AdvancedColorPicker.ColorPicker>(true).CurrentColor);
+				Assert.False(palette.Find("VertexEyedropper/InputBlocker").gameObject.activeSelf);
+			}
 		}
 	}
 }

@@ -140,10 +140,27 @@ namespace UnityEngine
 			hitInfo = default(RaycastHit);
 			if (m_GameObject == null || !m_GameObject.activeInHierarchy)
 				return false;
-			Vector3[] vertices = sharedMesh.vertices;
-			Vector2[] uv = sharedMesh.uv;
-			Matrix4x4 toWorld = transform.localToWorldMatrix;
+			float dist;
+			int triangle;
+			Vector2 coord;
+			Vector3 normal;
+			if (!RaycastTriangles(sharedMesh, transform.localToWorldMatrix, ray, maxDistance, out dist, out triangle, out coord, out normal))
+				return false;
+			hitInfo = new RaycastHit(this, ray.GetPoint(dist), normal, dist, triangle, coord);
+			return true;
+		}
+
+		/// <summary>The nearest triangle of the mesh, placed in the world by the matrix, that the ray meets within the distance: its index, the texture coordinate there and its normal against the ray.</summary>
+		static internal bool RaycastTriangles(Mesh inMesh, Matrix4x4 toWorld, Ray ray, float maxDistance, out float outDistance, out int outTriangle, out Vector2 outCoord, out Vector3 outNormal)
+		{
+			int[] triangles = inMesh.triangles;
+			Vector3[] vertices = inMesh.vertices;
+			Vector2[] uv = inMesh.uv;
 			bool found = false;
+			outDistance = 0;
+			outTriangle = -1;
+			outCoord = Vector2.zero;
+			outNormal = Vector3.zero;
 			for (int i = 0; i + 2 < triangles.Length; i += 3)
 			{
 				Vector3 a = toWorld.MultiplyPoint3x4(vertices[triangles[i]]);
@@ -163,13 +180,14 @@ namespace UnityEngine
 				if (v < 0 || u + v > 1)
 					continue;
 				float dist = Vector3.Dot(ac, q) / det;
-				if (dist < 0 || dist > maxDistance || (found && dist >= hitInfo.distance))
+				if (dist < 0 || dist > maxDistance || (found && dist >= outDistance))
 					continue;
-				Vector2 coord = uv.Length == vertices.Length ? uv[triangles[i]] * (1 - u - v) + uv[triangles[i + 1]] * u + uv[triangles[i + 2]] * v : Vector2.zero;
-				Vector3 normal = Vector3.Cross(ab, ac).normalized;
-				if (Vector3.Dot(normal, ray.direction) > 0)
-					normal = -normal;
-				hitInfo = new RaycastHit(this, ray.GetPoint(dist), normal, dist, i / 3, coord);
+				outCoord = uv.Length == vertices.Length ? uv[triangles[i]] * (1 - u - v) + uv[triangles[i + 1]] * u + uv[triangles[i + 2]] * v : Vector2.zero;
+				outNormal = Vector3.Cross(ab, ac).normalized;
+				if (Vector3.Dot(outNormal, ray.direction) > 0)
+					outNormal = -outNormal;
+				outDistance = dist;
+				outTriangle = i / 3;
 				found = true;
 			}
 			return found;

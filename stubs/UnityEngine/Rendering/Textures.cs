@@ -1,4 +1,4 @@
-// Stand-in of Unity's textures, render textures and sprites for running Lorbetor off the engine: Texture2D keeps real pixels (PNG in and out); nothing renders into a RenderTexture.
+// Stand-in of Unity's textures, render textures and sprites for running Lorbetor off the engine: Texture2D keeps real pixels (PNG in and out); ReadPixels reads what the camera drawing into the active target sees (Rendered).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,13 +70,13 @@ namespace UnityEngine
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-		/// <summary>Reads from the active render target; nothing renders, so the pixels read are clear.</summary>
+		/// <summary>Reads from the active render target (the screen when none): each pixel is what the camera drawing into it sees there.</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
 		{
 			for (int y = 0; y < (int)source.height; y++)
 				for (int x = 0; x < (int)source.width; x++)
-					SetPixel(destX + x, destY + y, Color.clear);
+					SetPixel(destX + x, destY + y, Rendered.ColorAt(RenderTexture.active, new Vector2(source.x + x + 0.5f, source.y + y + 0.5f)));
 		}
 
 		public byte[] EncodeToPNG() { return Png.Encode(this); }
@@ -298,6 +298,71 @@ namespace UnityEngine
 			{
 				return (inBuffer[inOffset] << 24) | (inBuffer[inOffset + 1] << 16) | (inBuffer[inOffset + 2] << 8) | inBuffer[inOffset + 3];
 			}
+		}
+	}
+
+	/// <summary>
+	/// What is drawn at a pixel of a render target, as cheaply as the stand-in can tell: the camera drawing there (into the texture, or the
+	/// screen's last-drawn camera whose viewport holds the pixel) sees the nearest mesh that the ray through the pixel meets, among the
+	/// enabled renderers on its layers, in its material's colour there: a painted part's colour slot (the red of the vertex colour names
+	/// it: 1 for slot 0, 0.9 for slot 1...) set on the renderer's property block, times its pattern; else the block's or material's
+	/// colour. Where nothing is met, or no camera draws, the pixel is clear.
+	/// </summary>
+	static internal class Rendered
+	{
+		static public Color ColorAt(RenderTexture inTarget, Vector2 inPixel)
+		{
+			Camera camera = null;
+			foreach (Camera cam in StandIn.FindAll(typeof(Camera), false))
+			{
+				if (cam.isActiveAndEnabled && cam.targetTexture == inTarget && cam.pixelRect.Contains(inPixel) && (camera == null || cam.depth >= camera.depth))
+					camera = cam;
+			}
+			return camera != null ? ColorSeen(camera, camera.ScreenPointToRay(inPixel)) : Color.clear;
+		}
+
+		static private Color ColorSeen(Camera inCamera, Ray inRay)
+		{
+			Color color = Color.clear;
+			float nearest = inCamera.farClipPlane;
+			foreach (Renderer renderer in StandIn.FindAll(typeof(Renderer), false))
+			{
+				MeshFilter filter = renderer.GetComponent<MeshFilter>();
+				Mesh mesh = filter != null ? filter.sharedMesh : renderer is SkinnedMeshRenderer skinned ? skinned.sharedMesh : null;
+				float dist;
+				int triangle;
+				Vector2 coord;
+				Vector3 normal;
+				if (mesh == null || !renderer.isVisible || (inCamera.cullingMask & (1 << renderer.gameObject.layer)) == 0
+					|| !renderer.bounds.IntersectRay(inRay, out dist) || dist >= nearest
+					|| !MeshCollider.RaycastTriangles(mesh, renderer.transform.localToWorldMatrix, inRay, nearest, out dist, out triangle, out coord, out normal))
+					continue;
+				nearest = dist;
+				color = MaterialColor(renderer, mesh, triangle, coord);
+			}
+			return color;
+		}
+
+		static private Color MaterialColor(Renderer inRenderer, Mesh inMesh, int inTriangle, Vector2 inCoord)
+		{
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			inRenderer.GetPropertyBlock(block);
+			Color[] colors = inMesh.colors;
+			int vertex = inMesh.triangles[inTriangle * 3];
+			string slot = vertex < colors.Length ? "_Color" + Mathf.RoundToInt((1 - colors[vertex].r) * 10) : null;
+			if (slot != null && block.m_Sheet.Has(slot))
+			{
+				Texture2D pattern = block.GetTexture("_PatternTex") as Texture2D;
+				return block.GetColor(slot) * (pattern != null ? pattern.GetPixel((int)(inCoord.x * pattern.width), (int)(inCoord.y * pattern.height)) : Color.white);
+			}
+			if (block.m_Sheet.Has("_BaseColor"))
+				return block.GetColor("_BaseColor");
+			if (block.m_Sheet.Has("_Color"))
+				return block.GetColor("_Color");
+			Material material = inRenderer.sharedMaterial;
+			if (material == null)
+				return Color.white;
+			return material.HasProperty("_BaseColor") ? material.GetColor("_BaseColor") : material.color;
 		}
 	}
 
