@@ -12,20 +12,12 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private void BuildRuleScriptLevel(Scene scene)
 		{
-			GameObject scripting = new GameObject("RuleScript");
-			RSSystem system = scripting.AddComponent<RSSystem>();
-			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
-			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
-			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
-			StandIn.Set(system, "m_SceneId", "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55");
-			StandIn.Set(system, "m_InitializeOnAwake", false);
-
 			GameObject root = new GameObject("Level");
 			root.AddComponent<PreloadController>();
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
 			BuildLevelPlayers(root, "RuleScriptLevel");
-			StandIn.Set(root.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+			BuildRuleScriptSystem(root, "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55");
 
 			GameObject counter = ScriptEntity("Counter", "RuleScriptLevel/Counter");
 			RSCounter count = counter.AddComponent<RSCounter>();
@@ -117,6 +109,19 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>An RSEntity named for lookups, with the rule table shipped under Resources/RuleTables at the given path.</summary>
+		/// <summary>A scene's rule-script system, started by the scene's preload.</summary>
+		static private void BuildRuleScriptSystem(GameObject root, string sceneId)
+		{
+			GameObject scripting = new GameObject("RuleScript");
+			RSSystem system = scripting.AddComponent<RSSystem>();
+			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
+			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
+			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
+			StandIn.Set(system, "m_SceneId", sceneId);
+			StandIn.Set(system, "m_InitializeOnAwake", false);
+			StandIn.Set(root.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+		}
+
 		static private GameObject ScriptEntity(string name, string table)
 		{
 			GameObject go = new GameObject(name);

@@ -14,11 +14,12 @@ namespace Lorbetor.Tests
 			GameSettings.ResetAll();
 		}
 
-		/// <summary>The main menu's scenery settles, the results scroll the level's snapshots, the debug tools count and log.</summary>
+		/// <summary>The main menu plays its music and its scenery settles, the results scroll the level's snapshots, the debug tools count and log.</summary>
 		[Fact]
 		public void MenuScenerySettlesResultsScrollSnapshotsAndDebugToolsShow()
 		{
 			OpenChallenges();
+			Assert.True(Field<Beaudio.AudioHandle>(Object.FindObjectOfType<MainMenuMusic>(), "m_Music").IsPlaying());
 			GameObject box = GameObject.Find("CardboardBox0");
 			Vector3 start = box.transform.position;
 			box.transform.position = new Vector3(start.x, -20, start.z);
