@@ -305,6 +305,7 @@ namespace Lorbetor.Host
 			RectTransform holder = UI(go, "Holder");
 			StandIn.Set(pause, "m_Holder", holder.gameObject);
 			StandIn.Set(pause, "m_CanvasGroup", holder.gameObject.AddComponent<CanvasGroup>());
+			StandIn.Set(pause, "m_PausePlayspace", false);
 			Transform pauseButtons = WirePause(pause, false);
 			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
 			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));

@@ -7,22 +7,15 @@ using UnityEngine.SceneManagement;
 namespace Lorbetor.Tests
 {
 	/// <summary>
-	/// Starts the players as a challenge scene does (the game booted, the players built, then ActivatePlayer as
-	/// ChallengeManager calls it), and drives them with the mouse and keys.
+	/// Reaches the players from the game's start (the sandbox, or the headset's main menu), and drives them with the mouse and keys.
 	/// </summary>
 	static public class PlayerRun
 	{
-		/// <summary>The players on the desktop; the settings are a fresh install's.</summary>
+		/// <summary>The players on the desktop, in the sandbox played from the main menu; the settings are a fresh install's.</summary>
 		static public PlayerManager Players()
 		{
-			GameRun.BootToMainMenu();
-			GameSettings.ResetAll();
-			PlayerManager manager = Scenes.BuildPlayers();
-			StandIn.Step();
-			Routine.Start(manager, PlayerManager.ActivatePlayer());
-			GameRun.StepUntil(() => PlayerManager.activePlayer != null, 10);
-			StandIn.Step();
-			return manager;
+			Workshop();
+			return Object.FindObjectOfType<PlayerManager>();
 		}
 
 		/// <summary>The sandbox with the players in it, played from the main menu on the desktop.</summary>
