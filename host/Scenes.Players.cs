@@ -61,9 +61,9 @@ namespace Lorbetor.Host
 			StandIn.Set(translate, "m_ZHandle", GizmoHandle(translate, "Z", Vector3.zero, Vector3.forward));
 
 			RotateGizmoControl rotate = GizmoControl<RotateGizmoControl>(gizmo, "Rotate");
-			StandIn.Set(rotate, "m_XHandle", GizmoHandle(rotate, "X", Vector3.zero, Vector3.right));
-			StandIn.Set(rotate, "m_YHandle", GizmoHandle(rotate, "Y", Vector3.zero, Vector3.up));
-			StandIn.Set(rotate, "m_ZHandle", GizmoHandle(rotate, "Z", Vector3.zero, Vector3.forward));
+			StandIn.Set(rotate, "m_XHandle", GizmoRing(rotate, "X", Vector3.right));
+			StandIn.Set(rotate, "m_YHandle", GizmoRing(rotate, "Y", Vector3.up));
+			StandIn.Set(rotate, "m_ZHandle", GizmoRing(rotate, "Z", Vector3.forward));
 
 			ResizeGizmoControl resize = GizmoControl<ResizeGizmoControl>(gizmo, "Resize");
 			StandIn.Set(resize, "m_XNegHandle", GizmoHandle(resize, "XNeg", Vector3.left, Vector3.left));
@@ -91,16 +91,56 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// A handle of a gizmo control at the given offset, facing along the given axis; the arrow (the collider the
-		/// hand hovers) lies one unit out along it. The translate arrows sit on the gizmo's center and point outwards.
+		/// hand hovers) lies one unit out along it. The translate arrows sit on the gizmo's center and point outwards;
+		/// the pivot handle is a small ball at the center.
 		/// </summary>
 		static private GameObject GizmoHandle(GizmoControl inControl, string name, Vector3 inOffset, Vector3 inAxis)
 		{
-			GameObject go = Child(inControl.gameObject, name);
+			GameObject go = GizmoHandle(inControl, name, inAxis);
 			go.transform.localPosition = inOffset;
-			go.transform.localRotation = Quaternion.LookRotation(inAxis, Mathf.Abs(inAxis.y) > 0.5f ? Vector3.forward : Vector3.up);
 			GameObject arrow = Child(go, "Arrow");
-			arrow.transform.localPosition = inOffset == Vector3.zero && inAxis != Vector3.forward ? Vector3.forward : Vector3.zero;
-			arrow.AddComponent<SphereCollider>().radius = 0.2f;
+			arrow.layer = go.layer;
+			bool pivot = name == "Pivot";
+			arrow.transform.localPosition = inOffset == Vector3.zero && !pivot ? Vector3.forward : Vector3.zero;
+			arrow.AddComponent<SphereCollider>().radius = 0.05f;
+			return go;
+		}
+
+		/// <summary>
+		/// A rotate ring about the given axis, round the gizmo's center: the handle faces along the axis (the axis the
+		/// control turns about) and the ring lies across it, a flat band of triangles that the hover raycast meets.
+		/// </summary>
+		static private GameObject GizmoRing(GizmoControl inControl, string name, Vector3 inAxis)
+		{
+			const int segments = 32;
+			const float inner = 0.9f, outer = 1.1f;
+			GameObject go = GizmoHandle(inControl, name, inAxis);
+			Vector3[] vertices = new Vector3[segments * 2];
+			int[] triangles = new int[segments * 6];
+			for (int i = 0; i < segments; i++)
+			{
+				float angle = i * Mathf.PI * 2 / segments;
+				Vector3 dir = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0);
+				vertices[i * 2] = dir * inner;
+				vertices[i * 2 + 1] = dir * outer;
+				int next = (i + 1) % segments * 2;
+				int[] quad = { i * 2, i * 2 + 1, next + 1, i * 2, next + 1, next };
+				System.Array.Copy(quad, 0, triangles, i * 6, 6);
+			}
+			Mesh mesh = new Mesh() { name = "Ring", vertices = vertices, triangles = triangles };
+			GameObject ring = Child(go, "Ring");
+			ring.layer = go.layer;
+			ring.AddComponent<MeshFilter>().sharedMesh = mesh;
+			ring.AddComponent<MeshCollider>().sharedMesh = mesh;
+			return go;
+		}
+
+		/// <summary>A gizmo handle facing along the axis, on the gizmo layer (above the parts for the hover); hovering it lights it.</summary>
+		static private GameObject GizmoHandle(GizmoControl inControl, string name, Vector3 inAxis)
+		{
+			GameObject go = Child(inControl.gameObject, name);
+			go.layer = LayerMask.NameToLayer("Gizmo");
+			go.transform.localRotation = Quaternion.LookRotation(inAxis, Mathf.Abs(inAxis.y) > 0.5f ? Vector3.forward : Vector3.up);
 			Interactable interactable = go.AddComponent<Interactable>();
 			GizmoHandle handle = go.AddComponent<GizmoHandle>();
 			StandIn.Set(handle, "m_Control", inControl);

@@ -118,29 +118,48 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 
-		/// <summary>
-		/// The desktop player drags a gizmo handle: the mouse over the handle, the hand hovering it (what the hover
-		/// raycast finds), the button down, the mouse moved to where the handle is to go, the button up.
-		/// </summary>
-		static public void DragHandle(DesktopPlayer inPlayer, Transform inHandle, Vector3 inMove)
+		/// <summary>Where the point shows on the desktop player's screen.</summary>
+		static public Vector3 OnScreen(DesktopPlayer inPlayer, Vector3 inAt)
 		{
-			Camera cam = inPlayer.cameraController.camera;
-			Interactable interactable = inHandle.GetComponent<Interactable>();
-			Vector3 from = inHandle.GetComponentInChildren<Collider>().transform.position;
-			Input.mousePosition = cam.WorldToScreenPoint(from);
-			inPlayer.hand.HoverLock(interactable);
+			Vector3 screen = inPlayer.cameraController.camera.WorldToScreenPoint(inAt);
+			return new Vector3(screen.x, screen.y, 0);
+		}
+
+		/// <summary>The mouse over the point in the desktop player's view: the hand hovers what its raycast finds there.</summary>
+		static public void Point(DesktopPlayer inPlayer, Vector3 inAt)
+		{
+			Input.mousePosition = OnScreen(inPlayer, inAt);
+			StandIn.Step();
+		}
+
+		/// <summary>
+		/// The desktop player drags with the left button from one point of the view to another: the mouse over the first,
+		/// the button down, the mouse just past the drag threshold, then on to the end in the given number of moves, the
+		/// button up.
+		/// </summary>
+		static public void Drag(DesktopPlayer inPlayer, Vector3 inFrom, Vector3 inTo, int inMoves = 1)
+		{
+			Point(inPlayer, inFrom);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
-			// just past the drag threshold first, then on to the end
-			Vector3 end = cam.WorldToScreenPoint(from + inMove);
-			Input.mousePosition += (end - Input.mousePosition).normalized * 12;
+			Vector3 start = Input.mousePosition, end = OnScreen(inPlayer, inTo);
+			Input.mousePosition += (end - start).normalized * 12;
 			StandIn.Step();
-			Input.mousePosition = end;
-			StandIn.Step(2);
+			for (int i = 1; i <= inMoves; i++)
+			{
+				Input.mousePosition = Vector3.Lerp(start, end, (float) i / inMoves);
+				StandIn.Step();
+			}
+			StandIn.Step();
 			StandIn.ReleaseKey(KeyCode.Mouse0);
-			StandIn.Step();
-			inPlayer.hand.HoverUnlock(interactable);
-			StandIn.Step();
+			StandIn.Step(2);
+		}
+
+		/// <summary>The desktop player drags a gizmo handle: the mouse over the handle, dragged to where the handle is to go.</summary>
+		static public void DragHandle(DesktopPlayer inPlayer, Transform inHandle, Vector3 inMove)
+		{
+			Vector3 from = inHandle.GetComponentInChildren<Collider>().transform.position;
+			Drag(inPlayer, from, from + inMove);
 		}
 
 		/// <summary>

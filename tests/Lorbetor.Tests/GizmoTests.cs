@@ -1,0 +1,37 @@
+using UnityEngine;
+using Xunit;
+
+namespace Lorbetor.Tests
+{
+	/// <summary>The desktop build tools' selection and gizmos, played with the mouse in the sandbox.</summary>
+	public class GizmoTests
+	{
+		[Fact]
+		public void RotateGizmoTurnsTheSelectedPartByADragOfItsRing()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 0));
+
+			// the rotate tool: a click on the beam selects it, and the rings show round it
+			PlayerRun.Tap(KeyCode.Alpha3);
+			PlayerRun.Point(player, beam.transform.position);
+			Assert.Same(beam.interactable, player.hand.hoveringInteractable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.True(beam.isSelected);
+			Transform ring = TransformGizmo.I.transform.Find("Rotate/Y");
+			Assert.True(ring.gameObject.activeInHierarchy);
+
+			// the mouse on the ring a quarter turn round it: the beam turns with it about the vertical, as one edit
+			Vector3 center = TransformGizmo.I.transform.position;
+			float side = ring.lossyScale.x * Mathf.Sqrt(0.5f);
+			Vector3 from = center + new Vector3(-side, 0, -side), to = center + new Vector3(side, 0, -side);
+			PlayerRun.Point(player, from);
+			Assert.Same(ring.gameObject, player.hand.hoveringInteractable.gameObject);
+			PlayerRun.Drag(player, from, to, 4);
+			Assert.True(Vector3.Angle(Vector3.forward, beam.transform.right) < 0.1f, beam.transform.right.ToString());
+			Assert.True(Vector3.Angle(Vector3.up, beam.transform.up) < 0.1f);
+			Assert.True(manager.canUndo);
+		}
+	}
+}
