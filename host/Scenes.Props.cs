@@ -10,7 +10,7 @@ using UnityEngine.UI;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// A level of props (not in the SceneLoaderConfig; the tests register it): its robot space (the Playspace with its live mode),
+	/// A level of props (on the main menu's scene list): its robot space (the Playspace with its live mode),
 	/// the damages HUD, a valuable vase that breaks into pieces, the lab door with its handle, the course gadgets
 	/// (a button that fires a confetti cannon and calls an elevator, a moving platform, the light slider, a turret),
 	/// the cafe (a cup of coffee under a coffee filler and a cream filler), a row of test vases that the `destructible`
@@ -331,7 +331,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The cafe's rule-script pieces: the cup's entity, whose rule table (Resources/RuleTables/Props/Cup) turns its liquid
-		/// to cream when a condiment shaker is shaken; the shaker; the espresso machine's valve, whose turns count on its counter;
+		/// to cream when a condiment shaker is shaken; the shaker; the espresso machine's valve, whose turns count on its counter
+		/// (its rule table, Resources/RuleTables/Props/Espresso, completes the main objective's tier on the first);
 		/// and the espresso glass, whose liquid takes the coffee's tint while that counter is above nothing.
 		/// </summary>
 		static private void BuildCafeMachines(GameObject inCafe, LiquidSpiller inCup)
@@ -357,7 +358,7 @@ namespace Lorbetor.Host
 			machine.transform.localPosition = new Vector3(-2, 1, 0);
 			Rigidbody stem = Child<Rigidbody>(machine, "Stem");
 			stem.isKinematic = true;
-			GameObject valve = ScriptEntity("EspressoValve", null);
+			GameObject valve = ScriptEntity("EspressoValve", "Props/Espresso");
 			valve.transform.SetParent(machine.transform, false);
 			HingeJoint hinge = valve.AddComponent<HingeJoint>();
 			hinge.axis = Vector3.forward;

@@ -92,12 +92,14 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void EspressoValveTurnedCountsItsTurnsAndTintsTheEspresso()
+		public void EspressoValveTurnedCountsItsTurnsTintsTheEspressoAndCompletesTheMainObjective()
 		{
 			PropsRun.Open();
 			PropsRun.SetLive(true);
 			RSCounter turns = PropsRun.Find<RSCounter>("EspressoValve");
 			LiquidMixer espresso = PropsRun.Find<LiquidMixer>("Espresso");
+			RSTieredObjective coffee = PropsRun.Find<RSTieredObjective>("MakeCoffee");
+			Assert.False(coffee.IsComplete());
 
 			for (int i = 0; i < 20; i++)
 			{
@@ -109,6 +111,7 @@ namespace Lorbetor.Tests
 
 			Assert.Equal(60, turns.CurrentValue());
 			Assert.Equal(espresso.tintFillColor, espresso.liquidMaterial.material.GetColor("_Tint"));
+			Assert.True(coffee.IsComplete());
 		}
 	}
 }
