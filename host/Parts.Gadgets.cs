@@ -106,6 +106,19 @@ namespace Lorbetor.Host
 				new PropertyMetadata[] { NameProperty(), Property<FlipPropertyMetadata>("isFlipped", "Flip"), AlwaysOnProperty(), SliderProperty("power", "Power", 1, 10, 1) });
 		}
 
+		/// <summary>
+		/// Makes a level's small prop body what a vacuum can take (its bag swallows it live and gives it back): its renderer, hidden
+		/// when a duster dusts it, and the dust it sheds then; all back when the level leaves live mode.
+		/// </summary>
+		static public Vacuumable MakeVacuumable(Rigidbody inBody)
+		{
+			inBody.gameObject.AddComponent<MeshRenderer>();
+			Vacuumable vacuumable = inBody.gameObject.AddComponent<Vacuumable>();
+			vacuumable.objCollider = inBody.GetComponent<Collider>();
+			vacuumable.ps = Scenes.Child<ParticleSystem>(inBody.gameObject, "Dust");
+			return vacuumable;
+		}
+
 		/// <summary>An attractor: pulls or pushes by its seven-way signal, showing which by its icons.</summary>
 		static public PartMetadata Attractor()
 		{

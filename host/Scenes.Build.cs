@@ -66,7 +66,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Builds the Playspace (with the play and stop buttons' SetLiveMode), its build zone, the RobotManager,
-		/// the SnapArbiter, the autosave preloader and the colour sampler under the given root.
+		/// the SnapArbiter, the GearArbiter (which meshes live gears whose teeth meet), the autosave preloader and the colour sampler under the given root.
 		/// </summary>
 		static public RobotManager BuildRobotSpace(GameObject inRoot)
 		{
@@ -79,6 +79,7 @@ namespace Lorbetor.Host
 			SnapPreviewPool previewPool = BuildSnapPreviewPool(inRoot);
 			SnapArbiter arbiter = Child<SnapArbiter>(inRoot, "SnapArbiter");
 			StandIn.Set(arbiter, "m_PreviewPool", previewPool);
+			Child<GearArbiter>(inRoot, "GearArbiter");
 
 			RobotManager manager = AddRobotManager(inRoot);
 			StandIn.Set(manager.gameObject.AddComponent<AutosavePreloader>(), "m_Manager", manager);

@@ -161,6 +161,7 @@ namespace Lorbetor.Host
 			DesktopUI ui = BuildDesktopUI(go);
 
 			Camera cam = Child<Camera>(go, "Camera");
+			cam.tag = "MainCamera";
 			DesktopCamera desktopCam = cam.gameObject.AddComponent<DesktopCamera>();
 			StandIn.Set(desktopCam, "m_Camera", cam);
 			StandIn.Set(desktopCam, "m_Viewport", ui.viewport);

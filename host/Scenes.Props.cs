@@ -31,6 +31,7 @@ namespace Lorbetor.Host
 
 			BuildDamagesHUD(root);
 			DestructibleObject vase = BuildDestructible(root, "Vase", new Vector3(2, 0, 0), 25f, 5f, 2);
+			Parts.MakeVacuumable(vase.GetComponentInChildren<Rigidbody>());
 			BuildDoor(root);
 			BuildCourse(root);
 			BuildCafe(root);

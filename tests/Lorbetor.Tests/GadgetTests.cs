@@ -96,5 +96,56 @@ namespace Lorbetor.Tests
 			Vector3 force = (Vector3) sensor.controllable.scriptHook.readoutData["force"];
 			Assert.Equal(plate.mass * Physics.gravity.magnitude, force.magnitude, 3);
 		}
+
+		[Fact]
+		public void LiveTwoGearsWhoseTeethMeetMeshAndStayMeshedAsTheyTurn()
+		{
+			LiveRig.OpenSandbox();
+			Part left = LiveRig.Spawn("Gear", new Vector3(0, 4, 0));
+			Part right = LiveRig.Spawn("Gear", new Vector3(2.15f, 4, 0));
+			LiveRig.SetLive(true);
+			Rigidbody[] bodies = { left.roBit.rigidbody, right.roBit.rigidbody };
+			ConfigurableJoint mesh = Assert.Single(bodies.SelectMany((b) => b.GetComponents<ConfigurableJoint>()));
+			Assert.Contains(mesh.connectedBody, bodies);
+			Vector3 contact = new Vector3(1.075f, 4, 0);
+			Assert.True(Vector3.Distance(mesh.transform.TransformPoint(mesh.anchor), contact) < 0.1f);
+			Assert.True(Vector3.Distance(mesh.connectedBody.transform.TransformPoint(mesh.connectedAnchor), contact) < 0.1f);
+
+			// one turns the other the other way, as the joint drives it; the teeth that meet move round both
+			bodies[0].transform.RotateAround(left.transform.position, Vector3.forward, 20);
+			bodies[1].transform.RotateAround(right.transform.position, Vector3.forward, -20);
+			StandIn.Step(3);
+			Assert.True(Vector3.Distance(mesh.transform.TransformPoint(mesh.anchor), contact) < 0.1f);
+			Assert.True(Vector3.Distance(mesh.connectedBody.transform.TransformPoint(mesh.connectedAnchor), contact) < 0.1f);
+
+			LiveRig.SetLive(false);
+			Assert.Empty(bodies.Where((b) => b != null).SelectMany((b) => b.GetComponents<ConfigurableJoint>()));
+		}
+
+		[Fact]
+		public void LiveTheVacuumsBagSwallowsTheSmallPropAtItsMouthAndGivesItBackWhenTurnedOff()
+		{
+			PropsRun.Open();
+			Rigidbody vase = PropsRun.Find<Vacuumable>("Vase/Full").GetComponent<Rigidbody>();
+			Vector3 home = vase.position;
+			Part battery = LiveRig.Spawn("Battery", new Vector3(-2, 3, 0));
+			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(0, 3, 0));
+			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
+			PropsRun.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			StandIn.PressKey(KeyCode.DownArrow);
+			StandIn.Step(3);
+
+			// the suction pulls it into the mouth
+			PropsRun.Push(vase, vacuum.GetComponentInChildren<VacuumBag>());
+			StandIn.Step(20);
+			Assert.False(vase.gameObject.activeSelf);
+			Assert.True(vacuum.GetComponentInChildren<VacuumBag>(true).HasPropsInside());
+
+			LiveRig.Release(KeyCode.DownArrow);
+			Assert.True(vase.gameObject.activeSelf);
+			Assert.True(vase.position == home);
+		}
 	}
 }

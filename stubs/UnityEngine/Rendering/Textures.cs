@@ -74,9 +74,10 @@ namespace UnityEngine
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
 		{
+			Rendered target = new Rendered(RenderTexture.active, source);
 			for (int y = 0; y < (int)source.height; y++)
 				for (int x = 0; x < (int)source.width; x++)
-					SetPixel(destX + x, destY + y, Rendered.ColorAt(RenderTexture.active, new Vector2(source.x + x + 0.5f, source.y + y + 0.5f)));
+					SetPixel(destX + x, destY + y, target.ColorAt(new Vector2(source.x + x + 0.5f, source.y + y + 0.5f)));
 		}
 
 		public byte[] EncodeToPNG() { return Png.Encode(this); }
@@ -302,40 +303,92 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// What is drawn at a pixel of a render target, as cheaply as the stand-in can tell: the camera drawing there (into the texture, or the
-	/// screen's last-drawn camera whose viewport holds the pixel) sees the nearest mesh that the ray through the pixel meets, among the
-	/// enabled renderers on its layers, in its material's colour there: a painted part's colour slot (the red of the vertex colour names
-	/// it: 1 for slot 0, 0.9 for slot 1...) set on the renderer's property block, times its pattern; else the block's or material's
-	/// colour. Where nothing is met, or no camera draws, the pixel is clear.
+	/// What is drawn on a rectangle of a render target, as cheaply as the stand-in can tell: at each pixel, the camera drawing there (into
+	/// the texture, or the screen's last-drawn camera whose viewport holds the pixel: the deepest, the main camera of equals) sees the nearest mesh that the ray through the pixel
+	/// meets, among the enabled renderers on its layers, in its material's colour there: a painted part's colour slot (the red of the
+	/// vertex colour names it: 1 for slot 0, 0.9 for slot 1...) set on the renderer's property block, times its pattern; else the
+	/// block's or material's colour. Where nothing is met, or no camera draws, the pixel is clear.
 	/// </summary>
-	static internal class Rendered
+	internal sealed class Rendered
 	{
-		static public Color ColorAt(RenderTexture inTarget, Vector2 inPixel)
+		private readonly List<Camera> m_Cameras = new List<Camera>();
+		private readonly Dictionary<Camera, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)>> m_Seen = new Dictionary<Camera, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)>>();
+
+		/// <summary>The cameras drawing into the target over the rectangle, last drawn first, and the meshes each one's view holds there.</summary>
+		public Rendered(RenderTexture inTarget, Rect inRect)
 		{
-			Camera camera = null;
 			foreach (Camera cam in StandIn.FindAll(typeof(Camera), false))
 			{
-				if (cam.isActiveAndEnabled && cam.targetTexture == inTarget && cam.pixelRect.Contains(inPixel) && (camera == null || cam.depth >= camera.depth))
-					camera = cam;
+				if (cam.isActiveAndEnabled && cam.targetTexture == inTarget && cam.pixelRect.Overlaps(inRect))
+					m_Cameras.Add(cam);
 			}
-			return camera != null ? ColorSeen(camera, camera.ScreenPointToRay(inPixel)) : Color.clear;
+			m_Cameras.Sort((a, b) => b.depth != a.depth ? b.depth.CompareTo(a.depth) : b.CompareTag("MainCamera").CompareTo(a.CompareTag("MainCamera")));
+			if (m_Cameras.Count == 0)
+				return;
+			List<Renderer> renderers = new List<Renderer>();
+			foreach (Renderer renderer in StandIn.FindAll(typeof(Renderer), false))
+				renderers.Add(renderer);
+			foreach (Camera cam in m_Cameras)
+			{
+				List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)> seen = new List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)>();
+				foreach (Renderer renderer in renderers)
+				{
+					MeshFilter filter = renderer.GetComponent<MeshFilter>();
+					Mesh mesh = filter != null ? filter.sharedMesh : renderer is SkinnedMeshRenderer skinned ? skinned.sharedMesh : null;
+					Rect onScreen;
+					if (mesh != null && renderer.isVisible && (cam.cullingMask & (1 << renderer.gameObject.layer)) != 0 && OnScreen(cam, renderer.bounds, out onScreen) && onScreen.Overlaps(inRect))
+						seen.Add((renderer, mesh, onScreen, renderer.bounds, renderer.transform.localToWorldMatrix));
+				}
+				m_Seen[cam] = seen;
+			}
 		}
 
-		static private Color ColorSeen(Camera inCamera, Ray inRay)
+		/// <summary>The screen rectangle that the bounds cover, if any of them is ahead of the camera (the whole target when some of them is behind it).</summary>
+		static private bool OnScreen(Camera inCamera, Bounds inBounds, out Rect outRect)
+		{
+			outRect = inCamera.pixelRect;
+			Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
+			bool ahead = false, behind = false;
+			for (int i = 0; i < 8; i++)
+			{
+				Vector3 corner = inBounds.center + Vector3.Scale(inBounds.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+				Vector3 point = inCamera.WorldToScreenPoint(corner);
+				if (point.z <= 0)
+				{
+					behind = true;
+					continue;
+				}
+				ahead = true;
+				min = new Vector2(Mathf.Min(min.x, point.x), Mathf.Min(min.y, point.y));
+				max = new Vector2(Mathf.Max(max.x, point.x), Mathf.Max(max.y, point.y));
+			}
+			if (!behind)
+				outRect = new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
+			return ahead;
+		}
+
+		public Color ColorAt(Vector2 inPixel)
+		{
+			foreach (Camera cam in m_Cameras)
+			{
+				if (cam.pixelRect.Contains(inPixel))
+					return ColorSeen(cam, m_Seen[cam], cam.ScreenPointToRay(inPixel), inPixel);
+			}
+			return Color.clear;
+		}
+
+		static private Color ColorSeen(Camera inCamera, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)> inSeen, Ray inRay, Vector2 inPixel)
 		{
 			Color color = Color.clear;
 			float nearest = inCamera.farClipPlane;
-			foreach (Renderer renderer in StandIn.FindAll(typeof(Renderer), false))
+			foreach ((Renderer renderer, Mesh mesh, Rect onScreen, Bounds bounds, Matrix4x4 toWorld) in inSeen)
 			{
-				MeshFilter filter = renderer.GetComponent<MeshFilter>();
-				Mesh mesh = filter != null ? filter.sharedMesh : renderer is SkinnedMeshRenderer skinned ? skinned.sharedMesh : null;
 				float dist;
 				int triangle;
 				Vector2 coord;
 				Vector3 normal;
-				if (mesh == null || !renderer.isVisible || (inCamera.cullingMask & (1 << renderer.gameObject.layer)) == 0
-					|| !renderer.bounds.IntersectRay(inRay, out dist) || dist >= nearest
-					|| !MeshCollider.RaycastTriangles(mesh, renderer.transform.localToWorldMatrix, inRay, nearest, out dist, out triangle, out coord, out normal))
+				if (!onScreen.Contains(inPixel) || !bounds.IntersectRay(inRay, out dist) || dist >= nearest
+					|| !MeshCollider.RaycastTriangles(mesh, toWorld, inRay, nearest, out dist, out triangle, out coord, out normal))
 					continue;
 				nearest = dist;
 				color = MaterialColor(renderer, mesh, triangle, coord);
