@@ -50,9 +50,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A scripted scene with two people: Alex (who would walk a path) and Billie, Billie's cup, and a director whose
+		/// A scripted scene with two people: Alex (who would walk a path, a mug in her hand) and Billie, Billie's cup, and a director whose
 		/// rule table (Resources/RuleTables/HumanStage) drives them through RSHuman's actions and hears their triggers,
-		/// counting speeches and mood changes and flagging a shutdown.
+		/// counting speeches and mood changes and flagging a shutdown; the bool of their talk has them converse.
 		/// </summary>
 		static private void BuildHumanStage(Scene scene)
 		{
@@ -69,7 +69,8 @@ namespace Lorbetor.Host
 			cup.AddComponent<Rigidbody>();
 			cup.AddComponent<BoxCollider>();
 			HumanLevelEntity("Director", "HumanStage/Director");
-			HumanLevelEntity("Talking", "HumanStage/Talking").AddComponent<RSBool>();
+			GameObject talking = HumanLevelEntity("Talking", "HumanStage/Talking");
+			talking.AddComponent<RSBool>();
 			foreach (string counter in new[] { "Spoken", "MoodChanges" })
 			{
 				RSCounter count = HumanLevelEntity(counter, null).AddComponent<RSCounter>();
@@ -78,6 +79,13 @@ namespace Lorbetor.Host
 			}
 			HumanLevelEntity("ShutdownHeard", null).AddComponent<RSBool>();
 			cup.AddComponent<HumanCatchable>();
+
+			// while the two may talk, they look at each other and speak in turns
+			HumanConversationBehaviour conversation = talking.AddComponent<HumanConversationBehaviour>();
+			StandIn.Set(conversation, "m_Bool", talking.GetComponent<RSBool>());
+			StandIn.Set(conversation, "m_FirstHuman", GameObject.Find("Alex").GetComponent<HumanAdultController>());
+			StandIn.Set(conversation, "m_SecondHuman", GameObject.Find("Billie").GetComponent<HumanAdultController>());
+			BuildHeldMug(GameObject.Find("Alex").GetComponent<HumanAdultController>());
 
 			// Billie counts down aloud from live mode's start
 			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
@@ -90,6 +98,29 @@ namespace Lorbetor.Host
 			bench.AddComponent<SeatTriggerZone>();
 
 			RegisterHumanLevelEntities(scene, entities);
+		}
+
+		/// <summary>
+		/// Alex's mug, held in her left hand as the editor places a held item: a fixed joint to the hand that a hard knock breaks
+		/// (its destructible joint puts it back on stop, and the held item takes the new joint), whose rule table
+		/// (Resources/RuleTables/HumanStage/Mug) has her look at it when it breaks.
+		/// </summary>
+		static private void BuildHeldMug(HumanAdultController inHuman)
+		{
+			HumanHand hand = inHuman.IOBehaviours.body.hands.left;
+			GameObject mug = HumanLevelEntity("Mug", "HumanStage/Mug");
+			mug.transform.SetParent(hand.transform, false);
+			mug.transform.localPosition = new Vector3(0, 0, -0.1f);
+			mug.AddComponent<Rigidbody>();
+			mug.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+			FixedJoint joint = mug.AddComponent<FixedJoint>();
+			joint.connectedBody = hand.GetComponent<Rigidbody>();
+			joint.breakForce = 100;
+			mug.AddComponent<DestructibleJoint>().damageAmount = 5;
+			HumanHoldableItem item = mug.AddComponent<HumanHoldableItem>();
+			item.Validate();
+			hand.SetInitialHeldItem(item);
+			((ICacheRefs) mug.AddComponent<RSBreakableJoint>()).CacheRefs();
 		}
 
 		/// <summary>An entity of a level with people, named for lookups, with its rule table from Resources/RuleTables.</summary>

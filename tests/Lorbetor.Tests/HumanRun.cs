@@ -63,6 +63,14 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
+		/// <summary>The physics engine breaks the joint under a force past its limit: it sends OnJointBreak to the joint's object, then destroys the joint.</summary>
+		static public void BreakJoint(Joint inJoint)
+		{
+			StandIn.Raise(inJoint.gameObject, "OnJointBreak", inJoint.breakForce);
+			Object.Destroy(inJoint);
+			StandIn.Step();
+		}
+
 		static public bool PenaltyActive(GlobalPenalty inPenalty)
 		{
 			PenaltyData data = Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList").data.First((d) => d.key == inPenalty).data;

@@ -192,13 +192,49 @@ namespace Lorbetor.Tests
 			Assert.Equal(FacialAnimationKey.SpeakHappy, billie.Controllers.faceController.currentExpression);
 			Assert.Equal(HumanRun.Entity<Transform>("Cup"), billie.Controllers.gazeController.currentTarget.target);
 			Assert.Equal(HumanRun.Entity<HumanHoldableItem>("Cup"), billie.IOBehaviours.body.hands.right.HeldItem);
-			Assert.Equal(1, HumanRun.Entity<RSCounter>("Spoken").CurrentValue());
+			// the two also speak in turns while they may talk: Billie's line is at least the first
+			int spoken = HumanRun.Entity<RSCounter>("Spoken").CurrentValue();
+			Assert.True(spoken >= 1);
 
 			GameRun.StepUntil(() => HumanRun.Entity<RSBool>("ShutdownHeard").CurrentValue(), 60 * 5);
 			Assert.True(HumanRun.Entity<RSBool>("Talking").CurrentValue());
 			Assert.True(billie.isInShutdownMode);
-			Assert.Equal(2, HumanRun.Entity<RSCounter>("Spoken").CurrentValue());
+			Assert.True(HumanRun.Entity<RSCounter>("Spoken").CurrentValue() > spoken);
 			Assert.True(HumanRun.Entity<RSCounter>("MoodChanges").CurrentValue() > 0);
+		}
+
+		[Fact]
+		public void WhileTheyMayTalkAlexAndBillieLookAtEachOtherAndGestureInTurns()
+		{
+			HumanAdultController alex = HumanRun.Stage("Alex");
+			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
+			HumanRun.SetLive(true);
+
+			GameRun.StepUntil(() => alex.Controllers.gazeController.currentTarget.target == billie.IOBehaviours.body.rigidbodies.headRb.transform, 60 * 3);
+			Assert.Same(alex.IOBehaviours.body.rigidbodies.headRb.transform, billie.Controllers.gazeController.currentTarget.target);
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Idle_LeftUp, 60 * 5);
+		}
+
+		[Fact]
+		public void MugKnockedOutOfAlexsHandBreaksItsJointSheLooksAtItAndStopPutsItBackInHerHand()
+		{
+			HumanAdultController alex = HumanRun.Stage("Alex");
+			HumanHand hand = alex.IOBehaviours.body.hands.left;
+			HumanHoldableItem mug = HumanRun.Entity<HumanHoldableItem>("Mug");
+			HumanRun.SetLive(true);
+			Assert.Same(mug, hand.HeldItem);
+
+			HumanRun.BreakJoint(mug.GetComponent<FixedJoint>());
+			Assert.True(mug.GetComponent<DestructibleJoint>().isBroken);
+			Assert.Same(mug.transform, alex.Controllers.gazeController.currentTarget.target);
+			StandIn.Step(70);
+			Assert.Null(hand.HeldItem);
+
+			HumanRun.SetLive(false);
+			Assert.Same(mug, hand.HeldItem);
+			Assert.False(mug.GetComponent<DestructibleJoint>().isBroken);
+			Assert.Same(hand.GetComponent<Rigidbody>(), mug.GetComponent<FixedJoint>().connectedBody);
+			Assert.True(mug.usesJoint);
 		}
 
 		[Fact]
