@@ -40,6 +40,59 @@ namespace Lorbetor.Host
 			StandIn.Set(tally, "m_MaxValue", 10);
 
 			BuildFinale();
+			BuildPlayground();
+		}
+
+		/// <summary>
+		/// What the robot plays with, each counting on a counter by its rule table: a drum that counts hard hits of anything
+		/// (its impulse filter lets no tap through), a bell that counts the robot's knocks, a toy that counts the claw's grabs,
+		/// and a log that counts the sawings of the saw that lies beside it.
+		/// </summary>
+		static private void BuildPlayground()
+		{
+			GameObject drum = ScriptEntity("Drum", "RuleScriptLevel/Drum");
+			drum.transform.position = new Vector3(-4, 1, -6);
+			drum.AddComponent<BoxCollider>();
+			RSCollisionDetector drumDetector = drum.AddComponent<RSCollisionDetector>();
+			StandIn.Set(drumDetector, "m_Zones", new Collider[0]);
+			StandIn.Set(drumDetector, "m_ImpulseFilter", new Lorbetor.Scripting.Filters.FloatFilterParams() { Enabled = true, Min = 5, Max = 1000 });
+
+			GameObject bell = ScriptEntity("Bell", "RuleScriptLevel/Bell");
+			bell.transform.position = new Vector3(-1, 1, -6);
+			StandIn.Set(bell.AddComponent<RSRobotCollisionDetector>(), "m_Zones", new Collider[] { bell.AddComponent<SphereCollider>() });
+
+			GameObject toy = ScriptEntity("Toy", "RuleScriptLevel/Toy");
+			toy.transform.position = new Vector3(3, 1, -2.8f);
+			toy.AddComponent<Rigidbody>();
+			toy.AddComponent<SphereCollider>().radius = 0.1f;
+			toy.AddComponent<RSGrabbable>();
+
+			GameObject log = ScriptEntity("Log", "RuleScriptLevel/Log");
+			log.transform.position = new Vector3(-6, 1, 4);
+			Rigidbody logBody = log.AddComponent<Rigidbody>();
+			logBody.isKinematic = true;
+			BoxCollider cut = log.AddComponent<BoxCollider>();
+			cut.isTrigger = true;
+			cut.size = new Vector3(2, 1, 6);
+			GameObject saw = ScriptEntity("Saw", null);
+			saw.transform.position = new Vector3(-6, 1.2f, 8);
+			saw.AddComponent<Rigidbody>();
+			saw.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.3f, 1);
+			RSSawTrigger sawing = log.AddComponent<RSSawTrigger>();
+			StandIn.Set(sawing, "m_Saw", saw.GetComponent<RSEntity>());
+			StandIn.Set(sawing, "m_ZoneBody", logBody);
+			StandIn.Set(sawing, "m_SawUpAxis", Vector3.up);
+			StandIn.Set(sawing, "m_ZoneUpAxis", Vector3.up);
+
+			foreach (string name in new[] { "Beats", "Rings", "Grabs", "Cuts" })
+			{
+				RSCounter count = ScriptEntity(name, null).AddComponent<RSCounter>();
+				StandIn.Set(count, "m_InitialValue", 0);
+				StandIn.Set(count, "m_MaxValue", 100);
+			}
+			foreach (string name in new[] { "Drum", "Bell", "Toy", "Log" })
+				foreach (ICacheRefs cache in GameObject.Find(name).GetComponents<ICacheRefs>())
+					cache.CacheRefs();
 		}
 
 		/// <summary>

@@ -108,6 +108,81 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void DrumCountsAHardHitButNoTap()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			PropsRun.SetLive(true);
+			GameObject drum = GameObject.Find("Drum");
+
+			PropsRun.Hit(drum, PropsRun.Ball(), new Vector3(0, 1, 0));
+			StandIn.Step();
+			Assert.Equal(0, Find<RSCounter>("Beats").CurrentValue());
+
+			PropsRun.Hit(drum, PropsRun.Ball(), new Vector3(0, 8, 0));
+			StandIn.Step();
+			Assert.Equal(1, Find<RSCounter>("Beats").CurrentValue());
+		}
+
+		[Fact]
+		public void BellRingsForTheRobotsKnockButNotForALooseBall()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(-1, 1, -4));
+			PropsRun.SetLive(true);
+			GameObject bell = GameObject.Find("Bell");
+
+			PropsRun.Hit(bell, PropsRun.Ball(), new Vector3(0, 0, 5));
+			StandIn.Step();
+			Assert.Equal(0, Find<RSCounter>("Rings").CurrentValue());
+
+			PropsRun.Hit(bell, HumanRun.Palm(claw), new Vector3(0, 0, 5));
+			StandIn.Step();
+			Assert.Equal(1, Find<RSCounter>("Rings").CurrentValue());
+		}
+
+		[Fact]
+		public void ClawGrabbingTheToyCountsAGrabAndLettingGoReleasesIt()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(3, 1, -3));
+			LiveRig.Bind(KeyCode.G, 3, claw);
+			PropsRun.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			RSGrabbable toy = Find<RSGrabbable>("Toy");
+
+			LiveRig.Hold(KeyCode.G);
+			StandIn.Step(10);
+			Assert.True(toy.IsGrabbed());
+			Assert.Equal(1, Find<RSCounter>("Grabs").CurrentValue());
+
+			LiveRig.Release(KeyCode.G);
+			StandIn.Step(20);
+			Assert.False(toy.IsGrabbed());
+		}
+
+		[Fact]
+		public void SawDrawnBackAndForthOverTheLogCountsACut()
+		{
+			GameRun.BootToMainMenu();
+			LoadLevel();
+			PropsRun.SetLive(true);
+			Transform saw = GameObject.Find("Saw").transform;
+			Vector3 log = GameObject.Find("Log").transform.position + new Vector3(0, 0.2f, 0);
+
+			// the robot lays the saw on the log and draws it back and forth along its blade, a metre each way at fifteen metres a second
+			for (int i = 0; i < 150 && Find<RSCounter>("Cuts").CurrentValue() == 0; i++)
+			{
+				saw.position = log + Vector3.forward * Mathf.PingPong(i * 0.25f, 1);
+				StandIn.Step();
+			}
+			Assert.Equal(1, Find<RSCounter>("Cuts").CurrentValue());
+			Assert.True(Find<RSSawTrigger>("Log").isSawing);
+		}
+
+		[Fact]
 		public void JarBrokenByAHardHitCountsOnTheShardsByItsRule()
 		{
 			GameRun.BootToMainMenu();
