@@ -35,6 +35,10 @@ namespace Lorbetor.Host
 			BuildPlatformSwitch(mainMenu.gameObject, PlatformMode.VR, PlatformMode.Desktop);
 
 			StandIn.Set(Scenes.Child<MainMenuMusic>(root, "Music"), "m_MenuMusic", Beaudio.AudioEventID.mus_main_menu);
+			// the menu's room is a playspace that its rule table sets live, which starts the music
+			root.AddComponent<Playspace>();
+			BuildRuleScriptSystem(root, "c4a81e27-6f3d-4b92-a0e5-9d17b3c62f08");
+			ScriptEntity("MainMenuRoom", "MainMenu/MainMenu");
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
 			BuildMenuScenery(root, mainMenu, challenges);
@@ -301,6 +305,7 @@ namespace Lorbetor.Host
 			RectTransform holder = UI(go, "Holder");
 			StandIn.Set(pause, "m_Holder", holder.gameObject);
 			StandIn.Set(pause, "m_CanvasGroup", holder.gameObject.AddComponent<CanvasGroup>());
+			StandIn.Set(pause, "m_PausePlayspace", false);
 			Transform pauseButtons = WirePause(pause, false);
 			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
 			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));
