@@ -27,6 +27,7 @@ namespace Lorbetor.Host
 			// the can's fill ring
 			SpriteRenderer fill = Child<SpriteRenderer>(slot.gameObject, "Fill");
 			StandIn.Set(fill.gameObject.AddComponent<SpriteRadialFill>(), "m_Renderer", fill);
+			BuildTrashcan(slot);
 			return slot;
 		}
 

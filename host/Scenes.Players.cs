@@ -382,6 +382,7 @@ namespace Lorbetor.Host
 			StandIn.Set(selectBox, "m_MeshResizer", selectBox.gameObject.AddComponent<MeshSizeOffset>());
 			StandIn.Set(selectBox, "m_InsideMeshFilter", Child<MeshFilter>(selectBox.gameObject, "Inside"));
 			StandIn.Set(player, "m_SelectBox", selectBox);
+			BuildVRPlayerPieces(player, space);
 
 			// the tablet's canvas: a hand's width wide, held to the left of the player
 			GameObject tabletGO = Child(space.gameObject, "Tablet");
@@ -461,6 +462,7 @@ namespace Lorbetor.Host
 				StandIn.Set(laser, "m_LineColor", laser.gameObject.AddComponent<ColorPropertyBlock>());
 				StandIn.Set(ui, "m_LaserPointer", laser);
 				StandIn.Set(ui, "m_CloneParticles", Child<ParticleSystem>(ui.gameObject, "CloneParticles"));
+				BuildHandPieces(ui, sphere);
 				StandIn.Set(hand, "m_UI", ui);
 			});
 			return hand;

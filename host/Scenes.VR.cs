@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -28,6 +29,89 @@ namespace Lorbetor.Host
 			StandIn.Set(group, "m_Groups", new GameObject[] { buttons });
 			go.SetActive(true);
 			return group;
+		}
+
+		/// <summary>
+		/// The VR player's world pieces: the grid and the move-and-scale UI between the hands that show while the player takes
+		/// hold of the world, the target UI of live mode's robot following (its reach a ring), and the readout of a two-handed resize.
+		/// </summary>
+		static private void BuildVRPlayerPieces(VRPlayer inPlayer, VRPlayerTransform inSpace)
+		{
+			GameObject go = inPlayer.gameObject;
+			StandIn.Set(inSpace, "m_Grid", Child(go, "Grid"));
+
+			VRPlayerTransformUI transformUI = UI<VRPlayerTransformUI>(go.transform, "TransformUI");
+			transformUI.gameObject.AddComponent<Canvas>();
+			StandIn.Set(transformUI, "m_Controller", inSpace);
+			// the scale mark slides along its own width, from the largest scale at its left to the smallest at its right
+			RectTransform scaleMark = UI<Image>(transformUI.transform, "ScaleIndicator").rectTransform;
+			scaleMark.sizeDelta = new Vector2(200, 10);
+			StandIn.Set(transformUI, "m_ScaleIndicator", scaleMark);
+			StandIn.Set(transformUI, "m_ScaleLabel", UI<TextMeshProUGUI>(transformUI.transform, "ScaleLabel"));
+			StandIn.Set(transformUI, "m_HandLine", UI<Image>(UI<RectTransform>(transformUI.transform, "HandLines"), "HandLine").rectTransform);
+			StandIn.Set(transformUI, "m_ViewCamera", Child<Camera>(transformUI.gameObject, "ViewCamera"));
+			StandIn.Set(transformUI, "m_ViewRect", UI<RawImage>(transformUI.transform, "View").rectTransform);
+			StandIn.Set(inSpace, "m_TransformUI", transformUI);
+
+			VRPlayerTargetUI targetUI = UI<VRPlayerTargetUI>(go.transform, "TargetUI");
+			targetUI.gameObject.AddComponent<Canvas>();
+			RectTransform position = UI<RectTransform>(targetUI.transform, "Position");
+			StandIn.Set(targetUI, "m_PositionHolder", position);
+			StandIn.Set(targetUI, "m_RadiusIndicator", UI<RingGraphic>(position, "Radius"));
+			StandIn.Set(targetUI, "m_ForwardIndicator", UI<Image>(position, "Forward"));
+			RectTransform height = UI<RectTransform>(position, "Height");
+			StandIn.Set(targetUI, "m_HeightIndicator", height);
+			StandIn.Set(targetUI, "m_CurrentHeightIndicator", UI<RectTransform>(height, "Current"));
+			StandIn.Set(targetUI, "m_MinHeightIndicator", UI<Image>(height, "Min"));
+			StandIn.Set(targetUI, "m_MaxHeightIndicator", UI<Image>(height, "Max"));
+			RectTransform angle = UI<RectTransform>(targetUI.transform, "Angle");
+			StandIn.Set(targetUI, "m_AngleHolder", angle);
+			StandIn.Set(targetUI, "m_AngleIndicator", UI<Image>(angle, "Current").rectTransform);
+			StandIn.Set(targetUI, "m_MinAngleIndicator", UI<Image>(angle, "Min"));
+			StandIn.Set(targetUI, "m_MaxAngleIndicator", UI<Image>(angle, "Max"));
+			StandIn.Set(inSpace, "m_TargetUI", targetUI);
+
+			// the resize readout: an arrow at each end of each axis, and the size label
+			VRResizeUI resize = UI<VRResizeUI>(go.transform, "ResizeUI");
+			resize.gameObject.AddComponent<Canvas>();
+			GameObject holder = Child(resize.gameObject, "Holder");
+			Transform[] arrows = new Transform[6];
+			for (int i = 0; i < arrows.Length; i++)
+				arrows[i] = Child(holder, "Arrow" + i).transform;
+			StandIn.Set(resize, "m_Holder", holder);
+			StandIn.Set(resize, "m_Arrows", arrows);
+			StandIn.Set(resize, "m_Label", UI<TextMeshProUGUI>(resize.transform, "Label"));
+		}
+
+		/// <summary>What a hand's UI shows beside its buttons: the eyedropper's colour preview, and the x-ray of its hover sphere.</summary>
+		static private void BuildHandPieces(HandUI inUI, GameObject inSphere)
+		{
+			VREyedropperHandUI eyedropper = UI<VREyedropperHandUI>(inUI.transform, "Eyedropper");
+			StandIn.Set(eyedropper, "m_ColorPreviewImage", UI<Image>(eyedropper.transform, "Preview"));
+			StandIn.Set(eyedropper, "m_DebugText", UI<TextMeshProUGUI>(eyedropper.transform, "Debug"));
+			eyedropper.gameObject.SetActive(false);
+			StandIn.Set(inUI, "m_EyedropperUI", eyedropper);
+
+			XRay xray = Child<XRay>(inSphere, "XRay");
+			StandIn.Set(xray, "m_Renderer", xray.gameObject.AddComponent<MeshRenderer>());
+			StandIn.Set(inUI, "m_HoverSphereXRay", xray);
+		}
+
+		/// <summary>
+		/// The can that stands in the trash slot: a VR hand can pick it up and carry it; let go, it goes back into its slot.
+		/// </summary>
+		static public Trashcan BuildTrashcan(TrashSlot inSlot)
+		{
+			GameObject go = Child(inSlot.gameObject, "Can");
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<Interactable>();
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			Trashcan can = go.AddComponent<Trashcan>();
+			StandIn.Set(can, "m_Throwable", go.AddComponent<Throwable>());
+			can.enabledState = Child(go, "Enabled");
+			can.disabledState = Child(go, "Disabled");
+			can.trashSlot = inSlot;
+			return can;
 		}
 	}
 }

@@ -146,23 +146,26 @@ namespace Lorbetor.Tests
 		}
 	
 		[Fact]
-		public void TwoGripsMoveThePlayer()
+		public void TwoGripsMoveAndScaleThePlayerWithTheTransformUIBetweenTheHands()
 		{
 			PlayerRun.VRSandbox();
 			VRPlayer player = PlayerManager.vrPlayer;
 			VRPlayerTransform space = player.transformController;
+			VRPlayerTransformUI ui = player.GetComponentInChildren<VRPlayerTransformUI>(true);
 			VRHandBase right = player.hands[(int) Handedness.Right];
 			VRHandBase left = player.hands[(int) Handedness.Left];
 			Vector3 start = space.transform.position;
 			right.transform.position = start + new Vector3(0, 1, 2);
 			StandIn.Step();
+			Assert.False(ui.gameObject.activeSelf);
 
-			// both grips: the player takes hold of the world
+			// both grips: the player takes hold of the world; the transform UI shows between the hands
 			StandIn.PressKey(KeyCode.G);
 			StandIn.PressKey(KeyCode.F);
 			StandIn.Step(4);
 			Assert.Equal(VRPlayerTransform.State.Listening, space.transformState);
 			Assert.IsType<VRPlayerTransformTool>(right.UI.tool);
+			Assert.True(ui.gameObject.activeSelf);
 
 			// the hands move past the threshold together: it is a move
 			right.transform.position += Vector3.right * 1.5f;
@@ -179,13 +182,32 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 			Assert.True(Vector3.Distance(start + Vector3.left * 3, space.transform.position) < 0.01f, space.transform.position.ToString());
 			Assert.True(Vector3.Distance(hold, right.transform.position) < 0.01f);
+			Assert.True(Vector3.Distance((right.hoverSphereTransform.position + left.hoverSphereTransform.position) * 0.5f, ui.transform.position) < 0.01f);
 
-			// letting go ends it; the player stays there
+			// letting go ends it; the player stays there, the UI hides
 			StandIn.ReleaseKey(KeyCode.G);
 			StandIn.ReleaseKey(KeyCode.F);
 			StandIn.Step(2);
 			Assert.Equal(VRPlayerTransform.State.Idle, space.transformState);
 			Assert.True(Vector3.Distance(start + Vector3.left * 3, space.transform.position) < 0.01f);
+			Assert.False(ui.gameObject.activeSelf);
+
+			// both grips again, the hands pull apart: it is a scale, the player grows smaller, the UI's scale mark moves
+			StandIn.PressKey(KeyCode.G);
+			StandIn.PressKey(KeyCode.F);
+			StandIn.Step(4);
+			RectTransform mark = (RectTransform) ui.transform.Find("ScaleIndicator");
+			float markAt = mark.anchoredPosition.x;
+			right.transform.position += Vector3.right;
+			left.transform.position += Vector3.left;
+			StandIn.Step(2);
+			Assert.Equal(VRTransformLock.Scale, space.transformLock);
+			right.transform.position += Vector3.right * 2;
+			left.transform.position += Vector3.left * 2;
+			StandIn.Step(2);
+			Assert.True(space.scale < 0.5f, space.scale.ToString());
+			Assert.Equal(space.scale * space.baseScale, space.transform.localScale.x, 3);
+			Assert.True(mark.anchoredPosition.x > markAt, mark.anchoredPosition.x + " " + markAt);
 		}
 	}
 }
