@@ -400,6 +400,7 @@ namespace Lorbetor.Host
 			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
 			LayOutTabletFilter(tablet.partsUI.transform.Find("Filter"));
 			StandIn.Set(player, "m_Tablet", tablet);
+			BuildVRTabletPieces(player);
 			return player;
 		}
 
@@ -521,7 +522,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>What lets a VR hand hover and submit a field: a collider over its rectangle, an Interactable and a UIElement.</summary>
-		static private void TargetableField(KeyboardField inField)
+		static private void TargetableField(Component inField)
 		{
 			GameObject go = inField.gameObject;
 			Vector2 size = ((RectTransform) go.transform).sizeDelta;

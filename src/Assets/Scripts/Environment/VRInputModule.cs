@@ -233,15 +233,22 @@ namespace Lorbetor
             if (player == null)
                 return null;
 
+            // of the hands on it, the one whose button acts on it
+            VRHandBase hovering = null;
             var hands = player.hands;
             for (int i = 0; i < hands.Count; i++)
             {
                 VRHandBase hand = hands[i];
                 if (hand != null && hand.hoveringInteractable != null && IsChildOf(hand.hoveringInteractable.gameObject, inObject))
-                    return hand;
+                {
+                    if (hand.GetStandardInteractionButton())
+                        return hand;
+                    if (hovering == null)
+                        hovering = hand;
+                }
             }
 
-            return null;
+            return hovering;
         }
 
         static private bool IsHandHovering(GameObject inObject)
