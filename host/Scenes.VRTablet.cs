@@ -15,6 +15,8 @@ namespace Lorbetor.Host
 			GameObject tablet = inPlayer.tablet.gameObject;
 			BuildVRTabs(inPlayer.tablet);
 			BuildVRTransmitterBar(tablet);
+			BuildVRSettings(tablet);
+			BuildManual(inPlayer.transformController.gameObject, tablet);
 			VRPlayerResources resources = (VRPlayerResources) SerializedValue(inPlayer, "m_Resources");
 			foreach (VRHandBase hand in (VRHandBase[]) SerializedValue(resources, "m_Hands"))
 			{
@@ -74,6 +76,201 @@ namespace Lorbetor.Host
 			StandIn.Set(bar, "m_CameraToolButton", cameraTool.gameObject);
 			return bar;
 		}
+
+		#region Settings
+
+		/// <summary>
+		/// The tablet's gear, pulsing until first pressed, that shows the VR settings beside the tablet: the move target's
+		/// settings and the button that opens the hand controls' layout screen.
+		/// </summary>
+		static private void BuildVRSettings(GameObject inTablet)
+		{
+			RectTransform settings = UI<RectTransform>(inTablet.transform, "Settings");
+			settings.localPosition = new Vector3(800, 0, 0);
+			settings.gameObject.SetActive(false);
+			Toggle gear = TabletToggle(inTablet, "SettingsToggle", new Vector3(400, 300, 0));
+			StandIn.AddPersistentListener<bool>(gear.onValueChanged, settings.gameObject.SetActive);
+			StandIn.AddPersistentListener(gear.onValueChanged, gear.gameObject.AddComponent<TabletButtonPulse>().StopAnim);
+
+			BuildVRCameraSettings(settings);
+			VRControllerLayoutUI layout = BuildControllerLayout(inTablet);
+			Button open = UI<Button>(settings, "ControllerLayoutButton");
+			open.transform.localPosition = new Vector3(0, -250, 0);
+			StandIn.AddPersistentListener(open.onClick, layout.Open);
+		}
+
+		/// <summary>A toggle on the tablet's face, with the sprite its pulse fades.</summary>
+		static private Toggle TabletToggle(GameObject inTablet, string inName, Vector3 inAt)
+		{
+			Toggle toggle = UI<Toggle>(inTablet.transform, inName);
+			toggle.transform.localPosition = inAt;
+			((RectTransform) toggle.transform).sizeDelta = new Vector2(60, 60);
+			toggle.gameObject.AddComponent<Image>();
+			toggle.gameObject.AddComponent<SpriteRenderer>();
+			return toggle;
+		}
+
+		/// <summary>
+		/// The move target's settings: its mode (step or smooth), the step's radius, height and angle fields and toggles, the
+		/// smooth mode's toggles, and the buttons that reset each.
+		/// </summary>
+		static private VRPlayerCameraUI BuildVRCameraSettings(Transform inParent)
+		{
+			VRPlayerCameraUI camera = UI<VRPlayerCameraUI>(inParent, "Camera");
+			camera.gameObject.SetActive(false);
+			GameObject go = camera.gameObject;
+			EventToggleGroup modes = UI<EventToggleGroup>(go.transform, "Mode");
+			Toggle[] toggles = { UI<Toggle>(modes.transform, "Step"), UI<Toggle>(modes.transform, "Smooth") };
+			StandIn.Set(modes, "m_Toggles", toggles);
+			StandIn.Set(camera, "m_ModeGroup", modes);
+			StandIn.Set(camera, "m_ModeIcon", UI<Image>(go.transform, "ModeIcon"));
+			StandIn.Set(camera, "m_Icons", new Image[] { toggles[0].gameObject.AddComponent<Image>(), toggles[1].gameObject.AddComponent<Image>() });
+
+			GameObject step = UI<RectTransform>(go.transform, "StepOptions").gameObject;
+			StandIn.Set(camera, "m_StepOptionsHolder", step);
+			foreach (string field in new string[] { "m_RadiusField", "m_HeightField", "m_AngleField" })
+				StandIn.Set(camera, field, BuildKeyboardField(step, field.Substring(2), Keyboard.Mode.Numpad, ""));
+			foreach (string toggle in new string[] { "m_AutoRotateToggle", "m_ShowUIToggle", "m_StepPivotToggle" })
+				StandIn.Set(camera, toggle, UI<Toggle>(step.transform, toggle.Substring(2)));
+			StandIn.AddPersistentListener(UI<Button>(step.transform, "Reset").onClick, camera.ResetStep);
+
+			GameObject smooth = UI<RectTransform>(go.transform, "SmoothOptions").gameObject;
+			StandIn.Set(camera, "m_SmoothOptionsHolder", smooth);
+			foreach (string toggle in new string[] { "m_SmoothRotationToggle", "m_SmoothPivotToggle" })
+				StandIn.Set(camera, toggle, UI<Toggle>(smooth.transform, toggle.Substring(2)));
+			StandIn.AddPersistentListener(UI<Button>(smooth.transform, "Reset").onClick, camera.ResetSmooth);
+			camera.gameObject.SetActive(true);
+			return camera;
+		}
+
+		/// <summary>
+		/// The hand controls' layout screen, hidden until opened: the hand element to place, its position, rotation and scale
+		/// sliders, the tool layouts it cycles through, and its reset, switch-hands, mirror, export and close buttons.
+		/// </summary>
+		static private VRControllerLayoutUI BuildControllerLayout(GameObject inTablet)
+		{
+			VRControllerLayoutUI layout = UI<VRControllerLayoutUI>(inTablet.transform, "ControllerLayout");
+			layout.transform.localPosition = new Vector3(1400, 0, 0);
+			Transform t = layout.transform;
+			StandIn.Set(layout, "m_ControllerElementDropdown", UI<TMP_Dropdown>(t, "Element"));
+			StandIn.Set(layout, "m_PositionSliders", BuildVector3Sliders(t, "Position"));
+			StandIn.Set(layout, "m_RotationSliders", BuildVector3Sliders(t, "Rotation"));
+			StandIn.Set(layout, "m_ScaleSliders", BuildVector3Sliders(t, "Scale"));
+			StandIn.Set(layout, "m_VRResources", Resources.Load<VRToolResources>("VR/Tools/VRToolResources"));
+			StandIn.Set(layout, "m_CustomizeConifg", Resources.Load<VRToolUIConfig>("VR/Tools/Layouts/Customize"));
+			foreach (string button in new string[] { "m_ResetDefaultsButton", "m_switchHandsButton", "m_MirrorLeftToRightButton", "m_cycleUIConfigLeftButton", "m_cycleUIConfigRightButton" })
+				StandIn.Set(layout, button, UI<Button>(t, button.Substring(2)));
+			Button export = UI<Button>(t, "ExportButton");
+			UI<TextMeshProUGUI>(export.transform, "Text");
+			StandIn.Set(layout, "m_ExportButton", export);
+			StandIn.Set(layout, "m_UIConfigDisplayText", UI<TextMeshProUGUI>(t, "Config"));
+			StandIn.Set(layout, "m_UpperTrackingToggle", UI<Toggle>(t, "UpperTracking"));
+			StandIn.AddPersistentListener(UI<Button>(t, "CloseButton").onClick, layout.Close);
+			return layout;
+		}
+
+		/// <summary>Three sliders (x, y, z), each with its value text and step buttons, the range's zoom buttons and the button that copies x to all.</summary>
+		static private Vector3Sliders BuildVector3Sliders(Transform inParent, string inName)
+		{
+			Vector3Sliders sliders = UI<Vector3Sliders>(inParent, inName);
+			Transform t = sliders.transform;
+			foreach (string axis in new string[] { "x", "y", "z" })
+			{
+				Slider slider = UI<Slider>(t, axis + "Slider");
+				StandIn.Set(sliders, axis + "Slider", slider);
+				StandIn.Set(sliders, axis + "DisplayText", UI<TextMeshProUGUI>(slider.transform, "Value"));
+				StandIn.Set(sliders, axis + "IncrementButton", UI<Button>(slider.transform, "Increment"));
+				StandIn.Set(sliders, axis + "DecrementButton", UI<Button>(slider.transform, "Decrement"));
+			}
+			foreach (string button in new string[] { "zoomInButton", "zoomOutButton", "setXForAllButton" })
+				StandIn.Set(sliders, button, UI<Button>(t, button));
+			return sliders;
+		}
+
+		#endregion // Settings
+
+		#region Manual
+
+		/// <summary>
+		/// The manual: a panel out by the tablet at the start, that the tablet's manual toggle puts away and brings back, that a hand grabs
+		/// (by its handle too) and that faces the player while held; its pages scroll sideways by the scrollbar under them.
+		/// </summary>
+		static private Manual BuildManual(GameObject inSpace, GameObject inTablet)
+		{
+			// the manual's holder has the tablet's scale; it opens at the anchor to the tablet's right
+			GameObject holder = Child(inSpace, "ManualHolder");
+			holder.transform.localPosition = inTablet.transform.localPosition;
+			holder.transform.localScale = inTablet.transform.localScale;
+			Transform anchor = Child(holder, "ManualAnchor").transform;
+			anchor.localPosition = new Vector3(0, 0, -100);
+
+			RectTransform go = UI<RectTransform>(holder.transform, "Manual");
+			go.sizeDelta = new Vector2(400, 300);
+			go.gameObject.AddComponent<BoxCollider>().size = new Vector3(400, 300, 10);
+			go.gameObject.AddComponent<Interactable>();
+			Grabbable grabbable = go.gameObject.AddComponent<Grabbable>();
+			Shrinkable shrinkable = go.gameObject.AddComponent<Shrinkable>();
+			go.gameObject.AddComponent<Canvas>();
+			StandIn.Set(go.gameObject.AddComponent<HmdBillboard>(), "m_Grabbable", grabbable);
+			AttachGrabbableButton handle = UI<AttachGrabbableButton>(go, "Handle");
+			handle.transform.localPosition = new Vector3(0, 170, 0);
+			handle.gameObject.AddComponent<BoxCollider>().size = new Vector3(100, 40, 10);
+			handle.gameObject.AddComponent<Interactable>();
+			StandIn.Set(handle, "m_Grabbable", grabbable);
+
+			Manual manual = go.gameObject.AddComponent<Manual>();
+			StandIn.Set(manual, "m_Grabbable", grabbable);
+			StandIn.Set(manual, "m_Shrinkable", shrinkable);
+			StandIn.Set(manual, "m_TabletAnchor", anchor);
+			// it is out when the player starts, its toggle on
+			go.localPosition = anchor.localPosition;
+			Toggle toggle = TabletToggle(inTablet, "ManualToggle", new Vector3(400, 220, 0));
+			StandIn.Set(toggle, "m_IsOn", true);
+			StandIn.Set(manual, "m_TabletToggle", toggle);
+			StandIn.AddPersistentListener<bool>(toggle.onValueChanged, manual.SetVisible);
+			BuildManualPages(go);
+			return manual;
+		}
+
+		private const int ManualPages = 4;
+
+		/// <summary>The manual's pages side by side in a view a page wide, and the scrollbar a hand steps or drags through them.</summary>
+		static private void BuildManualPages(RectTransform inManual)
+		{
+			ScrollRect scroll = UI<ScrollRect>(inManual, "Pages");
+			scroll.horizontal = true;
+			scroll.vertical = false;
+			scroll.viewport = UI<RectTransform>(scroll.transform, "Viewport");
+			scroll.viewport.sizeDelta = new Vector2(400, 260);
+			RectTransform content = UI<RectTransform>(scroll.viewport, "Content");
+			content.sizeDelta = new Vector2(400 * ManualPages, 260);
+			content.localPosition = new Vector3(200 * (ManualPages - 1), 0, 0);
+			for (int i = 0; i < ManualPages; i++)
+				UI<Image>(content, "Page" + i).transform.localPosition = new Vector3(400 * i - 200 * (ManualPages - 1), 0, 0);
+			scroll.content = content;
+
+			RectTransform area = UI<RectTransform>(inManual, "Scrollbar");
+			area.localPosition = new Vector3(0, -140, 0);
+			area.sizeDelta = new Vector2(400, 20);
+			area.gameObject.AddComponent<BoxCollider>().size = new Vector3(400, 20, 10);
+			area.gameObject.AddComponent<Interactable>();
+			Scrollbar bar = area.gameObject.AddComponent<Scrollbar>();
+			bar.numberOfSteps = ManualPages;
+			bar.handleRect = UI<RectTransform>(area, "Handle");
+			bar.handleRect.sizeDelta = new Vector2(400 / ManualPages, 20);
+			scroll.horizontalScrollbar = bar;
+			UIScrollbar handle = area.gameObject.AddComponent<UIScrollbar>();
+			handle.sliderArea = area;
+			handle.scrollView = scroll;
+			StandIn.Set(handle, "m_Scrollbar", bar);
+			BoxCollider handleCollider = bar.handleRect.gameObject.AddComponent<BoxCollider>();
+			handleCollider.size = new Vector3(400 / ManualPages, 20, 10);
+			handleCollider.isTrigger = true;
+			StandIn.Set(handle, "m_HandleCollider", handleCollider);
+			StandIn.Set(handle, "m_HandleColor", bar.handleRect.gameObject.AddComponent<ColorPropertyBlock>());
+		}
+
+		#endregion // Manual
 
 		/// <summary>What the editor shows of a serialized field.</summary>
 		static private object SerializedValue(object inTarget, string inField)

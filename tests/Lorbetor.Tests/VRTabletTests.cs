@@ -30,5 +30,70 @@ namespace Lorbetor.Tests
 			Assert.Same(transmitter, hand.AttachedTransmitter());
 			Assert.True(hand.GetComponentInChildren<VRTransmitterModel>().gameObject.activeInHierarchy);
 		}
+
+		[Fact]
+		public void TheTabletGearSetsTheMoveTargetAndTheHandControlsLayout()
+		{
+			PlayerRun.VRSandbox();
+			VRPlayer player = PlayerManager.vrPlayer;
+			Transform tablet = player.tablet.transform;
+
+			// the gear shows the settings; the smooth mode's toggle switches the move target to it, its options shown
+			PlayerRun.Click(tablet.Find("SettingsToggle").gameObject);
+			Transform camera = tablet.Find("Settings/Camera");
+			Assert.True(camera.gameObject.activeInHierarchy);
+			Assert.True(camera.Find("StepOptions").gameObject.activeSelf);
+			PlayerRun.Click(camera.Find("Mode/Smooth").gameObject);
+			Assert.Equal(VRTargetMode.Smooth, GameSettings.properties.vrTargetMode.Value);
+			Assert.True(camera.Find("SmoothOptions").gameObject.activeSelf);
+			Assert.False(camera.Find("StepOptions").gameObject.activeSelf);
+
+			// the layout screen: the trigger button picked, its x position stepped up, the left hand's trigger button moves by the step
+			PlayerRun.Click(tablet.Find("Settings/ControllerLayoutButton").gameObject);
+			Transform layout = tablet.Find("ControllerLayout");
+			Assert.True(layout.gameObject.activeInHierarchy);
+			layout.Find("Element").GetComponent<TMPro.TMP_Dropdown>().value = (int) VRUIElement.Trigger;
+			Transform trigger = player.hands[(int) Handedness.Left].UI.triggerButton.transform;
+			float x = trigger.localPosition.x;
+			PlayerRun.Click(layout.Find("Position/xSlider/Increment").gameObject);
+			Assert.Equal(x + 0.001f, trigger.localPosition.x, 4);
+			PlayerRun.Click(layout.Find("CloseButton").gameObject);
+			Assert.False(layout.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void TheManualIsPutAwayAndBroughtBackByTheTabletPagedByItsScrollbarAndGrabbed()
+		{
+			FallbackHand hand = PlayerRun.VRSandbox();
+			Transform tablet = PlayerManager.vrPlayer.tablet.transform;
+			Manual manual = PlayerManager.vrPlayer.GetComponentInChildren<Manual>(true);
+			Transform anchor = manual.transform.parent.Find("ManualAnchor");
+			Assert.True(manual.gameObject.activeInHierarchy);
+
+			// the tablet's manual toggle puts it away, and again brings it out to its place by the tablet
+			PlayerRun.Click(tablet.Find("ManualToggle").gameObject);
+			StandIn.Step(30);
+			Assert.False(manual.gameObject.activeSelf);
+			PlayerRun.Click(tablet.Find("ManualToggle").gameObject);
+			StandIn.Step(30);
+			Assert.True(manual.gameObject.activeInHierarchy);
+			Assert.True(Vector3.Distance(anchor.position, manual.transform.position) < 0.001f);
+
+			// the hand on its scrollbar: the pad's right steps the pages on by one
+			UIScrollbar scrollbar = manual.GetComponentInChildren<UIScrollbar>();
+			PlayerRun.Touch(hand, scrollbar.transform.position);
+			Assert.IsType<ScrollbarTool>(hand.UI.tool);
+			PlayerRun.Tap(KeyCode.L);
+			Assert.Equal(1f / 3, scrollbar.scrollView.horizontalNormalizedPosition, 3);
+
+			// the trigger on its handle: the hand holds it
+			Transform handle = manual.transform.Find("Handle");
+			PlayerRun.Touch(hand, handle.position);
+			Assert.Same(handle.GetComponent<Interactable>(), hand.hoveringInteractable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.Same(manual.gameObject, hand.currentAttachedObject);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+		}
 	}
 }
