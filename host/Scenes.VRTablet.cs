@@ -31,11 +31,14 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private ToggleTabGroup BuildVRTabs(Tablet inTablet)
 		{
+			// the controls tab's whole panel is the tab's page
 			ControlsTabUI controls = BuildControlsTab(inTablet.transform);
+			controls.transform.parent.gameObject.SetActive(false);
+			controls.gameObject.SetActive(true);
 			StandIn.Set(inTablet, "m_ControlsUI", controls);
 			ToggleTabGroup group = UI<ToggleTabGroup>(inTablet.transform, "Tabs");
 			group.transform.localPosition = new Vector3(-400, 0, 0);
-			Component[] panels = { inTablet.partsUI, controls };
+			Component[] panels = { inTablet.partsUI, controls.transform.parent };
 			string[] names = { "PartsTab", "ControlsTab" };
 			ToggleTabGroup.Tab[] tabs = new ToggleTabGroup.Tab[panels.Length];
 			for (int i = 0; i < panels.Length; i++)
@@ -197,12 +200,12 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private Manual BuildManual(GameObject inSpace, GameObject inTablet)
 		{
-			// the manual's holder has the tablet's scale; it opens at the anchor to the tablet's right
+			// the manual's holder has the tablet's scale; it opens at the anchor to the left of the tablet
 			GameObject holder = Child(inSpace, "ManualHolder");
 			holder.transform.localPosition = inTablet.transform.localPosition;
 			holder.transform.localScale = inTablet.transform.localScale;
 			Transform anchor = Child(holder, "ManualAnchor").transform;
-			anchor.localPosition = new Vector3(0, 0, -100);
+			anchor.localPosition = new Vector3(-900, 0, 0);
 
 			RectTransform go = UI<RectTransform>(holder.transform, "Manual");
 			go.sizeDelta = new Vector2(400, 300);

@@ -14,6 +14,7 @@ namespace Lorbetor.Tests
 
 			// the controls tab: its pop-up adds a left-hand transmitter, which the tablet's bar shows
 			PlayerRun.Click(tablet.transform.Find("Tabs/ControlsTab").gameObject);
+			StandIn.Step();
 			Assert.True(tablet.controlsUI.gameObject.activeInHierarchy);
 			Assert.False(tablet.partsUI.gameObject.activeInHierarchy);
 			TransmitterCategoryListPopUp add = tablet.GetComponentInChildren<TransmitterCategoryListPopUp>();
