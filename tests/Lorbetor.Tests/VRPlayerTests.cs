@@ -209,5 +209,82 @@ namespace Lorbetor.Tests
 			Assert.Equal(space.scale * space.baseScale, space.transform.localScale.x, 3);
 			Assert.True(mark.anchoredPosition.x > markAt, mark.anchoredPosition.x + " " + markAt);
 		}
+
+		[Fact]
+		public void BothHandsOnAPartResizeItWithTheReadoutShowingItsSize()
+		{
+			FallbackHand hand = PlayerRun.VRSandbox();
+			VRHandBase anchor = hand.otherHand;
+			VRResizeUI readout = PlayerManager.vrPlayer.GetComponentInChildren<VRResizeUI>(true);
+			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 4));
+			Vector3 end = beam.transform.TransformPoint(new Vector3(1, 0, 0));
+
+			// the mouse hand takes the beam by one end; the anchor hand, beside it, takes it too: the resize tool
+			PlayerRun.Touch(hand, end);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			StandIn.PressKey(KeyCode.Space);
+			StandIn.Step(2);
+			Assert.IsType<ResizeTool>(anchor.UI.tool);
+			GameObject shown = readout.transform.Find("Holder").gameObject;
+			Assert.True(shown.activeSelf);
+
+			// the mouse hand pulls away along the beam: the beam grows along it, the readout shows its size
+			PlayerRun.MoveFallbackHand(hand, end + beam.transform.right * 2);
+			StandIn.Step(2);
+			Vector3Int size = beam.resizer.size;
+			Assert.True(size.x > 3 && size.y == 1 && size.z == 1, size.ToString());
+			Assert.Equal(size.x + " x 1 x 1", readout.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+
+			// the mouse hand lets go: it ends, the readout hides, the beam keeps its size
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+			StandIn.ReleaseKey(KeyCode.Space);
+			StandIn.Step(3);
+			Assert.False(shown.activeSelf);
+			Assert.Equal(size, beam.resizer.size);
+		}
+
+		/// <summary>The player takes hold of the world with both grips and pulls the hands along the given way: they move the other way.</summary>
+		static private void GripMove(VRPlayer inPlayer, Vector3 inPull)
+		{
+			Transform right = inPlayer.hands[(int) Handedness.Right].transform, left = inPlayer.hands[(int) Handedness.Left].transform;
+			StandIn.PressKey(KeyCode.G);
+			StandIn.PressKey(KeyCode.F);
+			StandIn.Step(4);
+			foreach (Vector3 pull in new[] { inPull.normalized * 1.5f, inPull })
+			{
+				right.position += pull;
+				left.position += pull;
+				StandIn.Step(2);
+			}
+			StandIn.ReleaseKey(KeyCode.G);
+			StandIn.ReleaseKey(KeyCode.F);
+			StandIn.Step(2);
+		}
+
+		[Fact]
+		public void APartLetGoInTheTrashCanIsTrashed()
+		{
+			FallbackHand hand = PlayerRun.VRSandbox();
+			Vector3 can = Object.FindObjectOfType<Trashcan>().transform.position;
+
+			// the player steps back until the can beside the build zone is in view
+			GripMove(PlayerManager.vrPlayer, Vector3.forward * 6);
+			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Robot robot = part.robot;
+
+			// the hand takes the part, carries it into the can and lets go: the part is trashed
+			PlayerRun.Touch(hand, part.transform.position);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.Same(robot.gameObject, hand.currentAttachedObject);
+			PlayerRun.MoveFallbackHand(hand, can);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(40);
+			Assert.True(robot.isRecycled);
+			Assert.Null(part.robot);
+			Assert.Empty(RobotManager.I.robots);
+		}
 	}
 }
