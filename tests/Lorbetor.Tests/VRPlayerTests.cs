@@ -6,6 +6,15 @@ namespace Lorbetor.Tests
 {
 	public class VRPlayerTests
 	{
+		/// <summary>The mouse hand touches the part and holds the trigger down: it holds the part's robot.</summary>
+		static private void Grab(FallbackHand inHand, Part inPart)
+		{
+			PlayerRun.Touch(inHand, inPart.transform.position);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Assert.Same(inPart.robot.gameObject, inHand.currentAttachedObject);
+		}
+
 		[Fact]
 		public void FallbackHandGrabsAPartAndSnapsIt()
 		{
@@ -15,10 +24,7 @@ namespace Lorbetor.Tests
 			Robot heldRobot = held.robot;
 
 			// the hand on the part: the trigger grabs it
-			PlayerRun.Touch(hand, held.transform.position);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
-			Assert.Same(heldRobot.gameObject, hand.currentAttachedObject);
+			Grab(hand, held);
 			Assert.IsType<TransformTool>(hand.UI.tool);
 			Vector3 grip = held.transform.position - held.snapZones[5].cachedTransform.position;
 
@@ -275,10 +281,7 @@ namespace Lorbetor.Tests
 			Robot robot = part.robot;
 
 			// the hand takes the part, carries it into the can and lets go: the part is trashed
-			PlayerRun.Touch(hand, part.transform.position);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
-			Assert.Same(robot.gameObject, hand.currentAttachedObject);
+			Grab(hand, part);
 			PlayerRun.MoveFallbackHand(hand, can);
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(40);
