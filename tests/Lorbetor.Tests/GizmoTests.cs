@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -28,10 +29,31 @@ namespace Lorbetor.Tests
 			Vector3 from = center + new Vector3(-side, 0, -side), to = center + new Vector3(side, 0, -side);
 			PlayerRun.Point(player, from);
 			Assert.Same(ring.gameObject, player.hand.hoveringInteractable.gameObject);
-			PlayerRun.Drag(player, from, to, 4);
+			PlayerRun.Drag(PlayerRun.OnScreen(player, from), PlayerRun.OnScreen(player, to), 4);
 			Assert.True(Vector3.Angle(Vector3.forward, beam.transform.right) < 0.1f, beam.transform.right.ToString());
 			Assert.True(Vector3.Angle(Vector3.up, beam.transform.up) < 0.1f);
 			Assert.True(manager.canUndo);
+		}
+
+		[Fact]
+		public void DraggingABoxInTheViewSelectsThePartsInsideIt()
+		{
+			RobotManager manager = PlayerRun.Workshop();
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
+			Part outside = BuildRun.Spawn("Block", new Vector3(0, 1, 6));
+
+			// with the grab tool, a click selects a part; a drag from beside the two parts to the other side of them boxes them in, in its stead
+			PlayerRun.Point(player, outside.transform.position);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.True(outside.isSelected);
+			Vector3 onA = PlayerRun.OnScreen(player, a.transform.position), onB = PlayerRun.OnScreen(player, b.transform.position);
+			Vector3 margin = new Vector3(60, 60, 0);
+			PlayerRun.Drag(Vector3.Min(onA, onB) - margin, Vector3.Max(onA, onB) + margin, 3);
+			Assert.Equal(new[] { a, b }, manager.partSelection.objects.OrderBy(p => p.transform.position.x));
+			Assert.False(outside.isSelected);
+			Assert.False(player.UI.selectBox.gameObject.activeSelf);
 		}
 	}
 }

@@ -133,21 +133,21 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// The desktop player drags with the left button from one point of the view to another: the mouse over the first,
-		/// the button down, the mouse just past the drag threshold, then on to the end in the given number of moves, the
-		/// button up.
+		/// The desktop player drags with the left button from one point of the screen to another: the mouse over the
+		/// first, the button down, the mouse just past the drag threshold, then on to the end in the given number of
+		/// moves, the button up.
 		/// </summary>
-		static public void Drag(DesktopPlayer inPlayer, Vector3 inFrom, Vector3 inTo, int inMoves = 1)
+		static public void Drag(Vector3 inFrom, Vector3 inTo, int inMoves = 1)
 		{
-			Point(inPlayer, inFrom);
+			Input.mousePosition = inFrom;
+			StandIn.Step();
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
-			Vector3 start = Input.mousePosition, end = OnScreen(inPlayer, inTo);
-			Input.mousePosition += (end - start).normalized * 12;
+			Input.mousePosition += (inTo - inFrom).normalized * 12;
 			StandIn.Step();
 			for (int i = 1; i <= inMoves; i++)
 			{
-				Input.mousePosition = Vector3.Lerp(start, end, (float) i / inMoves);
+				Input.mousePosition = Vector3.Lerp(inFrom, inTo, (float) i / inMoves);
 				StandIn.Step();
 			}
 			StandIn.Step();
@@ -159,7 +159,7 @@ namespace Lorbetor.Tests
 		static public void DragHandle(DesktopPlayer inPlayer, Transform inHandle, Vector3 inMove)
 		{
 			Vector3 from = inHandle.GetComponentInChildren<Collider>().transform.position;
-			Drag(inPlayer, from, from + inMove);
+			Drag(OnScreen(inPlayer, from), OnScreen(inPlayer, from + inMove));
 		}
 
 		/// <summary>
