@@ -45,14 +45,17 @@ namespace Lorbetor.Tests
 			button.needsKeycard = true;
 			ParticleSystem confetti = PropsRun.Find<Course_ConfettiCannon>("ConfettiCannon").particles;
 
-			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
-			StandIn.Raise(button.gameObject, "OnTriggerEnter", PropsRun.Ball());
+			// neither a hit nor a trigger that comes in without the card on it presses it; the card does
+			Collider card = PropsRun.Ball();
+			card.isTrigger = true;
+			PropsRun.Hit(button.gameObject, card, Vector3.zero);
+			PropsRun.Push(card, button);
 			StandIn.Step(90);
 			Assert.False(confetti.isPlaying);
 
-			Collider card = PropsRun.Ball();
+			PropsRun.PushOut(card, button);
 			card.gameObject.AddComponent<Course_Keycard>();
-			StandIn.Raise(button.gameObject, "OnTriggerEnter", card);
+			PropsRun.Push(card, button);
 			GameRun.StepUntil(() => confetti.isPlaying, 90);
 		}
 

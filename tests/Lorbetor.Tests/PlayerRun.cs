@@ -102,19 +102,12 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// Plays the physics engine's part when a held part's snap zone reaches another's: the zones' triggers enter,
-		/// then the snap preview's zones enter the zone they lie on.
+		/// A held part's snap zone brought onto another's: the fixed steps run until their triggers meet and the snap
+		/// preview shows, and its zones meet the zone they lie on.
 		/// </summary>
 		static public void TouchZones(SnapZoneBase inHeld, SnapZoneBase inTarget)
 		{
-			BuildRun.Touch(inHeld.boxCollider, inTarget.boxCollider);
-			StandIn.Step(2);
-			Robot ghosted = inTarget.part.robot.previewActive ? inTarget.part.robot : inHeld.part.robot;
-			if (!ghosted.previewActive)
-				return;
-			Collider other = (ghosted == inHeld.part.robot ? inTarget : inHeld).boxCollider;
-			foreach (SnapZonePreview zone in ghosted.GetPreview().GetComponentsInChildren<SnapZonePreview>(true))
-				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
+			GameRun.StepUntil(() => inTarget.part.robot.previewActive || inHeld.part.robot.previewActive, 10);
 			StandIn.Step(2);
 		}
 

@@ -45,7 +45,8 @@ namespace Lorbetor.Tests
 			AttachZone trashZone = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>();
 
 			part.attachThrowable.ForceAttach(hand);
-			StandIn.Raise(trashZone.gameObject, "OnTriggerEnter", part.colliders[0]);
+			hand.transform.position += trashZone.transform.position - part.transform.position;
+			StandIn.Step(2);
 			hand.DetachObject(robot.gameObject);
 			StandIn.Step(40);
 
