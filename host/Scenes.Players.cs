@@ -423,6 +423,7 @@ namespace Lorbetor.Host
 			StandIn.Set(selectBox, "m_MeshResizer", selectBox.gameObject.AddComponent<MeshSizeOffset>());
 			StandIn.Set(selectBox, "m_InsideMeshFilter", Child<MeshFilter>(selectBox.gameObject, "Inside"));
 			StandIn.Set(player, "m_SelectBox", selectBox);
+			BuildVRPlayerPieces(player, space);
 
 			// the tablet's canvas: a hand's width wide, held to the left of the player
 			GameObject tabletGO = Child(space.gameObject, "Tablet");
@@ -441,6 +442,7 @@ namespace Lorbetor.Host
 			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
 			LayOutTabletFilter(tablet.partsUI.transform.Find("Filter"));
 			StandIn.Set(player, "m_Tablet", tablet);
+			BuildVRTabletPieces(player);
 			return player;
 		}
 
@@ -502,6 +504,7 @@ namespace Lorbetor.Host
 				StandIn.Set(laser, "m_LineColor", laser.gameObject.AddComponent<ColorPropertyBlock>());
 				StandIn.Set(ui, "m_LaserPointer", laser);
 				StandIn.Set(ui, "m_CloneParticles", Child<ParticleSystem>(ui.gameObject, "CloneParticles"));
+				BuildHandPieces(ui, sphere);
 				StandIn.Set(hand, "m_UI", ui);
 			});
 			return hand;
@@ -562,7 +565,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>What lets a VR hand hover and submit a field: a collider over its rectangle, an Interactable and a UIElement.</summary>
-		static private void TargetableField(KeyboardField inField)
+		static private void TargetableField(Component inField)
 		{
 			GameObject go = inField.gameObject;
 			Vector2 size = ((RectTransform) go.transform).sizeDelta;
