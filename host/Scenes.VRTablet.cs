@@ -17,11 +17,22 @@ namespace Lorbetor.Host
 			BuildVRTransmitterBar(tablet);
 			BuildVRSettings(tablet);
 			BuildManual(inPlayer.transformController.gameObject, tablet);
+			BuildFollowUI((GameObject) SerializedValue(inPlayer, "m_FollowUI"));
+
+			// the tablet shows its back when seen from behind; the theatre screen turns to the player; the VR rig's space starts on the floor
+			HmdBackFaceCulling faces = tablet.AddComponent<HmdBackFaceCulling>();
+			StandIn.Set(faces, "m_Front", Child(tablet, "Front"));
+			StandIn.Set(faces, "m_Back", Child(tablet, "Back"));
+			((GameObject) SerializedValue(inPlayer, "m_TheatreScreen")).AddComponent<ChallengeBillboard>();
+			((VRPlayer.Rig) SerializedValue(inPlayer, "m_VRRig")).root.AddComponent<VRTrackingSpace>();
+
 			VRPlayerResources resources = (VRPlayerResources) SerializedValue(inPlayer, "m_Resources");
 			foreach (VRHandBase hand in (VRHandBase[]) SerializedValue(resources, "m_Hands"))
 			{
 				ColorizeTransmitterModel(hand);
 				StandIn.Set(hand, "m_TooltipUI", BuildTooltipUI(hand.UI.transform, PlatformMode.VR));
+				if (hand is VRHand)
+					BuildControllerModels((VRHand) hand);
 			}
 		}
 
@@ -274,6 +285,48 @@ namespace Lorbetor.Host
 		}
 
 		#endregion // Manual
+
+		/// <summary>
+		/// The panel that follows the player's head: its start button, shown until pressed, then the panel it pops in; set where
+		/// the player stood when they pressed it.
+		/// </summary>
+		static private VRFollowUI BuildFollowUI(GameObject inFollowUI)
+		{
+			inFollowUI.SetActive(false);
+			VRFollowUI follow = inFollowUI.AddComponent<VRFollowUI>();
+			RectTransform start = UI<RectTransform>(inFollowUI.transform, "StartUI");
+			start.localScale = Vector3.one * 0.001f;
+			StandIn.Set(follow, "m_StartUI", start.gameObject);
+			StandIn.Set(follow, "m_StartButton", UI<Button>(start, "StartButton"));
+			RectTransform panel = UI<RectTransform>(inFollowUI.transform, "Panel");
+			panel.localScale = Vector3.one * 0.001f;
+			StandIn.Set(follow, "m_Tablet", panel.gameObject);
+			inFollowUI.SetActive(true);
+			return follow;
+		}
+
+		/// <summary>
+		/// What a headset controller's hand shows: the controller's model (its holder shown while the hand has focus, its extra
+		/// features that the layout screen turns on) and the paint cursor's models, one per paint mode, with their colours.
+		/// </summary>
+		static private void BuildControllerModels(VRHand inHand)
+		{
+			GameObject go = inHand.gameObject;
+			VRControllerModel controller = Child<VRControllerModel>(go, "ControllerModel");
+			GameObject holder = Child(controller.gameObject, "Holder");
+			Child(Child(holder, "ExtraFeatures"), "UpperTracking");
+			StandIn.Set(controller, "m_Holder", holder);
+			StandIn.Set(inHand, "m_ControllerModel", controller);
+
+			VRPaintCursorModel cursor = Child<VRPaintCursorModel>(go, "PaintCursor");
+			foreach (string mode in new string[] { "Theme", "Fill", "Detail" })
+			{
+				StandIn.Set(cursor, "m_" + mode + "CursorModel", Child(cursor.gameObject, mode + "Cursor"));
+				StandIn.Set(cursor, "m_" + mode + "Renderer", Child<Materials.LorbetorMaterialRenderer>(cursor.gameObject, mode + "Color"));
+			}
+			StandIn.Set(cursor, "m_PaintInteractionPoint", Child(cursor.gameObject, "InteractionPoint"));
+			StandIn.Set(inHand, "m_PaintCursorModel", cursor);
+		}
 
 		/// <summary>What the editor shows of a serialized field.</summary>
 		static private object SerializedValue(object inTarget, string inField)

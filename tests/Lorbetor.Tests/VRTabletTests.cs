@@ -96,5 +96,24 @@ namespace Lorbetor.Tests
 			Assert.Same(manual.gameObject, hand.currentAttachedObject);
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 		}
+	
+		[Fact]
+		public void TheFollowUIWaitsByTheHeadUntilStartPopsInItsPanel()
+		{
+			PlayerRun.VRSandbox();
+			VRFollowUI follow = PlayerManager.vrPlayer.GetComponentInChildren<VRFollowUI>();
+			Transform start = follow.transform.Find("StartUI");
+			Transform panel = follow.transform.Find("Panel");
+			Assert.True(start.gameObject.activeSelf);
+			Assert.False(panel.gameObject.activeSelf);
+			Vector3 head = PlayerManager.vrPlayer.cameraTransform.position;
+			Assert.True(Vector3.Distance(new Vector3(head.x, 0, head.z), new Vector3(follow.transform.position.x, 0, follow.transform.position.z)) < 0.01f);
+
+			// the start button: the start UI shrinks away and the panel pops in where the player stands
+			PlayerRun.Click(start.Find("StartButton").gameObject);
+			StandIn.Step(60);
+			Assert.False(start.gameObject.activeSelf);
+			Assert.True(panel.gameObject.activeSelf);
+		}
 	}
 }
