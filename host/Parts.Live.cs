@@ -374,7 +374,9 @@ namespace Lorbetor.Host
 				prefab = MakePart<Part>(go, PartType.Shim, 0.2f, Vector3.left);
 				StandIn.Set(go.AddComponent<Propeller>(), "m_Part", prefab);
 			});
-			return Metadata("Propeller", prefab, 4);
+			PartMetadata meta = Metadata("Propeller", prefab, 4);
+			StandIn.Set(meta, "m_IsDangerous", true);
+			return meta;
 		}
 
 		/// <summary>

@@ -238,6 +238,18 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void HumanNearARobotsPropellerSweats()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			Part motor = LiveRig.Spawn("DCMotor", new Vector3(3, 1, -3));
+			Part propeller = LiveRig.Spawn("Propeller", new Vector3(5, 1, -3));
+			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
+			HumanRun.SetLive(true);
+
+			GameRun.StepUntil(() => alex.Controllers.faceController.currentExpression == FacialAnimationKey.NervousSweat, 60);
+		}
+
+		[Fact]
 		public void HumanNearTheBarbecueFireSweats()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
