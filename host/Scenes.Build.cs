@@ -102,7 +102,8 @@ namespace Lorbetor.Host
 		{
 			SnapPreviewPool pool = Child<SnapPreviewPool>(inRoot, "SnapPreviewPool");
 			StandIn.Set(pool, "m_PoolRoot", Child(pool.gameObject, "Pool").transform);
-			StandIn.Set(pool, "m_PreviewPrefab", Prefab<SnapPreview>("SnapPreview", null));
+			// a kinematic body of its own: the preview's zones meet the zones of the robot it hangs on
+			StandIn.Set(pool, "m_PreviewPrefab", Prefab<SnapPreview>("SnapPreview", (go, preview) => go.AddComponent<Rigidbody>().isKinematic = true));
 			StandIn.Set(pool, "m_ZonePrefab", Prefab<SnapZonePreview>("SnapZonePreview", (go, preview) => {
 				BoxCollider box = go.AddComponent<BoxCollider>();
 				box.isTrigger = true;

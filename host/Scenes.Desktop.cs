@@ -31,6 +31,7 @@ namespace Lorbetor.Host
 			StandIn.Set(resize, "m_Label", UI<TextMeshProUGUI>(holder, "Size"));
 			BuildTrashCan(inRoot);
 			BuildScreenFeedback(inRoot, ui);
+			LayOutDesktopScreen(ui);
 		}
 
 		/// <summary>

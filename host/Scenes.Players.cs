@@ -139,13 +139,24 @@ namespace Lorbetor.Host
 		static private DesktopUI BuildDesktopUI(GameObject parent)
 		{
 			GameObject go = Child(parent, "DesktopUI");
-			go.AddComponent<RectTransform>();
-			go.AddComponent<Canvas>();
+			// a screen-space overlay canvas: its rect is the screen, in pixels; the pointer finds its graphics
+			RectTransform screen = go.AddComponent<RectTransform>();
+			screen.sizeDelta = new Vector2(Screen.width, Screen.height);
+			screen.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+			go.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+			go.AddComponent<GraphicRaycaster>();
 			DesktopUI ui = go.AddComponent<DesktopUI>();
 			StandIn.Set(ui, "m_CanvasGroup", go.AddComponent<CanvasGroup>());
 
+			// the build view: the screen right of the tab panels, between the top and bottom bars; it takes the pointer
 			DesktopViewport viewport = UI<DesktopViewport>(go.transform, "Viewport");
-			StandIn.Set(viewport, "m_RectTransform", viewport.GetComponent<RectTransform>());
+			RectTransform view = viewport.GetComponent<RectTransform>();
+			view.anchorMin = Vector2.zero;
+			view.anchorMax = Vector2.one;
+			view.offsetMin = new Vector2(DesktopPanelWidth, DesktopBarHeight);
+			view.offsetMax = new Vector2(0, -DesktopBarHeight);
+			viewport.gameObject.AddComponent<Image>().color = Color.clear;
+			StandIn.Set(viewport, "m_RectTransform", view);
 			StandIn.Set(ui, "m_Viewport", viewport);
 			StandIn.Set(ui, "m_SelectBox", UI<RectTransform>(go.transform, "SelectBox"));
 
@@ -322,10 +333,11 @@ namespace Lorbetor.Host
 		static private PauseMenuUI BuildPauseUI(GameObject parent)
 		{
 			PauseMenuUI pause = UI<PauseMenuUI>(parent.transform, "Pause");
-			StandIn.Set(pause, "m_Holder", UI<RectTransform>(pause.gameObject.transform, "Holder").gameObject);
+			RectTransform holder = UI<RectTransform>(pause.gameObject.transform, "Holder");
+			StandIn.Set(pause, "m_Holder", holder.gameObject);
 			StandIn.Set(pause, "m_CanvasGroup", pause.gameObject.AddComponent<CanvasGroup>());
-			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pause.gameObject.transform, "ReturnTo"));
-			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pause.gameObject.transform, "ReturnToButton"));
+			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(holder, "ReturnTo"));
+			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(holder, "ReturnToButton"));
 			return pause;
 		}
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using Lorbetor.Host;
 using UnityEngine;
 using UnityEngine.UI;
@@ -142,6 +143,42 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click(item);
 			StandIn.Step(3);
 			return item;
+		}
+
+		/// <summary>The screen point at the middle of a control of the desktop screen (an overlay canvas, laid out in pixels).</summary>
+		static public Vector2 ScreenPoint(Component inControl)
+		{
+			RectTransform rect = (RectTransform) inControl.transform;
+			return rect.TransformPoint(rect.rect.center);
+		}
+
+		/// <summary>The mouse drags with the left button along the screen points: down on the first, past the drag threshold, on through the others, up on the last.</summary>
+		static public void DragMouse(params Vector2[] inPath)
+		{
+			Input.mousePosition = inPath[0];
+			StandIn.Step();
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition = inPath[0] + (inPath[1] - inPath[0]).normalized * 20;
+			for (int i = 1; i < inPath.Length; i++)
+			{
+				StandIn.Step();
+				Input.mousePosition = inPath[i];
+			}
+			StandIn.Step(3);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+		}
+
+		/// <summary>Drags a part from its inventory button through the screen points; returns the part placed where the mouse let go, null if none was.</summary>
+		static public Part DragFromInventory(PartButton inButton, params Vector2[] inTo)
+		{
+			Part placed = null;
+			BeauCast.MsgTypedHandler<Part> onSpawn = (part) => placed = part;
+			BeauCast.Messenger.Root.Register(PartButton.Message.Spawn, onSpawn);
+			DragMouse(inTo.Prepend(ScreenPoint(inButton)).ToArray());
+			BeauCast.Messenger.Root.Deregister(PartButton.Message.Spawn, onSpawn);
+			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
 		}
 
 		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>

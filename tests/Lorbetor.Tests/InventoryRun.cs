@@ -63,9 +63,10 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 	
-		/// <summary>A left click in the build view: pressed for a frame, then let go.</summary>
+		/// <summary>A left click in the middle of the build view: pressed for a frame, then let go.</summary>
 		static public void Click()
 		{
+			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.viewport);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			StandIn.Step(2);
 		}

@@ -86,7 +86,7 @@ namespace Lorbetor.Tests
 			Assert.Same(robot, manager.buildRobot);
 			Assert.Equal("Rover", manager.buildRobotName);
 			Assert.Equal(new[] { "Block", "DCMotor", "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
-			Assert.Equal(new[] { JointType.Motor, JointType.Weld, JointType.Weld }, robot.buildJoints.Select((j) => j.jointType));
+			Assert.Equal(new[] { JointType.Motor, JointType.Weld, JointType.Weld, JointType.Weld, JointType.Weld }, robot.buildJoints.Select((j) => j.jointType));
 			Assert.Equal(new[] { robot.parts[0], robot.parts[1] }, Assert.Single(robot.groups).parts.OrderBy(robot.parts.IndexOf));
 			Assert.True(robot.TryGetPartLink(robot.parts[2].runtimeId, out var links));
 			Assert.Equal(robot.parts[1].runtimeId, links[1]);

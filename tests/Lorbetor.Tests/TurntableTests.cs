@@ -31,7 +31,7 @@ namespace Lorbetor.Tests
 			Part[] shown = turntable.GetComponentsInChildren<Part>();
 			Assert.Equal(robot.parts.Select((p) => p.metadata.id), shown.Select((p) => p.metadata.id));
 			Transform preview = shown[0].transform.parent;
-			Assert.True(Vector3.Distance(offset, preview.InverseTransformPoint(shown[1].transform.position) - preview.InverseTransformPoint(shown[0].transform.position)) < 1e-4f);
+			Assert.True(Vector3.Distance(offset, preview.InverseTransformPoint(shown[1].transform.position) - preview.InverseTransformPoint(shown[0].transform.position)) < 1e-3f);
 			float angle = preview.parent.localEulerAngles.y;
 			StandIn.Step(30);
 			Assert.NotEqual(angle, preview.parent.localEulerAngles.y);

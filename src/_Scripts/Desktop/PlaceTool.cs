@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using BeauCast;
 using BeauRoutine;
 using BeauUtil;
@@ -58,6 +59,8 @@ namespace Lorbetor
                 return;
             }
 
+            // the button spawns the part where the button is on the screen's canvas: the hand holds it by its centre, under the pointer
+            m_Robot.throwable.SetHandAnchor(m_Hand, m_Robot.cachedTransform.InverseTransformPoint(part.worldCenter));
             m_Routine.Replace(m_Hand, PlaceRoutine(m_Button.isDragging));
         }
 
@@ -94,7 +97,7 @@ namespace Lorbetor
                 if (m_Robot == null || !m_Robot.isHeld)
                     break;
 
-                SetCanSnap(Singleton<SnapArbiter>.I.IsRobotSnapping(m_Robot));
+                SetCanSnap(m_RobotMgr.robots.Any((r) => Singleton<SnapArbiter>.I.FindCase(m_Robot, r)?.canSnap == true));
 
                 if (hotKeys.GetDown(HotKeyCode.Escape) || Input.GetMouseButtonDown(1))
                     break;

@@ -1,4 +1,4 @@
-// Stand-in of Unity's UnityEngine.EventSystems (handlers, event data, EventSystem, ExecuteEvents, EventTrigger) for running Lorbetor off the engine: events go to the handlers that the host or a test raises them on; UI raycasts find nothing.
+// Stand-in of Unity's UnityEngine.EventSystems (handlers, event data, EventSystem, ExecuteEvents, EventTrigger) for running Lorbetor off the engine: events go to the handlers that the input module or a test raises them on; raycasts find the UI under the pointer from the graphics' screen rectangles (GraphicRaycaster).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -67,6 +67,8 @@ namespace UnityEngine.EventSystems
 		public Vector2 pressPosition { get; set; }
 		public GameObject pointerEnter { get; set; }
 		public GameObject pointerPress { get; set; }
+		public GameObject pointerDrag { get; set; }
+		public bool dragging { get; set; }
 		public RaycastResult pointerCurrentRaycast { get; set; }
 		public RaycastResult pointerPressRaycast { get; set; }
 		public bool useDragThreshold { get; set; } = true;
@@ -78,6 +80,9 @@ namespace UnityEngine.EventSystems
 		public BaseRaycaster module;
 		public float distance;
 		public float index;
+		/// <summary>Draw order of a graphic on its canvas: the higher is drawn over the lower.</summary>
+		public int depth;
+		public int sortingOrder;
 		public Vector3 worldPosition;
 		public Vector3 worldNormal;
 
@@ -88,6 +93,9 @@ namespace UnityEngine.EventSystems
 	{
 		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 		public abstract Camera eventCamera { get; }
+		/// <summary>Where this raycaster's hits rank against another's: the higher first.</summary>
+		public virtual int sortOrderPriority { get { return int.MinValue; } }
+		public virtual int renderOrderPriority { get { return int.MinValue; } }
 	}
 
 	/// <summary>No physics simulation: raycasts hit nothing.</summary>
@@ -171,18 +179,44 @@ namespace UnityEngine.EventSystems
 			m_SelectionGuard = false;
 		}
 
-		/// <summary>Asks every enabled raycaster; the UI is not drawn, so graphics are not hit.</summary>
+		/// <summary>Asks every enabled raycaster; the hits come topmost first, as Unity sorts them.</summary>
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
 			raycastResults.Clear();
 			foreach (BaseRaycaster raycaster in FindObjectsOfType<BaseRaycaster>())
 				if (raycaster.IsActive())
 					raycaster.Raycast(eventData, raycastResults);
-			raycastResults.Sort((a, b) => a.distance.CompareTo(b.distance));
+			raycastResults.Sort(CompareHits);
 		}
 
-		public bool IsPointerOverGameObject() { return false; }
-		public bool IsPointerOverGameObject(int pointerId) { return false; }
+		// screen-space UI before what lies in the world, then the canvas's sorting order, the graphic drawn last, the nearest
+		static private int CompareHits(RaycastResult a, RaycastResult b)
+		{
+			if (a.module != b.module)
+			{
+				if (a.module.sortOrderPriority != b.module.sortOrderPriority)
+					return b.module.sortOrderPriority.CompareTo(a.module.sortOrderPriority);
+				if (a.module.renderOrderPriority != b.module.renderOrderPriority)
+					return b.module.renderOrderPriority.CompareTo(a.module.renderOrderPriority);
+			}
+			if (a.sortingOrder != b.sortingOrder)
+				return b.sortingOrder.CompareTo(a.sortingOrder);
+			if (a.depth != b.depth && a.module == b.module)
+				return b.depth.CompareTo(a.depth);
+			if (a.distance != b.distance)
+				return a.distance.CompareTo(b.distance);
+			return a.index.CompareTo(b.index);
+		}
+
+		/// <summary>Whether the mouse is over something that the raycasters find.</summary>
+		public bool IsPointerOverGameObject() { return IsPointerOverGameObject(PointerInputModule.kMouseLeftId); }
+
+		public bool IsPointerOverGameObject(int pointerId)
+		{
+			List<RaycastResult> results = new List<RaycastResult>();
+			RaycastAll(new PointerEventData(this) { pointerId = pointerId, position = Input.mousePosition }, results);
+			return results.Count > 0;
+		}
 	}
 
 	public static class ExecuteEvents

@@ -1,8 +1,13 @@
 // Stand-in of Unity's Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility for running Lorbetor off the engine: nothing is drawn; values are kept and screen maths is real.
 namespace UnityEngine
 {
+	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
 	public sealed class Canvas : Behaviour
 	{
+		/// <summary>How the canvas is shown: on the screen (its rects in screen pixels), or before a camera or in the world (seen through worldCamera).</summary>
+		public RenderMode renderMode { get; set; }
+		public Camera worldCamera { get; set; }
 		public int sortingOrder { get; set; }
 		public float scaleFactor { get; set; } = 1f;
 

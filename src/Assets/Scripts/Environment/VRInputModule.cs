@@ -14,6 +14,8 @@ namespace Lorbetor
 
         private readonly PointerEventData.FramePressState[] m_MouseStates = new PointerEventData.FramePressState[k_ButtonCount];
         private readonly GameObject[] m_MousePressed = new GameObject[k_ButtonCount];
+        private readonly GameObject[] m_MouseDrag = new GameObject[k_ButtonCount];
+        private readonly bool[] m_MouseDragging = new bool[k_ButtonCount];
         private readonly List<RaycastResult> m_Results = new List<RaycastResult>();
 
         private PointerEventData m_MouseData;
@@ -68,13 +70,21 @@ namespace Lorbetor
                     : PointerEventData.FramePressState.NotChanged;
 
                 m_MouseData.button = (PointerEventData.InputButton) i;
+                m_MouseData.pointerDrag = m_MouseDrag[i];
+                m_MouseData.dragging = m_MouseDragging[i];
                 if (down)
                 {
                     m_MouseData.pressPosition = position;
                     m_MouseData.pointerPressRaycast = m_MouseData.pointerCurrentRaycast;
                     m_MousePressed[i] = over != null ? ExecuteEvents.ExecuteHierarchy(over, m_MouseData, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) : null;
                     m_MouseData.pointerPress = m_MousePressed[i];
+                    m_MouseDrag[i] = m_MouseData.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+                    m_MouseDragging[i] = m_MouseData.dragging = false;
+                    if (m_MouseDrag[i] != null)
+                        ExecuteEvents.Execute(m_MouseDrag[i], m_MouseData, ExecuteEvents.initializePotentialDrag);
                 }
+                else if (!up && m_MouseDrag[i] != null && Input.GetMouseButton(i))
+                    ProcessDrag(i, system);
 
                 if (up)
                 {
@@ -85,13 +95,35 @@ namespace Lorbetor
                         if (over != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) == pressed)
                             ExecuteEvents.Execute(pressed, m_MouseData, ExecuteEvents.pointerClickHandler);
                     }
+                    if (m_MouseDragging[i])
+                        ExecuteEvents.Execute(m_MouseDrag[i], m_MouseData, ExecuteEvents.endDragHandler);
                     m_MousePressed[i] = null;
                     m_MouseData.pointerPress = null;
+                    m_MouseDrag[i] = m_MouseData.pointerDrag = null;
+                    m_MouseDragging[i] = m_MouseData.dragging = false;
                 }
             }
 
             if (m_MouseData.scrollDelta.sqrMagnitude > 0 && over != null)
                 ExecuteEvents.ExecuteHierarchy(over, m_MouseData, ExecuteEvents.scrollHandler);
+        }
+
+        /// <summary>
+        /// A held button's drag: it begins once the mouse has moved the event system's drag threshold from where the
+        /// button went down, then follows each move.
+        /// </summary>
+        private void ProcessDrag(int inButton, EventSystem inSystem)
+        {
+            if (!m_MouseDragging[inButton])
+            {
+                float threshold = inSystem != null ? inSystem.pixelDragThreshold : 0;
+                if ((m_MouseData.position - m_MouseData.pressPosition).sqrMagnitude < threshold * threshold)
+                    return;
+                m_MouseDragging[inButton] = m_MouseData.dragging = true;
+                ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.beginDragHandler);
+            }
+            if (m_MouseData.delta.sqrMagnitude > 0)
+                ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.dragHandler);
         }
 
         private void ProcessHands()

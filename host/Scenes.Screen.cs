@@ -1,0 +1,74 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lorbetor.Host
+{
+	/// <summary>
+	/// Where the desktop screen's pieces sit on the screen, as the editor anchors them.
+	/// </summary>
+	static public partial class Scenes
+	{
+		/// <summary>Width of the tab panels down the screen's left side (the inventory, paint, properties, controls).</summary>
+		public const float DesktopPanelWidth = 400;
+		/// <summary>Height of the top bar (the tabs) and of the bottom bar (the tools, play and undo).</summary>
+		public const float DesktopBarHeight = 100;
+
+		/// <summary>
+		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
+		/// camera and power readouts at the top right of the build view, the objectives, tutorial and unlock notes down its
+		/// right side, the transmitter panel at its bottom right, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
+		/// </summary>
+		static public void LayOutDesktopScreen(DesktopUI inUI)
+		{
+			foreach (Transform child in inUI.transform)
+			{
+				RectTransform rect = child as RectTransform;
+				switch (child.name)
+				{
+					case "PartsUI": case "ConstructsUI": case "PaintTab": case "PropertiesTab":
+						Anchor(rect, new Vector2(0, 0), new Vector2(0, 1), new Vector2(0, DesktopBarHeight), new Vector2(DesktopPanelWidth, -DesktopBarHeight));
+						break;
+					case "TopBar":
+						Anchor(rect, new Vector2(0, 1), new Vector2(1, 1), new Vector2(0, -DesktopBarHeight), Vector2.zero);
+						break;
+					case "BottomBar":
+						Anchor(rect, new Vector2(0, 0), new Vector2(1, 0), Vector2.zero, new Vector2(0, DesktopBarHeight));
+						break;
+					case "CameraMode": case "CameraFocus": case "Power":
+						Corner(rect, new Vector2(1, 1), new Vector2(-60 - 110 * (child.name == "CameraMode" ? 0 : child.name == "CameraFocus" ? 1 : 2), -DesktopBarHeight - 60));
+						break;
+					case "Objectives": case "Tutorial": case "Unlock":
+						Corner(rect, new Vector2(1, 0.5f), new Vector2(-60, child.name == "Objectives" ? 220 : child.name == "Tutorial" ? 0 : -220));
+						break;
+					case "CommandTips":
+						Corner(rect, Vector2.zero, Vector2.zero);
+						break;
+					case "ControlsPanel":
+						Corner(rect, new Vector2(1, 0), new Vector2(-60, DesktopBarHeight + 60));
+						break;
+					case "Fade": case "LiveTint": case "PausedTint": case "CompleteTint": case "TutorialTint":
+						Anchor(rect, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+						foreach (Graphic tint in child.GetComponentsInChildren<Graphic>(true))
+							tint.raycastTarget = false;
+						break;
+				}
+			}
+		}
+
+		/// <summary>A rect stretched between the anchors, its edges the given offsets from them.</summary>
+		static private void Anchor(RectTransform inRect, Vector2 inMin, Vector2 inMax, Vector2 inOffsetMin, Vector2 inOffsetMax)
+		{
+			inRect.anchorMin = inMin;
+			inRect.anchorMax = inMax;
+			inRect.offsetMin = inOffsetMin;
+			inRect.offsetMax = inOffsetMax;
+		}
+
+		/// <summary>A rect of its own size at the given offset from an anchor point.</summary>
+		static private void Corner(RectTransform inRect, Vector2 inAnchor, Vector2 inPosition)
+		{
+			inRect.anchorMin = inRect.anchorMax = inAnchor;
+			inRect.anchoredPosition = inPosition;
+		}
+	}
+}
