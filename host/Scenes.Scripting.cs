@@ -12,20 +12,12 @@ namespace Lorbetor.Host
 		/// </summary>
 		static private void BuildRuleScriptLevel(Scene scene)
 		{
-			GameObject scripting = new GameObject("RuleScript");
-			RSSystem system = scripting.AddComponent<RSSystem>();
-			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
-			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
-			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
-			StandIn.Set(system, "m_SceneId", "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55");
-			StandIn.Set(system, "m_InitializeOnAwake", false);
-
 			GameObject root = new GameObject("Level");
 			root.AddComponent<PreloadController>();
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
 			BuildLevelPlayers(root, "RuleScriptLevel");
-			StandIn.Set(root.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+			BuildRuleScriptSystem(root, "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55");
 
 			GameObject counter = ScriptEntity("Counter", "RuleScriptLevel/Counter");
 			RSCounter count = counter.AddComponent<RSCounter>();
@@ -40,6 +32,59 @@ namespace Lorbetor.Host
 			StandIn.Set(tally, "m_MaxValue", 10);
 
 			BuildFinale();
+			BuildPlayground();
+		}
+
+		/// <summary>
+		/// What the robot plays with, each counting on a counter by its rule table: a drum that counts hard hits of anything
+		/// (its impulse filter lets no tap through), a bell that counts the robot's knocks, a toy that counts the claw's grabs,
+		/// and a log that counts the sawings of the saw that lies beside it.
+		/// </summary>
+		static private void BuildPlayground()
+		{
+			GameObject drum = ScriptEntity("Drum", "RuleScriptLevel/Drum");
+			drum.transform.position = new Vector3(-4, 1, -6);
+			drum.AddComponent<BoxCollider>();
+			RSCollisionDetector drumDetector = drum.AddComponent<RSCollisionDetector>();
+			StandIn.Set(drumDetector, "m_Zones", new Collider[0]);
+			StandIn.Set(drumDetector, "m_ImpulseFilter", new Lorbetor.Scripting.Filters.FloatFilterParams() { Enabled = true, Min = 5, Max = 1000 });
+
+			GameObject bell = ScriptEntity("Bell", "RuleScriptLevel/Bell");
+			bell.transform.position = new Vector3(-1, 1, -6);
+			StandIn.Set(bell.AddComponent<RSRobotCollisionDetector>(), "m_Zones", new Collider[] { bell.AddComponent<SphereCollider>() });
+
+			GameObject toy = ScriptEntity("Toy", "RuleScriptLevel/Toy");
+			toy.transform.position = new Vector3(3, 1, -2.8f);
+			toy.AddComponent<Rigidbody>();
+			toy.AddComponent<SphereCollider>().radius = 0.1f;
+			toy.AddComponent<RSGrabbable>();
+
+			GameObject log = ScriptEntity("Log", "RuleScriptLevel/Log");
+			log.transform.position = new Vector3(-6, 1, 4);
+			Rigidbody logBody = log.AddComponent<Rigidbody>();
+			logBody.isKinematic = true;
+			BoxCollider cut = log.AddComponent<BoxCollider>();
+			cut.isTrigger = true;
+			cut.size = new Vector3(2, 1, 6);
+			GameObject saw = ScriptEntity("Saw", null);
+			saw.transform.position = new Vector3(-6, 1.2f, 8);
+			saw.AddComponent<Rigidbody>();
+			saw.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.3f, 1);
+			RSSawTrigger sawing = log.AddComponent<RSSawTrigger>();
+			StandIn.Set(sawing, "m_Saw", saw.GetComponent<RSEntity>());
+			StandIn.Set(sawing, "m_ZoneBody", logBody);
+			StandIn.Set(sawing, "m_SawUpAxis", Vector3.up);
+			StandIn.Set(sawing, "m_ZoneUpAxis", Vector3.up);
+
+			foreach (string name in new[] { "Beats", "Rings", "Grabs", "Cuts" })
+			{
+				RSCounter count = ScriptEntity(name, null).AddComponent<RSCounter>();
+				StandIn.Set(count, "m_InitialValue", 0);
+				StandIn.Set(count, "m_MaxValue", 100);
+			}
+			foreach (string name in new[] { "Drum", "Bell", "Toy", "Log" })
+				foreach (ICacheRefs cache in GameObject.Find(name).GetComponents<ICacheRefs>())
+					cache.CacheRefs();
 		}
 
 		/// <summary>
@@ -117,6 +162,19 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>An RSEntity named for lookups, with the rule table shipped under Resources/RuleTables at the given path.</summary>
+		/// <summary>A scene's rule-script system, started by the scene's preload.</summary>
+		static private void BuildRuleScriptSystem(GameObject root, string sceneId)
+		{
+			GameObject scripting = new GameObject("RuleScript");
+			RSSystem system = scripting.AddComponent<RSSystem>();
+			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
+			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
+			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
+			StandIn.Set(system, "m_SceneId", sceneId);
+			StandIn.Set(system, "m_InitializeOnAwake", false);
+			StandIn.Set(root.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+		}
+
 		static private GameObject ScriptEntity(string name, string table)
 		{
 			GameObject go = new GameObject(name);
