@@ -95,16 +95,14 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// Plays the physics engine's part when a held part's snap zone reaches another's: the zones' triggers enter,
-		/// then the snap preview's zones enter the zone they lie on.
+		/// A held part's snap zone brought onto another's: the fixed steps run until their triggers meet and the snap
+		/// preview shows; then plays the physics engine's part for the preview, which has no body of its own here: its
+		/// zones enter the zone they lie on.
 		/// </summary>
 		static public void TouchZones(SnapZoneBase inHeld, SnapZoneBase inTarget)
 		{
-			BuildRun.Touch(inHeld.boxCollider, inTarget.boxCollider);
-			StandIn.Step(2);
+			GameRun.StepUntil(() => inTarget.part.robot.previewActive || inHeld.part.robot.previewActive, 10);
 			Robot ghosted = inTarget.part.robot.previewActive ? inTarget.part.robot : inHeld.part.robot;
-			if (!ghosted.previewActive)
-				return;
 			Collider other = (ghosted == inHeld.part.robot ? inTarget : inHeld).boxCollider;
 			foreach (SnapZonePreview zone in ghosted.GetPreview().GetComponentsInChildren<SnapZonePreview>(true))
 				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
@@ -126,21 +124,21 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// The desktop player drags with the left button from one point of the view to another: the mouse over the first,
-		/// the button down, the mouse just past the drag threshold, then on to the end in the given number of moves, the
-		/// button up.
+		/// The desktop player drags with the left button from one point of the screen to another: the mouse over the
+		/// first, the button down, the mouse just past the drag threshold, then on to the end in the given number of
+		/// moves, the button up.
 		/// </summary>
-		static public void Drag(DesktopPlayer inPlayer, Vector3 inFrom, Vector3 inTo, int inMoves = 1)
+		static public void Drag(Vector3 inFrom, Vector3 inTo, int inMoves = 1)
 		{
-			Point(inPlayer, inFrom);
+			Input.mousePosition = inFrom;
+			StandIn.Step();
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
-			Vector3 start = Input.mousePosition, end = OnScreen(inPlayer, inTo);
-			Input.mousePosition += (end - start).normalized * 12;
+			Input.mousePosition += (inTo - inFrom).normalized * 12;
 			StandIn.Step();
 			for (int i = 1; i <= inMoves; i++)
 			{
-				Input.mousePosition = Vector3.Lerp(start, end, (float) i / inMoves);
+				Input.mousePosition = Vector3.Lerp(inFrom, inTo, (float) i / inMoves);
 				StandIn.Step();
 			}
 			StandIn.Step();
@@ -152,7 +150,7 @@ namespace Lorbetor.Tests
 		static public void DragHandle(DesktopPlayer inPlayer, Transform inHandle, Vector3 inMove)
 		{
 			Vector3 from = inHandle.GetComponentInChildren<Collider>().transform.position;
-			Drag(inPlayer, from, from + inMove);
+			Drag(OnScreen(inPlayer, from), OnScreen(inPlayer, from + inMove));
 		}
 
 		/// <summary>
