@@ -57,7 +57,7 @@ namespace Lorbetor.Humans
 
         private void LookForBlades()
         {
-            foreach (var blade in BladeFinder.FindBlades(Time.deltaTime))
+            foreach (var blade in BladeFinder.FindBlades(Time.time))
             {
                 m_Reactions.Add(HumanProximityReaction.Create(m_ReactionData, blade, m_Human, new HumanProximityReaction.FaceData
                 {
