@@ -18,8 +18,7 @@ namespace Lorbetor.Tests
 			Robot heldRobot = held.robot;
 
 			// the mouse over the part: the hand hovers it (what the hover raycast finds); a click selects it
-			Input.mousePosition = cam.WorldToScreenPoint(held.transform.position);
-			hand.HoverLock(held.interactable);
+			PlayerRun.Point(player, held.transform.position);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
 			Assert.True(held.isSelected);
@@ -103,7 +102,7 @@ namespace Lorbetor.Tests
 
 			PlayerRun.Tap(KeyCode.Alpha6);
 			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
-			player.hand.HoverLock(erased.interactable);
+			PlayerRun.Point(player, erased.transform.position);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			StandIn.Step();
 
@@ -116,15 +115,13 @@ namespace Lorbetor.Tests
 		{
 			PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Camera cam = player.cameraController.camera;
 			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 0));
 			Vector3Int size = beam.resizer.size;
 
 			// the move tool: a click selects the beam, its gizmo shows; dragging the X handle moves it along X
 			PlayerRun.Tap(KeyCode.Alpha2);
-			player.hand.HoverLock(beam.interactable);
+			PlayerRun.Point(player, beam.transform.position);
 			PlayerRun.Tap(KeyCode.Mouse0);
-			player.hand.HoverUnlock(beam.interactable);
 			Assert.True(beam.isSelected);
 			Transform handle = TransformGizmo.I.transform.Find("Translate/X");
 			Assert.True(handle.gameObject.activeInHierarchy);
@@ -156,7 +153,7 @@ namespace Lorbetor.Tests
 
 			// the joint tool: a click on the joint selects it; the next-joint key moves it on to the next type
 			PlayerRun.Tap(KeyCode.Alpha5);
-			player.hand.HoverLock(joint.interactable);
+			PlayerRun.Point(player, joint.transform.position);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			Assert.True(joint.isSelected);
 			PlayerRun.Tap(KeyCode.E);
@@ -203,7 +200,8 @@ namespace Lorbetor.Tests
 			Part canned = BuildRun.Spawn("Block", new Vector3(3, 1, 0));
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			canned.attachThrowable.ForceAttach(hand);
-			StandIn.Raise(Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().gameObject, "OnTriggerEnter", canned.colliders[0]);
+			hand.transform.position += Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().transform.position - canned.transform.position;
+			StandIn.Step(2);
 			hand.DetachObject(canned.robot.gameObject);
 			StandIn.Step(40);
 			Assert.Null(canned.robot);
@@ -247,10 +245,8 @@ namespace Lorbetor.Tests
 		/// <summary>Spawns a block and starts dragging it with the grab tool: pressed over it, the mouse moved on.</summary>
 		static private Part DragNewBlock(DesktopPlayer inPlayer)
 		{
-			Camera cam = inPlayer.cameraController.camera;
 			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Input.mousePosition = cam.WorldToScreenPoint(part.transform.position);
-			inPlayer.hand.HoverLock(part.interactable);
+			PlayerRun.Point(inPlayer, part.transform.position);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
 			Input.mousePosition += new Vector3(0, 20, 0);
