@@ -96,16 +96,11 @@ namespace Lorbetor.Tests
 
 		/// <summary>
 		/// A held part's snap zone brought onto another's: the fixed steps run until their triggers meet and the snap
-		/// preview shows; then plays the physics engine's part for the preview, which has no body of its own here: its
-		/// zones enter the zone they lie on.
+		/// preview shows, and its zones meet the zone they lie on.
 		/// </summary>
 		static public void TouchZones(SnapZoneBase inHeld, SnapZoneBase inTarget)
 		{
 			GameRun.StepUntil(() => inTarget.part.robot.previewActive || inHeld.part.robot.previewActive, 10);
-			Robot ghosted = inTarget.part.robot.previewActive ? inTarget.part.robot : inHeld.part.robot;
-			Collider other = (ghosted == inHeld.part.robot ? inTarget : inHeld).boxCollider;
-			foreach (SnapZonePreview zone in ghosted.GetPreview().GetComponentsInChildren<SnapZonePreview>(true))
-				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
 			StandIn.Step(2);
 		}
 

@@ -313,21 +313,22 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part fixedPart = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
-			Part heldPart = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
-			SnapPreview preview = BuildRun.Bring(hand, heldPart, 0, fixedPart, 1);
-			Part other = preview.robot == heldPart.robot ? fixedPart : heldPart;
-
-			foreach (ColliderPreview copy in preview.GetComponentsInChildren<ColliderPreview>(true))
-				StandIn.Raise(copy.gameObject, "OnTriggerEnter", other.colliders[0]);
-			StandIn.Step(2);
+			// an L of three blocks: a beam laid along the front of its first block reaches into the third
+			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part left = BuildRun.Spawn("Block", new Vector3(-2, 1, 0));
+			BuildRun.Drag(hand, left, 0, block, 1);
+			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(-2, 1, 2)), 5, left, 4);
+			Part beam = BuildRun.Spawn("Beam", new Vector3(3, 1, 3));
+			SnapPreview preview = BuildRun.Bring(hand, beam, 4, block, 4);
 			Assert.True(preview.isColliding);
-			hand.DetachObject(heldPart.robot.gameObject);
+			hand.DetachObject(beam.robot.gameObject);
 			StandIn.Step(5);
 
-			Robot robot = Assert.Single(manager.robots);
-			Assert.Equal(2, robot.parts.Count);
-			Assert.Empty(robot.buildJoints);
+			// let go, it joins the build robot unjoined
+			Assert.Same(robot, Assert.Single(manager.robots));
+			Assert.Equal(4, robot.parts.Count);
+			Assert.Equal(2, robot.buildJoints.Count);
+			Assert.DoesNotContain(robot.buildJoints, (j) => j.IsPartConnected(beam));
 		}
 	}
 }
