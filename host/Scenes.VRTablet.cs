@@ -31,8 +31,6 @@ namespace Lorbetor.Host
 			{
 				ColorizeTransmitterModel(hand);
 				StandIn.Set(hand, "m_TooltipUI", BuildTooltipUI(hand.UI.transform, PlatformMode.VR));
-				if (hand is VRHand)
-					BuildControllerModels((VRHand) hand);
 			}
 		}
 
@@ -303,29 +301,6 @@ namespace Lorbetor.Host
 			StandIn.Set(follow, "m_Tablet", panel.gameObject);
 			inFollowUI.SetActive(true);
 			return follow;
-		}
-
-		/// <summary>
-		/// What a headset controller's hand shows: the controller's model (its holder shown while the hand has focus, its extra
-		/// features that the layout screen turns on) and the paint cursor's models, one per paint mode, with their colours.
-		/// </summary>
-		static private void BuildControllerModels(VRHand inHand)
-		{
-			GameObject go = inHand.gameObject;
-			VRControllerModel controller = Child<VRControllerModel>(go, "ControllerModel");
-			GameObject holder = Child(controller.gameObject, "Holder");
-			Child(Child(holder, "ExtraFeatures"), "UpperTracking");
-			StandIn.Set(controller, "m_Holder", holder);
-			StandIn.Set(inHand, "m_ControllerModel", controller);
-
-			VRPaintCursorModel cursor = Child<VRPaintCursorModel>(go, "PaintCursor");
-			foreach (string mode in new string[] { "Theme", "Fill", "Detail" })
-			{
-				StandIn.Set(cursor, "m_" + mode + "CursorModel", Child(cursor.gameObject, mode + "Cursor"));
-				StandIn.Set(cursor, "m_" + mode + "Renderer", Child<Materials.LorbetorMaterialRenderer>(cursor.gameObject, mode + "Color"));
-			}
-			StandIn.Set(cursor, "m_PaintInteractionPoint", Child(cursor.gameObject, "InteractionPoint"));
-			StandIn.Set(inHand, "m_PaintCursorModel", cursor);
 		}
 
 		/// <summary>What the editor shows of a serialized field.</summary>
