@@ -147,6 +147,9 @@ namespace Lorbetor.Host
 		{
 			GameObject console = Child(inRoot, "DebugConsole");
 			GameObject panel = Child<Canvas>(console, "Panel").gameObject;
+			// a screen overlay: the engine puts it at the screen's middle, in pixels, out of the build view's way
+			panel.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+			panel.transform.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 			KeyboardField field = BuildKeyboardField(panel, "CommandLine", Keyboard.Mode.Standard, string.Empty);
 			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
