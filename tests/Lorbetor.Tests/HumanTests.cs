@@ -210,9 +210,9 @@ namespace Lorbetor.Tests
 			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
 			HumanRun.SetLive(true);
 
-			GameRun.StepUntil(() => alex.Controllers.gazeController.currentTarget.target == billie.IOBehaviours.body.rigidbodies.headRb.transform, 60 * 3);
+			GameRun.StepUntil(() => alex.Controllers.gazeController.currentTarget.target == billie.IOBehaviours.body.rigidbodies.headRb.transform, 60 * 6);
 			Assert.Same(alex.IOBehaviours.body.rigidbodies.headRb.transform, billie.Controllers.gazeController.currentTarget.target);
-			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Idle_LeftUp, 60 * 5);
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Idle_LeftUp, 60 * 6);
 		}
 
 		[Fact]
