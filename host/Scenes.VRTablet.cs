@@ -35,8 +35,8 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The tablet's tabs down its left edge: the parts page (open at the start) and the controls tab, where transmitters are
-		/// added and their actions set.
+		/// The tablet's tabs down its left edge: the parts page (open at the start), the paint tab (the paint tool's modes, its
+		/// colour palette with the eyedropper, and the paint themes) and the controls tab, where transmitters are added and their actions set.
 		/// </summary>
 		static private ToggleTabGroup BuildVRTabs(Tablet inTablet)
 		{
@@ -47,8 +47,8 @@ namespace Lorbetor.Host
 			StandIn.Set(inTablet, "m_ControlsUI", controls);
 			ToggleTabGroup group = UI<ToggleTabGroup>(inTablet.transform, "Tabs");
 			group.transform.localPosition = new Vector3(-400, 0, 0);
-			Component[] panels = { inTablet.partsUI, controls.transform.parent };
-			string[] names = { "PartsTab", "ControlsTab" };
+			Component[] panels = { inTablet.partsUI, BuildPaintTab(inTablet.transform), controls.transform.parent };
+			string[] names = { "PartsTab", "PaintTab", "ControlsTab" };
 			ToggleTabGroup.Tab[] tabs = new ToggleTabGroup.Tab[panels.Length];
 			for (int i = 0; i < panels.Length; i++)
 			{

@@ -115,5 +115,37 @@ namespace Lorbetor.Tests
 			Assert.False(start.gameObject.activeSelf);
 			Assert.True(panel.gameObject.activeSelf);
 		}
+
+		[Fact]
+		public void ThePaintTabsEyedropperPicksTheColourOfThePartTheHandPointsAt()
+		{
+			FallbackHand hand = PlayerRun.VRSandbox();
+			Transform tablet = PlayerManager.vrPlayer.tablet.transform;
+			Transform eye = hand.fallbackCamera.transform;
+			Part plate = BuildRun.Spawn("Plate", eye.position + eye.forward * 8);
+			Color teal = new Color(0.1f, 0.3f, 0.35f);
+			plate.material.OverrideColor(Lorbetor.Materials.LorbetorMaterial.SlotName(1), teal);
+
+			// the paint tab: the fill mode's colour button opens the palette, whose eyedropper the hand takes
+			PlayerRun.Click(tablet.Find("Tabs/PaintTab").gameObject);
+			Transform paint = tablet.Find("PaintTab");
+			Assert.True(paint.gameObject.activeInHierarchy);
+			PlayerRun.Click(paint.Find("PaintModes/VertexFill").gameObject);
+			PlayerRun.Click(paint.Find("PaintModes/Color").gameObject);
+			Transform palette = paint.Find("Palette");
+			Assert.True(palette.gameObject.activeInHierarchy);
+			PlayerRun.Click(palette.Find("EyedropperButton").gameObject);
+			VRHandBase dropper = PlayerManager.vrPlayer.hands.Single((h) => h.UI.EyedropperUI.gameObject.activeSelf);
+
+			// the eyedropper's hand (the left, which the fallback rig keeps at the mouse hand) points at the plate from before it:
+			// its preview shows the plate's colour; the trigger picks it into the palette
+			PlayerRun.Touch(hand, plate.transform.position - eye.forward);
+			StandIn.Step(5);
+			Assert.Equal(teal, dropper.UI.EyedropperUI.ColorPreviewImage.color);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.Equal(teal, palette.GetComponentInChildren<AdvancedColorPicker.ColorPicker>(true).CurrentColor);
+			Assert.Equal(teal, palette.Find("Current").GetComponent<UnityEngine.UI.Image>().color);
+			Assert.False(dropper.UI.EyedropperUI.gameObject.activeSelf);
+		}
 	}
 }
