@@ -189,10 +189,17 @@ namespace Lorbetor.Host
 			});
 		}
 
-		/// <summary>The trigger of a gear's teeth: off while the robot is frozen; touching another gear's, they mesh.</summary>
+		/// <summary>
+		/// The trigger of a gear's teeth: off while the robot is frozen; touching another gear's, they mesh. It is on the gear
+		/// layer, which the project's layer matrix lets meet only itself.
+		/// </summary>
 		static private GameObject Teeth(GearBase inGear, Vector3 inSize, Vector3 inPosition)
 		{
+			int layer = LayerMask.NameToLayer("Gear");
+			for (int i = 0; i < 32; i++)
+				Physics.IgnoreLayerCollision(layer, i, i != layer);
 			GameObject go = Scenes.Child(inGear.gameObject, "Teeth");
+			go.layer = layer;
 			go.transform.localPosition = inPosition;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;

@@ -98,6 +98,31 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void LiveTwoGearsWhoseTeethMeetMeshAndStayMeshedAsTheyTurn()
+		{
+			LiveRig.OpenSandbox();
+			Part left = LiveRig.Spawn("Gear", new Vector3(0, 4, 0));
+			Part right = LiveRig.Spawn("Gear", new Vector3(1.08f, 4, 0));
+			LiveRig.SetLive(true);
+			Rigidbody[] bodies = { left.currentRigidbody, right.currentRigidbody };
+			ConfigurableJoint mesh = Assert.Single(bodies.SelectMany((b) => b.GetComponents<ConfigurableJoint>()));
+			Assert.Contains(mesh.connectedBody, bodies);
+			Vector3 contact = new Vector3(0.54f, 4, 0);
+			Assert.True(Vector3.Distance(mesh.transform.TransformPoint(mesh.anchor), contact) < 0.1f);
+			Assert.True(Vector3.Distance(mesh.connectedBody.transform.TransformPoint(mesh.connectedAnchor), contact) < 0.1f);
+
+			// one turns the other the other way, as the joint drives it; the teeth that meet move round both
+			bodies[0].transform.RotateAround(left.transform.position, Vector3.forward, 20);
+			bodies[1].transform.RotateAround(right.transform.position, Vector3.forward, -20);
+			StandIn.Step(3);
+			Assert.True(Vector3.Distance(mesh.transform.TransformPoint(mesh.anchor), contact) < 0.1f);
+			Assert.True(Vector3.Distance(mesh.connectedBody.transform.TransformPoint(mesh.connectedAnchor), contact) < 0.1f);
+
+			LiveRig.SetLive(false);
+			Assert.Empty(bodies.Where((b) => b != null).SelectMany((b) => b.GetComponents<ConfigurableJoint>()));
+		}
+
+		[Fact]
 		public void LiveTheVacuumsBagSwallowsTheSmallPropAtItsMouthAndTheLevelGetsItBackOnStop()
 		{
 			PropsRun.Open();

@@ -83,6 +83,23 @@ namespace UnityEngine
 		public const int AllLayers = ~0;
 
 		static private readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
+		static private readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
+
+		/// <summary>The project's layer collision matrix: colliders on two layers that ignore each other send no trigger messages.</summary>
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			var key = layer1 < layer2 ? (layer1, layer2) : (layer2, layer1);
+			if (ignore)
+				s_IgnoredLayers.Add(key);
+			else
+				s_IgnoredLayers.Remove(key);
+		}
+
+		static private bool LayersIgnored(Collider a, Collider b)
+		{
+			int la = a.gameObject.layer, lb = b.gameObject.layer;
+			return s_IgnoredLayers.Contains(la < lb ? (la, lb) : (lb, la));
+		}
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool autoSyncTransforms { get; set; }
@@ -115,7 +132,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// The trigger messages of a fixed step: OnTriggerEnter, OnTriggerStay and OnTriggerExit to both sides of each pair of enabled
-		/// colliders, one a trigger, whose world bounds start, keep or stop meeting, with a Rigidbody on one side (not the same one).
+		/// colliders, one a trigger, whose world bounds start, keep or stop meeting, with a Rigidbody on one side (not the same one), on layers that the layer matrix lets meet.
 		/// As in Unity, a collider disabled, destroyed or moved to another body while inside sends no exit.
 		/// </summary>
 		static internal void StepTriggers()
@@ -131,7 +148,7 @@ namespace UnityEngine
 				foreach (Collider other in colliders)
 				{
 					Rigidbody otherBody = other.attachedRigidbody;
-					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || !bounds.Intersects(other.bounds))
+					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || LayersIgnored(trigger, other) || !bounds.Intersects(other.bounds))
 						continue;
 					bool first = trigger.GetInstanceID() < other.GetInstanceID();
 					touching.Add(first ? new Contact() { a = trigger, b = other, bodyA = body, bodyB = otherBody } : new Contact() { a = other, b = trigger, bodyA = otherBody, bodyB = body });
