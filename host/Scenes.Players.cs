@@ -643,7 +643,8 @@ namespace Lorbetor.Host
 				int columns = 10;
 				RectTransform keys = UI<RectTransform>(padGO.transform, "Keys");
 				keys.sizeDelta = new Vector2(columns * KeySize, (inRows.Length + 1) * KeySize);
-				padGO.AddComponent<BoxCollider>().size = new Vector3(keys.sizeDelta.x, keys.sizeDelta.y, KeySize);
+				// a flat panel on the keys' face: a ray that hits it lands on the key drawn there, from any side
+				padGO.AddComponent<BoxCollider>().size = new Vector3(keys.sizeDelta.x, keys.sizeDelta.y, 1);
 				StandIn.Set(pad, "m_KeysTransform", keys);
 				StandIn.Set(pad, "m_TrackpadCursor", Child(padGO, "TrackpadCursor").transform);
 

@@ -26,7 +26,8 @@ namespace Lorbetor.Tests
 			// the hand on the part: the trigger grabs it
 			Grab(hand, held);
 			Assert.IsType<TransformTool>(hand.UI.tool);
-			Vector3 grip = held.transform.position - held.snapZones[5].cachedTransform.position;
+			// the hand holds the part where the mouse's ray meets its face, not at its centre
+			Vector3 grip = hand.transform.position - held.snapZones[5].cachedTransform.position;
 
 			// the mouse and wheel carry the hand until the part's back face is on the other's front face
 			PlayerRun.MoveFallbackHand(hand, fixedPart.snapZones[4].cachedTransform.position + grip);

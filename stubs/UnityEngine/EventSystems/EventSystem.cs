@@ -1,4 +1,4 @@
-// Stand-in of Unity's UnityEngine.EventSystems (handlers, event data, EventSystem, ExecuteEvents, EventTrigger) for running Lorbetor off the engine: events go to the handlers that the input module or a test raises them on; raycasts find the UI under the pointer from the graphics' screen rectangles (GraphicRaycaster).
+// Stand-in of Unity's UnityEngine.EventSystems (handlers, event data, EventSystem, ExecuteEvents, EventTrigger) for running Lorbetor off the engine: events go to the handlers that the input module or a test raises them on; raycasts find the UI under the pointer from the graphics' screen rectangles (GraphicRaycaster), and the colliders on the camera's ray through the pointer (PhysicsRaycaster).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -98,12 +98,35 @@ namespace UnityEngine.EventSystems
 		public virtual int renderOrderPriority { get { return int.MinValue; } }
 	}
 
-	/// <summary>No physics simulation: raycasts hit nothing.</summary>
+	/// <summary>The colliders that the camera's ray through the pointer meets, nearest first.</summary>
 	public class PhysicsRaycaster : BaseRaycaster
 	{
+		private readonly RaycastHit[] m_Hits = new RaycastHit[64];
+
 		public override Camera eventCamera { get { return GetComponent<Camera>(); } }
 		public LayerMask eventMask { get; set; } = -1;
-		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+
+		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+		{
+			Camera cam = eventCamera;
+			if (cam == null || !cam.pixelRect.Contains(eventData.position))
+				return;
+			Ray ray = cam.ScreenPointToRay(eventData.position);
+			int count = Physics.RaycastNonAlloc(ray, m_Hits, cam.farClipPlane - cam.nearClipPlane, cam.cullingMask & eventMask);
+			Array.Sort(m_Hits, 0, count, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+			for (int i = 0; i < count; i++)
+			{
+				resultAppendList.Add(new RaycastResult()
+				{
+					gameObject = m_Hits[i].collider.gameObject,
+					module = this,
+					distance = m_Hits[i].distance,
+					index = resultAppendList.Count,
+					worldPosition = m_Hits[i].point,
+					worldNormal = m_Hits[i].normal
+				});
+			}
+		}
 	}
 
 	public abstract class BaseInputModule : UIBehaviour

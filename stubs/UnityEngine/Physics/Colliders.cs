@@ -1,4 +1,4 @@
-// Stand-in of Unity's colliders for running Lorbetor off the engine: shapes and flags kept, world bounds computed from the shape and the transform; nothing collides.
+// Stand-in of Unity's colliders for running Lorbetor off the engine: shapes and flags kept, world bounds computed from the shape and the transform; a ray meets a box collider as its oriented box; nothing collides.
 using System;
 
 namespace UnityEngine
@@ -97,6 +97,25 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override Bounds LocalBounds() { return new Bounds(center, size); }
+
+		/// <summary>Casts against the oriented box: the ray taken into the collider's local space, met there with center and size.</summary>
+		internal override bool RaycastShape(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = default(RaycastHit);
+			if (m_GameObject == null || !m_GameObject.activeInHierarchy)
+				return false;
+			Matrix4x4 toLocal = transform.worldToLocalMatrix;
+			Ray local = new Ray(toLocal.MultiplyPoint3x4(ray.origin), toLocal.MultiplyVector(ray.direction));
+			float localDist;
+			if (!LocalBounds().IntersectRay(local, out localDist))
+				return false;
+			Vector3 point = transform.localToWorldMatrix.MultiplyPoint3x4(local.GetPoint(localDist));
+			float dist = Vector3.Distance(ray.origin, point);
+			if (dist > maxDistance)
+				return false;
+			hitInfo = new RaycastHit(this, point, -ray.direction, dist);
+			return true;
+		}
 	}
 
 	public class SphereCollider : Collider

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (their world bounds, a mesh collider's triangles), overlaps meet their world bounds; trigger messages are sent on the fixed step when bounds start, keep or stop meeting a trigger's; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (a box collider's oriented box, a mesh collider's triangles, other shapes' world bounds), overlaps meet their world bounds; trigger messages are sent on the fixed step when bounds start, keep or stop meeting a trigger's; settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
