@@ -173,7 +173,7 @@ namespace UnityEngine
 			Ray ray = new Ray(origin, direction);
 			foreach (Collider collider in Queried(layerMask, queryTriggerInteraction))
 			{
-				if (collider.bounds.Contains(origin))
+				if (StartsIn(collider, origin))
 					continue;
 				RaycastHit hit;
 				if (collider.Raycast(ray, out hit, found ? hitInfo.distance : maxDistance))
@@ -192,6 +192,16 @@ namespace UnityEngine
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+		}
+
+		/// <summary>Whether a ray from the point starts inside the collider's world bounds: a point on their surface (where a hand put on a hit stands) is not.</summary>
+		static private bool StartsIn(Collider inCollider, Vector3 inOrigin)
+		{
+			Bounds bounds = inCollider.bounds;
+			for (int i = 0; i < 3; i++)
+				if (Mathf.Abs(inOrigin[i] - bounds.center[i]) >= bounds.extents[i] - 1e-4f)
+					return false;
+			return true;
 		}
 
 		/// <summary>The enabled colliders of the loaded scenes on the layers, less the triggers when the query ignores them.</summary>
@@ -213,7 +223,7 @@ namespace UnityEngine
 			{
 				if (count >= results.Length)
 					break;
-				if (collider.bounds.Contains(ray.origin))
+				if (StartsIn(collider, ray.origin))
 					continue;
 				RaycastHit hit;
 				if (collider.Raycast(ray, out hit, maxDistance))
