@@ -96,5 +96,35 @@ namespace Lorbetor.Tests
 			Vector3 force = (Vector3) sensor.controllable.scriptHook.readoutData["force"];
 			Assert.Equal(plate.mass * Physics.gravity.magnitude, force.magnitude, 3);
 		}
+
+		[Fact]
+		public void LiveTheVacuumsBagSwallowsTheSmallPropAtItsMouthAndTheLevelGetsItBackOnStop()
+		{
+			PropsRun.Open();
+			Rigidbody vase = PropsRun.Find<Vacuumable>("Vase/Full").GetComponent<Rigidbody>();
+			Vector3 home = vase.position;
+			Part battery = LiveRig.Spawn("Battery", new Vector3(-2, 3, 0));
+			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(0, 3, 0));
+			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
+			PropsRun.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			StandIn.PressKey(KeyCode.DownArrow);
+			StandIn.Step(3);
+
+			// the suction pulls it into the mouth
+			PropsRun.Push(vase, vacuum.GetComponentInChildren<VacuumBag>());
+			StandIn.Step(20);
+			Assert.False(vase.gameObject.activeSelf);
+			Assert.True(vacuum.GetComponentInChildren<VacuumBag>(true).HasPropsInside());
+
+			// turned off, it keeps what it took; stopped, the level gets it back where it was
+			LiveRig.Release(KeyCode.DownArrow);
+			Assert.False(vase.gameObject.activeSelf);
+			PropsRun.SetLive(false);
+			Assert.True(vase.gameObject.activeSelf);
+			Assert.True(vase.position == home);
+			Assert.True(vase.GetComponent<Collider>().enabled);
+		}
 	}
 }
