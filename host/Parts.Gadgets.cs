@@ -196,7 +196,7 @@ namespace Lorbetor.Host
 		static private GameObject Teeth(GearBase inGear, Vector3 inSize, Vector3 inPosition)
 		{
 			int layer = LayerMask.NameToLayer("Gear");
-			for (int i = 0; i < 32; i++)
+			for (int i = 0; i < 32 && layer >= 0; i++)
 				Physics.IgnoreLayerCollision(layer, i, i != layer);
 			GameObject go = Scenes.Child(inGear.gameObject, "Teeth");
 			go.layer = layer;
