@@ -140,20 +140,12 @@ namespace Lorbetor.Host
 		static private RSEntityMgr BuildHumanLevel(string inLevel)
 		{
 			GameObject scripting = new GameObject("RuleScript");
-			RSSystem system = scripting.AddComponent<RSSystem>();
-			RSEntityMgr entities = scripting.AddComponent<RSEntityMgr>();
-			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
-			StandIn.Set(system, "m_EntityMgr", entities);
-			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
-			StandIn.Set(system, "m_SceneId", "3b8e6f52-0d4a-4c71-b9e3-5a2c7d1f9e64");
-			StandIn.Set(system, "m_InitializeOnAwake", false);
-
 			GameObject level = new GameObject("Level");
+			RSEntityMgr entities = BuildRuleScriptSystem(scripting, level, "3b8e6f52-0d4a-4c71-b9e3-5a2c7d1f9e64").GetComponent<RSEntityMgr>();
 			level.AddComponent<PreloadController>();
 			level.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(level);
 			BuildLevelPlayers(level, inLevel);
-			StandIn.Set(level.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
 			StandIn.Set(level.AddComponent<PenaltyManager>(), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
 			level.AddComponent<ShutdownManager>();
 

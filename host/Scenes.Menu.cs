@@ -37,7 +37,7 @@ namespace Lorbetor.Host
 			StandIn.Set(Scenes.Child<MainMenuMusic>(root, "Music"), "m_MenuMusic", Beaudio.AudioEventID.mus_main_menu);
 			// the menu's room is a playspace that its rule table sets live, which starts the music
 			root.AddComponent<Playspace>();
-			BuildRuleScriptSystem(root, "c4a81e27-6f3d-4b92-a0e5-9d17b3c62f08");
+			BuildRuleScriptSystem(new GameObject("RuleScript"), root, "c4a81e27-6f3d-4b92-a0e5-9d17b3c62f08");
 			ScriptEntity("MainMenuRoom", "MainMenu/MainMenu");
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);

@@ -72,14 +72,7 @@ namespace Lorbetor.Host
 		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty that counts the objects the robot breaks.</summary>
 		static private void BuildObjectives(GameObject inRoot)
 		{
-			GameObject scripting = Child(inRoot, "RuleScript");
-			RSSystem system = scripting.AddComponent<RSSystem>();
-			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
-			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
-			StandIn.Set(system, "m_TableMgr", scripting.AddComponent<RSTableMgr>());
-			StandIn.Set(system, "m_SceneId", "0b6d4e1a-93c2-4f57-8e1d-5a7c2f9b3d40");
-			StandIn.Set(system, "m_InitializeOnAwake", false);
-			StandIn.Set(inRoot.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+			BuildRuleScriptSystem(Child(inRoot, "RuleScript"), inRoot, "0b6d4e1a-93c2-4f57-8e1d-5a7c2f9b3d40");
 
 			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required);
 			RSObjectiveRankInfo tier = new RSObjectiveRankInfo();

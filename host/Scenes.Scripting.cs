@@ -17,7 +17,7 @@ namespace Lorbetor.Host
 			root.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(root);
 			BuildLevelPlayers(root, "RuleScriptLevel");
-			BuildRuleScriptSystem(root, "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55");
+			BuildRuleScriptSystem(new GameObject("RuleScript"), root, "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55");
 
 			GameObject counter = ScriptEntity("Counter", "RuleScriptLevel/Counter");
 			RSCounter count = counter.AddComponent<RSCounter>();
@@ -162,10 +162,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>An RSEntity named for lookups, with the rule table shipped under Resources/RuleTables at the given path.</summary>
-		/// <summary>A scene's rule-script system, started by the scene's preload.</summary>
-		static private void BuildRuleScriptSystem(GameObject root, string sceneId)
+		/// <summary>A scene's rule-script system on the given object, with its logger and managers; the root's preload starts it.</summary>
+		static internal RSSystem BuildRuleScriptSystem(GameObject scripting, GameObject root, string sceneId)
 		{
-			GameObject scripting = new GameObject("RuleScript");
 			RSSystem system = scripting.AddComponent<RSSystem>();
 			StandIn.Set(system, "m_Logger", scripting.AddComponent<RSLogger>());
 			StandIn.Set(system, "m_EntityMgr", scripting.AddComponent<RSEntityMgr>());
@@ -173,6 +172,7 @@ namespace Lorbetor.Host
 			StandIn.Set(system, "m_SceneId", sceneId);
 			StandIn.Set(system, "m_InitializeOnAwake", false);
 			StandIn.Set(root.AddComponent<RuleScriptPreloader>(), "m_ScriptingSystem", system);
+			return system;
 		}
 
 		static private GameObject ScriptEntity(string name, string table)
