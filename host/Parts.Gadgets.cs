@@ -1,4 +1,5 @@
 using Lorbetor.Scripting;
+using MassProperties;
 using UnityEngine;
 
 namespace Lorbetor.Host
@@ -173,10 +174,25 @@ namespace Lorbetor.Host
 			return Metadata("ForceSensor", prefab, 4, null, new PropertyMetadata[] { NameProperty() });
 		}
 
-		/// <summary>A gear two cells across, turning about its forward axis; its teeth's trigger rings it.</summary>
+		/// <summary>
+		/// A gear two cells across, turning about its forward axis; its teeth's trigger rings it. Its front and back faces hold
+		/// what snaps on them at its axle, their one fixed snap point, where a face of its grid would have none.
+		/// </summary>
 		static public GameObject GearPart()
 		{
-			return Box("Gear", typeof(Gear), new Vector3Int(2, 2, 1), null, null, (part) => Teeth((GearBase) part, new Vector3(2.2f, 2.2f, 0.6f), Vector3.zero));
+			return Box("Gear", typeof(Gear), new Vector3Int(2, 2, 1), null, null, (part) =>
+			{
+				Teeth((GearBase) part, new Vector3(2.2f, 2.2f, 0.6f), Vector3.zero);
+				for (int i = 4; i < 6; i++)
+				{
+					GameObject face = part.snapZones[i].gameObject;
+					Object.DestroyImmediate(part.snapZones[i]);
+					FixedSnapZone axle = face.AddComponent<FixedSnapZone>();
+					axle.snapID = i;
+					StandIn.Set(axle, "m_SnapPoints", new Vector3[] { Vector3.zero });
+					part.snapZones[i] = axle;
+				}
+			});
 		}
 
 		/// <summary>A rack: a gear that runs straight along its length (resized along x), its teeth on its front.</summary>
@@ -222,7 +238,10 @@ namespace Lorbetor.Host
 			inPart.placeSnapVolume = volume;
 		}
 
-		/// <summary>A cockpit's seat, at its back corner as the cockpit is resized, with the player's scale marker.</summary>
+		/// <summary>
+		/// A cockpit's seat, at its back corner as the cockpit is resized, with the player's scale marker; the seat's collider,
+		/// one of the part's, moves with it.
+		/// </summary>
 		static private void Seat(Cockpit inCockpit)
 		{
 			AnchoredResizer anchored = (AnchoredResizer) inCockpit.resizer;
@@ -231,7 +250,17 @@ namespace Lorbetor.Host
 			StandIn.Set(scale, "m_Size", new Vector3Int(2, 1, 2));
 			StandIn.Set(scale, "m_MaxSize", new Vector3Int(6, 6, 6));
 			GameObject seat = Scenes.Child(inCockpit.gameObject, "Seat");
+			seat.transform.localPosition = new Vector3(0.5f, 0, 0.5f);
 			inCockpit.playerScaleObj = Scenes.Child(seat, "PlayerScale");
+			GameObject seatCollider = Scenes.Child(inCockpit.gameObject, "SeatCollider");
+			seatCollider.transform.localPosition = seat.transform.localPosition;
+			BoxCollider box = seatCollider.AddComponent<BoxCollider>();
+			seatCollider.AddComponent<ColliderPositionResizer>();
+			Collider body = inCockpit.colliders[0];
+			StandIn.Set(inCockpit, "m_Colliders", new Collider[] { body, box });
+			StandIn.Set(inCockpit, "m_ColliderLayer", new int[] { 0, 0 });
+			StandIn.Set(inCockpit, "m_Densities", new ColliderDensity[] { inCockpit.densities[0], new ColliderDensity() { Collider = box, Density = 1 } });
+			StandIn.Set(inCockpit, "m_ColliderVolumes", new System.Collections.Generic.List<float>() { 4, 1 });
 			StandIn.Set(anchored, "m_BaseResizer", scale);
 			StandIn.Set(anchored, "m_AnchoredTransforms", new Transform[] { seat.transform });
 			StandIn.Set(anchored, "m_AnchoredTransformsLocalOrigins", new System.Collections.Generic.List<Vector3>() { Vector3.zero });

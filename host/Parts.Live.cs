@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MassProperties;
 using UnityEngine;
 
@@ -262,26 +263,83 @@ namespace Lorbetor.Host
 			return Metadata("Block", prefab, 1);
 		}
 
-		/// <summary>A DC motor: its shaft is on its right face (snap 0), the axis it turns; it is held by its other faces.</summary>
+		/// <summary>
+		/// A DC motor: its shaft is on its right face (snap 0), the axis it turns; it is held by its other faces. Resized, its
+		/// body stretches while its shaft (the anchored end of its mesh, and its arrow) keeps to the middle of its right end.
+		/// </summary>
 		static public PartMetadata DCMotor()
 		{
 			Part prefab = null;
 			StandIn.CreatePrefab("DCMotor", (go) =>
 			{
-				prefab = MakePart<Part>(go, PartType.Motor, 0.5f, AllFaces);
+				prefab = MakeBody<Part>(go, 0.5f);
+				StandIn.Set(prefab, "m_PartType", PartType.Motor);
+				GameObject snaps = Scenes.Child(go, "Snaps");
+				StandIn.Set(prefab, "m_SnapZones", new SnapZoneBase[] { Face(snaps, 0, 1, Vector3Int.one, 0), Face(snaps, 0, 0, Vector3Int.one, 1),
+					Face(snaps, 1, 1, Vector3Int.one, 2), Face(snaps, 1, 0, Vector3Int.one, 3), Face(snaps, 2, 1, Vector3Int.one, 4), Face(snaps, 2, 0, Vector3Int.one, 5) });
 				AddProperties(prefab, Text("name", "Motor"), Bool("isFlipped", false), Bool("startOn", false),
 					Float("force", 500), Float("maxVelocity", 180), Float("accelerationTime", 0),
 					Float("brakeTime", 0), Float("brakeForce", 200));
 				DCMotor motor = AddControllable<DCMotor>(prefab, 1);
 				GameObject arrow = Scenes.Child(go, "Arrow");
+				arrow.transform.localPosition = Vector3.right * 0.7f;
 				StandIn.Set(motor, "m_Arrow", arrow.transform);
 				StandIn.Set(motor, "m_ArrowSprite", arrow.AddComponent<SpriteRenderer>());
+				MotorShaft(prefab, snaps, arrow.transform);
 			});
 			return Metadata("DCMotor", prefab, 5, SevenWaySignals(),
 				new PropertyMetadata[] { NameProperty(), Property<FlipPropertyMetadata>("isFlipped", "Flip"), AlwaysOnProperty(),
 					SliderProperty("maxVelocity", "Speed", 0, 720, 10), SliderProperty("force", "Torque", 0, 2000, 10) },
 				new PropertyMetadata[] { SliderProperty("accelerationTime", "Acceleration Time", 0, 5, 0.1f),
 					SliderProperty("brakeTime", "Brake Time", 0, 5, 0.1f), SliderProperty("brakeForce", "Brake Force", 0, 2000, 10) });
+		}
+
+		/// <summary>
+		/// The motor's resizer: its mesh, a body cube with the shaft on its right face (the shaft's vertices anchored), stretched
+		/// along with its collider and snap zones; the shaft and its arrow kept to the middle of its right end.
+		/// </summary>
+		static private void MotorShaft(Part inMotor, GameObject inSnaps, Transform inArrow)
+		{
+			GameObject mesh = Scenes.Child(inMotor.gameObject, "Mesh");
+			MeshFilter filter = mesh.AddComponent<MeshFilter>();
+			Mesh body = BlankCube(Vector3.one), shaft = BlankCube(new Vector3(0.2f, 0.4f, 0.4f));
+			List<Vector3> vertices = new List<Vector3>(body.vertices);
+			List<int> shaftVertices = new List<int>();
+			List<Vector3> shaftOrigins = new List<Vector3>();
+			foreach (Vector3 vertex in shaft.vertices)
+			{
+				shaftVertices.Add(vertices.Count);
+				shaftOrigins.Add(vertex + Vector3.right * 0.6f);
+				vertices.Add(vertex + Vector3.right * 0.6f);
+			}
+			List<int> triangles = new List<int>(body.triangles);
+			foreach (int index in shaft.triangles)
+				triangles.Add(index + body.vertexCount);
+			Mesh combined = new Mesh();
+			combined.name = "Motor";
+			combined.vertices = vertices.ToArray();
+			combined.uv = body.uv.Concat(shaft.uv).ToArray();
+			combined.normals = body.normals.Concat(shaft.normals).ToArray();
+			combined.colors = body.colors.Concat(shaft.colors).ToArray();
+			combined.triangles = triangles.ToArray();
+			filter.sharedMesh = combined;
+			mesh.AddComponent<MeshRenderer>();
+
+			MotorResizer resizer = inMotor.gameObject.AddComponent<MotorResizer>();
+			StandIn.Set(resizer, "m_MeshTransform", mesh.transform);
+			StandIn.Set(resizer, "m_UseCubeSymmetry", false);
+			StandIn.Set(resizer, "m_Slice", new Bounds(Vector3.zero, Vector3.one * 0.5f));
+			StandIn.Set(resizer, "m_MinSize", Vector3Int.one);
+			StandIn.Set(resizer, "m_MaxSize", new Vector3Int(10, 10, 10));
+			StandIn.Set(resizer, "m_AnchorPosition", SimpleResizeAnchor.Middle);
+			StandIn.Set(resizer, "m_AnchoredTransforms", new Transform[] { inArrow });
+			StandIn.Set(resizer, "m_AnchoredTransformsLocalOrigins", new List<Vector3>() { inArrow.localPosition });
+			StandIn.Set(resizer, "m_AnchoredMesh", filter);
+			StandIn.Set(resizer, "m_AnchoredVertexIndices", shaftVertices);
+			StandIn.Set(resizer, "m_AnchoredVertexLocalOrigins", shaftOrigins);
+			StandIn.Set(inMotor, "m_ResizerComp", resizer);
+			inMotor.colliders[0].gameObject.AddComponent<BoxColliderResizer>();
+			inSnaps.AddComponent<SnapResizer>();
 		}
 
 		/// <summary>A battery cell.</summary>
