@@ -327,12 +327,6 @@ namespace Lorbetor {
             if (inLive)
                 return;
 
-            for (int i = m_Transmitters.Count - 1; i >= 0; i--) {
-                if (m_Transmitters[i].isActive)
-                    m_Transmitters[i].Deactivate();
-            }
-
-            m_ActiveTransmitters.Clear();
             m_LiveIDs.Clear();
         }
 
