@@ -16,5 +16,17 @@ namespace Lorbetor.Host
 			StandIn.Set(preview, "m_Highlight", camera.gameObject.AddComponent<CameraHighlight>());
 			StandIn.Set(preview, "m_Lights", new[] { Child<Light>(root, "KeyLight"), Child<Light>(root, "FillLight") });
 		}
+
+		/// <summary>A robot turntable over its rectangle: the mount that turns the robot, and the box (the rectangle, as deep as it is wide) that the robot is scaled to fit.</summary>
+		static public Turntable BuildTurntable(Transform inParent, string inName)
+		{
+			Turntable turntable = Menu.UI<Turntable>(inParent, inName);
+			Vector2 size = ((RectTransform) turntable.transform).sizeDelta;
+			StandIn.Set(turntable, "m_Mount", Menu.UI(turntable.transform, "Mount"));
+			BoxCollider box = turntable.gameObject.AddComponent<BoxCollider>();
+			box.size = new Vector3(size.x, size.y, size.x);
+			StandIn.Set(turntable, "m_BoxCollider", box);
+			return turntable;
+		}
 	}
 }

@@ -372,7 +372,9 @@ namespace Lorbetor.Tests
 			Assert.True(bubbler.particleCount > 0);
 			LiveRig.Release(KeyCode.B);
 
+			// back in edit mode, the live input list's items still read their transmitter
 			LiveRig.SetLive(false);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 			LiveRig.PickKey(0, KeyCode.J);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();

@@ -35,6 +35,13 @@ namespace Lorbetor.Tests
 			float angle = preview.parent.localEulerAngles.y;
 			StandIn.Step(30);
 			Assert.NotEqual(angle, preview.parent.localEulerAngles.y);
+
+			// the robot fills the turntable's frame, centred on its axis
+			Bounds framed = RobotUtil.CalculateBounds(shown, preview.parent);
+			Rect frame = ((RectTransform) turntable.transform).rect;
+			float side = Mathf.Min(frame.width, frame.height);
+			Assert.InRange(Mathf.Max(framed.size.x, framed.size.y, framed.size.z), side / 2, side + 1e-3f);
+			Assert.True(new Vector2(framed.center.x, framed.center.z).magnitude < 1e-3f * side);
 		}
 	}
 }
