@@ -8,7 +8,7 @@ namespace Lorbetor.Host
 	/// The game's StreamingAssets folder, as a build installs it under the data path: the files shipped under
 	/// src/Assets/StreamingAssets (the version file); the default robot preview
 	/// (shown for a robot saved without one) is a blank placeholder; the constructs' robot files (Robots/Constructs, where
-	/// their metadata points) are written as the editor saved them.
+	/// their metadata points) are written as the editor saved them: a block and a beam, and a motor driven by a right hand transmitter.
 	/// </summary>
 	static public class StreamingAssets
 	{
@@ -34,6 +34,7 @@ namespace Lorbetor.Host
 			string constructs = Path.Combine(robots, "Constructs");
 			Directory.CreateDirectory(constructs);
 			Serializer.WriteFile(Construct(("Block", Vector3.zero, Vector3Int.zero), ("Beam", new Vector3(2, 0, 0), new Vector3Int(3, 1, 1))), Path.Combine(constructs, "Pair." + IOUtil.RobotExt));
+			Serializer.WriteFile(Controlled(Construct(("DCMotor", Vector3.zero, Vector3Int.zero)), TransmitterID.Right1, HandInputCode.Up, 0), Path.Combine(constructs, "Motor." + IOUtil.RobotExt));
 		}
 
 		/// <summary>A construct's robot, placed by its first part's first snap zone: the given parts at their positions, resized to the given size (zero if not resizable).</summary>
@@ -45,6 +46,18 @@ namespace Lorbetor.Host
 			data.placePart = 0;
 			data.placeSnapZone = 0;
 			return data;
+		}
+
+		/// <summary>The construct with its first part bound to a transmitter's input, sending it the given signal, as the controls tab binds it.</summary>
+		static private RobotData Controlled(RobotData inData, TransmitterID inTransmitter, HandInputCode inInput, int inSignal)
+		{
+			ControllableData controllable = new ControllableData();
+			controllable.signals.Add(new SignalData(inTransmitter, (int) inInput, inSignal));
+			((PartData) inData.parts[0]).controllable = controllable;
+			TransmitterData transmitter = new TransmitterData(inTransmitter, string.Empty, false);
+			transmitter.actions.Add(new TransmitterActionData((int) inInput, string.Empty, false));
+			inData.transmitters.Add(transmitter);
+			return inData;
 		}
 	}
 }

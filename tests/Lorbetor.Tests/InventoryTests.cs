@@ -99,8 +99,7 @@ namespace Lorbetor.Tests
 			// the constructs page takes the paint tab's place; the construct picked there is placed as its robot
 			OpenTab("ConstructsTab");
 			Assert.False(themes.gameObject.activeInHierarchy);
-			ConstructButton pair = Assert.Single(PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>());
-			Assert.Equal("Pair", pair.metadata.id);
+			ConstructButton pair = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair");
 			PlayerRun.Click(pair.gameObject);
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);

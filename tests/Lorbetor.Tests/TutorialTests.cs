@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,7 +15,7 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void CollectorStepsCompleteOnTheResizeTheConstructsTabTheTransmitterPickedAndTheKeyboardTurnedOn()
+		public void CollectorStepsCompleteOnTheResizeTheConstructsTabTheTransmitterPickedTheMotorPlacedTurnedOnAndDriven()
 		{
 			Boot();
 			Earned("FirstDelivery", 0);
@@ -59,16 +60,47 @@ namespace Lorbetor.Tests
 			LiveRig.Click(picker.Find("Right1"));
 			GameRun.StepUntil(() => picked.isComplete, 10);
 
-			// the keyboard added in the controls tab and turned on in the transmitter bar
+			// the motor construct placed on the beam: the picked transmitter drives its motor
+			PlaceControllableObjective placed = Object.FindObjectOfType<PlaceControllableObjective>();
+			GameRun.StepUntil(() => placed.isListening, 300);
+			PlayerRun.Click(player.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor").gameObject);
+			StandIn.Step(2);
+			Part motor = RobotManager.I.robots.Last().parts[0];
+			Carry(player, beam.snapZones[3].cachedTransform.position + motor.transform.position - motor.snapZones[3].cachedTransform.position);
+			PlayerRun.TouchZones(motor.snapZones[3], beam.snapZones[3]);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			GameRun.StepUntil(() => placed.isComplete, 10);
+			Assert.Same(beam.robot, motor.robot);
+
+			// that right hand transmitter turned on in the transmitter bar
 			ActivateTransmitterObjective on = Object.FindObjectOfType<ActivateTransmitterObjective>();
 			GameRun.StepUntil(() => on.isListening, 300);
-			LiveRig.OpenControls();
 			Assert.False(on.isComplete);
-			LiveRig.TurnOnKeyboard();
+			LiveRig.TurnOn(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Right1));
 			GameRun.StepUntil(() => on.isComplete, 10);
+
+			// its stick pushed: the forward key held
+			TransmitterObjective drive = Object.FindObjectOfType<TransmitterObjective>();
+			GameRun.StepUntil(() => drive.isListening, 300);
+			StandIn.PressKey(KeyCode.W);
+			GameRun.StepUntil(() => drive.isComplete, 120);
+			StandIn.ReleaseKey(KeyCode.W);
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.Single(RobotManager.I.robots);
+		}
+
+		/// <summary>Carries what the desktop hand holds to the point: the mouse over it, and the wheel turned with Shift held to bring it to the point's depth.</summary>
+		static private void Carry(DesktopPlayer inPlayer, Vector3 inTo)
+		{
+			PlayerRun.Point(inPlayer, inTo);
+			Transform cam = inPlayer.cameraController.camera.transform;
+			StandIn.PressKey(KeyCode.LeftShift);
+			Input.mouseScrollDelta = new Vector2(0, (Vector3.Dot(inTo - cam.position, cam.forward) - inPlayer.hand.interactionDistance) / 4);
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
+			StandIn.ReleaseKey(KeyCode.LeftShift);
+			StandIn.Step();
 		}
 	}
 }
