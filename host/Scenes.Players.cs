@@ -550,8 +550,8 @@ namespace Lorbetor.Host
 		#region Fields
 
 		/// <summary>
-		/// A text field as the game's panels hold it: the input field with its text, the KeyboardField that opens the
-		/// VR keyboard for it, and the UIElement through which a VR hand hovers and submits it.
+		/// A text field as the game's panels hold it: the input field with its text, and the KeyboardField that opens the
+		/// VR keyboard for it.
 		/// </summary>
 		static public KeyboardField BuildKeyboardField(GameObject parent, string name, Keyboard.Mode inMode, string inText)
 		{
@@ -570,8 +570,6 @@ namespace Lorbetor.Host
 			KeyboardField field = go.AddComponent<KeyboardField>();
 			StandIn.Set(field, "m_Mode", inMode);
 			StandIn.Set(field, "m_InputField", input);
-
-			TargetableField(field);
 			go.SetActive(true);
 			return field;
 		}

@@ -141,7 +141,11 @@ namespace Lorbetor.Host
 			GameObject step = UI<RectTransform>(go.transform, "StepOptions").gameObject;
 			StandIn.Set(camera, "m_StepOptionsHolder", step);
 			foreach (string field in new string[] { "m_RadiusField", "m_HeightField", "m_AngleField" })
-				StandIn.Set(camera, field, BuildKeyboardField(step, field.Substring(2), Keyboard.Mode.Numpad, ""));
+			{
+				KeyboardField input = BuildKeyboardField(step, field.Substring(2), Keyboard.Mode.Numpad, "");
+				TargetableField(input);
+				StandIn.Set(camera, field, input);
+			}
 			foreach (string toggle in new string[] { "m_AutoRotateToggle", "m_ShowUIToggle", "m_StepPivotToggle" })
 				StandIn.Set(camera, toggle, UI<Toggle>(step.transform, toggle.Substring(2)));
 			StandIn.AddPersistentListener(UI<Button>(step.transform, "Reset").onClick, camera.ResetStep);
