@@ -26,12 +26,19 @@ namespace Lorbetor.Host
 
 		#region Paint
 
-		/// <summary>
-		/// The paint tab (closed): the paint theme panel and the paint tool's mode bar, with their pickers.
-		/// </summary>
+		/// <summary>The desktop screen's paint tab (closed): its page, and the PaintTabUI that opens it on a paint undo.</summary>
 		static public PaintTabUI BuildPaintTab(Transform parent)
 		{
 			PaintTabUI tab = UI<PaintTabUI>(parent, "PaintTab");
+			StandIn.Set(tab, "m_PaintThemeUIPanel", BuildPaintPage(tab.transform));
+			return tab;
+		}
+
+		/// <summary>
+		/// A paint tab's page (closed): the paint theme panel and the paint tool's mode bar, with their pickers.
+		/// </summary>
+		static public PaintThemeUI BuildPaintPage(Transform tab)
+		{
 			tab.gameObject.SetActive(false);
 			ColorPalettePickerUI palette = BuildPalette(tab.transform);
 			ThemeTexturePickerUI textures = BuildTexturePicker(tab.transform);
@@ -39,7 +46,6 @@ namespace Lorbetor.Host
 			ThemePickerUI picker = BuildThemePicker(tab.transform, library);
 
 			PaintThemeUI themes = UI<PaintThemeUI>(tab.transform, "Themes");
-			StandIn.Set(tab, "m_PaintThemeUIPanel", themes);
 			StandIn.Set(themes, "m_ThemeListUI", ThemeList(themes.transform, "ThemeList"));
 			StandIn.Set(themes, "m_ThemePresetPickerUI", picker);
 			StandIn.Set(themes, "m_SavedThemeLibraryUI", library);
@@ -91,7 +97,7 @@ namespace Lorbetor.Host
 			StandIn.Set(spawnTheme, "m_ThemePickerUI", picker);
 			StandIn.Set(spawnTheme, "m_ThemePickerButton", spawnButton);
 			BuildWeightMaterials(tab.transform);
-			return tab;
+			return themes;
 		}
 
 		/// <summary>

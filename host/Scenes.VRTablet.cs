@@ -47,7 +47,10 @@ namespace Lorbetor.Host
 			StandIn.Set(inTablet, "m_ControlsUI", controls);
 			ToggleTabGroup group = UI<ToggleTabGroup>(inTablet.transform, "Tabs");
 			group.transform.localPosition = new Vector3(-400, 0, 0);
-			Component[] panels = { inTablet.partsUI, BuildPaintTab(inTablet.transform), controls.transform.parent };
+			// the paint tab's page without the desktop's PaintTabUI, which opens the desktop screen's tab on a paint undo
+			RectTransform paint = UI<RectTransform>(inTablet.transform, "PaintTab");
+			BuildPaintPage(paint);
+			Component[] panels = { inTablet.partsUI, paint, controls.transform.parent };
 			string[] names = { "PartsTab", "PaintTab", "ControlsTab" };
 			ToggleTabGroup.Tab[] tabs = new ToggleTabGroup.Tab[panels.Length];
 			for (int i = 0; i < panels.Length; i++)
