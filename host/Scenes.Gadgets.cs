@@ -1,3 +1,4 @@
+using Lorbetor.Humans;
 using Lorbetor.Scripting;
 using UnityEngine;
 using UnityEngine.UI;
@@ -105,8 +106,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The disco corner: the disco ball (a trigger: something pushed in while live cuts the lights with the breaker's sound, then
-		/// lights the ball, the floor and its lights with its music; the backquote key switches to its film camera), a shiny bauble
-		/// that a baby stares at, a scoop's trigger, and a balancer and a seeker that steady or pull a robot they are built into.
+		/// lights the ball, the floor and its lights with its music; the backquote key switches to its film camera), and a shiny bauble
+		/// that the baby beside it stares at once it is pushed up to her.
 		/// </summary>
 		static private void BuildDiscoCorner(GameObject inRoot, GameObject inMainCamera)
 		{
@@ -132,25 +133,17 @@ namespace Lorbetor.Host
 
 			GameObject shiney = Child(corner, "Shiney");
 			shiney.transform.localPosition = new Vector3(3, 0, 0);
+			shiney.AddComponent<Rigidbody>();
 			shiney.AddComponent<BoxCollider>().isTrigger = true;
 			shiney.AddComponent<Shiney>();
 
-			ScoopTrigger scoop = Child<ScoopTrigger>(corner, "Scoop");
-			scoop.transform.localPosition = new Vector3(-3, 0, 0);
-			BoxCollider scoopZone = scoop.gameObject.AddComponent<BoxCollider>();
-			scoopZone.isTrigger = true;
-			scoop.trigger = scoopZone;
-
-			GameObject balancer = Child(corner, "Balancer");
-			balancer.transform.localPosition = new Vector3(0, 0, -3);
-			balancer.AddComponent<Rigidbody>();
-			balancer.AddComponent<BoxCollider>();
-			balancer.AddComponent<ForceCorrection>();
-			GameObject seeker = Child(corner, "Seeker");
-			seeker.transform.localPosition = new Vector3(3, 0, -3);
-			seeker.AddComponent<Rigidbody>();
-			seeker.AddComponent<BoxCollider>();
-			seeker.AddComponent<ForceTowardsPosition>().lookAtTransform = disco.transform;
+			HumanBabyController baby = Child<HumanBabyController>(corner, "Baby");
+			baby.transform.localPosition = new Vector3(3, 0, 4);
+			Child<CapsuleCollider>(baby.gameObject, "Body");
+			Transform head = Child(baby.gameObject, "Head").transform;
+			head.localPosition = new Vector3(0, 0.5f, 0);
+			StandIn.Set(baby, "m_Head", head);
+			StandIn.Set(baby, "m_Animator", baby.gameObject.AddComponent<Animator>());
 		}
 
 		/// <summary>

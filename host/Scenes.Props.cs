@@ -69,16 +69,20 @@ namespace Lorbetor.Host
 			return players;
 		}
 
-		/// <summary>The level's objectives on its rule-script system: two required ones, an optional one and a penalty that counts the objects the robot breaks.</summary>
+		/// <summary>
+		/// The level's objectives on its rule-script system, kept by its objectives manager: two required ones, a secret one (the cup's
+		/// rule table completes it when the cup turns to cream) and a penalty that counts the objects the robot breaks.
+		/// </summary>
 		static private void BuildObjectives(GameObject inRoot)
 		{
 			BuildRuleScriptSystem(Child(inRoot, "RuleScript"), inRoot, "0b6d4e1a-93c2-4f57-8e1d-5a7c2f9b3d40");
 
+			Child<ObjectivesManager>(inRoot, "Objectives");
 			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required);
-			RSObjectiveRankInfo tier = new RSObjectiveRankInfo();
-			StandIn.Set(tier, "m_RankConfig", Resources.Load<RSObjectiveRankConfig>("Objectives/RankComplete"));
-			StandIn.Set(main, "m_Tiers", new RSObjectiveRankInfo[] { tier });
-			Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
+			StandIn.Set(main, "m_Tiers", new RSObjectiveRankInfo[] { Rank("RankComplete") });
+			RSBoolObjective secret = Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
+			StandIn.Set(secret, "m_IncompleteRank", Rank("RankSecret"));
+			StandIn.Set(secret, "m_CompleteRank", Rank("RankComplete"));
 			RSCounterObjective serve = Objective<RSCounterObjective>("ServeCups", RSObjectiveType.Required);
 			StandIn.Set(serve, "m_Ranks", new RSCounterObjectiveRankInfo[] { new RSCounterObjectiveRankInfo() { CounterThreshold = 2 }, new RSCounterObjectiveRankInfo() { CounterThreshold = 5 } });
 			RSCounterObjective breakage = Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
@@ -106,6 +110,14 @@ namespace Lorbetor.Host
 			track.loop = true;
 			track.volume = 0;
 			return track;
+		}
+
+		/// <summary>An objective's rank, drawn as its config in Resources/Objectives says.</summary>
+		static private RSObjectiveRankInfo Rank(string inConfig)
+		{
+			RSObjectiveRankInfo rank = new RSObjectiveRankInfo();
+			StandIn.Set(rank, "m_RankConfig", Resources.Load<RSObjectiveRankConfig>("Objectives/" + inConfig));
+			return rank;
 		}
 
 		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null) where T : RSObjective

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Lorbetor.Scripting;
 using UnityEngine;
 using Xunit;
@@ -69,7 +70,7 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void ShakerShakenUpsideDownPeppersAndTheCupsRuleTurnsItsLiquidToCream()
+		public void ShakerShakenUpsideDownPeppersAndTheCupsRuleTurnsItsLiquidToCreamAndFindsTheSecret()
 		{
 			PropsRun.Open();
 			PropsRun.SetLive(true);
@@ -86,6 +87,11 @@ namespace Lorbetor.Tests
 
 			Assert.True(pepper.isPlaying);
 			Assert.Equal("CreamLiquid", cup.liquidMaterial.name);
+			// the cup's rule finds the secret cup; the objectives manager has the progression save it
+			Assert.True(PropsRun.Find<RSBoolObjective>("SecretCup").IsComplete());
+			IEnumerable<Progression.ObjectiveProgressData> saved;
+			ProgressionManager.I.data.GetSandboxObjectiveData(Resources.Load<ChallengeMetadata>("Challenges/Props").id, out saved);
+			Assert.Contains(saved, (o) => o.secret && o.IsComplete);
 
 			PropsRun.SetLive(false);
 			Assert.Same(coffee, cup.liquidMaterial);

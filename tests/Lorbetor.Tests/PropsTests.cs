@@ -1,3 +1,4 @@
+using Lorbetor.Humans;
 using Lorbetor.Scripting;
 using UnityEngine;
 using Xunit;
@@ -209,6 +210,23 @@ namespace Lorbetor.Tests
 			PropsRun.SetLive(false);
 			Assert.False(disco.discoLights.activeSelf);
 			Assert.False(disco.audioSource.isPlaying);
+		}
+
+		[Fact]
+		public void ShineyBaublePushedUpToTheBabyHasHerTurnHerHeadToStareAtIt()
+		{
+			PropsRun.Open();
+			PropsRun.SetLive(true);
+			HumanBabyController baby = PropsRun.Find<HumanBabyController>("Baby");
+			Transform head = baby.transform.Find("Head");
+			Shiney shiney = PropsRun.Find<Shiney>("Shiney");
+			Assert.False(baby.isStaring);
+
+			PropsRun.Push(shiney, baby);
+			Assert.True(baby.isStaring);
+			Assert.Same(shiney.transform, baby.stareTarget);
+			StandIn.Step(60);
+			Assert.Equal(0f, Vector3.Angle(head.forward, shiney.transform.position - head.position), 1);
 		}
 
 		[Fact]
