@@ -11,8 +11,8 @@ namespace Lorbetor.Host
 	{
 		/// <summary>
 		/// A small level with a person in it: a human who walks a two-node path, a vase near her, a flower bed that sends
-		/// her into shutdown mode when a robot gets in it (its rule table in Resources/RuleTables/HumanPark), and the
-		/// level's managers (see BuildHumanLevel).
+		/// her into shutdown mode when a robot gets in it (its rule table in Resources/RuleTables/HumanPark), the goal that a
+		/// robot reaches to complete the park's objective (she claps, then dances), and the level's managers (see BuildHumanLevel).
 		/// </summary>
 		static private void BuildHumanPark(Scene scene)
 		{
@@ -44,6 +44,17 @@ namespace Lorbetor.Host
 			bed.isTrigger = true;
 			bed.size = new Vector3(6, 2, 6);
 			keepOut.AddComponent<RSRobotTriggerVolume>();
+
+			// the park's objective: a robot brought to the goal completes it (its rule table in Resources/RuleTables/HumanPark/Goal)
+			GameObject goal = HumanLevelEntity("Goal", "HumanPark/Goal");
+			goal.transform.position = new Vector3(0, 0, 30);
+			BoxCollider goalZone = goal.AddComponent<BoxCollider>();
+			goalZone.isTrigger = true;
+			goalZone.size = new Vector3(4, 2, 4);
+			goal.AddComponent<RSRobotTriggerVolume>();
+			RSBoolObjective reachGoal = Objective<RSBoolObjective>("ReachGoal", RSObjectiveType.Required);
+			StandIn.Set(reachGoal, "m_IncompleteRank", Rank("RankIncomplete"));
+			StandIn.Set(reachGoal, "m_CompleteRank", Rank("RankComplete"));
 
 			BuildParkGadgets();
 			RegisterHumanLevelEntities(scene, entities);
@@ -135,7 +146,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The managers of a level with people: the rule-script system (started by the scene's preload), the Playspace
-		/// with its prop manager, the penalty and shutdown managers, the robot manager and the shutdown bar.
+		/// with its prop manager, the objectives, penalty and shutdown managers, the robot manager and the shutdown bar.
 		/// </summary>
 		static private RSEntityMgr BuildHumanLevel(string inLevel)
 		{
@@ -146,6 +157,7 @@ namespace Lorbetor.Host
 			level.AddComponent<InventoryPreloader>();
 			BuildRobotSpace(level);
 			BuildLevelPlayers(level, inLevel);
+			Child<ObjectivesManager>(level, "Objectives");
 			StandIn.Set(level.AddComponent<PenaltyManager>(), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
 			level.AddComponent<ShutdownManager>();
 

@@ -276,6 +276,19 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void RobotAtTheParksGoalCompletesItsObjectiveAndAlexClapsThenDances()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -40));
+			HumanRun.SetLive(true);
+
+			PropsRun.Push(claw.robot.FindBiggestRigidbody(), GameObject.Find("Goal").transform);
+			Assert.True(HumanRun.Entity<RSBoolObjective>("ReachGoal").IsComplete());
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Clapping, 60);
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Dance, 60 * 5);
+		}
+
+		[Fact]
 		public void OnStageBillieCountsDownInHerSpeechBubbleAndSitsDownOnTheBench()
 		{
 			HumanRun.Stage("Alex");
