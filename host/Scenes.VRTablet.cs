@@ -47,7 +47,10 @@ namespace Lorbetor.Host
 			StandIn.Set(inTablet, "m_ControlsUI", controls);
 			ToggleTabGroup group = UI<ToggleTabGroup>(inTablet.transform, "Tabs");
 			group.transform.localPosition = new Vector3(-400, 0, 0);
-			Component[] panels = { inTablet.partsUI, BuildPaintTab(inTablet.transform), controls.transform.parent };
+			// the paint tab's page without the desktop's PaintTabUI, which opens the desktop screen's tab on a paint undo
+			RectTransform paint = UI<RectTransform>(inTablet.transform, "PaintTab");
+			BuildPaintPage(paint);
+			Component[] panels = { inTablet.partsUI, paint, controls.transform.parent };
 			string[] names = { "PartsTab", "PaintTab", "ControlsTab" };
 			ToggleTabGroup.Tab[] tabs = new ToggleTabGroup.Tab[panels.Length];
 			for (int i = 0; i < panels.Length; i++)
@@ -141,7 +144,11 @@ namespace Lorbetor.Host
 			GameObject step = UI<RectTransform>(go.transform, "StepOptions").gameObject;
 			StandIn.Set(camera, "m_StepOptionsHolder", step);
 			foreach (string field in new string[] { "m_RadiusField", "m_HeightField", "m_AngleField" })
-				StandIn.Set(camera, field, BuildKeyboardField(step, field.Substring(2), Keyboard.Mode.Numpad, ""));
+			{
+				KeyboardField input = BuildKeyboardField(step, field.Substring(2), Keyboard.Mode.Numpad, "");
+				TargetableField(input);
+				StandIn.Set(camera, field, input);
+			}
 			foreach (string toggle in new string[] { "m_AutoRotateToggle", "m_ShowUIToggle", "m_StepPivotToggle" })
 				StandIn.Set(camera, toggle, UI<Toggle>(step.transform, toggle.Substring(2)));
 			StandIn.AddPersistentListener(UI<Button>(step.transform, "Reset").onClick, camera.ResetStep);
