@@ -212,7 +212,8 @@ namespace Lorbetor.Tests
 
 			GameRun.StepUntil(() => alex.Controllers.gazeController.currentTarget.target == billie.IOBehaviours.body.rigidbodies.headRb.transform, 60 * 6);
 			Assert.Same(alex.IOBehaviours.body.rigidbodies.headRb.transform, billie.Controllers.gazeController.currentTarget.target);
-			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Idle_LeftUp, 60 * 6);
+			// the talk goes on from whoever's turn it is (it began before live): one of them gestures
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Idle_LeftUp || billie.Controllers.armsController.currentState == ArmAnimationKey.Idle_LeftUp, 60 * 6);
 		}
 
 		[Fact]
