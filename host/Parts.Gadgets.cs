@@ -209,11 +209,11 @@ namespace Lorbetor.Host
 			return go;
 		}
 
-		/// <summary>The volume a part is placed by, over its box, following its resizes.</summary>
+		/// <summary>The volume a part is placed by, over its box, following its resizes: a rod snap volume, on the layer a SnapVolume meets.</summary>
 		static private void PlaceVolume(Part inPart, Vector3Int inSize)
 		{
 			GameObject go = Scenes.Child(inPart.gameObject, "PlaceVolume");
-			go.layer = Layers.faceSnap;
+			go.layer = Layers.rodSnap;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.size = inSize;

@@ -6,8 +6,7 @@ using UnityEngine.UI;
 namespace Lorbetor.Tests
 {
 	/// <summary>
-	/// Opens the sandbox from the main menu, and plays the physics engine's part where building needs it: the trigger
-	/// messages of snap zones that touch.
+	/// Opens the sandbox from the main menu, and builds there: parts spawned, moved by a hand onto each other and let go.
 	/// </summary>
 	static public class BuildRun
 	{
@@ -181,13 +180,6 @@ namespace Lorbetor.Tests
 			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
 		}
 
-		/// <summary>Two colliders start to overlap: each gets OnTriggerEnter with the other.</summary>
-		static public void Touch(Collider inA, Collider inB)
-		{
-			StandIn.Raise(inA.gameObject, "OnTriggerEnter", inB);
-			StandIn.Raise(inB.gameObject, "OnTriggerEnter", inA);
-		}
-
 		/// <summary>The hand brings the held part onto the target, as Bring does, and lets go: the robots snap together.</summary>
 		static public Robot Snap(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
 		{
@@ -198,28 +190,17 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the zones touch,
-		/// the snap preview shows up and the target zone enters the preview's zone triggers.
+		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the fixed steps send the
+		/// zones' trigger messages, the snap preview shows up and its zones meet the target zone.
 		/// </summary>
 		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
 		{
 			inHeld.attachThrowable.ForceAttach(inHand);
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
-			Robot robot = inHeld.robot;
 			inHand.transform.position += target.cachedTransform.position - held.cachedTransform.position;
-			StandIn.Step();
-			Touch(held.boxCollider, target.boxCollider);
-			StandIn.Step(2);
-
-			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : robot;
-			if (!ghosted.previewActive)
-				return null;
-			SnapPreview preview = ghosted.GetPreview();
-			Collider other = (ghosted == robot ? target : held).boxCollider;
-			foreach (SnapZonePreview zone in preview.GetComponentsInChildren<SnapZonePreview>(true))
-				StandIn.Raise(zone.gameObject, "OnTriggerEnter", other);
-			StandIn.Step(2);
-			return preview;
+			PlayerRun.TouchZones(held, target);
+			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
+			return ghosted.previewActive ? ghosted.GetPreview() : null;
 		}
 	}
 }

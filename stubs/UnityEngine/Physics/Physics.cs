@@ -148,7 +148,7 @@ namespace UnityEngine
 				foreach (Collider other in colliders)
 				{
 					Rigidbody otherBody = other.attachedRigidbody;
-					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || LayersIgnored(trigger, other) || !bounds.Intersects(other.bounds))
+					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || LayersIgnored(trigger, other) || !Overlap(bounds, other.bounds))
 						continue;
 					bool first = trigger.GetInstanceID() < other.GetInstanceID();
 					touching.Add(first ? new Contact() { a = trigger, b = other, bodyA = body, bodyB = otherBody } : new Contact() { a = other, b = trigger, bodyA = otherBody, bodyB = body });
@@ -160,6 +160,15 @@ namespace UnityEngine
 				if (!touching.Contains(pair) && pair.Lasts)
 					SendTrigger(pair, "OnTriggerExit");
 			s_Touching = touching;
+		}
+
+		/// <summary>Whether two world bounds overlap: shapes that only touch (within 1e-4, as a ray on a surface is not inside) do not.</summary>
+		static private bool Overlap(Bounds a, Bounds b)
+		{
+			for (int i = 0; i < 3; i++)
+				if (a.min[i] >= b.max[i] - 1e-4f || b.min[i] >= a.max[i] - 1e-4f)
+					return false;
+			return true;
 		}
 
 		/// <summary>The message to each collider's object and its Rigidbody's, with the other collider; disabled behaviours get it too.</summary>
