@@ -170,6 +170,8 @@ namespace Lorbetor.Host
 			StandIn.Set(hand, "m_Player", player);
 			StandIn.Set(hand, "m_KeyboardInput", Child<KeyboardDevice>(hand.gameObject, "Keyboard"));
 			StandIn.Set(hand, "m_MouseInput", Child<MouseDevice>(hand.gameObject, "Mouse"));
+			// the snap volumes are for snapping, not for hovering
+			hand.hoverLayerMask = ~(1 << Layers.faceSnap | 1 << Layers.rodSnap);
 
 			StandIn.Set(player, "m_Hand", hand);
 			StandIn.Set(player, "m_Camera", desktopCam);

@@ -16,7 +16,8 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts at the top right of the build view, the objectives, tutorial and unlock notes down its
-		/// right side, the transmitter panel at its bottom right, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
+		/// right side, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
+		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
 		{
@@ -42,6 +43,15 @@ namespace Lorbetor.Host
 						break;
 					case "CommandTips":
 						Corner(rect, Vector2.zero, Vector2.zero);
+						break;
+					case "TransmitterBar":
+						Anchor(rect, Vector2.zero, new Vector2(1, 0), new Vector2(DesktopPanelWidth, DesktopBarHeight), new Vector2(0, DesktopBarHeight + 80));
+						break;
+					case "Console":
+						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 200, DesktopBarHeight + 200));
+						break;
+					case "ScriptPreview":
+						Corner(rect, new Vector2(0, 0.5f), new Vector2(DesktopPanelWidth + 80, 0));
 						break;
 					case "ControlsPanel":
 						Corner(rect, new Vector2(1, 0), new Vector2(-60, DesktopBarHeight + 60));

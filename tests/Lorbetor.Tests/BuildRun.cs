@@ -81,15 +81,17 @@ namespace Lorbetor.Tests
 			StandIn.Step(10);
 		}
 
-		/// <summary>A right click in the build view, the mouse over the object (over nothing if none).</summary>
+		/// <summary>A right click in the build view, the mouse over the object (if none, over the empty view above the middle).</summary>
 		static public void RightClick(Interactable inTarget)
 		{
-			DesktopHand hand = PlayerManager.desktopPlayer.hand;
 			if (inTarget != null)
-				hand.HoverLock(inTarget);
+				PlayerRun.Point(PlayerManager.desktopPlayer, inTarget);
+			else
+			{
+				Input.mousePosition = ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(0, 250);
+				StandIn.Step();
+			}
 			PlayerRun.Tap(KeyCode.Mouse1);
-			if (inTarget != null)
-				hand.HoverUnlock(inTarget);
 			StandIn.Step();
 		}
 

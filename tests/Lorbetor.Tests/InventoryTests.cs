@@ -209,8 +209,8 @@ namespace Lorbetor.Tests
 			PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable.isOn = true;
 			StandIn.Step();
 			Assert.IsType<PaintTool>(PlayerManager.desktopPlayer.tool);
-			PlayerManager.desktopPlayer.hand.HoverLock(block.interactable);
-			Click();
+			PlayerRun.Point(PlayerManager.desktopPlayer, block.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
 
 			for (int slot = 1; slot <= 5; slot++)
 				Assert.Equal(Color.yellow, block.material.GetColor(slot));

@@ -119,6 +119,28 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
+		/// The mouse over a spot of the object that the player sees: its middle, else a spot nearer one of its corners,
+		/// the first where the hand hovers it (or a piece of it).
+		/// </summary>
+		static public void Point(DesktopPlayer inPlayer, Interactable inTarget)
+		{
+			Bounds bounds = new Bounds(inTarget.transform.position, Vector3.zero);
+			foreach (Collider collider in inTarget.GetComponentsInChildren<Collider>())
+				if (!collider.isTrigger)
+					bounds.Encapsulate(collider.bounds);
+			for (int corner = -1; corner < 8 && (corner < 0 || !Hovers(inPlayer.hand, inTarget)); corner++)
+			{
+				Vector3 toCorner = new Vector3((corner & 1) != 0 ? 1 : -1, (corner & 2) != 0 ? 1 : -1, (corner & 4) != 0 ? 1 : -1);
+				Point(inPlayer, bounds.center + (corner < 0 ? Vector3.zero : Vector3.Scale(bounds.extents, toCorner) * 0.6f));
+			}
+		}
+
+		static private bool Hovers(Hand inHand, Interactable inTarget)
+		{
+			return inHand.hoveringInteractable != null && inHand.hoveringInteractable.transform.IsChildOf(inTarget.transform);
+		}
+
+		/// <summary>
 		/// The desktop player drags with the left button from one point of the screen to another: the mouse over the
 		/// first, the button down, the mouse just past the drag threshold, then on to the end in the given number of
 		/// moves, the button up.

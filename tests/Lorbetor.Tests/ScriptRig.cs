@@ -52,13 +52,9 @@ namespace Lorbetor.Tests
 			Transform port = inControl.transform.Find("Ports/Port" + inField);
 			PlayerRun.Click(port.Find("Assign").gameObject);
 			StandIn.Step(2);
-			PlayerManager.desktopPlayer.hand.HoverLock(inPart.interactable);
+			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
 			StandIn.Step(2);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
-			StandIn.ReleaseKey(KeyCode.Mouse0);
-			StandIn.Step(3);
-			PlayerManager.desktopPlayer.hand.HoverUnlock(inPart.interactable);
 			return port;
 		}
 

@@ -35,9 +35,8 @@ namespace Lorbetor.Tests
 			ResizeToolObjective resize = Object.FindObjectOfType<ResizeToolObjective>();
 			GameRun.StepUntil(() => resize.isListening, 300);
 			PlayerRun.Tap(KeyCode.Alpha2);
-			player.hand.HoverLock(beam.interactable);
+			PlayerRun.Point(player, beam.interactable);
 			PlayerRun.Tap(KeyCode.Mouse0);
-			player.hand.HoverUnlock(beam.interactable);
 			PlayerRun.Tap(KeyCode.Alpha4);
 			Assert.True(beam.isSelected);
 			Transform handle = TransformGizmo.I.transform.Find("Resize/XPos");

@@ -197,6 +197,8 @@ namespace Lorbetor
                 return null;
 
             Part part = inHand.hoveringInteractable.GetComponentInParent<Part>();
+            if (part != null && part.multiPart != null)
+                part = part.multiPart;
             if (part == null || part.controllable == null || part.runtimeId == m_Args.microControllerId)
                 return null;
 
