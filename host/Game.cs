@@ -12,9 +12,12 @@ namespace Lorbetor.Host
 			StandIn.Reset();
 			StandIn.SetDataRoot(dataRoot);
 			// a new process starts with the game's statics fresh; these outlive a game that ends in the same process (tests):
-			// the platform is found anew (the headset's, or the desktop: the XR stand-in's setting), nothing is copied, and the language is the table's first
-			// until the saved settings apply theirs
+			// the platform is found anew (the headset's, or the desktop: the XR stand-in's setting), nothing is copied, the language is the table's first
+			// until the saved settings apply theirs, and the screen fades are clear and unregistered (one the last game ended in the middle of kept its
+			// update contract as registered with the dispatcher that the end destroyed, so it never ran again and the dispatcher came late)
 			typeof(Platform).GetField("s_Initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			foreach (System.Type pass in new[] { typeof(Rendering.RenderFadePass), typeof(Rendering.RenderMaskedFadePass) })
+				pass.GetField("s_Fade", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Rendering.ScreenFade());
 			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
 			Pasteboard.Set(string.Empty);
 			Assets.Register();

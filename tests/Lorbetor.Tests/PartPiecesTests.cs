@@ -58,13 +58,13 @@ namespace Lorbetor.Tests
 		}
 	
 		[Fact]
-		public void AMotorSnappedOnAGearsFaceSitsOnItsAxle()
+		public void APartDroppedOnAGearsFaceSnapsOnItsAxle()
 		{
 			PartsUI ui = LoadSandbox();
 			Edit(Field(ui, "Search"), "gear");
 			Part gear = PlacePart(ui, "Gear");
-			Part motor = BuildRun.Spawn("DCMotor", gear.worldCenter + new Vector3(3, 0, -3));
-			BuildRun.Drag(new GameObject("Hand").AddComponent<Hand>(), motor, 4, gear, 4);
+			Part motor = Take(ui, "dc motor", "DCMotor", gear.worldCenter - gear.transform.forward * gear.robot.scale);
+			GameRun.StepUntil(() => !RobotManager.I.isProcessing, 60);
 
 			// the gear's face is two cells across, yet its one snap point is its middle, on the axle
 			BuildJoint joint = Assert.Single(gear.robot.buildJoints);

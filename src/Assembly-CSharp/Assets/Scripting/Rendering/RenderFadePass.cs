@@ -66,7 +66,7 @@ namespace Lorbetor.Rendering
     /// </summary>
     static public class RenderFadePass
     {
-        static private readonly ScreenFade s_Fade = new ScreenFade();
+        static private ScreenFade s_Fade = new ScreenFade();
 
         static public Color currentColor { get { return s_Fade.color; } }
 
@@ -84,7 +84,7 @@ namespace Lorbetor.Rendering
     /// </summary>
     static public class RenderMaskedFadePass
     {
-        static private readonly ScreenFade s_Fade = new ScreenFade();
+        static private ScreenFade s_Fade = new ScreenFade();
 
         static public Color currentColor { get { return s_Fade.color; } }
 
