@@ -342,16 +342,15 @@ namespace Lorbetor.Host
 			inSnaps.AddComponent<SnapResizer>();
 		}
 
-		/// <summary>A battery cell.</summary>
+		/// <summary>A battery cell, resizable: its capacity is a cell's for each grid cell of its size.</summary>
 		static public PartMetadata Battery()
 		{
-			Part prefab = null;
-			StandIn.CreatePrefab("Battery", (go) =>
+			GameObject prefab = Box("Battery", typeof(Battery), Vector3Int.one, typeof(ScaleResizer), null, (part) =>
 			{
-				prefab = MakePart<Battery>(go, PartType.Battery, 1f, AllFaces);
-				StandIn.Set(prefab, "m_CellCapacity", 20f);
+				StandIn.Set(part, "m_PartType", PartType.Battery);
+				StandIn.Set(part, "m_CellCapacity", 20f);
 			});
-			return Metadata("Battery", prefab, 3);
+			return Metadata("Battery", prefab.GetComponent<Part>(), 3);
 		}
 
 		/// <summary>A microcontroller: the robot's script hub.</summary>

@@ -18,7 +18,7 @@ namespace Lorbetor.Tests
 			PropsRun.Open();
 			Part battery = LiveRig.Spawn("Battery", new Vector3(0, 1, 0));
 			Part sensor = LiveRig.Spawn("ColorSensor", new Vector3(0, 1, 1));
-			LiveRig.Snap(battery, 4, sensor, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 5, sensor, 0, JointType.Weld, JointRelationship.Side);
 			outPlate = LiveRig.Spawn("Plate", new Vector3(0, 1, 4));
 			Paint(outPlate, inPlateColor);
 			PropsRun.SetLive(true);

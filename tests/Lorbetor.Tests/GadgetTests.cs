@@ -58,10 +58,10 @@ namespace Lorbetor.Tests
 			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(2, 3, 0));
 			MultiPart sensor = (MultiPart) LiveRig.Spawn("ForceSensor", new Vector3(0, 3, -2));
 			Part weight = LiveRig.Spawn("Block", new Vector3(0, 3, -4));
-			LiveRig.Snap(battery, 2, laser, 1, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(battery, 3, attractor, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(battery, 5, sensor, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 3, laser, 1, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 2, attractor, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 1, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 4, sensor, 0, JointType.Weld, JointRelationship.Side);
 			LiveRig.Snap(sensor, 1, weight, 4, JointType.Weld, JointRelationship.Side);
 			LiveRig.Bind(KeyCode.UpArrow, 3, laser);
 			LiveRig.Bind(KeyCode.A, 0, attractor);
@@ -130,7 +130,7 @@ namespace Lorbetor.Tests
 			Vector3 home = vase.position;
 			Part battery = LiveRig.Spawn("Battery", new Vector3(-2, 3, 0));
 			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(0, 3, 0));
-			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 1, vacuum, 0, JointType.Weld, JointRelationship.Side);
 			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
 			PropsRun.SetLive(true);
 			LiveRig.TurnOnKeyboard();

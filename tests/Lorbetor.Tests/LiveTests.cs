@@ -14,7 +14,7 @@ namespace Lorbetor.Tests
 			outWheel = LiveRig.Spawn("Block", Vector3.right);
 			outBattery = LiveRig.Spawn("Battery", Vector3.left);
 			LiveRig.Snap(outMotor, 0, outWheel, 1, JointType.Motor, JointRelationship.Perpendicular);
-			return LiveRig.Snap(outMotor, 1, outBattery, 0, JointType.Weld, JointRelationship.Side);
+			return LiveRig.Snap(outMotor, 1, outBattery, 1, JointType.Weld, JointRelationship.Side);
 		}
 
 		[Fact]
@@ -76,7 +76,7 @@ namespace Lorbetor.Tests
 			Part motor = LiveRig.Spawn("DCMotor", inPosition);
 			Robot robot = LiveRig.Snap(motor, 0, LiveRig.Spawn("Block", inPosition + Vector3.right), 1, JointType.Motor, JointRelationship.Perpendicular);
 			if (inBattery)
-				LiveRig.Snap(motor, 1, LiveRig.Spawn("Battery", inPosition + Vector3.left), 0, JointType.Weld, JointRelationship.Side);
+				LiveRig.Snap(motor, 1, LiveRig.Spawn("Battery", inPosition + Vector3.left), 1, JointType.Weld, JointRelationship.Side);
 			if (inMicrocontroller)
 				LiveRig.Snap(motor, 2, LiveRig.Spawn("Microcontroller", inPosition + Vector3.up), 3, JointType.Weld, JointRelationship.Side);
 			return robot.buildJoints.First((j) => j.jointType == JointType.Motor);
@@ -164,10 +164,10 @@ namespace Lorbetor.Tests
 		{
 			LiveRig.OpenSandbox();
 			Part body = LiveRig.Spawn("Battery", Vector3.zero);
-			Part led = Weld(body, 2, "LED", 3);
-			Part turret = Weld(body, 4, "Turret", 0);
-			Part bubbles = Weld(body, 3, "BubbleMachine", 1);
-			Part motor = Weld(body, 0, "DCMotor", 1);
+			Part led = Weld(body, 3, "LED", 3);
+			Part turret = Weld(body, 5, "Turret", 0);
+			Part bubbles = Weld(body, 2, "BubbleMachine", 1);
+			Part motor = Weld(body, 1, "DCMotor", 1);
 			Part propeller = LiveRig.Spawn("Propeller", Vector3.right * 2);
 			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
 			LiveRig.Bind(KeyCode.L, 3, led);
@@ -277,14 +277,14 @@ namespace Lorbetor.Tests
 			try
 			{
 				Part body = LiveRig.Spawn("Battery", Vector3.zero);
-				Part eye = Weld(body, 4, "DistanceSensor", 0);
-				Part gyro = Weld(body, 2, "Gyroscope", 0);
-				Part accel = Weld(body, 1, "Accelerometer", 0);
-				Part imu = Weld(body, 0, "IMU", 0);
+				Part eye = Weld(body, 5, "DistanceSensor", 0);
+				Part gyro = Weld(body, 3, "Gyroscope", 0);
+				Part accel = Weld(body, 0, "Accelerometer", 0);
+				Part imu = Weld(body, 1, "IMU", 0);
 				Robot robot = body.robot;
 				BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
 				wall.transform.position = new Vector3(0, 0, 4);
-				Watch(body, 5, eye, gyro, accel, imu);
+				Watch(body, 4, eye, gyro, accel, imu);
 				ScriptRig.SetLive(true);
 				var distance = Readouts(eye);
 				var spin = Readouts(gyro);
@@ -346,8 +346,8 @@ namespace Lorbetor.Tests
 		{
 			LiveRig.OpenSandbox();
 			Part body = LiveRig.Spawn("Battery", Vector3.zero);
-			Part led = Weld(body, 2, "LED", 3);
-			Part bubbles = Weld(body, 3, "BubbleMachine", 1);
+			Part led = Weld(body, 3, "LED", 3);
+			Part bubbles = Weld(body, 2, "BubbleMachine", 1);
 			TransmitterAction light = LiveRig.Bind(KeyCode.L, 3, led);
 			TransmitterAction blow = LiveRig.Bind(KeyCode.B, 3, bubbles);
 
@@ -391,7 +391,7 @@ namespace Lorbetor.Tests
 		public void LiveInputListNamesTheBoundActionsAndTheBatteryMeterRunsDown()
 		{
 			DesktopUI screen = LiveRig.OpenSandbox();
-			Part bubbles = Weld(LiveRig.Spawn("Battery", Vector3.zero), 3, "BubbleMachine", 1);
+			Part bubbles = Weld(LiveRig.Spawn("Battery", Vector3.zero), 2, "BubbleMachine", 1);
 			TransmitterAction action = LiveRig.Bind(KeyCode.B, 3, bubbles);
 			GameSettings.properties.requireBatteries.Value = true;
 			try

@@ -4,7 +4,7 @@ using static Lorbetor.Tests.InventoryRun;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>What parts carry: the motor's resizer, the cockpit's seat collider, the gear's axle snap zones.</summary>
+	/// <summary>What parts carry: the motor's resizer, the cockpit's seat collider, the battery's resizer, the gear's axle snap zones.</summary>
 	public class PartPiecesTests
 	{
 		/// <summary>Searches the inventory for the part by its name and drags it from its button to the given point of the build view.</summary>
@@ -30,7 +30,7 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void ResizedWithTheGizmoTheMotorKeepsItsShaftAtItsEndAndTheCockpitsSeatColliderStaysUnderTheSeat()
+		public void ResizedWithTheGizmoTheMotorKeepsItsShaftAtItsEndTheCockpitsSeatColliderStaysUnderTheSeatAndTheBatteryHoldsMore()
 		{
 			PartsUI ui = LoadSandbox();
 			Vector3 focus = PlayerManager.desktopPlayer.cameraController.focalPoint;
@@ -55,6 +55,11 @@ namespace Lorbetor.Tests
 			Vector3 corner = ((Vector3) size - Vector3.one) * 0.5f;
 			Assert.True(cockpit.playerScaleObj.transform.parent.localPosition == corner);
 			Assert.True(cockpit.colliders[1].transform.localPosition == corner);
+
+			// the battery holds a cell's charge for each grid cell of its size
+			Battery battery = (Battery) Take(ui, "battery", "Battery", focus + right * 3 + Vector3.up * 3);
+			size = ResizeX(battery);
+			Assert.True(size.x > 1 && battery.capacity == size.x * 20f, size.ToString());
 		}
 	
 		[Fact]

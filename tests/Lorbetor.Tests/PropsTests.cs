@@ -235,7 +235,7 @@ namespace Lorbetor.Tests
 			PropsRun.Open();
 			Part battery = LiveRig.Spawn("Battery", new Vector3(-4, 3, -2));
 			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(-2, 3, -2));
-			LiveRig.Snap(battery, 0, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			LiveRig.Snap(battery, 1, vacuum, 0, JointType.Weld, JointRelationship.Side);
 			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
 			PropsRun.SetLive(true);
 			LiveRig.TurnOnKeyboard();
