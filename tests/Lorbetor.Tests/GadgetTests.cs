@@ -22,7 +22,7 @@ namespace Lorbetor.Tests
 				foreach (string id in ids)
 				{
 					if (!Shown(ui).Contains(id))
-						ui.transform.Find("Pages/Controls/Next").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+						ChallengeRun.Click(ui.transform.Find("Pages/Controls/Next").GetComponent<UnityEngine.UI.Button>());
 					Part part = PlacePart(ui, id);
 					Part block = BuildRun.Spawn("Block", new Vector3(-6 * RobotManager.I.robots.Count, 1, -6));
 					Vector3 face = part.snapZones[0].cachedTransform.forward;

@@ -18,7 +18,7 @@ namespace Lorbetor.Tests
 
 		static private void Tool(DesktopTool.ToolType inType)
 		{
-			PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == inType).selectable.isOn = true;
+			ChallengeRun.Click(PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == inType).selectable);
 			StandIn.Step(2);
 		}
 

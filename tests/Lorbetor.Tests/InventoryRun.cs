@@ -8,17 +8,16 @@ using UnityEngine.UI;
 namespace Lorbetor.Tests
 {
 	/// <summary>
-	/// Opens the sandbox from the main menu with the given platform mode; and reads and drives the parts inventory as
+	/// Opens the sandbox from the main menu; and reads and drives the parts inventory as
 	/// the player sees it.
 	/// </summary>
 	static public class InventoryRun
 	{
-		static public PartsUI LoadSandbox(string inDataRoot = null, PlatformMode inMode = PlatformMode.Desktop)
+		static public PartsUI LoadSandbox(string inDataRoot = null)
 		{
 			Game.Boot(inDataRoot ?? GameRun.NewDataRoot());
 			GameRun.StepUntil(Game.AtMainMenu);
 			GameSettings.ResetAll();
-			Platform.SetMode(inMode);
 			BuildRun.Enter();
 			return PlayerManager.activePlayer.playerUI.partsUI;
 		}
@@ -45,7 +44,7 @@ namespace Lorbetor.Tests
 
 		static public void SelectCategory(PartsUI inUI, string inName)
 		{
-			inUI.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == inName).selectable.isOn = true;
+			ChallengeRun.Click(inUI.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == inName).selectable);
 			StandIn.Step();
 		}
 
@@ -87,7 +86,7 @@ namespace Lorbetor.Tests
 
 		static public void Press(Transform inRoot, string inButton)
 		{
-			inRoot.Find(inButton).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			ChallengeRun.Click(inRoot.Find(inButton));
 			StandIn.Step();
 		}
 
@@ -95,11 +94,11 @@ namespace Lorbetor.Tests
 		static public void PickColor(Transform inColorButton, Color inColor)
 		{
 			UnityEngine.UI.Toggle toggle = inColorButton.GetComponent<UnityEngine.UI.Toggle>();
-			toggle.isOn = true;
+			ChallengeRun.Click(toggle);
 			StandIn.Step();
 			Transform palette = PlayerManager.desktopPlayer.UI.GetComponentInChildren<ColorPalettePickerUI>().transform;
 			Press(palette, "Colors/" + ColorUtility.ToHtmlStringRGB(inColor));
-			toggle.isOn = false;
+			ChallengeRun.Click(toggle);
 			StandIn.Step();
 		}
 

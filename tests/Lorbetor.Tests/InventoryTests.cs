@@ -19,7 +19,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Block", "Beam", "Plate", "Rod" }, Shown(ui));
 			Assert.Equal("1 / 2", ui.transform.Find("Pages/Controls/PageText").GetComponent<TextMeshProUGUI>().text);
 
-			ui.transform.Find("Pages/Controls/Next").GetComponent<Button>().onClick.Invoke();
+			ChallengeRun.Click(ui.transform.Find("Pages/Controls/Next").GetComponent<Button>());
 			Assert.Equal(new[] { "Hub", "LightBlock", "HeavyBlock", "Ramp" }, Shown(ui));
 
 			SelectCategory(ui, "Power");
@@ -203,10 +203,10 @@ namespace Lorbetor.Tests
 			Part block = PlacePart(ui, "Plate");
 			Color baseColor = block.material.GetColor(0);
 			Transform modes = OpenPaintThemes().parent.Find("PaintModes");
-			modes.Find("VertexFill").GetComponent<Toggle>().isOn = true;
+			ChallengeRun.Click(modes.Find("VertexFill").GetComponent<Toggle>());
 			PickColor(modes.Find("Color"), Color.yellow);
 
-			PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable.isOn = true;
+			ChallengeRun.Click(PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable);
 			StandIn.Step();
 			Assert.IsType<PaintTool>(PlayerManager.desktopPlayer.tool);
 			PlayerRun.Point(PlayerManager.desktopPlayer, block.interactable);
@@ -239,7 +239,7 @@ namespace Lorbetor.Tests
 			Press(themes, "NewTheme");
 			PaintTheme other = Assert.Single(RobotManager.I.paintThemeManager.userPaintThemes);
 			Assert.NotEqual(Color.red, other.definition.colorSlots[1].Color);
-			themes.Find("LoadTheme").GetComponent<Toggle>().isOn = true;
+			ChallengeRun.Click(themes.Find("LoadTheme").GetComponent<Toggle>());
 			StandIn.Step(5);
 			PaintThemeItem saved = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>().GetComponentsInChildren<PaintThemeItem>().Single();
 			Assert.Equal("Racing", saved.FileName);

@@ -116,10 +116,10 @@ namespace Lorbetor.Tests
 
 			// newest first, then by name either way
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
-			BuildRun.Find<Toggle>(browser, "AplhaIncreasing").isOn = true;
+			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaIncreasing"));
 			StandIn.Step(2);
 			Assert.Equal(new[] { "Rover", "Ant" }, files.items.Select((i) => i.fileName));
-			BuildRun.Find<Toggle>(browser, "AplhaDecreasing").isOn = true;
+			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaDecreasing"));
 			StandIn.Step(2);
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 

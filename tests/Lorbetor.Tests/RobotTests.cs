@@ -75,11 +75,11 @@ namespace Lorbetor.Tests
 			Assert.Null(side.robot);
 			Assert.True(manager.canUndo);
 
-			Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>().onClick.Invoke();
+			ChallengeRun.Click(Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>());
 			ConfirmPanel confirm = ConfirmPanelGetter.current;
 			Assert.True(confirm.isOpen);
 			StandIn.Step(30);
-			confirm.transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+			ChallengeRun.Click(confirm.transform.Find("Yes").GetComponent<Button>());
 			StandIn.Step(10);
 
 			Assert.True(robot.isRecycled);

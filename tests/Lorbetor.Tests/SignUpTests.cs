@@ -47,9 +47,9 @@ namespace Lorbetor.Tests
 		{
 			EmailSignUpUI signUp = ShowSignUp();
 			Part<KeyboardField>(signUp, "Email").text = "ada@example.com";
-			Part<Toggle>(signUp, "Subscribe").isOn = false;
+			ChallengeRun.Click(Part<Toggle>(signUp, "Subscribe"));
 
-			Part<Button>(signUp, "Send").onClick.Invoke();
+			ChallengeRun.Click(Part<Button>(signUp, "Send"));
 
 			Assert.Equal("email,subscribe\nada@example.com,False", File.ReadAllText(Path.Combine(m_Documents, "SignUps.csv")));
 			Assert.True(Directory.Exists(Path.Combine(m_Documents, "Send", "ada@example.com", "Bistro 1")));
@@ -65,12 +65,12 @@ namespace Lorbetor.Tests
 
 			email.text = "ada@example";
 			Assert.True(invalid.activeSelf);
-			Part<Button>(signUp, "Send").onClick.Invoke();
+			ChallengeRun.Click(Part<Button>(signUp, "Send"));
 			Assert.False(Directory.Exists(m_Documents));
 
 			email.text = "ada@example.com";
 			Assert.False(invalid.activeSelf);
-			Part<Button>(signUp, "Cancel").onClick.Invoke();
+			ChallengeRun.Click(Part<Button>(signUp, "Cancel"));
 			Assert.False(File.Exists(Path.Combine(m_Documents, "SignUps.csv")));
 			Assert.True(Directory.Exists(Path.Combine(m_Documents, "DoNotSend", "Unknown Player", "Bistro 1")));
 		}
