@@ -341,6 +341,7 @@ namespace Lorbetor.Host
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
 			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton<PartButton>(go, categories)).GetComponent<PartButton>());
 			StandIn.Set(parts, "m_SingletonButtonTemplate", StandIn.CreatePrefab("SingletonButton", (go) => BuildPartButton<SingletonButton>(go, categories)).GetComponent<SingletonButton>());
+			LayOutInventoryPanel(parts.transform);
 			return parts;
 		}
 
@@ -368,6 +369,7 @@ namespace Lorbetor.Host
 			StandIn.Set(constructs, "m_TransmitterPicker", BuildTransmitterIDPicker(constructs.transform));
 			StandIn.Set(constructs, "m_TransmitterBackground", UI<Image>(constructs.transform, "TransmitterBackground"));
 			StandIn.Set(constructs, "m_TransmitterIcon", UI<Image>(constructs.transform, "TransmitterIcon"));
+			LayOutInventoryPanel(constructs.transform);
 			return constructs;
 		}
 
@@ -426,9 +428,23 @@ namespace Lorbetor.Host
 			StandIn.Set(button, "m_Node", node);
 		}
 
+		/// <summary>
+		/// An inventory panel as the editor anchors it: the title along the top, the category list under it, the filter (its
+		/// fields in a row over its flags), and the pages of buttons down to the page controls at the bottom.
+		/// </summary>
+		static private void LayOutInventoryPanel(Transform inPanel)
+		{
+			Anchor((RectTransform) inPanel.Find("Title"), new Vector2(0, 1), Vector2.one, new Vector2(0, -40), Vector2.zero);
+			Anchor((RectTransform) inPanel.Find("Categories"), new Vector2(0, 1), Vector2.one, new Vector2(0, -290), new Vector2(0, -40));
+			Anchor((RectTransform) inPanel.Find("Filter"), new Vector2(0, 1), Vector2.one, new Vector2(0, -420), new Vector2(0, -290));
+			Anchor((RectTransform) inPanel.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 460));
+		}
+
 		static private CategoryItem CategoryItemTemplate(Transform parent)
 		{
+			parent.gameObject.AddComponent<VerticalLayoutGroup>();
 			CategoryItem item = UI<CategoryItem>(parent, "Category");
+			((RectTransform) item.transform).sizeDelta = new Vector2(200, 30);
 			StandIn.Set(item, "m_Selectable", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_TextTMP", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(item, "m_Node", UI<BadgeNode>(item.transform, "Badge"));
@@ -444,7 +460,14 @@ namespace Lorbetor.Host
 			StandIn.Set(filter, "m_MassField", Field(filter.transform, "MaxMass", Keyboard.Mode.Numpad));
 			StandIn.Set(filter, "m_ClearButton", UI<Button>(filter.transform, "Clear"));
 			StandIn.Set(filter, "m_FilterIndicator", UI<Image>(filter.transform, "Indicator").gameObject);
+			string[] fields = { "Search", "MaxCost", "MaxMass", "Clear", "Indicator" };
+			for (int i = 0; i < fields.Length; i++)
+				Corner(filter.transform.Find(fields[i]) as RectTransform, new Vector2(0, 1), new Vector2(45 + 80 * i, -20)).sizeDelta = new Vector2(70, 30);
 			RectTransform popup = UI<RectTransform>(filter.transform, "Flags");
+			Anchor(popup, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 90));
+			GridLayoutGroup flags = popup.gameObject.AddComponent<GridLayoutGroup>();
+			flags.cellSize = new Vector2(125, 25);
+			flags.spacing = new Vector2(5, 5);
 			StandIn.Set(filter, "m_PopupObject", popup);
 			StandIn.Set(filter, "m_InventoryFilterConfig", Resources.Load<InventoryFilterConfig>("Inventory/FilterConfig"));
 
@@ -471,14 +494,26 @@ namespace Lorbetor.Host
 			PagesControl pages = UI<PagesControl>(parent, "Pages");
 			RectTransform root = UI<RectTransform>(pages.transform, "Root");
 			StandIn.Set(pages, "m_Root", root);
-			StandIn.Set(pages, "m_Template", UI<RectTransform>(root, "Page"));
+			RectTransform page = UI<RectTransform>(root, "Page");
+			StandIn.Set(pages, "m_Template", page);
+			Anchor(root, Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
+			Anchor(page, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+			GridLayoutGroup grid = page.gameObject.AddComponent<GridLayoutGroup>();
+			grid.cellSize = new Vector2(190, 200);
+			grid.spacing = new Vector2(10, 10);
 			GameObject controls = UI<RectTransform>(pages.transform, "Controls").gameObject;
+			Anchor((RectTransform) controls.transform, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
 			StandIn.Set(pages, "m_ControlsHolder", controls);
 			StandIn.Set(pages, "m_PageTextTMP", UI<TextMeshProUGUI>(controls.transform, "PageText"));
 			Button next = UI<Button>(controls.transform, "Next");
 			StandIn.Set(pages, "m_NextButton", next);
 			StandIn.Set(pages, "m_NextButtonSounds", next.gameObject.AddComponent<ButtonSounds>());
 			StandIn.Set(pages, "m_PrevButton", UI<Button>(controls.transform, "Prev"));
+			foreach (RectTransform control in controls.transform)
+			{
+				control.sizeDelta = new Vector2(120, 40);
+				control.anchoredPosition = new Vector2(control.name == "Prev" ? -140 : control.name == "Next" ? 140 : 0, 0);
+			}
 			return pages;
 		}
 

@@ -75,10 +75,11 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>A rect of its own size at the given offset from an anchor point.</summary>
-		static private void Corner(RectTransform inRect, Vector2 inAnchor, Vector2 inPosition)
+		static private RectTransform Corner(RectTransform inRect, Vector2 inAnchor, Vector2 inPosition)
 		{
 			inRect.anchorMin = inRect.anchorMax = inAnchor;
 			inRect.anchoredPosition = inPosition;
+			return inRect;
 		}
 	}
 }

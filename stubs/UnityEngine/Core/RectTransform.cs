@@ -1,5 +1,6 @@
 // Stand-in of Unity's RectTransform (anchors, pivot, size and the rect they give) for running Lorbetor off the engine.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -34,11 +35,27 @@ namespace UnityEngine
 			return new Vector2(pr.x + pr.width * anchor.x, pr.y + pr.height * anchor.y);
 		}
 
+		/// <summary>A change of anchors, pivot or size keeps this rect's anchoredPosition and, as its rect moves or resizes, its descendants'.</summary>
 		private void Keep(Action change)
 		{
 			Vector2 anchored = anchoredPosition;
+			List<KeyValuePair<RectTransform, Vector2>> descendants = new List<KeyValuePair<RectTransform, Vector2>>();
+			AddDescendants(this, descendants);
 			change();
 			anchoredPosition = anchored;
+			foreach (KeyValuePair<RectTransform, Vector2> kept in descendants)
+				kept.Key.anchoredPosition = kept.Value;
+		}
+
+		static private void AddDescendants(Transform inParent, List<KeyValuePair<RectTransform, Vector2>> ioList)
+		{
+			foreach (Transform child in inParent.m_Children)
+			{
+				RectTransform rect = child as RectTransform;
+				if (rect != null)
+					ioList.Add(new KeyValuePair<RectTransform, Vector2>(rect, rect.anchoredPosition));
+				AddDescendants(child, ioList);
+			}
 		}
 
 		public Vector2 anchoredPosition
@@ -82,8 +99,9 @@ namespace UnityEngine
 			set
 			{
 				Vector2 offset = value - offsetMin;
-				m_SizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
+				Vector2 anchored = anchoredPosition + Vector2.Scale(offset, Vector2.one - m_Pivot);
+				Keep(() => m_SizeDelta -= offset);
+				anchoredPosition = anchored;
 			}
 		}
 
@@ -93,8 +111,9 @@ namespace UnityEngine
 			set
 			{
 				Vector2 offset = value - offsetMax;
-				m_SizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, m_Pivot);
+				Vector2 anchored = anchoredPosition + Vector2.Scale(offset, m_Pivot);
+				Keep(() => m_SizeDelta += offset);
+				anchoredPosition = anchored;
 			}
 		}
 

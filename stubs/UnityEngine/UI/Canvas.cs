@@ -11,8 +11,12 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public float scaleFactor { get; set; } = 1f;
 
-		/// <summary>Layout is not computed off the engine; nothing to update.</summary>
-		public static void ForceUpdateCanvases() { }
+		/// <summary>Lays out the active layout groups now.</summary>
+		public static void ForceUpdateCanvases()
+		{
+			foreach (UI.LayoutGroup group in FindObjectsOfType<UI.LayoutGroup>())
+				group.SetLayout();
+		}
 	}
 
 	public sealed class CanvasGroup : Behaviour
