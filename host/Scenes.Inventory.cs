@@ -20,6 +20,8 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_BadgeNodeManager", BuildBadgeNodeManager(ui.transform));
 			StandIn.Set(ui, "m_PartsUI", BuildPartsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
+			LayOutInventoryPanel(ui.partsUI.transform);
+			LayOutInventoryPanel(ui.constructsUI.transform);
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
 		}
@@ -335,13 +337,12 @@ namespace Lorbetor.Host
 
 			ItemView view = UI<ItemView>(parts.transform, "Items");
 			StandIn.Set(parts, "m_ItemView", view);
-			StandIn.Set(parts, "m_Pages", BuildPages(parts.transform));
+			StandIn.Set(parts, "m_Pages", ButtonPages(parts.transform));
 			StandIn.Set(parts, "m_PoolRoot", UI<RectTransform>(parts.transform, "ButtonPool"));
 			StandIn.Set(parts, "m_DummyItemParent", UI<RectTransform>(parts.transform, "DummyNodes"));
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
 			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton<PartButton>(go, categories)).GetComponent<PartButton>());
 			StandIn.Set(parts, "m_SingletonButtonTemplate", StandIn.CreatePrefab("SingletonButton", (go) => BuildPartButton<SingletonButton>(go, categories)).GetComponent<SingletonButton>());
-			LayOutInventoryPanel(parts.transform);
 			return parts;
 		}
 
@@ -361,7 +362,7 @@ namespace Lorbetor.Host
 			StandIn.Set(constructs, "m_CategoryListUI", categories);
 			StandIn.Set(constructs, "m_FilterUI", BuildFilterUI<ConstructFilterUI, ConstructFilterItem>(constructs.transform));
 			StandIn.Set(constructs, "m_ItemView", UI<ItemView>(constructs.transform, "Items"));
-			StandIn.Set(constructs, "m_Pages", BuildPages(constructs.transform));
+			StandIn.Set(constructs, "m_Pages", ButtonPages(constructs.transform));
 			StandIn.Set(constructs, "m_PoolRoot", UI<RectTransform>(constructs.transform, "ButtonPool"));
 			StandIn.Set(constructs, "m_DummyItemParent", UI<RectTransform>(constructs.transform, "DummyNodes"));
 			StandIn.Set(constructs, "m_DummyItemNode", StandIn.CreatePrefab("ConstructDummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
@@ -369,7 +370,6 @@ namespace Lorbetor.Host
 			StandIn.Set(constructs, "m_TransmitterPicker", BuildTransmitterIDPicker(constructs.transform));
 			StandIn.Set(constructs, "m_TransmitterBackground", UI<Image>(constructs.transform, "TransmitterBackground"));
 			StandIn.Set(constructs, "m_TransmitterIcon", UI<Image>(constructs.transform, "TransmitterIcon"));
-			LayOutInventoryPanel(constructs.transform);
 			return constructs;
 		}
 
@@ -436,7 +436,11 @@ namespace Lorbetor.Host
 		{
 			Anchor((RectTransform) inPanel.Find("Title"), new Vector2(0, 1), Vector2.one, new Vector2(0, -40), Vector2.zero);
 			Anchor((RectTransform) inPanel.Find("Categories"), new Vector2(0, 1), Vector2.one, new Vector2(0, -290), new Vector2(0, -40));
-			Anchor((RectTransform) inPanel.Find("Filter"), new Vector2(0, 1), Vector2.one, new Vector2(0, -420), new Vector2(0, -290));
+			Transform filter = inPanel.Find("Filter");
+			Anchor((RectTransform) filter, new Vector2(0, 1), Vector2.one, new Vector2(0, -420), new Vector2(0, -290));
+			string[] fields = { "Search", "MaxCost", "MaxMass", "Clear", "Indicator" };
+			for (int i = 0; i < fields.Length; i++)
+				Corner((RectTransform) filter.Find(fields[i]), new Vector2(0, 1), new Vector2(45 + 80 * i, -20)).sizeDelta = new Vector2(70, 30);
 			Anchor((RectTransform) inPanel.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 460));
 		}
 
@@ -460,9 +464,6 @@ namespace Lorbetor.Host
 			StandIn.Set(filter, "m_MassField", Field(filter.transform, "MaxMass", Keyboard.Mode.Numpad));
 			StandIn.Set(filter, "m_ClearButton", UI<Button>(filter.transform, "Clear"));
 			StandIn.Set(filter, "m_FilterIndicator", UI<Image>(filter.transform, "Indicator").gameObject);
-			string[] fields = { "Search", "MaxCost", "MaxMass", "Clear", "Indicator" };
-			for (int i = 0; i < fields.Length; i++)
-				Corner(filter.transform.Find(fields[i]) as RectTransform, new Vector2(0, 1), new Vector2(45 + 80 * i, -20)).sizeDelta = new Vector2(70, 30);
 			RectTransform popup = UI<RectTransform>(filter.transform, "Flags");
 			Anchor(popup, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 90));
 			GridLayoutGroup flags = popup.gameObject.AddComponent<GridLayoutGroup>();
@@ -489,6 +490,16 @@ namespace Lorbetor.Host
 			return field;
 		}
 
+		/// <summary>Pages whose buttons fill the page in cells, two to a row.</summary>
+		static private PagesControl ButtonPages(Transform parent)
+		{
+			PagesControl pages = BuildPages(parent);
+			GridLayoutGroup grid = pages.transform.Find("Root/Page").gameObject.AddComponent<GridLayoutGroup>();
+			grid.cellSize = new Vector2(190, 200);
+			grid.spacing = new Vector2(10, 10);
+			return pages;
+		}
+
 		static private PagesControl BuildPages(Transform parent)
 		{
 			PagesControl pages = UI<PagesControl>(parent, "Pages");
@@ -498,9 +509,6 @@ namespace Lorbetor.Host
 			StandIn.Set(pages, "m_Template", page);
 			Anchor(root, Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
 			Anchor(page, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-			GridLayoutGroup grid = page.gameObject.AddComponent<GridLayoutGroup>();
-			grid.cellSize = new Vector2(190, 200);
-			grid.spacing = new Vector2(10, 10);
 			GameObject controls = UI<RectTransform>(pages.transform, "Controls").gameObject;
 			Anchor((RectTransform) controls.transform, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
 			StandIn.Set(pages, "m_ControlsHolder", controls);
