@@ -32,10 +32,10 @@ namespace Lorbetor.Host
 		{
 			TransmitterBarUI bar = UI<TransmitterBarUI>(parent, "TransmitterBar");
 			StandIn.Set(bar, "m_PlatformMode", PlatformMode.Desktop);
-			StandIn.Set(bar, "m_LeftParent", UI<RectTransform>(bar.transform, "Left"));
-			Transform center = UI<RectTransform>(bar.transform, "Center");
+			StandIn.Set(bar, "m_LeftParent", UI<HorizontalLayoutGroup>(bar.transform, "Left").transform);
+			Transform center = UI<HorizontalLayoutGroup>(bar.transform, "Center").transform;
 			StandIn.Set(bar, "m_CenterParent", center);
-			StandIn.Set(bar, "m_RightParent", UI<RectTransform>(bar.transform, "Right"));
+			StandIn.Set(bar, "m_RightParent", UI<HorizontalLayoutGroup>(bar.transform, "Right").transform);
 			StandIn.Set(bar, "m_Template", TransmitterToggle(center));
 			return bar;
 		}
@@ -124,6 +124,7 @@ namespace Lorbetor.Host
 			StandIn.Set(popup, "m_Resources", resources);
 			StandIn.Set(popup, "m_OpenButton", UI<Button>(popup.transform, "Open"));
 			RectTransform list = UI<RectTransform>(popup.transform, "Categories");
+			list.gameObject.AddComponent<VerticalLayoutGroup>();
 			StandIn.Set(popup, "m_ListRoot", list);
 			StandIn.Set(popup, "m_ItemTemplate", CategoryItem(list));
 			return popup;
@@ -205,6 +206,7 @@ namespace Lorbetor.Host
 		static private SignalListUI BuildSignalList(Transform parent)
 		{
 			SignalListUI list = UI<SignalListUI>(parent, "SignalList");
+			list.gameObject.AddComponent<VerticalLayoutGroup>();
 			SignalItem item = UI<SignalItem>(list.transform, "Signal");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));

@@ -79,6 +79,7 @@ namespace Lorbetor.Host
 		{
 			ContextHotkeyMenu menu = UI<ContextHotkeyMenu>(inParent.transform, "ContextMenu");
 			RectTransform holder = UI<RectTransform>(menu.transform, "Holder");
+			holder.gameObject.AddComponent<VerticalLayoutGroup>();
 			ContextHotkeyMenuItem item = UI<ContextHotkeyMenuItem>(menu.transform, "Item");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_ActionText", UI<TextMeshProUGUI>(item.transform, "Action"));

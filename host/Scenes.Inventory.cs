@@ -180,6 +180,7 @@ namespace Lorbetor.Host
 			picker.gameObject.AddComponent<PopUp>();
 			picker.gameObject.SetActive(false);
 			ThemeTextureListUI list = UI<ThemeTextureListUI>(picker.transform, "Textures");
+			list.gameObject.AddComponent<GridLayoutGroup>();
 			StandIn.Set(list, "m_ItemTemplate", TextureItem(list.transform, "Texture"));
 			StandIn.Set(picker, "m_ThemeTexListUI", list);
 			return picker;
@@ -204,6 +205,7 @@ namespace Lorbetor.Host
 		static private ThemeListUI ThemeList(Transform parent, string name)
 		{
 			ThemeListUI list = UI<ThemeListUI>(parent, name);
+			list.gameObject.AddComponent<VerticalLayoutGroup>();
 			StandIn.Set(list, "m_ItemTemplate", ThemeItem(list.transform, "Theme"));
 			return list;
 		}
@@ -493,14 +495,18 @@ namespace Lorbetor.Host
 		/// <summary>Pages whose buttons fill the page in cells, two to a row.</summary>
 		static private PagesControl ButtonPages(Transform parent)
 		{
-			PagesControl pages = BuildPages(parent);
-			GridLayoutGroup grid = pages.transform.Find("Root/Page").gameObject.AddComponent<GridLayoutGroup>();
+			PagesControl pages = BuildPages<GridLayoutGroup>(parent);
+			GridLayoutGroup grid = pages.transform.Find("Root/Page").GetComponent<GridLayoutGroup>();
 			grid.cellSize = new Vector2(190, 200);
 			grid.spacing = new Vector2(10, 10);
 			return pages;
 		}
 
-		static private PagesControl BuildPages(Transform parent)
+		/// <summary>Pages whose items stack down the page.</summary>
+		static private PagesControl BuildPages(Transform parent) { return BuildPages<VerticalLayoutGroup>(parent); }
+
+		/// <summary>The pages control: its root, the page template (laid out by a group G) and the page controls along the bottom.</summary>
+		static private PagesControl BuildPages<G>(Transform parent) where G : LayoutGroup
 		{
 			PagesControl pages = UI<PagesControl>(parent, "Pages");
 			RectTransform root = UI<RectTransform>(pages.transform, "Root");
@@ -509,6 +515,7 @@ namespace Lorbetor.Host
 			StandIn.Set(pages, "m_Template", page);
 			Anchor(root, Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
 			Anchor(page, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+			page.gameObject.AddComponent<G>();
 			GameObject controls = UI<RectTransform>(pages.transform, "Controls").gameObject;
 			Anchor((RectTransform) controls.transform, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
 			StandIn.Set(pages, "m_ControlsHolder", controls);

@@ -38,6 +38,7 @@ namespace Lorbetor.Host
 
 			KeyBindingsUI keys = Menu.UI<KeyBindingsUI>(inOptions, "KeyBindings");
 			StandIn.Set(keys, "m_ListView", Menu.UI<ItemView>(keys.transform, "List"));
+			keys.transform.Find("List").gameObject.AddComponent<VerticalLayoutGroup>();
 			StandIn.Set(keys, "m_ItemTemplate", StandIn.CreatePrefab("HotKeyItem", HotKeyItemPrefab).GetComponent<HotKeyItem>());
 			StandIn.Set(keys, "m_HeaderTemplate", StandIn.CreatePrefab("Header", (go) => { go.AddComponent<RectTransform>(); go.AddComponent<TextMeshProUGUI>(); }).GetComponent<TextMeshProUGUI>());
 			StandIn.Set(keys, "m_PoolRoot", Menu.UI(keys.transform, "Pool"));
@@ -153,6 +154,7 @@ namespace Lorbetor.Host
 		{
 			RectTransform go = Menu.UI(inCanvas, "SceneList");
 			RectTransform content = Menu.UI(go, "Content");
+			content.gameObject.AddComponent<VerticalLayoutGroup>();
 			global::LabeledButton template = Menu.UI<global::LabeledButton>(content, "SceneButton");
 			StandIn.Set(template, "m_Label", Menu.UI<Text>(template.transform, "Label"));
 			SceneListUI list = go.gameObject.AddComponent<SceneListUI>();

@@ -103,7 +103,7 @@ namespace Lorbetor.Host
 
 			PagesControl pages = BrowserChild<PagesControl>(go, "Pages");
 			StandIn.Set(pages, "m_Root", BrowserObject(pages.gameObject, "Root").transform);
-			StandIn.Set(pages, "m_Template", BrowserObject(pages.gameObject, "PageTemplate").transform);
+			StandIn.Set(pages, "m_Template", BrowserObject(pages.gameObject, "PageTemplate").AddComponent<VerticalLayoutGroup>().transform);
 			StandIn.Set(pages, "m_ControlsHolder", BrowserObject(pages.gameObject, "Controls"));
 			StandIn.Set(pages, "m_PageTextTMP", BrowserChild<TextMeshProUGUI>(pages.gameObject, "PageText"));
 			StandIn.Set(pages, "m_NextButton", BrowserChild<Button>(pages.gameObject, "Next"));

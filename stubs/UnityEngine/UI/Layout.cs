@@ -160,6 +160,11 @@ namespace UnityEngine.UI
 		protected override int axis { get { return 1; } }
 	}
 
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		protected override int axis { get { return 0; } }
+	}
+
 	/// <summary>Cells of cellSize with spacing, from the upper left corner, filling rows as wide as the rect holds.</summary>
 	public class GridLayoutGroup : LayoutGroup
 	{
