@@ -20,6 +20,8 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_BadgeNodeManager", BuildBadgeNodeManager(ui.transform));
 			StandIn.Set(ui, "m_PartsUI", BuildPartsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
+			LayOutInventoryPanel(ui.partsUI.transform);
+			LayOutInventoryPanel(ui.constructsUI.transform);
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
 		}
@@ -178,6 +180,7 @@ namespace Lorbetor.Host
 			picker.gameObject.AddComponent<PopUp>();
 			picker.gameObject.SetActive(false);
 			ThemeTextureListUI list = UI<ThemeTextureListUI>(picker.transform, "Textures");
+			list.gameObject.AddComponent<GridLayoutGroup>();
 			StandIn.Set(list, "m_ItemTemplate", TextureItem(list.transform, "Texture"));
 			StandIn.Set(picker, "m_ThemeTexListUI", list);
 			return picker;
@@ -202,6 +205,7 @@ namespace Lorbetor.Host
 		static private ThemeListUI ThemeList(Transform parent, string name)
 		{
 			ThemeListUI list = UI<ThemeListUI>(parent, name);
+			list.gameObject.AddComponent<VerticalLayoutGroup>();
 			StandIn.Set(list, "m_ItemTemplate", ThemeItem(list.transform, "Theme"));
 			return list;
 		}
@@ -335,7 +339,7 @@ namespace Lorbetor.Host
 
 			ItemView view = UI<ItemView>(parts.transform, "Items");
 			StandIn.Set(parts, "m_ItemView", view);
-			StandIn.Set(parts, "m_Pages", BuildPages(parts.transform));
+			StandIn.Set(parts, "m_Pages", ButtonPages(parts.transform));
 			StandIn.Set(parts, "m_PoolRoot", UI<RectTransform>(parts.transform, "ButtonPool"));
 			StandIn.Set(parts, "m_DummyItemParent", UI<RectTransform>(parts.transform, "DummyNodes"));
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
@@ -360,7 +364,7 @@ namespace Lorbetor.Host
 			StandIn.Set(constructs, "m_CategoryListUI", categories);
 			StandIn.Set(constructs, "m_FilterUI", BuildFilterUI<ConstructFilterUI, ConstructFilterItem>(constructs.transform));
 			StandIn.Set(constructs, "m_ItemView", UI<ItemView>(constructs.transform, "Items"));
-			StandIn.Set(constructs, "m_Pages", BuildPages(constructs.transform));
+			StandIn.Set(constructs, "m_Pages", ButtonPages(constructs.transform));
 			StandIn.Set(constructs, "m_PoolRoot", UI<RectTransform>(constructs.transform, "ButtonPool"));
 			StandIn.Set(constructs, "m_DummyItemParent", UI<RectTransform>(constructs.transform, "DummyNodes"));
 			StandIn.Set(constructs, "m_DummyItemNode", StandIn.CreatePrefab("ConstructDummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
@@ -426,9 +430,27 @@ namespace Lorbetor.Host
 			StandIn.Set(button, "m_Node", node);
 		}
 
+		/// <summary>
+		/// An inventory panel as the editor anchors it: the title along the top, the category list under it, the filter (its
+		/// fields in a row over its flags), and the pages of buttons down to the page controls at the bottom.
+		/// </summary>
+		static private void LayOutInventoryPanel(Transform inPanel)
+		{
+			Anchor((RectTransform) inPanel.Find("Title"), new Vector2(0, 1), Vector2.one, new Vector2(0, -40), Vector2.zero);
+			Anchor((RectTransform) inPanel.Find("Categories"), new Vector2(0, 1), Vector2.one, new Vector2(0, -290), new Vector2(0, -40));
+			Transform filter = inPanel.Find("Filter");
+			Anchor((RectTransform) filter, new Vector2(0, 1), Vector2.one, new Vector2(0, -420), new Vector2(0, -290));
+			string[] fields = { "Search", "MaxCost", "MaxMass", "Clear", "Indicator" };
+			for (int i = 0; i < fields.Length; i++)
+				Corner((RectTransform) filter.Find(fields[i]), new Vector2(0, 1), new Vector2(45 + 80 * i, -20)).sizeDelta = new Vector2(70, 30);
+			Anchor((RectTransform) inPanel.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 460));
+		}
+
 		static private CategoryItem CategoryItemTemplate(Transform parent)
 		{
+			parent.gameObject.AddComponent<VerticalLayoutGroup>();
 			CategoryItem item = UI<CategoryItem>(parent, "Category");
+			((RectTransform) item.transform).sizeDelta = new Vector2(200, 30);
 			StandIn.Set(item, "m_Selectable", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_TextTMP", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(item, "m_Node", UI<BadgeNode>(item.transform, "Badge"));
@@ -445,6 +467,10 @@ namespace Lorbetor.Host
 			StandIn.Set(filter, "m_ClearButton", UI<Button>(filter.transform, "Clear"));
 			StandIn.Set(filter, "m_FilterIndicator", UI<Image>(filter.transform, "Indicator").gameObject);
 			RectTransform popup = UI<RectTransform>(filter.transform, "Flags");
+			Anchor(popup, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 90));
+			GridLayoutGroup flags = popup.gameObject.AddComponent<GridLayoutGroup>();
+			flags.cellSize = new Vector2(125, 25);
+			flags.spacing = new Vector2(5, 5);
 			StandIn.Set(filter, "m_PopupObject", popup);
 			StandIn.Set(filter, "m_InventoryFilterConfig", Resources.Load<InventoryFilterConfig>("Inventory/FilterConfig"));
 
@@ -466,19 +492,43 @@ namespace Lorbetor.Host
 			return field;
 		}
 
-		static private PagesControl BuildPages(Transform parent)
+		/// <summary>Pages whose buttons fill the page in cells, two to a row.</summary>
+		static private PagesControl ButtonPages(Transform parent)
+		{
+			PagesControl pages = BuildPages<GridLayoutGroup>(parent);
+			GridLayoutGroup grid = pages.transform.Find("Root/Page").GetComponent<GridLayoutGroup>();
+			grid.cellSize = new Vector2(190, 200);
+			grid.spacing = new Vector2(10, 10);
+			return pages;
+		}
+
+		/// <summary>Pages whose items stack down the page.</summary>
+		static private PagesControl BuildPages(Transform parent) { return BuildPages<VerticalLayoutGroup>(parent); }
+
+		/// <summary>The pages control: its root, the page template (laid out by a group G) and the page controls along the bottom.</summary>
+		static private PagesControl BuildPages<G>(Transform parent) where G : LayoutGroup
 		{
 			PagesControl pages = UI<PagesControl>(parent, "Pages");
 			RectTransform root = UI<RectTransform>(pages.transform, "Root");
 			StandIn.Set(pages, "m_Root", root);
-			StandIn.Set(pages, "m_Template", UI<RectTransform>(root, "Page"));
+			RectTransform page = UI<RectTransform>(root, "Page");
+			StandIn.Set(pages, "m_Template", page);
+			Anchor(root, Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
+			Anchor(page, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+			page.gameObject.AddComponent<G>();
 			GameObject controls = UI<RectTransform>(pages.transform, "Controls").gameObject;
+			Anchor((RectTransform) controls.transform, Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
 			StandIn.Set(pages, "m_ControlsHolder", controls);
 			StandIn.Set(pages, "m_PageTextTMP", UI<TextMeshProUGUI>(controls.transform, "PageText"));
 			Button next = UI<Button>(controls.transform, "Next");
 			StandIn.Set(pages, "m_NextButton", next);
 			StandIn.Set(pages, "m_NextButtonSounds", next.gameObject.AddComponent<ButtonSounds>());
 			StandIn.Set(pages, "m_PrevButton", UI<Button>(controls.transform, "Prev"));
+			foreach (RectTransform control in controls.transform)
+			{
+				control.sizeDelta = new Vector2(120, 40);
+				control.anchoredPosition = new Vector2(control.name == "Prev" ? -140 : control.name == "Next" ? 140 : 0, 0);
+			}
 			return pages;
 		}
 
