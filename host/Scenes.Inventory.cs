@@ -274,11 +274,13 @@ namespace Lorbetor.Host
 		#endregion // Paint
 
 		/// <summary>
-		/// The tooltip: title, description, warning, and an asset's stats (mass, size, cost, power), tags, 3D icon and guide.
+		/// The tooltip: title, description, warning, and an asset's stats (mass, size, cost, power), tags, 3D icon and guide;
+		/// it lets the pointer through to what it covers.
 		/// </summary>
 		static public TooltipUI BuildTooltipUI(Transform parent, PlatformMode platform)
 		{
 			TooltipUI tooltip = UI<TooltipUI>(parent, "Tooltip");
+			tooltip.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
 			StandIn.Set(tooltip, "m_PlatformMode", platform);
 			RectTransform holder = UI<RectTransform>(tooltip.transform, "Holder");
 			StandIn.Set(tooltip, "m_Holder", holder);
