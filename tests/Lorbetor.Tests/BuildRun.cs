@@ -39,14 +39,12 @@ namespace Lorbetor.Tests
 			return robot.SpawnPart(InventoryMetadata.HashOf(inPartId));
 		}
 
-		/// <summary>A new part let go where it was spawned, as a placed part: a robot of its own, the build robot if there is none.</summary>
-		static public Part Place(Hand inHand, string inPartId, Vector3 inPosition)
+		/// <summary>A part taken from the inventory: searched for by its id and dragged from its button to where the point shows on the screen.</summary>
+		static public Part Place(string inPartId, Vector3 inPosition)
 		{
-			Part part = Spawn(inPartId, inPosition);
-			part.attachThrowable.ForceAttach(inHand);
-			inHand.DetachObject(part.robot.gameObject);
-			StandIn.Step(3);
-			return part;
+			PartsUI ui = PlayerManager.desktopPlayer.playerUI.partsUI;
+			InventoryRun.Edit(InventoryRun.Field(ui, "Search"), inPartId);
+			return DragFromInventory(InventoryRun.Button(ui, inPartId), PlayerRun.OnScreen(PlayerManager.desktopPlayer, inPosition));
 		}
 
 		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>

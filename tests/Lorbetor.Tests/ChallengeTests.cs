@@ -117,7 +117,7 @@ namespace Lorbetor.Tests
 			PlayToBuildPhase(Collector);
 			GameModes.GameModeUIList modes = Field<GameModes.GameModeUIList>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_GameModesUI");
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
 			Assert.Equal("$4", Text(modes.items[0], "CurrentText"));
 			GoLive();
@@ -264,7 +264,7 @@ namespace Lorbetor.Tests
 		{
 			OpenChallenges();
 			PlayToBuildPhase(FirstDelivery);
-			BuildRun.Place(new GameObject("Hand").AddComponent<Hand>(), "Block", new Vector3(0, 1, 0));
+			BuildRun.Place("Block", new Vector3(0, 1, 0));
 			GoLive();
 			Enter("Goal", "Package");
 			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));

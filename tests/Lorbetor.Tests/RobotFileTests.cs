@@ -105,7 +105,7 @@ namespace Lorbetor.Tests
 		{
 			BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
 			FileBrowser files = browser.GetComponentInChildren<FileBrowser>(true);
 			KeyboardField name = browser.GetComponentInChildren<KeyboardField>(true);
@@ -157,7 +157,7 @@ namespace Lorbetor.Tests
 			RobotManager manager = BuildRun.Workshop();
 			GameSettings.properties.showExportButtons.Value = true;
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
 			BuildRun.SaveAs(browser, "Rover");
@@ -181,7 +181,7 @@ namespace Lorbetor.Tests
 		{
 			BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
 
 			BeauCast.Messenger.Root.Broadcast(ChallengeManager.Message.Cmd_LoadMainMenu);
@@ -200,7 +200,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
 			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(0, 3, 0)), 2, block, 2);
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();

@@ -93,7 +93,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = block.robot;
 			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
 			BuildRun.Drag(hand, side, 0, block, 1);
@@ -125,7 +125,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = block.robot;
 			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
 			Part beam = robot.parts[1];
@@ -165,7 +165,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
 			BuildJoint joint = Assert.Single(robot.buildJoints);
 			Robot.EditMask edits = 0;
@@ -197,7 +197,7 @@ namespace Lorbetor.Tests
 			BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			BuildZone zone = Playspace.activeBuildZone;
-			Part part = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part part = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Assert.True(zone.inBounds);
 
 			part.attachThrowable.ForceAttach(hand);
@@ -227,7 +227,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part a = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part a = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
 			Part c = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
 			BuildRun.Drag(hand, b, 0, a, 1);
@@ -285,8 +285,7 @@ namespace Lorbetor.Tests
 		public void ResizingAPartIsConstrainedAndItsCollidersAndSnapZonesFollow()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part beam = BuildRun.Place(hand, "Beam", new Vector3(0, 1, 0));
+			Part beam = BuildRun.Place("Beam", new Vector3(0, 1, 0));
 			BoxCollider body = (BoxCollider) beam.colliders[0];
 			SnapZoneBase end = beam.snapZones[1], side = beam.snapZones[3];
 			Assert.Equal(new Vector3Int(3, 1, 1), beam.resizer.size);
@@ -314,7 +313,7 @@ namespace Lorbetor.Tests
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			// an L of three blocks: a beam laid along the front of its first block reaches into the third
-			Part block = BuildRun.Place(hand, "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Part left = BuildRun.Spawn("Block", new Vector3(-2, 1, 0));
 			BuildRun.Drag(hand, left, 0, block, 1);
 			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(-2, 1, 2)), 5, left, 4);

@@ -15,7 +15,7 @@ namespace Lorbetor.Tests
 			GameRun.BootToMainMenu();
 			ShowChallenges();
 			PlayToBuildPhase(FirstDelivery);
-			Part block = BuildRun.Place(new GameObject("Hand").AddComponent<Hand>(), "Block", new Vector3(0, 1, 0));
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = LiveRig.Snap(block, 1, LiveRig.Spawn("Battery", new Vector3(1, 1, 0)), 1, JointType.Weld, JointRelationship.Side);
 			Assert.Same(robot, RobotManager.I.buildRobot);
 			Vector3 offset = robot.transform.InverseTransformPoint(robot.parts[1].transform.position) - robot.transform.InverseTransformPoint(robot.parts[0].transform.position);
