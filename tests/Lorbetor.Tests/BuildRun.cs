@@ -39,12 +39,16 @@ namespace Lorbetor.Tests
 			return robot.SpawnPart(InventoryMetadata.HashOf(inPartId));
 		}
 
-		/// <summary>A part taken from the inventory: searched for by its id and dragged from its button to where the point shows on the screen.</summary>
+		/// <summary>
+		/// A part taken from the inventory: searched for by its id, dragged from its button to where the point shows on the
+		/// screen and, before the mouse lets go, carried to the point's depth with the wheel.
+		/// </summary>
 		static public Part Place(string inPartId, Vector3 inPosition)
 		{
-			PartsUI ui = PlayerManager.desktopPlayer.playerUI.partsUI;
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			PartsUI ui = player.playerUI.partsUI;
 			InventoryRun.Edit(InventoryRun.Field(ui, "Search"), inPartId);
-			return DragFromInventory(InventoryRun.Button(ui, inPartId), PlayerRun.OnScreen(PlayerManager.desktopPlayer, inPosition));
+			return DragFromInventory(InventoryRun.Button(ui, inPartId), () => PlayerRun.Carry(player, inPosition), PlayerRun.OnScreen(player, inPosition));
 		}
 
 		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>
@@ -154,6 +158,12 @@ namespace Lorbetor.Tests
 		/// <summary>The mouse drags with the left button along the screen points: down on the first, past the drag threshold, on through the others, up on the last.</summary>
 		static public void DragMouse(params Vector2[] inPath)
 		{
+			DragMouse(null, inPath);
+		}
+
+		/// <summary>As DragMouse, the given moves made at the last point before the button is let go.</summary>
+		static public void DragMouse(System.Action inBeforeRelease, Vector2[] inPath)
+		{
 			Input.mousePosition = inPath[0];
 			StandIn.Step();
 			StandIn.PressKey(KeyCode.Mouse0);
@@ -165,6 +175,7 @@ namespace Lorbetor.Tests
 				Input.mousePosition = inPath[i];
 			}
 			StandIn.Step(3);
+			inBeforeRelease?.Invoke();
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(3);
 		}
@@ -172,10 +183,16 @@ namespace Lorbetor.Tests
 		/// <summary>Drags a part from its inventory button through the screen points; returns the part placed where the mouse let go, null if none was.</summary>
 		static public Part DragFromInventory(PartButton inButton, params Vector2[] inTo)
 		{
+			return DragFromInventory(inButton, null, inTo);
+		}
+
+		/// <summary>As DragFromInventory, the given moves made at the last point before the mouse lets go.</summary>
+		static public Part DragFromInventory(PartButton inButton, System.Action inBeforeRelease, params Vector2[] inTo)
+		{
 			Part placed = null;
 			BeauCast.MsgTypedHandler<Part> onSpawn = (part) => placed = part;
 			BeauCast.Messenger.Root.Register(PartButton.Message.Spawn, onSpawn);
-			DragMouse(inTo.Prepend(ScreenPoint(inButton)).ToArray());
+			DragMouse(inBeforeRelease, inTo.Prepend(ScreenPoint(inButton)).ToArray());
 			BeauCast.Messenger.Root.Deregister(PartButton.Message.Spawn, onSpawn);
 			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
 		}

@@ -171,6 +171,23 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
+		/// Carries what the desktop hand holds to the point: the mouse over it, and the wheel turned with Shift held to bring
+		/// it to the point's depth (the hand's depth counts from where the mouse's ray starts, on the camera's near plane).
+		/// </summary>
+		static public void Carry(DesktopPlayer inPlayer, Vector3 inTo)
+		{
+			Point(inPlayer, inTo);
+			Camera cam = inPlayer.cameraController.camera;
+			Vector3 from = cam.ScreenPointToRay(Input.mousePosition).origin;
+			StandIn.PressKey(KeyCode.LeftShift);
+			Input.mouseScrollDelta = new Vector2(0, (Vector3.Dot(inTo - from, cam.transform.forward) - inPlayer.hand.interactionDistance) / 4);
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
+			StandIn.ReleaseKey(KeyCode.LeftShift);
+			StandIn.Step();
+		}
+
+		/// <summary>
 		/// Carries a fallback hand that holds something to the given point: the mouse over the point, and one turn of
 		/// the wheel that sets how far along the mouse's ray the hand is.
 		/// </summary>

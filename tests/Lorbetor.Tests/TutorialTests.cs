@@ -65,7 +65,7 @@ namespace Lorbetor.Tests
 			PlayerRun.Click(player.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor").gameObject);
 			StandIn.Step(2);
 			Part motor = RobotManager.I.robots.Last().parts[0];
-			Carry(player, beam.snapZones[3].cachedTransform.position + motor.transform.position - motor.snapZones[3].cachedTransform.position);
+			PlayerRun.Carry(player, beam.snapZones[3].cachedTransform.position + motor.transform.position - motor.snapZones[3].cachedTransform.position);
 			PlayerRun.TouchZones(motor.snapZones[3], beam.snapZones[3]);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			GameRun.StepUntil(() => placed.isComplete, 10);
@@ -87,19 +87,6 @@ namespace Lorbetor.Tests
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.Single(RobotManager.I.robots);
-		}
-
-		/// <summary>Carries what the desktop hand holds to the point: the mouse over it, and the wheel turned with Shift held to bring it to the point's depth.</summary>
-		static private void Carry(DesktopPlayer inPlayer, Vector3 inTo)
-		{
-			PlayerRun.Point(inPlayer, inTo);
-			Transform cam = inPlayer.cameraController.camera.transform;
-			StandIn.PressKey(KeyCode.LeftShift);
-			Input.mouseScrollDelta = new Vector2(0, (Vector3.Dot(inTo - cam.position, cam.forward) - inPlayer.hand.interactionDistance) / 4);
-			StandIn.Step();
-			Input.mouseScrollDelta = Vector2.zero;
-			StandIn.ReleaseKey(KeyCode.LeftShift);
-			StandIn.Step();
 		}
 	}
 }
