@@ -62,6 +62,26 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
+		/// The grab tool's drag of a part onto another with the mouse: pressed over the held part, moved to bring its zone
+		/// onto the target's zone (the drag keeps the part's depth along the world axis nearest the view), let go once the
+		/// snap shows: the robots snap together.
+		/// </summary>
+		static public Robot Drag(Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
+			PlayerRun.Point(player, inHeld.interactable);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition = PlayerRun.OnScreen(player, player.hand.transform.position + target.cachedTransform.position - held.cachedTransform.position);
+			StandIn.Step(2);
+			PlayerRun.TouchZones(held, target);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(3);
+			return inTarget.robot;
+		}
+
+		/// <summary>
 		/// Picks an action of the build's right-click menu and lets it run: a right click opens the menu, on the first
 		/// selected part or joint (with the joint tool) for an action on a selection, on nothing for the others; a click
 		/// picks the action's item.

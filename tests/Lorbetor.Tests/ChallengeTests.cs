@@ -116,9 +116,8 @@ namespace Lorbetor.Tests
 			ShowChallenges();
 			PlayToBuildPhase(Collector);
 			GameModes.GameModeUIList modes = Field<GameModes.GameModeUIList>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_GameModesUI");
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-1, 1, 3)), 1, block, 1);
 			Assert.Equal("$4", Text(modes.items[0], "CurrentText"));
 			GoLive();
 

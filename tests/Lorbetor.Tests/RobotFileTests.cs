@@ -104,7 +104,6 @@ namespace Lorbetor.Tests
 		public void RobotBrowserListsSearchesSortsOverwritesAndDeletesRobots()
 		{
 			BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
 			FileBrowser files = browser.GetComponentInChildren<FileBrowser>(true);
@@ -131,7 +130,7 @@ namespace Lorbetor.Tests
 			files.Reload();
 
 			// the selected robot is overwritten once the popup is confirmed
-			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
 			BuildRun.Select(browser, "Rover");
 			Assert.False(BuildRun.Find<Button>(browser, "Save").gameObject.activeSelf);
 			BuildRun.Click(browser, "Overwrite");
@@ -156,9 +155,8 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			GameSettings.properties.showExportButtons.Value = true;
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
 			BuildRun.SaveAs(browser, "Rover");
 			byte[] robotFile = File.ReadAllBytes(IOUtil.GetRobotPath("Rover"));
@@ -180,9 +178,8 @@ namespace Lorbetor.Tests
 		public void BuildIsAutosavedOnLeavingAndComesBackOnReturn()
 		{
 			BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-1, 1, 3)), 1, block, 1);
 
 			BeauCast.Messenger.Root.Broadcast(ChallengeManager.Message.Cmd_LoadMainMenu);
 			GameRun.StepUntil(Game.AtMainMenu);
@@ -199,10 +196,9 @@ namespace Lorbetor.Tests
 		public void PartsTheGameNoLongerHasAreLeftOutOfALoadedRobot()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
-			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(0, 3, 0)), 2, block, 2);
+			BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
+			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(0, 3, 3)), 2, block, 2);
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
 			BuildRun.SaveAs(browser, "Rover");
 

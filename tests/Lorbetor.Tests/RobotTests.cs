@@ -92,16 +92,17 @@ namespace Lorbetor.Tests
 		public void UndoAndRedoASnapAndATrash()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = block.robot;
-			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
-			BuildRun.Drag(hand, side, 0, block, 1);
+			Part side = BuildRun.Place("Block", new Vector3(-0.5f, 1, 3));
+			BuildRun.Drag(side, 0, block, 1);
 			Assert.Equal(2, robot.parts.Count);
 
+			// undone, the part is back in the build robot unjoined, where it was placed
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
 			Assert.Same(robot, manager.buildRobot);
-			Assert.Equal(new[] { block }, robot.parts);
+			Assert.Equal(2, robot.parts.Count);
+			Assert.True(Vector3.Distance(robot.parts[1].transform.position, new Vector3(-0.5f, 1, 3)) < 0.01f);
 			Assert.Empty(robot.buildJoints);
 			Assert.True(manager.canRedo);
 
@@ -124,10 +125,9 @@ namespace Lorbetor.Tests
 		public void CopyPasteAndDuplicateASelectionIntoTheBuildRobot()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = block.robot;
-			BuildRun.Drag(hand, BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-1, 1, 3)), 1, block, 1);
 			Part beam = robot.parts[1];
 
 			manager.partSelection.Set(new[] { beam });
@@ -164,9 +164,8 @@ namespace Lorbetor.Tests
 		public void ChangingAJointsTypeChangesTheRobotsJointData()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			Robot robot = BuildRun.Drag(new GameObject("Hand").AddComponent<Hand>(), BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
 			BuildJoint joint = Assert.Single(robot.buildJoints);
 			Robot.EditMask edits = 0;
 			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
@@ -228,10 +227,10 @@ namespace Lorbetor.Tests
 			RobotManager manager = BuildRun.Workshop();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part a = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
-			Part c = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
-			BuildRun.Drag(hand, b, 0, a, 1);
-			Robot robot = BuildRun.Drag(hand, c, 3, a, 2);
+			Part b = BuildRun.Place("Block", new Vector3(-0.5f, 1, 3));
+			Part c = BuildRun.Place("Block", new Vector3(0, 3, 3));
+			BuildRun.Drag(b, 0, a, 1);
+			Robot robot = BuildRun.Drag(c, 3, a, 2);
 
 			// selecting a grouped part selects its group
 			manager.partSelection.Set(new[] { a, b });
