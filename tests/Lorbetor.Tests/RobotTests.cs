@@ -59,12 +59,11 @@ namespace Lorbetor.Tests
 		public void DeletingASelectedPartOrClearingTheBuildRobotRemovesThem()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part side = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
-			Part top = BuildRun.Spawn("Block", new Vector3(0, 3, 0));
-			BuildRun.Snap(hand, side, 0, block, 1);
-			Robot robot = BuildRun.Snap(hand, top, 3, block, 2);
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Part side = BuildRun.Place("Block", new Vector3(-0.5f, 1, 3));
+			Part top = BuildRun.Place("Block", new Vector3(0, 3, 3));
+			BuildRun.Drag(side, 0, block, 1);
+			Robot robot = BuildRun.Drag(top, 3, block, 2);
 			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
 
 			manager.partSelection.Set(new[] { side });
