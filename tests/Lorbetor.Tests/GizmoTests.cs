@@ -40,9 +40,9 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part b = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
-			Part outside = BuildRun.Spawn("Block", new Vector3(0, 1, 6));
+			Part a = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Part b = BuildRun.Place("Block", new Vector3(2, 1, 0));
+			Part outside = BuildRun.Place("Block", new Vector3(0, 1, 6));
 
 			// with the grab tool, a click selects a part; a drag from beside the two parts to the other side of them boxes them in, in its stead
 			PlayerRun.Point(player, outside.transform.position);

@@ -30,7 +30,7 @@ namespace Lorbetor.Tests
 			PlayToBuildPhase(FirstDelivery);
 			Assert.Equal(new[] { "Select all", "Orbit the camera" }, Tips());
 
-			Part a = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part a = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			RobotManager.I.partSelection.Set(new[] { a });
 			StandIn.Step();
 			Assert.Equal(new[] { "Delete", "Orbit the camera" }, Tips());
