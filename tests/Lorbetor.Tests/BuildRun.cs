@@ -40,14 +40,14 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// A part taken from the inventory: searched for by its id, dragged from its button to where the point shows on the
-		/// screen and, before the mouse lets go, carried to the point's depth with the wheel.
+		/// A part taken from the inventory: searched for by its id (or the given search text), dragged from its button to where
+		/// the point shows on the screen and, before the mouse lets go, carried to the point's depth with the wheel.
 		/// </summary>
-		static public Part Place(string inPartId, Vector3 inPosition)
+		static public Part Place(string inPartId, Vector3 inPosition, string inSearch = null)
 		{
 			DesktopPlayer player = PlayerManager.desktopPlayer;
 			PartsUI ui = player.playerUI.partsUI;
-			InventoryRun.Edit(InventoryRun.Field(ui, "Search"), inPartId);
+			InventoryRun.Edit(InventoryRun.Field(ui, "Search"), inSearch ?? inPartId);
 			return DragFromInventory(InventoryRun.Button(ui, inPartId), () => PlayerRun.Carry(player, inPosition), PlayerRun.OnScreen(player, inPosition));
 		}
 

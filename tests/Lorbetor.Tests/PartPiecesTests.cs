@@ -7,13 +7,6 @@ namespace Lorbetor.Tests
 	/// <summary>What parts carry: the motor's resizer, the cockpit's seat collider, the battery's resizer, the gear's axle snap zones.</summary>
 	public class PartPiecesTests
 	{
-		/// <summary>Searches the inventory for the part by its name and drags it from its button to the given point of the build view.</summary>
-		static private Part Take(PartsUI inUI, string inName, string inId, Vector3 inAt)
-		{
-			Edit(Field(inUI, "Search"), inName);
-			return BuildRun.DragFromInventory(Button(inUI, inId), PlayerManager.desktopPlayer.cameraController.camera.WorldToScreenPoint(inAt));
-		}
-
 		/// <summary>
 		/// The move tool selects the part with a click; the resize tool's -X handle (on the camera's side: the others hide
 		/// the +X one of a small part) is dragged two grid units out.
@@ -37,7 +30,7 @@ namespace Lorbetor.Tests
 			Vector3 right = PlayerManager.desktopPlayer.cameraController.camera.transform.right;
 
 			// the motor's body stretches along its axis; the shaft's vertices, its arrow and its shaft's snap zone keep to its right end
-			Part motor = Take(ui, "dc motor", "DCMotor", focus + right * 3);
+			Part motor = BuildRun.Place("DCMotor", focus + right * 3, "dc motor");
 			Vector3Int size = ResizeX(motor);
 			Assert.True(size.x > 1 && size.y == 1 && size.z == 1, size.ToString());
 			float end = (size.x - 1) * 0.5f;
@@ -49,7 +42,7 @@ namespace Lorbetor.Tests
 			Assert.True(((BoxCollider) motor.colliders[0]).size == new Vector3(size.x, 1, 1));
 
 			// the cockpit's seat collider moves with its seat, in its far corner
-			Cockpit cockpit = (Cockpit) Take(ui, "cockpit", "Cockpit", focus - right * 4);
+			Cockpit cockpit = (Cockpit) BuildRun.Place("Cockpit", focus - right * 4, "cockpit");
 			size = ResizeX(cockpit);
 			Assert.True(size.x > 2 && size.y == 1 && size.z == 2, size.ToString());
 			Vector3 corner = ((Vector3) size - Vector3.one) * 0.5f;
@@ -57,7 +50,7 @@ namespace Lorbetor.Tests
 			Assert.True(cockpit.colliders[1].transform.localPosition == corner);
 
 			// the battery holds a cell's charge for each grid cell of its size
-			Battery battery = (Battery) Take(ui, "battery", "Battery", focus + right * 3 + Vector3.up * 3);
+			Battery battery = (Battery) BuildRun.Place("Battery", focus + right * 3 + Vector3.up * 3, "battery");
 			size = ResizeX(battery);
 			Assert.True(size.x > 1 && battery.capacity == size.x * 20f, size.ToString());
 		}
@@ -68,7 +61,7 @@ namespace Lorbetor.Tests
 			PartsUI ui = LoadSandbox();
 			Edit(Field(ui, "Search"), "gear");
 			Part gear = PlacePart(ui, "Gear");
-			Part motor = Take(ui, "dc motor", "DCMotor", gear.worldCenter - gear.transform.forward * gear.robot.scale);
+			Part motor = BuildRun.Place("DCMotor", gear.worldCenter - gear.transform.forward * gear.robot.scale, "dc motor");
 			GameRun.StepUntil(() => !RobotManager.I.isProcessing, 60);
 
 			// the gear's face is two cells across, yet its one snap point is its middle, on the axle
