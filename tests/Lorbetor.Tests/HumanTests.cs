@@ -296,7 +296,8 @@ namespace Lorbetor.Tests
 			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
 			HumanRun.SetLive(true);
 
-			GameRun.StepUntil(() => billie.speechBubble.bubbleText.text == "8", 60 * 4);
+			// her count shows in her bubble once it is past its start (the talk on the stage, at the same priority, may hide a number for a while)
+			GameRun.StepUntil(() => int.TryParse(billie.speechBubble.bubbleText.text, out int count) && count < 10, 60 * 8);
 
 			PropsRun.Push(billie.IOBehaviours.body.rigidbodies.pelvisRb, GameObject.Find("Bench").transform);
 			GameRun.StepUntil(() => billie.Controllers.legsController.currentState == LegAnimationKey.Sit, 60 * 5);
