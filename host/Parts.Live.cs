@@ -255,12 +255,18 @@ namespace Lorbetor.Host
 
 		#region Live parts
 
-		/// <summary>A 1x1x1 block that joins on every face.</summary>
+		/// <summary>A 1x1x1 block that joins on every face, painted as a box part is.</summary>
 		static public PartMetadata Block()
 		{
 			Part prefab = null;
-			StandIn.CreatePrefab("Block", (go) => prefab = MakePart<Part>(go, PartType.Shim, 0.2f, AllFaces));
-			return Metadata("Block", prefab, 1);
+			StandIn.CreatePrefab("Block", (go) =>
+			{
+				prefab = MakePart<Part>(go, PartType.Shim, 0.2f, AllFaces);
+				PaintedVariants(prefab, Scenes.Child(go, "Mesh"), BlankCube(Vector3.one), null);
+			});
+			PartMetadata meta = Metadata("Block", prefab, 1);
+			StandIn.Set(meta, "m_IsPaintable", true);
+			return meta;
 		}
 
 		/// <summary>

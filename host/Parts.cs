@@ -102,24 +102,8 @@ namespace Lorbetor.Host
 				GameObject mesh = Scenes.Child(go, "Mesh");
 				if (!meshResized)
 					mesh.transform.localScale = size;
-				PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
-				Renderer[] renderers = new Renderer[variants.Length];
 				Mesh cube = BlankCube(meshResized ? (Vector3) size : Vector3.one);
-				for (int i = 0; i < variants.Length; i++)
-				{
-					GameObject variant = Scenes.Child(mesh, ((MassVariantTag) i).ToString());
-					variant.AddComponent<MeshFilter>().sharedMesh = cube;
-					renderers[i] = variant.AddComponent<MeshRenderer>();
-					variant.AddComponent<HighlightRenderer>();
-					variant.AddComponent<RendererPropertyBlock>();
-					variants[i] = variant.AddComponent<PartMeshVariant>();
-					StandIn.Set(variants[i], "m_MassVariantTag", (MassVariantTag) i);
-					variant.SetActive(i == 0);
-				}
-				LorbetorMaterialRenderer paint = go.AddComponent<LorbetorMaterialRenderer>();
-				StandIn.Set(paint, "m_Renderers", renderers);
-				StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
-				StandIn.Set(part, "m_PartMaterial", paint);
+				PaintedVariants(part, mesh, cube, preset);
 
 				GameObject colliderGO = Scenes.Child(go, "Collider");
 				Collider collider;
@@ -168,10 +152,35 @@ namespace Lorbetor.Host
 				StandIn.Set(part, "m_ColliderLayer", new int[] { 0 });
 				StandIn.Set(part, "m_Densities", new ColliderDensity[] { new ColliderDensity() { Collider = collider, Density = 1 } });
 				StandIn.Set(part, "m_ColliderVolumes", new List<float>() { volume });
-				StandIn.Set(part, "m_MeshVariants", variants);
 				StandIn.Set(part, "m_VisualBounds", new Bounds(Vector3.zero, size));
 				fill?.Invoke(part);
 			});
+		}
+
+		/// <summary>
+		/// The part's mesh for each mass variant under the mesh holder (the first one shown), with the preset's paint on
+		/// them (a paintable preset if none).
+		/// </summary>
+		static private void PaintedVariants(Part part, GameObject mesh, Mesh cube, LorbetorMaterialPreset preset)
+		{
+			PartMeshVariant[] variants = new PartMeshVariant[(int) MassVariantTag.Num];
+			Renderer[] renderers = new Renderer[variants.Length];
+			for (int i = 0; i < variants.Length; i++)
+			{
+				GameObject variant = Scenes.Child(mesh, ((MassVariantTag) i).ToString());
+				variant.AddComponent<MeshFilter>().sharedMesh = cube;
+				renderers[i] = variant.AddComponent<MeshRenderer>();
+				variant.AddComponent<HighlightRenderer>();
+				variant.AddComponent<RendererPropertyBlock>();
+				variants[i] = variant.AddComponent<PartMeshVariant>();
+				StandIn.Set(variants[i], "m_MassVariantTag", (MassVariantTag) i);
+				variant.SetActive(i == 0);
+			}
+			LorbetorMaterialRenderer paint = part.gameObject.AddComponent<LorbetorMaterialRenderer>();
+			StandIn.Set(paint, "m_Renderers", renderers);
+			StandIn.Set(paint, "m_Preset", preset ?? PaintablePreset());
+			StandIn.Set(part, "m_PartMaterial", paint);
+			StandIn.Set(part, "m_MeshVariants", variants);
 		}
 
 		/// <summary>
