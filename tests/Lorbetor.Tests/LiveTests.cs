@@ -70,6 +70,25 @@ namespace Lorbetor.Tests
 			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
 		}
 	
+		[Fact]
+		public void ABlockDraggedOntoAPlacedMotorsShaftGetsItsJointAndTheBoundKeyTurnsItLive()
+		{
+			BuildRun.Workshop();
+			Part motor = BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor");
+			Part block = BuildRun.Place("Block", new Vector3(0.5f, 1, 3));
+			Robot robot = BuildRun.Drag(block, 1, motor, 0);
+			BuildJoint axle = Assert.Single(robot.buildJoints);
+			Assert.Equal(JointType.Motor, axle.jointType);
+			Assert.True(axle.IsPartConnected(motor.snapZones[0]) && axle.IsPartConnected(block));
+
+			LiveRig.Bind(KeyCode.UpArrow, 0, motor);
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			LiveRig.Hold(KeyCode.UpArrow);
+			Assert.Same(block.roBit.rigidbody, axle.liveJoint.connectedBody);
+			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.liveJoint.targetAngularVelocity.x), 3);
+		}
+	
 		/// <summary>A motor turning a wheel, with a battery and a microcontroller welded on if asked.</summary>
 		static private BuildJoint BuildAxle(Vector3 inPosition, bool inBattery, bool inMicrocontroller)
 		{
