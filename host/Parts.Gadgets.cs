@@ -278,7 +278,7 @@ namespace Lorbetor.Host
 			{
 				prefab = MakePart<Part>(go, PartType.RecordCam, 0.2f, Vector3.down);
 				SingletonPart singleton = go.AddComponent<SingletonPart>();
-				StandIn.Set(singleton, "m_Grabbable", prefab.attachThrowable);
+				StandIn.Set(singleton, "m_Grabbable", go.AddComponent<Grabbable>());
 				StandIn.Set(singleton, "m_Part", prefab);
 				RecordCam cam = go.AddComponent<RecordCam>();
 				cam.cam_desktop = Scenes.Child(go, "DesktopCamera").AddComponent<Camera>();

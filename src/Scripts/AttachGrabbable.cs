@@ -48,7 +48,9 @@ namespace Lorbetor
 
         public override void OnAttachedToHand(Hand inHand)
         {
-            // the hand took this handle itself: give it the grabbable instead
+            // the hand took this handle itself: give it the grabbable instead (if none, as for a singleton part, the hand keeps what it took)
+            if (ReferenceEquals(m_Grabbable, null) || !m_Grabbable)
+                return;
             inHand.DetachObject(gameObject, false);
             ForceAttach(inHand);
         }

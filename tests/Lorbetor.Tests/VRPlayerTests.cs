@@ -82,6 +82,34 @@ namespace Lorbetor.Tests
 		}
 	
 		[Fact]
+		public void TheRecordCamTakenFromTheTabletIsHeldAndStaysOutWhereTheHandLetsGo()
+		{
+			FallbackHand hand = PlayerRun.VRSandbox();
+			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
+			InventoryRun.SelectCategory(parts, "Gadgets");
+			while (!InventoryRun.Shown(parts).Contains("RecordCam"))
+			{
+				ChallengeRun.Click(parts.transform.Find("Pages/Controls/Next").GetComponent<UnityEngine.UI.Button>());
+				StandIn.Step();
+			}
+
+			// the laser on its button: the trigger takes the one record camera into the hand; let go, it stays out and its button hides
+			PartButton button = InventoryRun.Button(parts, "RecordCam");
+			PlayerRun.Touch(hand, button.transform.position);
+			PlayerRun.Tap(KeyCode.M);
+			PlayerRun.Touch(hand, button.transform.position);
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			SingletonPart cam = SingletonPart.GetActive(PartType.RecordCam);
+			Assert.Same(cam.gameObject, hand.currentAttachedObject);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(10);
+			Assert.Null(hand.currentAttachedObject);
+			Assert.True(cam.gameObject.activeSelf);
+			Assert.False(button.gameObject.activeSelf);
+		}
+	
+		[Fact]
 		public void StartsInVRAndTheHandsHoverAndGrabByTouch()
 		{
 			FallbackHand hand = PlayerRun.VRSandbox();
