@@ -1,4 +1,4 @@
-// Stand-in of Unity's Camera, Light, RenderSettings, Gizmos and GL for running Lorbetor off the engine: real projection maths; nothing is drawn.
+// Stand-in of Unity's Camera, Light, RenderSettings, Gizmos and GL for running Lorbetor off the engine: real projection maths; Render() keeps what the camera sees in its target texture.
 using System;
 
 namespace UnityEngine
@@ -57,8 +57,17 @@ namespace UnityEngine
 			set { m_Aspect = value; }
 		}
 
-		/// <summary>Nothing is drawn.</summary>
-		public void Render() { }
+		/// <summary>Keeps what the camera sees now in its target texture, for a later read of it (the screen keeps nothing).</summary>
+		public void Render()
+		{
+			RenderTexture target = targetTexture;
+			if (target == null)
+				return;
+			Rect all = new Rect(0f, 0f, target.width, target.height);
+			Texture2D kept = new Texture2D(target.width, target.height);
+			kept.Draw(new Rendered(target, all, this), all, 0, 0);
+			target.m_Kept = kept;
+		}
 
 		// Half extents of the view at distance 1 (perspective) or in world units (orthographic).
 		private Vector2 HalfExtents()
@@ -68,7 +77,6 @@ namespace UnityEngine
 		}
 
 		private Vector3 ToLocal(Vector3 worldPoint) { return Quaternion.Inverse(transform.rotation) * (worldPoint - transform.position); }
-		private Vector3 ToWorld(Vector3 localPoint) { return transform.position + transform.rotation * localPoint; }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
@@ -92,14 +100,17 @@ namespace UnityEngine
 
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 
-		public Ray ViewportPointToRay(Vector3 position)
+		public Ray ViewportPointToRay(Vector3 position) { return ViewportPointToRay(position, transform.position, transform.rotation); }
+
+		/// <summary>The ray through the viewport point from the camera standing at the given place, for many rays from one place.</summary>
+		internal Ray ViewportPointToRay(Vector3 inPoint, Vector3 inPosition, Quaternion inRotation)
 		{
 			Vector2 half = HalfExtents();
-			float nx = (position.x - 0.5f) * 2f, ny = (position.y - 0.5f) * 2f;
+			float nx = (inPoint.x - 0.5f) * 2f, ny = (inPoint.y - 0.5f) * 2f;
 			if (orthographic)
-				return new Ray(ToWorld(new Vector3(nx * half.x, ny * half.y, nearClipPlane)), transform.forward);
+				return new Ray(inPosition + inRotation * new Vector3(nx * half.x, ny * half.y, nearClipPlane), inRotation * Vector3.forward);
 			Vector3 local = new Vector3(nx * half.x, ny * half.y, 1f);
-			return new Ray(ToWorld(local * nearClipPlane), transform.rotation * local);
+			return new Ray(inPosition + inRotation * (local * nearClipPlane), inRotation * local);
 		}
 
 		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }

@@ -1,4 +1,4 @@
-// Stand-in of Unity's textures, render textures and sprites for running Lorbetor off the engine: Texture2D keeps real pixels (PNG in and out); ReadPixels reads what the camera drawing into the active target sees (Rendered).
+// Stand-in of Unity's textures, render textures and sprites for running Lorbetor off the engine: Texture2D keeps real pixels (PNG in and out); ReadPixels reads what the camera drawing into the active target sees (Rendered), or what Camera.Render() kept in it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,10 +74,15 @@ namespace UnityEngine
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
 		{
-			Rendered target = new Rendered(RenderTexture.active, source);
-			for (int y = 0; y < (int)source.height; y++)
-				for (int x = 0; x < (int)source.width; x++)
-					SetPixel(destX + x, destY + y, target.ColorAt(new Vector2(source.x + x + 0.5f, source.y + y + 0.5f)));
+			Draw(new Rendered(RenderTexture.active, source), source, destX, destY);
+		}
+
+		/// <summary>Sets the pixels from the destination on to what is drawn on the source rectangle.</summary>
+		internal void Draw(Rendered inRendered, Rect inSource, int inDestX, int inDestY)
+		{
+			for (int y = 0; y < (int)inSource.height; y++)
+				for (int x = 0; x < (int)inSource.width; x++)
+					SetPixel(inDestX + x, inDestY + y, inRendered.ColorAt(new Vector2(inSource.x + x + 0.5f, inSource.y + y + 0.5f)));
 		}
 
 		public byte[] EncodeToPNG() { return Png.Encode(this); }
@@ -307,19 +312,26 @@ namespace UnityEngine
 	/// the texture, or the screen's last-drawn camera whose viewport holds the pixel: the deepest, the main camera of equals) sees the nearest mesh that the ray through the pixel
 	/// meets, among the enabled renderers on its layers, in its material's colour there: a painted part's colour slot (the red of the
 	/// vertex colour names it: 1 for slot 0, 0.9 for slot 1...) set on the renderer's property block, times its pattern; else the
-	/// block's or material's colour. Where nothing is met, or no camera draws, the pixel is clear.
+	/// block's or material's colour. Where nothing is met, the pixel is clear; where no camera draws, it is what the texture kept from
+	/// the last Camera.Render() into it, else clear.
 	/// </summary>
 	internal sealed class Rendered
 	{
+		private readonly RenderTexture m_Target;
 		private readonly List<Camera> m_Cameras = new List<Camera>();
 		private readonly Dictionary<Camera, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)>> m_Seen = new Dictionary<Camera, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)>>();
+		private readonly Dictionary<Camera, (Vector3, Quaternion)> m_Places = new Dictionary<Camera, (Vector3, Quaternion)>();
 
-		/// <summary>The cameras drawing into the target over the rectangle, last drawn first, and the meshes each one's view holds there.</summary>
-		public Rendered(RenderTexture inTarget, Rect inRect)
+		/// <summary>
+		/// The cameras drawing into the target over the rectangle (only the given one, enabled or not, when one renders now),
+		/// last drawn first, and the meshes each one's view holds there.
+		/// </summary>
+		public Rendered(RenderTexture inTarget, Rect inRect, Camera inRendering = null)
 		{
+			m_Target = inTarget;
 			foreach (Camera cam in StandIn.FindAll(typeof(Camera), false))
 			{
-				if (cam.isActiveAndEnabled && cam.targetTexture == inTarget && cam.pixelRect.Overlaps(inRect))
+				if ((inRendering != null ? cam == inRendering : cam.isActiveAndEnabled && cam.targetTexture == inTarget) && cam.pixelRect.Overlaps(inRect))
 					m_Cameras.Add(cam);
 			}
 			m_Cameras.Sort((a, b) => b.depth != a.depth ? b.depth.CompareTo(a.depth) : b.CompareTag("MainCamera").CompareTo(a.CompareTag("MainCamera")));
@@ -340,6 +352,7 @@ namespace UnityEngine
 						seen.Add((renderer, mesh, onScreen, renderer.bounds, renderer.transform.localToWorldMatrix));
 				}
 				m_Seen[cam] = seen;
+				m_Places[cam] = (cam.transform.position, cam.transform.rotation);
 			}
 		}
 
@@ -372,23 +385,33 @@ namespace UnityEngine
 			foreach (Camera cam in m_Cameras)
 			{
 				if (cam.pixelRect.Contains(inPixel))
-					return ColorSeen(cam, m_Seen[cam], cam.ScreenPointToRay(inPixel), inPixel);
+					return ColorSeen(cam, m_Places[cam], m_Seen[cam], inPixel);
 			}
-			return Color.clear;
+			return m_Target != null && m_Target.m_Kept != null ? m_Target.m_Kept.GetPixel((int)inPixel.x, (int)inPixel.y) : Color.clear;
 		}
 
-		static private Color ColorSeen(Camera inCamera, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)> inSeen, Ray inRay, Vector2 inPixel)
+		/// <summary>The colour that the camera, standing at the place, sees through the pixel (its ray is cast only where some mesh's screen rectangle holds the pixel).</summary>
+		static private Color ColorSeen(Camera inCamera, (Vector3, Quaternion) inPlace, List<(Renderer, Mesh, Rect, Bounds, Matrix4x4)> inSeen, Vector2 inPixel)
 		{
 			Color color = Color.clear;
 			float nearest = inCamera.farClipPlane;
+			Ray ray = default(Ray);
+			bool aimed = false;
 			foreach ((Renderer renderer, Mesh mesh, Rect onScreen, Bounds bounds, Matrix4x4 toWorld) in inSeen)
 			{
 				float dist;
 				int triangle;
 				Vector2 coord;
 				Vector3 normal;
-				if (!onScreen.Contains(inPixel) || !bounds.IntersectRay(inRay, out dist) || dist >= nearest
-					|| !MeshCollider.RaycastTriangles(mesh, toWorld, inRay, nearest, out dist, out triangle, out coord, out normal))
+				if (!onScreen.Contains(inPixel))
+					continue;
+				if (!aimed)
+				{
+					ray = inCamera.ViewportPointToRay(inCamera.ScreenToViewportPoint(inPixel), inPlace.Item1, inPlace.Item2);
+					aimed = true;
+				}
+				if (!bounds.IntersectRay(ray, out dist) || dist >= nearest
+					|| !MeshCollider.RaycastTriangles(mesh, toWorld, ray, nearest, out dist, out triangle, out coord, out normal))
 					continue;
 				nearest = dist;
 				color = MaterialColor(renderer, mesh, triangle, coord);
@@ -457,6 +480,9 @@ namespace UnityEngine
 
 		/// <summary>The render target that ReadPixels reads; null for the screen.</summary>
 		public static RenderTexture active { get; set; }
+
+		/// <summary>What the last Camera.Render() into this texture drew, read where no camera draws into it now.</summary>
+		internal Texture2D m_Kept;
 
 		public RenderTexture(int width, int height, int depth) : this(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, depth)) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(new RenderTextureDescriptor(width, height, format, depth)) { }
