@@ -420,8 +420,8 @@ namespace Lorbetor.Host
 
 			VRToolResources tools = Resources.Load<VRToolResources>("VR/Tools/VRToolResources");
 			VRPlayerResources resources = StandIn.CreateAsset<VRPlayerResources>((r) => {
-				StandIn.Set(r, "m_Hands", new VRHandBase[] { FallbackHandPrefab(Handedness.Left, true, tools), FallbackHandPrefab(Handedness.Right, false, tools) });
-				StandIn.Set(r, "m_InputDevices", new VRHandInputDevice[0]);
+				StandIn.Set(r, "m_Hands", new VRHandBase[] { FallbackHandPrefab(Handedness.Left, true, tools), FallbackHandPrefab(Handedness.Right, false, tools), VRHandPrefab(Handedness.Left, tools), VRHandPrefab(Handedness.Right, tools) });
+				StandIn.Set(r, "m_InputDevices", VRInputDevicePrefabs());
 				StandIn.Set(r, "m_MissingHandDefault", VRController.Fallback);
 			});
 
@@ -492,34 +492,7 @@ namespace Lorbetor.Host
 				}
 				StandIn.Set(hand, "m_ControllerInput", input);
 
-				GameObject sphere = Child(go, "HoverSphere");
-				StandIn.Set(hand, "m_HoverSphereTransform", sphere.transform);
-
-				VRTransmitterModel transmitter = Child<VRTransmitterModel>(go, "TransmitterModel");
-				StandIn.Set(transmitter, "m_ListeningAnim", Child(transmitter.gameObject, "Listening"));
-				StandIn.Set(transmitter, "m_Joystick", Child(transmitter.gameObject, "Joystick").transform);
-				StandIn.Set(transmitter, "m_Trigger", Child(transmitter.gameObject, "Trigger").transform);
-				StandIn.Set(hand, "m_TransmitterModel", transmitter);
-
-				HandUI ui = Child<HandUI>(go, "UI");
-				StandIn.Set(ui, "m_Hand", hand);
-				StandIn.Set(ui, "m_Handedness", inHandedness);
-				StandIn.Set(ui, "m_Resources", inTools);
-				foreach (string button in new string[] { "m_UpButton", "m_DownButton", "m_LeftButton", "m_RightButton", "m_CenterButton", "m_Button1", "m_TriggerButton" })
-					StandIn.Set(ui, button, ToolButton(ui.gameObject, button.Substring(2)));
-				VRToolGripButton grip = Child<VRToolGripButton>(ui.gameObject, "GripButton");
-				StandIn.Set(grip, "m_LeftButton", ToolButton(grip.gameObject, "Left"));
-				StandIn.Set(grip, "m_RightButton", ToolButton(grip.gameObject, "Right"));
-				StandIn.Set(ui, "m_GripButton", grip);
-				StandIn.Set(ui, "m_HoverSphereColor", Child<MeshRenderer>(sphere, "Color").gameObject.AddComponent<ColorPropertyBlock>());
-
-				LaserPointer laser = Child<LaserPointer>(ui.gameObject, "Laser");
-				StandIn.Set(laser, "m_LineRenderer", laser.gameObject.AddComponent<LineRenderer>());
-				StandIn.Set(laser, "m_LineColor", laser.gameObject.AddComponent<ColorPropertyBlock>());
-				StandIn.Set(ui, "m_LaserPointer", laser);
-				StandIn.Set(ui, "m_CloneParticles", Child<ParticleSystem>(ui.gameObject, "CloneParticles"));
-				BuildHandPieces(ui, sphere);
-				StandIn.Set(hand, "m_UI", ui);
+				BuildHandPieces(hand, inHandedness, inTools);
 			});
 			return hand;
 		}

@@ -83,18 +83,51 @@ namespace Lorbetor.Host
 			StandIn.Set(resize, "m_Label", UI<TextMeshProUGUI>(resize.transform, "Label"));
 		}
 
-		/// <summary>What a hand's UI shows beside its buttons: the eyedropper's colour preview, and the x-ray of its hover sphere.</summary>
-		static private void BuildHandPieces(HandUI inUI, GameObject inSphere)
+		/// <summary>
+		/// A hand's pieces as its prefab holds them, the fallback's and the VR rig's alike: the hover sphere, the transmitter model
+		/// it shows when it holds one, and the hand's button UI (a button per input, the laser pointer, the eyedropper's colour
+		/// preview and the x-ray of its hover sphere).
+		/// </summary>
+		static private void BuildHandPieces(VRHandBase inHand, Handedness inHandedness, VRToolResources inTools)
 		{
-			VREyedropperHandUI eyedropper = UI<VREyedropperHandUI>(inUI.transform, "Eyedropper");
+			GameObject go = inHand.gameObject;
+			GameObject sphere = Child(go, "HoverSphere");
+			StandIn.Set(inHand, "m_HoverSphereTransform", sphere.transform);
+
+			VRTransmitterModel transmitter = Child<VRTransmitterModel>(go, "TransmitterModel");
+			StandIn.Set(transmitter, "m_ListeningAnim", Child(transmitter.gameObject, "Listening"));
+			StandIn.Set(transmitter, "m_Joystick", Child(transmitter.gameObject, "Joystick").transform);
+			StandIn.Set(transmitter, "m_Trigger", Child(transmitter.gameObject, "Trigger").transform);
+			StandIn.Set(inHand, "m_TransmitterModel", transmitter);
+
+			HandUI ui = Child<HandUI>(go, "UI");
+			StandIn.Set(ui, "m_Hand", inHand);
+			StandIn.Set(ui, "m_Handedness", inHandedness);
+			StandIn.Set(ui, "m_Resources", inTools);
+			foreach (string button in new string[] { "m_UpButton", "m_DownButton", "m_LeftButton", "m_RightButton", "m_CenterButton", "m_Button1", "m_TriggerButton" })
+				StandIn.Set(ui, button, ToolButton(ui.gameObject, button.Substring(2)));
+			VRToolGripButton grip = Child<VRToolGripButton>(ui.gameObject, "GripButton");
+			StandIn.Set(grip, "m_LeftButton", ToolButton(grip.gameObject, "Left"));
+			StandIn.Set(grip, "m_RightButton", ToolButton(grip.gameObject, "Right"));
+			StandIn.Set(ui, "m_GripButton", grip);
+			StandIn.Set(ui, "m_HoverSphereColor", Child<MeshRenderer>(sphere, "Color").gameObject.AddComponent<ColorPropertyBlock>());
+
+			LaserPointer laser = Child<LaserPointer>(ui.gameObject, "Laser");
+			StandIn.Set(laser, "m_LineRenderer", laser.gameObject.AddComponent<LineRenderer>());
+			StandIn.Set(laser, "m_LineColor", laser.gameObject.AddComponent<ColorPropertyBlock>());
+			StandIn.Set(ui, "m_LaserPointer", laser);
+			StandIn.Set(ui, "m_CloneParticles", Child<ParticleSystem>(ui.gameObject, "CloneParticles"));
+
+			VREyedropperHandUI eyedropper = UI<VREyedropperHandUI>(ui.transform, "Eyedropper");
 			StandIn.Set(eyedropper, "m_ColorPreviewImage", UI<Image>(eyedropper.transform, "Preview"));
 			StandIn.Set(eyedropper, "m_DebugText", UI<TextMeshProUGUI>(eyedropper.transform, "Debug"));
 			eyedropper.gameObject.SetActive(false);
-			StandIn.Set(inUI, "m_EyedropperUI", eyedropper);
+			StandIn.Set(ui, "m_EyedropperUI", eyedropper);
 
-			XRay xray = Child<XRay>(inSphere, "XRay");
+			XRay xray = Child<XRay>(sphere, "XRay");
 			StandIn.Set(xray, "m_Renderer", xray.gameObject.AddComponent<MeshRenderer>());
-			StandIn.Set(inUI, "m_HoverSphereXRay", xray);
+			StandIn.Set(ui, "m_HoverSphereXRay", xray);
+			StandIn.Set(inHand, "m_UI", ui);
 		}
 
 		/// <summary>

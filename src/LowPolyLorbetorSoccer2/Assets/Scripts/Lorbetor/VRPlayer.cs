@@ -256,7 +256,7 @@ namespace Lorbetor {
 
         private void ActivateDefaultRig() {
             if (m_ActiveRig == null) {
-                if (Platform.vrAvailable && m_VRRig.initialized) {
+                if (Platform.vrAvailable) {
                     ActivateRig(m_VRRig);
                 }
                 else {
