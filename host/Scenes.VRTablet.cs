@@ -50,6 +50,7 @@ namespace Lorbetor.Host
 			// the paint tab's page without the desktop's PaintTabUI, which opens the desktop screen's tab on a paint undo
 			RectTransform paint = UI<RectTransform>(inTablet.transform, "PaintTab");
 			BuildPaintPage(paint);
+			LayOutTabletPaintModes(paint.Find("PaintModes"));
 			Component[] panels = { inTablet.partsUI, paint, controls.transform.parent };
 			string[] names = { "PartsTab", "PaintTab", "ControlsTab" };
 			ToggleTabGroup.Tab[] tabs = new ToggleTabGroup.Tab[panels.Length];
@@ -90,6 +91,24 @@ namespace Lorbetor.Host
 			TargetableField(cameraTool);
 			StandIn.Set(bar, "m_CameraToolButton", cameraTool.gameObject);
 			return bar;
+		}
+
+		/// <summary>
+		/// The paint page's mode toggles side by side across its top, above the mode's other pieces, each one's face a graphic
+		/// that a laser finds.
+		/// </summary>
+		static private void LayOutTabletPaintModes(Transform inModes)
+		{
+			inModes.localPosition = new Vector3(0, 150, 0);
+			string[] modes = { "PaintRoller", "VertexFill", "VertexBrush", "TextureBrush" };
+			for (int i = 0; i < modes.Length; i++)
+			{
+				RectTransform toggle = (RectTransform) inModes.Find(modes[i]);
+				toggle.sizeDelta = new Vector2(60, 60);
+				toggle.localPosition = new Vector3((i - 1.5f) * 70, 80, 0);
+				if (toggle.GetComponent<Graphic>() == null)
+					toggle.gameObject.AddComponent<Image>();
+			}
 		}
 
 		#region Settings

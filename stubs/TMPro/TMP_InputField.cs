@@ -116,19 +116,13 @@ namespace TMPro
 			base.OnDeselect(eventData);
 		}
 
+		/// <summary>As TMP's: a submit (the EventSystem's, not the Enter key's) focuses a field that is not focused, and leaves a focused one editing.</summary>
 		public virtual void OnSubmit(BaseEventData eventData)
 		{
 			if (!IsActive() || !IsInteractable())
 				return;
-			if (m_Focused)
-			{
-				m_OnSubmit.Invoke(m_Text);
-				DeactivateInputField();
-			}
-			else
-			{
+			if (!m_Focused)
 				ActivateInputField();
-			}
 		}
 
 		protected override void OnDisable()

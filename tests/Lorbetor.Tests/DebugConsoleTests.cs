@@ -9,7 +9,7 @@ namespace Lorbetor.Tests
 	public class DebugConsoleTests
 	{
 		/// <summary>Opens the console with its key, types the text on the keyboard, a key at a time, presses Return and closes the console.</summary>
-		static private void Type(string inText)
+		static public void Type(string inText)
 		{
 			ChallengeRun.Press(KeyCode.F12);
 			foreach (char c in inText + "\n")

@@ -27,12 +27,12 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// The game started with a headset plugged in (the XR stand-in's setting, read once as the game starts), up to the
-		/// main menu, with a fresh install's settings.
+		/// The game started with a headset plugged in (the XR stand-in's setting, read once as the game starts: the loaded
+		/// device, OpenVR's unless named), up to the main menu, with a fresh install's settings.
 		/// </summary>
-		static public void HeadsetToMainMenu()
+		static public void HeadsetToMainMenu(string inDevice = "OpenVR")
 		{
-			System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, "OpenVR");
+			System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, inDevice);
 			try
 			{
 				GameRun.BootToMainMenu();
@@ -42,14 +42,6 @@ namespace Lorbetor.Tests
 				System.Environment.SetEnvironmentVariable(UnityEngine.XR.XRSettings.HeadsetVariable, null);
 			}
 			GameSettings.ResetAll();
-		}
-
-		/// <summary>The sandbox with a headset: the VR player on the rig it picks without controllers; its right (mouse) hand.</summary>
-		static public FallbackHand VRSandbox()
-		{
-			HeadsetToMainMenu();
-			BuildRun.Enter();
-			return (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
 		}
 
 		/// <summary>
@@ -85,13 +77,6 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			StandIn.ReleaseKey(inKey);
 			StandIn.Step();
-		}
-
-		/// <summary>A VR hand types a key of the keyboard pad: it touches the key and pulls the trigger.</summary>
-		static public void TypeOn(FallbackHand inHand, KeyboardPad inPad, string inKey)
-		{
-			Touch(inHand, inPad.transform.Find("Keys/Key " + inKey).position);
-			Tap(KeyCode.Mouse0);
 		}
 
 		/// <summary>

@@ -21,13 +21,13 @@ namespace Lorbetor.Tests
 			Assert.Same(desktop, PlayerManager.activePlayer);
 			Assert.IsType<DesktopBuildContext>(desktop.activeContext);
 
-			// the VR button: the VR player, with no controller on its fallback rig
+			// the VR button: the VR player, on its VR rig with the controllers' hands
 			ChallengeRun.Click(ChallengeRun.ButtonNamed("VRButton"));
 			StandIn.Step(2);
 			Assert.Same(vr, PlayerManager.activePlayer);
 			Assert.False(desktop.gameObject.activeSelf);
 			Assert.Null(desktop.activeContext);
-			Assert.True(vr.usingFallbackRig);
+			Assert.False(vr.usingFallbackRig);
 			Assert.Equal(2, vr.hands.Count);
 			Assert.IsType<VRBuildContext>(vr.activeContext);
 			Assert.IsType<VRSelectTool>(vr.hands[0].UI.tool);

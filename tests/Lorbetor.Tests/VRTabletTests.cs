@@ -4,17 +4,17 @@ using Xunit;
 
 namespace Lorbetor.Tests
 {
+	/// <summary>The VR tablet's pages, settings, manual and follow UI, reached with the VR rig's hands through the XR stand-in's controllers.</summary>
 	public class VRTabletTests
 	{
 		[Fact]
 		public void AHandTakesATransmitterFromTheTabletBar()
 		{
-			FallbackHand hand = PlayerRun.VRSandbox();
+			VRHand hand = VRRun.Sandbox();
 			Tablet tablet = PlayerManager.vrPlayer.tablet;
 
-			// the controls tab: its pop-up adds a left-hand transmitter, which the tablet's bar shows
-			PlayerRun.Click(tablet.transform.Find("Tabs/ControlsTab").gameObject);
-			StandIn.Step();
+			// the laser on the controls tab opens it; its pop-up adds a left-hand transmitter, which the tablet's bar shows
+			VRRun.Press(hand, tablet.transform.Find("Tabs/ControlsTab"));
 			Assert.True(tablet.controlsUI.gameObject.activeInHierarchy);
 			Assert.False(tablet.partsUI.gameObject.activeInHierarchy);
 			TransmitterCategoryListPopUp add = tablet.GetComponentInChildren<TransmitterCategoryListPopUp>();
@@ -24,23 +24,25 @@ namespace Lorbetor.Tests
 			Transmitter transmitter = RobotManager.I.transmitterManager.transmitters.Single();
 			TransmitterItem item = tablet.GetComponentsInChildren<TransmitterItem>().Single((i) => i.transmitter == transmitter && i.GetComponentInParent<TransmitterBarUI>() != null);
 
-			// the hand touches its toggle and pulls the trigger: the transmitter is in that hand, its model shown
-			PlayerRun.Touch(hand, item.transform.position);
-			PlayerRun.Tap(KeyCode.Mouse0);
+			// the laser off, the hand touches its toggle and pulls the trigger: the transmitter is in that hand, its model shown in place of the controller's
+			VRRun.Laser(hand, false);
+			VRRun.Reach(hand, item.transform.position);
+			VRRun.Click(hand);
 			Assert.True(transmitter.isActive);
 			Assert.Same(transmitter, hand.AttachedTransmitter());
 			Assert.True(hand.GetComponentInChildren<VRTransmitterModel>().gameObject.activeInHierarchy);
+			Assert.False(hand.ControllerModel.gameObject.activeSelf);
 		}
 
 		[Fact]
 		public void TheTabletGearSetsTheMoveTargetAndTheHandControlsLayout()
 		{
-			PlayerRun.VRSandbox();
+			VRHand hand = VRRun.Sandbox();
 			VRPlayer player = PlayerManager.vrPlayer;
 			Transform tablet = player.tablet.transform;
 
-			// the gear shows the settings; the smooth mode's toggle switches the move target to it, its options shown
-			PlayerRun.Click(tablet.Find("SettingsToggle").gameObject);
+			// the laser on the gear shows the settings; the smooth mode's toggle switches the move target to it, its options shown
+			VRRun.Press(hand, tablet.Find("SettingsToggle"));
 			Transform camera = tablet.Find("Settings/Camera");
 			Assert.True(camera.gameObject.activeInHierarchy);
 			Assert.True(camera.Find("StepOptions").gameObject.activeSelf);
@@ -65,42 +67,41 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void TheManualIsPutAwayAndBroughtBackByTheTabletPagedByItsScrollbarAndGrabbed()
 		{
-			FallbackHand hand = PlayerRun.VRSandbox();
+			VRHand hand = VRRun.Sandbox();
 			Transform tablet = PlayerManager.vrPlayer.tablet.transform;
 			Manual manual = PlayerManager.vrPlayer.GetComponentInChildren<Manual>(true);
 			Transform anchor = manual.transform.parent.Find("ManualAnchor");
 			Assert.True(manual.gameObject.activeInHierarchy);
 
 			// the tablet's manual toggle puts it away, and again brings it out to its place by the tablet
-			PlayerRun.Click(tablet.Find("ManualToggle").gameObject);
+			VRRun.Press(hand, tablet.Find("ManualToggle"));
 			StandIn.Step(30);
 			Assert.False(manual.gameObject.activeSelf);
-			PlayerRun.Click(tablet.Find("ManualToggle").gameObject);
+			VRRun.Press(hand, tablet.Find("ManualToggle"));
 			StandIn.Step(30);
 			Assert.True(manual.gameObject.activeInHierarchy);
 			Assert.True(Vector3.Distance(anchor.position, manual.transform.position) < 0.001f);
 
-			// the hand on its scrollbar: the pad's right steps the pages on by one
+			// the laser off, the hand on its scrollbar: the stick pushed right steps the pages on by one
+			VRRun.Laser(hand, false);
 			UIScrollbar scrollbar = manual.GetComponentInChildren<UIScrollbar>();
-			PlayerRun.Touch(hand, scrollbar.transform.position);
+			VRRun.Reach(hand, scrollbar.transform.position);
 			Assert.IsType<ScrollbarTool>(hand.UI.tool);
-			PlayerRun.Tap(KeyCode.L);
+			VRRun.Pad(hand, new Vector2(1, 0));
 			Assert.Equal(1f / 3, scrollbar.scrollView.horizontalNormalizedPosition, 3);
 
 			// the trigger on its handle: the hand holds it
 			Transform handle = manual.transform.Find("Handle");
-			PlayerRun.Touch(hand, handle.position);
+			VRRun.Reach(hand, handle.position);
 			Assert.Same(handle.GetComponent<Interactable>(), hand.hoveringInteractable);
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step();
+			VRRun.Trigger(hand, true);
 			Assert.Same(manual.gameObject, hand.currentAttachedObject);
-			StandIn.ReleaseKey(KeyCode.Mouse0);
 		}
-	
+
 		[Fact]
 		public void TheFollowUIWaitsByTheHeadUntilStartPopsInItsPanel()
 		{
-			PlayerRun.VRSandbox();
+			VRRun.Sandbox();
 			VRFollowUI follow = PlayerManager.vrPlayer.GetComponentInChildren<VRFollowUI>();
 			Transform start = follow.transform.Find("StartUI");
 			Transform panel = follow.transform.Find("Panel");
@@ -119,30 +120,28 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void ThePaintTabsEyedropperPicksTheColourOfThePartTheHandPointsAt()
 		{
-			FallbackHand hand = PlayerRun.VRSandbox();
+			VRHand hand = VRRun.Sandbox();
 			Transform tablet = PlayerManager.vrPlayer.tablet.transform;
-			Transform eye = hand.fallbackCamera.transform;
-			Part plate = BuildRun.Spawn("Plate", eye.position + eye.forward * 8);
+			Part plate = VRRun.Place(hand, "Plate", new Vector3(0, 1, 8));
 			Color teal = new Color(0.1f, 0.3f, 0.35f);
 			plate.material.OverrideColor(Lorbetor.Materials.LorbetorMaterial.SlotName(1), teal);
 
-			// the paint tab: the fill mode's colour button opens the palette, whose eyedropper the hand takes
-			PlayerRun.Click(tablet.Find("Tabs/PaintTab").gameObject);
+			// the paint tab: the fill mode's colour button opens the palette, whose eyedropper a hand takes
+			VRRun.Press(hand, tablet.Find("Tabs/PaintTab"));
 			Transform paint = tablet.Find("PaintTab");
 			Assert.True(paint.gameObject.activeInHierarchy);
-			PlayerRun.Click(paint.Find("PaintModes/VertexFill").gameObject);
+			VRRun.Press(hand, paint.Find("PaintModes/VertexFill"));
 			PlayerRun.Click(paint.Find("PaintModes/Color").gameObject);
 			Transform palette = paint.Find("Palette");
 			Assert.True(palette.gameObject.activeInHierarchy);
 			PlayerRun.Click(palette.Find("EyedropperButton").gameObject);
 			VRHandBase dropper = PlayerManager.vrPlayer.hands.Single((h) => h.UI.EyedropperUI.gameObject.activeSelf);
 
-			// the eyedropper's hand (the left, which the fallback rig keeps at the mouse hand) points at the plate from before it:
-			// its preview shows the plate's colour; the trigger picks it into the palette
-			PlayerRun.Touch(hand, plate.transform.position - eye.forward);
+			// the eyedropper's hand on the plate: its preview shows the plate's colour; the trigger picks it into the palette
+			VRRun.Reach(dropper, plate.transform.position + Vector3.back);
 			StandIn.Step(5);
 			Assert.Equal(teal, dropper.UI.EyedropperUI.ColorPreviewImage.color);
-			PlayerRun.Tap(KeyCode.Mouse0);
+			VRRun.Click(dropper);
 			Assert.Equal(teal, palette.GetComponentInChildren<AdvancedColorPicker.ColorPicker>(true).CurrentColor);
 			Assert.Equal(teal, palette.Find("Current").GetComponent<UnityEngine.UI.Image>().color);
 			Assert.False(dropper.UI.EyedropperUI.gameObject.activeSelf);
