@@ -1,5 +1,6 @@
 using Filament.Debugging;
 using Filament.Debugging.Internal;
+using Lorbetor.Penalty;
 using Lorbetor.Scripting;
 using System.Collections.Generic;
 using TMPro;
@@ -78,6 +79,7 @@ namespace Lorbetor.Host
 			BuildRuleScriptSystem(Child(inRoot, "RuleScript"), inRoot, "0b6d4e1a-93c2-4f57-8e1d-5a7c2f9b3d40");
 
 			Child<ObjectivesManager>(inRoot, "Objectives");
+			StandIn.Set(Child<PenaltyManager>(inRoot, "Penalties"), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
 			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required);
 			StandIn.Set(main, "m_Tiers", new RSObjectiveRankInfo[] { Rank("RankComplete") });
 			RSBoolObjective secret = Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
