@@ -278,13 +278,13 @@ namespace Lorbetor.Host
 			VRToolMode.Select, VRToolMode.Translate, VRToolMode.Rotate, VRToolMode.Resize, VRToolMode.Joints, VRToolMode.Paint, VRToolMode.Erase
 		};
 
-		/// <summary>The tablet's tool bar along its top edge: a toggle per VR tool mode, side by side.</summary>
+		/// <summary>The tablet's tool bar along its top edge, in the fallback camera's view: a toggle per VR tool mode, side by side.</summary>
 		static private VRToolBarUI BuildVRToolbar(GameObject parent)
 		{
 			VRToolBarUI toolbar = UI<VRToolBarUI>(parent.transform, "Toolbar");
 			RectTransform bar = (RectTransform) toolbar.transform;
 			bar.sizeDelta = new Vector2(VRToolbarModes.Length * 60, 60);
-			bar.localPosition = new Vector3(0, 300, 0);
+			bar.localPosition = new Vector3(0, 250, 0);
 			VRToolItem[] items = new VRToolItem[VRToolbarModes.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
@@ -297,6 +297,9 @@ namespace Lorbetor.Host
 			}
 			StandIn.Set(toolbar, "m_Items", items);
 			FillToolbar(toolbar, items, PlatformMode.VR);
+			// a hand hovers a tool's toggle, by touch or laser, and its trigger submits it
+			foreach (VRToolItem item in items)
+				TargetableField(item);
 			return toolbar;
 		}
 
@@ -576,7 +579,7 @@ namespace Lorbetor.Host
 			return field;
 		}
 
-		/// <summary>What lets a VR hand hover and submit a field: a collider over its rectangle, an Interactable and a UIElement.</summary>
+		/// <summary>What lets a VR hand hover and submit a field or a toggle: a collider over its rectangle, an Interactable and a UIElement.</summary>
 		static private void TargetableField(Component inField)
 		{
 			GameObject go = inField.gameObject;

@@ -145,9 +145,11 @@ namespace Lorbetor.Tests
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(2);
 
-			// the laser on the tablet's joint tool button: the trigger presses it
+			// the laser on the tablet's joint tool button, the mouse moved over it on the screen: the trigger presses it
 			PlayerRun.Tap(KeyCode.M);
-			PlayerRun.Touch(hand, player.tablet.toolBar.transform.Find("Joints").position);
+			Input.mousePosition = hand.fallbackCamera.WorldToScreenPoint(player.tablet.toolBar.transform.Find("Joints").position);
+			Assert.True(hand.fallbackCamera.pixelRect.Contains(Input.mousePosition));
+			StandIn.Step(2);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			Assert.Equal(VRToolMode.Joints, player.toolMode);
 		}
