@@ -124,11 +124,11 @@ namespace Lorbetor.Tests
 			Transform hide = OptionsRun.HotKeyRow("Hide Interface");
 			string moveKey = OptionsRun.KeyLabel(move);
 
-			// 3 is the Rotate Tool's key: the picker offers to take it, and cancelling keeps the key
+			// 3 is the Rotate Tool's key: the picker offers to use it here too, and cancelling keeps the key
 			OptionsRun.Pick(move, KeyCode.Alpha3);
 			Assert.True(ConfirmPanelGetter.current.isOpen);
 			OptionsRun.Answer(false);
-			Assert.Equal("3 is already bound to Rotate Tool. Use it here instead?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			Assert.Equal("3 is already bound to Rotate Tool. Use it here too?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
 			Assert.Equal(moveKey, OptionsRun.KeyLabel(move));
 			OptionsRun.Pick(move, KeyCode.F6);
 			OptionsRun.Pick(hide, KeyCode.F7);
@@ -178,8 +178,11 @@ namespace Lorbetor.Tests
 			Click(tooltipGuides);
 			shadows.value = 1;
 
-			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
+			Button resetAudio = OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton");
+			Assert.Equal("Reset", resetAudio.GetComponentInChildren<TextMeshProUGUI>().text);
+			Click(resetAudio);
 			OptionsRun.Answer(false);
+			Assert.Equal("Reset the audio settings to their defaults?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
 			Assert.Equal(0.25f, settings.soundVolume.Value);
 			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
 			OptionsRun.Answer(true);
