@@ -45,7 +45,7 @@ namespace Beaudio
 			uint id = ++device.NextId;
 			if (id == 0)
 				id = ++device.NextId;
-			AudioVoice voice = new AudioVoice(id, inEventId, inObject, inFlags);
+			AudioVoice voice = new AudioVoice(id, inEventId, inObject, inFlags, IsMusic(inEventId));
 			device.Voices.Add(id, voice);
 			if (!ReferenceEquals(inObject, null))
 				inObject.Track(id);
@@ -60,6 +60,15 @@ namespace Beaudio
 		static public AudioHandle PostEvent(string inEventName, AudioObject inObject = null, AudioEventFlags inFlags = AudioEventFlags.None)
 		{
 			return PostEvent(AudioIdHash.Hash(inEventName), inObject, inFlags);
+		}
+
+		/// <summary>
+		/// Returns if the event goes through the music bus: the music events are the ones named mus_..., as the sound banks route them.
+		/// </summary>
+		static private bool IsMusic(int inEventId)
+		{
+			string name = System.Enum.GetName(typeof(AudioEventID), inEventId);
+			return name != null && name.StartsWith("mus_");
 		}
 
 		/// <summary>
@@ -89,12 +98,22 @@ namespace Beaudio
 		}
 
 		/// <summary>
-		/// Global mixer settings: per-bus pause and low pass.
+		/// Global mixer settings: per-bus pause and low pass, and the music bus's volume.
 		/// </summary>
 		static public class Settings
 		{
 			static private readonly Dictionary<int, bool> s_BusPaused = new Dictionary<int, bool>();
 			static private readonly Dictionary<int, float> s_BusLowPass = new Dictionary<int, float>();
+			static private float s_MusicVolume = 1;
+
+			/// <summary>
+			/// The music bus's volume: every music event plays at its own volume times this.
+			/// </summary>
+			static public float musicVolume
+			{
+				get { return s_MusicVolume; }
+				set { s_MusicVolume = Mathf.Clamp01(value); }
+			}
 
 			static public void SetPause(int inBusId, bool inbPaused)
 			{
@@ -117,6 +136,7 @@ namespace Beaudio
 		public readonly int EventId;
 		public readonly AudioObject Object;
 		public readonly AudioEventFlags Flags;
+		public readonly bool IsMusic;
 
 		public bool HasPosition;
 		public Vector3 Position;
@@ -126,12 +146,21 @@ namespace Beaudio
 		public bool Paused;
 		public float StopTime = float.PositiveInfinity;
 
-		public AudioVoice(uint inId, int inEventId, AudioObject inObject, AudioEventFlags inFlags)
+		public AudioVoice(uint inId, int inEventId, AudioObject inObject, AudioEventFlags inFlags, bool inbMusic)
 		{
 			Id = inId;
 			EventId = inEventId;
 			Object = inObject;
 			Flags = inFlags;
+			IsMusic = inbMusic;
+		}
+
+		/// <summary>
+		/// The volume the device plays the event at: its own volume, through its bus.
+		/// </summary>
+		public float OutputVolume
+		{
+			get { return IsMusic ? Volume * AudioEngine.Settings.musicVolume : Volume; }
 		}
 
 		public bool HasStopped(float inNow)

@@ -128,6 +128,15 @@ namespace Beaudio
 			return voice != null ? voice.Volume : 0;
 		}
 
+		/// <summary>
+		/// The volume the stand-in device plays the event at: its own volume times its bus's (the music bus for a music event).
+		/// </summary>
+		public float GetOutputVolume()
+		{
+			AudioVoice voice = AudioEngine.FindVoice(m_Id);
+			return voice != null ? voice.OutputVolume : 0;
+		}
+
 		public AudioHandle SetPitch(float inPitch)
 		{
 			AudioVoice voice = AudioEngine.FindVoice(m_Id);

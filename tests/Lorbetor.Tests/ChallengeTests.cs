@@ -313,11 +313,11 @@ namespace Lorbetor.Tests
 			MusicManager music = Object.FindObjectOfType<MusicManager>();
 			Assert.Equal(Beaudio.AudioEventID.mus_first_delivery_build, Field<Beaudio.AudioEventID>(music, "m_CurrentEvent"));
 			Assert.True(Field<Beaudio.AudioHandle>(music, "m_Current").IsPlaying());
-			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetVolume());
+			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetOutputVolume());
 
 			GoLive();
 			Assert.Equal(Beaudio.AudioEventID.mus_first_delivery_live, Field<Beaudio.AudioEventID>(music, "m_CurrentEvent"));
-			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetVolume());
+			Assert.Equal(0.4f, Field<Beaudio.AudioHandle>(music, "m_Current").GetOutputVolume());
 		}
 }
 }

@@ -79,6 +79,7 @@ namespace Lorbetor.Tests
 			OptionsRun.OpenFromMainMenu();
 			OptionsRun.Slider("m_SoundSlider").value = 0.25f;
 			OptionsRun.Slider("m_MusicSlider").value = 0.5f;
+			Assert.Equal(0.5f, MenuMusic().GetOutputVolume());
 			OptionsRun.Control<TMP_Dropdown>(typeof(GameplaySettingsUI), "m_LanguageDropdown").value = 1;
 			Assert.True(OptionsRun.Control<TMP_Text>(typeof(GameplaySettingsUI), "m_RestartNeededText").gameObject.activeSelf);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
@@ -86,6 +87,7 @@ namespace Lorbetor.Tests
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
 			Assert.Equal(0.25f, AudioListener.volume);
+			Assert.Equal(0.5f, MenuMusic().GetOutputVolume());
 			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<global::MainMenuUI>(), "m_ChallengeButton"));
 			GameRun.StepUntil(() => Card("Première livraison") != null);
 			Assert.Equal("Formation des robots", Field<TMP_Text>(UnityEngine.Object.FindObjectOfType<ChallengeSelectSource>(), "m_TitleText").text);
@@ -101,12 +103,19 @@ namespace Lorbetor.Tests
 			OptionsRun.Answer(true);
 			Assert.Equal(1f, OptionsRun.Slider("m_MusicSlider").value);
 			Assert.Equal(1f, AudioListener.volume);
+			Assert.Equal(1f, MenuMusic().GetOutputVolume());
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
 			Assert.Equal(1f, GameSettings.properties.soundVolume.Value);
 		}
 	
+		/// <summary>The main menu's music, as the audio device plays it.</summary>
+		static private Beaudio.AudioHandle MenuMusic()
+		{
+			return Field<Beaudio.AudioHandle>(UnityEngine.Object.FindObjectOfType<MainMenuMusic>(), "m_Music");
+		}
+
 		/// <summary>The hint that the loader shows, while it shows one.</summary>
 		static private string Hint()
 		{

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Lorbetor {
     /// <summary>
     /// Plays the challenge's music: the build, live (or alternate live) and outro tracks of its ChallengeMusicEvents,
-    /// one at a time, at the music volume of the settings.
+    /// one at a time (the settings' music volume reaches them through the audio engine's music bus).
     /// </summary>
     public class MusicManager : MonoBehaviour {
         public static class Message {
@@ -40,14 +40,7 @@ namespace Lorbetor {
                 .Register<AudioEventID>(Message.Cmd_SwapLive, SwapLive);
         }
 
-        private void OnEnable() {
-            GameSettings.properties.musicVolume.OnValueChanged += OnMusicVolumeChanged;
-        }
-
         private void OnDisable() {
-            if (GameSettings.available) {
-                GameSettings.properties.musicVolume.OnValueChanged -= OnMusicVolumeChanged;
-            }
             Stop();
         }
 
@@ -71,7 +64,6 @@ namespace Lorbetor {
             Stop();
             m_CurrentEvent = inEvent;
             m_Current = AudioEngine.PostEvent(inEvent, AudioObject.Require(this));
-            m_Current.SetVolume(GameSettings.properties.musicVolume.Value);
         }
 
         private void Stop() {
@@ -87,12 +79,6 @@ namespace Lorbetor {
             m_LiveEvent = inEvent;
             if (wasLive) {
                 Play(m_LiveEvent);
-            }
-        }
-
-        private void OnMusicVolumeChanged(float inVolume) {
-            if (m_Current.IsPlaying()) {
-                m_Current.SetVolume(inVolume);
             }
         }
     }

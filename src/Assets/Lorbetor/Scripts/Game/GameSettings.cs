@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Beaudio;
 using I2.Loc;
 using UnityEngine;
 
@@ -313,10 +314,11 @@ namespace Lorbetor {
 			antialiasing.OnValueChanged += (s) => QualitySettings.antiAliasing = s;
 			shadowQuality.OnValueChanged += (q) => QualitySettings.shadows = ToShadowQuality(q);
 			soundVolume.OnValueChanged += (v) => AudioListener.volume = v;
+			musicVolume.OnValueChanged += (v) => AudioEngine.Settings.musicVolume = v;
 		}
 
 		/// <summary>
-		/// Reads the saved settings, applies the video settings, the sound volume and the language.
+		/// Reads the saved settings, applies the video settings, the sound and music volumes and the language.
 		/// </summary>
 		public void Load() {
 			for (int i = 0; i < m_Settings.Count; ++i)
@@ -329,6 +331,7 @@ namespace Lorbetor {
 			QualitySettings.antiAliasing = antialiasing.Value;
 			QualitySettings.shadows = ToShadowQuality(shadowQuality.Value);
 			AudioListener.volume = soundVolume.Value;
+			AudioEngine.Settings.musicVolume = musicVolume.Value;
 
 			if (!string.IsNullOrEmpty(languageCode.Value))
 				LocalizationManager.CurrentLanguageCode = languageCode.Value;
