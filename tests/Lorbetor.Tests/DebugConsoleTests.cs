@@ -63,6 +63,19 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void InThePropsLevelAutoWinCompletesItsRequiredObjectives()
+		{
+			PropsRun.Open();
+
+			Type("autoWin");
+
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
+			Assert.True(PropsRun.Find<RSTieredObjective>("MakeCoffee").IsComplete());
+			Assert.Equal(5, PropsRun.Find<RSCounterObjective>("ServeCups").CurrentCount());
+			Assert.False(PropsRun.Find<RSBoolObjective>("SecretCup").IsComplete());
+		}
+
+		[Fact]
 		public void BadArgumentRunsNothing()
 		{
 			PropsRun.Open();
