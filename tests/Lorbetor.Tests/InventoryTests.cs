@@ -12,6 +12,22 @@ namespace Lorbetor.Tests
 {
 	public class InventoryTests
 	{
+		/// <summary>A level opened from the main menu's scene list: its inventory lists the parts at once, and a search finds the claw.</summary>
+		[Theory]
+		[InlineData("Props")]
+		[InlineData("HumanPark")]
+		[InlineData("RuleScriptLevel")]
+		public void ALevelsInventoryListsItsPartsWhenItOpens(string inLevel)
+		{
+			GameRun.BootToMainMenu();
+			PropsRun.Load(inLevel);
+			PartsUI ui = PlayerManager.activePlayer.playerUI.partsUI;
+			Assert.Equal(new[] { "Block", "Beam", "Plate", "Rod" }, Shown(ui));
+
+			Edit(Field(ui, "Search"), "Claw");
+			Assert.Equal(new[] { "Claw" }, Shown(ui));
+		}
+
 		[Fact]
 		public void PartsBrowseByCategoryPageSearchAndFilter()
 		{
