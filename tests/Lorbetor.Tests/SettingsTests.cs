@@ -79,6 +79,7 @@ namespace Lorbetor.Tests
 			OptionsRun.OpenFromMainMenu();
 			OptionsRun.Slider("m_SoundSlider").value = 0.25f;
 			OptionsRun.Slider("m_MusicSlider").value = 0.5f;
+			Assert.Equal(0.5f, MenuMusic().GetOutputVolume());
 			OptionsRun.Control<TMP_Dropdown>(typeof(GameplaySettingsUI), "m_LanguageDropdown").value = 1;
 			Assert.True(OptionsRun.Control<TMP_Text>(typeof(GameplaySettingsUI), "m_RestartNeededText").gameObject.activeSelf);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
@@ -86,6 +87,7 @@ namespace Lorbetor.Tests
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
 			Assert.Equal(0.25f, AudioListener.volume);
+			Assert.Equal(0.5f, MenuMusic().GetOutputVolume());
 			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<global::MainMenuUI>(), "m_ChallengeButton"));
 			GameRun.StepUntil(() => Card("Première livraison") != null);
 			Assert.Equal("Formation des robots", Field<TMP_Text>(UnityEngine.Object.FindObjectOfType<ChallengeSelectSource>(), "m_TitleText").text);
@@ -101,12 +103,19 @@ namespace Lorbetor.Tests
 			OptionsRun.Answer(true);
 			Assert.Equal(1f, OptionsRun.Slider("m_MusicSlider").value);
 			Assert.Equal(1f, AudioListener.volume);
+			Assert.Equal(1f, MenuMusic().GetOutputVolume());
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
 			Assert.Equal(1f, GameSettings.properties.soundVolume.Value);
 		}
 	
+		/// <summary>The main menu's music, as the audio device plays it.</summary>
+		static private Beaudio.AudioHandle MenuMusic()
+		{
+			return Field<Beaudio.AudioHandle>(UnityEngine.Object.FindObjectOfType<MainMenuMusic>(), "m_Music");
+		}
+
 		/// <summary>The hint that the loader shows, while it shows one.</summary>
 		static private string Hint()
 		{
@@ -124,11 +133,11 @@ namespace Lorbetor.Tests
 			Transform hide = OptionsRun.HotKeyRow("Hide Interface");
 			string moveKey = OptionsRun.KeyLabel(move);
 
-			// 3 is the Rotate Tool's key: the picker offers to take it, and cancelling keeps the key
+			// 3 is the Rotate Tool's key: the picker offers to use it here too, and cancelling keeps the key
 			OptionsRun.Pick(move, KeyCode.Alpha3);
 			Assert.True(ConfirmPanelGetter.current.isOpen);
 			OptionsRun.Answer(false);
-			Assert.Equal("3 is already bound to Rotate Tool. Use it here instead?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			Assert.Equal("3 is already bound to Rotate Tool. Use it here too?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
 			Assert.Equal(moveKey, OptionsRun.KeyLabel(move));
 			OptionsRun.Pick(move, KeyCode.F6);
 			OptionsRun.Pick(hide, KeyCode.F7);
@@ -178,8 +187,11 @@ namespace Lorbetor.Tests
 			Click(tooltipGuides);
 			shadows.value = 1;
 
-			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
+			Button resetAudio = OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton");
+			Assert.Equal("Reset", resetAudio.GetComponentInChildren<TextMeshProUGUI>().text);
+			Click(resetAudio);
 			OptionsRun.Answer(false);
+			Assert.Equal("Reset the audio settings to their defaults?", Field<TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
 			Assert.Equal(0.25f, settings.soundVolume.Value);
 			Click(OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton"));
 			OptionsRun.Answer(true);
