@@ -56,6 +56,9 @@ namespace Lorbetor.Host
 			Rigidbody handLRb = Limb<SphereCollider>(bodyGO, "HandL", new Vector3(-0.4f, 1.1f, 0), ImpactMeterLocation.Hand, out colliders.handLeftCol);
 			Rigidbody handRRb = Limb<SphereCollider>(bodyGO, "HandR", new Vector3(0.4f, 1.1f, 0), ImpactMeterLocation.Hand, out colliders.handRightCol);
 			HumanHands hands = new HumanHands() { left = handLRb.gameObject.AddComponent<HumanHand>(), right = handRRb.gameObject.AddComponent<HumanHand>() };
+			// the limbs of the ragdoll do not collide with each other (the editor's ragdoll joins them)
+			StandIn.Set(bodyGO.AddComponent<IgnoreCollisionList>(), "m_Colliders", new Collider[] { colliders.pelvisCol, colliders.backCol, colliders.headCol,
+				colliders.footLeftCol, colliders.footRightCol, colliders.handLeftCol, colliders.handRightCol });
 
 			GameObject head = bodies.headRb.gameObject;
 			HumanFaceIO face = new HumanFaceIO();

@@ -75,7 +75,7 @@ namespace Lorbetor.Tests
 			Assert.NotNull(alex.IOBehaviours.body.rigidbodies.pelvisRb.GetComponent<FixedJoint>());
 			Assert.Equal(ArmAnimationKey.Scared, c.armsController.currentState);
 			Assert.True(c.moodController.mood < -20);
-			Assert.Equal(FacialAnimationKey.SpeakAngry, c.faceController.currentExpression);
+			Assert.Equal(FacialAnimationKey.RandomAwkward, c.faceController.currentExpression);
 			Assert.True(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
 
 			StandIn.Raise(Object.FindObjectOfType<DestructibleObjectDetector>().gameObject, "OnCollisionEnter", new Collision(HumanRun.Palm(claw), Vector3.forward * 20, Vector3.forward * 20));

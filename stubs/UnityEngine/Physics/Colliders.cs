@@ -1,4 +1,4 @@
-// Stand-in of Unity's colliders for running Lorbetor off the engine: shapes and flags kept, world bounds computed from the shape and the transform; a ray meets a box collider as its oriented box; nothing collides.
+// Stand-in of Unity's colliders for running Lorbetor off the engine: shapes and flags kept, world bounds computed from the shape and the transform; a ray meets a box collider as its oriented box; a collider enabled or activated starts its contacts over.
 using System;
 
 namespace UnityEngine
@@ -12,9 +12,29 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		private bool m_Enabled = true;
+		private bool m_Active;
 		private PhysicMaterial m_Material;
 
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		/// <summary>A collider enabled again starts its contacts over at the next fixed step.</summary>
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (value && !m_Enabled)
+					Physics.MadeLive(this);
+				m_Enabled = value;
+			}
+		}
+
+		/// <summary>A collider whose object is activated starts its contacts over at the next fixed step.</summary>
+		internal override void RefreshState()
+		{
+			bool active = m_GameObject != null && m_GameObject.activeInHierarchy;
+			if (active && !m_Active)
+				Physics.MadeLive(this);
+			m_Active = active;
+		}
 		public bool isTrigger { get; set; }
 		public float contactOffset { get; set; } = 0.01f;
 

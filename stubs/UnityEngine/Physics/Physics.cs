@@ -1,4 +1,4 @@
-// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (a box collider's oriented box, a mesh collider's triangles, other shapes' world bounds), overlaps meet their world bounds; trigger messages are sent on the fixed step when bounds start, keep or stop meeting a trigger's; settings are kept.
+// Stand-in of Unity's Physics queries and contact data for running Lorbetor off the engine: there is no simulation; rays hit the colliders in the loaded scenes (a box collider's oriented box, a mesh collider's triangles, other shapes' world bounds), overlaps meet their world bounds; trigger and collision messages are sent on the fixed step when bounds start, keep or stop meeting (collisions carry the bodies' velocities or moves); settings are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -51,7 +51,7 @@ namespace UnityEngine
 		public float separation { get { return m_Separation; } }
 	}
 
-	/// <summary>What a collision message carries; made by whoever raises the message.</summary>
+	/// <summary>What a collision message carries: the other side's collider, the velocities, the impulse and the contacts.</summary>
 	public class Collision
 	{
 		private readonly Collider m_Collider;
@@ -85,7 +85,7 @@ namespace UnityEngine
 		static private readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
 		static private readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
 
-		/// <summary>The project's layer collision matrix: colliders on two layers that ignore each other send no trigger messages.</summary>
+		/// <summary>The project's layer collision matrix: colliders on two layers that ignore each other send no trigger or collision messages.</summary>
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
 		{
 			var key = layer1 < layer2 ? (layer1, layer2) : (layer2, layer1);
@@ -118,48 +118,81 @@ namespace UnityEngine
 		}
 
 		static private HashSet<Contact> s_Touching = new HashSet<Contact>();
+		static private readonly HashSet<Object> s_MadeLive = new HashSet<Object>();
+		static private Dictionary<Rigidbody, Vector3> s_Positions = new Dictionary<Rigidbody, Vector3>();
 
-		/// <summary>Two colliders that meet, with the bodies they belonged to then (a collider moved to another body is a new shape to PhysX).</summary>
+		/// <summary>Two colliders that meet, with the bodies they belonged to then (a collider moved to another body is a new shape to PhysX), and whether they collide (neither is a trigger).</summary>
 		private struct Contact : System.IEquatable<Contact>
 		{
 			public Collider a, b;
 			public Rigidbody bodyA, bodyB;
+			public bool collides;
 
-			public bool Equals(Contact other) { return a == other.a && b == other.b && bodyA == other.bodyA && bodyB == other.bodyB; }
+			public bool Equals(Contact other) { return a == other.a && b == other.b && bodyA == other.bodyA && bodyB == other.bodyB && collides == other.collides; }
 			public override int GetHashCode() { return a.GetHashCode() ^ b.GetHashCode(); }
-			public bool Lasts { get { return a && b && a.enabled && b.enabled && a.gameObject.activeInHierarchy && b.gameObject.activeInHierarchy && a.attachedRigidbody == bodyA && b.attachedRigidbody == bodyB; } }
+			public bool Lasts { get { return a && b && a.enabled && b.enabled && a.gameObject.activeInHierarchy && b.gameObject.activeInHierarchy && a.attachedRigidbody == bodyA && b.attachedRigidbody == bodyB && Detects(bodyA) && Detects(bodyB); } }
+			public bool MadeLive { get { return s_MadeLive.Contains(a) || s_MadeLive.Contains(b) || (bodyA && s_MadeLive.Contains(bodyA)) || (bodyB && s_MadeLive.Contains(bodyB)); } }
 		}
 
+		/// <summary>A collider enabled or activated, or a body whose detectCollisions is turned on: its pairs that meet at the next fixed step start then, even those that met before.</summary>
+		static internal void MadeLive(Object inColliderOrBody) { s_MadeLive.Add(inColliderOrBody); }
+
+		static private bool Detects(Rigidbody inBody) { return !inBody || inBody.detectCollisions; }
+
 		/// <summary>
-		/// The trigger messages of a fixed step: OnTriggerEnter, OnTriggerStay and OnTriggerExit to both sides of each pair of enabled
-		/// colliders, one a trigger, whose world bounds start, keep or stop meeting, with a Rigidbody on one side (not the same one), on layers that the layer matrix lets meet.
+		/// The contact messages of a fixed step, to both sides of each pair of enabled colliders whose world bounds start, keep or stop meeting,
+		/// on bodies that detect collisions, a Rigidbody on one side (not the same one), on layers that the layer matrix lets meet:
+		/// OnTriggerEnter, OnTriggerStay and OnTriggerExit where one is a trigger; OnCollisionEnter, OnCollisionStay and OnCollisionExit
+		/// where neither is and one's body is not kinematic, unless a joint between the two bodies leaves its collision off.
 		/// As in Unity, a collider disabled, destroyed or moved to another body while inside sends no exit.
 		/// </summary>
 		static internal void StepTriggers()
 		{
-			List<Collider> colliders = new List<Collider>(Queried(AllLayers, QueryTriggerInteraction.Collide));
+			List<Collider> colliders = new List<Collider>();
+			foreach (Collider collider in Queried(AllLayers, QueryTriggerInteraction.Collide))
+				if (Detects(collider.attachedRigidbody))
+					colliders.Add(collider);
+			Bounds[] bounds = colliders.ConvertAll((c) => c.bounds).ToArray();
+			Rigidbody[] bodies = colliders.ConvertAll((c) => c.attachedRigidbody).ToArray();
 			HashSet<Contact> touching = new HashSet<Contact>();
-			foreach (Collider trigger in colliders)
+			for (int i = 0; i < colliders.Count; i++)
 			{
-				if (!trigger.isTrigger)
-					continue;
-				Bounds bounds = trigger.bounds;
-				Rigidbody body = trigger.attachedRigidbody;
-				foreach (Collider other in colliders)
+				for (int j = i + 1; j < colliders.Count; j++)
 				{
-					Rigidbody otherBody = other.attachedRigidbody;
-					if (other == trigger || body == otherBody || s_Ignored.Contains(PairOf(trigger, other)) || LayersIgnored(trigger, other) || !Overlap(bounds, other.bounds))
+					Collider a = colliders[i], b = colliders[j];
+					bool collides = !a.isTrigger && !b.isTrigger;
+					if (bodies[i] == bodies[j] || (collides && !Moves(bodies[i]) && !Moves(bodies[j])) || !Overlap(bounds[i], bounds[j])
+						|| s_Ignored.Contains(PairOf(a, b)) || LayersIgnored(a, b) || (collides && Jointed(bodies[i], bodies[j])))
 						continue;
-					bool first = trigger.GetInstanceID() < other.GetInstanceID();
-					touching.Add(first ? new Contact() { a = trigger, b = other, bodyA = body, bodyB = otherBody } : new Contact() { a = other, b = trigger, bodyA = otherBody, bodyB = body });
+					bool first = a.GetInstanceID() < b.GetInstanceID();
+					touching.Add(first ? new Contact() { a = a, b = b, bodyA = bodies[i], bodyB = bodies[j], collides = collides }
+						: new Contact() { a = b, b = a, bodyA = bodies[j], bodyB = bodies[i], collides = collides });
 				}
 			}
 			foreach (Contact pair in touching)
-				SendTrigger(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+				Send(pair, s_Touching.Contains(pair) && !pair.MadeLive ? "Stay" : "Enter");
 			foreach (Contact pair in s_Touching)
 				if (!touching.Contains(pair) && pair.Lasts)
-					SendTrigger(pair, "OnTriggerExit");
+					Send(pair, "Exit");
 			s_Touching = touching;
+			s_MadeLive.Clear();
+			s_Positions = new Dictionary<Rigidbody, Vector3>();
+			foreach (Rigidbody body in bodies)
+				if (body)
+					s_Positions[body] = body.position;
+		}
+
+		static private bool Moves(Rigidbody inBody) { return inBody && !inBody.isKinematic; }
+
+		/// <summary>Whether a joint joins the two bodies with its collision left off.</summary>
+		static private bool Jointed(Rigidbody inA, Rigidbody inB)
+		{
+			foreach (Rigidbody body in new[] { inA, inB })
+				if (body)
+					foreach (Joint joint in body.GetComponents<Joint>())
+						if (!joint.enableCollision && joint.connectedBody == (body == inA ? inB : inA))
+							return true;
+			return false;
 		}
 
 		/// <summary>Whether two world bounds overlap: shapes that only touch (within 1e-4, as a ray on a surface is not inside) do not.</summary>
@@ -171,14 +204,62 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>The message to each collider's object and its Rigidbody's, with the other collider; disabled behaviours get it too.</summary>
-		static private void SendTrigger(Contact inPair, string inMessage)
+		/// <summary>The message to each collider's object and its Rigidbody's, with the other collider (or the collision with it); disabled behaviours get it too.</summary>
+		static private void Send(Contact inPair, string inPhase)
 		{
-			StandIn.RaiseOnAll(inPair.a, inMessage, inPair.b);
-			StandIn.RaiseOnAll(inPair.b, inMessage, inPair.a);
+			if (!inPair.collides)
+			{
+				StandIn.RaiseOnAll(inPair.a, "OnTrigger" + inPhase, inPair.b);
+				StandIn.RaiseOnAll(inPair.b, "OnTrigger" + inPhase, inPair.a);
+				return;
+			}
+			bool exit = inPhase == "Exit";
+			StandIn.RaiseOnAll(inPair.a, "OnCollision" + inPhase, CollisionWith(inPair.a, inPair.bodyA, inPair.b, inPair.bodyB, exit));
+			StandIn.RaiseOnAll(inPair.b, "OnCollision" + inPhase, CollisionWith(inPair.b, inPair.bodyB, inPair.a, inPair.bodyA, exit));
 		}
 
-		static internal void ForgetTriggers() { s_Touching.Clear(); }
+		/// <summary>
+		/// The collision as one side meets it: the other side's velocity less its own (a body's move since the last fixed step where
+		/// the game moved it, else its velocity), the impulse that stops that velocity between the two masses (a kinematic or static side's
+		/// is endless), and one contact at the middle of the bounds' overlap, its normal towards this side along the axis of least overlap.
+		/// </summary>
+		static private Collision CollisionWith(Collider inThis, Rigidbody inThisBody, Collider inOther, Rigidbody inOtherBody, bool inExit)
+		{
+			Vector3 relative = VelocityOf(inOtherBody) - VelocityOf(inThisBody);
+			float inverseMass = (Moves(inThisBody) ? 1f / inThisBody.mass : 0f) + (Moves(inOtherBody) ? 1f / inOtherBody.mass : 0f);
+			Vector3 impulse = inverseMass > 0 ? relative / inverseMass : Vector3.zero;
+			if (inExit)
+				return new Collision(inOther, relative, Vector3.zero);
+
+			Bounds mine = inThis.bounds, theirs = inOther.bounds;
+			Vector3 min = Vector3.Max(mine.min, theirs.min), max = Vector3.Min(mine.max, theirs.max);
+			int axis = 0;
+			for (int i = 1; i < 3; i++)
+				if (max[i] - min[i] < max[axis] - min[axis])
+					axis = i;
+			Vector3 normal = Vector3.zero;
+			normal[axis] = mine.center[axis] >= theirs.center[axis] ? 1f : -1f;
+			ContactPoint contact = new ContactPoint() { m_Point = (min + max) * 0.5f, m_Normal = normal, m_This = inThis, m_Separation = min[axis] - max[axis] };
+			return new Collision(inOther, relative, impulse, contact);
+		}
+
+		/// <summary>A body's velocity: its move since the last fixed step where the game moved it, else the velocity set on it; none for a static collider.</summary>
+		static private Vector3 VelocityOf(Rigidbody inBody)
+		{
+			if (!inBody)
+				return Vector3.zero;
+			Vector3 last;
+			if (s_Positions.TryGetValue(inBody, out last) && last != inBody.position)
+				return (inBody.position - last) / Time.fixedDeltaTime;
+			return inBody.isKinematic ? Vector3.zero : inBody.velocity;
+		}
+
+		static internal void ForgetTriggers()
+		{
+			s_Touching.Clear();
+			s_MadeLive.Clear();
+			s_Positions.Clear();
+		}
 
 		static private (int, int) PairOf(Collider a, Collider b)
 		{

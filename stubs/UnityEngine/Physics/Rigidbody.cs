@@ -11,6 +11,7 @@ namespace UnityEngine
 		private Vector3 m_CenterOfMass;
 		private Vector3 m_InertiaTensor = Vector3.one;
 		private bool m_Sleeping;
+		private bool m_DetectCollisions = true;
 
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
@@ -19,7 +20,17 @@ namespace UnityEngine
 		public float mass { get { return m_Mass; } set { m_Mass = Math.Max(value, 1e-7f); } }
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
-		public bool detectCollisions { get; set; } = true;
+		/// <summary>A body that detects no collisions has no contacts; turned on again, its colliders start their contacts over at the next fixed step.</summary>
+		public bool detectCollisions
+		{
+			get { return m_DetectCollisions; }
+			set
+			{
+				if (value && !m_DetectCollisions)
+					Physics.MadeLive(this);
+				m_DetectCollisions = value;
+			}
+		}
 		public float maxAngularVelocity { get; set; } = 7f;
 		public int solverIterations { get; set; } = 6;
 		public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
