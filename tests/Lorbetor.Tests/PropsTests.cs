@@ -51,6 +51,26 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void PartPushedFastIntoVasesBreaksThemAndTheDamagesListShowsEach()
+		{
+			PropsRun.Open();
+			Part block = BuildRun.Place("Block", new Vector3(2, 0.5f, -2));
+			PropsRun.SetLive(true);
+			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase"), second = PropsRun.Find<DestructibleObject>("TestVase1");
+			DamagesUI damages = Object.FindObjectOfType<DamagesUI>();
+
+			PropsRun.Push(PropsRun.Body(block), vase.transform.Find("Full"));
+			Assert.True(vase.isBroken);
+			Assert.Equal("$25.00", damages.damageTotal.text);
+			StandIn.Step(120);
+
+			PropsRun.Push(PropsRun.Body(block), second.transform.Find("Full"));
+			Assert.True(second.isBroken);
+			Assert.Equal("$30.00", damages.damageTotal.text);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Value.Contains("Exception"));
+		}
+
+		[Fact]
 		public void SoftHitsInvincibleOrBuildModeLeaveItWholeAndBladesHitTenfold()
 		{
 			PropsRun.Open();
