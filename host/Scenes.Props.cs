@@ -302,7 +302,9 @@ namespace Lorbetor.Host
 			slider.otherlights = new GameObject[] { Child(sliderGO, "RoomLight") };
 			slider.dimmedColor = Color.black;
 
+			// the turret stands aside from the button, which its pellets would hit
 			Course_Turret turret = Child<Course_Turret>(course, "Turret");
+			turret.transform.localPosition = new Vector3(3, 0, -3);
 			turret.turret = Child(turret.gameObject, "Barrel").transform;
 			turret.projectile = StandIn.CreatePrefab("Pellet", (p) =>
 			{
