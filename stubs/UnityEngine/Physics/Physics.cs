@@ -134,7 +134,7 @@ namespace UnityEngine
 			public bool MadeLive { get { return s_MadeLive.Contains(a) || s_MadeLive.Contains(b) || (bodyA && s_MadeLive.Contains(bodyA)) || (bodyB && s_MadeLive.Contains(bodyB)); } }
 		}
 
-		/// <summary>A collider enabled or activated, or a body whose detectCollisions is turned on: its pairs that meet at the next fixed step start then, even those that met before.</summary>
+		/// <summary>A collider enabled or activated, or a body made dynamic or whose detectCollisions is turned on: its pairs that meet at the next fixed step start then, even those that met before.</summary>
 		static internal void MadeLive(Object inColliderOrBody) { s_MadeLive.Add(inColliderOrBody); }
 
 		static private bool Detects(Rigidbody inBody) { return !inBody || inBody.detectCollisions; }

@@ -12,6 +12,7 @@ namespace UnityEngine
 		private Vector3 m_InertiaTensor = Vector3.one;
 		private bool m_Sleeping;
 		private bool m_DetectCollisions = true;
+		private bool m_IsKinematic;
 
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
@@ -19,7 +20,17 @@ namespace UnityEngine
 		public float angularDrag { get; set; } = 0.05f;
 		public float mass { get { return m_Mass; } set { m_Mass = Math.Max(value, 1e-7f); } }
 		public bool useGravity { get; set; } = true;
-		public bool isKinematic { get; set; }
+		/// <summary>A body made dynamic again starts its contacts over at the next fixed step (PhysX re-reports the pairs of an actor whose kinematic flag turns off).</summary>
+		public bool isKinematic
+		{
+			get { return m_IsKinematic; }
+			set
+			{
+				if (!value && m_IsKinematic)
+					Physics.MadeLive(this);
+				m_IsKinematic = value;
+			}
+		}
 		/// <summary>A body that detects no collisions has no contacts; turned on again, its colliders start their contacts over at the next fixed step.</summary>
 		public bool detectCollisions
 		{
