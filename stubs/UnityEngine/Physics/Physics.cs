@@ -118,7 +118,7 @@ namespace UnityEngine
 		}
 
 		static private HashSet<Contact> s_Touching = new HashSet<Contact>();
-		static private readonly HashSet<Object> s_MadeLive = new HashSet<Object>();
+		static private HashSet<Object> s_MadeLive = new HashSet<Object>();
 		static private Dictionary<Rigidbody, Vector3> s_Positions = new Dictionary<Rigidbody, Vector3>();
 
 		/// <summary>Two colliders that meet, with the bodies they belonged to then (a collider moved to another body is a new shape to PhysX), and whether they collide (neither is a trigger).</summary>
@@ -131,7 +131,7 @@ namespace UnityEngine
 			public bool Equals(Contact other) { return a == other.a && b == other.b && bodyA == other.bodyA && bodyB == other.bodyB && collides == other.collides; }
 			public override int GetHashCode() { return a.GetHashCode() ^ b.GetHashCode(); }
 			public bool Lasts { get { return a && b && a.enabled && b.enabled && a.gameObject.activeInHierarchy && b.gameObject.activeInHierarchy && a.attachedRigidbody == bodyA && b.attachedRigidbody == bodyB && Detects(bodyA) && Detects(bodyB); } }
-			public bool MadeLive { get { return s_MadeLive.Contains(a) || s_MadeLive.Contains(b) || (bodyA && s_MadeLive.Contains(bodyA)) || (bodyB && s_MadeLive.Contains(bodyB)); } }
+			public bool MadeLiveIn(HashSet<Object> inMadeLive) { return inMadeLive.Contains(a) || inMadeLive.Contains(b) || (bodyA && inMadeLive.Contains(bodyA)) || (bodyB && inMadeLive.Contains(bodyB)); }
 		}
 
 		/// <summary>A collider enabled or activated, or a body made dynamic or whose detectCollisions is turned on: its pairs that meet at the next fixed step start then, even those that met before.</summary>
@@ -148,6 +148,8 @@ namespace UnityEngine
 		/// </summary>
 		static internal void StepTriggers()
 		{
+			HashSet<Object> madeLive = s_MadeLive;
+			s_MadeLive = new HashSet<Object>();
 			List<Collider> colliders = new List<Collider>();
 			foreach (Collider collider in Queried(AllLayers, QueryTriggerInteraction.Collide))
 				if (Detects(collider.attachedRigidbody))
@@ -170,12 +172,11 @@ namespace UnityEngine
 				}
 			}
 			foreach (Contact pair in touching)
-				Send(pair, s_Touching.Contains(pair) && !pair.MadeLive ? "Stay" : "Enter");
+				Send(pair, s_Touching.Contains(pair) && !pair.MadeLiveIn(madeLive) ? "Stay" : "Enter");
 			foreach (Contact pair in s_Touching)
 				if (!touching.Contains(pair) && pair.Lasts)
 					Send(pair, "Exit");
 			s_Touching = touching;
-			s_MadeLive.Clear();
 			s_Positions = new Dictionary<Rigidbody, Vector3>();
 			foreach (Rigidbody body in bodies)
 				if (body)
