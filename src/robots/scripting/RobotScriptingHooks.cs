@@ -150,19 +150,12 @@ namespace robocode
 		}
 
 		/// <summary>
-		/// Drops every scripted input: transmitters go back to the player alone.
+		/// Drops every scripted input: transmitters go back to the player alone (their devices stay, all zero).
 		/// </summary>
 		public void Reset()
 		{
-			TransmitterManager transmitters = m_RobotManager != null ? m_RobotManager.transmitterManager : null;
 			foreach (var pair in inputDevices)
-			{
 				pair.Value.Clear();
-				Transmitter transmitter = transmitters != null ? transmitters.GetTransmitter(pair.Key) : null;
-				if (transmitter != null && transmitter.scriptedInput == pair.Value)
-					transmitter.scriptedInput = null;
-			}
-			inputDevices.Clear();
 			keyboardState.Clear();
 		}
 

@@ -138,7 +138,7 @@ namespace Lorbetor {
         /// Whether to ignore inputs from this device.
         /// </summary>
         public bool IgnoringInput() {
-            return (ignoreInput || (m_Hand != null && (!m_Hand.isEmpty || m_Hand.hoveringInteractable != null))) && !(scriptedInput?.Any() ?? false);
+            return (ignoreInput || (m_Hand != null && (!m_Hand.isEmpty || m_Hand.hoveringInteractable != null))) && !scriptedInput.Any();
         }
 
         #region Transmitting

@@ -178,6 +178,8 @@ namespace Lorbetor {
         }
 
         private void Insert(Transmitter inTransmitter) {
+            // every transmitter reads its scripted input (all zero until a script sends some)
+            inTransmitter.scriptedInput = RobotManager.ScriptManager.scriptingHooks.inputManager.inputDevices.GetOrAdd(inTransmitter.id, robocode.ScriptedInputDevice.New);
             int index = 0;
             while (index < m_Transmitters.Count && m_Transmitters[index].id < inTransmitter.id)
                 index++;
