@@ -202,7 +202,7 @@ namespace BeauCast
 			return this;
 		}
 
-		/// <summary>Waits until a message of the type next reaches this messenger.</summary>
+		/// <summary>Waits until a message of the type next reaches this messenger: the waiting routine goes on from the frame after it.</summary>
 		public IEnumerator WaitFor(MsgType inType)
 		{
 			return new MessageWait(this, inType);
@@ -393,6 +393,7 @@ namespace BeauCast
 			private Messenger m_Messenger;
 			private readonly MsgType m_Type;
 			private bool m_Received;
+			private int m_ReceivedFrame;
 
 			public MessageWait(Messenger inMessenger, MsgType inType)
 			{
@@ -404,6 +405,7 @@ namespace BeauCast
 			private void OnMessage()
 			{
 				m_Received = true;
+				m_ReceivedFrame = UnityEngine.Time.frameCount;
 				if (m_Messenger)
 					m_Messenger.Deregister(m_Type, OnMessage);
 				m_Messenger = null;
@@ -414,7 +416,7 @@ namespace BeauCast
 			public bool MoveNext()
 			{
 				if (m_Received)
-					return false;
+					return UnityEngine.Time.frameCount <= m_ReceivedFrame;
 				if (!m_Messenger || m_Messenger.m_Cleared)
 					return false;
 				return true;

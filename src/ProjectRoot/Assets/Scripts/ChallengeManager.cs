@@ -143,11 +143,7 @@ namespace Lorbetor {
             if (loader.loadingIndex == -1) {
                 RenderFadePass.Fade(Color.black, 0f);
             }
-            bool loading = loader.loadingIndex != -1;
             yield return loader.WaitForLoad();
-            // The scene's parameter comes with SceneLoader's Activated, after Finished.
-            while (loading && m_Metadata == null)
-                yield return null;
             yield return PlayerManager.ActivatePlayer();
             m_InitCamera.gameObject.SetActive(false);
             m_Messenger.Broadcast(Message.SceneParameter, GetSceneParam());
