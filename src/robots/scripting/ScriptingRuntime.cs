@@ -60,6 +60,12 @@ namespace robocode
 		/// </summary>
 		private sealed class MainThreadPump : MonoBehaviour
 		{
+			private void Awake()
+			{
+				// scripts started for live mode run once it has changed: the console clears on that change
+				Messenger.Require(this).Register<bool>(Playspace.Message.LiveModeChanged, (bool inLive) => I.ReleaseWaitingStarts());
+			}
+
 			private void Update()
 			{
 				I.Pump();
@@ -82,6 +88,7 @@ namespace robocode
 		private readonly Dictionary<ScriptHandle, ScriptRecord> m_Scripts = new Dictionary<ScriptHandle, ScriptRecord>();
 		private readonly ConcurrentDictionary<ulong, ScriptHandle> m_ThreadHandles = new ConcurrentDictionary<ulong, ScriptHandle>();
 		private readonly ConcurrentQueue<Action> m_MainThreadQueue = new ConcurrentQueue<Action>();
+		private readonly List<Action> m_StartsOnLiveChanged = new List<Action>();
 		private readonly BlockingCollection<string> m_Input = new BlockingCollection<string>();
 
 		private Thread m_MainThread;
@@ -164,8 +171,8 @@ namespace robocode
 			record.thread = new Thread(() => RunScript(record, code));
 			record.thread.IsBackground = true;
 			record.thread.Name = "Script " + record.handle.id;
-			// runs from the next frame: the caller first hands the script its microcontroller and ports
-			m_MainThreadQueue.Enqueue(() => record.thread.Start());
+			// runs once live mode has changed: the caller first hands the script its microcontroller and ports
+			m_StartsOnLiveChanged.Add(() => record.thread.Start());
 
 			return record.handle;
 		}
@@ -200,6 +207,7 @@ namespace robocode
 			}
 
 			// threads not yet started start now, and end at once
+			ReleaseWaitingStarts();
 			Pump();
 
 			foreach (ScriptRecord record in records)
@@ -597,6 +605,14 @@ namespace robocode
 			GameObject go = new GameObject("ScriptingRuntime");
 			UnityEngine.Object.DontDestroyOnLoad(go);
 			m_Pump = go.AddComponent<MainThreadPump>();
+		}
+
+		// the threads of scripts started for live mode start on the main thread's next pump
+		private void ReleaseWaitingStarts()
+		{
+			foreach (Action start in m_StartsOnLiveChanged)
+				m_MainThreadQueue.Enqueue(start);
+			m_StartsOnLiveChanged.Clear();
 		}
 
 		private void Pump()

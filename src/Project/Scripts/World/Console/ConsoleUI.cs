@@ -74,7 +74,7 @@ namespace Lorbetor
                 .Register<String>(Msg.PrintToConsole, PrintToConsole)
                 .Register<String>(Msg.ErrorToConsole, ErrorToConsole)
                 .Register(Msg.ClearConsoleData, ClearData)
-                .Register<bool>(Playspace.Message.LiveModeWillChangePre, ClearOnPlay);
+                .Register<bool>(Playspace.Message.LiveModeChanged, ClearOnPlay);
 
             // Only have on start called when starting up
             this.gameObject.SetActive(false);
