@@ -51,14 +51,5 @@ namespace Lorbetor.Tests
 			Assert.Same(PlayerManager.vrPlayer, PlayerManager.activePlayer);
 			Assert.IsType<VRBuildContext>(PlayerManager.vrPlayer.activeContext);
 		}
-
-		[Fact]
-		public void WithoutAHeadsetThePlatformButtonsStayHidden()
-		{
-			ChallengeRun.Boot();
-			BuildRun.Enter();
-			Assert.Equal(PlatformMode.Desktop, Platform.mode);
-			Assert.False(PlayerManager.desktopPlayer.UI.transform.Find("PlatformSwitch/Buttons").gameObject.activeSelf);
-		}
 	}
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Lorbetor.Humans
 {
 	[Serializable]
-	public class HumanBodyColliders
+	public struct HumanBodyColliders
 	{
 		public Collider headCol;
 		public Collider backCol;
@@ -17,7 +17,7 @@ namespace Lorbetor.Humans
 	}
 
 	[Serializable]
-	public class HumanFaceIO
+	public struct HumanFaceIO
 	{
 		public MeshRenderer mouthRenderer;
 		public MeshRenderer eyesRenderer;

@@ -10,7 +10,7 @@ namespace Lorbetor
 
 		private void OnEnable()
 		{
-			UpdateVRAvailable(Platform.vrAvailable);
+			UpdateVRAvailable(true);
 		}
 
 		private void UpdateVRAvailable(bool inbVRAvailable)

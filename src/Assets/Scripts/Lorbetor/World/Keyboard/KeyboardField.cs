@@ -225,7 +225,7 @@ namespace Lorbetor
 
         private void OpenKeyboardInternal()
         {
-            if (Lorbetor.Platform.mode == PlatformMode.VR)
+            if (Lorbetor.Platform.mode == PlatformMode.Development)
             {
                 var keyboard = Singleton<KeyboardManager>.I.GetKeyboard(m_Mode);
                 if (keyboard)
@@ -263,7 +263,7 @@ namespace Lorbetor
         {
             bool cancelled = false;
 
-            if (Lorbetor.Platform.mode == PlatformMode.VR)
+            if (Lorbetor.Platform.mode == PlatformMode.Development)
             {
                 cancelled = !Input.GetKeyDown(KeyCode.KeypadEnter) && !Input.GetKeyDown(KeyCode.Return);
                 if (Singleton<KeyboardManager>.Exists)
