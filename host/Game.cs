@@ -20,6 +20,10 @@ namespace Lorbetor.Host
 				pass.GetField("s_Fade", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Rendering.ScreenFade());
 			Platform.SetMode(Platform.vrAvailable ? PlatformMode.VR : PlatformMode.Desktop);
 			Pasteboard.Set(string.Empty);
+			// BeauRoutine's Manual phase, which the game's UI routines that go on while it is paused (tooltips, results) run in, each frame on real time
+			GameObject manualPhase = new GameObject("[ManualRoutines]");
+			Object.DontDestroyOnLoad(manualPhase);
+			manualPhase.AddComponent<ManualRoutines>();
 			Assets.Register();
 			I2.Loc.LocalizationManager.CurrentLanguage = I2.Loc.LocalizationManager.GetAllLanguages()[0];
 			SceneLoaderConfig config = Resources.Load<SceneLoaderConfig>("Singletons/SceneLoaderConfig");
@@ -28,6 +32,15 @@ namespace Lorbetor.Host
 			// the robot preview scene, in the build settings for the preview renderer to load beside the playing scene
 			StandIn.RegisterScene(Resources.Load<Preview.PreviewRenderer>("Singletons/PreviewRenderer").scenePath, Scenes.BuildPreview);
 			SceneManager.LoadScene(0);
+		}
+
+		/// <summary>Runs BeauRoutine's Manual phase each frame on real time.</summary>
+		private sealed class ManualRoutines : MonoBehaviour
+		{
+			private void Update()
+			{
+				BeauRoutine.Routine.ManualUpdate(Time.unscaledDeltaTime);
+			}
 		}
 
 		/// <summary>True once the main menu scene is active and its MainMenuManager holds the parameter it was loaded with.</summary>

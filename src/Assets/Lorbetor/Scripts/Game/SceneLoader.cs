@@ -42,16 +42,6 @@ namespace Lorbetor {
 			base.Awake();
 
 			m_Messenger = Messenger.Require(this);
-
-			// Steam starts with the game, when its client runs
-			if (Steamworks.SteamAPI.Init()) {
-				SteamManager.Initialize(Steamworks.SteamUser.GetSteamID().m_SteamID, Steamworks.SteamFriends.GetPersonaName());
-			}
-		}
-
-		// UI routines that run while the game is paused (tooltips, results) run in the Manual phase, on real time
-		private void Update() {
-			Routine.ManualUpdate(Time.unscaledDeltaTime);
 		}
 
 		[PreserveAttribute]

@@ -26,6 +26,16 @@ namespace Lorbetor {
 		static private string s_UserName;
 
 		/// <summary>
+		/// Steam starts with the game, when its client runs.
+		/// </summary>
+		[UnityEngine.RuntimeInitializeOnLoadMethod(UnityEngine.RuntimeInitializeLoadType.BeforeSceneLoad)]
+		static private void StartWithGame() {
+			if (Steamworks.SteamAPI.Init()) {
+				Initialize(Steamworks.SteamUser.GetSteamID().m_SteamID, Steamworks.SteamFriends.GetPersonaName());
+			}
+		}
+
+		/// <summary>
 		/// Called once Steam's client answers, with its user.
 		/// </summary>
 		static public void Initialize(ulong inUserID, string inUserName) {
