@@ -68,17 +68,46 @@ namespace Lorbetor.Tests
 		/// </summary>
 		static public Robot Drag(Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
 		{
-			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Bring(inHeld, inHeldZone, inTarget, inTargetZone);
+			LetGo();
+			return inTarget.robot;
+		}
+
+		/// <summary>
+		/// As Drag, up to the snap showing: the mouse still down, the part held with its zone on the target's; returns the
+		/// snap preview, null if none shows.
+		/// </summary>
+		static public SnapPreview Bring(Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		{
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
-			PlayerRun.Point(player, inHeld.interactable);
+			Grab(inHeld);
+			MoveHeld(target.cachedTransform.position - held.cachedTransform.position);
+			PlayerRun.TouchZones(held, target);
+			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
+			return ghosted.previewActive ? ghosted.GetPreview() : null;
+		}
+
+		/// <summary>The grab tool pressed over the part: the mouse over it, the left button down.</summary>
+		static public void Grab(Part inPart)
+		{
+			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
-			Input.mousePosition = PlayerRun.OnScreen(player, player.hand.transform.position + target.cachedTransform.position - held.cachedTransform.position);
+		}
+
+		/// <summary>The mouse, its button down, moves the desktop hand (and what it drags) by the given offset in the drag's plane.</summary>
+		static public void MoveHeld(Vector3 inBy)
+		{
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			Input.mousePosition = PlayerRun.OnScreen(player, player.hand.transform.position + inBy);
 			StandIn.Step(2);
-			PlayerRun.TouchZones(held, target);
+		}
+
+		/// <summary>The mouse lets go of what the grab tool drags.</summary>
+		static public void LetGo()
+		{
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(3);
-			return inTarget.robot;
 		}
 
 		/// <summary>

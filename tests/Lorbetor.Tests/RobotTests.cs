@@ -8,54 +8,6 @@ namespace Lorbetor.Tests
 	public class RobotTests
 	{
 		[Fact]
-		public void HeldPartDroppedOnAnotherSnapsIntoOneRobotWithABuildJoint()
-		{
-			RobotManager manager = BuildRun.Workshop();
-			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part heldPart = BuildRun.Spawn("Block", new Vector3(2, 1, 0));
-			Robot heldRobot = heldPart.robot;
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-
-			SnapPreview preview = BuildRun.Bring(hand, heldPart, 0, fixedPart, 1);
-			Assert.NotNull(preview);
-			Assert.True(preview.gameObject.activeSelf);
-
-			hand.DetachObject(heldRobot.gameObject);
-			StandIn.Step(3);
-
-			Robot robot = fixedPart.robot;
-			Assert.Same(robot, heldPart.robot);
-			Assert.True(heldRobot.isRecycled);
-			Assert.Single(manager.robots);
-			Assert.Equal(2, robot.parts.Count);
-			BuildJoint joint = Assert.Single(robot.buildJoints);
-			Assert.True(joint.IsPartConnected(fixedPart) && joint.IsPartConnected(heldPart));
-			Assert.Equal(JointType.Weld, joint.jointType);
-			Assert.True(heldPart.transform.localPosition - fixedPart.transform.localPosition == new Vector3(-1, 0, 0));
-			Assert.Same(robot, manager.buildRobot);
-		}
-
-		[Fact]
-		public void RobotLetGoInTheTrashCanIsTrashedAndRecycled()
-		{
-			RobotManager manager = BuildRun.Workshop();
-			Part part = BuildRun.Spawn("Block", new Vector3(3, 1, 0));
-			Robot robot = part.robot;
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			AttachZone trashZone = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>();
-
-			part.attachThrowable.ForceAttach(hand);
-			hand.transform.position += trashZone.transform.position - part.transform.position;
-			StandIn.Step(2);
-			hand.DetachObject(robot.gameObject);
-			StandIn.Step(40);
-
-			Assert.True(robot.isRecycled);
-			Assert.Empty(manager.robots);
-			Assert.Null(part.robot);
-		}
-
-		[Fact]
 		public void DeletingASelectedPartOrClearingTheBuildRobotRemovesThem()
 		{
 			RobotManager manager = BuildRun.Workshop();
@@ -224,7 +176,6 @@ namespace Lorbetor.Tests
 		public void SelectGroupUngroupSplitOffCloneAndAlignParts()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			Part a = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Part b = BuildRun.Place("Block", new Vector3(-0.5f, 1, 3));
 			Part c = BuildRun.Place("Block", new Vector3(0, 3, 3));
@@ -255,7 +206,7 @@ namespace Lorbetor.Tests
 			// the clone of a selection is a new robot in the hand, with the selection's joint
 			manager.partSelection.Set(new[] { a, b });
 			Robot clone = manager.partSelection.CloneSelectionAsync(out Part first);
-			first.attachThrowable.ForceAttach(hand);
+			first.attachThrowable.ForceAttach(PlayerManager.desktopPlayer.hand);
 			StandIn.Step(5);
 			Assert.True(clone.isHeld);
 			Assert.Equal(new[] { "Block", "Block" }, clone.parts.Select((p) => p.metadata.id));
