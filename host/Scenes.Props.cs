@@ -279,6 +279,19 @@ namespace Lorbetor.Host
 			button.buttonEvent = new UnityEngine.Events.UnityEvent();
 			button.buttonEvent.AddListener(cannon.ShootParticles);
 
+			// a button that only the keycard presses (it reads what comes into its zone), and the keycard beside it
+			Course_Button keycardButton = Child<Course_Button>(course, "KeycardButton");
+			keycardButton.transform.localPosition = new Vector3(-4, 0, 0);
+			keycardButton.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			keycardButton.needsKeycard = true;
+			keycardButton.toggleGameobjectState = new GameObject[0];
+			keycardButton.buttonEvent = new UnityEngine.Events.UnityEvent();
+			keycardButton.buttonEvent.AddListener(cannon.ShootParticles);
+			Course_Keycard keycard = Child<Course_Keycard>(course, "Keycard");
+			keycard.transform.localPosition = new Vector3(-4, 0, 3);
+			keycard.gameObject.AddComponent<Rigidbody>();
+			keycard.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.5f, 0.3f);
+
 			GameObject moving = Child(course, "MovingPlatform");
 			Course_MovingPlatform platform = moving.AddComponent<Course_MovingPlatform>();
 			platform.platform = Child<Rigidbody>(moving, "Platform");

@@ -41,21 +41,18 @@ namespace Lorbetor.Tests
 		{
 			PropsRun.Open();
 			PropsRun.SetLive(true);
-			Course_Button button = PropsRun.Find<Course_Button>("Button");
-			button.needsKeycard = true;
+			Course_Button button = PropsRun.Find<Course_Button>("KeycardButton");
 			ParticleSystem confetti = PropsRun.Find<Course_ConfettiCannon>("ConfettiCannon").particles;
 
-			// neither a hit nor a trigger that comes in without the card on it presses it; the card does
-			Collider card = PropsRun.Ball();
-			card.isTrigger = true;
-			PropsRun.Hit(button.gameObject, card, Vector3.zero);
-			PropsRun.Push(card, button);
+			// neither a hit nor a body that comes into its zone presses it; the keycard does
+			Collider ball = PropsRun.Ball();
+			PropsRun.Hit(button.gameObject, ball, Vector3.zero);
+			PropsRun.Push(ball, button);
 			StandIn.Step(90);
 			Assert.False(confetti.isPlaying);
 
-			PropsRun.PushOut(card, button);
-			card.gameObject.AddComponent<Course_Keycard>();
-			PropsRun.Push(card, button);
+			PropsRun.PushOut(ball, button);
+			PropsRun.Push(PropsRun.Find<Course_Keycard>("Keycard"), button);
 			GameRun.StepUntil(() => confetti.isPlaying, 90);
 		}
 

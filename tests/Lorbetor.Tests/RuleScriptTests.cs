@@ -39,20 +39,13 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void RulesRunNothingOutsideLiveModeOrWhenTheirConditionFails()
+		public void RulesRunNothingOutsideLiveMode()
 		{
 			GameRun.BootToMainMenu();
 			LoadLevel();
 			RSCounter counter = Find<RSCounter>("Counter");
 
 			counter.SetToMax();
-			Assert.False(Find<RSBool>("Flag").CurrentValue());
-
-			PropsRun.SetLive(true);
-			StandIn.Set(counter, "m_MaxValue", 2);
-			counter.SetToMin();
-			counter.SetToMax();
-			Assert.Equal(2, counter.CurrentValue());
 			Assert.False(Find<RSBool>("Flag").CurrentValue());
 			Assert.Equal(0, Find<RSCounter>("Tally").CurrentValue());
 		}

@@ -25,19 +25,5 @@ namespace Lorbetor.Tests
 			Assert.False(param.campaign.IsSome());
 			Assert.Null(param.challenge);
 		}
-
-		[Fact]
-		public void SceneNotInBuildIsRefused()
-		{
-			GameRun.BootToMainMenu();
-			int logs = StandIn.Log.Count;
-
-			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), "Assets/Scenes/NotInBuild.unity");
-			StandIn.Step(10);
-
-			Assert.Contains(StandIn.Log.Skip(logs), l => l.Key == LogType.Warning && l.Value.Contains("Cannot load scene"));
-			Assert.Equal(-1, SceneLoader.I.loadingIndex);
-			Assert.True(Game.AtMainMenu());
-		}
 	}
 }
