@@ -123,32 +123,20 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void TabletSearchTypedOnTheVRKeyboardFiltersThePartsToTake()
+		public void TabletSearchFiltersThePartsToTake()
 		{
 			VRHand hand = VRRun.Sandbox();
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
 			KeyboardField search = parts.GetComponentsInChildren<KeyboardField>().First((f) => f.name == "Search");
 			Assert.Equal(4, InventoryRun.Shown(parts).Count);
 
-			// the hand touches the search field: it gets the field's tool; the trigger opens the keyboard by it
+			// the hand touches the search field: it gets the field's tool; the trigger takes the field, and what is typed
+			// into it (the VR keyboard opens only in Development mode) leaves the page the parts whose names hold the text
 			VRRun.Reach(hand, search.transform.position);
 			Assert.IsType<InputFieldTool>(hand.UI.tool);
 			VRRun.Click(hand);
-			Keyboard keyboard = KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard);
-			Assert.True(keyboard.isOpen);
-			Assert.Same(search, keyboard.activeField);
-			StandIn.Step(40);
-
-			// the hand types on the pad, touching each key and pulling the trigger: the page shows the parts whose names hold the text
-			KeyboardPad pad = keyboard.GetComponentInChildren<KeyboardPad>();
-			foreach (string key in new string[] { "b", "e", "a", "m", "Done" })
-			{
-				VRRun.Reach(hand, pad.transform.Find("Keys/Key " + key).position);
-				VRRun.Click(hand);
-			}
-			StandIn.Step(2);
-			Assert.False(keyboard.isOpen);
-			Assert.Equal("Beam", search.text);
+			Assert.False(KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard).isOpen);
+			InventoryRun.Edit(search.GetComponent<TMPro.TMP_InputField>(), "beam");
 			Assert.Equal(new[] { "Beam" }, InventoryRun.Shown(parts));
 
 			// the laser on the part's button: the trigger takes a new robot of that part into the hand
