@@ -278,13 +278,13 @@ namespace Lorbetor.Host
 			VRToolMode.Select, VRToolMode.Translate, VRToolMode.Rotate, VRToolMode.Resize, VRToolMode.Joints, VRToolMode.Paint, VRToolMode.Erase
 		};
 
-		/// <summary>The tablet's tool bar along its top edge, in the fallback camera's view: a toggle per VR tool mode, side by side.</summary>
+		/// <summary>The tablet's tool bar along its top edge: a toggle per VR tool mode, side by side.</summary>
 		static private VRToolBarUI BuildVRToolbar(GameObject parent)
 		{
 			VRToolBarUI toolbar = UI<VRToolBarUI>(parent.transform, "Toolbar");
 			RectTransform bar = (RectTransform) toolbar.transform;
 			bar.sizeDelta = new Vector2(VRToolbarModes.Length * 60, 60);
-			bar.localPosition = new Vector3(0, 250, 0);
+			bar.localPosition = new Vector3(0, 300, 0);
 			VRToolItem[] items = new VRToolItem[VRToolbarModes.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
