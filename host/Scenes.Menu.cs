@@ -19,6 +19,7 @@ namespace Lorbetor.Host
 			root.AddComponent<DebugCommandParser>();
 			MainMenuManager manager = root.AddComponent<MainMenuManager>();
 
+			Scenes.BuildEventSystem();
 			RectTransform canvas = Menu.Canvas("Canvas");
 			global::MainMenuUI mainMenu = Menu.BuildMainMenuPanel(canvas);
 			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
@@ -42,6 +43,7 @@ namespace Lorbetor.Host
 			StandIn.Set(manager, "m_MainMenuUI", mainMenu);
 			StandIn.Set(manager, "m_DesktopChallengesUI", challenges);
 			BuildMenuScenery(root, mainMenu, challenges);
+			Menu.LayOut(canvas);
 		}
 	}
 
@@ -63,9 +65,97 @@ namespace Lorbetor.Host
 
 		static public RectTransform Canvas(string name)
 		{
-			RectTransform canvas = UI(null, name);
-			canvas.gameObject.AddComponent<Canvas>();
-			return canvas;
+			return Scenes.ScreenCanvas(UI(null, name).gameObject);
+		}
+
+		/// <summary>
+		/// Where the main menu's pieces sit on the screen: its buttons down the middle, the platform switch at the top right;
+		/// the challenges screen's cards in a grid right of the campaigns, its popups in the middle; the options' settings
+		/// in columns, the key bindings on the right; the confirm panel in the middle; the scene list along the bottom.
+		/// </summary>
+		static public void LayOut(RectTransform canvas)
+		{
+			Vector2 middle = new Vector2(0.5f, 0.5f), topLeft = new Vector2(0, 1), bottom = new Vector2(0.5f, 0);
+			Vector2 button = new Vector2(360, 64);
+			Transform main = Scenes.Fill(canvas.Find("MainMenuUI"));
+			Scenes.Line(main, middle, new Vector2(0, 160), new Vector2(0, -80), button, "ChallengesButton", "SandboxButton", "OptionsButton", "CreditsButton", "QuitButton");
+			Scenes.Line(main, middle, new Vector2(0, 160), new Vector2(0, -160), button, "ChallengesText", "OptionsText");
+			PlatformSwitch(main, new Vector2(1, 1), new Vector2(-220, -60));
+
+			Transform challenges = Scenes.Fill(canvas.Find("ChallengesUI"));
+			Scenes.Place(challenges.Find("BackButton"), topLeft, new Vector2(140, -60), new Vector2(240, 64));
+			Scenes.Place(challenges.Find("CurrentBits"), new Vector2(1, 1), new Vector2(-160, -60), new Vector2(280, 64));
+			Scenes.Place(challenges.Find("ChallengeSelect"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(800, 64));
+			Scenes.Place(challenges.Find("Campaigns"), new Vector2(0, 0.5f), new Vector2(170, 0), new Vector2(300, 800));
+			Scenes.Grid(Scenes.Fill(challenges.Find("Campaigns/CampaignList")), new Vector2(280, 120), 10);
+			RectTransform scroll = (RectTransform) challenges.Find("ChallengeScroll");
+			Scenes.Anchor(scroll, Vector2.zero, Vector2.one, new Vector2(340, 80), new Vector2(-20, -120));
+			Scenes.Grid(Scenes.Fill(Scenes.Fill(scroll.Find("Viewport")).Find("Content")), new Vector2(380, 150), 12);
+			Popup(challenges.Find("ChallengePopup"));
+			Popup(challenges.Find("LorbetorRepairUI"));
+			Transform repairs = Scenes.Place(challenges.Find("LorbetorRepairUI/Scroll"), middle, new Vector2(0, 40), new Vector2(900, 480));
+			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
+
+			Transform pause = Scenes.Fill(canvas.Find("PauseMenu"));
+			LayOutPause(pause);
+			Transform confirm = Scenes.Place(pause.Find("ConfirmPanel"), middle, Vector2.zero, new Vector2(640, 300));
+			Scenes.Place(confirm.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(600, 80));
+			Scenes.Line(confirm, bottom, new Vector2(-150, 60), new Vector2(300, 0), new Vector2(260, 64), "Cancel", "Confirm");
+
+			Transform credits = Scenes.Fill(canvas.Find("Credits"));
+			Scenes.Place(credits.Find("BackButton"), topLeft, new Vector2(140, -60), new Vector2(240, 64));
+			Scenes.Fill(Scenes.Fill(credits.Find("Scroll"), 120).Find("Viewport"));
+
+			Transform scenes = Scenes.Place(canvas.Find("SceneList"), bottom, new Vector2(0, 44), new Vector2(1900, 80));
+			Scenes.Fill(scenes.Find("Content"));
+			Scenes.PointerTargets(canvas);
+		}
+
+		/// <summary>A popup in the middle of the screen, its back and play buttons along its bottom.</summary>
+		static private void Popup(Transform inPopup)
+		{
+			Scenes.Place(inPopup, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1000, 720));
+			Scenes.Line(inPopup, new Vector2(0.5f, 0), new Vector2(-160, 60), new Vector2(320, 0), new Vector2(280, 64), "BackButton", "PlayButton");
+		}
+
+		/// <summary>The platform switch's buttons side by side, from the given point.</summary>
+		static public void PlatformSwitch(Transform inParent, Vector2 inAnchor, Vector2 inPosition)
+		{
+			Transform buttons = Scenes.Fill(Scenes.Place(inParent.Find("PlatformSwitch"), inAnchor, inPosition, new Vector2(400, 80)).Find("Buttons"));
+			Scenes.Line(buttons, new Vector2(0, 0.5f), new Vector2(100, 0), new Vector2(200, 0), new Vector2(180, 64), "VRButton", "DesktopButton");
+		}
+
+		/// <summary>
+		/// The pause menu's panels over the screen: its buttons down the middle; the options' back button at the top left, its
+		/// resets beside it, the settings in columns and the key bindings on the right (two rows of bindings side by side).
+		/// </summary>
+		static public void LayOutPause(Transform inPause)
+		{
+			Vector2 topLeft = new Vector2(0, 1), row = new Vector2(320, 50), down = new Vector2(0, -60);
+			Transform holder = Scenes.Fill(inPause.Find("Holder"));
+			Transform buttons = Scenes.Fill(holder.Find("PauseButtons"));
+			Scenes.Line(buttons, new Vector2(0.5f, 0.5f), new Vector2(0, 120), new Vector2(0, -80), new Vector2(360, 64), "ResumeButton", "OptionsButton", "ReturnToButton");
+			Scenes.Line(buttons, new Vector2(0.5f, 0.5f), new Vector2(0, -40), Vector2.zero, new Vector2(360, 64), "ReturnToText", "ReturnTo");
+			Transform options = Scenes.Fill(holder.Find("Options"));
+			Scenes.Line(options, topLeft, new Vector2(140, -60), new Vector2(280, 0), new Vector2(240, 64), "BackButton", "ResetSandbox", "ResetTutorial");
+			Column(options.Find("Audio"), new Vector2(200, -160), row, down, "Sound", "Music", "Reset");
+			foreach (string slider in new string[] { "Audio/Sound/Slider", "Audio/Music/Slider" })
+				Scenes.Fill(options.Find(slider));
+			Column(options.Find("Gameplay"), new Vector2(200, -400), row, down, "Language", "RestartNeeded", "ResetHUD", "Reset");
+			Column(options.Find("View"), new Vector2(560, -160), row, down, "ShowBoundsToggle", "ShowRodXRaysToggle", "ShowTooltipGuidesToggle", "CommandTipsToggle", "GuideLinesToggle");
+			Column(options.Find("Video"), new Vector2(920, -160), row, down, "ResolutionDropdown", "FullScreenModeDropdown", "VSyncDropdown", "ShadowsDropdown", "AmbientOcclusionDropdown", "AntialiasingDropdown", "ProfileDropdown", "FrameRateDropdown", "Reset");
+			Transform keys = Scenes.Place(options.Find("KeyBindings"), new Vector2(1, 1), new Vector2(-420, -540), new Vector2(800, 880));
+			Scenes.Place(keys.Find("Reset"), new Vector2(0.5f, 1), new Vector2(0, -30), row);
+			Scenes.Anchor((RectTransform) keys.Find("List"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(0, -70));
+		}
+
+		/// <summary>A settings panel as a column of rows from its top left corner.</summary>
+		static private void Column(Transform inPanel, Vector2 inTop, Vector2 inRow, Vector2 inStep, params string[] inNames)
+		{
+			if (inPanel == null)
+				return;
+			Scenes.Place(inPanel, new Vector2(0, 1), inTop + new Vector2(0, -inRow.y * 0.5f), inRow);
+			Scenes.Line(inPanel, new Vector2(0.5f, 1), new Vector2(0, -inRow.y * 0.5f), inStep, inRow, inNames);
 		}
 
 		/// <summary>A component of a type that only the game's assembly sees.</summary>

@@ -38,9 +38,9 @@ namespace Lorbetor.Host
 
 			KeyBindingsUI keys = Menu.UI<KeyBindingsUI>(inOptions, "KeyBindings");
 			StandIn.Set(keys, "m_ListView", Menu.UI<ItemView>(keys.transform, "List"));
-			keys.transform.Find("List").gameObject.AddComponent<VerticalLayoutGroup>();
+			Scenes.Grid(keys.transform.Find("List"), HotKeyRowSize, 4);
 			StandIn.Set(keys, "m_ItemTemplate", StandIn.CreatePrefab("HotKeyItem", HotKeyItemPrefab).GetComponent<HotKeyItem>());
-			StandIn.Set(keys, "m_HeaderTemplate", StandIn.CreatePrefab("Header", (go) => { go.AddComponent<RectTransform>(); go.AddComponent<TextMeshProUGUI>(); }).GetComponent<TextMeshProUGUI>());
+			StandIn.Set(keys, "m_HeaderTemplate", StandIn.CreatePrefab("Header", (go) => { go.AddComponent<RectTransform>().sizeDelta = HotKeyRowSize; go.AddComponent<TextMeshProUGUI>().raycastTarget = false; }).GetComponent<TextMeshProUGUI>());
 			StandIn.Set(keys, "m_PoolRoot", Menu.UI(keys.transform, "Pool"));
 			StandIn.Set(keys, "m_Names", Resources.Load<KeyCodeNames>("Settings/KeyCodeNames"));
 			ResetButton(keys, "settings/reset_keys");
@@ -66,16 +66,24 @@ namespace Lorbetor.Host
 			return control;
 		}
 
-		/// <summary>A key binding's row: its name, and a picker for its key and one for its other key.</summary>
+		/// <summary>The size of a key binding's row (and of a header between them) in the key bindings' grid.</summary>
+		static public readonly Vector2 HotKeyRowSize = new Vector2(390, 26);
+
+		/// <summary>A key binding's row: its name, and a picker for its key and one for its other key, side by side; each picker's label over it.</summary>
 		static private void HotKeyItemPrefab(GameObject inGO)
 		{
-			inGO.AddComponent<RectTransform>();
+			inGO.AddComponent<RectTransform>().sizeDelta = HotKeyRowSize;
 			HotKeyItem item = inGO.AddComponent<HotKeyItem>();
 			StandIn.Set(item, "m_Picker", Picker(inGO.transform, "Picker"));
 			StandIn.Set(item, "m_PickerLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "PickerLabel"));
 			StandIn.Set(item, "m_AltPicker", Picker(inGO.transform, "AltPicker"));
 			StandIn.Set(item, "m_AltPickerLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "AltPickerLabel"));
 			StandIn.Set(item, "m_NameLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "Name"));
+			Vector2 left = new Vector2(0, 0.5f), key = new Vector2(105, 26);
+			Scenes.Place(inGO.transform.Find("Name"), left, new Vector2(80, 0), new Vector2(160, 26));
+			Scenes.Line(inGO.transform, left, new Vector2(222, 0), new Vector2(112, 0), key, "Picker", "AltPicker");
+			Scenes.Line(inGO.transform, left, new Vector2(222, 0), new Vector2(112, 0), key, "PickerLabel", "AltPickerLabel");
+			Scenes.PointerTargets(inGO.transform);
 		}
 
 		static private HotKeyPicker Picker(Transform inParent, string inName)
@@ -154,7 +162,7 @@ namespace Lorbetor.Host
 		{
 			RectTransform go = Menu.UI(inCanvas, "SceneList");
 			RectTransform content = Menu.UI(go, "Content");
-			content.gameObject.AddComponent<VerticalLayoutGroup>();
+			Scenes.Grid(content, new Vector2(184, 36), 6);
 			global::LabeledButton template = Menu.UI<global::LabeledButton>(content, "SceneButton");
 			StandIn.Set(template, "m_Label", Menu.UI<Text>(template.transform, "Label"));
 			SceneListUI list = go.gameObject.AddComponent<SceneListUI>();

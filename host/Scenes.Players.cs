@@ -182,12 +182,7 @@ namespace Lorbetor.Host
 		static private DesktopUI BuildDesktopUI(GameObject parent)
 		{
 			GameObject go = Child(parent, "DesktopUI");
-			// a screen-space overlay canvas: its rect is the screen, in pixels; the pointer finds its graphics
-			RectTransform screen = go.AddComponent<RectTransform>();
-			screen.sizeDelta = new Vector2(Screen.width, Screen.height);
-			screen.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
-			go.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
-			go.AddComponent<GraphicRaycaster>();
+			ScreenCanvas(go);
 			DesktopUI ui = go.AddComponent<DesktopUI>();
 			StandIn.Set(ui, "m_CanvasGroup", go.AddComponent<CanvasGroup>());
 
