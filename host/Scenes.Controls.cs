@@ -101,7 +101,10 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_PoolRoot", pool);
 			StandIn.Set(list, "m_ListView", UI<ItemView>(list.transform, "View"));
 			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
-			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
+			// the transmitters' page: two rows of three
+			PagesControl pages = BuildPages<GridLayoutGroup>(list.transform);
+			pages.transform.Find("Root/Page").GetComponent<GridLayoutGroup>().cellSize = new Vector2(130, 45);
+			StandIn.Set(list, "m_Pages", pages);
 
 			StandIn.Set(list, "m_ItemTemplate", TransmitterToggle(pool));
 			return list;
@@ -110,6 +113,7 @@ namespace Lorbetor.Host
 		static private TransmitterItem TransmitterToggle(Transform parent)
 		{
 			TransmitterItem item = UI<TransmitterItem>(parent, "Transmitter");
+			((RectTransform) item.transform).sizeDelta = new Vector2(130, 45);
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
 			StandIn.Set(item, "m_ColorBar", UI<Image>(item.transform, "ColorBar"));
@@ -133,6 +137,7 @@ namespace Lorbetor.Host
 		static private TransmitterCategoryItem CategoryItem(Transform parent)
 		{
 			TransmitterCategoryItem item = UI<TransmitterCategoryItem>(parent, "Category");
+			((RectTransform) item.transform).sizeDelta = new Vector2(200, 36);
 			StandIn.Set(item, "m_Button", item.gameObject.AddComponent<Button>());
 			StandIn.Set(item, "m_Text", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
@@ -160,6 +165,7 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_OptionsToggleGroup", list.gameObject.AddComponent<EventToggleGroup>());
 
 			TransmitterActionItemSlot slot = UI<TransmitterActionItemSlot>(list.transform, "Slot");
+			((RectTransform) slot.transform).sizeDelta = new Vector2(280, 28);
 			StandIn.Set(slot, "m_InputPicker", InputCodeControl(slot.transform, resources));
 			TransmitterActionItem item = UI<TransmitterActionItem>(slot.transform, "Action");
 			StandIn.Set(item, "m_SelectToggle", item.gameObject.AddComponent<Toggle>());
@@ -208,6 +214,7 @@ namespace Lorbetor.Host
 			SignalListUI list = UI<SignalListUI>(parent, "SignalList");
 			list.gameObject.AddComponent<VerticalLayoutGroup>();
 			SignalItem item = UI<SignalItem>(list.transform, "Signal");
+			((RectTransform) item.transform).sizeDelta = new Vector2(180, 30);
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(item, "m_SelectedBackground", UI<Image>(item.transform, "Selected"));
@@ -225,6 +232,7 @@ namespace Lorbetor.Host
 			StandIn.Set(properties, "m_DeleteButton", UI<Button>(properties.transform, "Delete"));
 
 			PropertyInputField field = UI<PropertyInputField>(pool, "Field");
+			((RectTransform) field.transform).sizeDelta = new Vector2(100, 40);
 			StandIn.Set(field, "m_Label", UI<TextMeshProUGUI>(field.transform, "Label"));
 			KeyboardField input = UI<KeyboardField>(field.transform, "Input");
 			StandIn.Set(input, "m_InputFieldTMP", input.gameObject.AddComponent<TMP_InputField>());
@@ -232,6 +240,42 @@ namespace Lorbetor.Host
 			StandIn.Set(properties, "m_FieldTemplate", field);
 			StandIn.Set(properties, "m_KeyCodeControlTemplate", InputCodeControl(pool, resources));
 			return properties;
+		}
+
+		/// <summary>
+		/// Where the transmitter panel's pieces sit in it: the add button at its top left (its pop-up's categories hanging
+		/// below it), the transmitters' pages beside it; below them the actions' slots (each: its key picker, its action with
+		/// its options toggle, its add button), the parts and signals, and the action's properties with the delete button.
+		/// The transmitter bar holds its left, centre and right groups along its length.
+		/// </summary>
+		static public void LayOutControls(Transform inPanel, Transform inBar)
+		{
+			Vector2 topLeft = new Vector2(0, 1), left = new Vector2(0, 0.5f), top = new Vector2(0.5f, 1), bottom = new Vector2(0.5f, 0);
+			Transform add = Place(inPanel.Find("AddTransmitter"), topLeft, new Vector2(60, -25), new Vector2(110, 40));
+			Fill(add.Find("Open"));
+			Place(add.Find("Categories"), Vector2.zero, new Vector2(100, -110), new Vector2(200, 220));
+			Transform transmitters = Place(inPanel.Find("Transmitters"), topLeft, new Vector2(335, -70), new Vector2(430, 140));
+			Grid(Anchor((RectTransform) transmitters.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero), new Vector2(130, 45), 0);
+			Transform transmitter = Place(inPanel.Find("Transmitter"), Vector2.zero, new Vector2(280, 180), new Vector2(560, 360));
+			Transform actions = Place(transmitter.Find("Actions"), topLeft, new Vector2(140, -180), new Vector2(280, 360));
+			Anchor((RectTransform) actions.Find("Pages"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(0, -40));
+			Place(actions.Find("Deselect"), top, new Vector2(0, -20), new Vector2(200, 36));
+			Transform slot = actions.Find("Slot");
+			Place(slot.Find("Input"), left, new Vector2(45, 0), new Vector2(90, 28));
+			Fill(slot.Find("Input/Picker"));
+			Line(slot, left, new Vector2(162, 0), Vector2.zero, new Vector2(140, 28), "Action");
+			Line(slot, left, new Vector2(258, 0), Vector2.zero, new Vector2(44, 28), "Add");
+			Place(slot.Find("Action/Options"), new Vector2(1, 0.5f), new Vector2(-15, 0), new Vector2(30, 28));
+			Transform signals = Place(transmitter.Find("Signals"), topLeft, new Vector2(370, -180), new Vector2(180, 360));
+			Place(signals.Find("Parts"), top, new Vector2(0, -90), new Vector2(180, 180));
+			Place(signals.Find("SignalList"), bottom, new Vector2(0, 90), new Vector2(180, 180));
+			Transform properties = Place(transmitter.Find("ActionProperties"), topLeft, new Vector2(510, -180), new Vector2(100, 360));
+			Place(properties.Find("Delete"), bottom, new Vector2(0, 25), new Vector2(90, 40));
+			Place(properties.Find("Controls"), top, new Vector2(0, -150), new Vector2(100, 300)).gameObject.AddComponent<VerticalLayoutGroup>();
+
+			Line(inBar, left, new Vector2(200, 0), Vector2.zero, new Vector2(380, 70), "Left");
+			Line(inBar, new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(500, 70), "Center");
+			Line(inBar, new Vector2(1, 0.5f), new Vector2(-200, 0), Vector2.zero, new Vector2(380, 70), "Right");
 		}
 
 		#endregion // Controls tab

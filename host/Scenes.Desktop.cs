@@ -127,11 +127,14 @@ namespace Lorbetor.Host
 		static private DesktopCameraGizmo BuildCameraGizmo(GameObject inParent, DesktopCamera inCamera)
 		{
 			DesktopCameraGizmo gizmo = UI<DesktopCameraGizmo>(inParent.transform, "CameraGizmo");
-			RectTransform view = UI<RectTransform>(gizmo.transform, "View");
-			view.sizeDelta = new Vector2(100, 100);
+			// the view shows what the gizmo's camera draws into its texture, of the view's size; the pointer finds it
+			RawImage view = UI<RawImage>(gizmo.transform, "View");
+			view.rectTransform.sizeDelta = new Vector2(100, 100);
+			view.texture = new RenderTexture(100, 100, 16);
 			GameObject space = Child(gizmo.gameObject, "Space");
 			space.transform.localPosition = new Vector3(0, 0, -1000);
 			Camera cam = Child<Camera>(space, "Camera");
+			cam.targetTexture = (RenderTexture) view.texture;
 			cam.enabled = false;
 			cam.transform.localPosition = new Vector3(0, 0, -5);
 			Transform handles = Child(space, "Handles").transform;
@@ -146,7 +149,7 @@ namespace Lorbetor.Host
 			StandIn.Set(gizmo, "m_GizmoTransform", handles);
 			StandIn.Set(gizmo, "m_DesktopCamera", inCamera);
 			StandIn.Set(gizmo, "m_GizmoCamera", cam);
-			StandIn.Set(gizmo, "m_RenderView", view);
+			StandIn.Set(gizmo, "m_RenderView", view.rectTransform);
 			StandIn.Set(gizmo, "m_ResetHandle", CameraGizmoHandle(handles, "Reset"));
 			return gizmo;
 		}

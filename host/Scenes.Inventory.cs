@@ -526,11 +526,10 @@ namespace Lorbetor.Host
 			StandIn.Set(pages, "m_NextButton", next);
 			StandIn.Set(pages, "m_NextButtonSounds", next.gameObject.AddComponent<ButtonSounds>());
 			StandIn.Set(pages, "m_PrevButton", UI<Button>(controls.transform, "Prev"));
-			foreach (RectTransform control in controls.transform)
-			{
-				control.sizeDelta = new Vector2(120, 40);
-				control.anchoredPosition = new Vector2(control.name == "Prev" ? -140 : control.name == "Next" ? 140 : 0, 0);
-			}
+			// the page text in the middle, the previous and next buttons at the ends, however wide the list
+			Line(controls.transform, new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(50, 36), "PageText");
+			Line(controls.transform, new Vector2(0, 0.5f), new Vector2(35, 0), Vector2.zero, new Vector2(66, 36), "Prev");
+			Line(controls.transform, new Vector2(1, 0.5f), new Vector2(-35, 0), Vector2.zero, new Vector2(66, 36), "Next");
 			return pages;
 		}
 

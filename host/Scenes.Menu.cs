@@ -96,11 +96,7 @@ namespace Lorbetor.Host
 			Transform repairs = Scenes.Place(challenges.Find("LorbetorRepairUI/Scroll"), middle, new Vector2(0, 40), new Vector2(900, 480));
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
 
-			Transform pause = Scenes.Fill(canvas.Find("PauseMenu"));
-			LayOutPause(pause);
-			Transform confirm = Scenes.Place(pause.Find("ConfirmPanel"), middle, Vector2.zero, new Vector2(640, 300));
-			Scenes.Place(confirm.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(600, 80));
-			Scenes.Line(confirm, bottom, new Vector2(-150, 60), new Vector2(300, 0), new Vector2(260, 64), "Cancel", "Confirm");
+			LayOutPause(Scenes.Fill(canvas.Find("PauseMenu")));
 
 			Transform credits = Scenes.Fill(canvas.Find("Credits"));
 			Scenes.Place(credits.Find("BackButton"), topLeft, new Vector2(140, -60), new Vector2(240, 64));
@@ -127,15 +123,19 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The pause menu's panels over the screen: its buttons down the middle; the options' back button at the top left, its
-		/// resets beside it, the settings in columns and the key bindings on the right (two rows of bindings side by side).
+		/// resets beside it, the settings in columns and the key bindings on the right (two rows of bindings side by side); the
+		/// confirm panel in the middle.
 		/// </summary>
 		static public void LayOutPause(Transform inPause)
 		{
 			Vector2 topLeft = new Vector2(0, 1), row = new Vector2(320, 50), down = new Vector2(0, -60);
 			Transform holder = Scenes.Fill(inPause.Find("Holder"));
 			Transform buttons = Scenes.Fill(holder.Find("PauseButtons"));
+			if (buttons == null)
+				return;
 			Scenes.Line(buttons, new Vector2(0.5f, 0.5f), new Vector2(0, 120), new Vector2(0, -80), new Vector2(360, 64), "ResumeButton", "OptionsButton", "ReturnToButton");
 			Scenes.Line(buttons, new Vector2(0.5f, 0.5f), new Vector2(0, -40), Vector2.zero, new Vector2(360, 64), "ReturnToText", "ReturnTo");
+			Scenes.Line(holder, new Vector2(0.5f, 0.5f), new Vector2(0, -120), Vector2.zero, new Vector2(360, 64), "ReturnToButton", "ReturnTo");
 			Transform options = Scenes.Fill(holder.Find("Options"));
 			Scenes.Line(options, topLeft, new Vector2(140, -60), new Vector2(280, 0), new Vector2(240, 64), "BackButton", "ResetSandbox", "ResetTutorial");
 			Column(options.Find("Audio"), new Vector2(200, -160), row, down, "Sound", "Music", "Reset");
@@ -147,6 +147,9 @@ namespace Lorbetor.Host
 			Transform keys = Scenes.Place(options.Find("KeyBindings"), new Vector2(1, 1), new Vector2(-420, -540), new Vector2(800, 880));
 			Scenes.Place(keys.Find("Reset"), new Vector2(0.5f, 1), new Vector2(0, -30), row);
 			Scenes.Anchor((RectTransform) keys.Find("List"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(0, -70));
+			Transform confirm = Scenes.Place(inPause.Find("ConfirmPanel"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 300));
+			Scenes.Place(confirm.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(600, 80));
+			Scenes.Line(confirm, new Vector2(0.5f, 0), new Vector2(-150, 60), new Vector2(300, 0), new Vector2(260, 64), "Cancel", "Confirm");
 		}
 
 		/// <summary>A settings panel as a column of rows from its top left corner.</summary>

@@ -96,6 +96,7 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
 
 			outItem = UI<I>(list.transform, "Part");
+			((RectTransform) outItem.transform).sizeDelta = new Vector2(180, 30);
 			StandIn.Set(outItem, "m_Toggle", outItem.gameObject.AddComponent<Toggle>());
 			StandIn.Set(outItem, "m_Icon", UI<Image>(outItem.transform, "Icon"));
 			StandIn.Set(outItem, "m_Text", UI<TextMeshProUGUI>(outItem.transform, "Name"));

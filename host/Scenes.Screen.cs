@@ -40,7 +40,12 @@ namespace Lorbetor.Host
 						Corner(rect, new Vector2(1, 1), new Vector2(-60 - 110 * (child.name == "CameraMode" ? 0 : child.name == "CameraFocus" ? 1 : 2), -DesktopBarHeight - 60));
 						break;
 					case "Objectives": case "Tutorial": case "Unlock":
-						Corner(rect, new Vector2(1, 0.5f), new Vector2(-60, child.name == "Objectives" ? 220 : child.name == "Tutorial" ? 0 : -220));
+						rect.sizeDelta = new Vector2(360, 240);
+						Corner(rect, new Vector2(0, 1), new Vector2(DesktopPanelWidth + 190 + 370 * (child.name == "Objectives" ? 0 : child.name == "Tutorial" ? 1 : 2), -DesktopBarHeight - 130));
+						break;
+					case "ConsoleToggle": case "MainMenuButton":
+						rect.sizeDelta = new Vector2(140, 80);
+						Corner(rect, new Vector2(1, 1), new Vector2(child.name == "ConsoleToggle" ? -410 : -570, -DesktopBarHeight * 0.5f));
 						break;
 					case "CommandTips":
 						Corner(rect, Vector2.zero, Vector2.zero);
@@ -55,14 +60,93 @@ namespace Lorbetor.Host
 						Corner(rect, new Vector2(0, 0.5f), new Vector2(DesktopPanelWidth + 80, 0));
 						break;
 					case "ControlsPanel":
-						Corner(rect, new Vector2(1, 0), new Vector2(-60, DesktopBarHeight + 60));
+						rect.sizeDelta = new Vector2(560, 520);
+						Corner(rect, new Vector2(1, 0), new Vector2(-290, DesktopBarHeight + 90 + 260));
 						break;
 					case "Fade": case "LiveTint": case "PausedTint": case "CompleteTint": case "TutorialTint":
 						Anchor(rect, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
 						foreach (Graphic tint in child.GetComponentsInChildren<Graphic>(true))
 							tint.raycastTarget = false;
 						break;
+					case "CameraGizmo":
+						Corner(rect, new Vector2(1, 1), new Vector2(-400, -DesktopBarHeight - 60));
+						break;
 				}
+			}
+			LayOutDesktopControls(inUI);
+			PointerTargets(inUI.transform);
+			// the bottom bar's blocker and the camera gizmo's view take the pointer themselves
+			inUI.bottomBar.transform.Find("RaycastBlocker").GetComponent<Graphic>().raycastTarget = true;
+			Transform gizmoView = inUI.transform.Find("CameraGizmo/View");
+			if (gizmoView != null)
+				gizmoView.GetComponent<Graphic>().raycastTarget = true;
+		}
+
+		/// <summary>
+		/// Where the desktop screen's controls sit: the tabs along the top bar from its left, the robot browser's toggle and the
+		/// clear button at its right; along the bottom bar the tools from its left, play (or stop, the scripts' cancel and pause)
+		/// beside them, then undo and redo (the bar's blocker over it all, shown only while it can't be used); the camera modes
+		/// side by side; the pause menu's panels; the right-click menu's items.
+		/// </summary>
+		static private void LayOutDesktopControls(DesktopUI inUI)
+		{
+			Transform screen = inUI.transform;
+			Vector2 left = new Vector2(0, 0.5f), middle = new Vector2(0.5f, 0.5f), tab = new Vector2(150, 80), tool = new Vector2(64, 64);
+			Transform top = screen.Find("TopBar");
+			if (top != null)
+			{
+				Line(top, left, new Vector2(90, 0), new Vector2(160, 0), tab, "InventoryTab", "PaintTab", "ConstructsTab", "PropertiesTab", "ControlsTab");
+				Line(top, new Vector2(1, 0.5f), new Vector2(-250, 0), new Vector2(160, 0), tab, "RobotBrowserToggle", "ClearRobot");
+			}
+
+			Transform bottom = inUI.bottomBar.transform;
+			Transform edit = Fill(bottom.Find("Edit")), live = Fill(bottom.Find("Live"));
+			Transform tools = Place(edit.Find("Toolbar"), left, new Vector2(640, 0), new Vector2(1260, 80));
+			foreach (Transform item in tools)
+				((RectTransform) item).sizeDelta = item.name == "Space" ? new Vector2(136, 64) : item.name == "JointMask" ? new Vector2(340, 64) : tool;
+			HorizontalLayoutGroup row = tools.GetComponent<HorizontalLayoutGroup>();
+			if (row == null)
+				row = tools.gameObject.AddComponent<HorizontalLayoutGroup>();
+			row.spacing = 6;
+			row.childAlignment = TextAnchor.MiddleLeft;
+			Line(tools.Find("Space"), left, new Vector2(32, 0), new Vector2(68, 0), tool, "World", "Self");
+			Line(tools.Find("JointMask"), left, new Vector2(32, 0), new Vector2(68, 0), tool, "Guide", "Static", "Actuator", "Autoconfigured", "Arm");
+			Line(edit, left, new Vector2(1360, 0), Vector2.zero, new Vector2(140, 80), "Play");
+			Line(Place(edit.Find("UndoRedo"), left, new Vector2(1560, 0), new Vector2(200, 80)), left, new Vector2(50, 0), new Vector2(100, 0), new Vector2(90, 80), "Undo", "Redo");
+			Line(live, left, new Vector2(1360, 0), new Vector2(160, 0), new Vector2(140, 80), "Stop", "CancelScripts", "Pause");
+			Line(bottom, left, new Vector2(1720, 0), Vector2.zero, new Vector2(60, 60), "UndoKey");
+			Fill(bottom.Find("RaycastBlocker")).gameObject.SetActive(false);
+
+			Transform modes = screen.Find("CameraMode");
+			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
+			Menu.LayOutPause(Fill(inUI.pauseUI.transform));
+			if (screen.Find("ControlsPanel") != null)
+				LayOutControls(screen.Find("ControlsPanel"), screen.Find("TransmitterBar"));
+			LayOutHUD(screen);
+			((RectTransform) screen.Find("ContextMenu/Item")).sizeDelta = new Vector2(260, 36);
+		}
+
+		/// <summary>
+		/// Where the challenge HUD's controls sit in its panels: the objectives' toggle at the top, the Done buttons along the
+		/// bottom; the tutorial's toggle at the top, its tips toggles, then previous, skip and next along the bottom.
+		/// </summary>
+		static private void LayOutHUD(Transform inScreen)
+		{
+			Vector2 top = new Vector2(0.5f, 1), bottom = new Vector2(0.5f, 0), wide = new Vector2(340, 44), button = new Vector2(110, 44);
+			Transform objectives = inScreen.Find("Objectives");
+			if (objectives != null)
+			{
+				Line(objectives, top, new Vector2(0, -25), new Vector2(0, -48), wide, "Toggle", "SecretCounter");
+				Line(objectives.Find("SecretCounter"), new Vector2(1, 0.5f), new Vector2(-25, 0), Vector2.zero, new Vector2(44, 44), "CollapseButton");
+				Transform outline = Fill(Place(objectives.Find("Complete"), bottom, new Vector2(0, 30), wide).Find("CompleteOutline"));
+				Line(outline, new Vector2(0, 0.5f), new Vector2(85, 0), new Vector2(170, 0), new Vector2(165, 44), "DoneButton", "SecondaryDoneButton");
+			}
+			Transform tutorial = inScreen.Find("Tutorial");
+			if (tutorial != null)
+			{
+				Line(tutorial, top, new Vector2(0, -25), Vector2.zero, wide, "Toggle");
+				Line(tutorial, bottom, new Vector2(-85, 80), new Vector2(170, 0), new Vector2(165, 44), "LiveModeTipsToggle", "EditModeTipsToggle");
+				Line(tutorial, bottom, new Vector2(-115, 25), new Vector2(115, 0), button, "PrevButton", "SkipButton", "NextButton");
 			}
 		}
 
@@ -102,7 +186,7 @@ namespace Lorbetor.Host
 		/// <summary>Places the parent's named children in a line: each of the given size, the first one's middle at the offset from the anchor, the next one a step further.</summary>
 		static public void Line(Transform inParent, Vector2 inAnchor, Vector2 inFirst, Vector2 inStep, Vector2 inSize, params string[] inNames)
 		{
-			for (int i = 0; i < inNames.Length; i++)
+			for (int i = 0; inParent != null && i < inNames.Length; i++)
 			{
 				RectTransform rect = (RectTransform) inParent.Find(inNames[i]);
 				if (rect == null)
@@ -115,23 +199,29 @@ namespace Lorbetor.Host
 		/// <summary>A list whose items its grid lays out: cells of the given size from its upper left corner, rows as wide as it holds.</summary>
 		static public GridLayoutGroup Grid(Transform inList, Vector2 inCell, float inSpacing)
 		{
-			GridLayoutGroup grid = inList.gameObject.AddComponent<GridLayoutGroup>();
+			GridLayoutGroup grid = inList.GetComponent<GridLayoutGroup>();
+			if (grid == null)
+				grid = inList.gameObject.AddComponent<GridLayoutGroup>();
 			grid.cellSize = inCell;
 			grid.spacing = new Vector2(inSpacing, inSpacing);
 			return grid;
 		}
 
-		/// <summary>A rect of the given size at the given offset from an anchor point.</summary>
+		/// <summary>A rect of the given size at the given offset from an anchor point (none if there is no rect).</summary>
 		static public RectTransform Place(Transform inRect, Vector2 inAnchor, Vector2 inPosition, Vector2 inSize)
 		{
+			if (inRect == null)
+				return null;
 			RectTransform rect = (RectTransform) inRect;
 			rect.sizeDelta = inSize;
 			return Corner(rect, inAnchor, inPosition);
 		}
 
-		/// <summary>A rect that fills its parent, less the given margin.</summary>
+		/// <summary>A rect that fills its parent, less the given margin (none if there is no rect).</summary>
 		static public RectTransform Fill(Transform inRect, float inMargin = 0)
 		{
+			if (inRect == null)
+				return null;
 			Anchor((RectTransform) inRect, Vector2.zero, Vector2.one, Vector2.one * inMargin, -Vector2.one * inMargin);
 			return (RectTransform) inRect;
 		}
