@@ -22,6 +22,11 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
 			LayOutInventoryPanel(ui.partsUI.transform);
 			LayOutInventoryPanel(ui.constructsUI.transform);
+			// the constructs' pages leave room above them for the transmitter picker, a row of its toggles
+			Transform constructs = ui.constructsUI.transform;
+			Anchor((RectTransform) constructs.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 350));
+			constructs.Find("Pages/Root/Page").GetComponent<GridLayoutGroup>().cellSize = new Vector2(190, 150);
+			Grid(Place(constructs.Find("TransmitterPicker"), new Vector2(0.5f, 0), new Vector2(0, 405), new Vector2(380, 100)), new Vector2(56, 30), 4);
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
 		}
@@ -99,7 +104,45 @@ namespace Lorbetor.Host
 			StandIn.Set(spawnTheme, "m_ThemePickerUI", picker);
 			StandIn.Set(spawnTheme, "m_ThemePickerButton", spawnButton);
 			BuildWeightMaterials(tab.transform);
+			LayOutPaintPage(tab.transform);
 			return themes;
+		}
+
+		/// <summary>
+		/// Where the paint page's pieces sit: the theme list at the top, the theme's buttons in a grid below it, then the paint
+		/// modes, the spawn theme and the weight materials in grids (a button's preview inside it, letting the pointer through to
+		/// it); the pickers pop up beside the page, the eyedropper's
+		/// blocker covers the screen.
+		/// </summary>
+		static private void LayOutPaintPage(Transform inTab)
+		{
+			Vector2 top = new Vector2(0.5f, 1), cell = new Vector2(90, 40);
+			Transform themes = Place(inTab.Find("Themes"), top, new Vector2(0, -200), new Vector2(380, 380));
+			Place(themes.Find("ThemeList"), top, new Vector2(0, -60), new Vector2(380, 110)).gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+			Grid(themes, cell, 4).padding = new RectOffset(0, 0, 124, 0);
+			Grid(Place(inTab.Find("PaintModes"), top, new Vector2(0, -470), new Vector2(380, 140)), cell, 4);
+			Line(Place(inTab.Find("SpawnTheme"), top, new Vector2(0, -570), new Vector2(380, 44)), new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(200, 40), "Theme");
+			Grid(Place(inTab.Find("WeightMaterials"), top, new Vector2(0, -700), new Vector2(380, 200)), cell, 4);
+			// a button's preview item shows what it picked, inside it: the press goes to the button
+			foreach (Transform button in new[] { inTab.Find("Themes/Texture"), inTab.Find("PaintModes/Theme"), inTab.Find("PaintModes/Texture"), inTab.Find("SpawnTheme/Theme") })
+				Fill(button.Find("Preview")).gameObject.AddComponent<Image>().raycastTarget = false;
+
+			Vector2 beside = new Vector2(1, 0.5f), popup = new Vector2(360, 480);
+			Transform palette = Place(inTab.Find("Palette"), beside, new Vector2(190, 0), popup);
+			Grid(Place(palette.Find("Colors"), top, new Vector2(0, -50), new Vector2(340, 80)), new Vector2(50, 36), 4);
+			Line(palette, top, new Vector2(-110, -120), new Vector2(110, 0), cell, "Reset", "EyedropperButton");
+			Transform advanced = Place(palette.Find("Advanced"), top, new Vector2(0, -300), new Vector2(340, 260));
+			Line(advanced, top, new Vector2(-90, -40), new Vector2(180, 0), new Vector2(160, 60), "Picker", "Eyedropper");
+			RectTransform blocker = (RectTransform) palette.Find("VertexEyedropper/InputBlocker");
+			blocker.sizeDelta = new Vector2(Screen.width, Screen.height);
+			blocker.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+			Grid(Fill(Place(inTab.Find("TexturePicker"), beside, new Vector2(190, 0), popup).Find("Textures"), 10), new Vector2(80, 80), 4);
+			Transform picker = Place(inTab.Find("ThemePicker"), beside, new Vector2(190, 0), popup);
+			Line(picker, top, new Vector2(0, -70), new Vector2(0, -150), new Vector2(340, 140), "BuiltIn", "Robot", "ThemeLibrary");
+			Transform library = picker.Find("ThemeLibrary");
+			Line(library, top, new Vector2(-50, -20), Vector2.zero, new Vector2(240, 36), "Search");
+			Line(library, top, new Vector2(120, -20), Vector2.zero, new Vector2(80, 36), "ClearSearch");
+			Place(library.Find("SavedThemes"), top, new Vector2(0, -90), new Vector2(340, 100));
 		}
 
 		/// <summary>
@@ -206,7 +249,9 @@ namespace Lorbetor.Host
 		{
 			ThemeListUI list = UI<ThemeListUI>(parent, name);
 			list.gameObject.AddComponent<VerticalLayoutGroup>();
-			StandIn.Set(list, "m_ItemTemplate", ThemeItem(list.transform, "Theme"));
+			PaintThemeItem template = ThemeItem(list.transform, "Theme");
+			((RectTransform) template.transform).sizeDelta = new Vector2(340, 30);
+			StandIn.Set(list, "m_ItemTemplate", template);
 			return list;
 		}
 

@@ -51,8 +51,37 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_Description", BrowserChild<TMP_InputField>(go, "Description"));
 			StandIn.Set(ui, "m_TagText", BrowserChild<TextMeshProUGUI>(go, "Tags"));
 			BuildSortOptions(go);
+			LayOutRobotBrowser(go.transform);
 			StandIn.Set(ui, "m_ScriptedTag", JsonUtility.FromJson<RobotTag>("{ \"m_Id\": \"5b9e0c42-6f1d-4a3b-8e2c-7d4f1a9b0c31\", \"m_Category\": \"Trait\" }"));
 			return ui;
+		}
+
+		/// <summary>
+		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the pages
+		/// of robot files below them (each file's delete and unsubscribe buttons at its right end), the page buttons under
+		/// them; on the right the name and description fields, two rows of buttons and the preview; the workshop panel in the middle.
+		/// </summary>
+		static private void LayOutRobotBrowser(Transform inBrowser)
+		{
+			Vector2 topLeft = new Vector2(0, 1), topRight = Vector2.one, button = new Vector2(92, 44);
+			Place(inBrowser, new Vector2(0.5f, 0.5f), new Vector2(200, 0), new Vector2(1100, 760));
+			Transform sort = Place(inBrowser.Find("Sort"), topLeft, new Vector2(260, -30), new Vector2(500, 40));
+			Grid(sort, new Vector2(96, 36), 4);
+			sort.Find("Selected").gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+			Transform files = Place(inBrowser.Find("Files"), topLeft, new Vector2(260, -380), new Vector2(500, 620));
+			Anchor((RectTransform) files.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero).gameObject.AddComponent<VerticalLayoutGroup>();
+			Transform pages = Fill(files.Find("Pages"));
+			Anchor((RectTransform) pages.Find("Root"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
+			Fill(pages.Find("Root/PageTemplate"));
+			Line(pages, new Vector2(0, 0), new Vector2(45, 20), Vector2.zero, new Vector2(80, 36), "Prev");
+			Line(pages, new Vector2(1, 0), new Vector2(-45, 20), Vector2.zero, new Vector2(80, 36), "Next");
+			Line(pages, new Vector2(0.5f, 0), new Vector2(0, 20), Vector2.zero, new Vector2(100, 36), "PageText");
+			Line(inBrowser, topRight, new Vector2(-290, -30), new Vector2(0, -50), new Vector2(560, 44), "Name", "Description");
+			Line(inBrowser, topRight, new Vector2(-535, -140), new Vector2(98, 0), button, "Save", "Load", "Overwrite", "Clear", "Directory", "Upload");
+			Line(inBrowser, topRight, new Vector2(-535, -190), new Vector2(98, 0), button, "Unsubscribe", "Workshop", "Package", "Prebuilt", "LorbetorRepair");
+			Line(inBrowser, new Vector2(1, 0), new Vector2(-290, 200), Vector2.zero, new Vector2(300, 300), "Preview", "Metadata");
+			Transform workshop = Place(inBrowser.Find("WorkshopPanel"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 400));
+			Line(workshop, new Vector2(0.5f, 0), new Vector2(-240, 50), new Vector2(120, 0), new Vector2(110, 50), "Close", "Retry", "Cancel", "Open", "Upload");
 		}
 
 		/// <summary>
@@ -125,7 +154,7 @@ namespace Lorbetor.Host
 		{
 			FileItem item = null;
 			StandIn.CreatePrefab("FileItem", (go) => {
-				go.AddComponent<RectTransform>();
+				go.AddComponent<RectTransform>().sizeDelta = new Vector2(500, 130);
 				item = go.AddComponent<FileItem>();
 				StandIn.Set(item, "m_PreviewImage", BrowserChild<RawImage>(go, "Preview"));
 				StandIn.Set(item, "m_NameText", BrowserChild<TextMeshProUGUI>(go, "Name"));
@@ -141,6 +170,8 @@ namespace Lorbetor.Host
 				StandIn.Set(item, "m_Badges", new TagBadgeUI[0]);
 				StandIn.Set(item, "m_MoreBadgesText", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreBadges"), "Text"));
 				StandIn.Set(item, "m_TagLibrary", inTags);
+				Line(go.transform, new Vector2(1, 0.5f), new Vector2(-40, 0), new Vector2(-80, 0), new Vector2(70, 40), "Delete", "Unsubscribe");
+				PointerTargets(go.transform);
 			});
 			return item;
 		}
@@ -175,6 +206,9 @@ namespace Lorbetor.Host
 			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreNew"), "Text"));
 			popup.m_Popup = BrowserChild<RectTransform>(go, "Popup");
 			popup.m_Background = BrowserChild<RectTransform>(go, "Background");
+			// a panel in the middle of the screen: its yes and no buttons along its bottom
+			Place(go.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(600, 360));
+			Line(go.transform, new Vector2(0.5f, 0), new Vector2(-140, 50), new Vector2(280, 0), new Vector2(240, 60), "No", "Yes");
 			return popup;
 		}
 

@@ -123,6 +123,8 @@ namespace Lorbetor.Host
 			if (screen.Find("ControlsPanel") != null)
 				LayOutControls(screen.Find("ControlsPanel"), screen.Find("TransmitterBar"));
 			LayOutHUD(screen);
+			if (inUI.resultsUI != null)
+				LayOutResults(inUI.resultsUI.transform);
 			((RectTransform) screen.Find("ContextMenu/Item")).sizeDelta = new Vector2(260, 36);
 		}
 
@@ -148,6 +150,30 @@ namespace Lorbetor.Host
 				Line(tutorial, bottom, new Vector2(-85, 80), new Vector2(170, 0), new Vector2(165, 44), "LiveModeTipsToggle", "EditModeTipsToggle");
 				Line(tutorial, bottom, new Vector2(-115, 25), new Vector2(115, 0), button, "PrevButton", "SkipButton", "NextButton");
 			}
+		}
+
+		/// <summary>
+		/// Where the results' pieces sit over the screen: the robot's view on the left, the objective lists on the right, the
+		/// description, the save row (name field and its buttons) and the robot info's buttons below, replay, save-on-continue and
+		/// Done along the bottom right; the overwrite popup and the tag window in the middle.
+		/// </summary>
+		static private void LayOutResults(Transform inResults)
+		{
+			Vector2 bottom = new Vector2(0.5f, 0), cell = new Vector2(170, 44);
+			Fill(inResults, 60);
+			Place(inResults.Find("RobotView"), new Vector2(0, 0.5f), new Vector2(420, 60), new Vector2(760, 600));
+			Fill(inResults.Find("RobotView/Image"));
+			Line(inResults, new Vector2(1, 1), new Vector2(-400, -90), new Vector2(0, -150), new Vector2(700, 140), "Required", "Optional", "GameModes");
+			Line(inResults, bottom, new Vector2(-400, 230), Vector2.zero, new Vector2(520, 44), "Description");
+			Transform save = Place(inResults.Find("Save"), bottom, new Vector2(-400, 190), new Vector2(700, 100));
+			Grid(save, cell, 6);
+			Transform robotInfo = Place(inResults.Find("RobotInfo"), bottom, new Vector2(-400, 80), new Vector2(700, 100));
+			Grid(robotInfo, cell, 6);
+			foreach (Transform popup in new[] { save.Find("OverwritePopup"), robotInfo.Find("TagWindow") })
+				if (popup != null)
+					popup.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+			Place(robotInfo.Find("TagWindow"), new Vector2(0.5f, 1), new Vector2(0, 300), new Vector2(700, 400));
+			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
 		}
 
 		/// <summary>A screen-space overlay canvas on the object: its rect is the screen, in pixels; its GraphicRaycaster finds its graphics under the pointer.</summary>

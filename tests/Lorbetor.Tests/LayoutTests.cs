@@ -1,12 +1,90 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
+using static Lorbetor.Tests.ChallengeRun;
 
 namespace Lorbetor.Tests
 {
-	/// <summary>The lists of the UI laid out by their layout groups: each item has a place of its own on the screen.</summary>
+	/// <summary>
+	/// The screens laid out as the editor would: every control that a player clicks is the topmost thing under the mouse at its
+	/// own middle, on the screen; the lists of the UI laid out by their layout groups give each item a place of its own.
+	/// </summary>
 	public class LayoutTests
 	{
+		/// <summary>
+		/// Every active, interactable control under the root that the pointer can find (its graphic a raycast target) lies on
+		/// the screen, topmost at its middle (a child of it may be hit).
+		/// </summary>
+		static private void AssertReachable(Component inRoot)
+		{
+			StandIn.Step(30);
+			List<RaycastResult> hits = new List<RaycastResult>();
+			List<string> missed = new List<string>();
+			foreach (Selectable control in inRoot.GetComponentsInChildren<Selectable>())
+			{
+				Graphic graphic = control.GetComponent<Graphic>();
+				if (!control.IsInteractable() || graphic == null || !graphic.raycastTarget)
+					continue;
+				Vector2 at = BuildRun.ScreenPoint(control);
+				EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = at }, hits);
+				if (!new Rect(0, 0, Screen.width, Screen.height).Contains(at) || hits.Count == 0 || !hits[0].gameObject.transform.IsChildOf(control.transform))
+					missed.Add(Path(control.transform) + " at " + at + " under " + (hits.Count > 0 ? Path(hits[0].gameObject.transform) : "nothing"));
+			}
+			Assert.True(missed.Count == 0, string.Join("\n", missed));
+		}
+
+		[Fact]
+		public void MainMenuOptionsChallengesAndCreditsControlsAreEachTopmost()
+		{
+			Boot();
+			AssertReachable(Object.FindObjectOfType<global::MainMenuUI>().transform.parent);
+			OptionsRun.OpenFromMainMenu();
+			AssertReachable(Object.FindObjectOfType<PauseMenuUI>());
+			OpenChallenges();
+			AssertReachable(Object.FindObjectOfType<ChallengesUI>());
+			AssertReachable(OpenPopup(FirstDelivery));
+		}
+
+		[Fact]
+		public void DesktopScreensTabsBarsAndBrowserControlsAreEachTopmost()
+		{
+			BuildRun.Workshop();
+			DesktopUI ui = PlayerManager.desktopPlayer.UI;
+			AssertReachable(ui);
+			foreach (string tab in new[] { "PaintTab", "ConstructsTab", "PropertiesTab", "ControlsTab" })
+			{
+				InventoryRun.OpenTab(tab);
+				AssertReachable(ui);
+			}
+			BuildRun.OpenRobotBrowser();
+			AssertReachable(ui);
+		}
+
+		[Fact]
+		public void ChallengeTutorialHUDPauseAndResultsControlsAreEachTopmost()
+		{
+			OpenChallenges();
+			Play<TutorialSession>(FirstDelivery);
+			DesktopUI ui = PlayerManager.desktopPlayer.UI;
+			GameRun.StepUntil(() => Field<GameObject>(ui.tutorialUI, "m_Holder").activeSelf, 60);
+			AssertReachable(ui);
+			Click(Field<Button>(ui.tutorialUI, "m_SkipButton"));
+			GameRun.StepUntil(() => Session() is ChallengeSession);
+			AssertReachable(ui);
+			Press(KeyCode.Escape);
+			AssertReachable(ui.pauseUI);
+			Press(KeyCode.Escape);
+			GoLive();
+			Enter("Goal", "Package");
+			AssertReachable(ui);
+			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => Session() is ResultsSession);
+			AssertReachable(ui.resultsUI);
+		}
+
 		[Fact]
 		public void PartButtonDraggedFromItsOwnPlaceGivesItsPart()
 		{
