@@ -34,7 +34,7 @@ namespace Lorbetor.Host
 		/// <summary>The scene's confirm panels, found by the game through ConfirmPanelGetter.</summary>
 		static public ConfirmPanelGetter BuildConfirmPanels(GameObject inParent)
 		{
-			ConfirmPanelGetter getter = Child<ConfirmPanelGetter>(inParent, "ConfirmPanels");
+			ConfirmPanelGetter getter = UI<ConfirmPanelGetter>(inParent.transform, "ConfirmPanels");
 			ConfirmPanel panel = ConfirmPanel(getter.gameObject, "Confirm");
 			StandIn.Set(getter, "m_Panel", panel);
 			StandIn.Set(getter, "m_WarningPanel", ConfirmPanel(getter.gameObject, "Warning"));
@@ -45,11 +45,20 @@ namespace Lorbetor.Host
 
 		static private ConfirmPanel ConfirmPanel(GameObject inParent, string inName)
 		{
-			ConfirmPanel panel = Child<ConfirmPanel>(inParent, inName);
-			StandIn.Set(panel, "m_TitleText", Child<TextMeshProUGUI>(panel.gameObject, "Title"));
-			StandIn.Set(panel, "m_ConfirmButton", Child<Button>(panel.gameObject, "Yes"));
-			StandIn.Set(panel, "m_CancelButton", Child<Button>(panel.gameObject, "No"));
+			ConfirmPanel panel = UI<ConfirmPanel>(inParent.transform, inName);
+			StandIn.Set(panel, "m_TitleText", UI<TextMeshProUGUI>(panel.transform, "Title"));
+			StandIn.Set(panel, "m_ConfirmButton", UI<Button>(panel.transform, "Yes"));
+			StandIn.Set(panel, "m_CancelButton", UI<Button>(panel.transform, "No"));
+			Dialog(panel.transform, "No", "Yes");
 			return panel;
+		}
+
+		/// <summary>A dialog in the middle of the screen: its title along its top, its buttons side by side along its bottom.</summary>
+		static public void Dialog(Transform inPanel, params string[] inButtons)
+		{
+			Place(inPanel, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 300));
+			Place(inPanel.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -50), new Vector2(600, 60));
+			Line(inPanel, new Vector2(0.5f, 0), new Vector2(-100 * (inButtons.Length - 1), 50), new Vector2(200, 0), new Vector2(180, 60), inButtons);
 		}
 
 		/// <summary>The build menu's "clear robot" button.</summary>

@@ -111,7 +111,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Where the paint page's pieces sit: the theme list at the top, the theme's buttons in a grid below it, then the paint
 		/// modes, the spawn theme and the weight materials in grids (a button's preview inside it, letting the pointer through to
-		/// it); the pickers pop up beside the page, the eyedropper's
+		/// it); the pickers pop up over the page, the eyedropper's
 		/// blocker covers the screen.
 		/// </summary>
 		static private void LayOutPaintPage(Transform inTab)
@@ -127,22 +127,28 @@ namespace Lorbetor.Host
 			foreach (Transform button in new[] { inTab.Find("Themes/Texture"), inTab.Find("PaintModes/Theme"), inTab.Find("PaintModes/Texture"), inTab.Find("SpawnTheme/Theme") })
 				Fill(button.Find("Preview")).gameObject.AddComponent<Image>().raycastTarget = false;
 
-			Vector2 beside = new Vector2(1, 0.5f), popup = new Vector2(360, 480);
+			// the pickers open from the corner of the button that opens them (their top left there), drawn over the page
+			Vector2 beside = new Vector2(1, 0.5f), popup = new Vector2(360, 400);
+			foreach (string popupName in new[] { "Palette", "TexturePicker", "ThemePicker" })
+			{
+				((RectTransform) inTab.Find(popupName)).pivot = new Vector2(0, 1);
+				inTab.Find(popupName).SetAsLastSibling();
+			}
 			Transform palette = Place(inTab.Find("Palette"), beside, new Vector2(190, 0), popup);
 			Grid(Place(palette.Find("Colors"), top, new Vector2(0, -50), new Vector2(340, 80)), new Vector2(50, 36), 4);
 			Line(palette, top, new Vector2(-110, -120), new Vector2(110, 0), cell, "Reset", "EyedropperButton");
-			Transform advanced = Place(palette.Find("Advanced"), top, new Vector2(0, -300), new Vector2(340, 260));
+			Transform advanced = Place(palette.Find("Advanced"), top, new Vector2(0, -280), new Vector2(340, 220));
 			Line(advanced, top, new Vector2(-90, -40), new Vector2(180, 0), new Vector2(160, 60), "Picker", "Eyedropper");
 			RectTransform blocker = (RectTransform) palette.Find("VertexEyedropper/InputBlocker");
 			blocker.sizeDelta = new Vector2(Screen.width, Screen.height);
 			blocker.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 			Grid(Fill(Place(inTab.Find("TexturePicker"), beside, new Vector2(190, 0), popup).Find("Textures"), 10), new Vector2(80, 80), 4);
 			Transform picker = Place(inTab.Find("ThemePicker"), beside, new Vector2(190, 0), popup);
-			Line(picker, top, new Vector2(0, -70), new Vector2(0, -150), new Vector2(340, 140), "BuiltIn", "Robot", "ThemeLibrary");
+			Line(picker, top, new Vector2(0, -60), new Vector2(0, -130), new Vector2(340, 120), "BuiltIn", "Robot", "ThemeLibrary");
 			Transform library = picker.Find("ThemeLibrary");
 			Line(library, top, new Vector2(-50, -20), Vector2.zero, new Vector2(240, 36), "Search");
 			Line(library, top, new Vector2(120, -20), Vector2.zero, new Vector2(80, 36), "ClearSearch");
-			Place(library.Find("SavedThemes"), top, new Vector2(0, -90), new Vector2(340, 100));
+			Place(library.Find("SavedThemes"), top, new Vector2(0, -80), new Vector2(340, 80));
 		}
 
 		/// <summary>
@@ -313,6 +319,11 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_OverwriteLabel", new I2.Loc.LocalizedString("paint/overwrite"));
 			StandIn.Set(panel, "m_ConfirmLabel", new I2.Loc.LocalizedString("paint/confirm"));
 			StandIn.Set(panel, "m_DeleteLabel", new I2.Loc.LocalizedString("paint/delete"));
+			// the themes shown side by side over the buttons, letting the pointer through
+			Dialog(panel.transform, "Cancel", "RedConfirm", "GreenConfirm");
+			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(-200, -130), new Vector2(200, 0), new Vector2(180, 60), "OldTheme", "Theme", "NewTheme");
+			foreach (string theme in new[] { "OldTheme", "Theme", "NewTheme" })
+				panel.transform.Find(theme).gameObject.AddComponent<Image>().raycastTarget = false;
 			return panel;
 		}
 

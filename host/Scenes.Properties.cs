@@ -73,6 +73,7 @@ namespace Lorbetor.Host
 			StandIn.Set(tab, "m_ToggleTemplate", ToggleControl<PropertyToggle>(hidden, "Toggle"));
 			FlipPropertyToggle flip = ToggleControl<FlipPropertyToggle>(hidden, "Flip");
 			StandIn.Set(flip, "m_FlipButton", UI<Button>(flip.transform, "FlipButton"));
+			Place(flip.transform.Find("FlipButton"), Vector2.one, new Vector2(-90, -20), new Vector2(60, 30));
 			StandIn.Set(tab, "m_FlipToggleTemplate", flip);
 			StandIn.Set(tab, "m_AnglesSliderTemplate", AnglesControl(hidden));
 			PropertyReadOnlyFloat readOnly = Control<PropertyReadOnlyFloat>(hidden, "ReadOnlyFloat", 40);
@@ -81,6 +82,14 @@ namespace Lorbetor.Host
 			PropertyScriptHub hub = BuildScriptHubControl(hidden.gameObject);
 			Control(hub, 300);
 			StandIn.Set(tab, "m_ScriptHubTemplate", hub);
+			// the controls not shown wait in the hidden holder; the part list at the top, the advanced toggle under it, the pages below
+			hidden.gameObject.SetActive(false);
+			Vector2 top = new Vector2(0.5f, 1);
+			Place(go.transform.Find("Parts"), top, new Vector2(0, -130), new Vector2(380, 240));
+			Place(go.transform.Find("Advanced"), top, new Vector2(0, -275), new Vector2(380, 36));
+			Place(go.transform.Find("Message"), top, new Vector2(0, -315), new Vector2(380, 36));
+			Place(layout.transform, new Vector2(0.5f, 0), new Vector2(0, 285), new Vector2(380, 550));
+			((RectTransform) layout.transform.Find("Pages")).sizeDelta = new Vector2(380, 550);
 			return tab;
 		}
 
@@ -126,6 +135,9 @@ namespace Lorbetor.Host
 		{
 			LayoutElement element = inControl.GetComponent<LayoutElement>() ?? inControl.gameObject.AddComponent<LayoutElement>();
 			element.preferredHeight = inHeight;
+			element.preferredWidth = 370;
+			// the label along the control's top left
+			Place(inControl.transform.Find("Label"), new Vector2(0, 1), new Vector2(70, -15), new Vector2(130, 30));
 			return element;
 		}
 
@@ -133,6 +145,7 @@ namespace Lorbetor.Host
 		{
 			PropertyInputField field = Control<PropertyInputField>(parent, "Field", 40);
 			StandIn.Set(field, "m_InputField", BuildKeyboardField(field.gameObject, "Input", Keyboard.Mode.Standard, ""));
+			Place(field.transform.Find("Input"), Vector2.one, new Vector2(-110, -20), new Vector2(200, 30));
 			return field;
 		}
 
@@ -147,6 +160,8 @@ namespace Lorbetor.Host
 			StandIn.Set(control, "m_Slider", slider);
 			StandIn.Set(slider.gameObject.AddComponent<SliderCopyPaste>(), "m_Slider", slider);
 			StandIn.Set(control, "m_InputField", BuildKeyboardField(control.gameObject, "Value", Keyboard.Mode.Numpad, ""));
+			Place(slider.transform, new Vector2(0, 1), new Vector2(215, -25), new Vector2(150, 30));
+			Place(control.transform.Find("Value"), Vector2.one, new Vector2(-40, -25), new Vector2(70, 30));
 			return control;
 		}
 
@@ -158,6 +173,7 @@ namespace Lorbetor.Host
 			StandIn.Set(control, "m_OnImage", UI<Image>(toggle.transform, "On"));
 			StandIn.Set(control, "m_OffImage", UI<Image>(toggle.transform, "Off"));
 			StandIn.Set(control, "m_MixedDash", UI<RectTransform>(toggle.transform, "Mixed").gameObject);
+			Place(toggle.transform, Vector2.one, new Vector2(-30, -20), new Vector2(40, 30));
 			return control;
 		}
 
@@ -176,6 +192,9 @@ namespace Lorbetor.Host
 			StandIn.Set(control, "m_MaxLabel", UI<TextMeshProUGUI>(control.transform, "MaxLabel"));
 			StandIn.Set(control, "m_MaxInputField", BuildKeyboardField(control.gameObject, "Max", Keyboard.Mode.Numpad, ""));
 			StandIn.Set(control, "m_FlipButton", UI<Button>(control.transform, "Flip"));
+			Place(dial.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(120, 120));
+			Line(control.transform, Vector2.zero, new Vector2(50, 20), new Vector2(270, 0), new Vector2(80, 30), "Min", "Max");
+			Line(control.transform, new Vector2(0.5f, 0), new Vector2(0, 20), Vector2.zero, new Vector2(60, 30), "Flip");
 			return control;
 		}
 

@@ -402,19 +402,24 @@ namespace Lorbetor.Host
 		/// <summary>The e-mail sign-up shown at the end of a session (hidden until shown): the e-mail field, the subscribe box, send and cancel.</summary>
 		static public EmailSignUpUI BuildEmailSignUp(GameObject inRoot)
 		{
-			GameObject canvas = Child<Canvas>(inRoot, "SignUp").gameObject;
-			GameObject fader = Child(canvas, "Fader");
+			// its own overlay canvas, over the desktop screen: the panel in the middle, its field, box and buttons down it
+			GameObject canvas = Child(inRoot, "SignUp");
+			ScreenCanvas(canvas).GetComponent<Canvas>().sortingOrder = 10;
+			GameObject fader = Fill(UI<RectTransform>(canvas.transform, "Fader")).gameObject;
 			fader.SetActive(false);
-			GameObject panel = Child(canvas, "Panel");
+			GameObject panel = Place(UI<RectTransform>(canvas.transform, "Panel"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(600, 400)).gameObject;
 			panel.SetActive(false);
 			EmailSignUpUI signUp = panel.AddComponent<EmailSignUpUI>();
 			StandIn.Set(signUp, "m_EmailField", BuildKeyboardField(panel, "Email", Keyboard.Mode.Standard, string.Empty));
-			StandIn.Set(signUp, "m_SubscribeToggle", Child<Toggle>(panel, "Subscribe"));
-			StandIn.Set(signUp, "m_CancelButton", Child<Button>(panel, "Cancel"));
-			StandIn.Set(signUp, "m_SendButton", Child<Button>(panel, "Send"));
+			StandIn.Set(signUp, "m_SubscribeToggle", UI<Toggle>(panel.transform, "Subscribe"));
+			StandIn.Set(signUp, "m_CancelButton", UI<Button>(panel.transform, "Cancel"));
+			StandIn.Set(signUp, "m_SendButton", UI<Button>(panel.transform, "Send"));
 			StandIn.Set(signUp, "m_Fader", fader);
-			StandIn.Set(signUp, "m_InvalidEmailText", Child(panel, "InvalidEmail"));
+			StandIn.Set(signUp, "m_InvalidEmailText", UI<RectTransform>(panel.transform, "InvalidEmail").gameObject);
 			StandIn.Set(signUp, "m_Group", panel.AddComponent<CanvasGroup>());
+			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(0, -70), new Vector2(500, 50), "Email", "Subscribe", "InvalidEmail");
+			Line(panel.transform, new Vector2(0.5f, 0), new Vector2(-110, 50), new Vector2(220, 0), new Vector2(200, 60), "Cancel", "Send");
+			PointerTargets(canvas.transform);
 			return signUp;
 		}
 

@@ -119,7 +119,11 @@ namespace Lorbetor.Host
 
 			Transform modes = screen.Find("CameraMode");
 			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
+			// the pause menu is drawn over the whole screen, the confirm panels over it
 			Menu.LayOutPause(Fill(inUI.pauseUI.transform));
+			inUI.pauseUI.transform.SetAsLastSibling();
+			if (screen.Find("ConfirmPanels") != null)
+				screen.Find("ConfirmPanels").SetAsLastSibling();
 			if (screen.Find("ControlsPanel") != null)
 				LayOutControls(screen.Find("ControlsPanel"), screen.Find("TransmitterBar"));
 			LayOutHUD(screen);

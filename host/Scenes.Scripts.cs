@@ -56,6 +56,8 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_InputField", UI<TMP_InputField>(panel.gameObject.transform, "Field"));
 			StandIn.Set(panel, "m_ConfirmButton", UI<Button>(panel.gameObject.transform, "Yes"));
 			StandIn.Set(panel, "m_CancelButton", UI<Button>(panel.gameObject.transform, "No"));
+			Place(panel.transform.Find("Field"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(500, 44));
+			Dialog(panel.transform, "No", "Yes");
 			return panel;
 		}
 
@@ -70,6 +72,7 @@ namespace Lorbetor.Host
 				StandIn.Set(panel, "m_" + button + "Button", b);
 				StandIn.Set(panel, "m_" + button + "Text", UI<TextMeshProUGUI>(b.gameObject.transform, "Text"));
 			}
+			Dialog(panel.transform, "Cancel", "Other", "Confirm");
 			return panel;
 		}
 
@@ -109,6 +112,15 @@ namespace Lorbetor.Host
 			StandIn.Set(ports, "m_NextPageButton", UI<Button>(ports.gameObject.transform, "NextPage"));
 			StandIn.Set(ports, "m_PageLabel", UI<TextMeshProUGUI>(ports.gameObject.transform, "Page"));
 			StandIn.Set(control, "m_PortUI", ports);
+			// the script's buttons in a row under the label, its file's name after them; the ports' rows below, their page buttons under them
+			Vector2 left = new Vector2(0, 0.5f);
+			Transform row = Place(script.transform, new Vector2(0.5f, 1), new Vector2(0, -55), new Vector2(360, 40));
+			Line(row, left, new Vector2(42, 0), new Vector2(88, 0), new Vector2(84, 36), "NewTemplate", "LoadFile", "OpenFolder", "File");
+			Place(file.Find("Clear"), new Vector2(1, 0.5f), new Vector2(-14, 0), new Vector2(28, 28));
+			Transform portRows = Place(ports.transform, new Vector2(0.5f, 0), new Vector2(0, 115), new Vector2(360, 230));
+			Line(portRows, new Vector2(0.5f, 1), new Vector2(0, -24), new Vector2(0, -48), new Vector2(360, 44), "Port0", "Port1", "Port2", "Port3");
+			Line(portRows, Vector2.zero, new Vector2(40, 18), Vector2.zero, new Vector2(70, 30), "PrevPage");
+			Line(portRows, new Vector2(1, 0), new Vector2(-40, 18), Vector2.zero, new Vector2(70, 30), "NextPage");
 			return control;
 		}
 
@@ -128,6 +140,7 @@ namespace Lorbetor.Host
 			StandIn.Set(field, "m_PortNumber", UI<TextMeshProUGUI>(go.transform, "PortNumber"));
 			StandIn.Set(field, "m_Tooltips", new Tooltip[] { go.AddComponent<Tooltip>() });
 			StandIn.Set(field, "m_ControllableCover", UI<RectTransform>(go.transform, "ControllableCover"));
+			Line(go.transform, new Vector2(1, 0.5f), new Vector2(-120, 0), new Vector2(90, 0), new Vector2(86, 40), "Assign", "Clear");
 			StandIn.Set(field, "m_PortLocKey", new LocalizedString("scripts/port"));
 			StandIn.Set(field, "m_MissingRefKey", new LocalizedString("scripts/missing_part"));
 			StandIn.Set(field, "m_TooltipTitle", new LocalizedString("scripts/port_title"));

@@ -5,7 +5,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Slider : Selectable
+	/// <summary>A slider whose value follows the mouse pressed and dragged along its rect, from its minimum at its left edge to its maximum at its right.</summary>
+	public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
 	{
 		[Serializable]
 		public class SliderEvent : UnityEvent<float> { }
@@ -46,6 +47,27 @@ namespace UnityEngine.UI
 			m_Value = v;
 			if (sendCallback)
 				m_OnValueChanged.Invoke(v);
+		}
+
+		public override void OnPointerDown(PointerEventData eventData)
+		{
+			base.OnPointerDown(eventData);
+			UpdateDrag(eventData);
+		}
+
+		public virtual void OnDrag(PointerEventData eventData) { UpdateDrag(eventData); }
+
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
+
+		private void UpdateDrag(PointerEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left)
+				return;
+			RectTransform rect = (RectTransform) transform;
+			Vector2 local;
+			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, eventData.pressEventCamera, out local) || rect.rect.width <= 0)
+				return;
+			Set(Mathf.Lerp(m_MinValue, m_MaxValue, Mathf.Clamp01((local.x - rect.rect.xMin) / rect.rect.width)));
 		}
 	}
 
