@@ -139,8 +139,9 @@ namespace Lorbetor.Host
 			Line(palette, top, new Vector2(-110, -120), new Vector2(110, 0), cell, "Reset", "EyedropperButton");
 			Transform advanced = Place(palette.Find("Advanced"), top, new Vector2(0, -280), new Vector2(340, 220));
 			Line(advanced, top, new Vector2(-90, -40), new Vector2(180, 0), new Vector2(160, 60), "Picker", "Eyedropper");
+			// the blocker is three screens wide and high: wherever the palette opens, it covers the screen
 			RectTransform blocker = (RectTransform) palette.Find("VertexEyedropper/InputBlocker");
-			blocker.sizeDelta = new Vector2(Screen.width, Screen.height);
+			blocker.sizeDelta = new Vector2(Screen.width, Screen.height) * 3;
 			blocker.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 			Grid(Fill(Place(inTab.Find("TexturePicker"), beside, new Vector2(190, 0), popup).Find("Textures"), 10), new Vector2(80, 80), 4);
 			Transform picker = Place(inTab.Find("ThemePicker"), beside, new Vector2(190, 0), popup);

@@ -16,8 +16,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
-		/// camera and power readouts at the top right of the build view, the objectives, tutorial and unlock notes down its
-		/// right side, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
+		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
+		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
 		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
@@ -41,7 +41,7 @@ namespace Lorbetor.Host
 						break;
 					case "Objectives": case "Tutorial": case "Unlock":
 						rect.sizeDelta = new Vector2(360, 240);
-						Corner(rect, new Vector2(0, 1), new Vector2(DesktopPanelWidth + 190 + 370 * (child.name == "Objectives" ? 0 : child.name == "Tutorial" ? 1 : 2), -DesktopBarHeight - 130));
+						Corner(rect, new Vector2(0, 1), new Vector2(DesktopPanelWidth + 190 + 370 * (child.name == "Tutorial" ? 0 : child.name == "Objectives" ? 1 : 2), -DesktopBarHeight - 130));
 						break;
 					case "ConsoleToggle": case "MainMenuButton":
 						rect.sizeDelta = new Vector2(140, 80);
