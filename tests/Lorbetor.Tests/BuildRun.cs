@@ -27,6 +27,8 @@ namespace Lorbetor.Tests
 			}
 			ChallengeRun.Click(ChallengeRun.ButtonNamed("SandboxButton"));
 			GameRun.StepUntil(() => ChallengeRun.Session() is ChallengeSession && PlayerManager.activePlayer != null);
+			// the mouse rests in the screen's bottom left corner, off the build view, until the player reaches for something
+			Input.mousePosition = Vector3.zero;
 			StandIn.Step(5);
 			return RobotManager.I;
 		}
@@ -168,11 +170,20 @@ namespace Lorbetor.Tests
 			return item;
 		}
 
-		/// <summary>The screen point at the middle of a control of the desktop screen (an overlay canvas, laid out in pixels).</summary>
+		/// <summary>The screen point at the middle of a control: where its canvas's camera sees it, or, on an overlay canvas (laid out in pixels), the point itself.</summary>
 		static public Vector2 ScreenPoint(Component inControl)
 		{
+			return ScreenPoint(inControl, ((RectTransform) inControl.transform).rect.center);
+		}
+
+		/// <summary>The screen point of a point of a control's rect, in the control's local space.</summary>
+		static public Vector2 ScreenPoint(Component inControl, Vector2 inLocal)
+		{
 			RectTransform rect = (RectTransform) inControl.transform;
-			return rect.TransformPoint(rect.rect.center);
+			Vector3 middle = rect.TransformPoint(inLocal);
+			UnityEngine.EventSystems.BaseRaycaster raycaster = rect.GetComponentInParent<UnityEngine.EventSystems.BaseRaycaster>();
+			Camera cam = raycaster != null ? raycaster.eventCamera : null;
+			return cam != null ? (Vector2) cam.WorldToScreenPoint(middle) : (Vector2) middle;
 		}
 
 		/// <summary>The mouse drags with the left button along the screen points: down on the first, past the drag threshold, on through the others, up on the last.</summary>

@@ -24,9 +24,8 @@ namespace Lorbetor.Tests
 			float distance = Vector3.Distance(cam.transform.position, focal);
 
 			// right drag orbits around the focal point
-			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(100, 0));
+			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(100, 0), () => Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags));
 			StandIn.Step();
-			Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags);
 			Assert.Equal(yaw + 30, cam.transform.eulerAngles.y, 3);
 			Assert.Equal(distance, Vector3.Distance(cam.transform.position, focal), 3);
 			Assert.Equal(focal, cam.transform.position + cam.transform.forward * distance);
@@ -44,14 +43,12 @@ namespace Lorbetor.Tests
 			PlayerRun.Click(player.UI.transform.Find("CameraMode/Builder").gameObject);
 			Assert.Equal(DesktopCameraMode.Builder, GameSettings.properties.desktopCameraMode.Value);
 			Quaternion rotation = cam.transform.rotation;
-			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(0, 50));
+			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(0, 50), () => Assert.Equal(DesktopCamera.InteractionFlags.Pan, cam.interactionFlags));
 			StandIn.Step();
-			Assert.Equal(DesktopCamera.InteractionFlags.Pan, cam.interactionFlags);
 			Assert.Equal(rotation, cam.transform.rotation);
 			Assert.NotEqual(focal, cam.focalPoint);
-			PlayerRun.Drag(viewport, PointerEventData.InputButton.Middle, new Vector2(100, 0));
+			PlayerRun.Drag(viewport, PointerEventData.InputButton.Middle, new Vector2(100, 0), () => Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags));
 			StandIn.Step();
-			Assert.Equal(DesktopCamera.InteractionFlags.Orbit, cam.interactionFlags);
 		}
 	
 		[Fact]
@@ -75,7 +72,6 @@ namespace Lorbetor.Tests
 
 			// picking the second one focuses the camera on it, and it stays on it as it moves
 			PlayerRun.Click(buttons[1].gameObject);
-			StandIn.Step();
 			RoBit second = robot.roBits[1];
 			Assert.Equal(DesktopCamera.InteractionFlags.Focus, cam.interactionFlags);
 			Assert.True(cam.focalPoint == second.transform.position);

@@ -3,6 +3,7 @@ using System.Linq;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Lorbetor.Tests
@@ -62,10 +63,17 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 	
-		/// <summary>A left click in the middle of the build view: pressed for a frame, then let go.</summary>
+		/// <summary>A left click in the build view, where the mouse is if it is over the view, else in the view's middle: pressed for a frame, then let go.</summary>
 		static public void Click()
 		{
-			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.viewport);
+			DesktopViewport view = PlayerManager.desktopPlayer.UI.viewport;
+			List<RaycastResult> hits = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, hits);
+			if (hits.Count == 0 || hits[0].gameObject != view.gameObject)
+			{
+				Input.mousePosition = BuildRun.ScreenPoint(view);
+				StandIn.Step();
+			}
 			PlayerRun.Tap(KeyCode.Mouse0);
 			StandIn.Step(2);
 		}

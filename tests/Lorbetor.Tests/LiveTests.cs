@@ -433,7 +433,7 @@ namespace Lorbetor.Tests
 				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
 			UnityEngine.UI.Slider speed = Property<PropertySlider>(screen, "Speed").slider;
 			Assert.Equal(180, speed.value);
-			speed.value = 90;
+			ChallengeRun.Slide(speed, 90);
 			LiveRig.Click(Property<PropertyToggle>(screen, "Always On").transform.Find("Toggle"));
 			Assert.Equal(90, motor.properties.Get<float>("maxVelocity").Value);
 

@@ -209,19 +209,38 @@ namespace Lorbetor.Tests
 			return new PointerEventData(EventSystem.current) { button = inButton };
 		}
 
-		/// <summary>A mouse drag over the object with the given button: down, one drag of the given delta, up.</summary>
-		static public void Drag(GameObject inTarget, PointerEventData.InputButton inButton, Vector2 inDelta)
+		/// <summary>
+		/// A mouse drag over the object with the given button: the mouse over its middle, the button down, the mouse moved by
+		/// the delta (the check given runs then, while the button is held), the button up.
+		/// </summary>
+		static public void Drag(GameObject inTarget, PointerEventData.InputButton inButton, Vector2 inDelta, System.Action inWhileHeld = null)
 		{
-			PointerEventData data = Pointer(inButton);
-			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerDownHandler);
-			data.delta = inDelta;
-			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.dragHandler);
-			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerUpHandler);
+			KeyCode key = KeyCode.Mouse0 + (int) inButton;
+			Vector2 from = BuildRun.ScreenPoint(inTarget.transform);
+			Input.mousePosition = from;
+			StandIn.Step();
+			StandIn.PressKey(key);
+			StandIn.Step();
+			Input.mousePosition = from + inDelta;
+			StandIn.Step();
+			inWhileHeld?.Invoke();
+			StandIn.ReleaseKey(key);
+			StandIn.Step();
 		}
 
-		/// <summary>A left click on the object: down, up, click.</summary>
+		/// <summary>
+		/// A left click on the object: the mouse moved over its middle, pressed and let go. A control of the VR player's world
+		/// canvases (the tablet, the follow UI: canvases that only the VR hands reach, with their lasers, not the mouse's
+		/// GraphicRaycaster) still gets the click's events raised on it: the fallback rig reaches it with a hand's laser, which
+		/// these helpers do not aim yet.
+		/// </summary>
 		static public void Click(GameObject inTarget)
 		{
+			if (inTarget.GetComponentInParent<UnityEngine.UI.GraphicRaycaster>() != null)
+			{
+				ChallengeRun.Click(inTarget.transform);
+				return;
+			}
 			PointerEventData data = Pointer();
 			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerDownHandler);
 			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerUpHandler);

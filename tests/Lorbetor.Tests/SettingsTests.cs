@@ -77,8 +77,8 @@ namespace Lorbetor.Tests
 			Game.Boot(data);
 			GameRun.StepUntil(Game.AtMainMenu);
 			OptionsRun.OpenFromMainMenu();
-			OptionsRun.Slider("m_SoundSlider").value = 0.25f;
-			OptionsRun.Slider("m_MusicSlider").value = 0.5f;
+			Slide(OptionsRun.Slider("m_SoundSlider"), 0.25f);
+			Slide(OptionsRun.Slider("m_MusicSlider"), 0.5f);
 			OptionsRun.Control<TMP_Dropdown>(typeof(GameplaySettingsUI), "m_LanguageDropdown").value = 1;
 			Assert.True(OptionsRun.Control<TMP_Text>(typeof(GameplaySettingsUI), "m_RestartNeededText").gameObject.activeSelf);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
@@ -174,7 +174,7 @@ namespace Lorbetor.Tests
 			GameSettingsProperties settings = GameSettings.properties;
 			Toggle tooltipGuides = OptionsRun.Control<Toggle>(typeof(ViewOptionsUI), "m_ShowTooltipGuidesToggle");
 			TMP_Dropdown shadows = OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ShadowsDropdown");
-			OptionsRun.Slider("m_SoundSlider").value = 0.25f;
+			Slide(OptionsRun.Slider("m_SoundSlider"), 0.25f);
 			Click(tooltipGuides);
 			shadows.value = 1;
 
@@ -239,7 +239,7 @@ namespace Lorbetor.Tests
 			Transform options = Field<GameObject[]>(PlayerManager.activePlayer.playerUI.pauseUI, "m_OptionsEnable")[0].transform;
 			foreach (Type panel in new[] { typeof(AudioSettingsUI), typeof(GameplaySettingsUI), typeof(ViewOptionsUI), typeof(VideoSettingsUI), typeof(KeyBindingsUI) })
 				Assert.True(((Component) UnityEngine.Object.FindObjectOfType(panel)).transform.IsChildOf(options));
-			OptionsRun.Slider("m_MusicSlider").value = 0.5f;
+			Slide(OptionsRun.Slider("m_MusicSlider"), 0.5f);
 			Assert.Equal(0.5f, GameSettings.properties.musicVolume.Value);
 			Assert.Equal("Esc", OptionsRun.KeyLabel(OptionsRun.HotKeyRow("Back")));
 		}
