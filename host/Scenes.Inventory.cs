@@ -22,6 +22,11 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
 			LayOutInventoryPanel(ui.partsUI.transform);
 			LayOutInventoryPanel(ui.constructsUI.transform);
+			// the constructs' pages leave room above them for the transmitter picker, a row of its toggles
+			Transform constructs = ui.constructsUI.transform;
+			Anchor((RectTransform) constructs.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 350));
+			constructs.Find("Pages/Root/Page").GetComponent<GridLayoutGroup>().cellSize = new Vector2(190, 150);
+			Grid(Place(constructs.Find("TransmitterPicker"), new Vector2(0.5f, 0), new Vector2(0, 405), new Vector2(380, 100)), new Vector2(56, 30), 4);
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
 		}
@@ -99,7 +104,52 @@ namespace Lorbetor.Host
 			StandIn.Set(spawnTheme, "m_ThemePickerUI", picker);
 			StandIn.Set(spawnTheme, "m_ThemePickerButton", spawnButton);
 			BuildWeightMaterials(tab.transform);
+			LayOutPaintPage(tab.transform);
 			return themes;
+		}
+
+		/// <summary>
+		/// Where the paint page's pieces sit: the theme list at the top, the theme's buttons in a grid below it, then the paint
+		/// modes, the spawn theme and the weight materials in grids (a button's preview inside it, letting the pointer through to
+		/// it); the pickers pop up over the page, the eyedropper's
+		/// blocker covers the screen.
+		/// </summary>
+		static private void LayOutPaintPage(Transform inTab)
+		{
+			Vector2 top = new Vector2(0.5f, 1), cell = new Vector2(90, 40);
+			Transform themes = Place(inTab.Find("Themes"), top, new Vector2(0, -200), new Vector2(380, 380));
+			Place(themes.Find("ThemeList"), top, new Vector2(0, -60), new Vector2(380, 110)).gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+			Grid(themes, cell, 4).padding = new RectOffset(0, 0, 124, 0);
+			Grid(Place(inTab.Find("PaintModes"), top, new Vector2(0, -470), new Vector2(380, 140)), cell, 4);
+			Line(Place(inTab.Find("SpawnTheme"), top, new Vector2(0, -570), new Vector2(380, 44)), new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(200, 40), "Theme");
+			Grid(Place(inTab.Find("WeightMaterials"), top, new Vector2(0, -700), new Vector2(380, 200)), cell, 4);
+			// a button's preview item shows what it picked, inside it: the press goes to the button
+			foreach (Transform button in new[] { inTab.Find("Themes/Texture"), inTab.Find("PaintModes/Theme"), inTab.Find("PaintModes/Texture"), inTab.Find("SpawnTheme/Theme") })
+				Fill(button.Find("Preview")).gameObject.AddComponent<Image>().raycastTarget = false;
+
+			// the pickers open from the corner of the button that opens them (their top left there), drawn over the page
+			Vector2 beside = new Vector2(1, 0.5f), popup = new Vector2(360, 400);
+			foreach (string popupName in new[] { "Palette", "TexturePicker", "ThemePicker" })
+			{
+				((RectTransform) inTab.Find(popupName)).pivot = new Vector2(0, 1);
+				inTab.Find(popupName).SetAsLastSibling();
+			}
+			Transform palette = Place(inTab.Find("Palette"), beside, new Vector2(190, 0), popup);
+			Grid(Place(palette.Find("Colors"), top, new Vector2(0, -50), new Vector2(340, 80)), new Vector2(50, 36), 4);
+			Line(palette, top, new Vector2(-110, -120), new Vector2(110, 0), cell, "Reset", "EyedropperButton");
+			Transform advanced = Place(palette.Find("Advanced"), top, new Vector2(0, -280), new Vector2(340, 220));
+			Line(advanced, top, new Vector2(-90, -40), new Vector2(180, 0), new Vector2(160, 60), "Picker", "Eyedropper");
+			// the blocker is three screens wide and high: wherever the palette opens, it covers the screen
+			RectTransform blocker = (RectTransform) palette.Find("VertexEyedropper/InputBlocker");
+			blocker.sizeDelta = new Vector2(Screen.width, Screen.height) * 3;
+			blocker.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+			Grid(Fill(Place(inTab.Find("TexturePicker"), beside, new Vector2(190, 0), popup).Find("Textures"), 10), new Vector2(80, 80), 4);
+			Transform picker = Place(inTab.Find("ThemePicker"), beside, new Vector2(190, 0), popup);
+			Line(picker, top, new Vector2(0, -60), new Vector2(0, -130), new Vector2(340, 120), "BuiltIn", "Robot", "ThemeLibrary");
+			Transform library = picker.Find("ThemeLibrary");
+			Line(library, top, new Vector2(-50, -20), Vector2.zero, new Vector2(240, 36), "Search");
+			Line(library, top, new Vector2(120, -20), Vector2.zero, new Vector2(80, 36), "ClearSearch");
+			Place(library.Find("SavedThemes"), top, new Vector2(0, -80), new Vector2(340, 80));
 		}
 
 		/// <summary>
@@ -206,7 +256,9 @@ namespace Lorbetor.Host
 		{
 			ThemeListUI list = UI<ThemeListUI>(parent, name);
 			list.gameObject.AddComponent<VerticalLayoutGroup>();
-			StandIn.Set(list, "m_ItemTemplate", ThemeItem(list.transform, "Theme"));
+			PaintThemeItem template = ThemeItem(list.transform, "Theme");
+			((RectTransform) template.transform).sizeDelta = new Vector2(340, 30);
+			StandIn.Set(list, "m_ItemTemplate", template);
 			return list;
 		}
 
@@ -268,6 +320,11 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_OverwriteLabel", new I2.Loc.LocalizedString("paint/overwrite"));
 			StandIn.Set(panel, "m_ConfirmLabel", new I2.Loc.LocalizedString("paint/confirm"));
 			StandIn.Set(panel, "m_DeleteLabel", new I2.Loc.LocalizedString("paint/delete"));
+			// the themes shown side by side over the buttons, letting the pointer through
+			Dialog(panel.transform, "Cancel", "RedConfirm", "GreenConfirm");
+			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(-200, -130), new Vector2(200, 0), new Vector2(180, 60), "OldTheme", "Theme", "NewTheme");
+			foreach (string theme in new[] { "OldTheme", "Theme", "NewTheme" })
+				panel.transform.Find(theme).gameObject.AddComponent<Image>().raycastTarget = false;
 			return panel;
 		}
 
@@ -526,11 +583,10 @@ namespace Lorbetor.Host
 			StandIn.Set(pages, "m_NextButton", next);
 			StandIn.Set(pages, "m_NextButtonSounds", next.gameObject.AddComponent<ButtonSounds>());
 			StandIn.Set(pages, "m_PrevButton", UI<Button>(controls.transform, "Prev"));
-			foreach (RectTransform control in controls.transform)
-			{
-				control.sizeDelta = new Vector2(120, 40);
-				control.anchoredPosition = new Vector2(control.name == "Prev" ? -140 : control.name == "Next" ? 140 : 0, 0);
-			}
+			// the page text in the middle, the previous and next buttons at the ends, however wide the list
+			Line(controls.transform, new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(50, 36), "PageText");
+			Line(controls.transform, new Vector2(0, 0.5f), new Vector2(35, 0), Vector2.zero, new Vector2(66, 36), "Prev");
+			Line(controls.transform, new Vector2(1, 0.5f), new Vector2(-35, 0), Vector2.zero, new Vector2(66, 36), "Next");
 			return pages;
 		}
 
