@@ -17,7 +17,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
-		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
+		/// notes side by side along its top left, the console toggle, the main menu button and the platform switch on the top bar's right, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
 		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
@@ -74,6 +74,7 @@ namespace Lorbetor.Host
 				}
 			}
 			LayOutDesktopControls(inUI);
+			Menu.PlatformSwitch(inUI.transform, new Vector2(1, 1), new Vector2(-900, -DesktopBarHeight * 0.5f));
 			PointerTargets(inUI.transform);
 			// the bottom bar's blocker and the camera gizmo's view take the pointer themselves
 			inUI.bottomBar.transform.Find("RaycastBlocker").GetComponent<Graphic>().raycastTarget = true;
