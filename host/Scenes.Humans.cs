@@ -38,16 +38,17 @@ namespace Lorbetor.Host
 			StandIn.Set(destructible, "m_DestroyedObj", pieces);
 			destructible.breakLimit = 5;
 
+			// the bed and the goal reach into the build zone's corner and edge (it spans 6 each way), so a robot can be built in them
 			GameObject keepOut = HumanLevelEntity("KeepOut", "HumanPark/KeepOut");
-			keepOut.transform.position = new Vector3(-10, 0, -10);
+			keepOut.transform.position = new Vector3(-8, 0, -8);
 			BoxCollider bed = keepOut.AddComponent<BoxCollider>();
 			bed.isTrigger = true;
-			bed.size = new Vector3(6, 2, 6);
+			bed.size = new Vector3(8, 2, 8);
 			keepOut.AddComponent<RSRobotTriggerVolume>();
 
 			// the park's objective: a robot brought to the goal completes it (its rule table in Resources/RuleTables/HumanPark/Goal)
 			GameObject goal = HumanLevelEntity("Goal", "HumanPark/Goal");
-			goal.transform.position = new Vector3(0, 0, 30);
+			goal.transform.position = new Vector3(0, 0, 6);
 			BoxCollider goalZone = goal.AddComponent<BoxCollider>();
 			goalZone.isTrigger = true;
 			goalZone.size = new Vector3(4, 2, 4);
