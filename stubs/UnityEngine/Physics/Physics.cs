@@ -119,6 +119,7 @@ namespace UnityEngine
 
 		static private HashSet<Contact> s_Touching = new HashSet<Contact>();
 		static private HashSet<Object> s_MadeLive = new HashSet<Object>();
+		static private HashSet<Object> s_MadeDynamic = new HashSet<Object>();
 		static private Dictionary<Rigidbody, Vector3> s_Positions = new Dictionary<Rigidbody, Vector3>();
 
 		/// <summary>Two colliders that meet, with the bodies they belonged to then (a collider moved to another body is a new shape to PhysX), and whether they collide (neither is a trigger).</summary>
@@ -137,6 +138,9 @@ namespace UnityEngine
 		/// <summary>A collider enabled or activated, or a body made dynamic or whose detectCollisions is turned on: its pairs that meet at the next fixed step start then, even those that met before.</summary>
 		static internal void MadeLive(Object inColliderOrBody) { s_MadeLive.Add(inColliderOrBody); }
 
+		/// <summary>A body made dynamic: PhysX filters its pairs again, so those that met before are lost (exit) and found (enter) at the next fixed step.</summary>
+		static internal void MadeDynamic(Rigidbody inBody) { MadeLive(inBody); s_MadeDynamic.Add(inBody); }
+
 		static private bool Detects(Rigidbody inBody) { return !inBody || inBody.detectCollisions; }
 
 		/// <summary>
@@ -148,8 +152,9 @@ namespace UnityEngine
 		/// </summary>
 		static internal void StepTriggers()
 		{
-			HashSet<Object> madeLive = s_MadeLive;
+			HashSet<Object> madeLive = s_MadeLive, madeDynamic = s_MadeDynamic;
 			s_MadeLive = new HashSet<Object>();
+			s_MadeDynamic = new HashSet<Object>();
 			List<Collider> colliders = new List<Collider>();
 			foreach (Collider collider in Queried(AllLayers, QueryTriggerInteraction.Collide))
 				if (Detects(collider.attachedRigidbody))
@@ -172,7 +177,12 @@ namespace UnityEngine
 				}
 			}
 			foreach (Contact pair in touching)
-				Send(pair, s_Touching.Contains(pair) && !pair.MadeLiveIn(madeLive) ? "Stay" : "Enter");
+			{
+				bool was = s_Touching.Contains(pair);
+				if (was && pair.MadeLiveIn(madeDynamic))
+					Send(pair, "Exit");
+				Send(pair, was && !pair.MadeLiveIn(madeLive) ? "Stay" : "Enter");
+			}
 			foreach (Contact pair in s_Touching)
 				if (!touching.Contains(pair) && pair.Lasts)
 					Send(pair, "Exit");
@@ -259,6 +269,7 @@ namespace UnityEngine
 		{
 			s_Touching.Clear();
 			s_MadeLive.Clear();
+			s_MadeDynamic.Clear();
 			s_Positions.Clear();
 		}
 

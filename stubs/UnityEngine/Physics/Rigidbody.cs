@@ -20,14 +20,14 @@ namespace UnityEngine
 		public float angularDrag { get; set; } = 0.05f;
 		public float mass { get { return m_Mass; } set { m_Mass = Math.Max(value, 1e-7f); } }
 		public bool useGravity { get; set; } = true;
-		/// <summary>A body made dynamic again starts its contacts over at the next fixed step (PhysX re-reports the pairs of an actor whose kinematic flag turns off).</summary>
+		/// <summary>A body made dynamic again starts its contacts over at the next fixed step (PhysX filters the pairs of an actor whose kinematic flag turns off again: those that met are lost, then found).</summary>
 		public bool isKinematic
 		{
 			get { return m_IsKinematic; }
 			set
 			{
 				if (!value && m_IsKinematic)
-					Physics.MadeLive(this);
+					Physics.MadeDynamic(this);
 				m_IsKinematic = value;
 			}
 		}
