@@ -1,4 +1,5 @@
 using System;
+using BeauCast;
 using BeauRoutine;
 using UnityEngine;
 
@@ -19,6 +20,12 @@ namespace Lorbetor
 
         private bool m_IsFloating;
         private bool m_FollowHand = true;
+        private bool m_HeldUntilLive;
+
+        /// <summary>
+        /// If Play has begun and live mode has not (between LiveModeWillChangePre and LiveModeChangedPost).
+        /// </summary>
+        static private bool s_StartingLive;
 
         /// <summary>
         /// Called when floating changes.
@@ -49,9 +56,12 @@ namespace Lorbetor
                 if (m_IsFloating != value)
                 {
                     m_IsFloating = value;
+                    // a body made live as Play begins is held still until live mode has begun, as a LiveRigidbody waits for Play:
+                    // the level's volumes listen from then on, and meet it as it is made dynamic
+                    m_HeldUntilLive = !value && s_StartingLive;
                     Rigidbody body = rigidbody;
                     if (body)
-                        body.isKinematic = value;
+                        body.isKinematic = value || m_HeldUntilLive;
                     if (onFloatingChanged != null)
                         onFloatingChanged(this);
                 }
@@ -79,6 +89,21 @@ namespace Lorbetor
                 m_Rigidbody = GetComponent<Rigidbody>();
             if (ReferenceEquals(m_Interactable, null))
                 m_Interactable = GetComponent<Interactable>();
+            Messenger.Require(this)
+                .Register<bool>(Playspace.Message.LiveModeWillChangePre, (inLive) => s_StartingLive = inLive)
+                .Register<bool>(Playspace.Message.LiveModeChangedPost, OnLiveModeChangedPost);
+        }
+
+        private void OnLiveModeChangedPost(bool inLive)
+        {
+            s_StartingLive = false;
+            if (m_HeldUntilLive)
+            {
+                m_HeldUntilLive = false;
+                Rigidbody body = rigidbody;
+                if (body && !m_IsFloating)
+                    body.isKinematic = false;
+            }
         }
 
         private void OnDisable()

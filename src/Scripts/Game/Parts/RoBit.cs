@@ -8,7 +8,7 @@ namespace Lorbetor
 {
     /// <summary>
     /// One rigid body of a live robot: the parts held together by fixed joints, simulated as a single body.
-    /// Moving joints between RoBits become live ConfigurableJoints.
+    /// Moving joints between RoBits become live ConfigurableJoints. In the pool it floats (kinematic); Init makes it dynamic.
     /// </summary>
     [RequireComponent(typeof(Throwable), typeof(RigidbodyMass))]
     public class RoBit : MonoBehaviour, IPooledObject<RoBit>
@@ -301,6 +301,7 @@ namespace Lorbetor
         void IPooledObject<RoBit>.OnConstruct(IPool<RoBit> inPool)
         {
             isRecycled = true;
+            throwable.isFloating = true;
         }
 
         void IPooledObject<RoBit>.OnDestruct()
@@ -347,6 +348,7 @@ namespace Lorbetor
             colliderCount = 0;
             robot = null;
             isRecycled = true;
+            throwable.isFloating = true;
         }
 
         #endregion // IPooledObject<RoBit>
