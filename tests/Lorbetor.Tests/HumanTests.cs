@@ -290,6 +290,19 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void ClawPlacedOnTheGoalBeforePlayCompletesTheObjectiveAtPlayAndAlexClapsThenDances()
+		{
+			HumanAdultController alex = HumanRun.Park("Alex");
+			BuildRun.Place("Claw", GameObject.Find("Goal").transform.position + new Vector3(0, 0.5f, -1));
+			Assert.False(HumanRun.Entity<RSBoolObjective>("ReachGoal").IsComplete());
+
+			HumanRun.SetLive(true);
+			Assert.True(HumanRun.Entity<RSBoolObjective>("ReachGoal").IsComplete());
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Clapping, 60);
+			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Dance, 60 * 5);
+		}
+
+		[Fact]
 		public void OnStageBillieCountsDownInHerSpeechBubbleAndSitsDownOnTheBench()
 		{
 			HumanRun.Stage("Alex");
