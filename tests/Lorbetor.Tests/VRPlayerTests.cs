@@ -151,10 +151,10 @@ namespace Lorbetor.Tests
 		{
 			VRHand hand = VRRun.Sandbox();
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
-			InventoryRun.SelectCategory(parts, "Gadgets");
+			PlayerRun.Click(parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Gadgets").gameObject);
 			for (int page = 0; page < 5 && !InventoryRun.Shown(parts).Contains("RecordCam"); page++)
 			{
-				ChallengeRun.Click(parts.transform.Find("Pages/Controls/Next").GetComponent<UnityEngine.UI.Button>());
+				PlayerRun.Click(parts.transform.Find("Pages/Controls/Next").gameObject);
 				StandIn.Step();
 			}
 
