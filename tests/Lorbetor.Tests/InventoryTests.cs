@@ -75,8 +75,10 @@ namespace Lorbetor.Tests
 			SelectCategory(ui, "Structure");
 			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(hat.metadata));
 			SelectCategory(ui, "Cosmetics");
-			StandIn.Step();
-			Assert.False(hat.transform.Find("Badge/New").gameObject.activeSelf);
+			GameObject seen = hat.transform.Find("Badge/New").gameObject;
+			// the badge hides with its animation, a frame or two after the page shows the hat
+			GameRun.StepUntil(() => !seen.activeSelf, 10);
+			Assert.False(seen.activeSelf);
 		}
 	
 		[Fact]

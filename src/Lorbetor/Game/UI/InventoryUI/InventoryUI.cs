@@ -265,9 +265,9 @@ namespace Lorbetor {
                 m_Pages.count = 1;
             }
             m_Pages.pageIndex = 0;
-            OnPageOpen(0);
             m_PageToButtons.Clear();
             m_ItemView.Reload();
+            OnPageOpen(0);
         }
 
         #region IItemViewSource
