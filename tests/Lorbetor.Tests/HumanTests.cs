@@ -208,6 +208,12 @@ namespace Lorbetor.Tests
 		{
 			HumanAdultController alex = HumanRun.Stage("Alex");
 			HumanAdultController billie = GameObject.Find("Billie").GetComponent<HumanAdultController>();
+			// their talk takes a turn every two seconds from the stage's start (each turn has Alex look at Billie anew); going
+			// live starts the talk rule, whose shutdown has Billie look for the robot 1.5 s later: the player watches a turn,
+			// then a second more, and goes live, so the next turn comes before the shutdown
+			int looks = alex.Controllers.gazeController.states.Count();
+			GameRun.StepUntil(() => alex.Controllers.gazeController.states.Count() > looks, 60 * 3);
+			StandIn.Step(60);
 			HumanRun.SetLive(true);
 
 			GameRun.StepUntil(() => alex.Controllers.gazeController.currentTarget.target == billie.IOBehaviours.body.rigidbodies.headRb.transform, 60 * 6);
