@@ -17,7 +17,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
-		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
+		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
 		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
@@ -70,6 +70,9 @@ namespace Lorbetor.Host
 						break;
 					case "CameraGizmo":
 						Corner(rect, new Vector2(1, 1), new Vector2(-400, -DesktopBarHeight - 60));
+						break;
+					case "PlatformSwitch":
+						Menu.PlatformSwitch(inUI.transform, new Vector2(1, 1), new Vector2(-880, -DesktopBarHeight * 0.5f));
 						break;
 				}
 			}
