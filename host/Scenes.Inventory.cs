@@ -478,9 +478,11 @@ namespace Lorbetor.Host
 			StandIn.Set(button, "m_LockedIcon", locked);
 			StandIn.Set(button, "m_Tooltip", go.AddComponent<Tooltip>());
 			StandIn.Set(button, "m_CategoryListUI", categories);
+			// the transmitter's badge in the button's top right corner, clear of its middle (the badge's tooltip takes the press)
 			Image transmitter = UI<Image>(go.transform, "Transmitter");
+			Place(transmitter.transform, Vector2.one, new Vector2(-24, -24), new Vector2(40, 40));
 			StandIn.Set(button, "m_TransmitterBackground", transmitter);
-			StandIn.Set(button, "m_TransmitterIcon", UI<Image>(transmitter.transform, "Icon"));
+			StandIn.Set(button, "m_TransmitterIcon", Fill(UI<Image>(transmitter.transform, "Icon").transform).GetComponent<Image>());
 			StandIn.Set(button, "m_TransmitterTooltip", transmitter.gameObject.AddComponent<Tooltip>());
 			BadgeNode node = UI<BadgeNode>(go.transform, "Badge");
 			StandIn.Set(node, "m_OptionalNewBadge", Badge(node.transform, "New"));
