@@ -116,8 +116,14 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = BuildRun.Workshop();
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			Robot robot = BuildRun.Drag(new GameObject("Hand").AddComponent<Hand>(), BuildRun.Spawn("Block", new Vector3(2, 1, 0)), 0, block, 1);
+			Robot robot = BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
 			BuildJoint joint = Assert.Single(robot.buildJoints);
+			// a click on the empty view lets go of the dragged part's selection
+			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(0, 250);
+			StandIn.Step();
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			BuildRun.LetGo();
 			Robot.EditMask edits = 0;
 			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
 			manager.jointSelection.Set(new[] { joint });
@@ -145,29 +151,25 @@ namespace Lorbetor.Tests
 		public void BuildZoneMarksARobotOutOfItsBoundsAndKeepsItFromGoingLive()
 		{
 			BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			BuildZone zone = Playspace.activeBuildZone;
 			Part part = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Assert.True(zone.inBounds);
 
-			part.attachThrowable.ForceAttach(hand);
-			hand.transform.position += new Vector3(9, 0, 0);
+			BuildRun.Grab(part);
+			BuildRun.MoveHeld(new Vector3(0, 0, 9));
 			StandIn.Step(20);
 			Assert.False(zone.inBounds);
 			Assert.True(part.highlightable.isInvalid);
 
-			hand.DetachObject(part.robot.gameObject);
-			StandIn.Step(5);
+			BuildRun.LetGo();
 			Assert.False(zone.inBounds);
-			Object.FindObjectOfType<SetLiveMode>().SetMode(true);
+			ChallengeRun.Click(PlayerManager.desktopPlayer.UI.bottomBar.playButton.selectable);
 			StandIn.Step(20);
 			Assert.False(Playspace.liveMode);
 
-			part.attachThrowable.ForceAttach(hand);
-			hand.transform.position -= new Vector3(9, 0, 0);
-			StandIn.Step(2);
-			hand.DetachObject(part.robot.gameObject);
-			StandIn.Step(5);
+			BuildRun.Grab(part);
+			BuildRun.MoveHeld(new Vector3(0, 0, -9));
+			BuildRun.LetGo();
 			Assert.True(zone.inBounds);
 			Assert.False(part.highlightable.isInvalid);
 		}
@@ -260,17 +262,15 @@ namespace Lorbetor.Tests
 		public void NoSnapWhereThePreviewOverlapsTheOtherRobot()
 		{
 			RobotManager manager = BuildRun.Workshop();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			// an L of three blocks: a beam laid along the front of its first block reaches into the third
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			Part left = BuildRun.Spawn("Block", new Vector3(-2, 1, 0));
-			BuildRun.Drag(hand, left, 0, block, 1);
-			Robot robot = BuildRun.Drag(hand, BuildRun.Spawn("Block", new Vector3(-2, 1, 2)), 5, left, 4);
-			Part beam = BuildRun.Spawn("Beam", new Vector3(3, 1, 3));
-			SnapPreview preview = BuildRun.Bring(hand, beam, 4, block, 4);
+			Part left = BuildRun.Place("Block", new Vector3(-0.5f, 1, 3));
+			BuildRun.Drag(left, 0, block, 1);
+			Robot robot = BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 5, left, 4);
+			Part beam = BuildRun.Place("Beam", new Vector3(0, 1, 3));
+			SnapPreview preview = BuildRun.Bring(beam, 4, block, 4);
 			Assert.True(preview.isColliding);
-			hand.DetachObject(beam.robot.gameObject);
-			StandIn.Step(5);
+			BuildRun.LetGo();
 
 			// let go, it joins the build robot unjoined
 			Assert.Same(robot, Assert.Single(manager.robots));
