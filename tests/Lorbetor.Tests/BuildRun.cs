@@ -103,6 +103,18 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 		}
 
+		/// <summary>
+		/// The wheel turned while the grab tool drags: what it drags moves along the drag's depth axis (the world axis nearest
+		/// the view) by the given distance, in steps of its robot's scale.
+		/// </summary>
+		static public void MoveHeldDeeper(float inBy)
+		{
+			Input.mouseScrollDelta = new Vector2(0, inBy / 4);
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
+			StandIn.Step(2);
+		}
+
 		/// <summary>The mouse lets go of what the grab tool drags.</summary>
 		static public void LetGo()
 		{

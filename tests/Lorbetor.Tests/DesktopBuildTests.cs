@@ -197,15 +197,15 @@ namespace Lorbetor.Tests
 			RobotManager manager = RobotManager.I;
 			DesktopUI screen = PlayerManager.desktopPlayer.UI;
 			// a part let go in the trash can beside the build zone is trashed
-			Part canned = BuildRun.Spawn("Block", new Vector3(3, 1, 0));
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			canned.attachThrowable.ForceAttach(hand);
-			hand.transform.position += Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().transform.position - canned.transform.position;
-			StandIn.Step(2);
-			hand.DetachObject(canned.robot.gameObject);
+			Part canned = BuildRun.Place("Block", new Vector3(3, 1, 0));
+			BuildRun.Grab(canned);
+			Vector3 can = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().transform.position;
+			BuildRun.MoveHeld(can - canned.transform.position);
+			BuildRun.MoveHeldDeeper((can - canned.transform.position).x);
+			BuildRun.LetGo();
 			StandIn.Step(40);
 			Assert.Null(canned.robot);
-			Part kept = InventoryRun.PlacePart(ui, "Beam");
+			Part kept = BuildRun.Place("Beam", new Vector3(0, 1, 0));
 
 			// the tool bar's trash button deletes the selected part
 			manager.partSelection.Set(kept);
