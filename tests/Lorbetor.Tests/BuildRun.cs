@@ -63,8 +63,8 @@ namespace Lorbetor.Tests
 
 		/// <summary>
 		/// The grab tool's drag of a part onto another with the mouse: pressed over the held part, moved to bring its zone
-		/// onto the target's zone (the drag keeps the part's depth along the world axis nearest the view), let go once the
-		/// snap shows: the robots snap together.
+		/// onto the target's zone (the drag keeps the part's depth along the world axis nearest the view, which the wheel
+		/// changes), let go once the snap shows: the robots snap together.
 		/// </summary>
 		static public Robot Drag(Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
 		{
@@ -81,7 +81,10 @@ namespace Lorbetor.Tests
 		{
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
 			Grab(inHeld);
-			MoveHeld(target.cachedTransform.position - held.cachedTransform.position);
+			Vector3 move = target.cachedTransform.position - held.cachedTransform.position, inPlane = move;
+			inPlane[DepthAxis()] = 0;
+			MoveHeld(inPlane);
+			MoveHeldDeeper(move);
 			PlayerRun.TouchZones(held, target);
 			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
 			return ghosted.previewActive ? ghosted.GetPreview() : null;
@@ -95,24 +98,47 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		/// <summary>The mouse, its button down, moves the desktop hand (and what it drags) by the given offset in the drag's plane.</summary>
+		/// <summary>
+		/// The mouse, its button down, moves the desktop hand (and what it drags) by the given offset in the drag's plane:
+		/// moved again while the hand is short of the point (as the view follows the build).
+		/// </summary>
 		static public void MoveHeld(Vector3 inBy)
 		{
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Input.mousePosition = PlayerRun.OnScreen(player, player.hand.transform.position + inBy);
-			StandIn.Step(2);
+			Vector3 to = player.hand.transform.position + inBy;
+			for (int i = 0; i < 4 && (i == 0 || Vector3.Distance(player.hand.transform.position, to) > 0.01f); i++)
+			{
+				Input.mousePosition = PlayerRun.OnScreen(player, to);
+				StandIn.Step(2);
+			}
 		}
 
 		/// <summary>
 		/// The wheel turned while the grab tool drags: what it drags moves along the drag's depth axis (the world axis nearest
-		/// the view) by the given distance, in steps of its robot's scale.
+		/// the view) by that axis' part of the given offset, in steps of its robot's scale. The wheel zooms the view too:
+		/// the mouse then goes back over where the hand was.
 		/// </summary>
-		static public void MoveHeldDeeper(float inBy)
+		static public void MoveHeldDeeper(Vector3 inBy)
 		{
-			Input.mouseScrollDelta = new Vector2(0, inBy / 4);
+			int axis = DepthAxis();
+			Transform hand = PlayerManager.desktopPlayer.hand.transform;
+			Vector3 at = hand.position;
+			Input.mouseScrollDelta = new Vector2(0, inBy[axis] * Mathf.Sign(PlayerManager.desktopPlayer.cameraController.transform.forward[axis]) / 4);
 			StandIn.Step();
 			Input.mouseScrollDelta = Vector2.zero;
 			StandIn.Step(2);
+			MoveHeld(at - hand.position);
+		}
+
+		/// <summary>The drag's depth axis: the world axis nearest the view (the first of equals).</summary>
+		static private int DepthAxis()
+		{
+			Vector3 look = PlayerManager.desktopPlayer.cameraController.transform.forward;
+			int axis = 0;
+			for (int i = 1; i < 3; i++)
+				if (Mathf.Abs(look[i]) > Mathf.Abs(look[axis]))
+					axis = i;
+			return axis;
 		}
 
 		/// <summary>The mouse lets go of what the grab tool drags.</summary>

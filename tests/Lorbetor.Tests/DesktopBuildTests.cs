@@ -201,7 +201,7 @@ namespace Lorbetor.Tests
 			BuildRun.Grab(canned);
 			Vector3 can = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().transform.position;
 			BuildRun.MoveHeld(can - canned.transform.position);
-			BuildRun.MoveHeldDeeper((can - canned.transform.position).x);
+			BuildRun.MoveHeldDeeper(can - canned.transform.position);
 			BuildRun.LetGo();
 			StandIn.Step(40);
 			Assert.Null(canned.robot);

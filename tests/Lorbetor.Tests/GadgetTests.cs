@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Lorbetor.Tests.BuildRun;
 using static Lorbetor.Tests.InventoryRun;
 
 namespace Lorbetor.Tests
@@ -12,27 +13,30 @@ namespace Lorbetor.Tests
 		public void EachPartIsTakenFromItsCategorySnappedOntoARobotAndResized()
 		{
 			PartsUI ui = LoadSandbox();
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			var categories = new (string, string[])[] {
 				("Structure", new[] { "Ramp" }), ("Cosmetics", new[] { "FaceScreen" }), ("Motion", new[] { "Gear", "RackGear" }),
 				("Control", new[] { "Cockpit" }), ("Gadgets", new[] { "Laser", "Vacuum", "Attractor", "CameraScreen" }), ("Sensors", new[] { "ForceSensor" }) };
+			int n = 0;
 			foreach ((string category, string[] ids) in categories)
-			{
-				SelectCategory(ui, category);
 				foreach (string id in ids)
 				{
-					if (!Shown(ui).Contains(id))
+					Edit(Field(ui, "Search"), "");
+					SelectCategory(ui, category);
+					for (int page = 0; page < 3 && !Shown(ui).Contains(id); page++)
+					{
 						ChallengeRun.Click(ui.transform.Find("Pages/Controls/Next").GetComponent<UnityEngine.UI.Button>());
-					Part part = PlacePart(ui, id);
-					Part block = BuildRun.Spawn("Block", new Vector3(-6 * RobotManager.I.robots.Count, 1, -6));
+						StandIn.Step(3);
+					}
+					// the part carried from its button to a spot of its own, a block from the search dragged onto its first face
+					Vector3 at = new Vector3(-3 + 3 * (n % 3), 1, -3 + 3 * (n++ / 3));
+					Part part = DragFromInventory(Button(ui, id), () => PlayerRun.Carry(PlayerManager.desktopPlayer, at), PlayerRun.OnScreen(PlayerManager.desktopPlayer, at));
+					Part block = BuildRun.Place("Block", part.transform.position + new Vector3(0, 0, 2));
 					Vector3 face = part.snapZones[0].cachedTransform.forward;
 					int facing = System.Array.FindIndex(block.snapZones, (z) => Vector3.Dot(z.cachedTransform.forward, face) < -0.9f);
-					Robot robot = BuildRun.Drag(hand, block, facing, part, 0);
+					Robot robot = BuildRun.Drag(block, facing, part, 0);
 					Assert.Same(robot, block.robot);
 					Assert.Contains(robot.buildJoints, (j) => j.IsPartConnected(part) && j.IsPartConnected(block));
-					robot.transform.position += new Vector3(0, 0, 6 * RobotManager.I.robots.Count);
 				}
-			}
 
 			Part ramp = RobotManager.I.robots.SelectMany((r) => r.parts).First((p) => p is Ramp);
 			Assert.Equal(new Vector3Int(2, 3, 1), RobotTests.Resize(ramp, new Vector3Int(2, 3, 1)));
