@@ -17,14 +17,13 @@ namespace Lorbetor.Tests
 		static private Robot BuildRobot(out Part outMotor, out Part outBeam)
 		{
 			RobotManager manager = RobotManager.I;
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			Part block = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part motor = BuildRun.Spawn("DCMotor", new Vector3(2, 1, 0));
-			Part side = BuildRun.Spawn("Block", new Vector3(-2, 1, 0));
-			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 3, 0));
-			BuildRun.Snap(hand, motor, 1, block, 0);
-			BuildRun.Snap(hand, side, 0, block, 1);
-			Robot robot = BuildRun.Snap(hand, beam, 2, block, 2);
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Part motor = BuildRun.Place("DCMotor", new Vector3(2, 1, 2), "dc motor");
+			Part side = BuildRun.Place("Block", new Vector3(-2, 1, 2));
+			Part beam = BuildRun.Place("Beam", new Vector3(0, 3, 2));
+			BuildRun.Drag(motor, 1, block, 0);
+			BuildRun.Drag(side, 0, block, 1);
+			Robot robot = BuildRun.Drag(beam, 2, block, 2);
 
 			manager.partSelection.Set(new[] { block, motor });
 			manager.partSelection.Group();
@@ -48,7 +47,7 @@ namespace Lorbetor.Tests
 			Assert.True(browser.gameObject.activeInHierarchy);
 			Assert.False(BuildRun.Find<Button>(browser, "Save").interactable);
 			BuildRun.SaveAs(browser, "Rover");
-			BuildRun.Drag(new GameObject("Hand").AddComponent<Hand>(), BuildRun.Spawn("Beam", new Vector3(-3, 1, 0)), 1, block, 1);
+			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-3, 1, 2)), 1, block, 1);
 			BuildRun.SaveAs(browser, "Ant");
 			BuildRun.Click(browser, "Clear");
 			Assert.Equal(new[] { "Ant", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
