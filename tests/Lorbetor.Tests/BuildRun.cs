@@ -62,6 +62,17 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
+		/// A part taken from the inventory (searched for by its id or the given text) to a free spot above and behind the
+		/// target, and dragged with its zone onto the target's zone; returns it.
+		/// </summary>
+		static public Part Attach(Part inTarget, int inTargetZone, string inPartId, int inPartZone, string inSearch = null)
+		{
+			Part part = Place(inPartId, inTarget.transform.position + new Vector3(0, 3, 3), inSearch);
+			Drag(part, inPartZone, inTarget, inTargetZone);
+			return part;
+		}
+
+		/// <summary>
 		/// The grab tool's drag of a part onto another with the mouse: pressed over the held part, moved to bring its zone
 		/// onto the target's zone (the drag keeps the part's depth along the world axis nearest the view, which the wheel
 		/// changes), let go once the snap shows: the robots snap together.
@@ -146,6 +157,16 @@ namespace Lorbetor.Tests
 		{
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(3);
+		}
+
+		/// <summary>A click with the grab tool on the empty view above the middle: the selection is let go.</summary>
+		static public void ClickAway()
+		{
+			Input.mousePosition = ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(0, 250);
+			StandIn.Step();
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			LetGo();
 		}
 
 		/// <summary>

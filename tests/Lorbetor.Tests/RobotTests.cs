@@ -118,12 +118,7 @@ namespace Lorbetor.Tests
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Robot robot = BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
 			BuildJoint joint = Assert.Single(robot.buildJoints);
-			// a click on the empty view lets go of the dragged part's selection
-			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(0, 250);
-			StandIn.Step();
-			StandIn.PressKey(KeyCode.Mouse0);
-			StandIn.Step(2);
-			BuildRun.LetGo();
+			BuildRun.ClickAway();
 			Robot.EditMask edits = 0;
 			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
 			manager.jointSelection.Set(new[] { joint });

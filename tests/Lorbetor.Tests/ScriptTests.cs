@@ -12,13 +12,11 @@ namespace Lorbetor.Tests
 		/// <summary>A motor turning a wheel, with a microcontroller and an accelerometer welded on.</summary>
 		static private Robot BuildScriptedCar(out Part outMicrocontroller, out Part outMotor, out Part outSensor)
 		{
-			outMotor = LiveRig.Spawn("DCMotor", Vector3.zero);
-			Robot robot = LiveRig.Snap(outMotor, 0, LiveRig.Spawn("Block", Vector3.right), 1, JointType.Motor, JointRelationship.Perpendicular);
-			outMicrocontroller = LiveRig.Spawn("Microcontroller", Vector3.up);
-			LiveRig.Snap(outMotor, 2, outMicrocontroller, 3, JointType.Weld, JointRelationship.Side);
-			outSensor = LiveRig.Spawn("Accelerometer", Vector3.forward);
-			LiveRig.Snap(outMotor, 4, outSensor, 0, JointType.Weld, JointRelationship.Side);
-			ScriptRig.PutDown(outMotor);
+			outMotor = BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor");
+			BuildRun.Attach(outMotor, 0, "Block", 1);
+			outMicrocontroller = BuildRun.Attach(outMotor, 2, "Microcontroller", 3);
+			outSensor = BuildRun.Attach(outMotor, 4, "Accelerometer", 0);
+			BuildRun.ClickAway();
 			return outMotor.robot;
 		}
 
@@ -71,17 +69,13 @@ while not lorbetor.is_quitting():
 			}
 		}
 
-		/// <summary>A robot of the given microcontrollers, welded in a row and put down: the robot being built.</summary>
+		/// <summary>A robot of the given microcontrollers, taken from the inventory and welded in a row.</summary>
 		static private Part[] BuildBrains(int inCount)
 		{
 			Part[] micros = new Part[inCount];
 			for (int i = 0; i < inCount; i++)
-			{
-				micros[i] = LiveRig.Spawn("Microcontroller", Vector3.right * i);
-				if (i > 0)
-					LiveRig.Snap(micros[i - 1], 0, micros[i], 1, JointType.Weld, JointRelationship.Side);
-			}
-			ScriptRig.PutDown(micros[0]);
+				micros[i] = i == 0 ? BuildRun.Place("Microcontroller", new Vector3(0, 1, 0)) : BuildRun.Attach(micros[i - 1], 0, "Microcontroller", 1);
+			BuildRun.ClickAway();
 			return micros;
 		}
 
@@ -218,10 +212,10 @@ while not lorbetor.is_quitting():
 		public void ControllableAssignedToAPortIsLinkedToTheMicrocontroller()
 		{
 			LiveRig.OpenSandbox();
-			Part micro = LiveRig.Spawn("Microcontroller", Vector3.up);
-			Part motor = LiveRig.Spawn("DCMotor", Vector3.zero);
-			Robot robot = LiveRig.Snap(motor, 2, micro, 3, JointType.Weld, JointRelationship.Side);
-			ScriptRig.PutDown(motor);
+			Part motor = BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor");
+			Part micro = BuildRun.Attach(motor, 2, "Microcontroller", 3);
+			BuildRun.ClickAway();
+			Robot robot = motor.robot;
 			Transform port = ScriptRig.AssignPort(ScriptRig.ShowProperties(micro), 0, motor);
 
 			Assert.True(robot.TryGetPartLink(micro.runtimeId, out var links));
