@@ -10,11 +10,10 @@ namespace Lorbetor.Tests
 		/// <summary>A battery welded to a motor whose shaft turns a wheel.</summary>
 		static private Robot BuildCar(out Part outBattery, out Part outMotor, out Part outWheel)
 		{
-			outMotor = LiveRig.Spawn("DCMotor", Vector3.zero);
-			outWheel = LiveRig.Spawn("Block", Vector3.right);
-			outBattery = LiveRig.Spawn("Battery", Vector3.left);
-			LiveRig.Snap(outMotor, 0, outWheel, 1, JointType.Motor, JointRelationship.Perpendicular);
-			return LiveRig.Snap(outMotor, 1, outBattery, 1, JointType.Weld, JointRelationship.Side);
+			outMotor = BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor");
+			outWheel = BuildRun.Attach(outMotor, 0, "Block", 1);
+			outBattery = BuildRun.Attach(outMotor, 4, "Battery", 1);
+			return outMotor.robot;
 		}
 
 		[Fact]
@@ -222,7 +221,7 @@ namespace Lorbetor.Tests
 		public void KeyClosesClawOnABallAndOpensIt()
 		{
 			LiveRig.OpenSandbox();
-			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(3, 1, -3));
+			MultiPart claw = (MultiPart) BuildRun.Place("Claw", new Vector3(3, 1, -3));
 			Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
 			ball.gameObject.AddComponent<SphereCollider>().radius = 0.1f;
 			ball.transform.position = new Vector3(3, 1, -2.8f);
@@ -250,7 +249,7 @@ namespace Lorbetor.Tests
 		public void KeyDrivesPistonOutAndHoldsIt()
 		{
 			LiveRig.OpenSandbox();
-			MultiPart piston = (MultiPart) LiveRig.Spawn("Piston", Vector3.zero);
+			MultiPart piston = (MultiPart) BuildRun.Place("Piston", new Vector3(0, 1, 0));
 			LiveRig.Bind(KeyCode.P, 0, piston);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
@@ -274,8 +273,8 @@ namespace Lorbetor.Tests
 		/// </summary>
 		static private void Watch(Part inBody, int inSnap, params Part[] inSensors)
 		{
-			Part micro = Weld(inBody, inSnap, "Microcontroller", 4);
-			ScriptRig.PutDown(inBody);
+			Part micro = BuildRun.Attach(inBody, inSnap, "Microcontroller", 4);
+			BuildRun.ClickAway();
 			PropertyScriptHub hub = ScriptRig.ShowProperties(micro);
 			for (int i = 0; i < inSensors.Length; i++)
 				ScriptRig.AssignPort(hub, i, inSensors[i]);
@@ -338,7 +337,7 @@ namespace Lorbetor.Tests
 			LiveRig.OpenSandbox();
 			try
 			{
-				MultiPart sensor = (MultiPart) LiveRig.Spawn("TouchSensor", Vector3.zero);
+				MultiPart sensor = (MultiPart) BuildRun.Place("TouchSensor", new Vector3(0, 1, 0), "touch sensor");
 				Watch(sensor, 0, sensor);
 				ScriptRig.SetLive(true);
 				var touch = Readouts(sensor);
@@ -410,7 +409,7 @@ namespace Lorbetor.Tests
 		public void LiveInputListNamesTheBoundActionsAndTheBatteryMeterRunsDown()
 		{
 			DesktopUI screen = LiveRig.OpenSandbox();
-			Part bubbles = Weld(LiveRig.Spawn("Battery", Vector3.zero), 2, "BubbleMachine", 1);
+			Part bubbles = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(0, 1, 0)), 0, "BubbleMachine", 1, "bubble machine");
 			TransmitterAction action = LiveRig.Bind(KeyCode.B, 3, bubbles);
 			GameSettings.properties.requireBatteries.Value = true;
 			try
