@@ -16,10 +16,9 @@ namespace Lorbetor.Tests
 		static private IDictionary<string, object> SensorBeforePlate(Color inPlateColor, out Part outPlate)
 		{
 			PropsRun.Open();
-			Part battery = LiveRig.Spawn("Battery", new Vector3(0, 1, 0));
-			Part sensor = LiveRig.Spawn("ColorSensor", new Vector3(0, 1, 1));
-			LiveRig.Snap(battery, 5, sensor, 0, JointType.Weld, JointRelationship.Side);
-			outPlate = LiveRig.Spawn("Plate", new Vector3(0, 1, 4));
+			Part battery = BuildRun.Place("Battery", new Vector3(0, 1, 0));
+			Part sensor = BuildRun.Attach(battery, 5, "ColorSensor", 0, "color sensor");
+			outPlate = BuildRun.Place("Plate", new Vector3(0, 1, 4));
 			Paint(outPlate, inPlateColor);
 			PropsRun.SetLive(true);
 			BeauUtil.RefCount.AcquireRef(sensor.controllable.scriptHook, 1);
@@ -44,7 +43,7 @@ namespace Lorbetor.Tests
 			StandIn.Step(6);
 			Assert.Equal(Teal, (Color) readout["color"]);
 
-			plate.robot.transform.position += Vector3.right * 5;
+			plate.roBit.transform.position += Vector3.right * 5;
 			StandIn.Step(6);
 			// nothing is drawn ahead of it now: its camera sees the clear target
 			Assert.Equal(Color.clear, (Color) readout["color"]);

@@ -242,9 +242,8 @@ namespace Lorbetor.Tests
 		public void HumanNearARobotsPropellerSweats()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			Part motor = LiveRig.Spawn("DCMotor", new Vector3(3, 1, -3));
-			Part propeller = LiveRig.Spawn("Propeller", new Vector3(5, 1, -3));
-			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
+			Part motor = BuildRun.Place("DCMotor", new Vector3(3, 1, -3), "dc motor");
+			BuildRun.Attach(motor, 0, "Propeller", 0);
 			HumanRun.SetLive(true);
 
 			GameRun.StepUntil(() => alex.Controllers.faceController.currentExpression == FacialAnimationKey.NervousSweat, 60);

@@ -17,15 +17,6 @@ namespace Lorbetor.Tests
 	/// <summary>Drives the scripting objects of the sandbox's desktop screen as the player does: the microcontroller's properties, the console, the prompts.</summary>
 	static public class ScriptRig
 	{
-		/// <summary>Picks the robot up by the given part and puts it down, as a hand does: it becomes the robot being built.</summary>
-		static public void PutDown(Part inPart)
-		{
-			Hand hand = new GameObject("Hand").AddComponent<Hand>();
-			inPart.attachThrowable.ForceAttach(hand);
-			hand.DetachObject(inPart.robot.gameObject);
-			StandIn.Step(3);
-		}
-
 		/// <summary>
 		/// Opens the properties tab with its toggle in the tab bar and picks the microcontroller in its list of parts:
 		/// returns the script hub control that shows its script and ports.

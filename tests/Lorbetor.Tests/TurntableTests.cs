@@ -16,7 +16,7 @@ namespace Lorbetor.Tests
 			ShowChallenges();
 			PlayToBuildPhase(FirstDelivery);
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			Robot robot = LiveRig.Snap(block, 1, LiveRig.Spawn("Battery", new Vector3(1, 1, 0)), 1, JointType.Weld, JointRelationship.Side);
+			Robot robot = BuildRun.Drag(BuildRun.Place("Battery", new Vector3(-1, 1, 3)), 1, block, 1);
 			Assert.Same(robot, RobotManager.I.buildRobot);
 			Vector3 offset = robot.transform.InverseTransformPoint(robot.parts[1].transform.position) - robot.transform.InverseTransformPoint(robot.parts[0].transform.position);
 
