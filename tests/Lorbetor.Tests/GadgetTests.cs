@@ -132,9 +132,7 @@ namespace Lorbetor.Tests
 			PropsRun.Open();
 			Rigidbody vase = PropsRun.Find<Vacuumable>("Vase/Full").GetComponent<Rigidbody>();
 			Vector3 home = vase.position;
-			Part battery = LiveRig.Spawn("Battery", new Vector3(-2, 3, 0));
-			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(0, 3, 0));
-			LiveRig.Snap(battery, 1, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			Part vacuum = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(-2, 3, 0)), 1, "Vacuum", 0);
 			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
 			PropsRun.SetLive(true);
 			LiveRig.TurnOnKeyboard();

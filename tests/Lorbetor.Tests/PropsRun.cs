@@ -17,7 +17,7 @@ namespace Lorbetor.Tests
 		static public Part OpenLiveWithBlock()
 		{
 			Open();
-			Part block = LiveRig.Spawn("Block", Vector3.zero);
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			SetLive(true);
 			return block;
 		}

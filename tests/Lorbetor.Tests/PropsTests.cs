@@ -12,8 +12,7 @@ namespace Lorbetor.Tests
 		public void ValuableBrokenByTheRobotSwapsToPiecesCountsDamagesAndComesBackWhole()
 		{
 			PropsRun.Open();
-			Part wheel = LiveRig.Spawn("Block", new Vector3(1, 0, 0));
-			LiveRig.Snap(LiveRig.Spawn("DCMotor", Vector3.zero), 0, wheel, 1, JointType.Motor, JointRelationship.Perpendicular);
+			Part wheel = BuildRun.Attach(BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor"), 0, "Block", 1);
 			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase");
 			GameObject full = vase.transform.Find("Full").gameObject;
 			GameObject pieces = vase.transform.Find("Pieces").gameObject;
@@ -253,9 +252,7 @@ namespace Lorbetor.Tests
 		public void VacuumOnTheRobotSwallowsTheVaseProp()
 		{
 			PropsRun.Open();
-			Part battery = LiveRig.Spawn("Battery", new Vector3(-4, 3, -2));
-			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(-2, 3, -2));
-			LiveRig.Snap(battery, 1, vacuum, 0, JointType.Weld, JointRelationship.Side);
+			Part vacuum = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(-4, 3, -2)), 1, "Vacuum", 0);
 			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
 			PropsRun.SetLive(true);
 			LiveRig.TurnOnKeyboard();
