@@ -51,16 +51,6 @@ namespace Lorbetor.Tests
 			return DragFromInventory(InventoryRun.Button(ui, inPartId), () => PlayerRun.Carry(player, inPosition), PlayerRun.OnScreen(player, inPosition));
 		}
 
-		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>
-		static public Robot Drag(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
-		{
-			RobotManager.I.TryPrepareBuildEdit();
-			Robot robot = Snap(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
-			RobotManager.I.TryCommitBuildEdit();
-			StandIn.Step(3);
-			return robot;
-		}
-
 		/// <summary>
 		/// A part taken from the inventory (searched for by its id or the given text) to a free spot above and behind the
 		/// target, and dragged with its zone onto the target's zone; returns it.
@@ -303,29 +293,6 @@ namespace Lorbetor.Tests
 			DragMouse(inBeforeRelease, inTo.Prepend(ScreenPoint(inButton)).ToArray());
 			BeauCast.Messenger.Root.Deregister(PartButton.Message.Spawn, onSpawn);
 			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
-		}
-
-		/// <summary>The hand brings the held part onto the target, as Bring does, and lets go: the robots snap together.</summary>
-		static public Robot Snap(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
-		{
-			Bring(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
-			inHand.DetachObject(inHeld.robot.gameObject);
-			StandIn.Step(3);
-			return inTarget.robot;
-		}
-
-		/// <summary>
-		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the fixed steps send the
-		/// zones' trigger messages, the snap preview shows up and its zones meet the target zone.
-		/// </summary>
-		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
-		{
-			inHeld.attachThrowable.ForceAttach(inHand);
-			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
-			inHand.transform.position += target.cachedTransform.position - held.cachedTransform.position;
-			PlayerRun.TouchZones(held, target);
-			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
-			return ghosted.previewActive ? ghosted.GetPreview() : null;
 		}
 	}
 }
