@@ -12,7 +12,7 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 0));
+			Part beam = BuildRun.Place("Beam", new Vector3(0, 1, 0));
 
 			// the rotate tool: a click on the beam selects it, and the rings show round it
 			PlayerRun.Tap(KeyCode.Alpha3);

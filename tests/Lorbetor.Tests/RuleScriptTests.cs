@@ -122,7 +122,7 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			LoadLevel();
-			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(-1, 1, -4));
+			MultiPart claw = (MultiPart) BuildRun.Place("Claw", new Vector3(-1, 1, -4));
 			PropsRun.SetLive(true);
 			GameObject bell = GameObject.Find("Bell");
 
@@ -140,7 +140,7 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			LoadLevel();
-			MultiPart claw = (MultiPart) LiveRig.Spawn("Claw", new Vector3(3, 1, -3));
+			MultiPart claw = (MultiPart) BuildRun.Place("Claw", new Vector3(3, 1, -3));
 			LiveRig.Bind(KeyCode.G, 3, claw);
 			PropsRun.SetLive(true);
 			LiveRig.TurnOnKeyboard();
