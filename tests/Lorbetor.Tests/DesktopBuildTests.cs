@@ -97,8 +97,8 @@ namespace Lorbetor.Tests
 		{
 			RobotManager manager = PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Part kept = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part erased = BuildRun.Spawn("Block", new Vector3(0, 1, 3));
+			Part kept = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Part erased = BuildRun.Place("Block", new Vector3(0, 1, 3));
 
 			PlayerRun.Tap(KeyCode.Alpha6);
 			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
@@ -115,7 +115,7 @@ namespace Lorbetor.Tests
 		{
 			PlayerRun.Workshop();
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Part beam = BuildRun.Spawn("Beam", new Vector3(0, 1, 0));
+			Part beam = BuildRun.Place("Beam", new Vector3(0, 1, 0));
 			Vector3Int size = beam.resizer.size;
 
 			// the move tool: a click selects the beam, its gizmo shows; dragging the X handle moves it along X
@@ -242,10 +242,10 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Beam", "Beam" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
 		}
 
-		/// <summary>Spawns a block and starts dragging it with the grab tool: pressed over it, the mouse moved on.</summary>
+		/// <summary>Takes a block from the inventory and starts dragging it with the grab tool: pressed over it, the mouse moved on.</summary>
 		static private Part DragNewBlock(DesktopPlayer inPlayer)
 		{
-			Part part = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
+			Part part = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			PlayerRun.Point(inPlayer, part.transform.position);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
