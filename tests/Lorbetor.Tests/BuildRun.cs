@@ -53,20 +53,21 @@ namespace Lorbetor.Tests
 			return DragFromInventory(InventoryRun.Button(ui, inPartId), () => PlayerRun.Carry(player, inPosition), PlayerRun.OnScreen(player, inPosition));
 		}
 
-		/// <summary>The desktop grab tool's drag of a part onto another: an edit recorded for undo around the snap.</summary>
-		static public Robot Drag(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
+		/// <summary>
+		/// A part taken from the inventory (searched for by its id or the given text) to a free spot above and behind the
+		/// target, and dragged with its zone onto the target's zone; returns it.
+		/// </summary>
+		static public Part Attach(Part inTarget, int inTargetZone, string inPartId, int inPartZone, string inSearch = null)
 		{
-			RobotManager.I.TryPrepareBuildEdit();
-			Robot robot = Snap(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
-			RobotManager.I.TryCommitBuildEdit();
-			StandIn.Step(3);
-			return robot;
+			Part part = Place(inPartId, inTarget.transform.position + new Vector3(0, 3, 3), inSearch);
+			Drag(part, inPartZone, inTarget, inTargetZone);
+			return part;
 		}
 
 		/// <summary>
 		/// The grab tool's drag of a part onto another with the mouse: pressed over the held part, moved to bring its zone
-		/// onto the target's zone (the drag keeps the part's depth along the world axis nearest the view), let go once the
-		/// snap shows: the robots snap together.
+		/// onto the target's zone (the drag keeps the part's depth along the world axis nearest the view, which the wheel
+		/// changes), let go once the snap shows: the robots snap together.
 		/// </summary>
 		static public Robot Drag(Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
 		{
@@ -83,7 +84,10 @@ namespace Lorbetor.Tests
 		{
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
 			Grab(inHeld);
-			MoveHeld(target.cachedTransform.position - held.cachedTransform.position);
+			Vector3 move = target.cachedTransform.position - held.cachedTransform.position, inPlane = move;
+			inPlane[DepthAxis()] = 0;
+			MoveHeld(inPlane);
+			MoveHeldDeeper(move);
 			PlayerRun.TouchZones(held, target);
 			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
 			return ghosted.previewActive ? ghosted.GetPreview() : null;
@@ -97,12 +101,47 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		/// <summary>The mouse, its button down, moves the desktop hand (and what it drags) by the given offset in the drag's plane.</summary>
+		/// <summary>
+		/// The mouse, its button down, moves the desktop hand (and what it drags) by the given offset in the drag's plane:
+		/// moved again while the hand is short of the point (as the view follows the build).
+		/// </summary>
 		static public void MoveHeld(Vector3 inBy)
 		{
 			DesktopPlayer player = PlayerManager.desktopPlayer;
-			Input.mousePosition = PlayerRun.OnScreen(player, player.hand.transform.position + inBy);
+			Vector3 to = player.hand.transform.position + inBy;
+			for (int i = 0; i < 4 && (i == 0 || Vector3.Distance(player.hand.transform.position, to) > 0.01f); i++)
+			{
+				Input.mousePosition = PlayerRun.OnScreen(player, to);
+				StandIn.Step(2);
+			}
+		}
+
+		/// <summary>
+		/// The wheel turned while the grab tool drags: what it drags moves along the drag's depth axis (the world axis nearest
+		/// the view) by that axis' part of the given offset, in steps of its robot's scale. The wheel zooms the view too:
+		/// the mouse then goes back over where the hand was.
+		/// </summary>
+		static public void MoveHeldDeeper(Vector3 inBy)
+		{
+			int axis = DepthAxis();
+			Transform hand = PlayerManager.desktopPlayer.hand.transform;
+			Vector3 at = hand.position;
+			Input.mouseScrollDelta = new Vector2(0, inBy[axis] * Mathf.Sign(PlayerManager.desktopPlayer.cameraController.transform.forward[axis]) / 4);
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
 			StandIn.Step(2);
+			MoveHeld(at - hand.position);
+		}
+
+		/// <summary>The drag's depth axis: the world axis nearest the view (the first of equals).</summary>
+		static private int DepthAxis()
+		{
+			Vector3 look = PlayerManager.desktopPlayer.cameraController.transform.forward;
+			int axis = 0;
+			for (int i = 1; i < 3; i++)
+				if (Mathf.Abs(look[i]) > Mathf.Abs(look[axis]))
+					axis = i;
+			return axis;
 		}
 
 		/// <summary>The mouse lets go of what the grab tool drags.</summary>
@@ -110,6 +149,16 @@ namespace Lorbetor.Tests
 		{
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(3);
+		}
+
+		/// <summary>A click with the grab tool on the empty view above the middle: the selection is let go.</summary>
+		static public void ClickAway()
+		{
+			Input.mousePosition = ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(0, 250);
+			StandIn.Step();
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			LetGo();
 		}
 
 		/// <summary>
@@ -255,29 +304,6 @@ namespace Lorbetor.Tests
 			DragMouse(inBeforeRelease, inTo.Prepend(ScreenPoint(inButton)).ToArray());
 			BeauCast.Messenger.Root.Deregister(PartButton.Message.Spawn, onSpawn);
 			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
-		}
-
-		/// <summary>The hand brings the held part onto the target, as Bring does, and lets go: the robots snap together.</summary>
-		static public Robot Snap(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
-		{
-			Bring(inHand, inHeld, inHeldZone, inTarget, inTargetZone);
-			inHand.DetachObject(inHeld.robot.gameObject);
-			StandIn.Step(3);
-			return inTarget.robot;
-		}
-
-		/// <summary>
-		/// The hand grabs the held part's robot and moves to bring its zone onto the target's zone: the fixed steps send the
-		/// zones' trigger messages, the snap preview shows up and its zones meet the target zone.
-		/// </summary>
-		static public SnapPreview Bring(Hand inHand, Part inHeld, int inHeldZone, Part inTarget, int inTargetZone)
-		{
-			inHeld.attachThrowable.ForceAttach(inHand);
-			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
-			inHand.transform.position += target.cachedTransform.position - held.cachedTransform.position;
-			PlayerRun.TouchZones(held, target);
-			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
-			return ghosted.previewActive ? ghosted.GetPreview() : null;
 		}
 	}
 }
