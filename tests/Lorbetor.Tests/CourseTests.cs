@@ -9,14 +9,13 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void ButtonRunsItsEventFiresTheConfettiAndCallsTheElevator()
 		{
-			PropsRun.Open();
-			PropsRun.SetLive(true);
+			Rigidbody robot = PropsRun.Body(PropsRun.OpenLiveWithBlock());
 			Course_Button button = PropsRun.Find<Course_Button>("Button");
 			ParticleSystem confetti = PropsRun.Find<Course_ConfettiCannon>("ConfettiCannon").particles;
 			Course_Elevator elevator = PropsRun.Find<Course_Elevator>("Elevator");
 			Renderer light = button.GetComponent<Renderer>();
 
-			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			PropsRun.Knock(robot, button.GetComponent<Collider>(), new Vector3(0, -2, 0));
 			StandIn.Step(30);
 			Assert.Same(button.matOn, light.sharedMaterial);
 			Assert.False(confetti.isPlaying);
@@ -26,10 +25,10 @@ namespace Lorbetor.Tests
 			Assert.Equal(1, elevator.currentFloor);
 
 			GameRun.StepUntil(() => light.sharedMaterial == button.matOff, 150);
-			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			PropsRun.Knock(robot, button.GetComponent<Collider>(), new Vector3(0, -2, 0));
 			GameRun.StepUntil(() => elevator.currentFloor == 0, 90);
 
-			PropsRun.Hit(button.gameObject, PropsRun.Ball(), Vector3.zero);
+			PropsRun.Knock(robot, button.GetComponent<Collider>(), new Vector3(0, -2, 0));
 			PropsRun.SetLive(false);
 			Assert.False(confetti.isPlaying);
 			Assert.Same(button.matOff, light.sharedMaterial);
@@ -39,19 +38,17 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void KeycardButtonTakesOnlyTheKeycard()
 		{
-			PropsRun.Open();
-			PropsRun.SetLive(true);
+			Rigidbody robot = PropsRun.Body(PropsRun.OpenLiveWithBlock());
 			Course_Button button = PropsRun.Find<Course_Button>("KeycardButton");
 			ParticleSystem confetti = PropsRun.Find<Course_ConfettiCannon>("ConfettiCannon").particles;
 
-			// neither a hit nor a body that comes into its zone presses it; the keycard does
-			Collider ball = PropsRun.Ball();
-			PropsRun.Hit(button.gameObject, ball, Vector3.zero);
-			PropsRun.Push(ball, button);
+			// neither the robot's knock nor the robot coming into its zone presses it; the keycard does
+			PropsRun.Knock(robot, button.GetComponent<Collider>(), new Vector3(0, -2, 0));
+			PropsRun.Push(robot, button);
 			StandIn.Step(90);
 			Assert.False(confetti.isPlaying);
 
-			PropsRun.PushOut(ball, button);
+			PropsRun.PushOut(robot, button);
 			PropsRun.Push(PropsRun.Find<Course_Keycard>("Keycard"), button);
 			GameRun.StepUntil(() => confetti.isPlaying, 90);
 		}

@@ -47,16 +47,22 @@ namespace Lorbetor.Tests
 			return inClaw.subparts[0].GetComponentInChildren<Collider>();
 		}
 
-		/// <summary>A loose body that can hit things.</summary>
+		/// <summary>A loose pebble that can hit things (a test-made prop: the levels have no loose stone to throw).</summary>
 		static public Collider Rock()
 		{
 			GameObject rock = GameObject.Find("Rock") ?? new GameObject("Rock");
 			if (!rock.GetComponent<Rigidbody>())
 				rock.AddComponent<Rigidbody>();
-			return rock.GetComponent<SphereCollider>() ?? rock.AddComponent<SphereCollider>();
+			SphereCollider collider = rock.GetComponent<SphereCollider>() ?? rock.AddComponent<SphereCollider>();
+			collider.radius = 0.05f;
+			return collider;
 		}
 
-		/// <summary>Something (a rock if not said) hits the body at the given speed.</summary>
+		/// <summary>
+		/// Something (a pebble if not said) hits the body at the given speed, its collision raised by hand: the stand-in human's
+		/// colliders overlap (back, pelvis, head and hands share their bounds around the back), so a real knock on the back meets
+		/// them all, and the head and feet the animation moves add their own speeds.
+		/// </summary>
 		static public void Hit(Rigidbody inBody, float inSpeed, Collider inBy = null)
 		{
 			StandIn.Raise(inBody.gameObject, "OnCollisionEnter", new Collision(inBy ?? Rock(), Vector3.forward * inSpeed, Vector3.zero));

@@ -41,7 +41,7 @@ namespace Lorbetor.Tests
 			Assert.False(alex.isPathing);
 			Assert.Same(robot, c.gazeController.currentTarget.target);
 
-			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 25, HumanRun.Palm(claw));
+			Knock(alex.IOBehaviours.body.rigidbodies.backRb, 25, HumanRun.Palm(claw));
 			StandIn.Step(60);
 			Assert.True(alex.speechBubble.transform.localScale.x > 0);
 
@@ -89,7 +89,7 @@ namespace Lorbetor.Tests
 			HumanAdultController alex = HumanRun.Park("Alex");
 			HumanRun.SetLive(true);
 
-			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.headRb, 50);
+			Knock(alex.IOBehaviours.body.rigidbodies.headRb, 50);
 			Assert.True(alex.isUnconscious);
 			Assert.True(alex.isEntirelyLimp);
 			Assert.Equal(FacialAnimationKey.Unconscious, alex.Controllers.faceController.currentExpression);
@@ -321,6 +321,13 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => billie.Controllers.legsController.currentState == LegAnimationKey.Sit, 60 * 5);
 			HumanRun.SetLive(false);
 			Assert.NotEqual(LegAnimationKey.Sit, billie.Controllers.legsController.currentState);
+		}
+
+		/// <summary>Something (a rock if not said) knocks into the body from behind at the given speed.</summary>
+		static private void Knock(Rigidbody inBody, float inSpeed, Collider inBy = null)
+		{
+			PropsRun.Knock((inBy ?? HumanRun.Rock()).attachedRigidbody, inBody.GetComponent<Collider>(), inBody.transform.forward * inSpeed);
+			StandIn.Step();
 		}
 
 		/// <summary>The live robot pushed by the given move (into a volume, onto a body).</summary>

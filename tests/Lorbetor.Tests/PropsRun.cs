@@ -73,10 +73,34 @@ namespace Lorbetor.Tests
 			return ball.AddComponent<SphereCollider>();
 		}
 
-		/// <summary>A hit on the object by the given collider, with the impulse the hit gave.</summary>
-		static public void Hit(GameObject inTarget, Collider inBy, Vector3 inImpulse)
+		/// <summary>
+		/// Knocks the body into the collider at the given velocity, as a push would: it is taken off to just beside the collider (its
+		/// collisions off on the way, so the jump meets nothing), rests there a fixed step, then moves one fixed step's way into it,
+		/// which sends the collision messages at that speed.
+		/// </summary>
+		static public void Knock(Rigidbody inBody, Collider inInto, Vector3 inVelocity)
 		{
-			StandIn.Raise(inTarget, "OnCollisionEnter", new Collision(inBy, inImpulse, inImpulse));
+			Collider[] mine = Object.FindObjectsOfType<Collider>().Where((c) => c.attachedRigidbody == inBody && !c.isTrigger).ToArray();
+			Bounds bounds = mine[0].bounds, theirs = inInto.bounds;
+			foreach (Collider collider in mine)
+				bounds.Encapsulate(collider.bounds);
+			Vector3 way = inVelocity.normalized, step = inVelocity * Time.fixedDeltaTime;
+			Vector3 axes = new Vector3(Mathf.Abs(way.x), Mathf.Abs(way.y), Mathf.Abs(way.z));
+			float reach = Vector3.Dot(axes, bounds.extents + theirs.extents) + step.magnitude / 2;
+			inBody.detectCollisions = false;
+			inBody.transform.position += theirs.center - way * reach - bounds.center;
+			FixedStep();
+			inBody.detectCollisions = true;
+			FixedStep();
+			inBody.transform.position += step;
+			FixedStep();
+		}
+
+		/// <summary>Runs frames until a fixed step has passed.</summary>
+		static private void FixedStep()
+		{
+			float from = Time.fixedTime;
+			GameRun.StepUntil(() => Time.fixedTime > from, 10);
 		}
 	}
 }

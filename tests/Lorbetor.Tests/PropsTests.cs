@@ -21,7 +21,7 @@ namespace Lorbetor.Tests
 			Assert.False(full.GetComponent<Rigidbody>().isKinematic);
 
 			full.transform.position += new Vector3(0, 0, 1);
-			PropsRun.Hit(full, wheel.colliders[0], new Vector3(0, 6, 0));
+			PropsRun.Knock(PropsRun.Body(wheel), full.GetComponent<Collider>(), new Vector3(0, -40, 0));
 			StandIn.Step(2);
 			Assert.True(RoBit.IsRobitRigidbody(wheel.colliders[0].attachedRigidbody));
 
@@ -76,22 +76,24 @@ namespace Lorbetor.Tests
 			DestructibleObject vase = PropsRun.Find<DestructibleObject>("Vase");
 			GameObject full = vase.transform.Find("Full").gameObject;
 
-			PropsRun.Hit(full, PropsRun.Ball(), new Vector3(0, 50, 0));
+			// a blade-tagged ball stands for a blade, which no part of the game carries
+			Rigidbody ball = PropsRun.Ball().attachedRigidbody, blade = PropsRun.Ball("Blade").attachedRigidbody;
+			PropsRun.Knock(ball, full.GetComponent<Collider>(), new Vector3(0, -100, 0));
 			StandIn.Step(2);
 			Assert.False(vase.isBroken);
 
 			PropsRun.SetLive(true);
-			PropsRun.Hit(full, PropsRun.Ball(), new Vector3(0, 4, 0));
+			PropsRun.Knock(ball, full.GetComponent<Collider>(), new Vector3(0, -8, 0));
 			StandIn.Step(2);
 			Assert.False(vase.isBroken);
 
 			vase.invincible = true;
-			PropsRun.Hit(full, PropsRun.Ball("Blade"), new Vector3(0, 4, 0));
+			PropsRun.Knock(blade, full.GetComponent<Collider>(), new Vector3(0, -8, 0));
 			StandIn.Step(2);
 			Assert.False(vase.isBroken);
 
 			vase.invincible = false;
-			PropsRun.Hit(full, PropsRun.Ball("Blade"), new Vector3(0, 0.6f, 0));
+			PropsRun.Knock(blade, full.GetComponent<Collider>(), new Vector3(0, -1.2f, 0));
 			StandIn.Step(2);
 			Assert.True(vase.isBroken);
 			Assert.Equal(0, PropsRun.Find<RSCounterObjective>("Breakage").CurrentCount());

@@ -105,14 +105,15 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			LoadLevel();
+			Part block = BuildRun.Place("Block", new Vector3(-1, 1, -4));
 			PropsRun.SetLive(true);
-			GameObject drum = GameObject.Find("Drum");
+			Collider drum = GameObject.Find("Drum").GetComponent<Collider>();
 
-			PropsRun.Hit(drum, PropsRun.Ball(), new Vector3(0, 1, 0));
+			PropsRun.Knock(PropsRun.Body(block), drum, new Vector3(0, -1, 0));
 			StandIn.Step();
 			Assert.Equal(0, Find<RSCounter>("Beats").CurrentValue());
 
-			PropsRun.Hit(drum, PropsRun.Ball(), new Vector3(0, 8, 0));
+			PropsRun.Knock(PropsRun.Body(block), drum, new Vector3(0, -40, 0));
 			StandIn.Step();
 			Assert.Equal(1, Find<RSCounter>("Beats").CurrentValue());
 		}
@@ -124,13 +125,14 @@ namespace Lorbetor.Tests
 			LoadLevel();
 			MultiPart claw = (MultiPart) BuildRun.Place("Claw", new Vector3(-1, 1, -4));
 			PropsRun.SetLive(true);
-			GameObject bell = GameObject.Find("Bell");
+			Collider bell = GameObject.Find("Bell").GetComponent<Collider>();
 
-			PropsRun.Hit(bell, PropsRun.Ball(), new Vector3(0, 0, 5));
+			// a test-made ball stands for a loose ball, which the level does not have
+			PropsRun.Knock(PropsRun.Ball().attachedRigidbody, bell, new Vector3(0, 0, 5));
 			StandIn.Step();
 			Assert.Equal(0, Find<RSCounter>("Rings").CurrentValue());
 
-			PropsRun.Hit(bell, HumanRun.Palm(claw), new Vector3(0, 0, 5));
+			PropsRun.Knock(HumanRun.Palm(claw).attachedRigidbody, bell, new Vector3(0, 0, 5));
 			StandIn.Step();
 			Assert.Equal(1, Find<RSCounter>("Rings").CurrentValue());
 		}
@@ -180,9 +182,10 @@ namespace Lorbetor.Tests
 		{
 			GameRun.BootToMainMenu();
 			LoadLevel();
+			Part block = BuildRun.Place("Block", new Vector3(-1, 1, -4));
 			PropsRun.SetLive(true);
 
-			PropsRun.Hit(GameObject.Find("Jar").transform.Find("Full").gameObject, PropsRun.Ball(), new Vector3(0, 8, 0));
+			PropsRun.Knock(PropsRun.Body(block), GameObject.Find("Jar").transform.Find("Full").GetComponent<Collider>(), new Vector3(0, -40, 0));
 			StandIn.Step(2);
 
 			Assert.True(Find<DestructibleObject>("Jar").isBroken);
