@@ -88,18 +88,6 @@ namespace Lorbetor.Tests
 			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.liveJoint.targetAngularVelocity.x), 3);
 		}
 	
-		/// <summary>A motor turning a wheel, with a battery and a microcontroller welded on if asked.</summary>
-		static private BuildJoint BuildAxle(Vector3 inPosition, bool inBattery, bool inMicrocontroller)
-		{
-			Part motor = LiveRig.Spawn("DCMotor", inPosition);
-			Robot robot = LiveRig.Snap(motor, 0, LiveRig.Spawn("Block", inPosition + Vector3.right), 1, JointType.Motor, JointRelationship.Perpendicular);
-			if (inBattery)
-				LiveRig.Snap(motor, 1, LiveRig.Spawn("Battery", inPosition + Vector3.left), 1, JointType.Weld, JointRelationship.Side);
-			if (inMicrocontroller)
-				LiveRig.Snap(motor, 2, LiveRig.Spawn("Microcontroller", inPosition + Vector3.up), 3, JointType.Weld, JointRelationship.Side);
-			return robot.buildJoints.First((j) => j.jointType == JointType.Motor);
-		}
-
 		[Fact]
 		public void ToggleSignalLatchesTheMotorOnUntilPressedAgain()
 		{
@@ -136,6 +124,15 @@ namespace Lorbetor.Tests
 			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
 		}
 
+		/// <summary>Goes live, holds U and returns the motor's live axle.</summary>
+		static private ConfigurableJoint Drive(Part inMotor)
+		{
+			LiveRig.SetLive(true);
+			LiveRig.TurnOnKeyboard();
+			LiveRig.Hold(KeyCode.U);
+			return inMotor.robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
+		}
+
 		[Fact]
 		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
 		{
@@ -144,23 +141,31 @@ namespace Lorbetor.Tests
 			GameSettings.properties.requireMicrocontrollers.Value = true;
 			try
 			{
-				BuildJoint full = BuildAxle(Vector3.zero, true, true);
-				BuildJoint noBattery = BuildAxle(Vector3.forward * 4, false, true);
-				BuildJoint noBrain = BuildAxle(Vector3.back * 4, true, false);
-				LiveRig.Bind(KeyCode.U, 0, full.partA);
-				LiveRig.Bind(KeyCode.I, 0, noBattery.partA);
-				LiveRig.Bind(KeyCode.O, 0, noBrain.partA);
-				LiveRig.SetLive(true);
-				LiveRig.TurnOnKeyboard();
+				// a motor turning a wheel, with a microcontroller but no battery: the motor has no force
+				Part motor = BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor");
+				BuildRun.Attach(motor, 0, "Block", 1);
+				Part brain = BuildRun.Attach(motor, 2, "Microcontroller", 3);
+				LiveRig.Bind(KeyCode.U, 0, motor);
+				Assert.Equal(0, Drive(motor).angularXDrive.maximumForce);
+				LiveRig.Release(KeyCode.U);
+				LiveRig.SetLive(false);
 
-				StandIn.PressKey(KeyCode.U);
-				StandIn.PressKey(KeyCode.I);
-				LiveRig.Hold(KeyCode.O);
+				// with a battery welded on (from the inventory tab, which going live closed), it turns with its force
+				InventoryRun.OpenTab("InventoryTab");
+				BuildRun.Attach(motor, 4, "Battery", 1);
+				ConfigurableJoint axle = Drive(motor);
+				Assert.NotEqual(0, axle.targetAngularVelocity.x);
+				Assert.Equal(500, axle.angularXDrive.maximumForce);
+				LiveRig.Release(KeyCode.U);
+				LiveRig.SetLive(false);
 
-				Assert.NotEqual(0, full.liveJoint.targetAngularVelocity.x);
-				Assert.Equal(500, full.liveJoint.angularXDrive.maximumForce);
-				Assert.Equal(0, noBattery.liveJoint.angularXDrive.maximumForce);
-				Assert.Equal(Vector3.zero, noBrain.liveJoint.targetAngularVelocity);
+				// with the microcontroller deleted, no signal turns it
+				BuildRun.Grab(brain);
+				BuildRun.LetGo();
+				PlayerRun.Tap(KeyCode.Delete);
+				StandIn.Step();
+				Assert.Equal(3, motor.robot.parts.Count);
+				Assert.Equal(Vector3.zero, Drive(motor).targetAngularVelocity);
 			}
 			finally
 			{
