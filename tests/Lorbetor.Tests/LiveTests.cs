@@ -174,25 +174,22 @@ namespace Lorbetor.Tests
 			}
 		}
 	
-		/// <summary>A new part welded by its given snap zone onto the given snap zone of the body, on that side of it.</summary>
-		static private Part Weld(Part inBody, int inBodySnap, string inPartId, int inPartSnap)
+		/// <summary>A part from the inventory (found by its id or the given search text) welded by its given snap zone onto the given snap zone of the body.</summary>
+		static private Part Weld(Part inBody, int inBodySnap, string inPartId, int inPartSnap, string inSearch = null)
 		{
-			Part part = LiveRig.Spawn(inPartId, inBody.snapZones[inBodySnap].transform.position * 2 - inBody.transform.position);
-			LiveRig.Snap(inBody, inBodySnap, part, inPartSnap, JointType.Weld, JointRelationship.Side);
-			return part;
+			return BuildRun.Attach(inBody, inBodySnap, inPartId, inPartSnap, inSearch);
 		}
 
 		[Fact]
 		public void KeysDriveLightTurretBubblesAndPropeller()
 		{
 			LiveRig.OpenSandbox();
-			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
 			Part led = Weld(body, 3, "LED", 3);
 			Part turret = Weld(body, 5, "Turret", 0);
-			Part bubbles = Weld(body, 2, "BubbleMachine", 1);
-			Part motor = Weld(body, 1, "DCMotor", 1);
-			Part propeller = LiveRig.Spawn("Propeller", Vector3.right * 2);
-			LiveRig.Snap(motor, 0, propeller, 0, JointType.Motor, JointRelationship.Perpendicular);
+			Part bubbles = Weld(body, 0, "BubbleMachine", 0, "bubble");
+			Part motor = Weld(body, 1, "DCMotor", 1, "dc motor");
+			Part propeller = BuildRun.Attach(motor, 0, "Propeller", 0);
 			LiveRig.Bind(KeyCode.L, 3, led);
 			LiveRig.Bind(KeyCode.F, 3, turret);
 			LiveRig.Bind(KeyCode.B, 3, bubbles);
@@ -299,8 +296,8 @@ namespace Lorbetor.Tests
 			LiveRig.OpenSandbox();
 			try
 			{
-				Part body = LiveRig.Spawn("Battery", Vector3.zero);
-				Part eye = Weld(body, 5, "DistanceSensor", 0);
+				Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
+				Part eye = Weld(body, 5, "DistanceSensor", 0, "distance");
 				Part gyro = Weld(body, 3, "Gyroscope", 0);
 				Part accel = Weld(body, 0, "Accelerometer", 0);
 				Part imu = Weld(body, 1, "IMU", 0);
@@ -368,9 +365,9 @@ namespace Lorbetor.Tests
 		public void KeysBoundInTheControlsTabDriveTheirPartsAndARepickedKeyDrivesItsPart()
 		{
 			LiveRig.OpenSandbox();
-			Part body = LiveRig.Spawn("Battery", Vector3.zero);
+			Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
 			Part led = Weld(body, 3, "LED", 3);
-			Part bubbles = Weld(body, 2, "BubbleMachine", 1);
+			Part bubbles = Weld(body, 0, "BubbleMachine", 0, "bubble");
 			TransmitterAction light = LiveRig.Bind(KeyCode.L, 3, led);
 			TransmitterAction blow = LiveRig.Bind(KeyCode.B, 3, bubbles);
 
