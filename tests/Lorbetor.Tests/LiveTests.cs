@@ -174,6 +174,17 @@ namespace Lorbetor.Tests
 			}
 		}
 	
+		/// <summary>
+		/// A new part snapped in code onto the body (kept for the sensors test: its four sensors have only a backward zone, and
+		/// the battery's free faces would need them turned about the vertical, which the desktop drag did not do there).
+		/// </summary>
+		static private Part SnapOn(Part inBody, int inBodySnap, string inPartId, int inPartSnap)
+		{
+			Part part = LiveRig.Spawn(inPartId, inBody.snapZones[inBodySnap].transform.position * 2 - inBody.transform.position);
+			LiveRig.Snap(inBody, inBodySnap, part, inPartSnap, JointType.Weld, JointRelationship.Side);
+			return part;
+		}
+
 		/// <summary>A part from the inventory (found by its id or the given search text) welded by its given snap zone onto the given snap zone of the body.</summary>
 		static private Part Weld(Part inBody, int inBodySnap, string inPartId, int inPartSnap, string inSearch = null)
 		{
@@ -296,11 +307,11 @@ namespace Lorbetor.Tests
 			LiveRig.OpenSandbox();
 			try
 			{
-				Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
-				Part eye = Weld(body, 5, "DistanceSensor", 0, "distance");
-				Part gyro = Weld(body, 3, "Gyroscope", 0);
-				Part accel = Weld(body, 0, "Accelerometer", 0);
-				Part imu = Weld(body, 1, "IMU", 0);
+				Part body = LiveRig.Spawn("Battery", Vector3.zero);
+				Part eye = SnapOn(body, 5, "DistanceSensor", 0);
+				Part gyro = SnapOn(body, 3, "Gyroscope", 0);
+				Part accel = SnapOn(body, 0, "Accelerometer", 0);
+				Part imu = SnapOn(body, 1, "IMU", 0);
 				Robot robot = body.robot;
 				BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
 				wall.transform.position = new Vector3(0, 0, 4);
