@@ -78,7 +78,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(FacialAnimationKey.RandomAwkward, c.faceController.currentExpression);
 			Assert.True(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
 
-			StandIn.Raise(Object.FindObjectOfType<DestructibleObjectDetector>().gameObject, "OnCollisionEnter", new Collision(HumanRun.Palm(claw), Vector3.forward * 20, Vector3.forward * 20));
+			PropsRun.Knock(HumanRun.Palm(claw).attachedRigidbody, Object.FindObjectOfType<DestructibleObjectDetector>().GetComponent<Collider>(), new Vector3(0, -60, 0));
 			GameRun.StepUntil(() => c.faceController.currentExpression == FacialAnimationKey.RandomShocked, 60);
 			Assert.Equal("Pieces", c.gazeController.currentTarget.target.name);
 		}
