@@ -105,8 +105,8 @@ namespace Lorbetor.Tests
 		public void LiveTwoGearsWhoseTeethMeetMeshAndStayMeshedAsTheyTurn()
 		{
 			LiveRig.OpenSandbox();
-			Part left = BuildRun.Place("Gear", new Vector3(0, 4, 0));
-			Part right = BuildRun.Place("Gear", new Vector3(1.08f, 4, 0));
+			Part left = LiveRig.Spawn("Gear", new Vector3(0, 4, 0));
+			Part right = LiveRig.Spawn("Gear", new Vector3(1.08f, 4, 0));
 			LiveRig.SetLive(true);
 			Rigidbody[] bodies = { left.currentRigidbody, right.currentRigidbody };
 			ConfigurableJoint mesh = Assert.Single(bodies.SelectMany((b) => b.GetComponents<ConfigurableJoint>()));
