@@ -13,9 +13,10 @@ namespace Lorbetor.Tests
 			DesktopPlayer player = PlayerManager.desktopPlayer;
 			DesktopHand hand = player.hand;
 			Camera cam = player.cameraController.camera;
-			Part fixedPart = BuildRun.Spawn("Block", new Vector3(0, 1, 0));
-			Part held = BuildRun.Spawn("Block", new Vector3(0, 1, 3));
-			Robot heldRobot = held.robot;
+			Part fixedPart = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Part held = BuildRun.Place("Block", new Vector3(0, 1, 3));
+			BuildRun.ClickAway();
+			Assert.False(held.isSelected);
 
 			// the mouse over the part: the hand hovers it (what the hover raycast finds); a click selects it
 			PlayerRun.Point(player, held.transform.position);
@@ -23,11 +24,13 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.True(held.isSelected);
 
-			// dragging brings its back face onto the other part's front face
+			// dragging takes it off the build robot in a robot of its own and brings its back face onto the other part's front face
 			Vector3 move = fixedPart.snapZones[4].cachedTransform.position - held.snapZones[5].cachedTransform.position;
 			Vector3 handStart = hand.transform.position;
 			Input.mousePosition = cam.WorldToScreenPoint(handStart + move);
 			StandIn.Step(2);
+			Robot heldRobot = held.robot;
+			Assert.NotSame(fixedPart.robot, heldRobot);
 			Assert.Same(heldRobot.gameObject, hand.currentAttachedObject);
 			Assert.True(Vector3.Distance(fixedPart.snapZones[4].cachedTransform.position, held.snapZones[5].cachedTransform.position) < 0.01f);
 
