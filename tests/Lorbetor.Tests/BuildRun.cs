@@ -174,7 +174,6 @@ namespace Lorbetor.Tests
 			{
 				BuildJoint joint = manager.jointSelection.objects[0];
 				PlayerRun.Tap(KeyCode.Alpha5);
-				manager.jointSelection.Set(new[] { joint });
 				RightClick(joint.interactable);
 			}
 			else
@@ -304,6 +303,26 @@ namespace Lorbetor.Tests
 			DragMouse(inBeforeRelease, inTo.Prepend(ScreenPoint(inButton)).ToArray());
 			BeauCast.Messenger.Root.Deregister(PartButton.Message.Spawn, onSpawn);
 			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
+		}
+
+		/// <summary>
+		/// Selects the parts as the player does with the grab tool: a click on the first selects it alone, clicks on the
+		/// others with Shift held add them to the selection.
+		/// </summary>
+		static public void Select(params Part[] inParts)
+		{
+			for (int i = 0; i < inParts.Length; i++)
+			{
+				if (i == 1)
+					StandIn.PressKey(KeyCode.LeftShift);
+				Grab(inParts[i]);
+				LetGo();
+			}
+			if (inParts.Length > 1)
+			{
+				StandIn.ReleaseKey(KeyCode.LeftShift);
+				StandIn.Step();
+			}
 		}
 	}
 }

@@ -16,9 +16,16 @@ namespace Lorbetor.Tests
 			Part top = BuildRun.Place("Block", new Vector3(0, 3, 3));
 			BuildRun.Drag(side, 0, block, 1);
 			Robot robot = BuildRun.Drag(top, 3, block, 2);
-			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
+			// a transmitter added with the controls tab's add pop-up, then back to the inventory
+			ControlsTabUI controls = PlayerManager.desktopPlayer.UI.controlsUI;
+			TransmitterCategoryListPopUp add = controls.transform.parent.GetComponentInChildren<TransmitterCategoryListPopUp>();
+			LiveRig.OpenTab(controls);
+			LiveRig.Click(add.transform.Find("Open"));
+			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Left).button);
+			Assert.Single(manager.transmitterManager.transmitters);
+			InventoryRun.OpenTab("InventoryTab");
 
-			manager.partSelection.Set(new[] { side });
+			BuildRun.Select(side);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
 
 			Assert.Equal(new[] { block, top }, robot.parts);
@@ -64,7 +71,7 @@ namespace Lorbetor.Tests
 			Assert.True(redone.transform.localPosition - block.transform.localPosition == new Vector3(-1, 0, 0));
 			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(redone));
 
-			manager.partSelection.Set(new[] { redone });
+			BuildRun.Select(redone);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
 			Assert.Single(robot.parts);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
@@ -81,7 +88,7 @@ namespace Lorbetor.Tests
 			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-1, 1, 3)), 1, block, 1);
 			Part beam = robot.parts[1];
 
-			manager.partSelection.Set(new[] { beam });
+			BuildRun.Select(beam);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Copy);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Paste);
 
@@ -95,20 +102,12 @@ namespace Lorbetor.Tests
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Undo);
 			Assert.Equal(2, robot.parts.Count);
 
-			manager.partSelection.Set(new[] { beam });
-			manager.DuplicateSelection();
+			// the duplicate key
+			BuildRun.Select(beam);
+			PlayerRun.Tap(KeyCode.D);
 			StandIn.Step(10);
 			Assert.Equal(new[] { "Block", "Beam", "Beam" }, robot.parts.Select((p) => p.metadata.id));
 			Assert.True(robot.parts[2].transform.localPosition == beam.transform.localPosition);
-		}
-
-		/// <summary>The joint tool's hot keys: the next or previous type for the selected joints, as one recorded edit.</summary>
-		static private void ShiftJointTypes(bool inNext)
-		{
-			RobotManager.I.TryPrepareBuildEdit();
-			RobotManager.I.jointSelection.ShiftJointTypes(inNext);
-			RobotManager.I.TryCommitBuildEdit();
-			StandIn.Step(3);
 		}
 
 		[Fact]
@@ -121,15 +120,19 @@ namespace Lorbetor.Tests
 			BuildRun.ClickAway();
 			Robot.EditMask edits = 0;
 			BeauCast.Messenger.Root.Register<RobotManager.Message.EditArgs>(RobotManager.Message.RobotEdited, (args) => edits |= args.edits);
-			manager.jointSelection.Set(new[] { joint });
+			// the joint tool: a click on the joint selects it; its keys move it on to the next or previous type
+			PlayerRun.Tap(KeyCode.Alpha5);
+			PlayerRun.Point(PlayerManager.desktopPlayer, joint.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.True(joint.isSelected);
 
-			ShiftJointTypes(true);
+			PlayerRun.Tap(KeyCode.E);
 			Assert.Equal(JointType.Wheel, joint.jointType);
 			Assert.Equal(JointType.Wheel, robot.GetData(null).joints[0].jointType);
 			Assert.True((edits & Robot.EditMask.Joints) != 0);
 
-			ShiftJointTypes(false);
-			ShiftJointTypes(false);
+			PlayerRun.Tap(KeyCode.Q);
+			PlayerRun.Tap(KeyCode.Q);
 			Assert.Equal(JointType.Hatch, robot.GetData(null).joints[0].jointType);
 
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.Clear);
@@ -180,41 +183,57 @@ namespace Lorbetor.Tests
 			Robot robot = BuildRun.Drag(c, 3, a, 2);
 
 			// selecting a grouped part selects its group
-			manager.partSelection.Set(new[] { a, b });
-			Assert.True(a.isSelected && a.highlightable.isSelected && !c.isSelected);
+			BuildRun.Select(a, b);
+			Assert.True(a.isSelected && a.highlightable.isSelected && b.isSelected && !c.isSelected);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.GroupSelection);
 			Assert.Equal(2, Assert.Single(robot.groups).parts.Count);
-			manager.partSelection.Set(new[] { a });
+			BuildRun.ClickAway();
+			BuildRun.Select(a);
 			Assert.Equal(2, manager.partSelection.count);
 			Assert.True(b.isSelected);
 			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.UngroupSelection);
 			Assert.Empty(robot.groups);
 			Assert.Null(a.group);
 
-			// the selected part comes off in a robot of its own, its joint broken
-			manager.partSelection.Set(new[] { c });
-			bool split = false;
-			Robot off = manager.partSelection.BuildSelectionRobot(ref split);
+			// dragged, the part comes off in a robot of its own, its joint broken
+			BuildRun.Grab(c);
+			BuildRun.MoveHeld(new Vector3(0, 0, 3));
+			Robot off = c.robot;
 			Assert.NotSame(robot, off);
 			Assert.Equal(new[] { c }, off.parts);
 			Assert.Equal(new[] { a, b }, robot.parts);
 			Assert.True(Assert.Single(robot.buildJoints).IsPartConnected(b));
+			// let go away from the others, it joins the build robot unjoined
+			BuildRun.LetGo();
+			Assert.Same(robot, c.robot);
+			Assert.Single(robot.buildJoints);
 
-			// the clone of a selection is a new robot in the hand, with the selection's joint
-			manager.partSelection.Set(new[] { a, b });
-			Robot clone = manager.partSelection.CloneSelectionAsync(out Part first);
-			first.attachThrowable.ForceAttach(PlayerManager.desktopPlayer.hand);
-			StandIn.Step(5);
-			Assert.True(clone.isHeld);
-			Assert.Equal(new[] { "Block", "Block" }, clone.parts.Select((p) => p.metadata.id));
-			Assert.Single(clone.buildJoints);
-			Assert.Equal(clone.parts, manager.partSelection.objects);
-			Assert.Equal(2, robot.parts.Count);
+			// the duplicate key copies the selection, with its joint, into the build robot, and selects the copy
+			BuildRun.Select(a, b);
+			PlayerRun.Tap(KeyCode.D);
+			StandIn.Step(10);
+			Part[] copy = manager.partSelection.objects.ToArray();
+			Assert.Equal(new[] { "Block", "Block" }, copy.Select((p) => p.metadata.id));
+			Assert.Empty(copy.Intersect(new[] { a, b, c }));
+			Assert.Equal(5, robot.parts.Count);
+			Assert.Contains(robot.buildJoints, (j) => j.IsPartConnected(copy[0]) && j.IsPartConnected(copy[1]));
 
-			// a turned robot squares up to the world axes about a part
-			robot.transform.rotation = Quaternion.Euler(0, 30, 10);
-			robot.AlignToWorldAxes(a);
-			Assert.True(Quaternion.Angle(Quaternion.identity, a.transform.rotation) < 0.01f);
+			// turned freely with the rotate tool's ring (Shift held), the copy squares up to the world axes with the align key
+			DesktopPlayer player = PlayerManager.desktopPlayer;
+			PlayerRun.Tap(KeyCode.Alpha3);
+			Transform ring = TransformGizmo.I.transform.Find("Rotate/Y");
+			Vector3 center = TransformGizmo.I.transform.position;
+			float side = ring.lossyScale.x * Mathf.Sqrt(0.5f);
+			Vector3 from = center + new Vector3(-side, 0, -side), to = center + new Vector3(0, 0, -side * Mathf.Sqrt(2));
+			PlayerRun.Point(player, from);
+			Assert.Same(ring.gameObject, player.hand.hoveringInteractable.gameObject);
+			StandIn.PressKey(KeyCode.LeftShift);
+			PlayerRun.Drag(PlayerRun.OnScreen(player, from), PlayerRun.OnScreen(player, to), 4);
+			StandIn.ReleaseKey(KeyCode.LeftShift);
+			float turned = Quaternion.Angle(Quaternion.identity, copy[1].transform.rotation);
+			Assert.True(turned > 10 && turned < 80, turned.ToString());
+			PlayerRun.Tap(KeyCode.J);
+			Assert.True(Quaternion.Angle(Quaternion.identity, copy[1].transform.rotation) < 0.01f);
 		}
 
 		/// <summary>A resize tool's drag: the part asked to take a size, as one recorded edit.</summary>
