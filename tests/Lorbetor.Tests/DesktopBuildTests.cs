@@ -211,7 +211,7 @@ namespace Lorbetor.Tests
 			Part kept = BuildRun.Place("Beam", new Vector3(0, 1, 0));
 
 			// the tool bar's trash button deletes the selected part
-			manager.partSelection.Set(kept);
+			BuildRun.Select(kept);
 			BuildRun.Click(screen.bottomBar.toolbar, "Trash");
 			Assert.Empty(manager.robots);
 

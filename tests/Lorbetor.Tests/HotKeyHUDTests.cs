@@ -31,8 +31,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Select all", "Orbit the camera" }, Tips());
 
 			Part a = BuildRun.Place("Block", new Vector3(0, 1, 0));
-			RobotManager.I.partSelection.Set(new[] { a });
-			StandIn.Step();
+			BuildRun.Select(a);
 			Assert.Equal(new[] { "Delete", "Orbit the camera" }, Tips());
 
 			Tool(DesktopTool.ToolType.Paint);

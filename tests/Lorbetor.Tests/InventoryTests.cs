@@ -109,7 +109,7 @@ namespace Lorbetor.Tests
 			Assert.False(ui.gameObject.activeInHierarchy);
 			Press(themes, "NewTheme");
 			PickColor(themes.Find("PrimaryColor"), Color.green);
-			RobotManager.I.partSelection.Set(plate);
+			BuildRun.Select(plate);
 			Press(themes, "ApplyThemeToSelection");
 			Assert.Equal(RobotManager.I.paintThemeManager.userPaintThemes[0].themeGuid, plate.paintThemeId);
 			Assert.Equal(Color.green, plate.material.GetColor(1));
@@ -203,7 +203,7 @@ namespace Lorbetor.Tests
 			PickColor(themes.Find("PrimaryColor"), Color.green);
 			PaintTheme theme = RobotManager.I.paintThemeManager.userPaintThemes[0];
 
-			RobotManager.I.partSelection.Set(block);
+			BuildRun.Select(block);
 			Press(themes, "ApplyThemeToSelection");
 			Assert.Equal(theme.themeGuid, block.paintThemeId);
 			Assert.Equal(Color.green, block.material.GetColor(1));
@@ -281,11 +281,12 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Equal("2.0", mass.text);
 
-			// with the paint tool on and the block selected, the select button goes back to the grab tool and selects
+			// with the block selected and then the paint tool on, the select button goes back to the grab tool and selects
 			// the parts that carry the heavy material: no part carries one
+			BuildRun.Select(block);
 			PlayerRun.Tap(KeyCode.Alpha7);
 			Assert.IsType<PaintTool>(PlayerManager.desktopPlayer.tool);
-			RobotManager.I.partSelection.Set(block);
+			Assert.True(block.isSelected);
 			Press(materials, "SelectPartsWithMaterial");
 			Assert.IsType<GrabTool>(PlayerManager.desktopPlayer.tool);
 			Assert.Empty(RobotManager.I.partSelection.objects);
