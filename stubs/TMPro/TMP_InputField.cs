@@ -132,7 +132,7 @@ namespace TMPro
 		}
 	}
 
-	public class TMP_Dropdown : Selectable
+	public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
 	{
 		[Serializable]
 		public class OptionData
@@ -189,8 +189,50 @@ namespace TMPro
 			m_Value = 0;
 		}
 
-		/// <summary>The option list is not drawn off the engine: showing and hiding it change nothing.</summary>
-		public void Show() { }
-		public void Hide() { }
+		private GameObject m_List;
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left)
+				Show();
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData) { Show(); }
+
+		/// <summary>
+		/// Opens the option list: a row per option below the dropdown, each of its size, laid over the rest of its canvas;
+		/// the row picked sets the value and closes the list.
+		/// </summary>
+		public void Show()
+		{
+			if (m_List != null || !IsActive() || !IsInteractable())
+				return;
+			Vector2 size = ((RectTransform) transform).rect.size;
+			m_List = new GameObject("Dropdown List", typeof(RectTransform));
+			m_List.transform.SetParent(transform, false);
+			((RectTransform) m_List.transform).sizeDelta = Vector2.zero;
+			for (int i = 0; i < m_Options.Count; i++)
+			{
+				GameObject row = new GameObject("Item " + i + ": " + m_Options[i].text, typeof(RectTransform));
+				RectTransform rect = (RectTransform) row.transform;
+				rect.SetParent(m_List.transform, false);
+				rect.sizeDelta = size;
+				rect.anchoredPosition = new Vector2(0, -(i + 1) * size.y);
+				row.AddComponent<Image>();
+				Toggle toggle = row.AddComponent<Toggle>();
+				toggle.SetIsOnWithoutNotify(i == m_Value);
+				int index = i;
+				toggle.onValueChanged.AddListener((on) => { value = index; Hide(); });
+			}
+			Canvas[] canvases = GetComponentsInParent<Canvas>();
+			m_List.transform.SetParent(canvases[canvases.Length - 1].transform, true);
+		}
+
+		public void Hide()
+		{
+			if (m_List != null)
+				Destroy(m_List);
+			m_List = null;
+		}
 	}
 }

@@ -55,6 +55,15 @@ namespace Lorbetor.Tests
 			Press(inKey);
 		}
 
+		/// <summary>Opens the dropdown with a click and clicks the row of the option in its list.</summary>
+		static public void Choose(TMP_Dropdown inDropdown, int inOption)
+		{
+			Click(inDropdown);
+			StandIn.Step();
+			Click(GameObject.Find("Dropdown List").transform.GetChild(inOption).GetComponent<Toggle>());
+			StandIn.Step();
+		}
+
 		static public string KeyLabel(Transform inRow)
 		{
 			return inRow.Find("PickerLabel").GetComponent<TextMeshProUGUI>().text;
@@ -80,7 +89,7 @@ namespace Lorbetor.Tests
 			Slide(OptionsRun.Slider("m_SoundSlider"), 0.25f);
 			Slide(OptionsRun.Slider("m_MusicSlider"), 0.5f);
 			Assert.Equal(0.5f, MenuMusic().GetOutputVolume());
-			OptionsRun.Control<TMP_Dropdown>(typeof(GameplaySettingsUI), "m_LanguageDropdown").value = 1;
+			OptionsRun.Choose(OptionsRun.Control<TMP_Dropdown>(typeof(GameplaySettingsUI), "m_LanguageDropdown"), 1);
 			Assert.True(OptionsRun.Control<TMP_Text>(typeof(GameplaySettingsUI), "m_RestartNeededText").gameObject.activeSelf);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
 
@@ -185,7 +194,7 @@ namespace Lorbetor.Tests
 			TMP_Dropdown shadows = OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ShadowsDropdown");
 			Slide(OptionsRun.Slider("m_SoundSlider"), 0.25f);
 			Click(tooltipGuides);
-			shadows.value = 1;
+			OptionsRun.Choose(shadows, 1);
 
 			Button resetAudio = OptionsRun.Control<Button>(typeof(AudioSettingsUI), "m_ResetButton");
 			Assert.Equal("Reset", resetAudio.GetComponentInChildren<TextMeshProUGUI>().text);
