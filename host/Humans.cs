@@ -48,13 +48,15 @@ namespace Lorbetor.Host
 			HumanBody body = bodyGO.AddComponent<HumanBody>();
 			HumanBodyRigidbodies bodies = new HumanBodyRigidbodies();
 			HumanBodyColliders colliders = new HumanBodyColliders();
-			bodies.pelvisRb = Limb<BoxCollider>(bodyGO, "Pelvis", new Vector3(0, 1f, 0), ImpactMeterLocation.Spine, out colliders.pelvisCol);
-			bodies.backRb = Limb<CapsuleCollider>(bodyGO, "Back", new Vector3(0, 1.4f, 0), ImpactMeterLocation.Spine, out colliders.backCol);
-			bodies.headRb = Limb<SphereCollider>(bodyGO, "Head", new Vector3(0, 1.8f, 0), ImpactMeterLocation.Head, out colliders.headCol);
-			bodies.footLeftRb = Limb<BoxCollider>(bodyGO, "FootL", new Vector3(-0.15f, 0.1f, 0), ImpactMeterLocation.Feet, out colliders.footLeftCol);
-			bodies.footRightRb = Limb<BoxCollider>(bodyGO, "FootR", new Vector3(0.15f, 0.1f, 0), ImpactMeterLocation.Feet, out colliders.footRightCol);
-			Rigidbody handLRb = Limb<SphereCollider>(bodyGO, "HandL", new Vector3(-0.4f, 1.1f, 0), ImpactMeterLocation.Hand, out colliders.handLeftCol);
-			Rigidbody handRRb = Limb<SphereCollider>(bodyGO, "HandR", new Vector3(0.4f, 1.1f, 0), ImpactMeterLocation.Hand, out colliders.handRightCol);
+			// each limb's collider lies around its own bone and meets its neighbours only at their joints (the pelvis's top is the
+			// back's bottom, the back's top the neck under the head), as the editor's ragdoll sizes them
+			bodies.pelvisRb = Limb<BoxCollider>(bodyGO, "Pelvis", new Vector3(0, 1f, 0), ImpactMeterLocation.Spine, (c) => c.size = new Vector3(0.34f, 0.3f, 0.2f), out colliders.pelvisCol);
+			bodies.backRb = Limb<CapsuleCollider>(bodyGO, "Back", new Vector3(0, 1.4f, 0), ImpactMeterLocation.Spine, (c) => { c.radius = 0.15f; c.height = 0.5f; }, out colliders.backCol);
+			bodies.headRb = Limb<SphereCollider>(bodyGO, "Head", new Vector3(0, 1.8f, 0), ImpactMeterLocation.Head, (c) => c.radius = 0.12f, out colliders.headCol);
+			bodies.footLeftRb = Limb<BoxCollider>(bodyGO, "FootL", new Vector3(-0.15f, 0.1f, 0), ImpactMeterLocation.Feet, (c) => c.size = new Vector3(0.1f, 0.08f, 0.25f), out colliders.footLeftCol);
+			bodies.footRightRb = Limb<BoxCollider>(bodyGO, "FootR", new Vector3(0.15f, 0.1f, 0), ImpactMeterLocation.Feet, (c) => c.size = new Vector3(0.1f, 0.08f, 0.25f), out colliders.footRightCol);
+			Rigidbody handLRb = Limb<SphereCollider>(bodyGO, "HandL", new Vector3(-0.4f, 1.1f, 0), ImpactMeterLocation.Hand, (c) => c.radius = 0.06f, out colliders.handLeftCol);
+			Rigidbody handRRb = Limb<SphereCollider>(bodyGO, "HandR", new Vector3(0.4f, 1.1f, 0), ImpactMeterLocation.Hand, (c) => c.radius = 0.06f, out colliders.handRightCol);
 			HumanHands hands = new HumanHands() { left = handLRb.gameObject.AddComponent<HumanHand>(), right = handRRb.gameObject.AddComponent<HumanHand>() };
 			// the limbs of the ragdoll do not collide with each other (the editor's ragdoll joins them)
 			StandIn.Set(bodyGO.AddComponent<IgnoreCollisionList>(), "m_Colliders", new Collider[] { colliders.pelvisCol, colliders.backCol, colliders.headCol,
@@ -176,11 +178,14 @@ namespace Lorbetor.Host
 			return human;
 		}
 
-		static private Rigidbody Limb<T>(GameObject inBody, string inName, Vector3 inPosition, ImpactMeterLocation inLocation, out Collider outCollider) where T : Collider
+		/// <summary>A limb of the ragdoll at the given place: its body, its collider shaped by the given sizes, its impact meter.</summary>
+		static private Rigidbody Limb<T>(GameObject inBody, string inName, Vector3 inPosition, ImpactMeterLocation inLocation, System.Action<T> inShape, out Collider outCollider) where T : Collider
 		{
 			GameObject go = Child(inBody, inName, inPosition);
 			Rigidbody rb = go.AddComponent<Rigidbody>();
-			outCollider = go.AddComponent<T>();
+			T collider = go.AddComponent<T>();
+			inShape(collider);
+			outCollider = collider;
 			StandIn.Set(go.AddComponent<HumanImpactMeter>(), "m_Location", inLocation);
 			return rb;
 		}

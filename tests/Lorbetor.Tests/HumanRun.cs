@@ -35,38 +35,16 @@ namespace Lorbetor.Tests
 			PropsRun.SetLive(inLive);
 		}
 
-		/// <summary>A claw robot, as a part button spawns it; in live mode its palm, fingers are RoBits.</summary>
+		/// <summary>A claw robot taken from the inventory to the point; in live mode its palm, fingers are RoBits.</summary>
 		static public MultiPart Claw(Vector3 inPosition)
 		{
-			return (MultiPart) BuildRun.Spawn("Claw", inPosition);
+			return (MultiPart) BuildRun.Place("Claw", inPosition);
 		}
 
 		/// <summary>The collider of the claw's palm (its biggest RoBit in live mode).</summary>
 		static public Collider Palm(MultiPart inClaw)
 		{
 			return inClaw.subparts[0].GetComponentInChildren<Collider>();
-		}
-
-		/// <summary>A loose pebble that can hit things (a test-made prop: the levels have no loose stone to throw).</summary>
-		static public Collider Rock()
-		{
-			GameObject rock = GameObject.Find("Rock") ?? new GameObject("Rock");
-			if (!rock.GetComponent<Rigidbody>())
-				rock.AddComponent<Rigidbody>();
-			SphereCollider collider = rock.GetComponent<SphereCollider>() ?? rock.AddComponent<SphereCollider>();
-			collider.radius = 0.05f;
-			return collider;
-		}
-
-		/// <summary>
-		/// Something (a pebble if not said) hits the body at the given speed, its collision raised by hand: the stand-in human's
-		/// colliders overlap (back, pelvis, head and hands share their bounds around the back), so a real knock on the back meets
-		/// them all, and the head and feet the animation moves add their own speeds.
-		/// </summary>
-		static public void Hit(Rigidbody inBody, float inSpeed, Collider inBy = null)
-		{
-			StandIn.Raise(inBody.gameObject, "OnCollisionEnter", new Collision(inBy ?? Rock(), Vector3.forward * inSpeed, Vector3.zero));
-			StandIn.Step();
 		}
 
 		/// <summary>The physics engine breaks the joint under a force past its limit: it sends OnJointBreak to the joint's object, then destroys the joint.</summary>

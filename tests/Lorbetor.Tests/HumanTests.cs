@@ -14,7 +14,7 @@ namespace Lorbetor.Tests
 		public void InLiveModeAHumanWalksSeesTheRobotAndReactsAndLeavingResetsHer()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -40));
+			MultiPart claw = HumanRun.Claw(new Vector3(4, 1, 3));
 			HumanControllers c = alex.Controllers;
 			Animator animator = alex.GetComponent<Animator>();
 			MeshRenderer eyes = alex.GetComponentsInChildren<MeshRenderer>().First((r) => r.name == "Eyes");
@@ -41,7 +41,7 @@ namespace Lorbetor.Tests
 			Assert.False(alex.isPathing);
 			Assert.Same(robot, c.gazeController.currentTarget.target);
 
-			Knock(alex.IOBehaviours.body.rigidbodies.backRb, 25, HumanRun.Palm(claw));
+			Knock(alex.IOBehaviours.body.rigidbodies.backRb, 25, claw);
 			StandIn.Step(60);
 			Assert.True(alex.speechBubble.transform.localScale.x > 0);
 
@@ -59,12 +59,12 @@ namespace Lorbetor.Tests
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
 			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
-			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) KeyCode.G, 3, MultiBool.True, new Part[] { claw }, false);
+			LiveRig.Bind(KeyCode.G, 3, claw);
 			HumanRun.SetLive(true);
-			RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).Activate(new GameObject("Keyboard").AddComponent<KeyboardDevice>(), null);
+			LiveRig.TurnOnKeyboard();
 			HumanControllers c = alex.Controllers;
 
-			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 10, HumanRun.Palm(claw));
+			KnockRightHand(alex, 10, claw);
 			Assert.Equal(FacialAnimationKey.Hit, c.faceController.currentExpression);
 			Assert.InRange(c.moodController.mood, -10, -9);
 			Assert.False(HumanRun.PenaltyActive(GlobalPenalty.UpsetHuman));
@@ -87,9 +87,10 @@ namespace Lorbetor.Tests
 		public void KnockedOutHumanGoesLimpThenShutsDown()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
 			HumanRun.SetLive(true);
 
-			Knock(alex.IOBehaviours.body.rigidbodies.headRb, 50);
+			Knock(alex.IOBehaviours.body.rigidbodies.headRb, 50, claw);
 			Assert.True(alex.isUnconscious);
 			Assert.True(alex.isEntirelyLimp);
 			Assert.Equal(FacialAnimationKey.Unconscious, alex.Controllers.faceController.currentExpression);
@@ -152,14 +153,16 @@ namespace Lorbetor.Tests
 		public void HitsOutsideLiveModeAndLightTapsLeaveTheHumanCalm()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			Rigidbody back = alex.IOBehaviours.body.rigidbodies.backRb;
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
 
-			HumanRun.Hit(back, 30);
+			// outside live mode the built robot and the human are both kinematic, so the knock meets her without a collision
+			KnockRightHand(alex, 30, claw);
 			HumanRun.SetLive(true);
-			HumanRun.Hit(back, 1);
+			KnockRightHand(alex, 1, claw);
 
+			// she is curious about the robot beside her, but does not wince
 			Assert.Equal(0, alex.Controllers.moodController.mood);
-			Assert.Equal(FacialAnimationKey.Happy, alex.Controllers.faceController.currentExpression);
+			Assert.NotEqual(FacialAnimationKey.Hit, alex.Controllers.faceController.currentExpression);
 			Assert.False(alex.isUnconscious);
 		}
 
@@ -167,15 +170,16 @@ namespace Lorbetor.Tests
 		public void SleepingHumanWakesOnlyWhenBotheredPastItsLimit()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
+			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -2));
 			HumanRun.SetLive(true);
 			alex.GetComponent<RSHuman>().SetLimp(true);
 			Assert.True(alex.isEntirelyLimp);
 			Assert.Equal(FacialAnimationKey.Sleeping, alex.Controllers.faceController.currentExpression);
 
-			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 3);
+			KnockRightHand(alex, 3, claw);
 			Assert.True(alex.isAsleep);
 
-			HumanRun.Hit(alex.IOBehaviours.body.rigidbodies.backRb, 5);
+			KnockRightHand(alex, 5, claw);
 			Assert.False(alex.isAsleep);
 			Assert.False(alex.isEntirelyLimp);
 		}
@@ -273,7 +277,7 @@ namespace Lorbetor.Tests
 		public void RobotThroughTheStargateLosesItsGravity()
 		{
 			HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -40));
+			MultiPart claw = HumanRun.Claw(new Vector3(4, 1, 3));
 			HumanRun.SetLive(true);
 			Rigidbody robot = claw.robot.FindBiggestRigidbody();
 
@@ -285,7 +289,7 @@ namespace Lorbetor.Tests
 		public void RobotAtTheParksGoalCompletesItsObjectiveAndAlexClapsThenDances()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(0, 1, -40));
+			MultiPart claw = HumanRun.Claw(new Vector3(4, 1, 3));
 			HumanRun.SetLive(true);
 
 			PropsRun.Push(claw.robot.FindBiggestRigidbody(), GameObject.Find("Goal").transform);
@@ -323,10 +327,22 @@ namespace Lorbetor.Tests
 			Assert.NotEqual(LegAnimationKey.Sit, billie.Controllers.legsController.currentState);
 		}
 
-		/// <summary>Something (a rock if not said) knocks into the body from behind at the given speed.</summary>
-		static private void Knock(Rigidbody inBody, float inSpeed, Collider inBy = null)
+		/// <summary>The claw's palm knocks into the body along its forward at the given speed.</summary>
+		static private void Knock(Rigidbody inBody, float inSpeed, MultiPart inClaw)
 		{
-			PropsRun.Knock((inBy ?? HumanRun.Rock()).attachedRigidbody, inBody.GetComponent<Collider>(), inBody.transform.forward * inSpeed);
+			PropsRun.Knock(HumanRun.Palm(inClaw).attachedRigidbody, inBody.GetComponent<Collider>(), inBody.transform.forward * inSpeed);
+			StandIn.Step();
+		}
+
+		/// <summary>
+		/// The claw's palm knocks the human's right hand from its outer side at the given speed. The hits that must be measured
+		/// land there: the targets rig's steady forces push the back, pelvis and head, which the stand-in adds to their velocities
+		/// with nothing (gravity, the ragdoll's joints) to hold them, so a knock on them meets that speed too; the hands get none.
+		/// </summary>
+		static private void KnockRightHand(HumanAdultController inHuman, float inSpeed, MultiPart inClaw)
+		{
+			Rigidbody hand = inHuman.IOBehaviours.body.hands.right.GetComponent<Rigidbody>();
+			PropsRun.Knock(HumanRun.Palm(inClaw).attachedRigidbody, hand.GetComponent<Collider>(), -hand.transform.right * inSpeed);
 			StandIn.Step();
 		}
 
