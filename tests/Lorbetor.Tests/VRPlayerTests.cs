@@ -325,5 +325,39 @@ namespace Lorbetor.Tests
 			Assert.Single(fixedPart.robot.buildJoints);
 			Assert.Same(fixedPart.robot, held.robot);
 		}
+
+		[Fact]
+		public void TheHeldSelectionIsClonedIntoTheHandWithThePadsLeftButton()
+		{
+			VRHand hand = VRRun.Sandbox();
+			BuildJoint joint = VRRun.TwoJoinedBlocks(hand, new Vector3(0, 1, 4));
+			Robot robot = joint.robot;
+			Part a = robot.parts[0], b = robot.parts[1];
+
+			// the hand touches each block in turn and the pad down selects it; on the second, the trigger takes the robot
+			VRRun.Reach(hand, a.transform.position);
+			VRRun.Pad(hand, new Vector2(0, -1));
+			VRRun.Reach(hand, b.transform.position);
+			VRRun.Pad(hand, new Vector2(0, -1));
+			Assert.True(a.isSelected && b.isSelected);
+			VRRun.Trigger(hand, true);
+			Assert.Same(robot.gameObject, hand.currentAttachedObject);
+			Assert.IsType<TransformTool>(hand.UI.tool);
+			Assert.True(hand.UI.leftButton.isVisible);
+
+			// the pad left (the hand UI's clone button): a new robot of the two blocks is in the hand, the original let go
+			VRRun.Pad(hand, new Vector2(-1, 0));
+			Robot clone = RobotManager.I.robots.Last();
+			Assert.NotSame(robot, clone);
+			Assert.Same(clone.gameObject, hand.currentAttachedObject);
+			Assert.False(robot.throwable.isAttached);
+
+			// once built, the clone has both blocks, joined, and is the selection now
+			GameRun.StepUntil(() => clone.isEditable, 60);
+			Assert.Equal(new[] { "Block", "Block" }, clone.parts.Select((p) => p.metadata.id));
+			Assert.Single(clone.buildJoints);
+			Assert.True(clone.parts.All((p) => p.isSelected) && !a.isSelected && !b.isSelected);
+			Assert.Equal(2, robot.parts.Count);
+		}
 	}
 }
