@@ -31,10 +31,10 @@ namespace Lorbetor.Tests
 			Assert.Equal(focal, cam.transform.position + cam.transform.forward * distance);
 
 			// scrolling zooms in
-			PointerEventData scroll = PlayerRun.Pointer();
-			scroll.scrollDelta = new Vector2(0, 1);
-			ExecuteEvents.Execute(viewport, scroll, ExecuteEvents.scrollHandler);
+			Input.mousePosition = BuildRun.ScreenPoint(player.UI.viewport);
+			Input.mouseScrollDelta = new Vector2(0, 1);
 			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
 			float zoomed = Vector3.Distance(cam.transform.position, focal);
 			Assert.Equal(distance * 0.85f, zoomed, 3);
 			Assert.Equal(DesktopCamera.InteractionFlags.Zoom, cam.interactionFlags);

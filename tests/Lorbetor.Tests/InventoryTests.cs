@@ -3,7 +3,6 @@ using System.Linq;
 using Lorbetor.Host;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Lorbetor.Tests.InventoryRun;
@@ -41,11 +40,10 @@ namespace Lorbetor.Tests
 			SelectCategory(ui, "Power");
 			Assert.Equal(new[] { "Battery" }, Shown(ui));
 
-			Field(ui, "Search").text = "block";
-			StandIn.Step();
+			Edit(Field(ui, "Search"), "block");
 			Assert.Equal(new[] { "Block", "LightBlock", "HeavyBlock" }, Shown(ui));
 
-			Field(ui, "Search").text = "";
+			Edit(Field(ui, "Search"), "");
 			SelectCategory(ui, "Structure");
 			Edit(Field(ui, "MaxCost"), "2");
 			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, Shown(ui));
@@ -146,7 +144,7 @@ namespace Lorbetor.Tests
 		public void PartTooltipShowsNameCostAndMass()
 		{
 			PartsUI ui = LoadSandbox();
-			ExecuteEvents.Execute(Button(ui, "Beam").gameObject, PlayerRun.Pointer(), ExecuteEvents.pointerEnterHandler);
+			Input.mousePosition = BuildRun.ScreenPoint(Button(ui, "Beam"));
 			StandIn.Step(30);
 
 			TooltipUI tooltip = PlayerManager.desktopPlayer.hand.tooltipUI;

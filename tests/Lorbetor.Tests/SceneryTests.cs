@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Lorbetor.Tests.ChallengeRun;
@@ -29,7 +28,7 @@ namespace Lorbetor.Tests
 			Camera camera = Field<Camera>(Object.FindObjectOfType<global::MainMenuUI>(true), "m_Camera");
 			Vector3 rest = camera.transform.position;
 			CampaignCamHover campaign = Object.FindObjectsOfType<CampaignCamHover>().First();
-			StandIn.Raise(campaign.gameObject, "OnPointerEnter", new PointerEventData(EventSystem.current));
+			Input.mousePosition = BuildRun.ScreenPoint(campaign);
 			StandIn.Step(60);
 			Assert.True(Vector3.Distance(rest + camera.transform.forward * 1.3f, camera.transform.position) < 0.01f);
 
