@@ -259,7 +259,7 @@ namespace Lorbetor.Tests
 			StandIn.Step(5);
 			PaintThemeItem saved = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>().GetComponentsInChildren<PaintThemeItem>().Single();
 			Assert.Equal("Racing", saved.FileName);
-			saved.SelectAndNotify();
+			ChallengeRun.Click(saved);
 			StandIn.Step();
 			Assert.Equal(Color.red, other.definition.colorSlots[1].Color);
 			Assert.Equal("New Theme", other.themeName);
