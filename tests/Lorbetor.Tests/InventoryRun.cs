@@ -32,6 +32,33 @@ namespace Lorbetor.Tests
 			return PlayerManager.activePlayer.playerUI.partsUI;
 		}
 
+		/// <summary>
+		/// From the first challenge's build phase, wins it (its package pushed into the goal, the results closed) and goes back
+		/// to the challenges screen: the bits it earned open the next group of challenges, and the screen unlocks the group's
+		/// inventory (the cosmetics) as gifts.
+		/// </summary>
+		static public void WinFirstChallenge()
+		{
+			ChallengeRun.GoLive();
+			ChallengeRun.Enter("Goal", "Package");
+			ChallengeRun.Click(ChallengeRun.Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
+			GameRun.StepUntil(() => ChallengeRun.Session() is ResultsSession);
+			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			ChallengeRun.Click(ChallengeRun.Field<Toggle>(results, "m_SaveOnContinue"));
+			ChallengeRun.Click(ChallengeRun.Field<Button>(results, "m_DoneButton"));
+			GameRun.StepUntil(() => Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
+			StandIn.Step(120);
+		}
+
+		/// <summary>From the sandbox back to the challenges screen through the pause menu.</summary>
+		static public void LeaveSandbox()
+		{
+			ChallengeRun.Press(KeyCode.BackQuote);
+			ChallengeRun.Click(ChallengeRun.Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			GameRun.StepUntil(() => Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
+			StandIn.Step(60);
+		}
+
 		/// <summary>Names of the part buttons on the page shown.</summary>
 		static public List<string> Shown(PartsUI inUI)
 		{

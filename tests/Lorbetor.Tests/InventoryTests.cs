@@ -60,8 +60,12 @@ namespace Lorbetor.Tests
 			Assert.True(hat.transform.Find("Locked").gameObject.activeSelf);
 			Assert.False(hat.interactable);
 
-			InventoryManager.I.UnlockInventoryGroup(Resources.Load<InventoryGroup>("Inventory/LockedCosmetics"));
-			StandIn.Step();
+			// the win opens the next group of challenges, and with it the cosmetics: the hat is a gift in the next challenge
+			WinFirstChallenge();
+			ChallengeRun.PlayToBuildPhase(ChallengeRun.FirstDelivery);
+			ui = PlayerManager.activePlayer.playerUI.partsUI;
+			SelectCategory(ui, "Cosmetics");
+			hat = Button(ui, "TopHat");
 			Assert.False(hat.transform.Find("Locked").gameObject.activeSelf);
 			Assert.True(hat.transform.Find("Badge/Gift").gameObject.activeSelf);
 
@@ -295,35 +299,39 @@ namespace Lorbetor.Tests
 		{
 			string dataRoot = GameRun.NewDataRoot();
 			LoadChallenge(dataRoot);
-			InventoryManager.I.UnlockInventoryGroup(Resources.Load<InventoryGroup>("Inventory/LockedCosmetics"));
-			InventoryManager.I.partsLockStateTable.SetState(InventoryMetadata.HashOf("Battery"), LockState.Owned);
+			WinFirstChallenge();
+
+			PartsUI ui = LoadChallenge(dataRoot);
+			Assert.Equal(LockState.GiftLocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
+			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Block")));
+			SelectCategory(ui, "Cosmetics");
+			PartButton hat = Button(ui, "TopHat");
+			PlayerRun.Click(hat.gameObject);
+			GameRun.StepUntil(() => InventoryManager.I.partsLockStateTable.GetState(hat.metadata) == LockState.Owned, 60);
 
 			LoadChallenge(dataRoot);
-			Assert.Equal(LockState.GiftLocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
-			Assert.Equal(LockState.Owned, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Battery")));
-			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Block")));
+			Assert.Equal(LockState.Owned, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
 		}
 
 		[Fact]
 		public void SandboxUnlocksEveryPartUntilItEndsWithoutSavingIt()
 		{
 			string dataRoot = GameRun.NewDataRoot();
-			PartsUI ui = LoadChallenge(dataRoot);
+			PartsUI ui = LoadSandbox(dataRoot);
+			Assert.True(InventoryManager.I.isSandboxMode);
+			SelectCategory(ui, "Cosmetics");
+			Assert.True(Button(ui, "TopHat").interactable);
+
+			// leaving the sandbox gives the parts their locks back, and saves them
+			LeaveSandbox();
+			Assert.False(InventoryManager.I.isSandboxMode);
+			ChallengeRun.PlayToBuildPhase(ChallengeRun.FirstDelivery);
+			ui = PlayerManager.activePlayer.playerUI.partsUI;
 			SelectCategory(ui, "Cosmetics");
 			PartButton hat = Button(ui, "TopHat");
-
-			InventoryManager.I.SwitchToSandboxMode();
-			StandIn.Step();
-			Assert.True(hat.interactable);
-			InventoryManager.I.SaveLockStates();
-
-			InventoryManager.I.SwitchFromSandboxMode();
-			StandIn.Step();
 			Assert.False(hat.interactable);
 			Assert.True(hat.transform.Find("Locked").gameObject.activeSelf);
 
-			InventoryManager.I.SwitchToSandboxMode();
-			InventoryManager.I.SaveLockStates();
 			LoadChallenge(dataRoot);
 			Assert.Equal(LockState.Locked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("TopHat")));
 		}

@@ -172,6 +172,9 @@ namespace Lorbetor
 
         public void Reload()
         {
+            // a button destroyed in the pool, where it never woke, had no OnDestroy to stop listening
+            if (!this)
+                return;
             SetLockStateUI();
         }
 
