@@ -58,33 +58,14 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// Two blocks snapped into one robot by the active player, the first at the given point; returns their build joint.
-		/// On the desktop they are taken from the inventory and one is dragged onto the other; in VR the mouse hand carries
-		/// one onto the other's front face and lets go.
+		/// Two blocks snapped into one robot by the desktop player, the first at the given point; returns their build joint.
+		/// They are taken from the inventory and one is dragged onto the other.
 		/// </summary>
 		static public BuildJoint TwoJoinedBlocks(Vector3 inAt = default(Vector3))
 		{
-			Part a, b;
-			if (PlayerManager.activePlayer is DesktopPlayer)
-			{
-				a = BuildRun.Place("Block", inAt + new Vector3(0, 1, 0));
-				b = BuildRun.Place("Block", inAt + new Vector3(-0.5f, 1, 3));
-				BuildRun.Drag(b, 0, a, 1);
-			}
-			else
-			{
-				FallbackHand hand = (FallbackHand) PlayerManager.vrPlayer.hands[(int) Handedness.Right];
-				a = BuildRun.Spawn("Block", inAt + new Vector3(0, 1, 0));
-				b = BuildRun.Spawn("Block", inAt + new Vector3(1, 1, 2));
-				Touch(hand, b.transform.position);
-				StandIn.PressKey(KeyCode.Mouse0);
-				StandIn.Step();
-				Vector3 grip = hand.transform.position - b.snapZones[5].cachedTransform.position;
-				MoveFallbackHand(hand, a.snapZones[4].cachedTransform.position + grip);
-				TouchZones(b.snapZones[5], a.snapZones[4]);
-				StandIn.ReleaseKey(KeyCode.Mouse0);
-				StandIn.Step(3);
-			}
+			Part a = BuildRun.Place("Block", inAt + new Vector3(0, 1, 0));
+			Part b = BuildRun.Place("Block", inAt + new Vector3(-0.5f, 1, 3));
+			BuildRun.Drag(b, 0, a, 1);
 			GameRun.StepUntil(() => !RobotManager.I.isProcessing && a.robot == b.robot, 60);
 			return a.robot.buildJoints[0];
 		}
