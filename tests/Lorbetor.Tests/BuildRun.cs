@@ -305,5 +305,26 @@ namespace Lorbetor.Tests
 			BeauCast.Messenger.Root.Deregister(PartButton.Message.Spawn, onSpawn);
 			return placed != null && placed.robot != null && !placed.robot.isRecycled ? placed : null;
 		}
+
+		/// <summary>
+		/// Types the text in the field: a click focuses it (its text selected, which the typing replaces), the letters' and
+		/// digits' keys (Shift held for a capital), Return ends the edit.
+		/// </summary>
+		static public void Type(KeyboardField inField, string inText)
+		{
+			PlayerRun.Click(inField.gameObject);
+			foreach (char c in inText)
+			{
+				KeyCode key = c == ' ' ? KeyCode.Space : char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : KeyCode.A + (char.ToLowerInvariant(c) - 'a');
+				bool shift = char.IsUpper(c);
+				if (shift)
+					StandIn.PressKey(KeyCode.LeftShift);
+				PlayerRun.Tap(key);
+				if (shift)
+					StandIn.ReleaseKey(KeyCode.LeftShift);
+			}
+			PlayerRun.Tap(KeyCode.Return);
+			StandIn.Step();
+		}
 	}
 }

@@ -193,7 +193,8 @@ namespace Lorbetor.Tests
 		public void ChallengeSceneLoadedWithoutItsParameterFindsItsChallengeByItsScenePath()
 		{
 			Boot();
-			SceneLoader.I.LoadScene(new DefaultFromEditorParameter(), "Assets/Scenes/Challenges/Collector.unity");
+			// the main menu's scene list loads the scene with no parameter of the challenge's
+			Click(Object.FindObjectOfType<SceneListUI>().items.First((b) => b.label.text == "Collector_Cooked"));
 			GameRun.StepUntil(() => Session() is TutorialSession);
 
 			ChallengeManager manager = Object.FindObjectOfType<ChallengeManager>();
@@ -271,8 +272,7 @@ namespace Lorbetor.Tests
 			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
 			Assert.True(Field<Toggle>(results, "m_SaveOnContinue").isOn);
 
-			Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField").text = "Courier";
-			StandIn.Step(2);
+			BuildRun.Type(Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField"), "Courier");
 			Click(Field<Button>(results, "m_DoneButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));
