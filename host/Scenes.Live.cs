@@ -64,7 +64,9 @@ namespace Lorbetor.Host
 			{
 				go.layer = Layers.buildJoint;
 				BuildJoint joint = go.AddComponent<BuildJoint>();
+				// a small sphere at the joint's icon, that the hand hovers over the joint only, not over the faces of the parts it joins
 				SphereCollider collider = go.AddComponent<SphereCollider>();
+				collider.radius = 0.1f;
 				collider.isTrigger = true;
 				GameObject iconGO = Child(go, "Icon");
 				BuildJointIcon icon = iconGO.AddComponent<BuildJointIcon>();

@@ -326,5 +326,33 @@ namespace Lorbetor.Tests
 			PlayerRun.Tap(KeyCode.Return);
 			StandIn.Step();
 		}
+
+		/// <summary>Selects the parts with the grab tool: a click on the first, then a click with Shift held on each of the others.</summary>
+		static public void SelectParts(params Part[] inParts)
+		{
+			for (int i = 0; i < inParts.Length; i++)
+			{
+				if (i > 0)
+					StandIn.PressKey(KeyCode.LeftShift);
+				Grab(inParts[i]);
+				LetGo();
+				if (i > 0)
+					StandIn.ReleaseKey(KeyCode.LeftShift);
+			}
+		}
+
+		/// <summary>
+		/// Paints the part with the paint tool: the paint tab's fill mode with the colour picked from its palette, the paint
+		/// tool taken from the tool bar, a click on the part; every colour slot but the base (0) takes the colour.
+		/// </summary>
+		static public void Paint(Part inPart, Color inColor)
+		{
+			Transform modes = InventoryRun.OpenPaintThemes().parent.Find("PaintModes");
+			LiveRig.Check(modes.Find("VertexFill"));
+			InventoryRun.PickColor(modes.Find("Color"), inColor);
+			LiveRig.Check(PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable);
+			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+		}
 	}
 }

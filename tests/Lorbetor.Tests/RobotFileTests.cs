@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Lorbetor.Host;
-using Lorbetor.Materials;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,27 +10,26 @@ namespace Lorbetor.Tests
 	public class RobotFileTests
 	{
 		/// <summary>
-		/// A block with a motor, another block and a paintable beam snapped on; the block and motor grouped,
-		/// a part link from the side block to the motor, a hand transmitter, the motor bound to a key, the beam painted.
+		/// A block with a motor, a microcontroller and a paintable beam snapped on; the block and motor grouped (selected,
+		/// then the right-click menu), the microcontroller's port 1 linked to the motor (its properties), the keyboard
+		/// transmitter with the motor bound to a key (the controls tab), the beam painted red (the paint tool).
 		/// </summary>
 		static private Robot BuildRobot(out Part outMotor, out Part outBeam)
 		{
-			RobotManager manager = RobotManager.I;
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			Part motor = BuildRun.Place("DCMotor", new Vector3(2, 1, 2), "dc motor");
-			Part side = BuildRun.Place("Block", new Vector3(-2, 1, 2));
+			Part micro = BuildRun.Place("Microcontroller", new Vector3(-2, 1, 2));
 			Part beam = BuildRun.Place("Beam", new Vector3(0, 3, 2));
 			BuildRun.Drag(motor, 1, block, 0);
-			BuildRun.Drag(side, 0, block, 1);
+			BuildRun.Drag(micro, 4, block, 1);
 			Robot robot = BuildRun.Drag(beam, 2, block, 2);
 
-			manager.partSelection.Set(new[] { block, motor });
-			manager.partSelection.Group();
-			robot.SetPartLink(side.runtimeId, 1, motor.runtimeId);
-			manager.transmitterManager.AddTransmitter(TransmitterCategory.Left);
-			manager.transmitterManager.SetSignals(TransmitterID.Keyboard, (int) KeyCode.UpArrow, 0, MultiBool.True, new[] { motor }, false);
-			beam.material.OverrideColor(LorbetorMaterial.SlotName(1), Color.red);
-			beam.material.SyncChanges();
+			BuildRun.SelectParts(block, motor);
+			BuildRun.Menu(ContextHotKeyMenuData.HotKeyMenuAction.GroupSelection);
+			BuildRun.ClickAway();
+			ScriptRig.AssignPort(ScriptRig.ShowProperties(micro), 0, motor);
+			LiveRig.Bind(KeyCode.U, 0, motor);
+			BuildRun.Paint(beam, Color.red);
 			outMotor = motor;
 			outBeam = beam;
 			return robot;
@@ -84,12 +82,12 @@ namespace Lorbetor.Tests
 			Robot robot = Assert.Single(manager.robots);
 			Assert.Same(robot, manager.buildRobot);
 			Assert.Equal("Rover", manager.buildRobotName);
-			Assert.Equal(new[] { "Block", "DCMotor", "Block", "Beam" }, robot.parts.Select((p) => p.metadata.id));
+			Assert.Equal(new[] { "Block", "DCMotor", "Microcontroller", "Beam" }, robot.parts.Select((p) => p.metadata.id));
 			Assert.Equal(new[] { JointType.Motor, JointType.Weld, JointType.Weld, JointType.Weld, JointType.Weld }, robot.buildJoints.Select((j) => j.jointType));
 			Assert.Equal(new[] { robot.parts[0], robot.parts[1] }, Assert.Single(robot.groups).parts.OrderBy(robot.parts.IndexOf));
 			Assert.True(robot.TryGetPartLink(robot.parts[2].runtimeId, out var links));
 			Assert.Equal(robot.parts[1].runtimeId, links[1]);
-			Assert.Single(manager.transmitterManager.transmitters);
+			Assert.Equal(TransmitterID.Keyboard, Assert.Single(manager.transmitterManager.transmitters).id);
 			Assert.Equal(TransmitterID.Keyboard, Assert.Single(robot.parts[1].controllable.data.signals).transmitterID);
 			Assert.Equal(Color.red, robot.parts[3].material.GetColor(1));
 

@@ -63,6 +63,7 @@ namespace Lorbetor {
             manager = inManager;
             m_ID = inData.id;
             m_Name.Value = inData.name;
+            playerModified = inData.playerModified;
 
             for(int i = 0; i < inData.actions.Count; i++) {
                 actions.Add(new TransmitterAction(inData.actions[i]));
