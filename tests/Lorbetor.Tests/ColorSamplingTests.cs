@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lorbetor.Materials;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -10,27 +9,18 @@ namespace Lorbetor.Tests
 	/// <summary>The colour sampler of the robot space: a live colour sensor and the desktop eyedropper sampling a part's colour slot.</summary>
 	public class ColorSamplingTests
 	{
-		static private readonly Color Teal = new Color(0.1f, 0.3f, 0.35f);
-
-		/// <summary>A battery with a colour sensor on its front, looking at a plate painted as the paint tool paints; the robot space goes live.</summary>
+		/// <summary>A battery with a colour sensor on its front, looking at a plate painted with the paint tool; the robot space goes live.</summary>
 		static private IDictionary<string, object> SensorBeforePlate(Color inPlateColor, out Part outPlate)
 		{
 			PropsRun.Open();
 			Part battery = BuildRun.Place("Battery", new Vector3(0, 1, 0));
 			Part sensor = BuildRun.Attach(battery, 5, "ColorSensor", 0, "color sensor");
 			outPlate = BuildRun.Place("Plate", new Vector3(0, 1, 4));
-			Paint(outPlate, inPlateColor);
+			BuildRun.Paint(outPlate, inPlateColor);
 			PropsRun.SetLive(true);
 			BeauUtil.RefCount.AcquireRef(sensor.controllable.scriptHook, 1);
 			StandIn.Step(5);
 			return sensor.controllable.scriptHook.readoutData;
-		}
-
-		/// <summary>Paints the plate's colour slot 1 (where its art puts its faces) and draws it, as the paint tool does.</summary>
-		static private void Paint(Part inPlate, Color inColor)
-		{
-			inPlate.material.OverrideColor(LorbetorMaterial.SlotName(1), inColor);
-			inPlate.material.SyncChanges();
 		}
 
 		[Fact]
@@ -39,9 +29,12 @@ namespace Lorbetor.Tests
 			IDictionary<string, object> readout = SensorBeforePlate(Color.white, out Part plate);
 			Assert.Equal(Color.white, (Color) readout["color"]);
 
-			Paint(plate, Teal);
+			// painted again in the build phase (the stop button), and live again
+			PropsRun.SetLive(false);
+			BuildRun.Paint(plate, Color.blue);
+			PropsRun.SetLive(true);
 			StandIn.Step(6);
-			Assert.Equal(Teal, (Color) readout["color"]);
+			Assert.Equal(Color.blue, (Color) readout["color"]);
 
 			plate.roBit.transform.position += Vector3.right * 5;
 			StandIn.Step(6);
