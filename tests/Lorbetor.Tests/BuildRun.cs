@@ -306,6 +306,27 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
+		/// Types the text in the field: a click focuses it (its text selected, which the typing replaces), the letters' and
+		/// digits' keys (Shift held for a capital), Return ends the edit.
+		/// </summary>
+		static public void Type(KeyboardField inField, string inText)
+		{
+			PlayerRun.Click(inField.gameObject);
+			foreach (char c in inText)
+			{
+				KeyCode key = c == ' ' ? KeyCode.Space : char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : KeyCode.A + (char.ToLowerInvariant(c) - 'a');
+				bool shift = char.IsUpper(c);
+				if (shift)
+					StandIn.PressKey(KeyCode.LeftShift);
+				PlayerRun.Tap(key);
+				if (shift)
+					StandIn.ReleaseKey(KeyCode.LeftShift);
+			}
+			PlayerRun.Tap(KeyCode.Return);
+			StandIn.Step();
+		}
+
+		/// <summary>
 		/// Selects the parts as the player does with the grab tool: a click on the first selects it alone, clicks on the
 		/// others with Shift held add them to the selection.
 		/// </summary>
@@ -323,6 +344,20 @@ namespace Lorbetor.Tests
 				StandIn.ReleaseKey(KeyCode.LeftShift);
 				StandIn.Step();
 			}
+		}
+
+		/// <summary>
+		/// Paints the part with the paint tool: the paint tab's fill mode with the colour picked from its palette, the paint
+		/// tool taken from the tool bar, a click on the part; every colour slot but the base (0) takes the colour.
+		/// </summary>
+		static public void Paint(Part inPart, Color inColor)
+		{
+			Transform modes = InventoryRun.OpenPaintThemes().parent.Find("PaintModes");
+			LiveRig.Check(modes.Find("VertexFill"));
+			InventoryRun.PickColor(modes.Find("Color"), inColor);
+			LiveRig.Check(PlayerManager.desktopPlayer.UI.GetComponentsInChildren<DesktopToolItem>().First((t) => t.toolType == DesktopTool.ToolType.Paint).selectable);
+			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
+			PlayerRun.Tap(KeyCode.Mouse0);
 		}
 	}
 }
