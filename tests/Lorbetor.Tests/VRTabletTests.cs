@@ -55,7 +55,8 @@ namespace Lorbetor.Tests
 			PlayerRun.Click(tablet.Find("Settings/ControllerLayoutButton").gameObject);
 			Transform layout = tablet.Find("ControllerLayout");
 			Assert.True(layout.gameObject.activeInHierarchy);
-			layout.Find("Element").GetComponent<TMPro.TMP_Dropdown>().value = (int) VRUIElement.Trigger;
+			PlayerRun.Click(layout.Find("Element").gameObject);
+			PlayerRun.Click(GameObject.Find("Dropdown List").transform.GetChild((int) VRUIElement.Trigger).gameObject);
 			Transform trigger = player.hands[(int) Handedness.Left].UI.triggerButton.transform;
 			float x = trigger.localPosition.x;
 			PlayerRun.Click(layout.Find("Position/xSlider/Increment").gameObject);
