@@ -45,12 +45,10 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void EyedropperPicksThePaintedColourOfEachPartUnderTheMouse()
 		{
-			PartsUI ui = InventoryRun.LoadSandbox();
+			InventoryRun.LoadSandbox();
 			Camera cam = PlayerManager.desktopPlayer.cameraController.camera;
 			// the two parts are placed where they are seen, apart
-			Part[] parts = { InventoryRun.PlacePart(ui, "Plate"), InventoryRun.PlacePart(ui, "Beam") };
-			for (int i = 0; i < parts.Length; i++)
-				parts[i].transform.position = new Vector3(i * 4 - 2, 1, 0);
+			Part[] parts = { BuildRun.Place("Plate", new Vector3(-2, 1, 0)), BuildRun.Place("Beam", new Vector3(2, 1, 0)) };
 			Color[] colors = { Color.red, Color.yellow };
 			Transform modes = InventoryRun.OpenPaintThemes().parent.Find("PaintModes");
 			LiveRig.Check(modes.Find("VertexFill"));
