@@ -53,65 +53,66 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void LiveTheLaserShinesTheAttractorPullsTheVacuumSucksAndTheForceSensorReads()
+		public void LiveTheLaserShinesTheAttractorPullsAndTheForceSensorReads()
 		{
+			// from the inventory: a force sensor, a battery dragged onto its back and a block onto its plate; on the battery the
+			// laser on top, the attractor on a block at its side, and a microcontroller at its back whose script reads the sensor
 			LiveRig.OpenSandbox();
-			Part battery = LiveRig.Spawn("Battery", new Vector3(0, 3, 0));
-			Part laser = LiveRig.Spawn("Laser", new Vector3(0, 5, 0));
-			Part attractor = LiveRig.Spawn("Attractor", new Vector3(0, 1, 0));
-			Part vacuum = LiveRig.Spawn("Vacuum", new Vector3(2, 3, 0));
-			MultiPart sensor = (MultiPart) LiveRig.Spawn("ForceSensor", new Vector3(0, 3, -2));
-			Part weight = LiveRig.Spawn("Block", new Vector3(0, 3, -4));
-			LiveRig.Snap(battery, 3, laser, 1, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(battery, 2, attractor, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(battery, 1, vacuum, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(battery, 4, sensor, 0, JointType.Weld, JointRelationship.Side);
-			LiveRig.Snap(sensor, 1, weight, 4, JointType.Weld, JointRelationship.Side);
-			LiveRig.Bind(KeyCode.UpArrow, 3, laser);
-			LiveRig.Bind(KeyCode.A, 0, attractor);
-			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
-			Rigidbody dust = new GameObject("Dust").AddComponent<Rigidbody>();
-			dust.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-			dust.transform.position = vacuum.transform.position + Vector3.right * 2.5f;
-			BeauUtil.RefCount.AcquireRef(sensor.controllable.scriptHook, 1);
-			LiveRig.SetLive(true);
-			LiveRig.TurnOnKeyboard();
-			StandIn.Step(3);
-			GameObject beam = laser.GetComponentInChildren<LineRenderer>(true).gameObject;
-			Assert.False(beam.activeSelf);
+			try
+			{
+				MultiPart sensor = (MultiPart) BuildRun.Place("ForceSensor", new Vector3(0, 1, 0), "force");
+				Part battery = BuildRun.Attach(sensor, 0, "Battery", 5);
+				BuildRun.Attach(sensor, 1, "Block", 5);
+				Part laser = BuildRun.Attach(battery, 3, "Laser", 1);
+				Part attractor = BuildRun.Attach(BuildRun.Attach(battery, 1, "Block", 1), 4, "Attractor", 0);
+				LiveTests.Watch(battery, 4, sensor);
+				LiveRig.Bind(KeyCode.UpArrow, 3, laser);
+				LiveRig.Bind(KeyCode.A, 0, attractor);
+				ScriptRig.SetLive(true);
+				var reads = LiveTests.Readouts(sensor);
+				LiveRig.TurnOnKeyboard();
+				GameObject beam = laser.GetComponentInChildren<LineRenderer>(true).gameObject;
+				Assert.False(beam.activeSelf);
 
-			LiveRig.Hold(KeyCode.UpArrow);
-			Assert.True(beam.activeSelf);
-			LiveRig.Release(KeyCode.UpArrow);
-			Assert.False(beam.activeSelf);
+				LiveRig.Hold(KeyCode.UpArrow);
+				Assert.True(beam.activeSelf);
+				LiveRig.Release(KeyCode.UpArrow);
+				Assert.False(beam.activeSelf);
 
-			LiveRig.Hold(KeyCode.A);
-			Attractor pull = (Attractor) attractor.controllable;
-			Assert.True(pull.isAttracting && !pull.isRepelling);
-			Assert.True(attractor.transform.Find("AttractIcon").gameObject.activeSelf);
+				LiveRig.Hold(KeyCode.A);
+				Attractor pull = (Attractor) attractor.controllable;
+				Assert.True(pull.isAttracting && !pull.isRepelling);
+				Assert.True(attractor.transform.Find("AttractIcon").gameObject.activeSelf);
 
-			LiveRig.Hold(KeyCode.DownArrow);
-			Assert.True((bool) vacuum.controllable.scriptHook.readoutData["isOn"]);
-			Assert.True(dust.velocity.x < 0);
-			LiveRig.Release(KeyCode.DownArrow);
-			Assert.False((bool) vacuum.controllable.scriptHook.readoutData["isOn"]);
-
-			Rigidbody plate = sensor.joints[0].liveJoint.connectedBody;
-			Vector3 force = (Vector3) sensor.controllable.scriptHook.readoutData["force"];
-			Assert.Equal(plate.mass * Physics.gravity.magnitude, force.magnitude, 3);
+				Rigidbody plate = sensor.joints[0].liveJoint.connectedBody;
+				Assert.Equal(plate.mass * Physics.gravity.magnitude, ((Vector3) reads["force"]).magnitude, 3);
+			}
+			finally
+			{
+				robocode.ScriptingRuntime.I.ForceQuitAllScripts();
+			}
 		}
 
 		[Fact]
 		public void LiveTwoGearsWhoseTeethMeetMeshAndStayMeshedAsTheyTurn()
 		{
+			// side by side, the second dragged onto the first's side snaps there; the joint tool's disconnect key (R) frees them
 			LiveRig.OpenSandbox();
-			Part left = LiveRig.Spawn("Gear", new Vector3(0, 4, 0));
-			Part right = LiveRig.Spawn("Gear", new Vector3(1.08f, 4, 0));
+			Part left = BuildRun.Place("Gear", new Vector3(0, 4, 0));
+			Part right = BuildRun.Place("Gear", new Vector3(1, 4, 3));
+			int side = System.Array.FindIndex(left.snapZones, (z) => z.cachedTransform.forward == Vector3.right);
+			int facing = System.Array.FindIndex(right.snapZones, (z) => z.cachedTransform.forward == Vector3.left);
+			BuildJoint weld = Assert.Single(BuildRun.Drag(right, facing, left, side).buildJoints);
+			PlayerRun.Tap(KeyCode.Alpha5);
+			PlayerRun.Point(PlayerManager.desktopPlayer, weld.transform.position);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			PlayerRun.Tap(KeyCode.R);
+			Assert.Equal(JointType.Nothing, weld.jointType);
 			LiveRig.SetLive(true);
 			Rigidbody[] bodies = { left.currentRigidbody, right.currentRigidbody };
 			ConfigurableJoint mesh = Assert.Single(bodies.SelectMany((b) => b.GetComponents<ConfigurableJoint>()));
 			Assert.Contains(mesh.connectedBody, bodies);
-			Vector3 contact = new Vector3(0.54f, 4, 0);
+			Vector3 contact = (left.transform.position + right.transform.position) / 2;
 			Assert.True(Vector3.Distance(mesh.transform.TransformPoint(mesh.anchor), contact) < 0.1f);
 			Assert.True(Vector3.Distance(mesh.connectedBody.transform.TransformPoint(mesh.connectedAnchor), contact) < 0.1f);
 

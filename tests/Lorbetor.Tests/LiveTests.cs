@@ -284,7 +284,7 @@ namespace Lorbetor.Tests
 		/// properties, and gives it a script that waits: running, it holds them on its ports, so that they write the readouts
 		/// it sees.
 		/// </summary>
-		static private void Watch(Part inBody, int inSnap, params Part[] inSensors)
+		static internal void Watch(Part inBody, int inSnap, params Part[] inSensors)
 		{
 			Part micro = BuildRun.Attach(inBody, inSnap, "Microcontroller", 4);
 			BuildRun.ClickAway();
@@ -295,7 +295,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>Goes live and waits for the script to hold the sensor; returns the readouts the script sees.</summary>
-		static private System.Collections.Generic.IReadOnlyDictionary<string, object> Readouts(Part inSensor)
+		static internal System.Collections.Generic.IReadOnlyDictionary<string, object> Readouts(Part inSensor)
 		{
 			ScriptRig.StepUntil(() => inSensor.controllable.scriptHook.isReferenced);
 			return inSensor.controllable.scriptHook.readoutData;
