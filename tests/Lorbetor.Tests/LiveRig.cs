@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,8 +5,8 @@ using UnityEngine.UI;
 namespace Lorbetor.Tests
 {
 	/// <summary>
-	/// Opens the sandbox from the main menu, builds robots in it as the snap tools do, and drives the desktop screen's
-	/// controls as the player does: the controls tab, the transmitter bar, the play and stop buttons.
+	/// Opens the sandbox from the main menu, and drives the desktop screen's controls as the player does: the controls tab,
+	/// the transmitter bar, the play and stop buttons.
 	/// </summary>
 	static public class LiveRig
 	{
@@ -19,22 +18,6 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => ChallengeRun.Session() is ChallengeSession);
 			StandIn.Step(5);
 			return PlayerManager.desktopPlayer.UI;
-		}
-
-		static public Part Spawn(string inPartId, Vector3 inPosition)
-		{
-			return BuildRun.Spawn(inPartId, inPosition);
-		}
-
-		/// <summary>Snaps the robot of part B onto the robot of part A, joining the given snap zones as a dropped part would be.</summary>
-		static public Robot Snap(Part inA, int inSnapA, Part inB, int inSnapB, JointType inType, JointRelationship inRelationship)
-		{
-			Robot robot = inA.robot;
-			Bounds face = new Bounds(Vector3.zero, new Vector3(1, 1, 0));
-			robot.Merge(inB.robot, new List<BuildJoint.Config>() {
-				new BuildJoint.Config(inA.snapZones[inSnapA], face, inB.snapZones[inSnapB], face, inType, inRelationship)
-			});
-			return robot;
 		}
 
 		/// <summary>Opens a tab of the desktop screen with its toggle in the tab bar.</summary>

@@ -174,17 +174,6 @@ namespace Lorbetor.Tests
 			}
 		}
 	
-		/// <summary>
-		/// A new part snapped in code onto the body (kept for the sensors test: its four sensors have only a backward zone, and
-		/// the battery's free faces would need them turned about the vertical, which the desktop drag did not do there).
-		/// </summary>
-		static private Part SnapOn(Part inBody, int inBodySnap, string inPartId, int inPartSnap)
-		{
-			Part part = LiveRig.Spawn(inPartId, inBody.snapZones[inBodySnap].transform.position * 2 - inBody.transform.position);
-			LiveRig.Snap(inBody, inBodySnap, part, inPartSnap, JointType.Weld, JointRelationship.Side);
-			return part;
-		}
-
 		/// <summary>A part from the inventory (found by its id or the given search text) welded by its given snap zone onto the given snap zone of the body.</summary>
 		static private Part Weld(Part inBody, int inBodySnap, string inPartId, int inPartSnap, string inSearch = null)
 		{
@@ -307,14 +296,15 @@ namespace Lorbetor.Tests
 			LiveRig.OpenSandbox();
 			try
 			{
-				Part body = LiveRig.Spawn("Battery", Vector3.zero);
-				Part eye = SnapOn(body, 5, "DistanceSensor", 0);
-				Part gyro = SnapOn(body, 3, "Gyroscope", 0);
-				Part accel = SnapOn(body, 0, "Accelerometer", 0);
-				Part imu = SnapOn(body, 1, "IMU", 0);
+				// the sensors join by their back face: the distance sensor on the battery's front, the others on the fronts of
+				// blocks on its sides and top; a block from the inventory ahead of it is the wall it measures
+				Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
+				Part eye = Weld(body, 5, "DistanceSensor", 0, "distance");
+				Part gyro = Weld(Weld(body, 1, "Block", 1), 4, "Gyroscope", 0, "gyro");
+				Part accel = Weld(Weld(body, 0, "Block", 0), 4, "Accelerometer", 0, "accel");
+				Part imu = Weld(Weld(body, 3, "Block", 3), 4, "IMU", 0, "imu");
 				Robot robot = body.robot;
-				BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
-				wall.transform.position = new Vector3(0, 0, 4);
+				Collider wall = BuildRun.Place("Block", new Vector3(0, 1, 4)).colliders[0];
 				Watch(body, 4, eye, gyro, accel, imu);
 				ScriptRig.SetLive(true);
 				var distance = Readouts(eye);
@@ -324,7 +314,7 @@ namespace Lorbetor.Tests
 				Rigidbody rb = robot.FindHeaviestRigibody();
 
 				StandIn.Step(5);
-				float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
+				float toWall = wall.bounds.min.z - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
 				Assert.Equal(toWall, (float) distance["distance"], 3);
 				Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
 
@@ -333,7 +323,7 @@ namespace Lorbetor.Tests
 				Assert.True((Vector3) spin["velocity"] == Vector3.up);
 				Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
 
-				robot.transform.rotation = Quaternion.Euler(0, 90, 0);
+				rb.transform.rotation = Quaternion.Euler(0, 90, 0);
 				StandIn.Step(2);
 				Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
 				Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
