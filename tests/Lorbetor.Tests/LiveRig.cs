@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -49,16 +50,41 @@ namespace Lorbetor.Tests
 		/// </summary>
 		static public TransmitterAction Bind(KeyCode inKey, int inSignal, params Part[] inParts)
 		{
-			Transform panel = OpenControls();
-			TransmitterActionListUI actions = panel.GetComponentInChildren<TransmitterActionListUI>();
+			int slot = AddAction(OpenControls(), inKey, inSignal, inParts);
+			return RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).actions[slot];
+		}
+
+		/// <summary>
+		/// In the controls tab's panel: adds an action to the shown transmitter and picks its input with the key, then the
+		/// parts and the signal that the action sends them. Returns the action's slot.
+		/// </summary>
+		static private int AddAction(Transform inPanel, KeyCode inKey, int inSignal, Part[] inParts)
+		{
+			TransmitterActionListUI actions = inPanel.GetComponentInChildren<TransmitterActionListUI>();
 			int slot = actions.items.Count - 1;
 			Click(actions.items[slot].transform.Find("Add"));
 			PickKey(slot, inKey);
 			Check(actions.items[slot].item.selectToggle);
 			foreach (Part part in inParts)
-				Check(panel.GetComponentInChildren<ControllablePartListUI>().items.First((i) => i.part == part).toggle);
-			Check(panel.GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == inSignal));
-			return RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).actions[slot];
+				Check(inPanel.GetComponentInChildren<ControllablePartListUI>().items.First((i) => i.part == part).toggle);
+			Check(inPanel.GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == inSignal));
+			return slot;
+		}
+
+		/// <summary>
+		/// In the controls tab (opened as for Bind): adds a transmitter of the given category (a hand's) with the add pop-up,
+		/// adds an action to it and picks its input with the key (the hand input the key plays), then the parts and the signal
+		/// that the action sends them. Returns the new transmitter.
+		/// </summary>
+		static public Transmitter BindHand(TransmitterCategory inCategory, KeyCode inKey, int inSignal, params Part[] inParts)
+		{
+			Transform panel = OpenControls();
+			List<Transmitter> before = RobotManager.I.transmitterManager.transmitters.ToList();
+			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
+			Click(add.transform.Find("Open"));
+			Click(add.items.First((i) => i.data == inCategory).button);
+			AddAction(panel, inKey, inSignal, inParts);
+			return RobotManager.I.transmitterManager.transmitters.First((t) => !before.Contains(t));
 		}
 
 		/// <summary>Picks a key for the action of the given slot with its key picker, in the controls tab.</summary>

@@ -113,9 +113,10 @@ namespace Lorbetor.Tests
 		{
 			LiveRig.OpenSandbox();
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
-			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
+			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, motor);
+			Assert.Equal((int) HandInputCode.Up, hand.actions[0].inputCode.Value);
 			LiveRig.SetLive(true);
-			LiveRig.TurnOn(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2));
+			LiveRig.TurnOn(hand);
 			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 
 			LiveRig.Hold(KeyCode.W);
