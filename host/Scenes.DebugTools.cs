@@ -13,23 +13,31 @@ namespace Lorbetor.Host
 		/// </summary>
 		static public void BuildDebugTools(GameObject inConsole)
 		{
-			GameObject tools = Child(inConsole, "DebugTools");
+			GameObject tools = Menu.UI(inConsole.transform, "DebugTools").gameObject;
 			FPSCounter fps = Child<FPSCounter>(tools, "FPSCounter");
 			fps.tm = fps.gameObject.AddComponent<TextMesh>();
 			BuildPlayerLog(tools);
 			GameObject objectives = BuildDebugObjectiveList(tools);
-			GameObject settings = Child(tools, "Settings");
-			foreach (string setting in new string[] { "skipRobotValidation", "requireMicrocontrollers", "requireBatteries", "enforceBuildZoneBounds", "showExportButtons", "greenScreen" })
-				Child<Toggle>(settings, setting).gameObject.AddComponent<DebugSettingsToggle>().m_PropertyName = setting;
+			GameObject settings = Menu.UI(tools.transform, "Settings").gameObject;
+			string[] names = { "skipRobotValidation", "requireMicrocontrollers", "requireBatteries", "enforceBuildZoneBounds", "showExportButtons", "greenScreen" };
+			foreach (string setting in names)
+				Menu.UI<Toggle>(settings.transform, setting).gameObject.AddComponent<DebugSettingsToggle>().m_PropertyName = setting;
 
 			// the objectives and the settings are two tabs, the selection mark moving to the open one
-			ToggleTabGroupMoveSelection tabs = Child<ToggleTabGroupMoveSelection>(tools, "Tabs");
+			ToggleTabGroupMoveSelection tabs = Menu.UI<ToggleTabGroupMoveSelection>(tools.transform, "Tabs");
 			StandIn.Set(tabs, "m_Selection", Child(tabs.gameObject, "Selection").transform);
 			StandIn.Set(tabs, "m_SelectionImage", Child<Image>(tabs.gameObject, "SelectionImage"));
 			StandIn.Set(tabs, "m_Tabs", new ToggleTabGroupMoveSelection.Tab[] {
-				new ToggleTabGroupMoveSelection.Tab() { toggle = Child<Toggle>(tabs.gameObject, "ObjectivesTab"), gameObject = objectives, startOn = true },
-				new ToggleTabGroupMoveSelection.Tab() { toggle = Child<Toggle>(tabs.gameObject, "SettingsTab"), gameObject = settings },
+				new ToggleTabGroupMoveSelection.Tab() { toggle = Menu.UI<Toggle>(tabs.transform, "ObjectivesTab"), gameObject = objectives, startOn = true },
+				new ToggleTabGroupMoveSelection.Tab() { toggle = Menu.UI<Toggle>(tabs.transform, "SettingsTab"), gameObject = settings },
 			});
+			// the tabs side by side above the console's middle, the settings' toggles in a column below them; the mouse clicks
+			// them, the console's canvas over the desktop screen's
+			Line(tabs.transform, new Vector2(0.5f, 0.5f), new Vector2(-100, 200), new Vector2(200, 0), new Vector2(180, 40), "ObjectivesTab", "SettingsTab");
+			Line(settings.transform, new Vector2(0.5f, 0.5f), new Vector2(0, 140), new Vector2(0, -50), new Vector2(300, 40), names);
+			PointerTargets(tools.transform);
+			inConsole.AddComponent<GraphicRaycaster>();
+			inConsole.GetComponent<Canvas>().sortingOrder = 100;
 
 			GreenScreenUI greenScreen = Child<GreenScreenUI>(tools, "GreenScreen");
 			StandIn.Set(greenScreen, "root", Child(greenScreen.gameObject, "Backdrop"));

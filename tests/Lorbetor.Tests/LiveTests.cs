@@ -134,12 +134,23 @@ namespace Lorbetor.Tests
 			return inMotor.robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 		}
 
+		/// <summary>Opens the debug console with its key, clicks the named settings' toggles on its settings tab, and closes it.</summary>
+		static private void ClickDebugSettings(params string[] inSettings)
+		{
+			ChallengeRun.Press(KeyCode.F12);
+			Filament.Debugging.DebugConsole console = Object.FindObjectOfType<Filament.Debugging.DebugConsole>();
+			LiveRig.Check(BuildRun.Find<UnityEngine.UI.Toggle>(console, "SettingsTab"));
+			foreach (string setting in inSettings)
+				LiveRig.Click(BuildRun.Find<UnityEngine.UI.Toggle>(console, setting));
+			ChallengeRun.Press(KeyCode.F12);
+		}
+
 		[Fact]
 		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
 		{
 			LiveRig.OpenSandbox();
-			GameSettings.properties.requireBatteries.Value = true;
-			GameSettings.properties.requireMicrocontrollers.Value = true;
+			ClickDebugSettings("requireBatteries", "requireMicrocontrollers");
+			Assert.True(GameSettings.properties.requireBatteries.Value && GameSettings.properties.requireMicrocontrollers.Value);
 			try
 			{
 				// a motor turning a wheel, with a microcontroller but no battery: the motor has no force
@@ -170,8 +181,7 @@ namespace Lorbetor.Tests
 			}
 			finally
 			{
-				GameSettings.properties.requireBatteries.Value = false;
-				GameSettings.properties.requireMicrocontrollers.Value = false;
+				ClickDebugSettings("requireBatteries", "requireMicrocontrollers");
 			}
 		}
 	
@@ -415,7 +425,8 @@ namespace Lorbetor.Tests
 			DesktopUI screen = LiveRig.OpenSandbox();
 			Part bubbles = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(0, 1, 0)), 0, "BubbleMachine", 1, "bubble machine");
 			TransmitterAction action = LiveRig.Bind(KeyCode.B, 3, bubbles);
-			GameSettings.properties.requireBatteries.Value = true;
+			ClickDebugSettings("requireBatteries");
+			Assert.True(GameSettings.properties.requireBatteries.Value);
 			try
 			{
 				LiveRig.SetLive(true);
@@ -433,7 +444,7 @@ namespace Lorbetor.Tests
 			}
 			finally
 			{
-				GameSettings.properties.requireBatteries.Value = false;
+				ClickDebugSettings("requireBatteries");
 			}
 		}
 
