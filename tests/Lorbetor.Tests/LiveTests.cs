@@ -113,9 +113,10 @@ namespace Lorbetor.Tests
 		{
 			LiveRig.OpenSandbox();
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
-			RobotManager.I.transmitterManager.SetSignals(TransmitterID.Left2, (int) HandInputCode.Up, 0, MultiBool.True, new[] { motor }, false);
+			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, motor);
+			Assert.Equal((int) HandInputCode.Up, hand.actions[0].inputCode.Value);
 			LiveRig.SetLive(true);
-			LiveRig.TurnOn(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Left2));
+			LiveRig.TurnOn(hand);
 			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 
 			LiveRig.Hold(KeyCode.W);
@@ -133,12 +134,23 @@ namespace Lorbetor.Tests
 			return inMotor.robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 		}
 
+		/// <summary>Opens the debug console with its key, clicks the named settings' toggles on its settings tab, and closes it.</summary>
+		static private void ClickDebugSettings(params string[] inSettings)
+		{
+			ChallengeRun.Press(KeyCode.F12);
+			Filament.Debugging.DebugConsole console = Object.FindObjectOfType<Filament.Debugging.DebugConsole>();
+			LiveRig.Check(BuildRun.Find<UnityEngine.UI.Toggle>(console, "SettingsTab"));
+			foreach (string setting in inSettings)
+				LiveRig.Click(BuildRun.Find<UnityEngine.UI.Toggle>(console, setting));
+			ChallengeRun.Press(KeyCode.F12);
+		}
+
 		[Fact]
 		public void RequiredBatteryAndMicrocontrollerGateTheMotors()
 		{
 			LiveRig.OpenSandbox();
-			GameSettings.properties.requireBatteries.Value = true;
-			GameSettings.properties.requireMicrocontrollers.Value = true;
+			ClickDebugSettings("requireBatteries", "requireMicrocontrollers");
+			Assert.True(GameSettings.properties.requireBatteries.Value && GameSettings.properties.requireMicrocontrollers.Value);
 			try
 			{
 				// a motor turning a wheel, with a microcontroller but no battery: the motor has no force
@@ -169,22 +181,10 @@ namespace Lorbetor.Tests
 			}
 			finally
 			{
-				GameSettings.properties.requireBatteries.Value = false;
-				GameSettings.properties.requireMicrocontrollers.Value = false;
+				ClickDebugSettings("requireBatteries", "requireMicrocontrollers");
 			}
 		}
 	
-		/// <summary>
-		/// A new part snapped in code onto the body (kept for the sensors test: its four sensors have only a backward zone, and
-		/// the battery's free faces would need them turned about the vertical, which the desktop drag did not do there).
-		/// </summary>
-		static private Part SnapOn(Part inBody, int inBodySnap, string inPartId, int inPartSnap)
-		{
-			Part part = LiveRig.Spawn(inPartId, inBody.snapZones[inBodySnap].transform.position * 2 - inBody.transform.position);
-			LiveRig.Snap(inBody, inBodySnap, part, inPartSnap, JointType.Weld, JointRelationship.Side);
-			return part;
-		}
-
 		/// <summary>A part from the inventory (found by its id or the given search text) welded by its given snap zone onto the given snap zone of the body.</summary>
 		static private Part Weld(Part inBody, int inBodySnap, string inPartId, int inPartSnap, string inSearch = null)
 		{
@@ -284,7 +284,7 @@ namespace Lorbetor.Tests
 		/// properties, and gives it a script that waits: running, it holds them on its ports, so that they write the readouts
 		/// it sees.
 		/// </summary>
-		static private void Watch(Part inBody, int inSnap, params Part[] inSensors)
+		static internal void Watch(Part inBody, int inSnap, params Part[] inSensors)
 		{
 			Part micro = BuildRun.Attach(inBody, inSnap, "Microcontroller", 4);
 			BuildRun.ClickAway();
@@ -295,7 +295,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>Goes live and waits for the script to hold the sensor; returns the readouts the script sees.</summary>
-		static private System.Collections.Generic.IReadOnlyDictionary<string, object> Readouts(Part inSensor)
+		static internal System.Collections.Generic.IReadOnlyDictionary<string, object> Readouts(Part inSensor)
 		{
 			ScriptRig.StepUntil(() => inSensor.controllable.scriptHook.isReferenced);
 			return inSensor.controllable.scriptHook.readoutData;
@@ -307,14 +307,15 @@ namespace Lorbetor.Tests
 			LiveRig.OpenSandbox();
 			try
 			{
-				Part body = LiveRig.Spawn("Battery", Vector3.zero);
-				Part eye = SnapOn(body, 5, "DistanceSensor", 0);
-				Part gyro = SnapOn(body, 3, "Gyroscope", 0);
-				Part accel = SnapOn(body, 0, "Accelerometer", 0);
-				Part imu = SnapOn(body, 1, "IMU", 0);
+				// the sensors join by their back face: the distance sensor on the battery's front, the others on the fronts of
+				// blocks on its sides and top; a block from the inventory ahead of it is the wall it measures
+				Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
+				Part eye = Weld(body, 5, "DistanceSensor", 0, "distance");
+				Part gyro = Weld(Weld(body, 1, "Block", 1), 4, "Gyroscope", 0, "gyro");
+				Part accel = Weld(Weld(body, 0, "Block", 0), 4, "Accelerometer", 0, "accel");
+				Part imu = Weld(Weld(body, 3, "Block", 3), 4, "IMU", 0, "imu");
 				Robot robot = body.robot;
-				BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
-				wall.transform.position = new Vector3(0, 0, 4);
+				Collider wall = BuildRun.Place("Block", new Vector3(0, 1, 4)).colliders[0];
 				Watch(body, 4, eye, gyro, accel, imu);
 				ScriptRig.SetLive(true);
 				var distance = Readouts(eye);
@@ -324,7 +325,7 @@ namespace Lorbetor.Tests
 				Rigidbody rb = robot.FindHeaviestRigibody();
 
 				StandIn.Step(5);
-				float toWall = 3.5f - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
+				float toWall = wall.bounds.min.z - eye.GetComponentInChildren<LaserBeam>().transform.position.z;
 				Assert.Equal(toWall, (float) distance["distance"], 3);
 				Assert.True((Vector3) acceleration["acceleration"] == -Physics.gravity);
 
@@ -333,7 +334,7 @@ namespace Lorbetor.Tests
 				Assert.True((Vector3) spin["velocity"] == Vector3.up);
 				Assert.True(Vector3.Angle((Vector3) motion["angular_velocity"], Vector3.up) < 1);
 
-				robot.transform.rotation = Quaternion.Euler(0, 90, 0);
+				rb.transform.rotation = Quaternion.Euler(0, 90, 0);
 				StandIn.Step(2);
 				Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
 				Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
@@ -424,7 +425,8 @@ namespace Lorbetor.Tests
 			DesktopUI screen = LiveRig.OpenSandbox();
 			Part bubbles = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(0, 1, 0)), 0, "BubbleMachine", 1, "bubble machine");
 			TransmitterAction action = LiveRig.Bind(KeyCode.B, 3, bubbles);
-			GameSettings.properties.requireBatteries.Value = true;
+			ClickDebugSettings("requireBatteries");
+			Assert.True(GameSettings.properties.requireBatteries.Value);
 			try
 			{
 				LiveRig.SetLive(true);
@@ -442,7 +444,7 @@ namespace Lorbetor.Tests
 			}
 			finally
 			{
-				GameSettings.properties.requireBatteries.Value = false;
+				ClickDebugSettings("requireBatteries");
 			}
 		}
 
