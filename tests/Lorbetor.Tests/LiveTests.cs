@@ -135,7 +135,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>Opens the debug console with its key, clicks the named settings' toggles on its settings tab, and closes it.</summary>
-		static private void ClickDebugSettings(params string[] inSettings)
+		static internal void ClickDebugSettings(params string[] inSettings)
 		{
 			ChallengeRun.Press(KeyCode.F12);
 			Filament.Debugging.DebugConsole console = Object.FindObjectOfType<Filament.Debugging.DebugConsole>();

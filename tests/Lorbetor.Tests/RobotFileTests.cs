@@ -150,8 +150,8 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void RobotExportedAsAPackageImportsBack()
 		{
-			RobotManager manager = BuildRun.Workshop();
-			GameSettings.properties.showExportButtons.Value = true;
+			BuildRun.Workshop();
+			LiveTests.ClickDebugSettings("showExportButtons");
 			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
 			BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
@@ -163,11 +163,13 @@ namespace Lorbetor.Tests
 			string package = IOUtil.GetPackagePath("Rover");
 			Assert.True(File.Exists(package));
 
-			manager.Delete(IOUtil.GetRobotPath("Rover"));
-			string imported = null;
-			RobotManager.ImportPackage(package, () => imported = "", (name) => imported = name);
-			GameRun.StepUntil(() => imported != null, 120);
-			Assert.Equal("Rover", imported);
+			// deleted in the browser, the robot comes back from its package, picked in the system's dialog that the console's import opens
+			BuildRun.Click(BuildRun.Select(browser, "Rover"), "Delete");
+			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
+			Assert.False(File.Exists(IOUtil.GetRobotPath("Rover")));
+			Crosstales.FB.FileBrowser.Instance.AnswerWith(package);
+			DebugConsoleTests.Type("importRobotPackage");
+			GameRun.StepUntil(() => File.Exists(IOUtil.GetRobotPath("Rover")), 120);
 			Assert.Equal(robotFile, File.ReadAllBytes(IOUtil.GetRobotPath("Rover")));
 		}
 
