@@ -156,7 +156,7 @@ namespace Lorbetor.Host
 				Part body = Subpart(sensor, "Base", Vector3.zero, 0.1f);
 				Part plate = Subpart(sensor, "Plate", Vector3.forward * 0.5f, 0.05f);
 				MultiPartJoint joint = Hinge(sensor, "Joint", body, plate, JointType.Slider, locked, Vector3.forward);
-				StandIn.Set(sensor, "m_Subparts", new Part[] { body, plate });
+				SetSubparts(sensor, body, plate);
 				StandIn.Set(sensor, "m_Joints", new MultiPartJointBase[] { joint });
 				StandIn.Set(sensor.snapZones[0], "m_Subpart", body);
 				StandIn.Set(sensor.snapZones[1], "m_Subpart", plate);

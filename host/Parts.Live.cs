@@ -72,16 +72,32 @@ namespace Lorbetor.Host
 			return zones;
 		}
 
-		/// <summary>A subpart of a multi-part: a part of its own under the root, that comes back to its place when the robot is restored.</summary>
+		/// <summary>
+		/// A subpart of a multi-part: a part of its own under the root, that comes back to its place when the robot is restored.
+		/// Its Interactable is off (as a restore leaves it): the hand hovering its collider hovers the root, the part the robot lists.
+		/// </summary>
 		static private Part Subpart(MultiPart inRoot, string inName, Vector3 inPosition, float inMass)
 		{
 			GameObject go = Scenes.Child(inRoot.gameObject, inName);
 			go.transform.localPosition = inPosition;
 			Part part = MakeBody<Part>(go, inMass);
+			part.interactable.enabled = false;
 			StandIn.Set(part, "m_MultiPart", inRoot);
 			StandIn.Set(part, "m_DefaultPosition", inPosition);
 			StandIn.Set(part, "m_DefaultRotation", Quaternion.identity);
 			return part;
+		}
+
+		/// <summary>
+		/// Gives the multi-part its subparts; it lists their colliders as its own (on the default layer), as the part a collider
+		/// belongs to (a subpart registers none) and the bounds of its robot.
+		/// </summary>
+		static private void SetSubparts(MultiPart inRoot, params Part[] inSubparts)
+		{
+			Collider[] colliders = inSubparts.SelectMany((p) => p.colliders).ToArray();
+			StandIn.Set(inRoot, "m_Subparts", inSubparts);
+			StandIn.Set(inRoot, "m_Colliders", colliders);
+			StandIn.Set(inRoot, "m_ColliderLayer", new int[colliders.Length]);
 		}
 
 		/// <summary>A joint between two subparts of a multi-part, set up by the preset; its x (the joint's axis) points along the given direction.</summary>
@@ -467,7 +483,7 @@ namespace Lorbetor.Host
 				Part right = Subpart(claw, "FingerRight", new Vector3(0.3f, 0, 0.8f), 0.1f);
 				MultiPartJoint leftHinge = Hinge(claw, "HingeLeft", palm, left, JointType.Hatch, hinge, Vector3.up);
 				MultiPartJoint rightHinge = Hinge(claw, "HingeRight", palm, right, JointType.Hatch, hinge, Vector3.down);
-				StandIn.Set(claw, "m_Subparts", new Part[] { palm, left, right });
+				SetSubparts(claw, palm, left, right);
 				StandIn.Set(claw, "m_Joints", new MultiPartJointBase[] { leftHinge, rightHinge });
 				foreach (SnapZoneBase zone in claw.snapZones)
 					StandIn.Set(zone, "m_Subpart", palm);
@@ -504,7 +520,7 @@ namespace Lorbetor.Host
 				Part barrel = Subpart(piston, "Barrel", Vector3.zero, 0.3f);
 				Part rod = Subpart(piston, "Rod", Vector3.forward, 0.1f);
 				MultiPartJoint drive = Hinge(piston, "Slide", barrel, rod, JointType.Slider, slide, Vector3.forward);
-				StandIn.Set(piston, "m_Subparts", new Part[] { barrel, rod });
+				SetSubparts(piston, barrel, rod);
 				StandIn.Set(piston, "m_Joints", new MultiPartJointBase[] { drive });
 				foreach (SnapZoneBase zone in piston.snapZones)
 					StandIn.Set(zone, "m_Subpart", barrel);
@@ -621,7 +637,7 @@ namespace Lorbetor.Host
 				Part body = Subpart(sensor, "Base", Vector3.zero, 0.1f);
 				Part plate = Subpart(sensor, "Plate", Vector3.forward * 0.6f, 0.05f);
 				MultiPartJoint joint = Hinge(sensor, "Spring", body, plate, JointType.Slider, spring, Vector3.forward);
-				StandIn.Set(sensor, "m_Subparts", new Part[] { body, plate });
+				SetSubparts(sensor, body, plate);
 				StandIn.Set(sensor, "m_Joints", new MultiPartJointBase[] { joint });
 				foreach (SnapZoneBase zone in sensor.snapZones)
 					StandIn.Set(zone, "m_Subpart", body);

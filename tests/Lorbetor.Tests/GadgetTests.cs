@@ -55,13 +55,14 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void LiveTheLaserShinesTheAttractorPullsAndTheForceSensorReads()
 		{
-			// from the inventory: a force sensor, a battery dragged onto its back and a block onto its plate; on the battery the
-			// laser on top, the attractor on a block at its side, and a microcontroller at its back whose script reads the sensor
+			// from the inventory: a battery, the force sensor dragged by its back onto the battery's front and a block onto its plate;
+			// on the battery the laser on top, the attractor on a block at its side, and a microcontroller at its back whose script reads the sensor
 			LiveRig.OpenSandbox();
 			try
 			{
-				MultiPart sensor = (MultiPart) BuildRun.Place("ForceSensor", new Vector3(0, 1, 0), "force");
-				Part battery = BuildRun.Attach(sensor, 0, "Battery", 5);
+				Part battery = BuildRun.Place("Battery", new Vector3(0, 1, 0));
+				MultiPart sensor = (MultiPart) BuildRun.Attach(battery, 5, "ForceSensor", 0, "force sensor");
+				Assert.Same(battery.robot, sensor.robot);
 				BuildRun.Attach(sensor, 1, "Block", 5);
 				Part laser = BuildRun.Attach(battery, 3, "Laser", 1);
 				Part attractor = BuildRun.Attach(BuildRun.Attach(battery, 1, "Block", 1), 4, "Attractor", 0);

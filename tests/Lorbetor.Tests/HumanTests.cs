@@ -107,12 +107,12 @@ namespace Lorbetor.Tests
 		public void EmergencyStopStartsAShutdownTheHumanChasesTheRobotAndTheMeterEndsLiveMode()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -2));
+			MultiPart claw = HumanRun.Claw(new Vector3(-5, 1, -2));
 			EmergencyStopButton stop = alex.EmergencyStopButton;
 			Transform fill = Object.FindObjectOfType<ShutdownUI>().GetComponentsInChildren<UnityEngine.UI.Image>(true).First((i) => i.name == "FillBar").transform;
 			HumanRun.SetLive(true);
 
-			Push(claw, new Vector3(0, 0, -8));
+			Push(claw, new Vector3(-5, 0, -8));
 			GameRun.StepUntil(() => alex.isActivelyInShutdownMode, 10);
 			Assert.False(stop.rsRestartTrigger.activeSelf);
 
@@ -136,9 +136,9 @@ namespace Lorbetor.Tests
 		public void HumanWhoLosesSightOfTheRobotLowersTheButtonAndSearches()
 		{
 			HumanAdultController alex = HumanRun.Park("Alex");
-			MultiPart claw = HumanRun.Claw(new Vector3(-10, 1, -2));
+			MultiPart claw = HumanRun.Claw(new Vector3(-5, 1, -2));
 			HumanRun.SetLive(true);
-			Push(claw, new Vector3(0, 0, -8));
+			Push(claw, new Vector3(-5, 0, -8));
 			foreach (RoBit bit in claw.robot.roBits)
 				bit.transform.position = new Vector3(0, 1, 10);
 			GameRun.StepUntil(() => alex.isActivelyInShutdownMode, 10);
