@@ -136,13 +136,6 @@ namespace Lorbetor
 				Part part = parts[i];
 				AddZones(part);
 				AddColliders(part);
-
-				MultiPart multi = part as MultiPart;
-				if (multi != null)
-				{
-					for (int s = 0; s < multi.subparts.Length; ++s)
-						AddColliders(multi.subparts[s]);
-				}
 			}
 
 			snapPreviewsNeedUpdate = true;
