@@ -306,24 +306,33 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// Types the text in the field: a click focuses it (its text selected, which the typing replaces), the letters' and
-		/// digits' keys (Shift held for a capital), Return ends the edit.
+		/// Types the text in the field: a click focuses it (its text selected, which the typing replaces), the text's keys,
+		/// Return ends the edit.
 		/// </summary>
 		static public void Type(KeyboardField inField, string inText)
 		{
 			PlayerRun.Click(inField.gameObject);
+			Keys(inText + "\n");
+			StandIn.Step();
+		}
+
+		/// <summary>Taps the keys of the text, a key at a time: letters (Shift held for a capital), digits, space, Return for a new line.</summary>
+		static public void Keys(string inText)
+		{
 			foreach (char c in inText)
 			{
-				KeyCode key = c == ' ' ? KeyCode.Space : char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : KeyCode.A + (char.ToLowerInvariant(c) - 'a');
+				KeyCode key = c == ' ' ? KeyCode.Space : c == '\n' ? KeyCode.Return
+					: char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : KeyCode.A + (char.ToLowerInvariant(c) - 'a');
 				bool shift = char.IsUpper(c);
 				if (shift)
 					StandIn.PressKey(KeyCode.LeftShift);
-				PlayerRun.Tap(key);
+				StandIn.PressKey(key);
+				StandIn.Step();
+				StandIn.ReleaseKey(key);
 				if (shift)
 					StandIn.ReleaseKey(KeyCode.LeftShift);
+				StandIn.Step();
 			}
-			PlayerRun.Tap(KeyCode.Return);
-			StandIn.Step();
 		}
 
 		/// <summary>

@@ -12,20 +12,7 @@ namespace Lorbetor.Tests
 		static public void Type(string inText)
 		{
 			ChallengeRun.Press(KeyCode.F12);
-			foreach (char c in inText + "\n")
-			{
-				KeyCode key = c == ' ' ? KeyCode.Space : c == '\n' ? KeyCode.Return
-					: char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : KeyCode.A + (char.ToLowerInvariant(c) - 'a');
-				bool shift = char.IsUpper(c);
-				if (shift)
-					StandIn.PressKey(KeyCode.LeftShift);
-				StandIn.PressKey(key);
-				StandIn.Step();
-				StandIn.ReleaseKey(key);
-				if (shift)
-					StandIn.ReleaseKey(KeyCode.LeftShift);
-				StandIn.Step();
-			}
+			BuildRun.Keys(inText + "\n");
 			ChallengeRun.Press(KeyCode.F12);
 		}
 
