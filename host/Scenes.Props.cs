@@ -49,8 +49,8 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The players of a level, with the desktop screen that the challenges have (its play and stop buttons take the level live and back),
-		/// and the level's ChallengeManager, which starts the player once the level is loaded (its metadata in Resources/Challenges).
+		/// The players of a level, with the desktop screen and the screens that the challenges have (the objectives with their Done, the results;
+		/// the play and stop buttons take the level live and back), and the level's ChallengeManager, which starts the player once the level is loaded (its metadata in Resources/Challenges).
 		/// </summary>
 		static private PlayerManager BuildLevelPlayers(GameObject inRoot, string inLevel)
 		{
@@ -63,10 +63,8 @@ namespace Lorbetor.Host
 			PlayerManager players = BuildPlayers();
 			DesktopPlayer desktop = players.GetComponentInChildren<DesktopPlayer>(true);
 			BuildDesktopScreen(inRoot, desktop);
-			DesktopUI ui = desktop.UI;
-			SetLiveMode setLive = ui.bottomBar.gameObject.AddComponent<SetLiveMode>();
-			StandIn.AddPersistentListener(((Button) ui.bottomBar.playButton.selectable).onClick, setLive.SetMode, true);
-			StandIn.AddPersistentListener(((Button) ui.bottomBar.stopButton.selectable).onClick, setLive.SetMode, false);
+			Challenge.BuildScreens(desktop.UI);
+			LayOutDesktopScreen(desktop.UI);
 			return players;
 		}
 

@@ -84,10 +84,7 @@ namespace Lorbetor.Tests
 		{
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
 			Grab(inHeld);
-			Vector3 move = target.cachedTransform.position - held.cachedTransform.position, inPlane = move;
-			inPlane[DepthAxis()] = 0;
-			MoveHeld(inPlane);
-			MoveHeldDeeper(move);
+			Carry(target.cachedTransform.position - held.cachedTransform.position);
 			PlayerRun.TouchZones(held, target);
 			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
 			return ghosted.previewActive ? ghosted.GetPreview() : null;
@@ -99,6 +96,15 @@ namespace Lorbetor.Tests
 			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
+		}
+
+		/// <summary>The mouse, its button down, carries what the grab tool drags by the offset: in the drag's plane, then along its depth with the wheel.</summary>
+		static public void Carry(Vector3 inBy)
+		{
+			Vector3 inPlane = inBy;
+			inPlane[DepthAxis()] = 0;
+			MoveHeld(inPlane);
+			MoveHeldDeeper(inBy);
 		}
 
 		/// <summary>

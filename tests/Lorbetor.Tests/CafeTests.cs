@@ -90,7 +90,7 @@ namespace Lorbetor.Tests
 			// the cup's rule finds the secret cup; the objectives manager has the progression save it
 			Assert.True(PropsRun.Find<RSBoolObjective>("SecretCup").IsComplete());
 			IEnumerable<Progression.ObjectiveProgressData> saved;
-			ProgressionManager.I.data.GetSandboxObjectiveData(Resources.Load<ChallengeMetadata>("Challenges/Props").id, out saved);
+			ProgressionManager.I.data.GetObjectiveData(Resources.Load<Campaign>("Progression/TestCampaign").id, Resources.Load<ChallengeMetadata>("Challenges/Props").id, out saved);
 			Assert.Contains(saved, (o) => o.secret && o.IsComplete);
 
 			PropsRun.SetLive(false);

@@ -134,7 +134,7 @@ namespace Lorbetor.Tests
 			PropsRun.Open();
 			Rigidbody vase = PropsRun.Find<Vacuumable>("Vase/Full").GetComponent<Rigidbody>();
 			Vector3 home = vase.position;
-			Part vacuum = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(-2, 3, 0)), 1, "Vacuum", 0);
+			Part vacuum = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(-2, 0.5f, -2)), 1, "Vacuum", 0);
 			LiveRig.Bind(KeyCode.DownArrow, 3, vacuum);
 			PropsRun.SetLive(true);
 			LiveRig.TurnOnKeyboard();

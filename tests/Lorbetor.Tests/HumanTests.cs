@@ -4,6 +4,7 @@ using Lorbetor.Humans;
 using Lorbetor.Humans.HumanTypes;
 using Lorbetor.Penalty;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorbetor.Tests
@@ -309,6 +310,27 @@ namespace Lorbetor.Tests
 			Assert.True(HumanRun.Entity<RSBoolObjective>("ReachGoal").IsComplete());
 			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Clapping, 60);
 			GameRun.StepUntil(() => alex.Controllers.armsController.currentState == ArmAnimationKey.Dance, 60 * 5);
+		}
+
+		[Fact]
+		public void ParksGoalCompletedAtPlayLeadsThroughDoneToTheResultsAndBackToTheMenu()
+		{
+			HumanRun.Park("Alex");
+			BuildRun.Place("Claw", GameObject.Find("Goal").transform.position + new Vector3(0, 0.5f, -1));
+			ObjectivesUI objectives = PlayerManager.activePlayer.playerUI.objectivesUI;
+			ObjectiveItem goal = ChallengeRun.Field<ObjectiveListUI>(objectives, "m_RequiredUI").items.Single();
+			Assert.Same(HumanRun.Entity<RSBoolObjective>("ReachGoal"), goal.Objective);
+			ObjectivesCompleteUI complete = Object.FindObjectOfType<ObjectivesCompleteUI>();
+			Assert.False(ChallengeRun.Field<GameObject>(complete, "m_CompleteOutline").activeSelf);
+
+			HumanRun.SetLive(true);
+			ChallengeRun.Click(ChallengeRun.Field<Button>(complete, "m_DoneButton"));
+			GameRun.StepUntil(() => ChallengeRun.Session() is ResultsSession);
+			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			Assert.True(results.gameObject.activeInHierarchy);
+			ChallengeRun.Click(ChallengeRun.Field<Toggle>(results, "m_SaveOnContinue"));
+			ChallengeRun.Click(ChallengeRun.Field<Button>(results, "m_DoneButton"));
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
 		}
 
 		[Fact]

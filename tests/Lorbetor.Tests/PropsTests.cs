@@ -219,8 +219,16 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void RobotPushedIntoTheDiscoCutsTheLightsThenDancesAndStopEndsIt()
 		{
-			Part block = PropsRun.OpenLiveWithBlock();
+			PropsRun.Open();
 			Disco disco = PropsRun.Find<Disco>("Disco");
+			// a block carried through the disco and back while building leaves it dark
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Vector3 through = disco.transform.position - block.transform.position;
+			BuildRun.Grab(block);
+			BuildRun.Carry(through);
+			BuildRun.Carry(-through);
+			BuildRun.LetGo();
+			PropsRun.SetLive(true);
 
 			PropsRun.Push(PropsRun.Body(block), disco);
 			Assert.Equal(disco.offLightsColor, RenderSettings.ambientEquatorColor);

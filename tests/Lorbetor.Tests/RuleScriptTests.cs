@@ -89,7 +89,7 @@ namespace Lorbetor.Tests
 
 			Assert.True(Find<PoweredProp>("Lamp").power);
 			Assert.Equal("Full!", Find<TextMesh>("SignText").text);
-			Assert.True(Find<ParticleSystem>("Particles").isPlaying);
+			Assert.True(GameObject.Find("Confetti").GetComponentInChildren<ParticleSystem>().isPlaying);
 			Assert.True(Find<AudioSource>("Gong").isPlaying);
 			Assert.True(Find<Rigidbody>("Crate").isKinematic);
 			Assert.True(Find<Animator>("Door").GetBool("Open"));

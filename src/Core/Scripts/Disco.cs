@@ -126,9 +126,11 @@ namespace Lorbetor
         {
             if (timeToDance) return;
 
-            timeToDance = true;
             if(Playspace.liveMode)
+            {
+             timeToDance = true;
              m_Routine.Replace(this, InitialStartFloor());
+            }
         }
 
         IEnumerator InitialStartFloor()
