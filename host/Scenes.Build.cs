@@ -53,9 +53,10 @@ namespace Lorbetor.Host
 			return panel;
 		}
 
-		/// <summary>A dialog in the middle of the screen: its title along its top, its buttons side by side along its bottom.</summary>
+		/// <summary>A dialog in the middle of the screen over a backdrop: its title along its top, its buttons side by side along its bottom.</summary>
 		static public void Dialog(Transform inPanel, params string[] inButtons)
 		{
+			Backdrop(inPanel);
 			Place(inPanel, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 300));
 			Place(inPanel.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -50), new Vector2(600, 60));
 			Line(inPanel, new Vector2(0.5f, 0), new Vector2(-100 * (inButtons.Length - 1), 50), new Vector2(200, 0), new Vector2(180, 60), inButtons);

@@ -122,7 +122,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The pause menu's panels over the screen: its buttons down the middle; the options' back button at the top left, its
+		/// The pause menu's panels over the screen, each over a backdrop: its buttons down the middle; the options' back button at the top left, its
 		/// resets beside it, the settings in columns and the key bindings on the right (two rows of bindings side by side); the
 		/// confirm panel in the middle.
 		/// </summary>
@@ -130,6 +130,7 @@ namespace Lorbetor.Host
 		{
 			Vector2 topLeft = new Vector2(0, 1), row = new Vector2(320, 50), down = new Vector2(0, -60);
 			Transform holder = Scenes.Fill(inPause.Find("Holder"));
+			Scenes.Backdrop(holder);
 			Transform buttons = Scenes.Fill(holder.Find("PauseButtons"));
 			if (buttons == null)
 				return;
@@ -148,6 +149,7 @@ namespace Lorbetor.Host
 			Scenes.Place(keys.Find("Reset"), new Vector2(0.5f, 1), new Vector2(0, -30), row);
 			Scenes.Anchor((RectTransform) keys.Find("List"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(0, -70));
 			Transform confirm = Scenes.Place(inPause.Find("ConfirmPanel"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 300));
+			Scenes.Backdrop(confirm);
 			Scenes.Place(confirm.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(600, 80));
 			Scenes.Line(confirm, new Vector2(0.5f, 0), new Vector2(-150, 60), new Vector2(300, 0), new Vector2(260, 64), "Cancel", "Confirm");
 		}

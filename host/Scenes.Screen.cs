@@ -199,7 +199,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// The editor's defaults for what the pointer finds under the root: a control with no graphic of its own gets an image
 		/// (its target graphic, which takes the pointer); an image or a text on an object that takes no pointer event is a
-		/// label or a decoration, and lets the pointer through.
+		/// label or a decoration, and lets the pointer through; a panel's backdrop takes it.
 		/// </summary>
 		static public void PointerTargets(Transform inRoot)
 		{
@@ -212,8 +212,21 @@ namespace Lorbetor.Host
 					control.targetGraphic = image;
 			}
 			foreach (Graphic graphic in inRoot.GetComponentsInChildren<Graphic>(true))
-				if (graphic.GetComponent<IEventSystemHandler>() == null)
+				if (graphic.GetComponent<IEventSystemHandler>() == null && graphic.name != "Backdrop")
 					graphic.raycastTarget = false;
+		}
+
+		/// <summary>
+		/// The panel's backdrop: an image behind its own controls, three screens wide and high about it, that takes the pointer
+		/// while the panel is shown, so that nothing behind the panel can be clicked.
+		/// </summary>
+		static public void Backdrop(Transform inPanel)
+		{
+			Transform backdrop = inPanel.Find("Backdrop");
+			if (backdrop == null)
+				backdrop = Menu.UI<Image>(inPanel, "Backdrop").transform;
+			backdrop.SetAsFirstSibling();
+			Place(backdrop, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(Screen.width, Screen.height) * 3);
 		}
 
 		/// <summary>Places the parent's named children in a line: each of the given size, the first one's middle at the offset from the anchor, the next one a step further.</summary>

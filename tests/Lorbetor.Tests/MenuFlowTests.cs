@@ -100,6 +100,34 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void ClicksBehindTheOptionsTheirQuestionAndThePauseMenuReachNothingThere()
+		{
+			Boot();
+			OptionsRun.OpenFromMainMenu();
+			PauseMenuUI pause = Object.FindObjectOfType<PauseMenuUI>();
+			GameObject options = Field<GameObject[]>(pause, "m_OptionsEnable")[0];
+			GameObject question = pause.transform.Find("ConfirmPanel").gameObject;
+			Click(ButtonNamed("SandboxButton"));
+			StandIn.Step(30);
+			Assert.True(Lorbetor.Host.Game.AtMainMenu() && SceneLoader.I.loadingIndex == -1);
+			Click(ButtonNamed("ResetSandbox"));
+			Click(options.transform.Find("BackButton"));
+			Assert.True(options.activeInHierarchy && question.activeSelf);
+			Click(question.transform.Find("Cancel"));
+			GameRun.StepUntil(() => !question.activeSelf, 60);
+			Click(options.transform.Find("BackButton"));
+			Assert.False(options.activeInHierarchy);
+
+			PlaySandbox();
+			Press(KeyCode.BackQuote);
+			Click(PlayerManager.desktopPlayer.UI.bottomBar.playButton.selectable);
+			StandIn.Step(30);
+			Assert.False(Playspace.liveMode);
+			Click(ButtonNamed("ResumeButton"));
+			Assert.False(Playspace.paused);
+		}
+
+		[Fact]
 		public void CreditsOpenFromTheMenuAndScroll()
 		{
 			Boot();

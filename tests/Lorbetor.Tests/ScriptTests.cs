@@ -195,8 +195,9 @@ while not lorbetor.is_quitting():
 				Assert.False(Playspace.liveMode);
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 
-				ChallengeRun.Click(PlayAndGetPrompt().transform.Find("Confirm"));
-				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("tank ready"));
+				ThreeButtonConfirmationPanel prompt = PlayAndGetPrompt();
+				ChallengeRun.Click(prompt.transform.Find("Confirm"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("tank ready") && !prompt.isOpen);
 				ScriptRig.SetLive(false);
 
 				Assert.False(PlayAndGetPrompt().isOpen);
