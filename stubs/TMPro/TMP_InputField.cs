@@ -1,4 +1,5 @@
-// Stand-in of TextMesh Pro's input field and dropdown for running Lorbetor off the engine: text, selection, options and values raise their events as in TMP.
+// Stand-in of TextMesh Pro's input field and dropdown for running Lorbetor off the engine: text, selection, options and values raise their events as in TMP;
+// a focused field takes the frame's typed characters (Input.inputString).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,7 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-	public class TMP_InputField : Selectable, ISubmitHandler
+	public class TMP_InputField : Selectable, ISubmitHandler, IPointerClickHandler
 	{
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -31,6 +32,7 @@ namespace TMPro
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		private bool m_Focused;
+		private string m_OriginalText;
 		private int m_AnchorPosition;
 		private int m_FocusPosition;
 
@@ -90,6 +92,10 @@ namespace TMPro
 			if (!IsActive() || !IsInteractable() || m_Focused)
 				return;
 			m_Focused = true;
+			// as TMP's onFocusSelectAll: the text is selected, and typing replaces it
+			m_OriginalText = m_Text;
+			m_AnchorPosition = 0;
+			m_FocusPosition = m_Text.Length;
 			m_OnBeginEdit.Invoke(m_Text);
 		}
 
@@ -114,6 +120,60 @@ namespace TMPro
 		{
 			DeactivateInputField();
 			base.OnDeselect(eventData);
+		}
+
+		/// <summary>As TMP's: a left click focuses the field, even one that is still the EventSystem's selection.</summary>
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left)
+				ActivateInputField();
+		}
+
+		/// <summary>
+		/// While focused, as TMP's: the frame's typed characters go in at the caret (replacing the selection), each through
+		/// onValidateInput and within the character limit; Backspace deletes, Return (on a single line) submits and ends
+		/// the edit, Escape ends it with the text it started with.
+		/// </summary>
+		protected virtual void LateUpdate()
+		{
+			if (!m_Focused || m_ReadOnly)
+				return;
+			if (Input.GetKeyDown(KeyCode.Escape))
+			{
+				SetText(m_OriginalText, true);
+				DeactivateInputField(true);
+				return;
+			}
+			foreach (char c in Input.inputString)
+			{
+				if (c == '\n' && !m_MultiLine)
+				{
+					m_OnSubmit.Invoke(m_Text);
+					DeactivateInputField(true);
+					return;
+				}
+				int first = Math.Min(m_AnchorPosition, m_FocusPosition);
+				int length = Math.Abs(m_AnchorPosition - m_FocusPosition);
+				if (c == '\b')
+				{
+					if (length == 0 && first > 0)
+					{
+						first--;
+						length = 1;
+					}
+					Replace(first, length, string.Empty);
+					continue;
+				}
+				char added = onValidateInput != null ? onValidateInput(m_Text, first, c) : c;
+				if (added != '\0' && (m_CharacterLimit == 0 || m_Text.Length - length < m_CharacterLimit))
+					Replace(first, length, added.ToString());
+			}
+		}
+
+		private void Replace(int inFirst, int inLength, string inWith)
+		{
+			m_AnchorPosition = m_FocusPosition = inFirst + inWith.Length;
+			SetText(m_Text.Remove(inFirst, inLength).Insert(inFirst, inWith), true);
 		}
 
 		/// <summary>As TMP's: a submit (the EventSystem's, not the Enter key's) focuses a field that is not focused, and leaves a focused one editing.</summary>

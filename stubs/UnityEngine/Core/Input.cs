@@ -14,7 +14,8 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 		public static Vector2 mouseScrollDelta { get; set; }
 		public static bool mousePresent { get { return true; } }
-		public static string inputString { get { return string.Empty; } }
+		/// <summary>The characters typed this frame: those of the keys that went down (Shift held: capitals), '\b' for Backspace, '\n' for Return.</summary>
+		public static string inputString { get; private set; } = string.Empty;
 		public static bool anyKey { get { return s_Held.Count > 0; } }
 		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 		public static int touchCount { get { return 0; } }
@@ -41,8 +42,25 @@ namespace UnityEngine
 					s_Up.Add(key);
 			s_PressQueue.Clear();
 			s_ReleaseQueue.Clear();
+			inputString = Typed();
 			s_MouseDelta = mousePosition - s_LastMousePosition;
 			s_LastMousePosition = mousePosition;
+		}
+
+		static private string Typed()
+		{
+			bool shift = GetKey(KeyCode.LeftShift) || GetKey(KeyCode.RightShift);
+			string typed = string.Empty;
+			foreach (KeyCode key in s_Down)
+			{
+				if (key == KeyCode.Backspace)
+					typed += '\b';
+				else if (key == KeyCode.Return || key == KeyCode.KeypadEnter)
+					typed += '\n';
+				else if (key >= KeyCode.Space && key <= KeyCode.Tilde)
+					typed += shift ? char.ToUpperInvariant((char) key) : (char) key;
+			}
+			return typed;
 		}
 
 		internal static void Clear()
@@ -52,6 +70,7 @@ namespace UnityEngine
 			s_Up.Clear();
 			s_PressQueue.Clear();
 			s_ReleaseQueue.Clear();
+			inputString = string.Empty;
 			mousePosition = Vector3.zero;
 			mouseScrollDelta = Vector2.zero;
 			s_LastMousePosition = Vector3.zero;
