@@ -230,8 +230,7 @@ namespace Lorbetor.Tests
 		/// <summary>Types a robot name in the browser's name field and saves it with the save button.</summary>
 		static public void SaveAs(RobotSaveLoadUI inBrowser, string inName)
 		{
-			inBrowser.GetComponentInChildren<KeyboardField>(true).text = inName;
-			StandIn.Step(2);
+			Type(inBrowser.GetComponentInChildren<KeyboardField>(true), inName);
 			Click(inBrowser, "Save", 30);
 		}
 
@@ -309,20 +308,22 @@ namespace Lorbetor.Tests
 		/// Types the text in the field: a click focuses it (its text selected, which the typing replaces), the text's keys,
 		/// Return ends the edit.
 		/// </summary>
-		static public void Type(KeyboardField inField, string inText)
+		static public void Type(Component inField, string inText)
 		{
 			PlayerRun.Click(inField.gameObject);
 			Keys(inText + "\n");
 			StandIn.Step();
 		}
 
-		/// <summary>Taps the keys of the text, a key at a time: letters (Shift held for a capital), digits, space, Return for a new line.</summary>
+		/// <summary>
+		/// Taps the keys of the text, a key at a time: a character's key is its lower case's code (letters, with Shift held for
+		/// a capital; digits, space, punctuation; '\b' Backspace), Return for a new line.
+		/// </summary>
 		static public void Keys(string inText)
 		{
 			foreach (char c in inText)
 			{
-				KeyCode key = c == ' ' ? KeyCode.Space : c == '\n' ? KeyCode.Return
-					: char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : KeyCode.A + (char.ToLowerInvariant(c) - 'a');
+				KeyCode key = c == '\n' ? KeyCode.Return : (KeyCode) char.ToLowerInvariant(c);
 				bool shift = char.IsUpper(c);
 				if (shift)
 					StandIn.PressKey(KeyCode.LeftShift);

@@ -81,13 +81,11 @@ namespace Lorbetor.Tests
 			return inUI.GetComponentsInChildren<TMP_InputField>().First((f) => f.name == inName);
 		}
 
-		/// <summary>Types a value into a field and leaves it, as the player edits the filter's max cost or mass.</summary>
+		/// <summary>Types a value into a field and leaves it with Return, as the player edits the search or the filter's max cost or mass (Backspace clears it).</summary>
 		static public void Edit(TMP_InputField inField, string inText)
 		{
-			inField.ActivateInputField();
-			inField.text = inText;
-			inField.DeactivateInputField();
-			StandIn.Step(2);
+			BuildRun.Type(inField, inText.Length > 0 ? inText : "\b");
+			StandIn.Step();
 		}
 	
 		/// <summary>A left click in the build view, where the mouse is if it is over the view, else in the view's middle: pressed for a frame, then let go.</summary>

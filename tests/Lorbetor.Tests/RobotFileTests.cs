@@ -120,8 +120,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 
 			// typing a name that no file has searches for it
-			name.text = "ro";
-			StandIn.Step(2);
+			BuildRun.Type(name, "ro");
 			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
 			BuildRun.Click(browser, "Clear");
 			files.Reload();

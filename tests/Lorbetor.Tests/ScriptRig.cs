@@ -55,7 +55,8 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click(inControl.transform.Find("Script/NewTemplate"));
 			NameConfirmationPanel panel = ConfirmPanelGetter.currentNamePanel;
 			StandIn.Step(30);
-			panel.transform.Find("Field").GetComponent<TMP_InputField>().text = inName;
+			PlayerRun.Click(panel.transform.Find("Field").gameObject);
+			BuildRun.Keys(inName);
 			ChallengeRun.Click(panel.transform.Find("Yes"));
 			StandIn.Step(30);
 			return ScriptPath(inMicrocontroller);

@@ -136,7 +136,8 @@ namespace Lorbetor.Tests
 			Assert.IsType<InputFieldTool>(hand.UI.tool);
 			VRRun.Click(hand);
 			Assert.False(KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard).isOpen);
-			InventoryRun.Edit(search.GetComponent<TMPro.TMP_InputField>(), "beam");
+			BuildRun.Keys("beam\n");
+			StandIn.Step(2);
 			Assert.Equal(new[] { "Beam" }, InventoryRun.Shown(parts));
 
 			// the laser on the part's button: the trigger takes a new robot of that part into the hand
