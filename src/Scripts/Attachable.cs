@@ -37,6 +37,8 @@ namespace Lorbetor
         /// </summary>
         public IReadOnlyList<AttachZone> hoverZones { get { return m_HoverZones; } }
 
+        // listens from its first enable to its destruction (ignoring the grabbable while disabled), so that it keeps its place
+        // ahead of the components after it: a Robot's drop must find it already in the zone it was let go in
         protected virtual void OnEnable()
         {
             GrabbableBase g = grabbable;
@@ -48,7 +50,7 @@ namespace Lorbetor
             }
         }
 
-        protected virtual void OnDisable()
+        protected virtual void OnDestroy()
         {
             if (!ReferenceEquals(m_ListeningTo, null))
             {
@@ -56,7 +58,10 @@ namespace Lorbetor
                 m_ListeningTo.onDrop -= OnDropped;
                 m_ListeningTo = null;
             }
+        }
 
+        protected virtual void OnDisable()
+        {
             for (int i = m_HoverZones.Count - 1; i >= 0; --i)
             {
                 if (m_HoverZones[i])
@@ -115,7 +120,7 @@ namespace Lorbetor
 
         private void OnPickedUp(Hand inHand)
         {
-            if (activeZone)
+            if (enabled && activeZone)
                 activeZone.TryDetachObject(inHand);
         }
 

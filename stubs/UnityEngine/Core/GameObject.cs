@@ -114,13 +114,14 @@ namespace UnityEngine
 					m_Transform.ReplaceWith(new RectTransform());
 				return m_Transform;
 			}
-			Component c = (Component) Activator.CreateInstance(componentType, true);
-			SerializedFields.FillDefaults(c);
-			AttachComponent(c);
+			// as in Unity, the required components that are missing are added first, before the component
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && !t.IsAbstract && GetComponent(t) == null)
 						AddComponent(t);
+			Component c = (Component) Activator.CreateInstance(componentType, true);
+			SerializedFields.FillDefaults(c);
+			AttachComponent(c);
 			if (c is MonoBehaviour && StandIn.IsSuppressed(this))
 				StandIn.Send(c, "Reset");
 			c.RefreshState();
