@@ -84,10 +84,7 @@ namespace Lorbetor.Tests
 		{
 			SnapZoneBase held = inHeld.snapZones[inHeldZone], target = inTarget.snapZones[inTargetZone];
 			Grab(inHeld);
-			Vector3 move = target.cachedTransform.position - held.cachedTransform.position, inPlane = move;
-			inPlane[DepthAxis()] = 0;
-			MoveHeld(inPlane);
-			MoveHeldDeeper(move);
+			Carry(target.cachedTransform.position - held.cachedTransform.position);
 			PlayerRun.TouchZones(held, target);
 			Robot ghosted = inTarget.robot.previewActive ? inTarget.robot : inHeld.robot;
 			return ghosted.previewActive ? ghosted.GetPreview() : null;
@@ -99,6 +96,15 @@ namespace Lorbetor.Tests
 			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
 			StandIn.PressKey(KeyCode.Mouse0);
 			StandIn.Step();
+		}
+
+		/// <summary>What the grab tool drags is carried by the given offset: the mouse moves it in the drag's plane, the wheel along the drag's depth.</summary>
+		static public void Carry(Vector3 inBy)
+		{
+			Vector3 inPlane = inBy;
+			inPlane[DepthAxis()] = 0;
+			MoveHeld(inPlane);
+			MoveHeldDeeper(inBy);
 		}
 
 		/// <summary>
@@ -149,6 +155,29 @@ namespace Lorbetor.Tests
 		{
 			StandIn.ReleaseKey(KeyCode.Mouse0);
 			StandIn.Step(3);
+		}
+
+		/// <summary>
+		/// The grab tool drags the part (off its robot, if it has others) into the trash can, at the can's depth, and lets go;
+		/// the can's animation runs. The mouse starts the drag with a move up before the carry (the wheel moves only a drag).
+		/// </summary>
+		static public void Trash(Part inPart)
+		{
+			Grab(inPart);
+			Input.mousePosition += new Vector3(0, 20, 0);
+			StandIn.Step(2);
+			Carry(Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().transform.position - inPart.transform.position);
+			LetGo();
+			StandIn.Step(40);
+		}
+
+		/// <summary>The top bar's clear button clears the build robot, confirmed in the panel that it opens.</summary>
+		static public void ClearRobot()
+		{
+			ChallengeRun.Click(Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>());
+			StandIn.Step(30);
+			ChallengeRun.Click(ConfirmPanelGetter.current.transform.Find("Yes").GetComponent<Button>());
+			StandIn.Step(10);
 		}
 
 		/// <summary>A click with the grab tool on the empty view above the middle: the selection is let go.</summary>

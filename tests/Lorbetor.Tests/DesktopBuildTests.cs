@@ -201,12 +201,7 @@ namespace Lorbetor.Tests
 			DesktopUI screen = PlayerManager.desktopPlayer.UI;
 			// a part let go in the trash can beside the build zone is trashed
 			Part canned = BuildRun.Place("Block", new Vector3(3, 1, 0));
-			BuildRun.Grab(canned);
-			Vector3 can = Object.FindObjectOfType<TrashSlot>().GetComponentInChildren<AttachZone>().transform.position;
-			BuildRun.MoveHeld(can - canned.transform.position);
-			BuildRun.MoveHeldDeeper(can - canned.transform.position);
-			BuildRun.LetGo();
-			StandIn.Step(40);
+			BuildRun.Trash(canned);
 			Assert.Null(canned.robot);
 			Part kept = BuildRun.Place("Beam", new Vector3(0, 1, 0));
 
@@ -219,6 +214,28 @@ namespace Lorbetor.Tests
 			BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.Equal("Beam", Assert.Single(Assert.Single(manager.robots).parts).metadata.id);
 			BuildRun.Click(screen.bottomBar, "Redo");
+			Assert.Empty(manager.robots);
+		}
+
+		[Fact]
+		public void APartDraggedOffARobotIntoTheCanIsTrashedAndTheRobotKeepsTheOthers()
+		{
+			RobotManager manager = BuildRun.Workshop();
+			Part block = BuildRun.Place("Block", new Vector3(0, 1, 0));
+			Part side = BuildRun.Attach(block, 1, "Block", 0);
+			Part top = BuildRun.Attach(block, 2, "Block", 3);
+			Robot robot = block.robot;
+			Assert.Equal(3, robot.parts.Count);
+
+			// the top part dragged off the robot and let go in the can is trashed; the robot keeps the others
+			BuildRun.Trash(top);
+			Assert.Null(top.robot);
+			Assert.Equal(new[] { block, side }, robot.parts);
+			Assert.Same(robot, Assert.Single(manager.robots));
+
+			// the top bar's clear button, confirmed, still clears the robot
+			BuildRun.ClearRobot();
+			Assert.True(robot.isRecycled);
 			Assert.Empty(manager.robots);
 		}
 

@@ -33,12 +33,7 @@ namespace Lorbetor.Tests
 			Assert.Null(side.robot);
 			Assert.True(manager.canUndo);
 
-			ChallengeRun.Click(Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>());
-			ConfirmPanel confirm = ConfirmPanelGetter.current;
-			Assert.True(confirm.isOpen);
-			StandIn.Step(30);
-			ChallengeRun.Click(confirm.transform.Find("Yes").GetComponent<Button>());
-			StandIn.Step(10);
+			BuildRun.ClearRobot();
 
 			Assert.True(robot.isRecycled);
 			Assert.Null(manager.buildRobot);

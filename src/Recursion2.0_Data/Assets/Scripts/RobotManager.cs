@@ -1551,7 +1551,7 @@ namespace Lorbetor
                 return;
             }
 
-            m_Messenger.Broadcast(Message.EditableChanged, inRobot.isEditable);
+            m_Messenger.Broadcast(Message.EditableChanged, (m_EditState.buildRobot != null ? m_EditState.buildRobot : inRobot).isEditable);
         }
 
         private void UpdateRobot(Robot inRobot) {
