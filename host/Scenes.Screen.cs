@@ -54,7 +54,8 @@ namespace Lorbetor.Host
 						Anchor(rect, Vector2.zero, new Vector2(1, 0), new Vector2(DesktopPanelWidth, DesktopBarHeight), new Vector2(0, DesktopBarHeight + 80));
 						break;
 					case "Console":
-						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 200, DesktopBarHeight + 200));
+						rect.sizeDelta = new Vector2(400, 400);
+						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 200, DesktopBarHeight + 80 + 200));
 						break;
 					case "ScriptPreview":
 						Corner(rect, new Vector2(0, 0.5f), new Vector2(DesktopPanelWidth + 80, 0));

@@ -45,6 +45,12 @@ namespace Lorbetor.Host
 			pause.SetActive(false);
 			StandIn.Set(console, "m_PauseHeader", pause);
 			StandIn.Set(console, "m_Toggle", UI<Toggle>(go.transform, "Pause"));
+			// the output over the console, the input line below it, the pause and the error count above it
+			Anchor((RectTransform) go.transform.Find("Scroll"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -44));
+			Anchor((RectTransform) go.transform.Find("Text"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -44));
+			Anchor((RectTransform) go.transform.Find("Input"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
+			Line(go.transform, new Vector2(0, 1), new Vector2(30, -20), new Vector2(60, 0), new Vector2(50, 36), "ErrorIcon", "ErrorCounter", "Pause");
+			Place(pause.transform, new Vector2(1, 1), new Vector2(-110, -20), new Vector2(200, 36));
 			return console;
 		}
 

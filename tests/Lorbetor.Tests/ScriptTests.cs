@@ -110,6 +110,30 @@ while not lorbetor.is_quitting():
 		}
 
 		[Fact]
+		public void LineTypedInTheConsoleIsTheScriptsInput()
+		{
+			LiveRig.OpenSandbox();
+			try
+			{
+				Part micro = BuildBrains(1)[0];
+				Program(micro, "ask", "print('name?')\nprint('hello', input())\n");
+				ScriptRig.OpenConsole();
+				ScriptRig.SetLive(true);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("name?"));
+
+				// the typed letters go to the line, not to the live mode's hot keys (H hides the screen)
+				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "hugh");
+
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello hugh"));
+				Assert.True(PlayerManager.desktopPlayer.UI.visible);
+			}
+			finally
+			{
+				ScriptingRuntime.I.ForceQuitAllScripts();
+			}
+		}
+
+		[Fact]
 		public void LeavingLiveModeStopsEveryScript()
 		{
 			LiveRig.OpenSandbox();

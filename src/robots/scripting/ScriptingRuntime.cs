@@ -364,30 +364,22 @@ namespace robocode
 		}
 
 		/// <summary>
-		/// Reads a line of the scripts' standard input, waiting for it (with Python's lock released).
-		/// Returns null if the script quits meanwhile.
+		/// Reads a line of the scripts' standard input, waiting for it (pythonnet releases Python's lock while a .NET
+		/// method runs). Returns null if the script quits meanwhile.
 		/// </summary>
 		static public string ReadInputLine(ulong inThreadId)
 		{
 			ScriptingRuntime runtime = I;
 			runtime.TryGetHandleFromThread(inThreadId, out ScriptHandle handle);
 
-			IntPtr state = PythonEngine.BeginAllowThreads();
-			try
+			while (true)
 			{
-				while (true)
-				{
-					if (runtime.m_Input.TryTake(out string line, 50))
-						return line;
+				if (runtime.m_Input.TryTake(out string line, 50))
+					return line;
 
-					ScriptRecord record = runtime.Find(handle);
-					if (record == null || record.quitting)
-						return null;
-				}
-			}
-			finally
-			{
-				PythonEngine.EndAllowThreads(state);
+				ScriptRecord record = runtime.Find(handle);
+				if (record == null || record.quitting)
+					return null;
 			}
 		}
 
