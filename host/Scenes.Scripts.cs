@@ -33,7 +33,10 @@ namespace Lorbetor.Host
 			ConsoleUI console = UI<ConsoleUI>(inParent.transform, "Console");
 			GameObject go = console.gameObject;
 			StandIn.Set(console, "m_Text", UI<TMP_InputField>(go.transform, "Text"));
-			StandIn.Set(console, "m_InputText", UI<TMP_InputField>(go.transform, "Input"));
+			TMP_InputField input = UI<TMP_InputField>(go.transform, "Input");
+			StandIn.Set(console, "m_InputText", input);
+			// as the game's other text fields, the line keeps typed letters from the hot keys while it is edited
+			StandIn.Set(input.gameObject.AddComponent<KeyboardField>(), "m_InputFieldTMP", input);
 			StandIn.Set(console, "m_ScrollRect", UI<ScrollRectWithOutClickAndDrag>(go.transform, "Scroll"));
 			StandIn.Set(console, "m_ErrorCounter", UI<TextMeshProUGUI>(go.transform, "ErrorCounter"));
 			StandIn.Set(console, "m_ErrorIcon", UI<RectTransform>(go.transform, "ErrorIcon").gameObject);

@@ -122,9 +122,9 @@ while not lorbetor.is_quitting():
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("name?"));
 
 				// the typed letters go to the line, not to the live mode's hot keys (H hides the screen)
-				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "hugh");
+				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "hal");
 
-				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello hugh"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello hal"));
 				Assert.True(PlayerManager.desktopPlayer.UI.visible);
 			}
 			finally
