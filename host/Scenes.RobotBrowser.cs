@@ -48,7 +48,10 @@ namespace Lorbetor.Host
 			StandIn.Set(toggle, "m_Selectable", opener);
 			StandIn.AddPersistentListener<bool>(opener.onValueChanged, go.SetActive);
 			StandIn.Set(ui, "m_Toggle", toggle);
-			StandIn.Set(ui, "m_Description", BrowserChild<TMP_InputField>(go, "Description"));
+			TMP_InputField description = BrowserChild<TMP_InputField>(go, "Description");
+			// as the game's other text fields, the description keeps typed letters from the hot keys while it is edited
+			StandIn.Set(description.gameObject.AddComponent<KeyboardField>(), "m_InputFieldTMP", description);
+			StandIn.Set(ui, "m_Description", description);
 			StandIn.Set(ui, "m_TagText", BrowserChild<TextMeshProUGUI>(go, "Tags"));
 			BuildSortOptions(go);
 			LayOutRobotBrowser(go.transform);

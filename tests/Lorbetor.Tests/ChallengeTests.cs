@@ -272,7 +272,10 @@ namespace Lorbetor.Tests
 			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
 			Assert.True(Field<Toggle>(results, "m_SaveOnContinue").isOn);
 
-			BuildRun.Type(Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField"), "Courier");
+			// a click on the name after its edit ended focuses it again (its letters don't reach the results' hot keys: R replays)
+			KeyboardField name = Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField");
+			BuildRun.Type(name, "Cargo");
+			BuildRun.Type(name, "Courier");
 			Click(Field<Button>(results, "m_DoneButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));

@@ -40,8 +40,14 @@ namespace Lorbetor.Tests
 			SelectCategory(ui, "Power");
 			Assert.Equal(new[] { "Battery" }, Shown(ui));
 
-			Edit(Field(ui, "Search"), "block");
+			// a click in the build view ends the search's edit: H is the hot key that hides the screen again
+			PlayerRun.Click(Field(ui, "Search").gameObject);
+			BuildRun.Keys("block");
 			Assert.Equal(new[] { "Block", "LightBlock", "HeavyBlock" }, Shown(ui));
+			Click();
+			PlayerRun.Tap(KeyCode.H);
+			Assert.False(PlayerManager.desktopPlayer.UI.visible);
+			PlayerRun.Tap(KeyCode.H);
 
 			Edit(Field(ui, "Search"), "");
 			SelectCategory(ui, "Structure");

@@ -106,6 +106,11 @@ namespace Lorbetor.Tests
 			FileBrowser files = browser.GetComponentInChildren<FileBrowser>(true);
 			KeyboardField name = browser.GetComponentInChildren<KeyboardField>(true);
 			BuildRun.SaveAs(browser, "Rover");
+			// the description keeps its typed letters from the hot keys (H would hide the screen)
+			TMPro.TMP_InputField description = BuildRun.Find<TMPro.TMP_InputField>(browser, "Description");
+			BuildRun.Type(description, "h");
+			Assert.Equal("h", description.text);
+			Assert.True(PlayerManager.desktopPlayer.UI.visible);
 			BuildRun.SaveAs(browser, "Ant");
 			BuildRun.Click(browser, "Clear");
 			files.Reload();

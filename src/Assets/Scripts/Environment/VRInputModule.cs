@@ -74,6 +74,9 @@ namespace Lorbetor
                 m_MouseData.dragging = m_MouseDragging[i];
                 if (down)
                 {
+                    // as Unity's pointer input module: a press on anything but the selection (or on nothing) deselects it
+                    if (system != null && ExecuteEvents.GetEventHandler<ISelectHandler>(over) != system.currentSelectedGameObject)
+                        system.SetSelectedGameObject(null, m_MouseData);
                     m_MouseData.pressPosition = position;
                     m_MouseData.pointerPressRaycast = m_MouseData.pointerCurrentRaycast;
                     m_MousePressed[i] = over != null ? ExecuteEvents.ExecuteHierarchy(over, m_MouseData, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) : null;

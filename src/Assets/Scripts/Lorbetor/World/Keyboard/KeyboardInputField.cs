@@ -10,7 +10,7 @@ namespace Lorbetor
     /// A text field that takes text from the VR keyboard (through KeyboardField) and, when focused,
     /// from the physical keyboard. Keeps a selection (anchor and focus) where text is inserted.
     /// </summary>
-    public class KeyboardInputField : Selectable, ISubmitHandler
+    public class KeyboardInputField : Selectable, ISubmitHandler, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -128,6 +128,15 @@ namespace Lorbetor
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
+        }
+
+        /// <summary>
+        /// A left click focuses the field, as Unity's InputField does, even one that is still the EventSystem's selection.
+        /// </summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left)
+                ActivateInputField();
         }
 
         public void OnSubmit(BaseEventData eventData)
