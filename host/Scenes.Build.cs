@@ -49,16 +49,18 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_TitleText", UI<TextMeshProUGUI>(panel.transform, "Title"));
 			StandIn.Set(panel, "m_ConfirmButton", UI<Button>(panel.transform, "Yes"));
 			StandIn.Set(panel, "m_CancelButton", UI<Button>(panel.transform, "No"));
+			StandIn.Set(panel, "m_TimerText", UI<TextMeshProUGUI>(panel.transform, "Timer"));
 			Dialog(panel.transform, "No", "Yes");
 			return panel;
 		}
 
-		/// <summary>A dialog in the middle of the screen over a backdrop: its title along its top, its buttons side by side along its bottom.</summary>
+		/// <summary>A dialog in the middle of the screen over a backdrop: its title along its top, its timer (if it has one) in its middle, its buttons side by side along its bottom.</summary>
 		static public void Dialog(Transform inPanel, params string[] inButtons)
 		{
 			Backdrop(inPanel);
 			Place(inPanel, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 300));
 			Place(inPanel.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -50), new Vector2(600, 60));
+			Place(inPanel.Find("Timer"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(200, 50));
 			Line(inPanel, new Vector2(0.5f, 0), new Vector2(-100 * (inButtons.Length - 1), 50), new Vector2(200, 0), new Vector2(180, 60), inButtons);
 		}
 

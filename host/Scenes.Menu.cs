@@ -21,11 +21,12 @@ namespace Lorbetor.Host
 
 			Scenes.BuildEventSystem();
 			RectTransform canvas = Menu.Canvas("Canvas");
+			// drawn in this order: the scene list under the screens, the options and their questions over all
 			global::MainMenuUI mainMenu = Menu.BuildMainMenuPanel(canvas);
-			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
-			ConfirmPanel confirm = Menu.BuildOptions(canvas);
-			GameObject credits = Menu.BuildCredits(canvas);
 			MenuExtras.BuildSceneList(canvas);
+			ChallengesUI challenges = Menu.BuildChallengesPanel(canvas);
+			GameObject credits = Menu.BuildCredits(canvas);
+			ConfirmPanel confirm = Menu.BuildOptions(canvas);
 			MenuExtras.BuildQuit(mainMenu.transform, confirm);
 			BuildVersionLabel(canvas.gameObject);
 
@@ -71,7 +72,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Where the main menu's pieces sit on the screen: its buttons down the middle, the platform switch at the top right;
 		/// the challenges screen's cards in a grid right of the campaigns, its popups in the middle; the options' settings
-		/// in columns, the key bindings on the right; the confirm panel in the middle; the scene list along the bottom.
+		/// in columns, the key bindings on the right; the confirm panel in the middle; the credits over a backdrop; the scene list along the bottom.
 		/// </summary>
 		static public void LayOut(RectTransform canvas)
 		{
@@ -99,6 +100,7 @@ namespace Lorbetor.Host
 			LayOutPause(Scenes.Fill(canvas.Find("PauseMenu")));
 
 			Transform credits = Scenes.Fill(canvas.Find("Credits"));
+			Scenes.Backdrop(credits);
 			Scenes.Place(credits.Find("BackButton"), topLeft, new Vector2(140, -60), new Vector2(240, 64));
 			Scenes.Fill(Scenes.Fill(credits.Find("Scroll"), 120).Find("Viewport"));
 
@@ -107,9 +109,11 @@ namespace Lorbetor.Host
 			Scenes.PointerTargets(canvas);
 		}
 
-		/// <summary>A popup in the middle of the screen, its back and play buttons along its bottom.</summary>
+		/// <summary>A popup in the middle of the screen over a backdrop, drawn over the rest of its screen, its back and play buttons along its bottom.</summary>
 		static private void Popup(Transform inPopup)
 		{
+			inPopup.SetAsLastSibling();
+			Scenes.Backdrop(inPopup);
 			Scenes.Place(inPopup, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1000, 720));
 			Scenes.Line(inPopup, new Vector2(0.5f, 0), new Vector2(-160, 60), new Vector2(320, 0), new Vector2(280, 64), "BackButton", "PlayButton");
 		}
@@ -124,7 +128,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// The pause menu's panels over the screen, each over a backdrop: its buttons down the middle; the options' back button at the top left, its
 		/// resets beside it, the settings in columns and the key bindings on the right (two rows of bindings side by side); the
-		/// confirm panel in the middle.
+		/// confirm panel in the middle, its timer in its middle.
 		/// </summary>
 		static public void LayOutPause(Transform inPause)
 		{
@@ -151,6 +155,7 @@ namespace Lorbetor.Host
 			Transform confirm = Scenes.Place(inPause.Find("ConfirmPanel"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 300));
 			Scenes.Backdrop(confirm);
 			Scenes.Place(confirm.Find("Title"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(600, 80));
+			Scenes.Place(confirm.Find("Timer"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(200, 50));
 			Scenes.Line(confirm, new Vector2(0.5f, 0), new Vector2(-150, 60), new Vector2(300, 0), new Vector2(260, 64), "Cancel", "Confirm");
 		}
 
@@ -409,7 +414,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The pause menu's panels as the editor wires them: resume, the options panel (the settings, the key bindings, the progress resets) and its back button,
-		/// the return-to texts. The options panel gives the confirm panel that the resets ask through while it is shown; in a level, it can also reset the tutorials.
+		/// the return-to texts. In a level, the options panel gives the confirm panel that the resets ask through while it is shown, and it can also reset the tutorials.
 		/// </summary>
 		static public Transform WirePause(PauseMenuUI pause, bool inbInLevel)
 		{
@@ -446,7 +451,10 @@ namespace Lorbetor.Host
 			StandIn.Set(confirm, "m_ConfirmButton", UI<Button>(confirm.transform, "Confirm"));
 			StandIn.Set(confirm, "m_CancelButton", UI<Button>(confirm.transform, "Cancel"));
 			StandIn.Set(confirm, "m_TitleText", UI<TextMeshProUGUI>(confirm.transform, "Title"));
-			StandIn.Set(options.gameObject.AddComponent<ConfirmPanelGetter>(), "m_Panel", confirm);
+			StandIn.Set(confirm, "m_TimerText", UI<TextMeshProUGUI>(confirm.transform, "Timer"));
+			// in the main menu, the menu's own getter gives this panel (MenuExtras.BuildQuit)
+			if (inbInLevel)
+				StandIn.Set(options.gameObject.AddComponent<ConfirmPanelGetter>(), "m_Panel", confirm);
 			return pauseButtons;
 		}
 

@@ -34,6 +34,7 @@ namespace Lorbetor.Host
 			foreach (string field in new string[] { "m_ResolutionDropdown", "m_FullScreenModeDropdown", "m_VSyncDropdown", "m_ShadowsDropdown", "m_AmbientOcclusionDropdown", "m_AntialiasingDropdown", "m_ProfileDropdown", "m_FrameRateDropdown" })
 				StandIn.Set(video, field, Menu.UI<TMP_Dropdown>(video.transform, field.Substring(2)));
 			StandIn.Set(video, "m_Metadata", Resources.Load<VideoSettingsMetadata>("Settings/VideoSettingsMetadata"));
+			StandIn.Set(video, "m_ResolutionMessage", new LocalizedString("settings/resolution_confirm"));
 			ResetButton(video, "settings/reset_video");
 
 			KeyBindingsUI keys = Menu.UI<KeyBindingsUI>(inOptions, "KeyBindings");

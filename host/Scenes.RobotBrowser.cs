@@ -206,7 +206,8 @@ namespace Lorbetor.Host
 			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreNew"), "Text"));
 			popup.m_Popup = BrowserChild<RectTransform>(go, "Popup");
 			popup.m_Background = BrowserChild<RectTransform>(go, "Background");
-			// a panel in the middle of the screen, hidden until it opens: its yes and no buttons along its bottom
+			// a panel in the middle of the screen over a backdrop, hidden until it opens: its yes and no buttons along its bottom
+			Backdrop(go.transform);
 			Place(go.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(600, 360));
 			Line(go.transform, new Vector2(0.5f, 0), new Vector2(-140, 50), new Vector2(280, 0), new Vector2(240, 60), "No", "Yes");
 			go.SetActive(false);

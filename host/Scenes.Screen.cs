@@ -123,7 +123,9 @@ namespace Lorbetor.Host
 
 			Transform modes = screen.Find("CameraMode");
 			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
-			// the pause menu is drawn over the whole screen, the confirm panels over it
+			// the results are drawn over the whole screen and its HUD, the pause menu over them, the confirm panels over it
+			if (inUI.resultsUI != null)
+				LayOutResults(inUI.resultsUI.transform);
 			Menu.LayOutPause(Fill(inUI.pauseUI.transform));
 			inUI.pauseUI.transform.SetAsLastSibling();
 			if (screen.Find("ConfirmPanels") != null)
@@ -131,8 +133,6 @@ namespace Lorbetor.Host
 			if (screen.Find("ControlsPanel") != null)
 				LayOutControls(screen.Find("ControlsPanel"), screen.Find("TransmitterBar"));
 			LayOutHUD(screen);
-			if (inUI.resultsUI != null)
-				LayOutResults(inUI.resultsUI.transform);
 			((RectTransform) screen.Find("ContextMenu/Item")).sizeDelta = new Vector2(260, 36);
 		}
 
@@ -161,14 +161,15 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// Where the results' pieces sit over the screen: the robot's view on the left, the objective lists on the right, the
+		/// Where the results' pieces sit over the screen, over a backdrop: the robot's view on the left, the objective lists on the right, the
 		/// description, the save row (name field and its buttons) and the robot info's buttons below, replay, save-on-continue and
-		/// Done along the bottom right; the overwrite popup and the tag window in the middle.
+		/// Done along the bottom right; the tag window in the middle, the overwrite popup in the middle over them all.
 		/// </summary>
 		static private void LayOutResults(Transform inResults)
 		{
 			Vector2 bottom = new Vector2(0.5f, 0), cell = new Vector2(170, 44);
-			Fill(inResults, 60);
+			inResults.SetAsLastSibling();
+			Backdrop(Fill(inResults, 60));
 			Place(inResults.Find("RobotView"), new Vector2(0, 0.5f), new Vector2(420, 60), new Vector2(760, 600));
 			Fill(inResults.Find("RobotView/Image"));
 			Line(inResults, new Vector2(1, 1), new Vector2(-400, -90), new Vector2(0, -150), new Vector2(700, 140), "Required", "Optional", "GameModes");
@@ -181,6 +182,7 @@ namespace Lorbetor.Host
 				if (popup != null)
 					popup.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 			Place(robotInfo.Find("TagWindow"), new Vector2(0.5f, 1), new Vector2(0, 300), new Vector2(700, 400));
+			save.Find("OverwritePopup").SetParent(inResults, false);
 			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
 		}
 
@@ -218,8 +220,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The panel's backdrop: an image behind its own controls, three screens wide and high about it, that takes the pointer
-		/// while the panel is shown, so that nothing behind the panel can be clicked.
+		/// The panel's backdrop: an image behind its own controls, twelve screens wide and high about it (three screens still
+		/// while a question grows from or shrinks to a quarter of its size), that takes the pointer while the panel is shown, so
+		/// that nothing behind the panel can be clicked.
 		/// </summary>
 		static public void Backdrop(Transform inPanel)
 		{
@@ -227,7 +230,7 @@ namespace Lorbetor.Host
 			if (backdrop == null)
 				backdrop = Menu.UI<Image>(inPanel, "Backdrop").transform;
 			backdrop.SetAsFirstSibling();
-			Place(backdrop, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(Screen.width, Screen.height) * 3);
+			Place(backdrop, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(Screen.width, Screen.height) * 12);
 		}
 
 		/// <summary>Places the parent's named children in a line: each of the given size, the first one's middle at the offset from the anchor, the next one a step further.</summary>

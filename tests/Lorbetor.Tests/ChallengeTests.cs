@@ -259,28 +259,50 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Session() is ResultsSession);
 		}
 
-		[Fact]
-		public void ResultsSaveTheNamedRobotOnDoneAndReturnToTheChallenges()
+		/// <summary>From the build phase: a block placed, the package delivered live, Done on the HUD; the robot named Courier on the results.</summary>
+		static private ResultsUI CourierOnTheResults()
 		{
-			OpenChallenges();
-			PlayToBuildPhase(FirstDelivery);
 			BuildRun.Place("Block", new Vector3(0, 1, 0));
 			GoLive();
 			Enter("Goal", "Package");
 			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
 			GameRun.StepUntil(() => Session() is ResultsSession);
 			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
-			Assert.True(Field<Toggle>(results, "m_SaveOnContinue").isOn);
-
 			BuildRun.Type(Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField"), "Courier");
+			return results;
+		}
+
+		[Fact]
+		public void ResultsSaveTheNamedRobotOnDoneAndReturnToTheChallengesAskingBeforeTheySaveOverIt()
+		{
+			OpenChallenges();
+			PlayToBuildPhase(FirstDelivery);
+			ResultsUI results = CourierOnTheResults();
+			Assert.True(Field<Toggle>(results, "m_SaveOnContinue").isOn);
 			Click(Field<Button>(results, "m_DoneButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
-			Assert.True(System.IO.File.Exists(IOUtil.GetRobotPath("Courier")));
+			string path = IOUtil.GetRobotPath("Courier");
+			System.DateTime saved = System.IO.File.GetLastWriteTimeUtc(path);
 
 			StandIn.Step(60);
 			PlayToBuildPhase(FirstDelivery);
 			FileBrowser files = BuildRun.OpenRobotBrowser().GetComponentInChildren<FileBrowser>(true);
 			GameRun.StepUntil(() => files.items.Any(f => f.fileName == "Courier"), 120);
+			Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
+
+			// the name is taken: Done asks first (the game paused); No keeps the file, Yes saves over it
+			results = CourierOnTheResults();
+			OverwritePopup question = results.GetComponentInChildren<OverwritePopup>(true);
+			Click(Field<Button>(results, "m_DoneButton"));
+			GameRun.StepUntil(() => question.gameObject.activeSelf, 60);
+			Click(Field<Button>(question, "m_CancelButton"));
+			GameRun.StepUntil(() => !question.gameObject.activeSelf, 60);
+			Assert.Equal(saved, System.IO.File.GetLastWriteTimeUtc(path));
+			Click(Field<Button>(results, "m_DoneButton"));
+			GameRun.StepUntil(() => question.gameObject.activeSelf, 60);
+			Click(Field<Button>(question, "m_ConfirmButton"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
+			Assert.True(System.IO.File.GetLastWriteTimeUtc(path) > saved);
 		}
 	
 		[Fact]

@@ -67,7 +67,7 @@ namespace Lorbetor.Tests
 			ReturnToMainMenu();
 			Click(Field<Button>(Object.FindObjectOfType<global::MainMenuUI>(), "m_OptionsButton"));
 			Click(ButtonNamed("ResetSandbox"));
-			Click(ButtonNamed("Confirm"));
+			OptionsRun.Answer(true);
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ButtonNamed("SandboxButton") != null);
 			Assert.False(SecretSaved());
 
@@ -123,6 +123,23 @@ namespace Lorbetor.Tests
 			Click(PlayerManager.desktopPlayer.UI.bottomBar.playButton.selectable);
 			StandIn.Step(30);
 			Assert.False(Playspace.liveMode);
+			Click(ButtonNamed("ResumeButton"));
+			Assert.False(Playspace.paused);
+		}
+
+		[Fact]
+		public void ThePausedSandboxsResetQuestionClosesOnCancelAndResumeThenWorks()
+		{
+			Boot();
+			PlaySandbox();
+			Press(KeyCode.BackQuote);
+			Assert.Equal(0, Time.timeScale);
+			Click(ButtonNamed("OptionsButton"));
+			Click(Object.FindObjectOfType<AudioSettingsUI>().transform.Find("Reset"));
+			ConfirmPanel question = ConfirmPanelGetter.current;
+			OptionsRun.Answer(false);
+			Assert.False(question.gameObject.activeSelf);
+			Click(ButtonNamed("BackButton"));
 			Click(ButtonNamed("ResumeButton"));
 			Assert.False(Playspace.paused);
 		}

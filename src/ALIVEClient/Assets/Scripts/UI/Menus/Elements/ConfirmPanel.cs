@@ -130,7 +130,7 @@ namespace Lorbetor
 
 			if (transform.parent != inHolder && isOpen && transform.parent.gameObject.activeInHierarchy)
 			{
-				m_Routine.Replace(this, ChangeHolderRoutine()).SetPhase(RoutinePhase.LateUpdate);
+				m_Routine.Replace(this, ChangeHolderRoutine()).SetPhase(RoutinePhase.RealtimeUpdate);
 			}
 			else
 			{
@@ -144,7 +144,7 @@ namespace Lorbetor
 				transform.localRotation = Quaternion.identity;
 
 				gameObject.SetActive(true);
-				m_Routine.Replace(this, OpenRoutine()).SetPhase(RoutinePhase.LateUpdate);
+				m_Routine.Replace(this, OpenRoutine()).SetPhase(RoutinePhase.RealtimeUpdate);
 			}
 
 			Beaudio.AudioEngine.PostEvent(m_ConfirmOpen).OverridePosition(transform.position);
@@ -159,7 +159,7 @@ namespace Lorbetor
 			{
 				m_TimerText.text = m_AutoCancelTimeout.ToString();
 				m_TimerText.gameObject.SetActive(true);
-				m_TimerRoutine.Replace(this, AutoCancelTimerRoutine()).SetPhase(RoutinePhase.LateUpdate);
+				m_TimerRoutine.Replace(this, AutoCancelTimerRoutine()).SetPhase(RoutinePhase.RealtimeUpdate);
 			}
 
 			yield return transform.ScaleTo(1, 0.3f, Axis.XYZ).Ease(Curve.BackOut);
@@ -205,7 +205,7 @@ namespace Lorbetor
 				button.interactable = false;
 			}
 
-			m_Routine.Replace(this, CloseRoutine()).SetPhase(RoutinePhase.LateUpdate);
+			m_Routine.Replace(this, CloseRoutine()).SetPhase(RoutinePhase.RealtimeUpdate);
 		}
 
 		protected void CloseImmediateImpl()

@@ -173,7 +173,7 @@ namespace Lorbetor
         {
             m_Popup.transform.localScale = Vector3.zero;
             gameObject.SetActive(true);
-            m_Routine.Replace(this, OpenPanelAnim()).SetPhase(RoutinePhase.LateUpdate);
+            m_Routine.Replace(this, OpenPanelAnim()).SetPhase(RoutinePhase.RealtimeUpdate);
             m_CancelButton.interactable = true;
             m_ConfirmButton.interactable = true;
         }
@@ -188,7 +188,7 @@ namespace Lorbetor
         {
             m_CancelButton.interactable = false;
             m_ConfirmButton.interactable = false;
-            m_Routine.Replace(this, ClosePanelAnim()).SetPhase(RoutinePhase.LateUpdate);
+            m_Routine.Replace(this, ClosePanelAnim()).SetPhase(RoutinePhase.RealtimeUpdate);
         }
 
         private IEnumerator ClosePanelAnim()
