@@ -46,14 +46,14 @@ namespace Lorbetor.Host
 			bed.size = new Vector3(8, 2, 8);
 			keepOut.AddComponent<RSRobotTriggerVolume>();
 
-			// the park's objective: a robot brought to the goal completes it (its rule table in Resources/RuleTables/HumanPark/Goal)
+			// the park's objective: a robot brought to the goal completes it (its rule table in Resources/RuleTables/HumanPark/Goal); the park's metadata lists it by its id
 			GameObject goal = HumanLevelEntity("Goal", "HumanPark/Goal");
 			goal.transform.position = new Vector3(0, 0, 6);
 			BoxCollider goalZone = goal.AddComponent<BoxCollider>();
 			goalZone.isTrigger = true;
 			goalZone.size = new Vector3(4, 2, 4);
 			goal.AddComponent<RSRobotTriggerVolume>();
-			RSBoolObjective reachGoal = Objective<RSBoolObjective>("ReachGoal", RSObjectiveType.Required);
+			RSBoolObjective reachGoal = Objective<RSBoolObjective>("ReachGoal", RSObjectiveType.Required, inId: 5);
 			StandIn.Set(reachGoal, "m_IncompleteRank", Rank("RankIncomplete"));
 			StandIn.Set(reachGoal, "m_CompleteRank", Rank("RankComplete"));
 

@@ -69,8 +69,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The level's objectives on its rule-script system, kept by its objectives manager: two required ones, a secret one (the cup's
-		/// rule table completes it when the cup turns to cream) and a penalty that counts the objects the robot breaks.
+		/// The level's objectives on its rule-script system, kept by its objectives manager: a required one (the espresso valve's rule table
+		/// completes it), a secret one (the cup's rule table completes it when the cup turns to cream) and a penalty that counts the objects
+		/// the robot breaks. The level's metadata (Resources/Challenges/Props) lists the first two by their ids.
 		/// </summary>
 		static private void BuildObjectives(GameObject inRoot)
 		{
@@ -78,13 +79,11 @@ namespace Lorbetor.Host
 
 			Child<ObjectivesManager>(inRoot, "Objectives");
 			StandIn.Set(Child<PenaltyManager>(inRoot, "Penalties"), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
-			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required);
+			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required, inId: 4);
 			StandIn.Set(main, "m_Tiers", new RSObjectiveRankInfo[] { Rank("RankComplete") });
-			RSBoolObjective secret = Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
+			RSBoolObjective secret = Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional, inId: 5);
 			StandIn.Set(secret, "m_IncompleteRank", Rank("RankSecret"));
 			StandIn.Set(secret, "m_CompleteRank", Rank("RankComplete"));
-			RSCounterObjective serve = Objective<RSCounterObjective>("ServeCups", RSObjectiveType.Required);
-			StandIn.Set(serve, "m_Ranks", new RSCounterObjectiveRankInfo[] { new RSCounterObjectiveRankInfo() { CounterThreshold = 2 }, new RSCounterObjectiveRankInfo() { CounterThreshold = 5 } });
 			RSCounterObjective breakage = Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
 			BuildAdaptiveMusic(inRoot, main, breakage);
 		}
@@ -120,11 +119,15 @@ namespace Lorbetor.Host
 			return rank;
 		}
 
-		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null) where T : RSObjective
+		/// <summary>An objective's entity, its description the term objectives/Name; one that the level's metadata lists has the id the editor gave it (the metadata names it by this id).</summary>
+		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null, int inId = 0) where T : RSObjective
 		{
 			T objective = ScriptEntity(inName, inTable).AddComponent<T>();
+			if (inId != 0)
+				StandIn.Set(objective.GetComponent<RSEntity>(), "m_Id", new RuleScript.Data.RSEntityId(inId));
 			RSObjectiveInfo info = new RSObjectiveInfo();
 			StandIn.Set(info, "m_Type", inType);
+			StandIn.Set(info, "m_LocDescription", new I2.Loc.LocalizedString("objectives/" + inName));
 			StandIn.Set(objective, "m_Info", info);
 			return objective;
 		}

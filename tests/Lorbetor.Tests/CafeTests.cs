@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using Lorbetor.Scripting;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -89,16 +91,22 @@ namespace Lorbetor.Tests
 			Assert.Equal("CreamLiquid", cup.liquidMaterial.name);
 			// the cup's rule finds the secret cup; the objectives manager has the progression save it
 			Assert.True(PropsRun.Find<RSBoolObjective>("SecretCup").IsComplete());
-			IEnumerable<Progression.ObjectiveProgressData> saved;
-			ProgressionManager.I.data.GetObjectiveData(Resources.Load<Campaign>("Progression/TestCampaign").id, Resources.Load<ChallengeMetadata>("Challenges/Props").id, out saved);
-			Assert.Contains(saved, (o) => o.secret && o.IsComplete);
+			Assert.Contains(Saved(), (o) => o.secret && o.IsComplete);
 
 			PropsRun.SetLive(false);
 			Assert.Same(coffee, cup.liquidMaterial);
 		}
 
+		/// <summary>The props level's objectives as the progression saved them, under the test levels' campaign.</summary>
+		static private IEnumerable<Progression.ObjectiveProgressData> Saved()
+		{
+			IEnumerable<Progression.ObjectiveProgressData> saved;
+			ProgressionManager.I.data.GetObjectiveData(Resources.Load<Campaign>("Progression/TestCampaign").id, Resources.Load<ChallengeMetadata>("Challenges/Props").id, out saved);
+			return saved;
+		}
+
 		[Fact]
-		public void EspressoValveTurnedCountsItsTurnsTintsTheEspressoAndCompletesTheMainObjective()
+		public void EspressoValveTurnedCountsItsTurnsTintsTheEspressoAndCompletesTheMainObjectiveWhoseDoneLeadsToTheResults()
 		{
 			PropsRun.Open();
 			PropsRun.SetLive(true);
@@ -106,6 +114,8 @@ namespace Lorbetor.Tests
 			LiquidMixer espresso = PropsRun.Find<LiquidMixer>("Espresso");
 			RSTieredObjective coffee = PropsRun.Find<RSTieredObjective>("MakeCoffee");
 			Assert.False(coffee.IsComplete());
+			ObjectiveListUI required = ChallengeRun.Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_RequiredUI");
+			Assert.Equal(new[] { "Make a coffee with the espresso machine" }, required.items.Select((i) => ChallengeRun.Field<TextMeshProUGUI>(i, "m_DescriptionText").text));
 
 			for (int i = 0; i < 20; i++)
 			{
@@ -118,6 +128,10 @@ namespace Lorbetor.Tests
 			Assert.Equal(60, turns.CurrentValue());
 			Assert.Equal(espresso.tintFillColor, espresso.liquidMaterial.material.GetColor("_Tint"));
 			Assert.True(coffee.IsComplete());
+
+			// the level's one required objective done, its Done opens the results; the progress saved under the metadata's id completes the level
+			Assert.True(ChallengeRun.ShowResults().gameObject.activeInHierarchy);
+			Assert.Contains(Saved(), (o) => o.id == Resources.Load<ChallengeMetadata>("Challenges/Props").objectives[0].id && o.IsComplete);
 		}
 	}
 }

@@ -58,7 +58,6 @@ namespace Lorbetor.Tests
 
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 			Assert.True(PropsRun.Find<RSTieredObjective>("MakeCoffee").IsComplete());
-			Assert.Equal(5, PropsRun.Find<RSCounterObjective>("ServeCups").CurrentCount());
 			Assert.False(PropsRun.Find<RSBoolObjective>("SecretCup").IsComplete());
 		}
 

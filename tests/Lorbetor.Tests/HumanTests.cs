@@ -3,6 +3,7 @@ using Lorbetor.Scripting;
 using Lorbetor.Humans;
 using Lorbetor.Humans.HumanTypes;
 using Lorbetor.Penalty;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -313,24 +314,29 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void ParksGoalCompletedAtPlayLeadsThroughDoneToTheResultsAndBackToTheMenu()
+		public void ParksGoalCompletedAtPlayLeadsThroughDoneToTheResultsAndItsCardShowsTheObjectiveDone()
 		{
 			HumanRun.Park("Alex");
 			BuildRun.Place("Claw", GameObject.Find("Goal").transform.position + new Vector3(0, 0.5f, -1));
 			ObjectivesUI objectives = PlayerManager.activePlayer.playerUI.objectivesUI;
 			ObjectiveItem goal = ChallengeRun.Field<ObjectiveListUI>(objectives, "m_RequiredUI").items.Single();
 			Assert.Same(HumanRun.Entity<RSBoolObjective>("ReachGoal"), goal.Objective);
+			Assert.Equal("Bring a robot to the goal", ChallengeRun.Field<TextMeshProUGUI>(goal, "m_DescriptionText").text);
 			ObjectivesCompleteUI complete = Object.FindObjectOfType<ObjectivesCompleteUI>();
 			Assert.False(ChallengeRun.Field<GameObject>(complete, "m_CompleteOutline").activeSelf);
 
 			HumanRun.SetLive(true);
-			ChallengeRun.Click(ChallengeRun.Field<Button>(complete, "m_DoneButton"));
-			GameRun.StepUntil(() => ChallengeRun.Session() is ResultsSession);
-			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			ResultsUI results = ChallengeRun.ShowResults();
 			Assert.True(results.gameObject.activeInHierarchy);
 			ChallengeRun.Click(ChallengeRun.Field<Toggle>(results, "m_SaveOnContinue"));
 			ChallengeRun.Click(ChallengeRun.Field<Button>(results, "m_DoneButton"));
-			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
+			// back on the challenges screen, the test levels' campaign (second on its campaign list) shows the park's card, its objective's bit filled
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
+			StandIn.Step(60);
+			ChallengeRun.Click(Object.FindObjectOfType<CampaignSourceUI>().GetComponentsInChildren<CampaignItemUI>()[1].toggle);
+			GameRun.StepUntil(() => ChallengeRun.Card("HumanPark") != null);
+			StandIn.Step(120);
+			Assert.True(ChallengeRun.BitFilled(ChallengeRun.Card("HumanPark"), 0));
 		}
 
 		[Fact]
