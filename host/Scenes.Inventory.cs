@@ -20,13 +20,6 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_BadgeNodeManager", BuildBadgeNodeManager(ui.transform));
 			StandIn.Set(ui, "m_PartsUI", BuildPartsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
-			LayOutInventoryPanel(ui.partsUI.transform);
-			LayOutInventoryPanel(ui.constructsUI.transform);
-			// the constructs' pages leave room above them for the transmitter picker, a row of its toggles
-			Transform constructs = ui.constructsUI.transform;
-			Anchor((RectTransform) constructs.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 350));
-			constructs.Find("Pages/Root/Page").GetComponent<GridLayoutGroup>().cellSize = new Vector2(190, 150);
-			Grid(Place(constructs.Find("TransmitterPicker"), new Vector2(0.5f, 0), new Vector2(0, 405), new Vector2(380, 100)), new Vector2(56, 30), 4);
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
 		}
@@ -381,7 +374,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The parts inventory: category list, filter (search, max cost and mass, flags), pages of part buttons.
+		/// The parts inventory: category list, filter (search, max cost and mass, flags), pages of part buttons; laid out in its panel.
 		/// </summary>
 		static public PartsUI BuildPartsUI(Transform parent, PlatformMode platform)
 		{
@@ -404,12 +397,13 @@ namespace Lorbetor.Host
 			StandIn.Set(parts, "m_DummyItemNode", StandIn.CreatePrefab("DummyNode", (go) => go.AddComponent<RectTransform>()).AddComponent<BadgeNode>());
 			StandIn.Set(parts, "m_ButtonTemplate", StandIn.CreatePrefab("PartButton", (go) => BuildPartButton<PartButton>(go, categories)).GetComponent<PartButton>());
 			StandIn.Set(parts, "m_SingletonButtonTemplate", StandIn.CreatePrefab("SingletonButton", (go) => BuildPartButton<SingletonButton>(go, categories)).GetComponent<SingletonButton>());
+			LayOutInventoryPanel(parts.transform);
 			return parts;
 		}
 
 		/// <summary>
 		/// The constructs page: category list, filter, pages of construct buttons, and the transmitter picker whose
-		/// transmitter the picked construct's controls are mapped to.
+		/// transmitter the picked construct's controls are mapped to; laid out in its panel.
 		/// </summary>
 		static public ConstructsUI BuildConstructsUI(Transform parent, PlatformMode platform)
 		{
@@ -431,6 +425,12 @@ namespace Lorbetor.Host
 			StandIn.Set(constructs, "m_TransmitterPicker", BuildTransmitterIDPicker(constructs.transform));
 			StandIn.Set(constructs, "m_TransmitterBackground", UI<Image>(constructs.transform, "TransmitterBackground"));
 			StandIn.Set(constructs, "m_TransmitterIcon", UI<Image>(constructs.transform, "TransmitterIcon"));
+			LayOutInventoryPanel(constructs.transform);
+			// the constructs' pages leave room above them for the transmitter picker, a row of its toggles
+			Transform t = constructs.transform;
+			Anchor((RectTransform) t.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 350));
+			t.Find("Pages/Root/Page").GetComponent<GridLayoutGroup>().cellSize = new Vector2(190, 150);
+			Grid(Place(t.Find("TransmitterPicker"), new Vector2(0.5f, 0), new Vector2(0, 405), new Vector2(380, 100)), new Vector2(56, 30), 4);
 			return constructs;
 		}
 

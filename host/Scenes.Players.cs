@@ -198,7 +198,7 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_Viewport", viewport);
 			StandIn.Set(ui, "m_SelectBox", UI<RectTransform>(go.transform, "SelectBox"));
 
-			StandIn.Set(ui, "m_BottomBar", BuildBottomBar(go));
+			StandIn.Set(ui, "m_BottomBar", BuildBottomBar(go, PlatformMode.Desktop));
 			BuildCameraModeUI(go);
 			BuildCameraFocusUI(go);
 			StandIn.Set(ui, "m_PauseUI", BuildPauseUI(go));
@@ -206,11 +206,15 @@ namespace Lorbetor.Host
 			return ui;
 		}
 
-		static private BottomBarUI BuildBottomBar(GameObject parent)
+		/// <summary>
+		/// A player's bar of build tools (the desktop screen's, the tablet's): the platform's tool bar, play, undo and redo while
+		/// building; stop, the scripts' cancel and pause while live. Its play and stop buttons switch live mode, as the editor wires them.
+		/// </summary>
+		static private BottomBarUI BuildBottomBar(GameObject parent, PlatformMode inPlatform)
 		{
 			BottomBarUI bar = UI<BottomBarUI>(parent.transform, "BottomBar");
 			GameObject go = bar.gameObject;
-			StandIn.Set(bar, "m_Platform", PlatformMode.Desktop);
+			StandIn.Set(bar, "m_Platform", inPlatform);
 			GameObject edit = UI<RectTransform>(go.transform, "Edit").gameObject;
 			GameObject live = UI<RectTransform>(go.transform, "Live").gameObject;
 			StandIn.Set(bar, "m_EditHolder", edit);
@@ -219,7 +223,7 @@ namespace Lorbetor.Host
 			BadgedButtonItem play = ButtonItem(edit, "Play");
 			StandIn.Set(bar, "m_PlayButton", play);
 			StandIn.Set(bar, "m_StopButton", ButtonItem(live, "Stop"));
-			StandIn.Set(bar, "m_Toolbar", BuildToolbar(edit));
+			StandIn.Set(bar, "m_Toolbar", inPlatform == PlatformMode.VR ? (AbstractToolBarUI) BuildVRToolbar(edit) : BuildToolbar(edit));
 			StandIn.Set(bar, "m_ScriptCancelationButton", UI<ScriptCancelationButton>(live.transform, "CancelScripts"));
 
 			// the play button warns when the robot is out of the build zone's bounds
@@ -238,6 +242,10 @@ namespace Lorbetor.Host
 			StandIn.Set(undo, "m_UndoString", new I2.Loc.LocalizedString("ui_build/undo"));
 			StandIn.Set(undo, "m_RedoString", new I2.Loc.LocalizedString("ui_build/redo"));
 			StandIn.Set(bar, "m_UndoButtons", undo);
+
+			SetLiveMode setLive = go.AddComponent<SetLiveMode>();
+			StandIn.AddPersistentListener(((Button) play.selectable).onClick, setLive.SetMode, true);
+			StandIn.AddPersistentListener(((Button) bar.stopButton.selectable).onClick, setLive.SetMode, false);
 			return bar;
 		}
 
@@ -273,28 +281,18 @@ namespace Lorbetor.Host
 			VRToolMode.Select, VRToolMode.Translate, VRToolMode.Rotate, VRToolMode.Resize, VRToolMode.Joints, VRToolMode.Paint, VRToolMode.Erase
 		};
 
-		/// <summary>The tablet's tool bar along its top edge: a toggle per VR tool mode, side by side.</summary>
+		/// <summary>The tablet's tool bar: a toggle per VR tool mode.</summary>
 		static private VRToolBarUI BuildVRToolbar(GameObject parent)
 		{
 			VRToolBarUI toolbar = UI<VRToolBarUI>(parent.transform, "Toolbar");
-			RectTransform bar = (RectTransform) toolbar.transform;
-			bar.sizeDelta = new Vector2(VRToolbarModes.Length * 60, 60);
-			bar.localPosition = new Vector3(0, 300, 0);
 			VRToolItem[] items = new VRToolItem[VRToolbarModes.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
 				items[i] = UI<VRToolItem>(toolbar.gameObject.transform, VRToolbarModes[i].ToString());
 				StandIn.Set(items[i], "m_ToolMode", VRToolbarModes[i]);
-				RectTransform rect = (RectTransform) items[i].transform;
-				rect.sizeDelta = new Vector2(60, 60);
-				rect.localPosition = new Vector3((i + 0.5f) * 60 - bar.sizeDelta.x * 0.5f, 0, 0);
-				items[i].gameObject.AddComponent<Image>();
 			}
 			StandIn.Set(toolbar, "m_Items", items);
 			FillToolbar(toolbar, items, PlatformMode.VR);
-			// a hand hovers a tool's toggle, by touch or laser, and its trigger submits it
-			foreach (VRToolItem item in items)
-				TargetableField(item);
 			return toolbar;
 		}
 
@@ -448,11 +446,10 @@ namespace Lorbetor.Host
 			StandIn.Set(tabletGO.AddComponent<VRGraphicRaycaster>(), "m_EventCamera", fallbackCam);
 			StandIn.Set(tablet, "m_Grabbable", tabletGrab);
 			StandIn.Set(tablet, "m_ViewRect", UI<RectTransform>(tabletGO.transform, "View"));
-			StandIn.Set(tablet, "m_ToolBar", BuildVRToolbar(tabletGO));
+			StandIn.Set(tablet, "m_ToolBar", BuildBottomBar(tabletGO, PlatformMode.VR).toolbar);
 			StandIn.Set(tablet, "m_PauseUI", BuildPauseUI(tabletGO));
 			StandIn.Set(tablet, "m_BadgeManager", BuildBadgeNodeManager(tabletGO.transform));
 			StandIn.Set(tablet, "m_PartsUI", BuildPartsUI(tabletGO.transform, PlatformMode.VR));
-			LayOutTabletFilter(tablet.partsUI.transform.Find("Filter"));
 			StandIn.Set(player, "m_Tablet", tablet);
 			BuildVRTabletPieces(player);
 			return player;
@@ -493,20 +490,6 @@ namespace Lorbetor.Host
 				BuildHandPieces(hand, inHandedness, inTools);
 			});
 			return hand;
-		}
-
-		/// <summary>The parts page's filter above its pages: its fields side by side, each one a hand can touch.</summary>
-		static private void LayOutTabletFilter(Transform inFilter)
-		{
-			inFilter.localPosition = new Vector3(0, 200, 0);
-			KeyboardField[] fields = inFilter.GetComponentsInChildren<KeyboardField>(true);
-			for (int i = 0; i < fields.Length; i++)
-			{
-				RectTransform rect = (RectTransform) fields[i].transform;
-				rect.sizeDelta = new Vector2(160, 30);
-				rect.localPosition = new Vector3((i - 1) * 180, 0, 0);
-				TargetableField(fields[i]);
-			}
 		}
 
 		static private VRToolButton ToolButton(GameObject parent, string name)

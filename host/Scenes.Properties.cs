@@ -21,7 +21,7 @@ namespace Lorbetor.Host
 		{
 			DesktopUI ui = inPlayer.UI;
 			BuildControlsUI(inPlayer);
-			StandIn.Set(ui, "m_PropertiesUI", BuildPropertiesTab(ui.transform));
+			StandIn.Set(ui, "m_PropertiesUI", BuildPropertiesTab(ui.transform, PlatformMode.Desktop));
 			AddScripting(ui.gameObject, inManager);
 		}
 
@@ -41,13 +41,13 @@ namespace Lorbetor.Host
 		/// The properties tab (closed): the list of configurable parts, the pages of controls with the advanced toggle
 		/// and the message line, and the hidden templates of the controls.
 		/// </summary>
-		static public PropertiesTabUI BuildPropertiesTab(Transform parent)
+		static public PropertiesTabUI BuildPropertiesTab(Transform parent, PlatformMode inPlatform)
 		{
 			GameObject go = new GameObject("PropertiesTab", typeof(RectTransform));
 			go.SetActive(false);
 			go.transform.SetParent(parent, false);
 			PropertiesTabUI tab = go.AddComponent<PropertiesTabUI>();
-			StandIn.Set(tab, "m_PlatformMode", PlatformMode.Desktop);
+			StandIn.Set(tab, "m_PlatformMode", inPlatform);
 			StandIn.Set(tab, "m_PartListUIField", PartList<ConfigurablePartListUI, PartItem>(go.transform, out PartItem _));
 
 			VerticalLayoutGroup layout = UI<VerticalLayoutGroup>(go.transform, "Properties");

@@ -95,7 +95,7 @@ namespace Lorbetor.Host
 		static private void LayOutDesktopControls(DesktopUI inUI)
 		{
 			Transform screen = inUI.transform;
-			Vector2 left = new Vector2(0, 0.5f), middle = new Vector2(0.5f, 0.5f), tab = new Vector2(150, 80), tool = new Vector2(64, 64);
+			Vector2 left = new Vector2(0, 0.5f), middle = new Vector2(0.5f, 0.5f), tab = new Vector2(150, 80);
 			Transform top = screen.Find("TopBar");
 			if (top != null)
 			{
@@ -103,23 +103,7 @@ namespace Lorbetor.Host
 				Line(top, new Vector2(1, 0.5f), new Vector2(-250, 0), new Vector2(160, 0), tab, "RobotBrowserToggle", "ClearRobot");
 			}
 
-			Transform bottom = inUI.bottomBar.transform;
-			Transform edit = Fill(bottom.Find("Edit")), live = Fill(bottom.Find("Live"));
-			Transform tools = Place(edit.Find("Toolbar"), left, new Vector2(640, 0), new Vector2(1260, 80));
-			foreach (Transform item in tools)
-				((RectTransform) item).sizeDelta = item.name == "Space" ? new Vector2(136, 64) : item.name == "JointMask" ? new Vector2(340, 64) : tool;
-			HorizontalLayoutGroup row = tools.GetComponent<HorizontalLayoutGroup>();
-			if (row == null)
-				row = tools.gameObject.AddComponent<HorizontalLayoutGroup>();
-			row.spacing = 6;
-			row.childAlignment = TextAnchor.MiddleLeft;
-			Line(tools.Find("Space"), left, new Vector2(32, 0), new Vector2(68, 0), tool, "World", "Self");
-			Line(tools.Find("JointMask"), left, new Vector2(32, 0), new Vector2(68, 0), tool, "Guide", "Static", "Actuator", "Autoconfigured", "Arm");
-			Line(edit, left, new Vector2(1360, 0), Vector2.zero, new Vector2(140, 80), "Play");
-			Line(Place(edit.Find("UndoRedo"), left, new Vector2(1560, 0), new Vector2(200, 80)), left, new Vector2(50, 0), new Vector2(100, 0), new Vector2(90, 80), "Undo", "Redo");
-			Line(live, left, new Vector2(1360, 0), new Vector2(160, 0), new Vector2(140, 80), "Stop", "CancelScripts", "Pause");
-			Line(bottom, left, new Vector2(1720, 0), Vector2.zero, new Vector2(60, 60), "UndoKey");
-			Fill(bottom.Find("RaycastBlocker")).gameObject.SetActive(false);
+			LayOutBottomBar(inUI.bottomBar.transform);
 
 			Transform modes = screen.Find("CameraMode");
 			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
@@ -134,6 +118,31 @@ namespace Lorbetor.Host
 			if (inUI.resultsUI != null)
 				LayOutResults(inUI.resultsUI.transform);
 			((RectTransform) screen.Find("ContextMenu/Item")).sizeDelta = new Vector2(260, 36);
+		}
+
+		/// <summary>
+		/// Where a bottom bar's controls sit along it: the tools from its left, play (or stop, the scripts' cancel and pause) beside
+		/// them, then undo and redo (the bar's blocker over it all, shown only while it can't be used).
+		/// </summary>
+		static private void LayOutBottomBar(Transform inBar)
+		{
+			Vector2 left = new Vector2(0, 0.5f), tool = new Vector2(64, 64);
+			Transform edit = Fill(inBar.Find("Edit")), live = Fill(inBar.Find("Live"));
+			Transform tools = Place(edit.Find("Toolbar"), left, new Vector2(640, 0), new Vector2(1260, 80));
+			foreach (Transform item in tools)
+				((RectTransform) item).sizeDelta = item.name == "Space" ? new Vector2(136, 64) : item.name == "JointMask" ? new Vector2(340, 64) : tool;
+			HorizontalLayoutGroup row = tools.GetComponent<HorizontalLayoutGroup>();
+			if (row == null)
+				row = tools.gameObject.AddComponent<HorizontalLayoutGroup>();
+			row.spacing = 6;
+			row.childAlignment = TextAnchor.MiddleLeft;
+			Line(tools.Find("Space"), left, new Vector2(32, 0), new Vector2(68, 0), tool, "World", "Self");
+			Line(tools.Find("JointMask"), left, new Vector2(32, 0), new Vector2(68, 0), tool, "Guide", "Static", "Actuator", "Autoconfigured", "Arm");
+			Line(edit, left, new Vector2(1360, 0), Vector2.zero, new Vector2(140, 80), "Play");
+			Line(Place(edit.Find("UndoRedo"), left, new Vector2(1560, 0), new Vector2(200, 80)), left, new Vector2(50, 0), new Vector2(100, 0), new Vector2(90, 80), "Undo", "Redo");
+			Line(live, left, new Vector2(1360, 0), new Vector2(160, 0), new Vector2(140, 80), "Stop", "CancelScripts", "Pause");
+			Line(inBar, left, new Vector2(1720, 0), Vector2.zero, new Vector2(60, 60), "UndoKey");
+			Fill(inBar.Find("RaycastBlocker")).gameObject.SetActive(false);
 		}
 
 		/// <summary>

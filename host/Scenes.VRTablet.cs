@@ -16,6 +16,7 @@ namespace Lorbetor.Host
 			BuildVRTabs(inPlayer.tablet);
 			BuildVRTransmitterBar(tablet);
 			BuildVRSettings(tablet);
+			LayOutTablet(inPlayer.tablet);
 			BuildManual(inPlayer.transformController.gameObject, tablet);
 			BuildFollowUI((GameObject) SerializedValue(inPlayer, "m_FollowUI"));
 
@@ -35,36 +36,78 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The tablet's tabs down its left edge: the parts page (open at the start), the paint tab (the paint tool's modes, its
-		/// colour palette with the eyedropper, and the paint themes) and the controls tab, where transmitters are added and their actions set.
+		/// The tablet's tabs down its left edge, each page as the desktop screen's tab panel holds it, scaled onto the tablet's
+		/// face: the parts page (open at the start), the paint tab (the paint tool's modes, its colour palette with the
+		/// eyedropper, and the paint themes), the constructs, the properties of the robots' parts (which a hand's configure
+		/// action opens on its part) and the controls tab, where transmitters are added and their actions set.
 		/// </summary>
 		static private ToggleTabGroup BuildVRTabs(Tablet inTablet)
 		{
+			Transform t = inTablet.transform;
 			// the controls tab's whole panel is the tab's page
-			ControlsTabUI controls = BuildControlsTab(inTablet.transform);
-			controls.transform.parent.gameObject.SetActive(false);
+			ControlsTabUI controls = BuildControlsTab(t);
+			Transform panel = controls.transform.parent;
+			panel.gameObject.SetActive(false);
 			controls.gameObject.SetActive(true);
+			LayOutControls(panel, null);
 			StandIn.Set(inTablet, "m_ControlsUI", controls);
-			ToggleTabGroup group = UI<ToggleTabGroup>(inTablet.transform, "Tabs");
+			StandIn.Set(inTablet, "m_ConstructsUI", BuildConstructsUI(t, PlatformMode.VR));
+			StandIn.Set(inTablet, "m_PropertiesTab", BuildPropertiesTab(t, PlatformMode.VR));
+			ToggleTabGroup group = UI<ToggleTabGroup>(t, "Tabs");
 			group.transform.localPosition = new Vector3(-400, 0, 0);
 			// the paint tab's page without the desktop's PaintTabUI, which opens the desktop screen's tab on a paint undo
-			RectTransform paint = UI<RectTransform>(inTablet.transform, "PaintTab");
+			RectTransform paint = UI<RectTransform>(t, "PaintTab");
 			BuildPaintPage(paint);
-			LayOutTabletPaintModes(paint.Find("PaintModes"));
-			Component[] panels = { inTablet.partsUI, paint, controls.transform.parent };
-			string[] names = { "PartsTab", "PaintTab", "ControlsTab" };
+			Component[] panels = { inTablet.partsUI, paint, inTablet.constructsUI, inTablet.propertiesUI, panel };
+			string[] names = { "PartsTab", "PaintTab", "ConstructsTab", "PropertiesTab", "ControlsTab" };
 			ToggleTabGroup.Tab[] tabs = new ToggleTabGroup.Tab[panels.Length];
+			BadgedToggleItem[] toggles = new BadgedToggleItem[panels.Length];
 			for (int i = 0; i < panels.Length; i++)
 			{
-				Toggle toggle = UI<Toggle>(group.transform, names[i]);
-				toggle.transform.localPosition = new Vector3(0, 100 - i * 60, 0);
-				((RectTransform) toggle.transform).sizeDelta = new Vector2(60, 60);
-				toggle.gameObject.AddComponent<Image>();
-				tabs[i] = new ToggleTabGroup.Tab() { toggle = toggle, gameObject = panels[i].gameObject, startOn = i == 0 };
+				toggles[i] = ToggleItem(group.gameObject, names[i]);
+				toggles[i].transform.localPosition = new Vector3(0, 120 - i * 60, 0);
+				((RectTransform) toggles[i].transform).sizeDelta = new Vector2(60, 60);
+				tabs[i] = new ToggleTabGroup.Tab() { toggle = toggles[i].selectable, gameObject = panels[i].gameObject, startOn = i == 0 };
+				TabletPage(panels[i].transform, panels[i] == panel ? new Vector2(560, 520) : new Vector2(DesktopPanelWidth, 880));
 			}
+			StandIn.Set(inTablet.propertiesUI, "m_Toggle", toggles[3]);
+			StandIn.Set(controls, "m_Toggle", toggles[4]);
 			StandIn.Set(group, "m_Tabs", tabs);
 			StandIn.Set(inTablet, "m_TabsToggleGroup", group);
 			return group;
+		}
+
+		/// <summary>Height of the tablet's face between its tool bar and its transmitter bar, where its pages show.</summary>
+		private const float TabletPageHeight = 530;
+
+		/// <summary>A page of the tablet (as big as the desktop screen has it), scaled to the face's height, right of the tabs.</summary>
+		static private void TabletPage(Transform inPage, Vector2 inSize)
+		{
+			float scale = Mathf.Min(1, TabletPageHeight / inSize.y);
+			RectTransform page = (RectTransform) inPage;
+			page.sizeDelta = inSize;
+			page.localScale = Vector3.one * scale;
+			page.localPosition = new Vector3(-370 + inSize.x * scale * 0.5f, 0, 0);
+		}
+
+		/// <summary>
+		/// Where the tablet's frame sits: its bar of build tools along its top edge (the desktop's bar, scaled to the face's
+		/// width); every control with a graphic that the laser finds, the tools and the filter's fields a collider that a hand touches.
+		/// </summary>
+		static private void LayOutTablet(Tablet inTablet)
+		{
+			RectTransform bar = (RectTransform) inTablet.transform.Find("BottomBar");
+			bar.sizeDelta = new Vector2(1700, 100);
+			bar.localScale = Vector3.one * 0.45f;
+			bar.localPosition = new Vector3(0, 310, 0);
+			LayOutBottomBar(bar);
+			PointerTargets(inTablet.transform);
+			bar.Find("RaycastBlocker").GetComponent<Graphic>().raycastTarget = true;
+			// a hand hovers a tool's toggle or a field, by touch or laser, and its trigger submits it
+			foreach (VRToolItem item in inTablet.toolBar.GetComponentsInChildren<VRToolItem>(true))
+				TargetableField(item);
+			foreach (KeyboardField field in inTablet.partsUI.transform.Find("Filter").GetComponentsInChildren<KeyboardField>(true))
+				TargetableField(field);
 		}
 
 		/// <summary>
@@ -94,21 +137,21 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The paint page's mode toggles side by side across its top, above the mode's other pieces, each one's face a graphic
-		/// that a laser finds.
+		/// Where the challenge's screens sit on the tablet: the tutorial, objectives and unlock notes side by side above its face, as
+		/// the desktop screen has them along the top of its view; the results over the face, laid out as on the desktop screen
+		/// and scaled to the face's width. The laser finds their controls.
 		/// </summary>
-		static private void LayOutTabletPaintModes(Transform inModes)
+		static public void LayOutTabletScreens(Tablet inTablet)
 		{
-			inModes.localPosition = new Vector3(0, 150, 0);
-			string[] modes = { "PaintRoller", "VertexFill", "VertexBrush", "TextureBrush" };
-			for (int i = 0; i < modes.Length; i++)
-			{
-				RectTransform toggle = (RectTransform) inModes.Find(modes[i]);
-				toggle.sizeDelta = new Vector2(60, 60);
-				toggle.localPosition = new Vector3((i - 1.5f) * 70, 80, 0);
-				if (toggle.GetComponent<Graphic>() == null)
-					toggle.gameObject.AddComponent<Image>();
-			}
+			Transform t = inTablet.transform;
+			string[] notes = { "Tutorial", "Objectives", "Unlock" };
+			for (int i = 0; i < notes.Length; i++)
+				Place(t.Find(notes[i]), new Vector2(0.5f, 0.5f), new Vector2((i - 1) * 380, 470), new Vector2(360, 240));
+			LayOutHUD(t);
+			LayOutResults(inTablet.resultsUI.transform);
+			Place(inTablet.resultsUI.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1800, 960)).localScale = Vector3.one * 0.45f;
+			foreach (string screen in new[] { "Tutorial", "Objectives", "Unlock", "Results" })
+				PointerTargets(t.Find(screen));
 		}
 
 		#region Settings
@@ -121,6 +164,7 @@ namespace Lorbetor.Host
 		{
 			RectTransform settings = UI<RectTransform>(inTablet.transform, "Settings");
 			settings.localPosition = new Vector3(800, 0, 0);
+			settings.sizeDelta = new Vector2(400, 600);
 			settings.gameObject.SetActive(false);
 			Toggle gear = TabletToggle(inTablet, "SettingsToggle", new Vector3(400, 300, 0));
 			StandIn.AddPersistentListener<bool>(gear.onValueChanged, settings.gameObject.SetActive);
@@ -129,7 +173,7 @@ namespace Lorbetor.Host
 			BuildVRCameraSettings(settings);
 			VRControllerLayoutUI layout = BuildControllerLayout(inTablet);
 			Button open = UI<Button>(settings, "ControllerLayoutButton");
-			open.transform.localPosition = new Vector3(0, -250, 0);
+			Line(settings, new Vector2(0.5f, 0), new Vector2(0, 30), Vector2.zero, new Vector2(300, 50), "ControllerLayoutButton");
 			StandIn.AddPersistentListener(open.onClick, layout.Open);
 		}
 
@@ -145,14 +189,15 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The move target's settings: its mode (step or smooth), the step's radius, height and angle fields and toggles, the
-		/// smooth mode's toggles, and the buttons that reset each.
+		/// The move target's settings: its mode (step or smooth) along the top, under it the step's radius, height and angle
+		/// fields and toggles, or the smooth mode's toggles, and the button that resets each.
 		/// </summary>
 		static private VRPlayerCameraUI BuildVRCameraSettings(Transform inParent)
 		{
 			VRPlayerCameraUI camera = UI<VRPlayerCameraUI>(inParent, "Camera");
 			camera.gameObject.SetActive(false);
 			GameObject go = camera.gameObject;
+			Fill(camera.transform);
 			EventToggleGroup modes = UI<EventToggleGroup>(go.transform, "Mode");
 			Toggle[] toggles = { UI<Toggle>(modes.transform, "Step"), UI<Toggle>(modes.transform, "Smooth") };
 			StandIn.Set(modes, "m_Toggles", toggles);
@@ -177,18 +222,31 @@ namespace Lorbetor.Host
 			foreach (string toggle in new string[] { "m_SmoothRotationToggle", "m_SmoothPivotToggle" })
 				StandIn.Set(camera, toggle, UI<Toggle>(smooth.transform, toggle.Substring(2)));
 			StandIn.AddPersistentListener(UI<Button>(smooth.transform, "Reset").onClick, camera.ResetSmooth);
+
+			Vector2 top = new Vector2(0.5f, 1), down = new Vector2(0, -50), row = new Vector2(300, 40);
+			Line(go.transform, top, new Vector2(-100, -40), Vector2.zero, new Vector2(60, 60), "ModeIcon");
+			Line(modes.transform, new Vector2(0.5f, 0.5f), new Vector2(-75, 0), new Vector2(150, 0), new Vector2(140, 50), "Step", "Smooth");
+			Place(modes.transform, top, new Vector2(50, -40), new Vector2(300, 60));
+			Place(step.transform, top, new Vector2(0, -300), new Vector2(400, 420));
+			Place(smooth.transform, top, new Vector2(0, -300), new Vector2(400, 420));
+			// the fields keep the size that their colliders have
+			Line(step.transform, top, new Vector2(0, -25), down, new Vector2(160, 30), "RadiusField", "HeightField", "AngleField");
+			Line(step.transform, top, new Vector2(0, -175), down, row, "AutoRotateToggle", "ShowUIToggle", "StepPivotToggle", "Reset");
+			Line(smooth.transform, top, new Vector2(0, -25), down, row, "SmoothRotationToggle", "SmoothPivotToggle", "Reset");
 			camera.gameObject.SetActive(true);
 			return camera;
 		}
 
 		/// <summary>
-		/// The hand controls' layout screen, hidden until opened: the hand element to place, its position, rotation and scale
-		/// sliders, the tool layouts it cycles through, and its reset, switch-hands, mirror, export and close buttons.
+		/// The hand controls' layout screen, hidden until opened: the hand element to place (its list opening below it) and the
+		/// close button along its top, its position, rotation and scale sliders under them, then the tool layouts it cycles through
+		/// and its reset, switch-hands, mirror and export buttons along its bottom.
 		/// </summary>
 		static private VRControllerLayoutUI BuildControllerLayout(GameObject inTablet)
 		{
 			VRControllerLayoutUI layout = UI<VRControllerLayoutUI>(inTablet.transform, "ControllerLayout");
 			layout.transform.localPosition = new Vector3(1400, 0, 0);
+			((RectTransform) layout.transform).sizeDelta = new Vector2(600, 700);
 			Transform t = layout.transform;
 			StandIn.Set(layout, "m_ControllerElementDropdown", UI<TMP_Dropdown>(t, "Element"));
 			StandIn.Set(layout, "m_PositionSliders", BuildVector3Sliders(t, "Position"));
@@ -204,6 +262,13 @@ namespace Lorbetor.Host
 			StandIn.Set(layout, "m_UIConfigDisplayText", UI<TextMeshProUGUI>(t, "Config"));
 			StandIn.Set(layout, "m_UpperTrackingToggle", UI<Toggle>(t, "UpperTracking"));
 			StandIn.AddPersistentListener(UI<Button>(t, "CloseButton").onClick, layout.Close);
+
+			Vector2 top = new Vector2(0.5f, 1), bottom = new Vector2(0.5f, 0), size = new Vector2(140, 40), step = new Vector2(150, 0);
+			Line(t, top, new Vector2(0, -30), Vector2.zero, new Vector2(300, 40), "Element");
+			Line(t, Vector2.one, new Vector2(-30, -30), Vector2.zero, new Vector2(50, 50), "CloseButton");
+			Line(t, top, new Vector2(0, -140), new Vector2(0, -150), new Vector2(560, 140), "Position", "Rotation", "Scale");
+			Line(t, bottom, new Vector2(-225, 75), step, size, "ResetDefaultsButton", "switchHandsButton", "MirrorLeftToRightButton", "ExportButton");
+			Line(t, bottom, new Vector2(-225, 25), step, size, "cycleUIConfigLeftButton", "Config", "cycleUIConfigRightButton", "UpperTracking");
 			return layout;
 		}
 
@@ -222,6 +287,15 @@ namespace Lorbetor.Host
 			}
 			foreach (string button in new string[] { "zoomInButton", "zoomOutButton", "setXForAllButton" })
 				StandIn.Set(sliders, button, UI<Button>(t, button));
+
+			// the sliders one under another, each with its step buttons at its ends and its value beside them; the range's buttons at the right
+			Line(t, new Vector2(0.5f, 1), new Vector2(-60, -25), new Vector2(0, -45), new Vector2(300, 35), "xSlider", "ySlider", "zSlider");
+			Line(t, Vector2.one, new Vector2(-40, -25), new Vector2(0, -45), new Vector2(80, 35), "zoomInButton", "zoomOutButton", "setXForAllButton");
+			foreach (Slider slider in t.GetComponentsInChildren<Slider>(true))
+			{
+				Line(slider.transform, new Vector2(0, 0.5f), new Vector2(-25, 0), Vector2.zero, new Vector2(40, 35), "Decrement");
+				Line(slider.transform, new Vector2(1, 0.5f), new Vector2(25, 0), new Vector2(60, 0), new Vector2(40, 35), "Increment", "Value");
+			}
 			return sliders;
 		}
 
@@ -311,8 +385,8 @@ namespace Lorbetor.Host
 		#endregion // Manual
 
 		/// <summary>
-		/// The panel that follows the player's head: its start button, shown until pressed, then the panel it pops in; set where
-		/// the player stood when they pressed it.
+		/// The panel that follows the player's head: its start button (a hand touches it, or its laser meets it), shown until
+		/// pressed, then the panel it pops in; set where the player stood when they pressed it.
 		/// </summary>
 		static private VRFollowUI BuildFollowUI(GameObject inFollowUI)
 		{
@@ -321,7 +395,9 @@ namespace Lorbetor.Host
 			RectTransform start = UI<RectTransform>(inFollowUI.transform, "StartUI");
 			start.localScale = Vector3.one * 0.001f;
 			StandIn.Set(follow, "m_StartUI", start.gameObject);
-			StandIn.Set(follow, "m_StartButton", UI<Button>(start, "StartButton"));
+			Button startButton = UI<Button>(start, "StartButton");
+			TargetableField(startButton);
+			StandIn.Set(follow, "m_StartButton", startButton);
 			RectTransform panel = UI<RectTransform>(inFollowUI.transform, "Panel");
 			panel.localScale = Vector3.one * 0.001f;
 			StandIn.Set(follow, "m_Tablet", panel.gameObject);
