@@ -189,11 +189,6 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		static public PointerEventData Pointer(PointerEventData.InputButton inButton = PointerEventData.InputButton.Left)
-		{
-			return new PointerEventData(EventSystem.current) { button = inButton };
-		}
-
 		/// <summary>
 		/// A mouse drag over the object with the given button: the mouse over its middle, the button down, the mouse moved by
 		/// the delta (the check given runs then, while the button is held), the button up.
@@ -214,22 +209,12 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>
-		/// A left click on the object: the mouse moved over its middle, pressed and let go. A control of the VR player's world
-		/// canvases (the tablet, the follow UI: canvases that only the VR hands reach, with their lasers, not the mouse's
-		/// GraphicRaycaster) still gets the click's events raised on it: the fallback rig reaches it with a hand's laser, which
-		/// these helpers do not aim yet.
+		/// A left click on the object: the mouse moved over its middle, pressed and let go. The VR player's panels (the tablet,
+		/// the follow UI) are not the mouse's: a hand's laser presses their controls (VRRun.Press).
 		/// </summary>
 		static public void Click(GameObject inTarget)
 		{
-			if (inTarget.GetComponentInParent<UnityEngine.UI.GraphicRaycaster>() != null)
-			{
-				ChallengeRun.Click(inTarget.transform);
-				return;
-			}
-			PointerEventData data = Pointer();
-			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerDownHandler);
-			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerUpHandler);
-			ExecuteEvents.Execute(inTarget, data, ExecuteEvents.pointerClickHandler);
+			ChallengeRun.Click(inTarget.transform);
 		}
 	}
 }

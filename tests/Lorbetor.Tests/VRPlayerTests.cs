@@ -152,10 +152,10 @@ namespace Lorbetor.Tests
 		{
 			VRHand hand = VRRun.Sandbox();
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
-			PlayerRun.Click(parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Gadgets").gameObject);
+			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Gadgets").transform);
 			for (int page = 0; page < 5 && !InventoryRun.Shown(parts).Contains("RecordCam"); page++)
 			{
-				PlayerRun.Click(parts.transform.Find("Pages/Controls/Next").gameObject);
+				VRRun.Press(hand, parts.transform.Find("Pages/Controls/Next"));
 				StandIn.Step();
 			}
 

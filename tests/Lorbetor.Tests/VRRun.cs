@@ -88,11 +88,12 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		/// <summary>The laser pointed at a control of the tablet, and the trigger clicked.</summary>
+		/// <summary>The laser pointed at the middle of a control of the tablet (or of another of the VR player's panels), and the trigger clicked.</summary>
 		static public void Press(VRHandBase inHand, Transform inControl)
 		{
 			Laser(inHand, true);
-			PointAt(inHand, inControl.position);
+			RectTransform rect = (RectTransform) inControl;
+			PointAt(inHand, rect.TransformPoint(rect.rect.center));
 			Click(inHand);
 		}
 

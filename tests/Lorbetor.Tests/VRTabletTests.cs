@@ -18,8 +18,8 @@ namespace Lorbetor.Tests
 			Assert.True(tablet.controlsUI.gameObject.activeInHierarchy);
 			Assert.False(tablet.partsUI.gameObject.activeInHierarchy);
 			TransmitterCategoryListPopUp add = tablet.GetComponentInChildren<TransmitterCategoryListPopUp>();
-			PlayerRun.Click(add.transform.Find("Open").gameObject);
-			PlayerRun.Click(add.items.First((i) => i.data == TransmitterCategory.Left).button.gameObject);
+			VRRun.Press(hand, add.transform.Find("Open"));
+			VRRun.Press(hand, add.items.First((i) => i.data == TransmitterCategory.Left).button.transform);
 			StandIn.Step(2);
 			Transmitter transmitter = RobotManager.I.transmitterManager.transmitters.Single();
 			TransmitterItem item = tablet.GetComponentsInChildren<TransmitterItem>().Single((i) => i.transmitter == transmitter && i.GetComponentInParent<TransmitterBarUI>() != null);
@@ -46,22 +46,22 @@ namespace Lorbetor.Tests
 			Transform camera = tablet.Find("Settings/Camera");
 			Assert.True(camera.gameObject.activeInHierarchy);
 			Assert.True(camera.Find("StepOptions").gameObject.activeSelf);
-			PlayerRun.Click(camera.Find("Mode/Smooth").gameObject);
+			VRRun.Press(hand, camera.Find("Mode/Smooth"));
 			Assert.Equal(VRTargetMode.Smooth, GameSettings.properties.vrTargetMode.Value);
 			Assert.True(camera.Find("SmoothOptions").gameObject.activeSelf);
 			Assert.False(camera.Find("StepOptions").gameObject.activeSelf);
 
 			// the layout screen: the trigger button picked, its x position stepped up, the left hand's trigger button moves by the step
-			PlayerRun.Click(tablet.Find("Settings/ControllerLayoutButton").gameObject);
+			VRRun.Press(hand, tablet.Find("Settings/ControllerLayoutButton"));
 			Transform layout = tablet.Find("ControllerLayout");
 			Assert.True(layout.gameObject.activeInHierarchy);
-			PlayerRun.Click(layout.Find("Element").gameObject);
-			PlayerRun.Click(GameObject.Find("Dropdown List").transform.GetChild((int) VRUIElement.Trigger).gameObject);
+			VRRun.Press(hand, layout.Find("Element"));
+			VRRun.Press(hand, GameObject.Find("Dropdown List").transform.GetChild((int) VRUIElement.Trigger));
 			Transform trigger = player.hands[(int) Handedness.Left].UI.triggerButton.transform;
 			float x = trigger.localPosition.x;
-			PlayerRun.Click(layout.Find("Position/xSlider/Increment").gameObject);
+			VRRun.Press(hand, layout.Find("Position/xSlider/Increment"));
 			Assert.Equal(x + 0.001f, trigger.localPosition.x, 4);
-			PlayerRun.Click(layout.Find("CloseButton").gameObject);
+			VRRun.Press(hand, layout.Find("CloseButton"));
 			Assert.False(layout.gameObject.activeSelf);
 		}
 
@@ -102,7 +102,7 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void TheFollowUIWaitsByTheHeadUntilStartPopsInItsPanel()
 		{
-			VRRun.Sandbox();
+			VRHand hand = VRRun.Sandbox();
 			VRFollowUI follow = PlayerManager.vrPlayer.GetComponentInChildren<VRFollowUI>();
 			Transform start = follow.transform.Find("StartUI");
 			Transform panel = follow.transform.Find("Panel");
@@ -111,8 +111,8 @@ namespace Lorbetor.Tests
 			Vector3 head = PlayerManager.vrPlayer.cameraTransform.position;
 			Assert.True(Vector3.Distance(new Vector3(head.x, 0, head.z), new Vector3(follow.transform.position.x, 0, follow.transform.position.z)) < 0.01f);
 
-			// the start button: the start UI shrinks away and the panel pops in where the player stands
-			PlayerRun.Click(start.Find("StartButton").gameObject);
+			// the laser on the start button: the start UI shrinks away and the panel pops in where the player stands
+			VRRun.Press(hand, start.Find("StartButton"));
 			StandIn.Step(60);
 			Assert.False(start.gameObject.activeSelf);
 			Assert.True(panel.gameObject.activeSelf);
@@ -132,10 +132,10 @@ namespace Lorbetor.Tests
 			Transform paint = tablet.Find("PaintTab");
 			Assert.True(paint.gameObject.activeInHierarchy);
 			VRRun.Press(hand, paint.Find("PaintModes/VertexFill"));
-			PlayerRun.Click(paint.Find("PaintModes/Color").gameObject);
+			VRRun.Press(hand, paint.Find("PaintModes/Color"));
 			Transform palette = paint.Find("Palette");
 			Assert.True(palette.gameObject.activeInHierarchy);
-			PlayerRun.Click(palette.Find("EyedropperButton").gameObject);
+			VRRun.Press(hand, palette.Find("EyedropperButton"));
 			VRHandBase dropper = PlayerManager.vrPlayer.hands.Single((h) => h.UI.EyedropperUI.gameObject.activeSelf);
 
 			// the eyedropper's hand on the plate: its preview shows the plate's colour; the trigger picks it into the palette

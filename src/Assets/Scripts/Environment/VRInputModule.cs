@@ -24,6 +24,7 @@ namespace Lorbetor
         private GameObject m_HandPressed;
         private VRHandBase m_LaserHand;
         private GameObject m_LaserPressed;
+        private GameObject m_LaserOver;
 
         #region Process
 
@@ -129,6 +130,7 @@ namespace Lorbetor
         private void ProcessHands()
         {
             m_HandState = PointerEventData.FramePressState.NotChanged;
+            m_LaserOver = null;
 
             VRPlayer player = PlayerManager.vrPlayer;
             if (player == null || Platform.mode != PlatformMode.VR)
@@ -142,6 +144,8 @@ namespace Lorbetor
                     continue;
 
                 GameObject pointed = PointedGraphic(hand);
+                if (pointed != null)
+                    m_LaserOver = pointed;
                 if (hand.input.GetTriggerDown())
                 {
                     m_HandState = PointerEventData.FramePressState.Pressed;
@@ -213,7 +217,8 @@ namespace Lorbetor
         }
 
         /// <summary>
-        /// Returns if the given pointer is over the given object or one of its children.
+        /// Returns if the given pointer is over the given object or one of its children (for the VR hands: what a hand touches,
+        /// or the graphic its laser points at).
         /// </summary>
         public bool IsPointerOverGameObject(int inPointerId, GameObject inObject)
         {
@@ -221,7 +226,7 @@ namespace Lorbetor
                 return false;
 
             if (inPointerId == kMouseLeftId)
-                return IsChildOf(handHovered, inObject) || IsHandHovering(inObject);
+                return IsChildOf(handHovered, inObject) || IsChildOf(m_LaserOver, inObject) || IsHandHovering(inObject);
 
             return IsChildOf(m_MouseOver, inObject);
         }
