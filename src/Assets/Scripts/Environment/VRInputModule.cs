@@ -24,6 +24,7 @@ namespace Lorbetor
         private GameObject m_HandPressed;
         private VRHandBase m_LaserHand;
         private GameObject m_LaserPressed;
+        private GameObject m_LaserOver;
 
         #region Process
 
@@ -132,6 +133,7 @@ namespace Lorbetor
         private void ProcessHands()
         {
             m_HandState = PointerEventData.FramePressState.NotChanged;
+            m_LaserOver = null;
 
             VRPlayer player = PlayerManager.vrPlayer;
             if (player == null || Platform.mode != PlatformMode.VR)
@@ -145,6 +147,8 @@ namespace Lorbetor
                     continue;
 
                 GameObject pointed = PointedGraphic(hand);
+                if (pointed != null)
+                    m_LaserOver = pointed;
                 if (hand.input.GetTriggerDown())
                 {
                     m_HandState = PointerEventData.FramePressState.Pressed;
@@ -216,7 +220,8 @@ namespace Lorbetor
         }
 
         /// <summary>
-        /// Returns if the given pointer is over the given object or one of its children.
+        /// Returns if the given pointer is over the given object or one of its children (for the VR hands: what a hand touches,
+        /// or the graphic its laser points at).
         /// </summary>
         public bool IsPointerOverGameObject(int inPointerId, GameObject inObject)
         {
@@ -224,7 +229,7 @@ namespace Lorbetor
                 return false;
 
             if (inPointerId == kMouseLeftId)
-                return IsChildOf(handHovered, inObject) || IsHandHovering(inObject);
+                return IsChildOf(handHovered, inObject) || IsChildOf(m_LaserOver, inObject) || IsHandHovering(inObject);
 
             return IsChildOf(m_MouseOver, inObject);
         }
