@@ -123,30 +123,51 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void TabletSearchFiltersThePartsToTake()
+		public void TheTabletsFiltersFindThePartsToTakeAndAHandOpensAPartsProperties()
 		{
 			VRHand hand = VRRun.Sandbox();
-			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
+			Tablet tablet = PlayerManager.vrPlayer.tablet;
+			PartsUI parts = tablet.partsUI;
+			CategoryListUI categories = parts.GetComponentInChildren<CategoryListUI>();
 			KeyboardField search = parts.GetComponentsInChildren<KeyboardField>().First((f) => f.name == "Search");
 			Assert.Equal(4, InventoryRun.Shown(parts).Count);
 
-			// the hand touches the search field: it gets the field's tool; the trigger takes the field, and what is typed
-			// into it (the VR keyboard opens only in Development mode) leaves the page the parts whose names hold the text
+			// the laser on the structure parts' category and on the flag of the plain parts (not resizable, for rods only,
+			// controllable nor configurable): the page shows those structure parts, of which the block is taken to the point
+			VRRun.Press(hand, categories.items.First((c) => c.databaseNode.data.displayName == "Structure").transform);
+			VRRun.Press(hand, parts.GetComponentsInChildren<PartFilterItem>().First((f) => f.value == PartFilterFlags.Other).transform);
+			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, InventoryRun.Shown(parts));
+			Assert.Equal("Block", VRRun.Place(hand, "Block", new Vector3(0, 1, 4)).metadata.id);
+
+			// the laser on all the parts and on the filter's clear button; the hand touches the search field: it gets the field's
+			// tool; the trigger takes the field, and what is typed into it (the VR keyboard opens only in Development mode) leaves
+			// the page the parts whose names hold the text
+			VRRun.Press(hand, categories.items.First((c) => c.databaseNode.data.displayName == "All Parts").transform);
+			VRRun.Press(hand, parts.transform.Find("Filter/Clear"));
+			VRRun.Laser(hand, false);
 			VRRun.Reach(hand, search.transform.position);
 			Assert.IsType<InputFieldTool>(hand.UI.tool);
 			VRRun.Click(hand);
 			Assert.False(KeyboardManager.I.GetKeyboard(Keyboard.Mode.Standard).isOpen);
-			BuildRun.Keys("beam\n");
+			BuildRun.Keys("motor\n");
 			StandIn.Step(2);
-			Assert.Equal(new[] { "Beam" }, InventoryRun.Shown(parts));
+			Assert.Equal(new[] { "DCMotor" }, InventoryRun.Shown(parts));
 
-			// the laser on the part's button: the trigger takes a new robot of that part into the hand
+			// the laser on the part's button: the trigger takes a new robot of that part into the hand, which lets go of it ahead
 			VRRun.Reach(hand, Vector3.zero);
-			Part beam = VRRun.TakeFromTablet(hand, "Beam");
-			Assert.Same(beam.robot.gameObject, hand.currentAttachedObject);
-			Assert.Equal("Beam", beam.metadata.id);
+			Part motor = VRRun.TakeFromTablet(hand, "DCMotor");
+			VRRun.Reach(hand, hand.transform.position + new Vector3(0, 1, 8) - motor.transform.position);
+			VRRun.Trigger(hand, false, 3);
+
+			// the laser on the motor gives the hand the part tool: button 1, its configure action, opens the tablet's properties page on it
+			VRRun.PointAt(hand, motor.transform.position);
+			Assert.IsType<PartTool>(hand.UI.tool);
+			VRRun.Button1(hand);
+			Assert.True(tablet.propertiesUI.gameObject.activeInHierarchy);
+			Assert.False(parts.gameObject.activeInHierarchy);
+			Assert.Equal(new[] { motor }, tablet.propertiesUI.partButtonHandler.selectedParts());
 		}
-	
+
 		[Fact]
 		public void TheRecordCamTakenFromTheTabletIsHeldAndStaysOutWhereTheHandLetsGo()
 		{

@@ -1,5 +1,7 @@
 using System.Linq;
+using Lorbetor.Scripting;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorbetor.Tests
@@ -146,6 +148,37 @@ namespace Lorbetor.Tests
 			Assert.Equal(teal, palette.GetComponentInChildren<AdvancedColorPicker.ColorPicker>(true).CurrentColor);
 			Assert.Equal(teal, palette.Find("Current").GetComponent<UnityEngine.UI.Image>().color);
 			Assert.False(dropper.UI.EyedropperUI.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void TheParksGoalLeadsThroughTheTabletsDoneToItsResults()
+		{
+			// the park played from the main menu with a headset: its objective shows on the tablet
+			PlayerRun.HeadsetToMainMenu();
+			PropsRun.Load("HumanPark");
+			VRHand hand = VRRun.Hand(Handedness.Right);
+			Tablet tablet = PlayerManager.vrPlayer.tablet;
+			ObjectiveItem goal = ChallengeRun.Field<ObjectiveListUI>(tablet.objectivesUI, "m_RequiredUI").items.Single();
+			Assert.Same(HumanRun.Entity<RSBoolObjective>("ReachGoal"), goal.Objective);
+
+			// a claw, searched for on the tablet, set down on the goal; the laser on the tablet's play button takes it live, which completes the goal
+			VRRun.Laser(hand, false);
+			VRRun.Reach(hand, tablet.partsUI.transform.Find("Filter/Search").position);
+			VRRun.Click(hand);
+			BuildRun.Keys("claw\n");
+			VRRun.Reach(hand, PlayerManager.vrPlayer.cameraTransform.position);
+			VRRun.Place(hand, "Claw", GameObject.Find("Goal").transform.position + new Vector3(0, 0.5f, -1));
+			VRRun.Press(hand, tablet.transform.Find("BottomBar/Edit/Play"));
+			GameRun.StepUntil(() => Playspace.liveMode && HumanRun.Entity<RSBoolObjective>("ReachGoal").IsComplete(), 120);
+
+			// the laser on the objectives' Done: the tablet shows the results, whose Done returns to the main menu
+			ObjectivesCompleteUI complete = tablet.GetComponentInChildren<ObjectivesCompleteUI>();
+			VRRun.Press(hand, ChallengeRun.Field<Button>(complete, "m_DoneButton").transform);
+			GameRun.StepUntil(() => ChallengeRun.Session() is ResultsSession);
+			Assert.True(tablet.resultsUI.gameObject.activeInHierarchy);
+			VRRun.Press(hand, ChallengeRun.Field<Toggle>(tablet.resultsUI, "m_SaveOnContinue").transform);
+			VRRun.Press(hand, ChallengeRun.Field<Button>(tablet.resultsUI, "m_DoneButton").transform);
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
 		}
 	}
 }
