@@ -53,7 +53,7 @@ namespace Lorbetor.Host
 			goalZone.isTrigger = true;
 			goalZone.size = new Vector3(4, 2, 4);
 			goal.AddComponent<RSRobotTriggerVolume>();
-			RSBoolObjective reachGoal = Objective<RSBoolObjective>("ReachGoal", RSObjectiveType.Required, inId: 5);
+			RSBoolObjective reachGoal = Objective<RSBoolObjective>("ReachGoal", RSObjectiveType.Required);
 			StandIn.Set(reachGoal, "m_IncompleteRank", Rank("RankIncomplete"));
 			StandIn.Set(reachGoal, "m_CompleteRank", Rank("RankComplete"));
 

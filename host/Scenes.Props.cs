@@ -79,9 +79,9 @@ namespace Lorbetor.Host
 
 			Child<ObjectivesManager>(inRoot, "Objectives");
 			StandIn.Set(Child<PenaltyManager>(inRoot, "Penalties"), "m_GlobalPenaltyList", Resources.Load<GlobalPenaltyList>("Penalty/GlobalPenaltyList"));
-			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required, inId: 4);
+			RSTieredObjective main = Objective<RSTieredObjective>("MakeCoffee", RSObjectiveType.Required);
 			StandIn.Set(main, "m_Tiers", new RSObjectiveRankInfo[] { Rank("RankComplete") });
-			RSBoolObjective secret = Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional, inId: 5);
+			RSBoolObjective secret = Objective<RSBoolObjective>("SecretCup", RSObjectiveType.Optional);
 			StandIn.Set(secret, "m_IncompleteRank", Rank("RankSecret"));
 			StandIn.Set(secret, "m_CompleteRank", Rank("RankComplete"));
 			RSCounterObjective breakage = Objective<RSCounterObjective>("Breakage", RSObjectiveType.Penalty, "Props/Breakage");
@@ -119,12 +119,13 @@ namespace Lorbetor.Host
 			return rank;
 		}
 
-		/// <summary>An objective's entity, its description the term objectives/Name; one that the level's metadata lists has the id the editor gave it (the metadata names it by this id).</summary>
-		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null, int inId = 0) where T : RSObjective
+		/// <summary>
+		/// An objective's entity, its description the term objectives/Name. Its id is the one the rule-script system gives it as it
+		/// registers (RSEntityMgr.RegisterEntity), in the level's order; the level's metadata names its objectives by these ids.
+		/// </summary>
+		static private T Objective<T>(string inName, RSObjectiveType inType, string inTable = null) where T : RSObjective
 		{
 			T objective = ScriptEntity(inName, inTable).AddComponent<T>();
-			if (inId != 0)
-				StandIn.Set(objective.GetComponent<RSEntity>(), "m_Id", new RuleScript.Data.RSEntityId(inId));
 			RSObjectiveInfo info = new RSObjectiveInfo();
 			StandIn.Set(info, "m_Type", inType);
 			StandIn.Set(info, "m_LocDescription", new I2.Loc.LocalizedString("objectives/" + inName));
