@@ -127,10 +127,7 @@ namespace Lorbetor.Tests
 			Assert.Equal("1 / 3", Field<TextMeshProUGUI>(collect, "m_TopText").text);
 			Enter("Bin", "Gem2");
 			Enter("Bin", "Gem3");
-			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => Session() is ResultsSession);
-
-			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			ResultsUI results = ShowResults();
 			List<GameModes.GameModeResultsItem> items = Field<GameModes.GameModeResultsList>(results, "m_GameModesUI").items.ToList();
 			Assert.Equal(new[] { "$4", "1724" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
 			Assert.Equal(new[] { "00:05", "1882" }, new[] { Text(items[1], "CurrentText"), Text(items[1], "ScoreText") });
@@ -265,9 +262,7 @@ namespace Lorbetor.Tests
 			BuildRun.Place("Block", new Vector3(0, 1, 0));
 			GoLive();
 			Enter("Goal", "Package");
-			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => Session() is ResultsSession);
-			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			ResultsUI results = ShowResults();
 			// a click on the name after its edit ended focuses it again (its letters don't reach the results' hot keys: R replays)
 			KeyboardField name = Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField");
 			BuildRun.Type(name, "Cargo");
@@ -321,9 +316,7 @@ namespace Lorbetor.Tests
 
 			Enter("Bell", "Package");
 			Enter("Goal", "Package");
-			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => Session() is ResultsSession);
-			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			ResultsUI results = ShowResults();
 			StandIn.Step(600);
 			ObjectiveItem[] items = new[] { "m_RequiredUI", "m_OptionalUI" }.Select(l => Field<ResultsObjectiveUIList>(results, l).items.Single().item).ToArray();
 			Assert.All(items, i => Assert.Equal(BitAnimation.State.Complete, i.bitAnimation.state));

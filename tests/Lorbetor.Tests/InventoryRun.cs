@@ -41,9 +41,7 @@ namespace Lorbetor.Tests
 		{
 			ChallengeRun.GoLive();
 			ChallengeRun.Enter("Goal", "Package");
-			ChallengeRun.Click(ChallengeRun.Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => ChallengeRun.Session() is ResultsSession);
-			ResultsUI results = PlayerManager.activePlayer.playerUI.resultsUI;
+			ResultsUI results = ChallengeRun.ShowResults();
 			ChallengeRun.Click(ChallengeRun.Field<Toggle>(results, "m_SaveOnContinue"));
 			ChallengeRun.Click(ChallengeRun.Field<Button>(results, "m_DoneButton"));
 			GameRun.StepUntil(() => Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);

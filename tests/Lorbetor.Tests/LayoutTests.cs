@@ -80,8 +80,7 @@ namespace Lorbetor.Tests
 			GoLive();
 			Enter("Goal", "Package");
 			AssertReachable(ui);
-			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => Session() is ResultsSession);
+			ShowResults();
 			AssertReachable(ui.resultsUI);
 		}
 

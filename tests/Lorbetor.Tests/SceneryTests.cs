@@ -43,8 +43,7 @@ namespace Lorbetor.Tests
 
 			GoLive();
 			Enter("Goal", "Package");
-			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => Session() is ResultsSession);
+			ShowResults();
 			ResultsImageScroll scroll = Object.FindObjectOfType<ResultsImageScroll>();
 			RawImage snapshot = Field<RawImage[]>(scroll, "m_Images")[0];
 			Assert.True(snapshot.enabled);

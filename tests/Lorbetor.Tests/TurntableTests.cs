@@ -22,8 +22,7 @@ namespace Lorbetor.Tests
 
 			PropsRun.SetLive(true);
 			Enter("Goal", "Package");
-			Click(Field<Button>(Object.FindObjectOfType<ObjectivesCompleteUI>(), "m_DoneButton"));
-			GameRun.StepUntil(() => Session() is ResultsSession);
+			ShowResults();
 			Turntable turntable = Field<Turntable>(PlayerManager.activePlayer.playerUI.resultsUI, "m_RobotMount");
 			GameRun.StepUntil(() => turntable.loaded && turntable.GetComponentsInChildren<Part>().Length == 2);
 			StandIn.Step(10);
