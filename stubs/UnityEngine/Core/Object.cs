@@ -71,6 +71,9 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj, float t)
 		{
+			// as in Unity, only the main thread destroys: one called off it (a finalizer's) is refused and destroys nothing
+			if (StandIn.s_MainThread != null && System.Threading.Thread.CurrentThread != StandIn.s_MainThread)
+				return;
 			if (!IsAlive(obj) || obj.m_DestroyPending)
 				return;
 			obj.m_DestroyPending = true;
