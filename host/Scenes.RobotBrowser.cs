@@ -195,24 +195,27 @@ namespace Lorbetor.Host
 		{
 			OverwritePopup popup = BrowserChild<OverwritePopup>(inParent, "OverwritePopup");
 			GameObject go = popup.gameObject;
-			StandIn.Set(popup, "m_NameText", new TMP_Text[] { BrowserChild<TextMeshProUGUI>(go, "Name") });
-			StandIn.Set(popup, "m_CurrentImage", BrowserChild<RawImage>(go, "Current"));
-			StandIn.Set(popup, "m_NewImage", BrowserChild<RawImage>(go, "New"));
-			StandIn.Set(popup, "m_ConfirmButton", BrowserChild<Button>(go, "Yes"));
-			StandIn.Set(popup, "m_CancelButton", BrowserChild<Button>(go, "No"));
-			StandIn.Set(popup, "m_CurrentLoadingIndicator", BrowserChild<RectTransform>(go, "CurrentLoading"));
-			StandIn.Set(popup, "m_NewLoadingIndicator", BrowserChild<RectTransform>(go, "NewLoading"));
-			StandIn.Set(popup, "m_TagLibrary", inTags);
-			StandIn.Set(popup, "m_BadgesCurrent", new TagBadgeUI[0]);
-			StandIn.Set(popup, "m_MoreBadgesTextCurrent", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreCurrent"), "Text"));
-			StandIn.Set(popup, "m_BadgesNew", new TagBadgeUI[0]);
-			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreNew"), "Text"));
 			popup.m_Popup = BrowserChild<RectTransform>(go, "Popup");
 			popup.m_Background = BrowserChild<RectTransform>(go, "Background");
+			// the question's content is on its panel, which scales as it opens and closes
+			GameObject panel = popup.m_Popup.gameObject;
+			StandIn.Set(popup, "m_NameText", new TMP_Text[] { BrowserChild<TextMeshProUGUI>(panel, "Name") });
+			StandIn.Set(popup, "m_CurrentImage", BrowserChild<RawImage>(panel, "Current"));
+			StandIn.Set(popup, "m_NewImage", BrowserChild<RawImage>(panel, "New"));
+			StandIn.Set(popup, "m_ConfirmButton", BrowserChild<Button>(panel, "Yes"));
+			StandIn.Set(popup, "m_CancelButton", BrowserChild<Button>(panel, "No"));
+			StandIn.Set(popup, "m_CurrentLoadingIndicator", BrowserChild<RectTransform>(panel, "CurrentLoading"));
+			StandIn.Set(popup, "m_NewLoadingIndicator", BrowserChild<RectTransform>(panel, "NewLoading"));
+			StandIn.Set(popup, "m_TagLibrary", inTags);
+			StandIn.Set(popup, "m_BadgesCurrent", new TagBadgeUI[0]);
+			StandIn.Set(popup, "m_MoreBadgesTextCurrent", BrowserChild<TextMeshProUGUI>(BrowserObject(panel, "MoreCurrent"), "Text"));
+			StandIn.Set(popup, "m_BadgesNew", new TagBadgeUI[0]);
+			StandIn.Set(popup, "m_MoreBadgesTextNew", BrowserChild<TextMeshProUGUI>(BrowserObject(panel, "MoreNew"), "Text"));
 			// a panel in the middle of the screen over a backdrop, hidden until it opens: its yes and no buttons along its bottom
 			Backdrop(go.transform);
 			Place(go.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(600, 360));
-			Line(go.transform, new Vector2(0.5f, 0), new Vector2(-140, 50), new Vector2(280, 0), new Vector2(240, 60), "No", "Yes");
+			Place(panel.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(600, 360));
+			Line(panel.transform, new Vector2(0.5f, 0), new Vector2(-140, 50), new Vector2(280, 0), new Vector2(240, 60), "No", "Yes");
 			go.SetActive(false);
 			return popup;
 		}

@@ -288,16 +288,16 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => files.items.Any(f => f.fileName == "Courier"), 120);
 			Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
 
-			// the name is taken: Done asks first (the game paused); No keeps the file, Yes saves over it
+			// the name is taken: Done asks first (the game paused), the question growing to its size; No keeps the file, Yes saves over it
 			results = CourierOnTheResults();
 			OverwritePopup question = results.GetComponentInChildren<OverwritePopup>(true);
 			Click(Field<Button>(results, "m_DoneButton"));
-			GameRun.StepUntil(() => question.gameObject.activeSelf, 60);
+			GameRun.StepUntil(() => question.gameObject.activeSelf && question.m_Popup.localScale == Vector3.one, 60);
 			Click(Field<Button>(question, "m_CancelButton"));
 			GameRun.StepUntil(() => !question.gameObject.activeSelf, 60);
 			Assert.Equal(saved, System.IO.File.GetLastWriteTimeUtc(path));
 			Click(Field<Button>(results, "m_DoneButton"));
-			GameRun.StepUntil(() => question.gameObject.activeSelf, 60);
+			GameRun.StepUntil(() => question.gameObject.activeSelf && question.m_Popup.localScale == Vector3.one, 60);
 			Click(Field<Button>(question, "m_ConfirmButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			Assert.True(System.IO.File.GetLastWriteTimeUtc(path) > saved);
