@@ -339,7 +339,7 @@ namespace Lorbetor.Tests
 		/// </summary>
 		static public void Type(Component inField, string inText)
 		{
-			PlayerRun.Click(inField.gameObject);
+			ChallengeRun.Click(inField);
 			Keys(inText + "\n");
 			StandIn.Step();
 		}

@@ -177,7 +177,7 @@ namespace Lorbetor.Tests
 			Assert.True(Object.FindObjectOfType<DesktopCameraObjective>().isComplete);
 
 			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
-			PlayerRun.Click(InventoryRun.Button(player.UI.partsUI, "Beam").gameObject);
+			ChallengeRun.Click(InventoryRun.Button(player.UI.partsUI, "Beam"));
 			StandIn.Step(2);
 			InventoryRun.Click();
 			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isComplete, 10);

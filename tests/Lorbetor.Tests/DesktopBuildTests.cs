@@ -81,7 +81,7 @@ namespace Lorbetor.Tests
 			DesktopPlayer player = PlayerManager.desktopPlayer;
 			ToolBarUI toolbar = (ToolBarUI) player.UI.bottomBar.toolbar;
 
-			PlayerRun.Click(toolbar.FindItem(DesktopTool.ToolType.Erase).gameObject);
+			ChallengeRun.Click(toolbar.FindItem(DesktopTool.ToolType.Erase));
 			Assert.Equal(DesktopTool.ToolType.Erase, player.tool.toolType);
 
 			PlayerRun.Tap(KeyCode.Alpha2);

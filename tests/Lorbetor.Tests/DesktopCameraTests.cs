@@ -40,7 +40,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(DesktopCamera.InteractionFlags.Zoom, cam.interactionFlags);
 
 			// builder mode: the right button pans, the middle one orbits
-			PlayerRun.Click(player.UI.transform.Find("CameraMode/Builder").gameObject);
+			ChallengeRun.Click(player.UI.transform.Find("CameraMode/Builder"));
 			Assert.Equal(DesktopCameraMode.Builder, GameSettings.properties.desktopCameraMode.Value);
 			Quaternion rotation = cam.transform.rotation;
 			PlayerRun.Drag(viewport, PointerEventData.InputButton.Right, new Vector2(0, 50), () => Assert.Equal(DesktopCamera.InteractionFlags.Pan, cam.interactionFlags));
@@ -71,7 +71,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(2, buttons.Length);
 
 			// picking the second one focuses the camera on it, and it stays on it as it moves
-			PlayerRun.Click(buttons[1].gameObject);
+			ChallengeRun.Click(buttons[1]);
 			RoBit second = robot.roBits[1];
 			Assert.Equal(DesktopCamera.InteractionFlags.Focus, cam.interactionFlags);
 			Assert.True(cam.focalPoint == second.transform.position);

@@ -136,7 +136,7 @@ namespace Lorbetor.Tests
 		/// <summary>Takes a part from the inventory and places it; returns the placed part.</summary>
 		static public Part PlacePart(PartsUI inUI, string inId)
 		{
-			PlayerRun.Click(Button(inUI, inId).gameObject);
+			ChallengeRun.Click(Button(inUI, inId));
 			StandIn.Step(2);
 			Part part = RobotManager.I.robots.Last().parts[0];
 			Click();

@@ -41,7 +41,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Battery" }, Shown(ui));
 
 			// a click in the build view ends the search's edit: H is the hot key that hides the screen again
-			PlayerRun.Click(Field(ui, "Search").gameObject);
+			ChallengeRun.Click(Field(ui, "Search"));
 			BuildRun.Keys("block");
 			Assert.Equal(new[] { "Block", "LightBlock", "HeavyBlock" }, Shown(ui));
 			Click();
@@ -75,7 +75,7 @@ namespace Lorbetor.Tests
 			Assert.False(hat.transform.Find("Locked").gameObject.activeSelf);
 			Assert.True(hat.transform.Find("Badge/Gift").gameObject.activeSelf);
 
-			PlayerRun.Click(hat.gameObject);
+			ChallengeRun.Click(hat);
 			GameRun.StepUntil(() => InventoryManager.I.partsLockStateTable.GetState(hat.metadata) == LockState.Owned, 60);
 			StandIn.Step();
 			Assert.True(hat.transform.Find("Badge/New").gameObject.activeSelf);
@@ -93,7 +93,7 @@ namespace Lorbetor.Tests
 		public void PartTakenFromInventoryIsPlacedOnClick()
 		{
 			PartsUI ui = LoadSandbox();
-			PlayerRun.Click(Button(ui, "Beam").gameObject);
+			ChallengeRun.Click(Button(ui, "Beam"));
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
 			Robot robot = Assert.Single(RobotManager.I.robots);
@@ -126,7 +126,7 @@ namespace Lorbetor.Tests
 			OpenTab("ConstructsTab");
 			Assert.False(themes.gameObject.activeInHierarchy);
 			ConstructButton pair = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair");
-			PlayerRun.Click(pair.gameObject);
+			ChallengeRun.Click(pair);
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
 			Robot robot = RobotManager.I.robots.Last();
@@ -140,7 +140,7 @@ namespace Lorbetor.Tests
 		public void PartTakenFromInventoryIsThrownAwayOnRightClick()
 		{
 			PartsUI ui = LoadSandbox();
-			PlayerRun.Click(Button(ui, "Block").gameObject);
+			ChallengeRun.Click(Button(ui, "Block"));
 			StandIn.Step(2);
 			Assert.Single(RobotManager.I.robots);
 
@@ -312,7 +312,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(LockState.Unlocked, InventoryManager.I.partsLockStateTable.GetState(InventoryMetadata.HashOf("Block")));
 			SelectCategory(ui, "Cosmetics");
 			PartButton hat = Button(ui, "TopHat");
-			PlayerRun.Click(hat.gameObject);
+			ChallengeRun.Click(hat);
 			GameRun.StepUntil(() => InventoryManager.I.partsLockStateTable.GetState(hat.metadata) == LockState.Owned, 60);
 
 			LoadChallenge(dataRoot);

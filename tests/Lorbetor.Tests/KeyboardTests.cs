@@ -16,7 +16,7 @@ namespace Lorbetor.Tests
 			field.onEdited.AddListener((f) => edited = f.text);
 
 			// a click focuses the field, with its text selected
-			PlayerRun.Click(field.gameObject);
+			ChallengeRun.Click(field);
 			Assert.True(field.isFocused);
 
 			// typing replaces the selection; H goes to the field, not to the hot key that hides the UI
@@ -44,7 +44,7 @@ namespace Lorbetor.Tests
 			field.onEdited.AddListener((f) => edited = true);
 			field.onCancelled.AddListener((f) => cancelled = true);
 
-			PlayerRun.Click(field.gameObject);
+			ChallengeRun.Click(field);
 			PlayerRun.Tap(KeyCode.X);
 			Assert.Equal("x", field.text);
 			PlayerRun.Tap(KeyCode.Escape);

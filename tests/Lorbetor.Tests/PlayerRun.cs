@@ -207,14 +207,5 @@ namespace Lorbetor.Tests
 			StandIn.ReleaseKey(key);
 			StandIn.Step();
 		}
-
-		/// <summary>
-		/// A left click on the object: the mouse moved over its middle, pressed and let go. The VR player's panels (the tablet,
-		/// the follow UI) are not the mouse's: a hand's laser presses their controls (VRRun.Press).
-		/// </summary>
-		static public void Click(GameObject inTarget)
-		{
-			ChallengeRun.Click(inTarget.transform);
-		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Lorbetor.Tests
 		static public Transform AssignPort(PropertyScriptHub inControl, int inField, Part inPart)
 		{
 			Transform port = inControl.transform.Find("Ports/Port" + inField);
-			PlayerRun.Click(port.Find("Assign").gameObject);
+			ChallengeRun.Click(port.Find("Assign"));
 			StandIn.Step(2);
 			PlayerRun.Point(PlayerManager.desktopPlayer, inPart.interactable);
 			PlayerRun.Tap(KeyCode.Mouse0);
@@ -55,7 +55,7 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click(inControl.transform.Find("Script/NewTemplate"));
 			NameConfirmationPanel panel = ConfirmPanelGetter.currentNamePanel;
 			StandIn.Step(30);
-			PlayerRun.Click(panel.transform.Find("Field").gameObject);
+			ChallengeRun.Click(panel.transform.Find("Field"));
 			BuildRun.Keys(inName);
 			ChallengeRun.Click(panel.transform.Find("Yes"));
 			StandIn.Step(30);

@@ -62,7 +62,7 @@ namespace Lorbetor.Tests
 			// the motor construct placed on the beam: the picked transmitter drives its motor
 			PlaceControllableObjective placed = Object.FindObjectOfType<PlaceControllableObjective>();
 			GameRun.StepUntil(() => placed.isListening, 300);
-			PlayerRun.Click(player.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor").gameObject);
+			ChallengeRun.Click(player.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor"));
 			StandIn.Step(2);
 			Part motor = RobotManager.I.robots.Last().parts[0];
 			PlayerRun.Carry(player, beam.snapZones[3].cachedTransform.position + motor.transform.position - motor.snapZones[3].cachedTransform.position);
