@@ -396,8 +396,12 @@ namespace Lorbetor.Host
 				LED led = AddControllable<LED>(prefab, 0.1f);
 				Light light = Scenes.Child(go, "Light").AddComponent<Light>();
 				light.intensity = 2;
+				// dark until it is turned on: OnPower switches them only when its signal changes against the light
+				light.enabled = false;
+				SpriteRenderer glow = Scenes.Child(go, "Glow").AddComponent<SpriteRenderer>();
+				glow.enabled = false;
 				StandIn.Set(led, "m_Light", light);
-				StandIn.Set(led, "m_Glow", Scenes.Child(go, "Glow").AddComponent<SpriteRenderer>());
+				StandIn.Set(led, "m_Glow", glow);
 			});
 			return Metadata("LED", prefab, 2, FourWaySignals(),
 				new PropertyMetadata[] { NameProperty(), AlwaysOnProperty(), BoolProperty("pulse", "Pulse"), SliderProperty("pulseTime", "Pulse Time", 0.1f, 5, 0.1f) });

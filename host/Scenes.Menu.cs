@@ -71,7 +71,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the main menu's pieces sit on the screen: its buttons down the middle, the platform switch at the top right;
-		/// the challenges screen's cards in a grid right of the campaigns, its popups in the middle; the options' settings
+		/// the challenges screen over a backdrop, its cards in a grid right of the campaigns, its popups in the middle; the options' settings
 		/// in columns, the key bindings on the right; the confirm panel in the middle; the credits over a backdrop; the scene list along the bottom.
 		/// </summary>
 		static public void LayOut(RectTransform canvas)
@@ -84,6 +84,7 @@ namespace Lorbetor.Host
 			PlatformSwitch(main, new Vector2(1, 1), new Vector2(-220, -60));
 
 			Transform challenges = Scenes.Fill(canvas.Find("ChallengesUI"));
+			Scenes.Backdrop(challenges);
 			Scenes.Place(challenges.Find("BackButton"), topLeft, new Vector2(140, -60), new Vector2(240, 64));
 			Scenes.Place(challenges.Find("CurrentBits"), new Vector2(1, 1), new Vector2(-160, -60), new Vector2(280, 64));
 			Scenes.Place(challenges.Find("ChallengeSelect"), new Vector2(0.5f, 1), new Vector2(0, -60), new Vector2(800, 64));

@@ -27,13 +27,18 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Hangs the properties and controls tabs on their toggles in the top bar: a tab shown by the game turns its
-		/// toggle on, and the port assignment brings the properties tab back when it ends.
+		/// toggle on, and the port assignment brings the properties tab back when it ends. The controls tab's panel, with
+		/// its pieces, shows and hides with its toggle.
 		/// </summary>
 		static public void HangPartTabs(DesktopUI inUI)
 		{
 			Transform bar = inUI.transform.Find("TopBar");
 			StandIn.Set(inUI.propertiesUI, "m_Toggle", bar.Find("PropertiesTab").GetComponent<BadgedToggleItem>());
-			StandIn.Set(inUI.controlsUI, "m_Toggle", bar.Find("ControlsTab").GetComponent<BadgedToggleItem>());
+			BadgedToggleItem controls = bar.Find("ControlsTab").GetComponent<BadgedToggleItem>();
+			StandIn.Set(inUI.controlsUI, "m_Toggle", controls);
+			GameObject panel = inUI.controlsUI.transform.parent.gameObject;
+			panel.SetActive(false);
+			StandIn.AddPersistentListener<bool>(controls.selectable.onValueChanged, panel.SetActive);
 			StandIn.Set(inUI.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", inUI.topToggleTabGroup.FindToggle(inUI.propertiesUI.gameObject));
 		}
 

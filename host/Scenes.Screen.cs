@@ -18,7 +18,7 @@ namespace Lorbetor.Host
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
 		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
-		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through.
+		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through; the tab panels, the bottom bar and the robot browser take it over their area.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
 		{
@@ -79,6 +79,8 @@ namespace Lorbetor.Host
 			}
 			LayOutDesktopControls(inUI);
 			PointerTargets(inUI.transform);
+			foreach (string panel in new[] { "PartsUI", "ConstructsUI", "PaintTab", "PropertiesTab", "ControlsPanel", "BottomBar", "RobotBrowser" })
+				PanelImage(inUI.transform.Find(panel));
 			// the bottom bar's blocker and the camera gizmo's view take the pointer themselves
 			inUI.bottomBar.transform.Find("RaycastBlocker").GetComponent<Graphic>().raycastTarget = true;
 			Transform gizmoView = inUI.transform.Find("CameraGizmo/View");
@@ -226,6 +228,17 @@ namespace Lorbetor.Host
 			foreach (Graphic graphic in inRoot.GetComponentsInChildren<Graphic>(true))
 				if (graphic.GetComponent<IEventSystemHandler>() == null && graphic.name != "Backdrop")
 					graphic.raycastTarget = false;
+		}
+
+		/// <summary>The panel's own image over its area, behind its controls, that takes the pointer as a panel's image does: a press on a label or a blank part of it reaches nothing behind it.</summary>
+		static public void PanelImage(Transform inPanel)
+		{
+			if (inPanel == null)
+				return;
+			Graphic image = inPanel.GetComponent<Graphic>();
+			if (image == null)
+				image = inPanel.gameObject.AddComponent<Image>();
+			image.raycastTarget = true;
 		}
 
 		/// <summary>

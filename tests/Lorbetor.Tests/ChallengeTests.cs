@@ -263,10 +263,10 @@ namespace Lorbetor.Tests
 			GoLive();
 			Enter("Goal", "Package");
 			ResultsUI results = ShowResults();
-			// a click on the name after its edit ended focuses it again, the caret after its text (its letters don't reach the results' hot keys: R replays)
+			// a click on the name after its edit ended focuses it again, its text selected, so the new name replaces it (its letters don't reach the results' hot keys: R replays)
 			KeyboardField name = Field<KeyboardField>(Field<ResultsSaveUI>(results, "m_SaveUI"), "m_NameField");
-			BuildRun.Type(name, "Cour");
-			BuildRun.Type(name, "ier");
+			BuildRun.Type(name, "Draft");
+			BuildRun.Type(name, "Courier");
 			return results;
 		}
 

@@ -59,6 +59,8 @@ namespace Lorbetor.Tests
 				InventoryRun.OpenTab(tab);
 				AssertReachable(ui);
 			}
+			// the robot browser's panel covers the controls tab's
+			InventoryRun.OpenTab("InventoryTab");
 			BuildRun.OpenRobotBrowser();
 			AssertReachable(ui);
 		}

@@ -197,6 +197,8 @@ namespace Lorbetor.Tests
 			LiveRig.OpenSandbox();
 			Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
 			Part led = Weld(body, 3, "LED", 3);
+			Light light = led.GetComponentInChildren<Light>();
+			Assert.False(light.enabled);
 			Part turret = Weld(body, 5, "Turret", 0);
 			Part bubbles = Weld(body, 0, "BubbleMachine", 0, "bubble");
 			Part motor = Weld(body, 1, "DCMotor", 1, "dc motor");
@@ -206,7 +208,6 @@ namespace Lorbetor.Tests
 			LiveRig.Bind(KeyCode.B, 3, bubbles);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
-			Light light = led.GetComponentInChildren<Light>();
 			Assert.False(light.enabled);
 
 			LiveRig.Hold(KeyCode.L);
@@ -455,6 +456,31 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void TheControlsTabsPiecesAreOnTheScreenOnlyWithTheTab()
+		{
+			DesktopUI screen = LiveRig.OpenSandbox();
+			Transform panel = screen.controlsUI.transform.parent;
+			Assert.False(PieceUnderThePointer(panel));
+
+			LiveRig.OpenControls();
+			Assert.True(PieceUnderThePointer(panel));
+			InventoryRun.OpenTab("InventoryTab");
+			Assert.False(PieceUnderThePointer(panel));
+		}
+
+		/// <summary>Whether the pointer, at the middle of any control of the panel, finds a piece of the panel topmost.</summary>
+		static private bool PieceUnderThePointer(Transform inPanel)
+		{
+			foreach (UnityEngine.UI.Selectable piece in inPanel.GetComponentsInChildren<UnityEngine.UI.Selectable>(true))
+			{
+				Input.mousePosition = BuildRun.ScreenPoint(piece);
+				if (ChallengeRun.Over(inPanel))
+					return true;
+			}
+			return false;
+		}
+
+		[Fact]
 		public void AMotorsSpeedSetInThePropertiesTabDrivesItLive()
 		{
 			DesktopUI screen = LiveRig.OpenSandbox();
@@ -467,7 +493,16 @@ namespace Lorbetor.Tests
 			UnityEngine.UI.Slider speed = Property<PropertySlider>(screen, "Speed").slider;
 			Assert.Equal(180, speed.value);
 			ChallengeRun.Slide(speed, 90);
+			// the speed's field clicked again after an edit: the new number replaces the old
+			KeyboardField field = Property<PropertySlider>(screen, "Speed").GetComponentInChildren<KeyboardField>();
+			BuildRun.Type(field, "50");
+			BuildRun.Type(field, "90");
 			LiveRig.Click(Property<PropertyToggle>(screen, "Always On").transform.Find("Toggle"));
+			// a press on a label or on the tab's blank bottom reaches nothing behind the tab: the motor stays selected
+			LiveRig.Click(Property<PropertyToggle>(screen, "Always On").transform.Find("Label"));
+			Input.mousePosition = BuildRun.ScreenPoint(screen.propertiesUI, ((RectTransform) screen.propertiesUI.transform).rect.min + new Vector2(200, 5));
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.Equal(5, screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Length);
 			Assert.Equal(90, motor.properties.Get<float>("maxVelocity").Value);
 
 			LiveRig.SetLive(true);

@@ -15,6 +15,10 @@ namespace Lorbetor.Tests
 		public void ChallengesScreenShowsTheCampaignWithItsChallengesLockedByBits()
 		{
 			OpenChallenges();
+			// the scene list's place behind the screen takes no click
+			Click(Object.FindObjectOfType<SceneListUI>().items.First(b => b.label.text == "HumanPark"));
+			StandIn.Step(30);
+			Assert.Equal(-1, SceneLoader.I.loadingIndex);
 
 			Assert.Equal("Robot Training", Field<TMP_Text>(Object.FindObjectOfType<ChallengeSelectSource>(), "m_TitleText").text);
 			Assert.False(IsLocked(Card(FirstDelivery)));

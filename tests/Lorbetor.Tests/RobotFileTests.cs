@@ -45,7 +45,10 @@ namespace Lorbetor.Tests
 			Assert.True(browser.gameObject.activeInHierarchy);
 			Assert.False(BuildRun.Find<Button>(browser, "Save").interactable);
 			BuildRun.SaveAs(browser, "Rover");
+			// the robot changed with the browser closed: its panel covers the build view
+			ChallengeRun.Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
 			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-3, 1, 2)), 1, block, 1);
+			browser = BuildRun.OpenRobotBrowser();
 			BuildRun.SaveAs(browser, "Ant");
 			BuildRun.Click(browser, "Clear");
 			Assert.Equal(new[] { "Ant", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
@@ -130,8 +133,10 @@ namespace Lorbetor.Tests
 			BuildRun.Click(browser, "Clear");
 			files.Reload();
 
-			// the selected robot is overwritten once the popup is confirmed
+			// the selected robot is overwritten once the popup is confirmed (the robot changed with the browser closed)
+			ChallengeRun.Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
 			BuildRun.Drag(BuildRun.Place("Block", new Vector3(-0.5f, 1, 3)), 0, block, 1);
+			browser = BuildRun.OpenRobotBrowser();
 			BuildRun.Select(browser, "Rover");
 			Assert.False(BuildRun.Find<Button>(browser, "Save").gameObject.activeSelf);
 			BuildRun.Click(browser, "Overwrite");

@@ -18,8 +18,8 @@ namespace Lorbetor.Tests
 			Robot robot = BuildRun.Drag(top, 3, block, 2);
 			// a transmitter added with the controls tab's add pop-up, then back to the inventory
 			ControlsTabUI controls = PlayerManager.desktopPlayer.UI.controlsUI;
-			TransmitterCategoryListPopUp add = controls.transform.parent.GetComponentInChildren<TransmitterCategoryListPopUp>();
 			LiveRig.OpenTab(controls);
+			TransmitterCategoryListPopUp add = controls.transform.parent.GetComponentInChildren<TransmitterCategoryListPopUp>();
 			LiveRig.Click(add.transform.Find("Open"));
 			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Left).button);
 			Assert.Single(manager.transmitterManager.transmitters);

@@ -189,6 +189,17 @@ namespace Lorbetor.Tests
 		{
 			Boot();
 			OptionsRun.OpenFromMainMenu();
+			// at 1600x900 the screens follow the resolution: the options' Back and the main menu's buttons are on the screen and take a click
+			OptionsRun.Choose(OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ResolutionDropdown"), 1);
+			OptionsRun.Answer(true);
+			Assert.Equal(900, Screen.height);
+			GameObject options = Field<GameObject[]>(UnityEngine.Object.FindObjectOfType<PauseMenuUI>(), "m_OptionsEnable")[0];
+			Transform back = options.transform.Find("BackButton");
+			Assert.True(Settled(back).y < Screen.height);
+			Click(back);
+			Assert.False(options.activeInHierarchy);
+			Assert.True(Settled(ButtonNamed("OptionsButton")).y < Screen.height);
+			OptionsRun.OpenFromMainMenu();
 			GameSettingsProperties settings = GameSettings.properties;
 			Toggle tooltipGuides = OptionsRun.Control<Toggle>(typeof(ViewOptionsUI), "m_ShowTooltipGuidesToggle");
 			TMP_Dropdown shadows = OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ShadowsDropdown");

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Screen, Display, Cursor, GUIUtility and TextEditor for running Lorbetor off the engine: a 1920x1080 window whose settings are kept.
+// Stand-in of Unity's Screen, Display, Cursor, GUIUtility and TextEditor for running Lorbetor off the engine: a 1920x1080 window whose settings are kept; the overlay canvases follow its size.
 using System;
 
 namespace UnityEngine
@@ -40,6 +40,7 @@ namespace UnityEngine
 		{
 			s_Current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate };
 			fullScreenMode = fullscreenMode;
+			Canvas.FitScreen();
 		}
 	}
 

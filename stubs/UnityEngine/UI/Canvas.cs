@@ -11,6 +11,20 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public float scaleFactor { get; set; } = 1f;
 
+		/// <summary>The screen's size changed: a root overlay canvas's rect is the screen's again, as Unity keeps it at every resolution.</summary>
+		internal static void FitScreen()
+		{
+			foreach (Canvas canvas in FindObjectsOfType<Canvas>(true))
+			{
+				RectTransform rect = canvas.transform as RectTransform;
+				Transform parent = canvas.transform.parent;
+				if (canvas.renderMode != RenderMode.ScreenSpaceOverlay || rect == null || (parent != null && parent.GetComponentInParent<Canvas>(true) != null))
+					continue;
+				rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+				rect.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+			}
+		}
+
 		/// <summary>Lays out the active layout groups now.</summary>
 		public static void ForceUpdateCanvases()
 		{

@@ -132,15 +132,13 @@ namespace Lorbetor
 
         /// <summary>
         /// A left click focuses the field, as Unity's InputField does, even one that is still the EventSystem's selection
-        /// (the press that selects a field has focused it already, its text selected); a click on the field that is still
-        /// selected after its edit ended takes the edit up again, the caret after its text.
+        /// (the press that selects a field has focused it already); a click that focuses it selects its text, so what is typed replaces it.
         /// </summary>
         public void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left || m_Focused)
                 return;
             ActivateInputField();
-            m_Anchor = m_Focus = m_Text.Length;
         }
 
         public void OnSubmit(BaseEventData eventData)
