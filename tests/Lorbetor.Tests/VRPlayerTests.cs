@@ -98,6 +98,14 @@ namespace Lorbetor.Tests
 			for (int slot = 1; slot <= 5; slot++)
 				Assert.Equal(fill, plate.material.GetColor(slot));
 			Assert.Equal(baseColor, plate.material.GetColor(0));
+
+			// off the plate, the painting hand's button 1 turns its laser on, which opens the tablet's parts page
+			VRRun.Reach(hand, plate.transform.position + Vector3.up * 6);
+			VRRun.Press(hand, tablet.Find("Tabs/PartsTab"));
+			Assert.IsType<VRPaintTool>(hand.UI.tool);
+			Assert.True(hand.UI.laserPointer.isOn);
+			Assert.True(player.tablet.partsUI.gameObject.activeInHierarchy);
+			Assert.False(tablet.Find("PaintTab").gameObject.activeInHierarchy);
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ namespace Lorbetor
     /// </summary>
     public sealed class VRPaintTool : VRTool
     {
+        private LaserActionHandler m_LaserHandler = new LaserActionHandler();
         private PlayerTransformActionHandler m_TransformHandler = new PlayerTransformActionHandler();
         private PaintThemeManager m_PaintManager;
         private uint m_InteractionHandle;
@@ -28,6 +29,7 @@ namespace Lorbetor
             base.Start(inHand);
 
             m_PaintManager = Singleton<RobotManager>.I.paintThemeManager;
+            m_LaserHandler.Start(m_UI);
             m_TransformHandler.Start(m_UI);
 
             m_Hand.standardInteractionsDisabled.Increment(out m_InteractionHandle);
@@ -61,6 +63,7 @@ namespace Lorbetor
                 m_InteractionsDisabled = false;
             }
 
+            m_LaserHandler.End();
             m_TransformHandler.End();
             base.End();
         }
