@@ -166,7 +166,8 @@ namespace Lorbetor.Host
 			settings.localPosition = new Vector3(800, 0, 0);
 			settings.sizeDelta = new Vector2(400, 600);
 			settings.gameObject.SetActive(false);
-			Toggle gear = TabletToggle(inTablet, "SettingsToggle", new Vector3(400, 300, 0));
+			// under the manual's toggle, clear of the tool bar's live row (its pause at the bar's right end)
+			Toggle gear = TabletToggle(inTablet, "SettingsToggle", new Vector3(400, 140, 0));
 			StandIn.AddPersistentListener<bool>(gear.onValueChanged, settings.gameObject.SetActive);
 			StandIn.AddPersistentListener(gear.onValueChanged, gear.gameObject.AddComponent<TabletButtonPulse>().StopAnim);
 

@@ -65,6 +65,14 @@ namespace Lorbetor.Tests
 			Assert.Equal(x + 0.001f, trigger.localPosition.x, 4);
 			VRRun.Press(hand, layout.Find("CloseButton"));
 			Assert.False(layout.gameObject.activeSelf);
+
+			// the gear, no longer pulsing, leaves the tool bar's live row clear: the laser on the middle of its pause pauses the game, and again lets it go on
+			VRRun.Press(hand, tablet.Find("BottomBar/Edit/Play"));
+			GameRun.StepUntil(() => Playspace.liveMode);
+			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
+			Assert.True(Playspace.paused);
+			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
+			Assert.False(Playspace.paused);
 		}
 
 		[Fact]
