@@ -267,13 +267,6 @@ namespace Lorbetor.Host
 			}
 			StandIn.Set(toolbar, "m_Items", items);
 			FillToolbar(toolbar, items, PlatformMode.DesktopXR);
-
-			// the floor button puts the selection down on the build zone's floor; the trash button deletes it
-			BadgedButtonItem floor = toolbar.transform.Find("Floor").GetComponent<BadgedButtonItem>();
-			MoveToGround ground = floor.gameObject.AddComponent<MoveToGround>();
-			StandIn.Set(ground, "m_Button", floor);
-			StandIn.AddPersistentListener(floor.selectable.onClick, ground.Invoke);
-			toolbar.transform.Find("Trash").GetComponent<Button>().onClick.AddListener(() => ContextHotKeyHelper.GetActionForMenuAction(ContextHotKeyMenuData.HotKeyMenuAction.Clear, null)());
 			return toolbar;
 		}
 
@@ -334,6 +327,13 @@ namespace Lorbetor.Host
 
 			StandIn.Set(inToolbar, "m_FloorButton", ButtonItem(go, "Floor"));
 			StandIn.Set(inToolbar, "m_TrashButton", ButtonItem(go, "Trash"));
+
+			// the floor button puts the selection down on the build zone's floor; the trash button deletes it
+			BadgedButtonItem floor = go.transform.Find("Floor").GetComponent<BadgedButtonItem>();
+			MoveToGround ground = floor.gameObject.AddComponent<MoveToGround>();
+			StandIn.Set(ground, "m_Button", floor);
+			StandIn.AddPersistentListener(floor.selectable.onClick, ground.Invoke);
+			go.transform.Find("Trash").GetComponent<Button>().onClick.AddListener(() => ContextHotKeyHelper.GetActionForMenuAction(ContextHotKeyMenuData.HotKeyMenuAction.Clear, null)());
 		}
 
 		/// <summary>The camera mode picker: one toggle per DesktopCameraMode from Standard on.</summary>

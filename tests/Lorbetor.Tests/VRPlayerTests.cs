@@ -145,7 +145,8 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, categories.items.First((c) => c.databaseNode.data.displayName == "Structure").transform);
 			VRRun.Press(hand, parts.GetComponentsInChildren<PartFilterItem>().First((f) => f.value == PartFilterFlags.Other).transform);
 			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, InventoryRun.Shown(parts));
-			Assert.Equal("Block", VRRun.Place(hand, "Block", new Vector3(0, 1, 4)).metadata.id);
+			Part block = VRRun.Place(hand, "Block", new Vector3(0, 1, 4));
+			Assert.Equal("Block", block.metadata.id);
 
 			// the laser on all the parts and on the filter's clear button; the hand touches the search field: it gets the field's
 			// tool; the trigger takes the field, and what is typed into it (the VR keyboard opens only in Development mode) leaves
@@ -174,6 +175,17 @@ namespace Lorbetor.Tests
 			Assert.True(tablet.propertiesUI.gameObject.activeInHierarchy);
 			Assert.False(parts.gameObject.activeInHierarchy);
 			Assert.Equal(new[] { motor }, tablet.propertiesUI.partButtonHandler.selectedParts());
+
+			// the motor selected by it, the laser on the block and the pad down select the block too; the tool bar's floor puts
+			// them down on the build zone's floor, and its trash deletes them
+			VRRun.PointAt(hand, block.transform.position);
+			VRRun.Pad(hand, new Vector2(0, -1));
+			Assert.Equal(new[] { motor, block }, RobotManager.I.partSelection.objects);
+			VRRun.Press(hand, tablet.toolBar.transform.Find("Floor"));
+			Assert.Equal(Playspace.activeBuildZone.transform.position.y, RobotUtil.CalculateWorldColliderBounds(new[] { block, motor }).min.y, 3);
+			Assert.Equal(new Vector3(0, block.transform.position.y, 4), block.transform.position);
+			VRRun.Press(hand, tablet.toolBar.transform.Find("Trash"));
+			Assert.Empty(RobotManager.I.robots);
 		}
 
 		[Fact]
