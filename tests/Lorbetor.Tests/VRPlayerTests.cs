@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorbetor.Tests
@@ -175,6 +176,18 @@ namespace Lorbetor.Tests
 			Assert.True(tablet.propertiesUI.gameObject.activeInHierarchy);
 			Assert.False(parts.gameObject.activeInHierarchy);
 			Assert.Equal(new[] { motor }, tablet.propertiesUI.partButtonHandler.selectedParts());
+
+			// its speed slider takes the value where the laser meets it: pressed at three quarters of its width, then held there
+			// and dragged to a quarter
+			Slider speed = tablet.propertiesUI.GetComponentsInChildren<PropertySlider>().First((c) => c.transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text == "Speed").slider;
+			VRRun.Press(hand, speed.transform, 0.75f);
+			Assert.Equal(540, speed.value, 0);
+			VRRun.PointAt(hand, VRRun.Across(speed.transform, 0.75f));
+			VRRun.Trigger(hand, true);
+			VRRun.PointAt(hand, VRRun.Across(speed.transform, 0.25f));
+			VRRun.Trigger(hand, false);
+			Assert.Equal(180, speed.value, 0);
+			Assert.Equal(180, motor.properties.Get<float>("maxVelocity").Value, 0);
 
 			// the motor selected by it, the laser on the block and the pad down select the block too; the tool bar's floor puts
 			// them down on the build zone's floor, and its trash deletes them

@@ -88,13 +88,22 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 		}
 
-		/// <summary>The laser pointed at the middle of a control of the tablet (or of another of the VR player's panels), and the trigger clicked.</summary>
-		static public void Press(VRHandBase inHand, Transform inControl)
+		/// <summary>
+		/// The laser pointed at a control of the tablet (or of another of the VR player's panels), at its middle or at the given
+		/// part of its width, and the trigger clicked.
+		/// </summary>
+		static public void Press(VRHandBase inHand, Transform inControl, float inAcross = 0.5f)
 		{
 			Laser(inHand, true);
-			RectTransform rect = (RectTransform) inControl;
-			PointAt(inHand, rect.TransformPoint(rect.rect.center));
+			PointAt(inHand, Across(inControl, inAcross));
 			Click(inHand);
+		}
+
+		/// <summary>The point of a control at the given part of its width from its left edge, halfway up.</summary>
+		static public Vector3 Across(Transform inControl, float inAcross)
+		{
+			Rect rect = ((RectTransform) inControl).rect;
+			return inControl.TransformPoint(new Vector3(rect.xMin + rect.width * inAcross, rect.center.y, 0));
 		}
 
 		/// <summary>

@@ -24,6 +24,7 @@ namespace Lorbetor
         private GameObject m_HandPressed;
         private VRHandBase m_LaserHand;
         private GameObject m_LaserPressed;
+        private RaycastResult m_LaserPressHit;
         private GameObject m_LaserOver;
 
         #region Process
@@ -146,7 +147,8 @@ namespace Lorbetor
                 if (hand == null || hand.input == null)
                     continue;
 
-                GameObject pointed = PointedGraphic(hand);
+                RaycastResult hit = PointedGraphic(hand);
+                GameObject pointed = hit.gameObject;
                 if (pointed != null)
                     m_LaserOver = pointed;
                 if (hand.input.GetTriggerDown())
@@ -158,7 +160,8 @@ namespace Lorbetor
                     else if (pointed != null)
                     {
                         m_LaserHand = hand;
-                        m_LaserPressed = ExecuteEvents.ExecuteHierarchy(pointed, PointerData(hand, pointed), ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed);
+                        m_LaserPressHit = hit;
+                        m_LaserPressed = ExecuteEvents.ExecuteHierarchy(pointed, PointerData(hand, hit), ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed);
                     }
                 }
                 else if (hand.input.GetTriggerUp())
@@ -169,38 +172,55 @@ namespace Lorbetor
                     {
                         if (m_LaserPressed != null)
                         {
-                            ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, pointed), ExecuteEvents.pointerUpHandler);
+                            ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, hit), ExecuteEvents.pointerUpHandler);
                             if (pointed != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed) == m_LaserPressed)
-                                ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, pointed), ExecuteEvents.pointerClickHandler);
+                                ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, hit), ExecuteEvents.pointerClickHandler);
                         }
                         m_LaserHand = null;
                         m_LaserPressed = null;
                     }
                 }
+                // the pressed control that is dragged (a slider) follows the laser while the trigger is held
+                else if (hand == m_LaserHand && m_LaserPressed != null && pointed != null)
+                    ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, hit), ExecuteEvents.dragHandler);
             }
         }
 
         /// <summary>
         /// The graphic of a world canvas that the hand's laser points at, when the laser is on and the hand hovers nothing:
-        /// the top one that the hand's graphics raycaster finds.
+        /// the top one that the hand's graphics raycaster finds, with where the laser meets it.
         /// </summary>
-        private GameObject PointedGraphic(VRHandBase inHand)
+        private RaycastResult PointedGraphic(VRHandBase inHand)
         {
             if (inHand.graphicsRaycaster == null || inHand.hoveringInteractable != null || inHand.UI == null || inHand.UI.laserPointer == null || !inHand.UI.laserPointer.isOn)
-                return null;
+                return default(RaycastResult);
 
             m_Results.Clear();
-            inHand.graphicsRaycaster.Raycast(PointerData(inHand, null), m_Results);
-            return m_Results.Count > 0 ? m_Results[m_Results.Count - 1].gameObject : null;
+            inHand.graphicsRaycaster.Raycast(PointerData(inHand, default(RaycastResult)), m_Results);
+            return m_Results.Count > 0 ? m_Results[m_Results.Count - 1] : default(RaycastResult);
         }
 
-        private PointerEventData PointerData(VRHandBase inHand, GameObject inOver)
+        /// <summary>
+        /// A hand's laser event on what the laser hits: its screen point (where the laser meets the graphic, seen by its canvas's
+        /// event camera) and, for the hand that pressed, where the trigger went down.
+        /// </summary>
+        private PointerEventData PointerData(VRHandBase inHand, RaycastResult inHit)
         {
             VRPointerEventData data = new VRPointerEventData(eventSystem);
             data.hand = inHand;
             data.button = PointerEventData.InputButton.Left;
-            data.pointerEnter = inOver;
+            data.pointerEnter = inHit.gameObject;
+            data.pointerCurrentRaycast = inHit;
+            data.position = ScreenPoint(inHit);
+            data.pointerPressRaycast = inHand == m_LaserHand ? m_LaserPressHit : inHit;
+            data.pressPosition = ScreenPoint(data.pointerPressRaycast);
+            data.pressEventCamera = data.pointerPressRaycast.module != null ? data.pointerPressRaycast.module.eventCamera : null;
             return data;
+        }
+
+        static private Vector2 ScreenPoint(RaycastResult inHit)
+        {
+            return RectTransformUtility.WorldToScreenPoint(inHit.module != null ? inHit.module.eventCamera : null, inHit.worldPosition);
         }
 
         #endregion // Process
