@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace Lorbetor.Host
 {
 	/// <summary>
-	/// The VR tablet's and hands' own pieces beside its pages: the transmitter bar, and the colour of the transmitter model in a hand.
+	/// The VR tablet's and hands' own pieces beside its pages: the transmitter bar, the scene's questions, and the colour of the transmitter model in a hand.
 	/// </summary>
 	static public partial class Scenes
 	{
@@ -19,6 +19,10 @@ namespace Lorbetor.Host
 			LayOutTablet(inPlayer.tablet);
 			BuildManual(inPlayer.transformController.gameObject, tablet);
 			BuildFollowUI((GameObject) SerializedValue(inPlayer, "m_FollowUI"));
+			// the scene's questions while the VR player plays, built as the desktop screen's, over the tablet's face where the laser answers them
+			ConfirmPanelGetter panels = BuildConfirmPanels(tablet);
+			StandIn.Set(panels, "m_PaintThemePanel", PaintThemePanel(panels.transform));
+			PointerTargets(panels.transform);
 
 			// the tablet shows its back when seen from behind; the theatre screen turns to the player; the VR rig's space starts on the floor
 			HmdBackFaceCulling faces = tablet.AddComponent<HmdBackFaceCulling>();
@@ -139,7 +143,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Where the challenge's screens sit on the tablet: the tutorial, objectives and unlock notes side by side above its face, as
 		/// the desktop screen has them along the top of its view; the results over the face, laid out as on the desktop screen
-		/// and scaled to the face's width. The laser finds their controls.
+		/// and scaled to the face's width; the scene's questions over them all. The laser finds their controls.
 		/// </summary>
 		static public void LayOutTabletScreens(Tablet inTablet)
 		{
@@ -152,6 +156,7 @@ namespace Lorbetor.Host
 			Place(inTablet.resultsUI.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1800, 960)).localScale = Vector3.one * 0.45f;
 			foreach (string screen in new[] { "Tutorial", "Objectives", "Unlock", "Results" })
 				PointerTargets(t.Find(screen));
+			t.Find("ConfirmPanels").SetAsLastSibling();
 		}
 
 		#region Settings

@@ -156,6 +156,24 @@ namespace Lorbetor.Tests
 			Assert.Equal(teal, palette.GetComponentInChildren<AdvancedColorPicker.ColorPicker>(true).CurrentColor);
 			Assert.Equal(teal, palette.Find("Current").GetComponent<UnityEngine.UI.Image>().color);
 			Assert.False(dropper.UI.EyedropperUI.gameObject.activeSelf);
+
+			// a theme made on the tab: its delete asks over the tablet; no keeps it, and asked again, yes deletes it
+			PaintThemeManager themes = RobotManager.I.paintThemeManager;
+			VRRun.Press(hand, paint.Find("Themes/NewTheme"));
+			PaintTheme theme = Assert.Single(themes.userPaintThemes);
+			PaintThemeConfirmationPanel question = ConfirmPanelGetter.currentPaintThemePanel;
+			Assert.Same(tablet, question.transform.parent.parent);
+			VRRun.Press(hand, paint.Find("Themes/DeleteTheme"));
+			StandIn.Step(20);
+			Assert.True(question.gameObject.activeInHierarchy);
+			VRRun.Press(hand, question.transform.Find("Cancel"));
+			StandIn.Step(20);
+			Assert.False(question.gameObject.activeSelf);
+			Assert.Same(theme, Assert.Single(themes.userPaintThemes));
+			VRRun.Press(hand, paint.Find("Themes/DeleteTheme"));
+			StandIn.Step(20);
+			VRRun.Press(hand, question.transform.Find("RedConfirm"));
+			Assert.Empty(themes.userPaintThemes);
 		}
 
 		[Fact]
