@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorbetor.Tests
@@ -98,6 +99,14 @@ namespace Lorbetor.Tests
 			for (int slot = 1; slot <= 5; slot++)
 				Assert.Equal(fill, plate.material.GetColor(slot));
 			Assert.Equal(baseColor, plate.material.GetColor(0));
+
+			// off the plate, the painting hand's button 1 turns its laser on, which opens the tablet's parts page
+			VRRun.Reach(hand, plate.transform.position + Vector3.up * 6);
+			VRRun.Press(hand, tablet.Find("Tabs/PartsTab"));
+			Assert.IsType<VRPaintTool>(hand.UI.tool);
+			Assert.True(hand.UI.laserPointer.isOn);
+			Assert.True(player.tablet.partsUI.gameObject.activeInHierarchy);
+			Assert.False(tablet.Find("PaintTab").gameObject.activeInHierarchy);
 		}
 
 		[Fact]
@@ -137,7 +146,8 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, categories.items.First((c) => c.databaseNode.data.displayName == "Structure").transform);
 			VRRun.Press(hand, parts.GetComponentsInChildren<PartFilterItem>().First((f) => f.value == PartFilterFlags.Other).transform);
 			Assert.Equal(new[] { "Block", "Plate", "Rod", "Hub" }, InventoryRun.Shown(parts));
-			Assert.Equal("Block", VRRun.Place(hand, "Block", new Vector3(0, 1, 4)).metadata.id);
+			Part block = VRRun.Place(hand, "Block", new Vector3(0, 1, 4));
+			Assert.Equal("Block", block.metadata.id);
 
 			// the laser on all the parts and on the filter's clear button; the hand touches the search field: it gets the field's
 			// tool; the trigger takes the field, and what is typed into it (the VR keyboard opens only in Development mode) leaves
@@ -166,6 +176,29 @@ namespace Lorbetor.Tests
 			Assert.True(tablet.propertiesUI.gameObject.activeInHierarchy);
 			Assert.False(parts.gameObject.activeInHierarchy);
 			Assert.Equal(new[] { motor }, tablet.propertiesUI.partButtonHandler.selectedParts());
+
+			// its speed slider takes the value where the laser meets it: pressed at three quarters of its width, then held there
+			// and dragged to a quarter
+			Slider speed = tablet.propertiesUI.GetComponentsInChildren<PropertySlider>().First((c) => c.transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text == "Speed").slider;
+			VRRun.Press(hand, speed.transform, 0.75f);
+			Assert.Equal(540, speed.value, 0);
+			VRRun.PointAt(hand, VRRun.Across(speed.transform, 0.75f));
+			VRRun.Trigger(hand, true);
+			VRRun.PointAt(hand, VRRun.Across(speed.transform, 0.25f));
+			VRRun.Trigger(hand, false);
+			Assert.Equal(180, speed.value, 0);
+			Assert.Equal(180, motor.properties.Get<float>("maxVelocity").Value, 0);
+
+			// the motor selected by it, the laser on the block and the pad down select the block too; the tool bar's floor puts
+			// them down on the build zone's floor, and its trash deletes them
+			VRRun.PointAt(hand, block.transform.position);
+			VRRun.Pad(hand, new Vector2(0, -1));
+			Assert.Equal(new[] { motor, block }, RobotManager.I.partSelection.objects);
+			VRRun.Press(hand, tablet.toolBar.transform.Find("Floor"));
+			Assert.Equal(Playspace.activeBuildZone.transform.position.y, RobotUtil.CalculateWorldColliderBounds(new[] { block, motor }).min.y, 3);
+			Assert.Equal(new Vector3(0, block.transform.position.y, 4), block.transform.position);
+			VRRun.Press(hand, tablet.toolBar.transform.Find("Trash"));
+			Assert.Empty(RobotManager.I.robots);
 		}
 
 		[Fact]
