@@ -490,16 +490,18 @@ namespace Lorbetor.Tests
 
 			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
 				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
-			UnityEngine.UI.Slider speed = Property<PropertySlider>(screen, "Speed").slider;
+			PropertySlider speedControl = Property<PropertySlider>(screen, "Speed");
+			UnityEngine.UI.Slider speed = speedControl.slider;
 			Assert.Equal(180, speed.value);
 			ChallengeRun.Slide(speed, 90);
 			// the speed's field clicked again after an edit: the new number replaces the old
-			KeyboardField field = Property<PropertySlider>(screen, "Speed").GetComponentInChildren<KeyboardField>();
+			KeyboardField field = speedControl.GetComponentInChildren<KeyboardField>();
 			BuildRun.Type(field, "50");
 			BuildRun.Type(field, "90");
-			LiveRig.Click(Property<PropertyToggle>(screen, "Always On").transform.Find("Toggle"));
+			Transform alwaysOn = Property<PropertyToggle>(screen, "Always On").transform;
+			LiveRig.Click(alwaysOn.Find("Toggle"));
 			// a press on a label or on the tab's blank bottom reaches nothing behind the tab: the motor stays selected
-			LiveRig.Click(Property<PropertyToggle>(screen, "Always On").transform.Find("Label"));
+			LiveRig.Click(alwaysOn.Find("Label"));
 			Input.mousePosition = BuildRun.ScreenPoint(screen.propertiesUI, ((RectTransform) screen.propertiesUI.transform).rect.min + new Vector2(200, 5));
 			PlayerRun.Tap(KeyCode.Mouse0);
 			Assert.Equal(5, screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Length);

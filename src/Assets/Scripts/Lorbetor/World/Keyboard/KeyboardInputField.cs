@@ -136,9 +136,8 @@ namespace Lorbetor
         /// </summary>
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || m_Focused)
-                return;
-            ActivateInputField();
+            if (eventData.button == PointerEventData.InputButton.Left)
+                ActivateInputField();
         }
 
         public void OnSubmit(BaseEventData eventData)
