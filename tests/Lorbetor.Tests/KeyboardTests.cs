@@ -1,4 +1,4 @@
-using Lorbetor.Host;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,53 +7,33 @@ namespace Lorbetor.Tests
 	public class KeyboardTests
 	{
 		[Fact]
-		public void DesktopFieldTakesTypedText()
+		public void ThePartsNameFieldTakesTypedKeysBeforeTheHotKeysAndEscapeGivesUpTheEdit()
 		{
-			PlayerRun.Players();
-			DesktopPlayer player = PlayerManager.desktopPlayer;
-			KeyboardField field = Scenes.BuildKeyboardField(player.UI.gameObject, "RobotName", Keyboard.Mode.Standard, "Bot");
-			string edited = null;
-			field.onEdited.AddListener((f) => edited = f.text);
+			DesktopUI screen = LiveRig.OpenSandbox();
+			Part motor = BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor");
+			LiveRig.OpenTab(screen.propertiesUI);
+			LiveRig.Click(screen.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>().items.First((i) => i.part == motor).toggle);
+			KeyboardField field = screen.propertiesUI.GetComponentInChildren<PropertyInputField>().GetComponentInChildren<KeyboardField>();
 
-			// a click focuses the field, with its text selected
-			ChallengeRun.Click(field);
-			Assert.True(field.isFocused);
-
-			// typing replaces the selection; H goes to the field, not to the hot key that hides the UI
-			PlayerRun.Tap(KeyCode.H);
-			PlayerRun.Tap(KeyCode.I);
-			Assert.Equal("hi", field.text);
-			Assert.True(player.UI.visible);
-
-			PlayerRun.Tap(KeyCode.Return);
-			StandIn.Step();
+			// H goes to the field, not to the hot key that hides the screen; Return ends the edit and names the part
+			BuildRun.Type(field, "hi");
 			Assert.False(field.isFocused);
-			Assert.Equal("hi", edited);
+			Assert.True(screen.visible);
+			Assert.Equal("hi", motor.properties.Get<string>("name").Value);
 
-			// with the field closed, H is the hot key again
-			PlayerRun.Tap(KeyCode.H);
-			Assert.False(player.UI.visible);
-		}
-
-		[Fact]
-		public void EscapeGivesUpTheDesktopEdit()
-		{
-			PlayerRun.Players();
-			KeyboardField field = Scenes.BuildKeyboardField(PlayerManager.desktopPlayer.UI.gameObject, "RobotName", Keyboard.Mode.Standard, "Bot");
-			bool edited = false, cancelled = false;
-			field.onEdited.AddListener((f) => edited = true);
-			field.onCancelled.AddListener((f) => cancelled = true);
-
+			// Escape ends the edit with the text it began with
 			ChallengeRun.Click(field);
-			PlayerRun.Tap(KeyCode.X);
+			BuildRun.Keys("x");
 			Assert.Equal("x", field.text);
 			PlayerRun.Tap(KeyCode.Escape);
 			StandIn.Step();
-
 			Assert.False(field.isFocused);
-			Assert.Equal("Bot", field.text);
-			Assert.True(cancelled);
-			Assert.False(edited);
+			Assert.Equal("hi", field.text);
+			Assert.Equal("hi", motor.properties.Get<string>("name").Value);
+
+			// with the field closed, H is the hot key again
+			PlayerRun.Tap(KeyCode.H);
+			Assert.False(screen.visible);
 		}
 	}
 }
