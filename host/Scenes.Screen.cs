@@ -197,14 +197,12 @@ namespace Lorbetor.Host
 			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
 		}
 
-		/// <summary>A screen-space overlay canvas on the object: its rect is the screen, in pixels; its GraphicRaycaster finds its graphics under the pointer.</summary>
+		/// <summary>A screen-space overlay canvas on the object: its rect is the screen, in pixels (the canvas keeps it so); its GraphicRaycaster finds its graphics under the pointer.</summary>
 		static public RectTransform ScreenCanvas(GameObject inGO)
 		{
 			RectTransform screen = inGO.GetComponent<RectTransform>();
 			if (screen == null)
 				screen = inGO.AddComponent<RectTransform>();
-			screen.sizeDelta = new Vector2(Screen.width, Screen.height);
-			screen.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 			inGO.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
 			inGO.AddComponent<GraphicRaycaster>();
 			return screen;

@@ -5,8 +5,14 @@ namespace UnityEngine
 
 	public sealed class Canvas : Behaviour
 	{
+		private RenderMode m_RenderMode;
+
 		/// <summary>How the canvas is shown: on the screen (its rects in screen pixels), or before a camera or in the world (seen through worldCamera).</summary>
-		public RenderMode renderMode { get; set; }
+		public RenderMode renderMode
+		{
+			get { return m_RenderMode; }
+			set { m_RenderMode = value; FitScreen(this); }
+		}
 		public Camera worldCamera { get; set; }
 		public int sortingOrder { get; set; }
 		public float scaleFactor { get; set; } = 1f;
@@ -15,14 +21,18 @@ namespace UnityEngine
 		internal static void FitScreen()
 		{
 			foreach (Canvas canvas in FindObjectsOfType<Canvas>(true))
-			{
-				RectTransform rect = canvas.transform as RectTransform;
-				Transform parent = canvas.transform.parent;
-				if (canvas.renderMode != RenderMode.ScreenSpaceOverlay || rect == null || (parent != null && parent.GetComponentInParent<Canvas>(true) != null))
-					continue;
-				rect.sizeDelta = new Vector2(Screen.width, Screen.height);
-				rect.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
-			}
+				FitScreen(canvas);
+		}
+
+		/// <summary>A root overlay canvas's rect is the screen's, in pixels; the others are left as they are.</summary>
+		static private void FitScreen(Canvas canvas)
+		{
+			RectTransform rect = canvas.transform as RectTransform;
+			Transform parent = canvas.transform.parent;
+			if (canvas.renderMode != RenderMode.ScreenSpaceOverlay || rect == null || (parent != null && parent.GetComponentInParent<Canvas>(true) != null))
+				return;
+			rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+			rect.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 		}
 
 		/// <summary>Lays out the active layout groups now.</summary>
