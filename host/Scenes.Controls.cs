@@ -20,8 +20,8 @@ namespace Lorbetor.Host
 		{
 			DesktopUI ui = player.UI;
 			StandIn.Set(ui, "m_TransmitterBar", BuildTransmitterBar(ui.transform));
-			StandIn.Set(ui, "m_ControlsUI", BuildControlsTab(ui.transform));
 			BuildLiveInputList(ui.transform);
+			StandIn.Set(ui, "m_ControlsUI", BuildControlsTab(ui.transform));
 			BuildPowerUI(ui.transform);
 			StandIn.Set(player.hand, "m_LeftKeyboardInput", UI<HandKeyboardDevice>(player.hand.transform, "LeftKeyboard"));
 			StandIn.Set(player.hand, "m_RightKeyboardInput", UI<HandKeyboardDevice>(player.hand.transform, "RightKeyboard"));
@@ -60,7 +60,10 @@ namespace Lorbetor.Host
 			return tab;
 		}
 
-		/// <summary>The list of the live robot's inputs, by transmitter, with the names of their actions.</summary>
+		/// <summary>
+		/// The list of the live robot's inputs, by transmitter, with the names of their actions: a row down its scroll view per
+		/// transmitter category and per input, an input's key (or name) at its left, its actions beside it. Drawn behind the controls tab's panel.
+		/// </summary>
 		static public LiveInputListUI BuildLiveInputList(Transform parent)
 		{
 			LiveInputListUI list = UI<LiveInputListUI>(parent, "LiveInputs");
@@ -69,13 +72,25 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_PoolRoot", pool);
 			ScrollRect scroll = UI<ScrollRect>(list.transform, "Scroll");
 			StandIn.Set(list, "m_ScrollView", scroll);
-			StandIn.Set(list, "m_ListRoot", UI<RectTransform>(scroll.transform, "List"));
+			RectTransform rows = Fill(UI<RectTransform>(Fill(scroll.transform), "List"));
+			rows.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 4;
+			StandIn.Set(list, "m_ListRoot", rows);
 
-			StandIn.Set(list, "m_ActionItemTemplate", UI<TextMeshProUGUI>(pool, "Action"));
+			TextMeshProUGUI action = UI<TextMeshProUGUI>(pool, "Action");
+			action.rectTransform.sizeDelta = new Vector2(200, 30);
+			StandIn.Set(list, "m_ActionItemTemplate", action);
 			LiveInputItem input = UI<LiveInputItem>(pool, "Input");
+			((RectTransform) input.transform).sizeDelta = new Vector2(300, 36);
+			HorizontalLayoutGroup row = input.gameObject.AddComponent<HorizontalLayoutGroup>();
+			row.padding.left = 90;
+			row.childAlignment = TextAnchor.MiddleLeft;
 			StandIn.Set(input, "m_HotKeyLabel", Label(input.transform, "Key"));
 			StandIn.Set(input, "m_InputNameTextTMP", UI<TextMeshProUGUI>(input.transform, "Name"));
 			StandIn.Set(input, "m_BG", UI<Image>(input.transform, "Background"));
+			Fill(input.transform.Find("Background"));
+			Line(input.transform, new Vector2(0, 0.5f), new Vector2(45, 0), Vector2.zero, new Vector2(80, 30), "Key", "Name");
+			foreach (Transform piece in input.transform)
+				piece.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 			StandIn.Set(list, "m_InputItemTemplate", input);
 			StandIn.Set(list, "m_CategoryItemTemplate", CategoryItem(pool));
 			return list;

@@ -35,8 +35,7 @@ namespace Lorbetor.Host
 			// them, the console's canvas over the desktop screen's
 			Line(tabs.transform, new Vector2(0.5f, 0.5f), new Vector2(-100, 200), new Vector2(200, 0), new Vector2(180, 40), "ObjectivesTab", "SettingsTab");
 			Line(settings.transform, new Vector2(0.5f, 0.5f), new Vector2(0, 140), new Vector2(0, -50), new Vector2(300, 40), names);
-			PointerTargets(tools.transform);
-			inConsole.AddComponent<GraphicRaycaster>();
+			PointerTargets(inConsole.transform);
 			inConsole.GetComponent<Canvas>().sortingOrder = 100;
 
 			GreenScreenUI greenScreen = Child<GreenScreenUI>(tools, "GreenScreen");

@@ -43,13 +43,13 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The properties tab (closed): the list of configurable parts, the pages of controls with the advanced toggle
-		/// and the message line, and the hidden templates of the controls.
+		/// The properties tab: the list of configurable parts, the pages of controls with the advanced toggle and the message
+		/// line, and the hidden templates of the controls. Built open, so that it and its pages wake with the scene; its tab
+		/// group closes it.
 		/// </summary>
 		static public PropertiesTabUI BuildPropertiesTab(Transform parent, PlatformMode inPlatform)
 		{
 			GameObject go = new GameObject("PropertiesTab", typeof(RectTransform));
-			go.SetActive(false);
 			go.transform.SetParent(parent, false);
 			PropertiesTabUI tab = go.AddComponent<PropertiesTabUI>();
 			StandIn.Set(tab, "m_PlatformMode", inPlatform);

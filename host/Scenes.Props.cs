@@ -152,18 +152,20 @@ namespace Lorbetor.Host
 			StandIn.Set(manager, "m_SlideTriggersInScene", new Impact.Triggers.ImpactSlideAndRollTrigger3D[0]);
 		}
 
-		/// <summary>The debug console: its panel (hidden until the console's key opens it) with a command line (a keyboard field, focused when the console opens) and its submit button.</summary>
+		/// <summary>
+		/// The debug console: its panel (hidden until the console's key opens it, a screen overlay) with a command line (a keyboard
+		/// field, focused when the console opens) and its submit button beside it; the command component, which runs the line
+		/// as its edit ends, stays on the console itself, active while the panel hides.
+		/// </summary>
 		static public DebugConsole BuildDebugConsole(GameObject inRoot)
 		{
 			GameObject console = Child(inRoot, "DebugConsole");
-			GameObject panel = Child<Canvas>(console, "Panel").gameObject;
-			// a screen overlay: the engine puts it at the screen's middle, in pixels, out of the build view's way
-			panel.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
-			panel.transform.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+			GameObject panel = ScreenCanvas(Menu.UI(console.transform, "Panel").gameObject).gameObject;
 			KeyboardField field = BuildKeyboardField(panel, "CommandLine", Keyboard.Mode.Standard, string.Empty);
-			KeyboardDebugCommandComponent command = field.gameObject.AddComponent<KeyboardDebugCommandComponent>();
+			KeyboardDebugCommandComponent command = console.AddComponent<KeyboardDebugCommandComponent>();
 			StandIn.Set(command, "m_InputField", field);
-			Button submit = Child<Button>(field.gameObject, "Submit");
+			Button submit = Menu.UI<Button>(field.transform, "Submit");
+			Place(submit.transform, new Vector2(1, 0.5f), new Vector2(60, 0), new Vector2(100, 30));
 			StandIn.Set(command, "m_SubmitButton", submit);
 			ToggleButton look = submit.gameObject.AddComponent<ToggleButton>();
 			StandIn.Set(look, "m_Button", submit);

@@ -17,8 +17,8 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
-		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the transmitter bar along its bottom, the script console at its bottom left
-		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through; the tab panels, the bottom bar and the robot browser take it over their area.
+		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the live input list down its right side, the transmitter bar along its bottom, the script console at its bottom left
+		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through; the tab panels, the bars and the robot browser take it over their area.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
 		{
@@ -60,6 +60,9 @@ namespace Lorbetor.Host
 					case "ScriptPreview":
 						Corner(rect, new Vector2(0, 0.5f), new Vector2(DesktopPanelWidth + 80, 0));
 						break;
+					case "LiveInputs":
+						Anchor(rect, new Vector2(1, 0), Vector2.one, new Vector2(-320, DesktopBarHeight + 100), new Vector2(-20, -DesktopBarHeight - 270));
+						break;
 					case "ControlsPanel":
 						rect.sizeDelta = new Vector2(560, 520);
 						Corner(rect, new Vector2(1, 0), new Vector2(-290, DesktopBarHeight + 90 + 260));
@@ -79,8 +82,16 @@ namespace Lorbetor.Host
 			}
 			LayOutDesktopControls(inUI);
 			PointerTargets(inUI.transform);
-			foreach (string panel in new[] { "PartsUI", "ConstructsUI", "PaintTab", "PropertiesTab", "ControlsPanel", "BottomBar", "RobotBrowser" })
+			foreach (string panel in new[] { "PartsUI", "ConstructsUI", "PaintTab", "PropertiesTab", "ControlsPanel", "TopBar", "BottomBar", "RobotBrowser" })
 				PanelImage(inUI.transform.Find(panel));
+			// the console toggle, the main menu button and the VR switch lie over the top bar
+			Transform topBar = inUI.transform.Find("TopBar");
+			foreach (string control in new[] { "ConsoleToggle", "MainMenuButton", "PlatformSwitch" })
+			{
+				Transform onTop = inUI.transform.Find(control);
+				if (onTop != null && onTop.GetSiblingIndex() < topBar.GetSiblingIndex())
+					onTop.SetSiblingIndex(topBar.GetSiblingIndex());
+			}
 			// the bottom bar's blocker and the camera gizmo's view take the pointer themselves
 			inUI.bottomBar.transform.Find("RaycastBlocker").GetComponent<Graphic>().raycastTarget = true;
 			Transform gizmoView = inUI.transform.Find("CameraGizmo/View");
@@ -197,13 +208,19 @@ namespace Lorbetor.Host
 			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
 		}
 
-		/// <summary>A screen-space overlay canvas on the object: its rect is the screen, in pixels (the canvas keeps it so); its GraphicRaycaster finds its graphics under the pointer.</summary>
+		/// <summary>
+		/// A screen-space overlay canvas on the object: its canvas scaler scales it with the screen's size, so that its rect is a
+		/// 1920x1080 screen at every resolution (the canvas keeps it so); its GraphicRaycaster finds its graphics under the pointer.
+		/// </summary>
 		static public RectTransform ScreenCanvas(GameObject inGO)
 		{
 			RectTransform screen = inGO.GetComponent<RectTransform>();
 			if (screen == null)
 				screen = inGO.AddComponent<RectTransform>();
 			inGO.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+			CanvasScaler scaler = inGO.AddComponent<CanvasScaler>();
+			scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+			scaler.referenceResolution = new Vector2(1920, 1080);
 			inGO.AddComponent<GraphicRaycaster>();
 			return screen;
 		}

@@ -69,6 +69,16 @@ namespace Lorbetor.Tests
 			Type("destructible x");
 
 			Assert.Equal(new[] { true, true, true }, ActiveVases());
+			// a line typed and left when the key closes the console is not run, and nothing goes wrong; the console opened again,
+			// its Submit runs it
+			ChallengeRun.Press(KeyCode.F12);
+			BuildRun.Keys("destructible 2");
+			ChallengeRun.Press(KeyCode.F12);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Error || l.Key == LogType.Exception);
+			Assert.Equal(new[] { true, true, true }, ActiveVases());
+			ChallengeRun.Press(KeyCode.F12);
+			ChallengeRun.Click(Object.FindObjectOfType<Filament.Debugging.DebugConsole>().transform.Find("Panel/CommandLine/Submit"));
+			Assert.Equal(new[] { true, true, false }, ActiveVases());
 		}
 	}
 }

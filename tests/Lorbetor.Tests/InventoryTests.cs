@@ -125,6 +125,7 @@ namespace Lorbetor.Tests
 			// the constructs page takes the paint tab's place; the construct picked there is placed as its robot
 			OpenTab("ConstructsTab");
 			Assert.False(themes.gameObject.activeInHierarchy);
+			Assert.Equal("All Constructs", ChallengeRun.Field<TMPro.TextMeshProUGUI>(PlayerManager.desktopPlayer.UI.constructsUI, "m_Title").text);
 			ConstructButton pair = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair");
 			ChallengeRun.Click(pair);
 			StandIn.Step(2);

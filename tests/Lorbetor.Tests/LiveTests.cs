@@ -426,6 +426,7 @@ namespace Lorbetor.Tests
 			DesktopUI screen = LiveRig.OpenSandbox();
 			Part bubbles = BuildRun.Attach(BuildRun.Place("Battery", new Vector3(0, 1, 0)), 0, "BubbleMachine", 1, "bubble machine");
 			TransmitterAction action = LiveRig.Bind(KeyCode.B, 3, bubbles);
+			LiveRig.Bind(KeyCode.N, 3, bubbles);
 			ClickDebugSettings("requireBatteries");
 			Assert.True(GameSettings.properties.requireBatteries.Value);
 			try
@@ -433,8 +434,14 @@ namespace Lorbetor.Tests
 				LiveRig.SetLive(true);
 				LiveRig.TurnOnKeyboard();
 				StandIn.Step(2);
+				// each input on its own row of the list, on the screen: its key at the left, its action beside it
 				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
-				Assert.Contains(inputs.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), (t) => t.text == action.name.Value);
+				LiveInputItem[] rows = inputs.GetComponentsInChildren<LiveInputItem>();
+				TMPro.TextMeshProUGUI[] actions = rows.Select((r) => r.transform.GetChild(r.transform.childCount - 1).GetComponent<TMPro.TextMeshProUGUI>()).ToArray();
+				Assert.Equal(new[] { "B", "N" }, rows.Select((r) => r.transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text));
+				Assert.Equal(action.name.Value, actions[0].text);
+				Vector2 first = ChallengeRun.Settled(actions[0]), second = BuildRun.ScreenPoint(actions[1]);
+				Assert.True(first.y - second.y >= 36 && second.y > 0 && first.y < Screen.height && first.x > BuildRun.ScreenPoint(rows[0].transform.Find("Name")).x + 80 && first.x < Screen.width, first + " " + second);
 				UnityEngine.UI.Text meter = screen.GetComponentInChildren<PowerUI>().GetComponentInChildren<UnityEngine.UI.Text>();
 				Assert.Equal("20 / 20", meter.text);
 
@@ -481,6 +488,18 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void ThePropertiesTabFirstOpenedShowsTheSelectedPartsControls()
+		{
+			DesktopUI screen = LiveRig.OpenSandbox();
+			BuildRun.Select(BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor"));
+			LiveRig.OpenTab(screen.propertiesUI);
+
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
+			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
+				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
+		}
+
+		[Fact]
 		public void AMotorsSpeedSetInThePropertiesTabDrivesItLive()
 		{
 			DesktopUI screen = LiveRig.OpenSandbox();
@@ -503,6 +522,10 @@ namespace Lorbetor.Tests
 			// a press on a label or on the tab's blank bottom reaches nothing behind the tab: the motor stays selected
 			LiveRig.Click(alwaysOn.Find("Label"));
 			Input.mousePosition = BuildRun.ScreenPoint(screen.propertiesUI, ((RectTransform) screen.propertiesUI.transform).rect.min + new Vector2(200, 5));
+			PlayerRun.Tap(KeyCode.Mouse0);
+			// nor does a press on the top bar's blank part, between the tabs and the VR switch
+			Transform topBar = screen.transform.Find("TopBar");
+			Input.mousePosition = BuildRun.ScreenPoint(topBar, ((RectTransform) topBar).rect.min + new Vector2(820, 80));
 			PlayerRun.Tap(KeyCode.Mouse0);
 			Assert.Equal(5, screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Length);
 			Assert.Equal(90, motor.properties.Get<float>("maxVelocity").Value);

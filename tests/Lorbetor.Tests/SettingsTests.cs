@@ -72,11 +72,12 @@ namespace Lorbetor.Tests
 
 	public class SettingsTests : IDisposable
 	{
-		// The language lives for the whole process, as for the whole run of the game: each test leaves it as it found it.
+		// The language and the screen live for the whole process, as for the whole run of the game: each test leaves them as it found them.
 		public void Dispose()
 		{
 			GameSettings.ResetAll();
 			LocalizationManager.CurrentLanguageCode = "en";
+			Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
 		}
 
 		[Fact]
@@ -194,11 +195,20 @@ namespace Lorbetor.Tests
 			OptionsRun.Answer(true);
 			Assert.Equal(900, Screen.height);
 			GameObject options = Field<GameObject[]>(UnityEngine.Object.FindObjectOfType<PauseMenuUI>(), "m_OptionsEnable")[0];
+			foreach (RectTransform row in OptionsRun.Control<ItemView>(typeof(KeyBindingsUI), "m_ListView").items.Where((r) => r.GetComponent<HotKeyItem>()))
+			{
+				Input.mousePosition = Settled(row.Find("Picker"));
+				StandIn.Step();
+				Assert.True(Over(row.Find("Picker")) && Input.mousePosition.y > 0, row.Find("Name").GetComponent<TextMeshProUGUI>().text);
+			}
 			Transform back = options.transform.Find("BackButton");
 			Assert.True(Settled(back).y < Screen.height);
 			Click(back);
 			Assert.False(options.activeInHierarchy);
 			Assert.True(Settled(ButtonNamed("OptionsButton")).y < Screen.height);
+			ShowChallenges();
+			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			StandIn.Step(60);
 			OptionsRun.OpenFromMainMenu();
 			GameSettingsProperties settings = GameSettings.properties;
 			Toggle tooltipGuides = OptionsRun.Control<Toggle>(typeof(ViewOptionsUI), "m_ShowTooltipGuidesToggle");
@@ -226,6 +236,26 @@ namespace Lorbetor.Tests
 			Assert.True(tooltipGuides.isOn);
 			Assert.Equal("High", shadows.options[shadows.value].text);
 			Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
+		}
+
+		[Fact]
+		public void RestartedAt1280x720TheSandboxsPlayTakesAClick()
+		{
+			string data = GameRun.NewDataRoot();
+			Game.Boot(data);
+			GameRun.StepUntil(Game.AtMainMenu);
+			OptionsRun.OpenFromMainMenu();
+			OptionsRun.Choose(OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ResolutionDropdown"), 2);
+			OptionsRun.Answer(true);
+			Game.Boot(data);
+			GameRun.StepUntil(Game.AtMainMenu);
+			Assert.Equal(1280, Screen.width);
+
+			Click(ButtonNamed("SandboxButton"));
+			GameRun.StepUntil(() => Session() is ChallengeSession);
+			Assert.True(Settled(PlayerManager.desktopPlayer.UI.bottomBar.playButton.selectable).x < Screen.width);
+			LiveRig.SetLive(true);
+			Assert.True(Playspace.liveMode);
 		}
 
 		[Fact]

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility for running Lorbetor off the engine: nothing is drawn; values are kept and screen maths is real.
+// Stand-in of Unity's Canvas, CanvasScaler, CanvasGroup, CanvasRenderer and RectTransformUtility for running Lorbetor off the engine: nothing is drawn; values are kept and screen maths is real.
 namespace UnityEngine
 {
 	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
@@ -24,14 +24,20 @@ namespace UnityEngine
 				FitScreen(canvas);
 		}
 
-		/// <summary>A root overlay canvas's rect is the screen's, in pixels; the others are left as they are.</summary>
-		static private void FitScreen(Canvas canvas)
+		/// <summary>
+		/// A root overlay canvas's rect covers the screen: in pixels, or, with a canvas scaler, in the units of the scaler's
+		/// reference resolution, scaled to the screen; the others are left as they are.
+		/// </summary>
+		static internal void FitScreen(Canvas canvas)
 		{
 			RectTransform rect = canvas.transform as RectTransform;
 			Transform parent = canvas.transform.parent;
 			if (canvas.renderMode != RenderMode.ScreenSpaceOverlay || rect == null || (parent != null && parent.GetComponentInParent<Canvas>(true) != null))
 				return;
-			rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+			UI.CanvasScaler scaler = canvas.GetComponent<UI.CanvasScaler>();
+			canvas.scaleFactor = scaler != null ? scaler.ScaleFactor() : 1f;
+			rect.localScale = Vector3.one * canvas.scaleFactor;
+			rect.sizeDelta = new Vector2(Screen.width, Screen.height) / canvas.scaleFactor;
 			rect.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 		}
 
@@ -110,6 +116,28 @@ namespace UnityEngine
 			Vector3 pos = screenPos;
 			pos.z -= 100f;
 			return new Ray(pos, Vector3.forward);
+		}
+	}
+}
+
+namespace UnityEngine.UI
+{
+	/// <summary>Sizes its root overlay canvas: scaled with the screen's size, the canvas keeps the reference resolution's layout at every resolution.</summary>
+	[RequireComponent(typeof(Canvas))]
+	public class CanvasScaler : EventSystems.UIBehaviour
+	{
+		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
+
+		private ScaleMode m_UiScaleMode;
+		private Vector2 m_ReferenceResolution = new Vector2(800, 600);
+
+		public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; Canvas.FitScreen(GetComponent<Canvas>()); } }
+		public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; Canvas.FitScreen(GetComponent<Canvas>()); } }
+
+		/// <summary>The canvas's scale on the screen: one, or the screen's width over the reference's (matching the width, Unity's default).</summary>
+		internal float ScaleFactor()
+		{
+			return enabled && m_UiScaleMode == ScaleMode.ScaleWithScreenSize ? Screen.width / m_ReferenceResolution.x : 1f;
 		}
 	}
 }
