@@ -302,11 +302,14 @@ namespace Lorbetor.Host
 			PaintThemeConfirmationPanel panel = UI<PaintThemeConfirmationPanel>(parent, "PaintThemePanel");
 			foreach (string button in new[] { "GreenConfirm", "RedConfirm", "Cancel" })
 				StandIn.Set(panel, "m_" + button + "Button", UI<Button>(panel.transform, button));
-			StandIn.Set(panel, "m_MainContentObject", UI<RectTransform>(panel.transform, "Main").gameObject);
-			StandIn.Set(panel, "m_OverwriteContentObject", UI<RectTransform>(panel.transform, "Overwrite").gameObject);
-			StandIn.Set(panel, "m_PaintThemeDisplay", ThemeItem(panel.transform, "Theme"));
-			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteNew", ThemeItem(panel.transform, "NewTheme"));
-			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteOld", ThemeItem(panel.transform, "OldTheme"));
+			// the single theme's box in the main content, the new and old ones in the overwrite content, which the panel shows one at a time
+			RectTransform main = UI<RectTransform>(panel.transform, "Main");
+			RectTransform overwrite = UI<RectTransform>(panel.transform, "Overwrite");
+			StandIn.Set(panel, "m_MainContentObject", main.gameObject);
+			StandIn.Set(panel, "m_OverwriteContentObject", overwrite.gameObject);
+			StandIn.Set(panel, "m_PaintThemeDisplay", ThemeItem(main, "Theme"));
+			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteNew", ThemeItem(overwrite, "NewTheme"));
+			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteOld", ThemeItem(overwrite, "OldTheme"));
 			foreach (string text in new[] { "PaintThemeTitle", "PaintMessageText", "TopText", "HelperText", "GreenButtonText", "RedButtonText" })
 				StandIn.Set(panel, "m_" + text, UI<TextMeshProUGUI>(panel.transform, text));
 			StandIn.Set(panel, "m_SaveLabel", new I2.Loc.LocalizedString("paint/save"));
@@ -315,8 +318,11 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_DeleteLabel", new I2.Loc.LocalizedString("paint/delete"));
 			// the themes shown side by side over the buttons, letting the pointer through
 			Dialog(panel.transform, "Cancel", "RedConfirm", "GreenConfirm");
-			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(-200, -130), new Vector2(200, 0), new Vector2(180, 60), "OldTheme", "Theme", "NewTheme");
-			foreach (string theme in new[] { "OldTheme", "Theme", "NewTheme" })
+			Fill(main);
+			Fill(overwrite);
+			string[] themes = { "Overwrite/OldTheme", "Main/Theme", "Overwrite/NewTheme" };
+			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(-200, -130), new Vector2(200, 0), new Vector2(180, 60), themes);
+			foreach (string theme in themes)
 				panel.transform.Find(theme).gameObject.AddComponent<Image>().raycastTarget = false;
 			return panel;
 		}

@@ -193,9 +193,12 @@ namespace Lorbetor.Tests
 			Assert.Equal(Color.red, copy.definition.colorSlots[1].Color);
 			Assert.NotEqual(theme.themeGuid, copy.themeGuid);
 
+			// the delete question shows no theme box, neither the single theme's nor the overwrite question's old and new ones
 			Press(themes, "DeleteTheme");
 			StandIn.Step(20);
-			Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "RedConfirm");
+			PaintThemeConfirmationPanel question = ConfirmPanelGetter.currentPaintThemePanel;
+			Assert.Empty(question.GetComponentsInChildren<PaintThemeItem>());
+			Press(question.transform, "RedConfirm");
 			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
 			Assert.Same(theme, Assert.Single(paint.userPaintThemes));
 		}
@@ -255,10 +258,24 @@ namespace Lorbetor.Tests
 			Edit(Field(themes, "Name"), "Racing");
 			PickColor(themes.Find("PrimaryColor"), Color.red);
 
+			// the save question shows the theme's own box, filled with it
 			Press(themes, "SaveTheme");
 			StandIn.Step(20);
-			Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "GreenConfirm");
+			PaintThemeConfirmationPanel question = ConfirmPanelGetter.currentPaintThemePanel;
+			Assert.Equal("Racing", Assert.Single(question.GetComponentsInChildren<PaintThemeItem>()).FileName);
+			Press(question.transform, "GreenConfirm");
 			Assert.True(System.IO.File.Exists(IOUtil.GetPaintThemePath("Racing")));
+			StandIn.Step(20);
+
+			// saved again in blue, it asks before it saves over the saved theme, showing only the new and the old one; Cancel keeps the old
+			PickColor(themes.Find("PrimaryColor"), Color.blue);
+			Press(themes, "SaveTheme");
+			StandIn.Step(20);
+			PaintThemeItem[] shown = question.GetComponentsInChildren<PaintThemeItem>();
+			Assert.Equal(new[] { "NewTheme", "OldTheme" }, shown.Select((t) => t.name));
+			Assert.Equal(new[] { "Racing", "Racing" }, shown.Select((t) => t.FileName));
+			Assert.Equal(new[] { Color.blue, Color.red }, shown.Select((t) => t.transform.Find("Color1").GetComponent<Image>().color));
+			Press(question.transform, "Cancel");
 
 			LoadSandbox(dataRoot);
 			themes = OpenPaintThemes();

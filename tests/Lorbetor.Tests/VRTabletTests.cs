@@ -157,7 +157,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(teal, palette.Find("Current").GetComponent<UnityEngine.UI.Image>().color);
 			Assert.False(dropper.UI.EyedropperUI.gameObject.activeSelf);
 
-			// a theme made on the tab: its delete asks over the tablet; no keeps it, and asked again, yes deletes it
+			// a theme made on the tab: its delete asks over the tablet, showing no theme box; no keeps it, and asked again, yes deletes it
 			PaintThemeManager themes = RobotManager.I.paintThemeManager;
 			VRRun.Press(hand, paint.Find("Themes/NewTheme"));
 			PaintTheme theme = Assert.Single(themes.userPaintThemes);
@@ -166,6 +166,7 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, paint.Find("Themes/DeleteTheme"));
 			StandIn.Step(20);
 			Assert.True(question.gameObject.activeInHierarchy);
+			Assert.Empty(question.GetComponentsInChildren<PaintThemeItem>());
 			VRRun.Press(hand, question.transform.Find("Cancel"));
 			StandIn.Step(20);
 			Assert.False(question.gameObject.activeSelf);
