@@ -96,7 +96,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the tablet's frame sits: its bar of build tools along its top edge (the desktop's bar, scaled to the face's
-		/// width); every control with a graphic that the laser finds, the tools and the filter's fields a collider that a hand touches.
+		/// width); every control with a graphic that the laser finds, the filter's fields a collider that a hand touches.
 		/// </summary>
 		static private void LayOutTablet(Tablet inTablet)
 		{
@@ -107,9 +107,8 @@ namespace Lorbetor.Host
 			LayOutBottomBar(bar);
 			PointerTargets(inTablet.transform);
 			bar.Find("RaycastBlocker").GetComponent<Graphic>().raycastTarget = true;
-			// a hand hovers a tool's toggle or a field, by touch or laser, and its trigger submits it
-			foreach (VRToolItem item in inTablet.toolBar.GetComponentsInChildren<VRToolItem>(true))
-				TargetableField(item);
+			// a hand hovers a field, by touch or laser, and its trigger submits it; the tools' toggles, as the bar's other controls,
+			// take the laser's press by their graphic, from any hand's tool (the paint and erase tools turn the hand's submit off)
 			foreach (KeyboardField field in inTablet.partsUI.transform.Find("Filter").GetComponentsInChildren<KeyboardField>(true))
 				TargetableField(field);
 		}

@@ -107,6 +107,18 @@ namespace Lorbetor.Tests
 			Assert.True(hand.UI.laserPointer.isOn);
 			Assert.True(player.tablet.partsUI.gameObject.activeInHierarchy);
 			Assert.False(tablet.Find("PaintTab").gameObject.activeInHierarchy);
+
+			// the painting hand's laser and trigger on the tool bar's Select change the tool; so do the erasing hand's
+			Transform tools = player.tablet.toolBar.transform;
+			VRRun.Press(hand, tools.Find("Select"));
+			Assert.Equal(VRToolMode.Select, player.toolMode);
+			Assert.IsType<VRSelectTool>(hand.UI.tool);
+			VRRun.Press(hand, tools.Find("Erase"));
+			Assert.Equal(VRToolMode.Erase, player.toolMode);
+			Assert.IsType<VREraseTool>(hand.UI.tool);
+			VRRun.Press(hand, tools.Find("Select"));
+			Assert.Equal(VRToolMode.Select, player.toolMode);
+			Assert.IsType<VRSelectTool>(hand.UI.tool);
 		}
 
 		[Fact]
