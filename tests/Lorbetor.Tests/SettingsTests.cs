@@ -80,12 +80,18 @@ namespace Lorbetor.Tests
 			Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
 		}
 
+		/// <summary>Starts the game on the data folder up to the main menu, keeping the settings saved there.</summary>
+		static private void Start(string inDataRoot)
+		{
+			Game.Boot(inDataRoot);
+			GameRun.StepUntil(Game.AtMainMenu);
+		}
+
 		[Fact]
 		public void VolumesAndLanguageChosenInTheOptionsApplyAtTheNextStartUntilReset()
 		{
 			string data = GameRun.NewDataRoot();
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			OptionsRun.OpenFromMainMenu();
 			Slide(OptionsRun.Slider("m_SoundSlider"), 0.25f);
 			Slide(OptionsRun.Slider("m_MusicSlider"), 0.5f);
@@ -94,8 +100,7 @@ namespace Lorbetor.Tests
 			Assert.True(OptionsRun.Control<TMP_Text>(typeof(GameplaySettingsUI), "m_RestartNeededText").gameObject.activeSelf);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
 
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			Assert.Equal(0.25f, AudioListener.volume);
 			Assert.Equal(0.5f, MenuMusic().GetOutputVolume());
 			Click(Field<Button>(UnityEngine.Object.FindObjectOfType<global::MainMenuUI>(), "m_ChallengeButton"));
@@ -114,8 +119,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(1f, OptionsRun.Slider("m_MusicSlider").value);
 			Assert.Equal(1f, AudioListener.volume);
 			Assert.Equal(1f, MenuMusic().GetOutputVolume());
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			Assert.Equal("en", LocalizationManager.CurrentLanguageCode);
 			Assert.Equal(1f, GameSettings.properties.soundVolume.Value);
 		}
@@ -242,13 +246,11 @@ namespace Lorbetor.Tests
 		public void RestartedAt1280x720TheSandboxsPlayTakesAClick()
 		{
 			string data = GameRun.NewDataRoot();
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			OptionsRun.OpenFromMainMenu();
 			OptionsRun.Choose(OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ResolutionDropdown"), 2);
 			OptionsRun.Answer(true);
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			Assert.Equal(1280, Screen.width);
 
 			Click(ButtonNamed("SandboxButton"));
@@ -262,8 +264,7 @@ namespace Lorbetor.Tests
 		public void ThePickerKeepsTheKeyOnEscapeAndSavesModifiers()
 		{
 			string data = GameRun.NewDataRoot();
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			OptionsRun.OpenFromMainMenu();
 			StandIn.Step();
 			Transform delete = OptionsRun.HotKeyRow("Delete");
@@ -280,8 +281,7 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Equal("Ctrl+K", OptionsRun.KeyLabel(delete));
 
-			Game.Boot(data);
-			GameRun.StepUntil(Game.AtMainMenu);
+			Start(data);
 			HotKey restarted = GameSettings.hotKeyBindings.Get(HotKeyCode.Delete).Value;
 			Assert.Equal(KeyCode.K, restarted.key);
 			Assert.Equal(ModifierMask.Control, restarted.modifiers);
