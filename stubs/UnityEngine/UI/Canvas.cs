@@ -28,7 +28,7 @@ namespace UnityEngine
 		/// A root overlay canvas's rect covers the screen: in pixels, or, with a canvas scaler, in the units of the scaler's
 		/// reference resolution, scaled to the screen; the others are left as they are.
 		/// </summary>
-		static internal void FitScreen(Canvas canvas)
+		internal static void FitScreen(Canvas canvas)
 		{
 			RectTransform rect = canvas.transform as RectTransform;
 			Transform parent = canvas.transform.parent;
