@@ -42,6 +42,8 @@ namespace Lorbetor.Tests
 			Assert.Same(robot.transform, wheel.transform.parent);
 			Assert.Equal(wheelPos, wheel.transform.localPosition);
 			Assert.True(robot.gameObject.activeSelf);
+			// no transmitter: the bar shows no item, where a blank one threw when clicked
+			Assert.Empty(PlayerManager.desktopPlayer.UI.transmitterBar.GetComponentsInChildren<TransmitterItem>());
 		}
 	
 		[Fact]

@@ -81,7 +81,7 @@ namespace Lorbetor {
 
             m_Messenger = Messenger.Require(this);
             m_Messenger.Register<bool>(Playspace.Message.LiveModeWillChangePre, OnLiveModeWillChange)
-                .Register<bool>(Playspace.Message.LiveModeChanged, OnLiveModeChanged)
+                .Register<bool>(Playspace.Message.LiveModeChangedPost, OnLiveModeChanged)
                 .Register<Transmitter>(Transmitter.Message.ActiveChanged, OnTransmitterActiveChanged);
         }
 
@@ -329,7 +329,9 @@ namespace Lorbetor {
             if (inLive)
                 return;
 
+            // the bars showed every item on leaving live mode: they show the transmitters again, and no item beyond them
             m_LiveIDs.Clear();
+            Broadcast();
         }
 
         private void UpdateLiveIDs(Robot inIgnore) {
