@@ -215,7 +215,7 @@ namespace Lorbetor.Host
 
 		static private ControllablePartListUI BuildControllableList(Transform parent)
 		{
-			ControllablePartListUI list = PartList<ControllablePartListUI, ControllableItem>(parent, out ControllableItem item);
+			ControllablePartListUI list = PartList<ControllablePartListUI, ControllableItem>(parent, 4, out ControllableItem item);
 			StandIn.Set(item, "m_SelectedBackground", UI<Image>(item.transform, "Selected"));
 			StandIn.Set(item, "m_SignalBar", UI<Image>(item.transform, "SignalBar"));
 			Image iconBackground = UI<Image>(item.transform, "SignalIconBackground");

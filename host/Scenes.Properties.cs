@@ -53,7 +53,7 @@ namespace Lorbetor.Host
 			go.transform.SetParent(parent, false);
 			PropertiesTabUI tab = go.AddComponent<PropertiesTabUI>();
 			StandIn.Set(tab, "m_PlatformMode", inPlatform);
-			StandIn.Set(tab, "m_PartListUIField", PartList<ConfigurablePartListUI, PartItem>(go.transform, out PartItem _));
+			StandIn.Set(tab, "m_PartListUIField", PartList<ConfigurablePartListUI, PartItem>(go.transform, 6, out PartItem _));
 
 			VerticalLayoutGroup layout = UI<VerticalLayoutGroup>(go.transform, "Properties");
 			((RectTransform) layout.transform).sizeDelta = new Vector2(300, 600);
@@ -99,13 +99,16 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A list of the robots' parts, by pages, its toggles in one group; its item template, a toggle with the part's
-		/// icon and name, comes out with it.
+		/// A list of the robots' parts, by pages filling it, as many items to a page as its height takes; its toggles in one
+		/// group; its item template, a toggle with the part's icon and name, comes out with it.
 		/// </summary>
-		static private L PartList<L, I>(Transform parent, out I outItem) where L : Component where I : Component
+		static private L PartList<L, I>(Transform parent, int inItemsPerPage, out I outItem) where L : Component where I : Component
 		{
 			L list = UI<L>(parent, "Parts");
-			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
+			PagesControl pages = BuildPages(list.transform);
+			Fill(pages.transform);
+			StandIn.Set(list, "m_Pages", pages);
+			StandIn.Set(list, "m_ItemsPerPage", inItemsPerPage);
 			StandIn.Set(list, "m_ClearParent", UI<RectTransform>(list.transform, "Cleared"));
 			StandIn.Set(list, "m_ToggleGroup", UI<SelectionToggleGroup>(list.transform, "Toggles"));
 

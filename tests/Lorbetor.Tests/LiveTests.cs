@@ -499,6 +499,18 @@ namespace Lorbetor.Tests
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
 				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
+
+			// seven motors: the list's second page, by its Next, holds the seventh, which a click selects
+			for (int i = 0; i < 6; i++)
+			{
+				PlayerRun.Tap(KeyCode.D);
+				StandIn.Step(10);
+			}
+			ConfigurablePartListUI list = screen.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>();
+			Part seventh = list.allParts[6];
+			LiveRig.Click(list.transform.Find("Pages/Controls/Next"));
+			LiveRig.Click(list.items.First((i) => i.part == seventh).toggle);
+			Assert.Equal(new[] { seventh }, RobotManager.I.partSelection.objects);
 		}
 
 		[Fact]
