@@ -497,6 +497,7 @@ namespace Lorbetor.Tests
 			LiveRig.OpenTab(screen.propertiesUI);
 
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
+			Assert.Equal("Basic", screen.propertiesUI.GetComponentInChildren<LayoutText>().GetComponent<TMPro.TextMeshProUGUI>().text);
 			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
 				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
 
