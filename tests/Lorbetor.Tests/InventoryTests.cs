@@ -127,6 +127,7 @@ namespace Lorbetor.Tests
 			Assert.False(themes.gameObject.activeInHierarchy);
 			Assert.Equal("All Constructs", ChallengeRun.Field<TMPro.TextMeshProUGUI>(PlayerManager.desktopPlayer.UI.constructsUI, "m_Title").text);
 			ConstructButton pair = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair");
+			Assert.Equal("Pair", pair.tooltip.title);
 			ChallengeRun.Click(pair);
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
