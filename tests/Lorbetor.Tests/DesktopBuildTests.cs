@@ -248,6 +248,7 @@ namespace Lorbetor.Tests
 			BuildRun.RightClick(beam.interactable);
 			Assert.True(beam.isSelected);
 			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).interactable);
+			Assert.Equal("Copy", ChallengeRun.Field<TMPro.TMP_Text>(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).GetComponent<ContextHotkeyMenuItem>(), "m_ActionText").text);
 			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear).interactable);
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
 			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));
