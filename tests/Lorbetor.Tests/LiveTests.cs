@@ -458,6 +458,12 @@ namespace Lorbetor.Tests
 			}
 		}
 
+		/// <summary>The titles of the properties tab's controls, in their order on its pages.</summary>
+		static private System.Collections.Generic.IEnumerable<string> PropertyTitles(DesktopUI inScreen)
+		{
+			return inScreen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text);
+		}
+
 		/// <summary>The control of the given title in the properties tab's pages.</summary>
 		static private T Property<T>(DesktopUI inScreen, string inTitle) where T : Component
 		{
@@ -498,8 +504,7 @@ namespace Lorbetor.Tests
 
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 			Assert.Equal("Basic", screen.propertiesUI.GetComponentInChildren<LayoutText>().GetComponent<TMPro.TextMeshProUGUI>().text);
-			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
-				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
+			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" }, PropertyTitles(screen));
 
 			// seven motors: the list's second page, by its Next, holds the seventh, which a click selects
 			for (int i = 0; i < 6; i++)
@@ -522,8 +527,7 @@ namespace Lorbetor.Tests
 			LiveRig.OpenTab(screen.propertiesUI);
 			LiveRig.Click(screen.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>().items.First((i) => i.part == motor).toggle);
 
-			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" },
-				screen.propertiesUI.GetComponentsInChildren<IPropertyControl>().Select((c) => ((Component) c).transform.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text));
+			Assert.Equal(new[] { "Name", "Flip", "Always On", "Speed", "Torque" }, PropertyTitles(screen));
 			PropertySlider speedControl = Property<PropertySlider>(screen, "Speed");
 			UnityEngine.UI.Slider speed = speedControl.slider;
 			Assert.Equal(180, speed.value);
