@@ -261,6 +261,16 @@ namespace Lorbetor.Tests
 			StandIn.Step(10);
 			InventoryRun.Click();
 			Assert.Equal(new[] { "Beam", "Beam" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
+
+			// on nothing: clear robot asks in words and, answered yes, clears the build robot
+			Robot built = RobotManager.I.buildRobot;
+			BuildRun.RightClick(null);
+			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.ClearScene));
+			StandIn.Step(30);
+			Assert.Equal("Clear the robot from the build zone?", ConfirmPanelGetter.current.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text);
+			ChallengeRun.Click(ConfirmPanelGetter.current.transform.Find("Yes").GetComponent<UnityEngine.UI.Button>());
+			StandIn.Step(10);
+			Assert.True(built.isRecycled);
 		}
 
 		/// <summary>Takes a block from the inventory and starts dragging it with the grab tool: pressed over it, the mouse moved on.</summary>
