@@ -176,8 +176,7 @@ namespace Lorbetor.Tests
 		{
 			ChallengeRun.Click(Object.FindObjectOfType<ClearBuildRobot>().GetComponent<Button>());
 			StandIn.Step(30);
-			ChallengeRun.Click(ConfirmPanelGetter.current.transform.Find("Yes").GetComponent<Button>());
-			StandIn.Step(10);
+			Click(ConfirmPanelGetter.current, "Yes");
 		}
 
 		/// <summary>A click with the grab tool on the empty view above the middle: the selection is let go.</summary>

@@ -268,8 +268,7 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.ClearScene));
 			StandIn.Step(30);
 			Assert.Equal("Clear the robot from the build zone?", ConfirmPanelGetter.current.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text);
-			ChallengeRun.Click(ConfirmPanelGetter.current.transform.Find("Yes").GetComponent<UnityEngine.UI.Button>());
-			StandIn.Step(10);
+			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
 			Assert.True(built.isRecycled);
 		}
 
