@@ -60,9 +60,10 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the pages
-		/// of robot files below them (each file's delete and unsubscribe buttons at its right end), the page buttons under
-		/// them; on the right the name and description fields, two rows of buttons and the preview; the workshop panel in the middle.
+		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the chosen
+		/// order's label after them, the pages of robot files below them (each file's delete and unsubscribe buttons at its right
+		/// end), the page buttons under them; on the right the name and description fields, two rows of buttons and the preview;
+		/// the workshop panel in the middle.
 		/// </summary>
 		static private void LayOutRobotBrowser(Transform inBrowser)
 		{
@@ -70,7 +71,7 @@ namespace Lorbetor.Host
 			Place(inBrowser, new Vector2(0.5f, 0.5f), new Vector2(200, 0), new Vector2(1100, 760));
 			Transform sort = Place(inBrowser.Find("Sort"), topLeft, new Vector2(260, -30), new Vector2(500, 40));
 			Grid(sort, new Vector2(96, 36), 4);
-			sort.Find("Selected").gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+			Place(sort.Find("Selected"), new Vector2(1, 0.5f), new Vector2(-52, 0), new Vector2(100, 36)).gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 			Transform files = Place(inBrowser.Find("Files"), topLeft, new Vector2(260, -380), new Vector2(500, 620));
 			Anchor((RectTransform) files.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero).gameObject.AddComponent<VerticalLayoutGroup>();
 			Transform pages = Fill(files.Find("Pages"));
@@ -109,7 +110,7 @@ namespace Lorbetor.Host
 			return panel;
 		}
 
-		/// <summary>The sort menu: one toggle per order, each showing its label as the chosen one.</summary>
+		/// <summary>The sort menu: one toggle per order, each showing its label as the chosen one (at first the browser's own order, newest first).</summary>
 		static private void BuildSortOptions(GameObject inParent)
 		{
 			GameObject menu = BrowserObject(inParent, "Sort");
@@ -119,6 +120,8 @@ namespace Lorbetor.Host
 				SaveLoadSort option = BrowserChild<SaveLoadSort>(menu, method.ToString());
 				TextMeshProUGUI label = BrowserChild<TextMeshProUGUI>(option.gameObject, "Label");
 				label.text = method.ToString();
+				if (method == default(FileBrowser.SortMethod))
+					selected.text = label.text;
 				StandIn.Set(option, "m_selectionText", label);
 				StandIn.Set(option, "m_selectedText", selected);
 				StandIn.Set(option, "m_method", method);

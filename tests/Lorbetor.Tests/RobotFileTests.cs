@@ -118,11 +118,20 @@ namespace Lorbetor.Tests
 			BuildRun.Click(browser, "Clear");
 			files.Reload();
 
-			// newest first, then by name either way
+			// newest first, then by name either way; the sort menu's label names the order, clear of the orders' buttons
+			TMPro.TMP_Text order = BuildRun.Find<TMPro.TMP_Text>(browser, "Selected");
+			Assert.Equal("DateModifiedNewest", order.text);
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaIncreasing"));
 			StandIn.Step(2);
 			Assert.Equal(new[] { "Rover", "Ant" }, files.items.Select((i) => i.fileName));
+			Assert.Equal("AplhaIncreasing", order.text);
+			Assert.DoesNotContain(order.transform.parent.GetComponentsInChildren<Toggle>(), (t) =>
+			{
+				Rect option = ((RectTransform) t.transform).rect;
+				option.position += BuildRun.ScreenPoint(t) - BuildRun.ScreenPoint(order);
+				return order.rectTransform.rect.Overlaps(option);
+			});
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaDecreasing"));
 			StandIn.Step(2);
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
