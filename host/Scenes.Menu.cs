@@ -95,6 +95,9 @@ namespace Lorbetor.Host
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(scroll.Find("Viewport")).Find("Content")), new Vector2(380, 150), 12);
 			Popup(challenges.Find("ChallengePopup"));
 			Popup(challenges.Find("LorbetorRepairUI"));
+			Card(challenges.Find("PoolRoot/ChallengeSelectItem"));
+			Card(challenges.Find("PoolRoot/LorbetorRepairGroup"));
+			LayOutChallengePopup(challenges.Find("ChallengePopup"));
 			Transform repairs = Scenes.Place(challenges.Find("LorbetorRepairUI/Scroll"), middle, new Vector2(0, 40), new Vector2(900, 480));
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
 
@@ -117,6 +120,33 @@ namespace Lorbetor.Host
 			Scenes.Backdrop(inPopup);
 			Scenes.Place(inPopup, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1000, 720));
 			Scenes.Line(inPopup, new Vector2(0.5f, 0), new Vector2(-160, 60), new Vector2(320, 0), new Vector2(280, 64), "BackButton", "PlayButton");
+		}
+
+		/// <summary>A challenge card's texts, each in a place of its own: its title at the top, its description under it, its completion along the bottom.</summary>
+		static private void Card(Transform inCard)
+		{
+			Vector2 top = new Vector2(0.5f, 1);
+			Scenes.Line(inCard, top, new Vector2(0, -22), new Vector2(0, -48), new Vector2(360, 40), "Title", "Description");
+			LayOutCompletion(Scenes.Place(inCard.Find("ObjectiveCompletion"), new Vector2(0.5f, 0), new Vector2(0, 22), new Vector2(360, 36)));
+		}
+
+		/// <summary>A completion's secret count at its left, its bits in a row in its middle, its high score at its right.</summary>
+		static private void LayOutCompletion(Transform inCompletion)
+		{
+			Vector2 middle = new Vector2(0.5f, 0.5f);
+			Scenes.Line(inCompletion, middle, new Vector2(-130, 0), new Vector2(260, 0), new Vector2(90, 30), "SecretCounter", "HighScore");
+			Scenes.Line(inCompletion, middle, new Vector2(-75, 0), new Vector2(30, 0), new Vector2(26, 26), "ObjectiveBit0", "ObjectiveBit1", "ObjectiveBit2", "ScoreBit0", "ScoreBit1", "ScoreBit2");
+		}
+
+		/// <summary>The challenge popup's texts down it: the title, the description, each objective beside its check mark, the budget and time, the completion.</summary>
+		static private void LayOutChallengePopup(Transform inPopup)
+		{
+			Vector2 top = new Vector2(0.5f, 1);
+			Scenes.Line(inPopup, top, new Vector2(0, -50), new Vector2(0, -70), new Vector2(900, 60), "Title", "Description");
+			Scenes.Line(inPopup, top, new Vector2(30, -210), new Vector2(0, -50), new Vector2(780, 40), "ObjectiveText0", "ObjectiveText1", "ObjectiveText2");
+			Scenes.Line(inPopup, top, new Vector2(-400, -210), new Vector2(0, -50), new Vector2(36, 36), "CheckMark0", "CheckMark1", "CheckMark2");
+			Scenes.Line(inPopup, top, new Vector2(-150, -380), new Vector2(300, 0), new Vector2(240, 44), "Budget", "Time");
+			LayOutCompletion(Scenes.Place(inPopup.Find("ObjectiveCompletion"), top, new Vector2(0, -450), new Vector2(360, 36)));
 		}
 
 		/// <summary>The platform switch's buttons side by side, from the given point.</summary>

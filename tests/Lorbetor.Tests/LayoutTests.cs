@@ -36,6 +36,19 @@ namespace Lorbetor.Tests
 			Assert.True(missed.Count == 0, string.Join("\n", missed));
 		}
 
+		/// <summary>No two shown texts under the root (neither inside the other) are drawn on one spot: their middles lie apart.</summary>
+		static private void AssertTextsApart(Component inRoot)
+		{
+			List<TMPro.TMP_Text> texts = inRoot.GetComponentsInChildren<TMPro.TMP_Text>().Where((t) => !string.IsNullOrWhiteSpace(t.text)).ToList();
+			List<string> stacked = new List<string>();
+			for (int i = 0; i < texts.Count; i++)
+				for (int j = i + 1; j < texts.Count; j++)
+					if (!texts[i].transform.IsChildOf(texts[j].transform) && !texts[j].transform.IsChildOf(texts[i].transform)
+						&& (BuildRun.ScreenPoint(texts[i]) - BuildRun.ScreenPoint(texts[j])).magnitude < 12)
+						stacked.Add(Path(texts[i].transform) + " on " + Path(texts[j].transform));
+			Assert.True(stacked.Count == 0, string.Join("\n", stacked));
+		}
+
 		[Fact]
 		public void MainMenuOptionsChallengesAndCreditsControlsAreEachTopmost()
 		{
@@ -45,7 +58,10 @@ namespace Lorbetor.Tests
 			AssertReachable(Object.FindObjectOfType<PauseMenuUI>());
 			OpenChallenges();
 			AssertReachable(Object.FindObjectOfType<ChallengesUI>());
+			// the cards' and the popup's texts each in a place of their own
+			AssertTextsApart(Object.FindObjectOfType<ChallengesUI>());
 			AssertReachable(OpenPopup(FirstDelivery));
+			AssertTextsApart(Object.FindObjectOfType<ChallengePopupUI>());
 		}
 
 		[Fact]
