@@ -278,6 +278,7 @@ namespace Lorbetor.Host
 			Transform slot = actions.Find("Slot");
 			Place(slot.Find("Input"), left, new Vector2(45, 0), new Vector2(90, 28));
 			Fill(slot.Find("Input/Picker"));
+			Line(slot.Find("Input"), left, new Vector2(22, 0), new Vector2(45, 0), new Vector2(44, 28), "Label", "Key");
 			Line(slot, left, new Vector2(162, 0), Vector2.zero, new Vector2(140, 28), "Action");
 			Line(slot, left, new Vector2(258, 0), Vector2.zero, new Vector2(44, 28), "Add");
 			Place(slot.Find("Action/Options"), new Vector2(1, 0.5f), new Vector2(-15, 0), new Vector2(30, 28));
@@ -287,6 +288,9 @@ namespace Lorbetor.Host
 			Transform properties = Place(transmitter.Find("ActionProperties"), topLeft, new Vector2(510, -180), new Vector2(100, 360));
 			Place(properties.Find("Delete"), bottom, new Vector2(0, 25), new Vector2(90, 40));
 			Place(properties.Find("Controls"), top, new Vector2(0, -150), new Vector2(100, 300)).gameObject.AddComponent<VerticalLayoutGroup>();
+			Transform key = Place(properties.Find("Pool/Input"), top, Vector2.zero, new Vector2(100, 40));
+			Line(key, top, new Vector2(0, -10), new Vector2(0, -20), new Vector2(100, 20), "Label", "Key");
+			Fill(key.Find("Picker"));
 
 			Line(inBar, left, new Vector2(200, 0), Vector2.zero, new Vector2(380, 70), "Left");
 			Line(inBar, new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(500, 70), "Center");

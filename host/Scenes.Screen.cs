@@ -195,6 +195,7 @@ namespace Lorbetor.Host
 			Place(inResults.Find("RobotView"), new Vector2(0, 0.5f), new Vector2(420, 60), new Vector2(760, 600));
 			Fill(inResults.Find("RobotView/Image"));
 			Line(inResults, new Vector2(1, 1), new Vector2(-400, -90), new Vector2(0, -150), new Vector2(700, 140), "Required", "Optional", "GameModes");
+			LayOutResultsRows(inResults);
 			Line(inResults, bottom, new Vector2(-400, 230), Vector2.zero, new Vector2(520, 44), "Description");
 			Transform save = Place(inResults.Find("Save"), bottom, new Vector2(-400, 190), new Vector2(700, 100));
 			Grid(save, cell, 6);
@@ -206,6 +207,29 @@ namespace Lorbetor.Host
 			Place(robotInfo.Find("TagWindow"), new Vector2(0.5f, 1), new Vector2(0, 300), new Vector2(700, 400));
 			save.Find("OverwritePopup").SetParent(inResults, false);
 			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
+		}
+
+		/// <summary>
+		/// The results' rows down their lists (an objective's text, then its score; a game mode's title, value, best and score
+		/// side by side), and the score meter's total and thresholds, the bit total and the penalty score under the lists.
+		/// </summary>
+		static private void LayOutResultsRows(Transform inResults)
+		{
+			Vector2 left = new Vector2(0, 0.5f), row = new Vector2(700, 44);
+			foreach (string list in new[] { "Required", "Optional", "GameModes" })
+			{
+				inResults.Find(list).gameObject.AddComponent<VerticalLayoutGroup>();
+				((RectTransform) inResults.Find(list + "/Item")).sizeDelta = row;
+			}
+			foreach (string list in new[] { "Required/Item", "Optional/Item" })
+			{
+				Place(inResults.Find(list + "/Objective"), left, new Vector2(270, 0), new Vector2(520, 44));
+				Place(inResults.Find(list + "/ScoreText"), new Vector2(1, 0.5f), new Vector2(-80, 0), new Vector2(140, 44));
+				Fill(inResults.Find(list + "/Objective/DescriptionText"));
+			}
+			Line(inResults.Find("GameModes/Item"), left, new Vector2(70, 0), new Vector2(140, 0), new Vector2(130, 40), "TitleText", "CurrentText", "BestTitle", "BestValue", "ScoreText");
+			Line(inResults, new Vector2(1, 1), new Vector2(-400, -560), new Vector2(0, -80), new Vector2(700, 60), "ScoreMeter", "BitTotal", "PenaltyScore");
+			Line(inResults.Find("ScoreMeter"), left, new Vector2(50, 0), new Vector2(150, 0), new Vector2(100, 40), "TotalText", "ThresholdText1", "ThresholdText2", "ThresholdText3");
 		}
 
 		/// <summary>

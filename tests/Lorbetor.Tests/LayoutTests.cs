@@ -37,7 +37,7 @@ namespace Lorbetor.Tests
 		}
 
 		/// <summary>No two shown texts under the root (neither inside the other) are drawn on one spot: their middles lie apart.</summary>
-		static private void AssertTextsApart(Component inRoot)
+		static internal void AssertTextsApart(Component inRoot)
 		{
 			List<TMPro.TMP_Text> texts = inRoot.GetComponentsInChildren<TMPro.TMP_Text>().Where((t) => !string.IsNullOrWhiteSpace(t.text)).ToList();
 			List<string> stacked = new List<string>();
@@ -100,6 +100,8 @@ namespace Lorbetor.Tests
 			AssertReachable(ui);
 			ShowResults();
 			AssertReachable(ui.resultsUI);
+			// the objectives', game modes' and score meter's texts each in a place of their own
+			AssertTextsApart(ui.resultsUI);
 		}
 
 		[Fact]

@@ -379,12 +379,14 @@ namespace Lorbetor.Tests
 		[Fact]
 		public void KeysBoundInTheControlsTabDriveTheirPartsAndARepickedKeyDrivesItsPart()
 		{
-			LiveRig.OpenSandbox();
+			DesktopUI screen = LiveRig.OpenSandbox();
 			Part body = BuildRun.Place("Battery", new Vector3(0, 1, 0));
 			Part led = Weld(body, 3, "LED", 3);
 			Part bubbles = Weld(body, 0, "BubbleMachine", 0, "bubble");
 			TransmitterAction light = LiveRig.Bind(KeyCode.L, 3, led);
 			TransmitterAction blow = LiveRig.Bind(KeyCode.B, 3, bubbles);
+			// each key picker shows its title beside its key, in the slots and in the action's properties
+			LayoutTests.AssertTextsApart(screen.controlsUI.transform.parent);
 
 			LiveRig.PickKey(1, KeyCode.L);
 			Assert.Equal((int) KeyCode.B, blow.inputCode.Value);
