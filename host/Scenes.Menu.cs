@@ -100,6 +100,10 @@ namespace Lorbetor.Host
 			LayOutChallengePopup(challenges.Find("ChallengePopup"));
 			Transform repairs = Scenes.Place(challenges.Find("LorbetorRepairUI/Scroll"), middle, new Vector2(0, 40), new Vector2(900, 480));
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
+			Scenes.Place(challenges.Find("LorbetorRepairUI/Title"), new Vector2(0.5f, 1), new Vector2(0, -50), new Vector2(900, 60));
+			Transform repairItem = challenges.Find("LorbetorRepairUI/PoolRoot/RepairSelectItem");
+			Scenes.Line(repairItem, topLeft, new Vector2(250, -22), new Vector2(0, -48), new Vector2(480, 40), "Title", "Description");
+			LayOutCompletion(Scenes.Place(repairItem.Find("ObjectiveCompletion"), new Vector2(1, 0.5f), new Vector2(-180, 0), new Vector2(360, 36)));
 
 			LayOutPause(Scenes.Fill(canvas.Find("PauseMenu")));
 

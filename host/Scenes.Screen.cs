@@ -159,8 +159,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// Where the challenge HUD's controls sit in its panels: the objectives' toggle at the top, the Done buttons along the
-		/// bottom; the tutorial's toggle at the top, its tips toggles, then previous, skip and next along the bottom.
+		/// Where the challenge HUD's controls sit in its panels: the objectives' toggle at the top, the required and optional
+		/// objectives and the game modes under it, the Done buttons along the bottom; the tutorial's toggle at the top, its step's
+		/// title, count and text under it, its tips toggles, then previous, skip (its label on it) and next along the bottom.
 		/// </summary>
 		static private void LayOutHUD(Transform inScreen)
 		{
@@ -172,6 +173,15 @@ namespace Lorbetor.Host
 				Line(objectives.Find("SecretCounter"), new Vector2(1, 0.5f), new Vector2(-25, 0), Vector2.zero, new Vector2(44, 44), "CollapseButton");
 				Transform outline = Fill(Place(objectives.Find("Complete"), bottom, new Vector2(0, 30), wide).Find("CompleteOutline"));
 				Line(outline, new Vector2(0, 0.5f), new Vector2(85, 0), new Vector2(170, 0), new Vector2(165, 44), "DoneButton", "SecondaryDoneButton");
+				Line(objectives, top, new Vector2(0, -108), new Vector2(0, -26), new Vector2(340, 24), "Required", "Optional", "GameModes");
+				foreach (string list in new[] { "Required", "Optional" })
+				{
+					objectives.Find(list).gameObject.AddComponent<VerticalLayoutGroup>();
+					Fill(Place(objectives.Find(list + "/Item"), top, Vector2.zero, new Vector2(340, 24)).Find("DescriptionText"));
+				}
+				objectives.Find("GameModes").gameObject.AddComponent<HorizontalLayoutGroup>();
+				Transform mode = Place(objectives.Find("GameModes/Item"), top, Vector2.zero, new Vector2(170, 24));
+				Line(mode, new Vector2(0, 0.5f), new Vector2(45, 0), new Vector2(85, 0), new Vector2(80, 24), "TitleText", "CurrentText");
 			}
 			Transform tutorial = inScreen.Find("Tutorial");
 			if (tutorial != null)
@@ -179,6 +189,10 @@ namespace Lorbetor.Host
 				Line(tutorial, top, new Vector2(0, -25), Vector2.zero, wide, "Toggle");
 				Line(tutorial, bottom, new Vector2(-85, 80), new Vector2(170, 0), new Vector2(165, 44), "LiveModeTipsToggle", "EditModeTipsToggle");
 				Line(tutorial, bottom, new Vector2(-115, 25), new Vector2(115, 0), button, "PrevButton", "SkipButton", "NextButton");
+				Line(tutorial, bottom, new Vector2(0, 25), Vector2.zero, button, "SkipButtonText");
+				Place(tutorial.Find("Title"), top, new Vector2(-40, -62), new Vector2(260, 30));
+				Place(tutorial.Find("FillText"), top, new Vector2(135, -62), new Vector2(70, 30));
+				Place(tutorial.Find("Text"), top, new Vector2(0, -105), new Vector2(340, 60));
 			}
 		}
 

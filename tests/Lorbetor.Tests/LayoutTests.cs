@@ -60,8 +60,12 @@ namespace Lorbetor.Tests
 			AssertReachable(Object.FindObjectOfType<ChallengesUI>());
 			// the cards' and the popup's texts each in a place of their own
 			AssertTextsApart(Object.FindObjectOfType<ChallengesUI>());
-			AssertReachable(OpenPopup(FirstDelivery));
-			AssertTextsApart(Object.FindObjectOfType<ChallengePopupUI>());
+			ChallengePopupUI popup = OpenPopup(FirstDelivery);
+			AssertReachable(popup);
+			AssertTextsApart(popup);
+			Click(Field<Button>(popup, "m_BackButton"));
+			Click(Card("Lorbetor Repair").GetComponentInChildren<Button>());
+			AssertTextsApart(Object.FindObjectOfType<LorbetorRepairPopUpUI>());
 		}
 
 		[Fact]
@@ -89,6 +93,8 @@ namespace Lorbetor.Tests
 			DesktopUI ui = PlayerManager.desktopPlayer.UI;
 			GameRun.StepUntil(() => Field<GameObject>(ui.tutorialUI, "m_Holder").activeSelf, 60);
 			AssertReachable(ui);
+			// the tutorial step's and the objectives' texts each in a place of their own
+			AssertTextsApart(ui);
 			Click(Field<Button>(ui.tutorialUI, "m_SkipButton"));
 			GameRun.StepUntil(() => Session() is ChallengeSession);
 			AssertReachable(ui);
