@@ -324,6 +324,10 @@ namespace Lorbetor.Host
 			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(-200, -130), new Vector2(200, 0), new Vector2(180, 60), themes);
 			foreach (string theme in themes)
 				panel.transform.Find(theme).gameObject.AddComponent<Image>().raycastTarget = false;
+			// the question at the top, the theme's name over its box and the message under it, the helper text where a box would be, each button's label on it
+			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(0, -40), new Vector2(0, -35), new Vector2(600, 34), "TopText", "PaintThemeTitle");
+			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(0, -130), new Vector2(0, -55), new Vector2(600, 40), "HelperText", "PaintMessageText");
+			Line(panel.transform, new Vector2(0.5f, 0), new Vector2(0, 50), new Vector2(200, 0), new Vector2(180, 60), "RedButtonText", "GreenButtonText");
 			return panel;
 		}
 

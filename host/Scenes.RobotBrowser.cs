@@ -62,8 +62,9 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the chosen
 		/// order's label after them, the pages of robot files below them (each file's delete and unsubscribe buttons at its right
-		/// end), the page buttons under them; on the right the name and description fields, two rows of buttons and the preview;
-		/// the workshop panel in the middle.
+		/// end), the page buttons and the robots' folder under them; on the right the name and description fields, two rows of
+		/// buttons, the selected robot's metadata (name, creator, part count, tags, description down it) and the preview; the
+		/// workshop panel in the middle.
 		/// </summary>
 		static private void LayOutRobotBrowser(Transform inBrowser)
 		{
@@ -80,10 +81,14 @@ namespace Lorbetor.Host
 			Line(pages, new Vector2(0, 0), new Vector2(45, 20), Vector2.zero, new Vector2(80, 36), "Prev");
 			Line(pages, new Vector2(1, 0), new Vector2(-45, 20), Vector2.zero, new Vector2(80, 36), "Next");
 			Line(pages, new Vector2(0.5f, 0), new Vector2(0, 20), Vector2.zero, new Vector2(100, 36), "PageText");
+			Place(inBrowser.Find("DirectoryLabel"), Vector2.zero, new Vector2(260, 35), new Vector2(500, 30));
 			Line(inBrowser, topRight, new Vector2(-290, -30), new Vector2(0, -50), new Vector2(560, 44), "Name", "Description");
 			Line(inBrowser, topRight, new Vector2(-535, -140), new Vector2(98, 0), button, "Save", "Load", "Overwrite", "Clear", "Directory", "Upload");
 			Line(inBrowser, topRight, new Vector2(-535, -190), new Vector2(98, 0), button, "Unsubscribe", "Workshop", "Package", "Prebuilt", "LorbetorRepair");
-			Line(inBrowser, new Vector2(1, 0), new Vector2(-290, 200), Vector2.zero, new Vector2(300, 300), "Preview", "Metadata");
+			Place(inBrowser.Find("Preview"), new Vector2(1, 0), new Vector2(-160, 200), new Vector2(300, 300));
+			Transform metadata = Place(inBrowser.Find("Metadata"), new Vector2(1, 0), new Vector2(-450, 200), new Vector2(260, 300));
+			Line(metadata, new Vector2(0.5f, 1), new Vector2(0, -20), new Vector2(0, -30), new Vector2(260, 28), "Name", "Creator", "PartCount", "Tags");
+			Place(metadata.Find("Description"), new Vector2(0.5f, 1), new Vector2(0, -170), new Vector2(260, 80));
 			Transform workshop = Place(inBrowser.Find("WorkshopPanel"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640, 400));
 			Line(workshop, new Vector2(0.5f, 0), new Vector2(-240, 50), new Vector2(120, 0), new Vector2(110, 50), "Close", "Retry", "Cancel", "Open", "Upload");
 		}

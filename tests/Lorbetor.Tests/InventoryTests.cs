@@ -195,11 +195,13 @@ namespace Lorbetor.Tests
 			Assert.Equal(Color.red, copy.definition.colorSlots[1].Color);
 			Assert.NotEqual(theme.themeGuid, copy.themeGuid);
 
-			// the delete question shows no theme box, neither the single theme's nor the overwrite question's old and new ones
+			// the delete question shows no theme box, neither the single theme's nor the overwrite question's old and new ones;
+			// its question, helper text and button label each in a place of their own
 			Press(themes, "DeleteTheme");
 			StandIn.Step(20);
 			PaintThemeConfirmationPanel question = ConfirmPanelGetter.currentPaintThemePanel;
 			Assert.Empty(question.GetComponentsInChildren<PaintThemeItem>());
+			LayoutTests.AssertTextsApart(question);
 			Press(question.transform, "RedConfirm");
 			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
 			Assert.Same(theme, Assert.Single(paint.userPaintThemes));

@@ -148,6 +148,8 @@ namespace Lorbetor.Tests
 			browser = BuildRun.OpenRobotBrowser();
 			BuildRun.Select(browser, "Rover");
 			Assert.False(BuildRun.Find<Button>(browser, "Save").gameObject.activeSelf);
+			// the selected robot's name, part count and the robots' folder each in a place of their own
+			LayoutTests.AssertTextsApart(browser);
 			BuildRun.Click(browser, "Overwrite");
 			OverwritePopup popup = browser.GetComponentInChildren<OverwritePopup>(true);
 			BuildRun.Click(popup, "Yes", 30);
