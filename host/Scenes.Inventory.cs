@@ -372,7 +372,23 @@ namespace Lorbetor.Host
 			StandIn.Set(tags, "m_ItemTemplate", tag);
 			StandIn.Set(tooltip, "m_TagList", tags);
 			StandIn.Set(tooltip, "m_FilterConfig", Resources.Load<InventoryFilterConfig>("Inventory/FilterConfig"));
+			LayOutTooltip(holder);
 			return tooltip;
+		}
+
+		/// <summary>
+		/// Where the tooltip's texts sit down its holder: the title, the description, the warning, the stats two to a row
+		/// (mass, size, cost, power, cost per unit), then the tags one under another.
+		/// </summary>
+		static private void LayOutTooltip(RectTransform inHolder)
+		{
+			Vector2 top = new Vector2(0.5f, 1);
+			inHolder.sizeDelta = new Vector2(320, 280);
+			Line(inHolder, top, new Vector2(0, -20), new Vector2(0, -35), new Vector2(300, 34), "Title", "Description", "Warning");
+			Fill(inHolder.Find("Warning/Text"));
+			Grid(Place(inHolder.Find("Stats"), top, new Vector2(0, -150), new Vector2(300, 80)), new Vector2(148, 24), 4);
+			Place(inHolder.Find("Tags"), top, new Vector2(0, -215), new Vector2(300, 40));
+			((RectTransform) inHolder.Find("Tags/Tag")).sizeDelta = new Vector2(300, 24);
 		}
 
 		static private BadgeNodeManager BuildBadgeNodeManager(Transform parent)

@@ -130,7 +130,12 @@ namespace Lorbetor.Host
 			if (screen.Find("ControlsPanel") != null)
 				LayOutControls(screen.Find("ControlsPanel"), screen.Find("TransmitterBar"));
 			LayOutHUD(screen);
-			((RectTransform) screen.Find("ContextMenu/Item")).sizeDelta = new Vector2(260, 36);
+			// a right-click menu item: its action, its shortcut and its submenu arrow along it
+			Transform item = screen.Find("ContextMenu/Item");
+			((RectTransform) item).sizeDelta = new Vector2(260, 36);
+			Place(item.Find("Action"), new Vector2(0, 0.5f), new Vector2(90, 0), new Vector2(170, 36));
+			Place(item.Find("Shortcut"), new Vector2(0, 0.5f), new Vector2(210, 0), new Vector2(60, 36));
+			Place(item.Find("Arrow"), new Vector2(0, 0.5f), new Vector2(250, 0), new Vector2(16, 16));
 		}
 
 		/// <summary>

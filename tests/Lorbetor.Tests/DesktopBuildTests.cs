@@ -249,6 +249,8 @@ namespace Lorbetor.Tests
 			Assert.True(beam.isSelected);
 			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).interactable);
 			Assert.Equal("Copy", ChallengeRun.Field<TMPro.TMP_Text>(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).GetComponent<ContextHotkeyMenuItem>(), "m_ActionText").text);
+			// each item's action and shortcut side by side
+			LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI.transform.Find("ContextMenu"));
 			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear).interactable);
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
 			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));

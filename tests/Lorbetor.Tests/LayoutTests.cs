@@ -129,8 +129,10 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => tooltip.isOpen, 120);
 			StandIn.Step(30);
 
-			// the tooltip's title lies over the button: a drag from there still takes the part, and the tooltip stays open meanwhile
-			Vector2 over = BuildRun.ScreenPoint(tooltip.transform.Find("Holder/Title"));
+			// the tooltip's corner lies over the button: a drag from there still takes the part, and the tooltip stays open meanwhile;
+			// the tooltip's texts each in a place of their own
+			AssertTextsApart(tooltip);
+			Vector2 over = BuildRun.ScreenPoint(tooltip.transform.Find("Holder"), Vector2.zero);
 			Assert.True(((RectTransform) button.transform).rect.Contains(over - BuildRun.ScreenPoint(button)));
 			Assert.True(tooltip.isOpen);
 			DesktopCamera view = PlayerManager.desktopPlayer.cameraController;
