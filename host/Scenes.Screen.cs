@@ -120,6 +120,15 @@ namespace Lorbetor.Host
 
 			Transform modes = screen.Find("CameraMode");
 			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
+			// the camera focus's RoBit buttons one under another, each its number beside its name
+			Transform focus = Place(screen.Find("CameraFocus/Buttons"), new Vector2(0.5f, 1), new Vector2(0, -18), new Vector2(100, 36));
+			if (focus != null)
+			{
+				focus.gameObject.AddComponent<VerticalLayoutGroup>();
+				Transform button = Place(focus.Find("Button"), new Vector2(0.5f, 1), Vector2.zero, new Vector2(100, 36));
+				Place(button.Find("CamNum"), left, new Vector2(12, 0), new Vector2(24, 30));
+				Place(button.Find("Text"), left, new Vector2(62, 0), new Vector2(76, 30));
+			}
 			// the results are drawn over the whole screen and its HUD, the pause menu over them, the confirm panels over it
 			if (inUI.resultsUI != null)
 				LayOutResults(inUI.resultsUI.transform);

@@ -79,6 +79,12 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.True(cam.focalPoint == second.transform.position);
 			Assert.True(cam.transform.position + cam.transform.forward * Vector3.Distance(cam.transform.position, cam.focalPoint) == cam.focalPoint);
+
+			// the buttons lie one under another, each its number beside its name: the first takes its own click back
+			LayoutTests.AssertTextsApart(player.UI.transform.Find("CameraFocus"));
+			ChallengeRun.Click(buttons[0]);
+			StandIn.Step();
+			Assert.True(cam.focalPoint == robot.roBits[0].transform.position);
 		}
 	}
 }
