@@ -233,6 +233,12 @@ namespace Lorbetor.Host
 				if (popup != null)
 					popup.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 			Place(robotInfo.Find("TagWindow"), new Vector2(0.5f, 1), new Vector2(0, 300), new Vector2(700, 400));
+			// the tag window's categories and tags one under another
+			Transform tags = Fill(robotInfo.Find("TagWindow/Tags"));
+			tags.gameObject.AddComponent<VerticalLayoutGroup>();
+			foreach (string piece in new[] { "Category", "Tag" })
+				((RectTransform) tags.Find(piece)).sizeDelta = new Vector2(680, 30);
+			Fill(tags.Find("Tag/Label"));
 			save.Find("OverwritePopup").SetParent(inResults, false);
 			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
 		}

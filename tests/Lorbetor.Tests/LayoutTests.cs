@@ -106,7 +106,10 @@ namespace Lorbetor.Tests
 			AssertReachable(ui);
 			ShowResults();
 			AssertReachable(ui.resultsUI);
-			// the objectives', game modes' and score meter's texts each in a place of their own
+			// the objectives', game modes' and score meter's texts each in a place of their own, and the tag window's categories and tags
+			AssertTextsApart(ui.resultsUI);
+			Click(BuildRun.Find<Button>(ui.resultsUI, "ChangeTagsButton"));
+			Assert.True(ui.resultsUI.transform.Find("RobotInfo/TagWindow").gameObject.activeSelf);
 			AssertTextsApart(ui.resultsUI);
 		}
 
