@@ -58,7 +58,8 @@ namespace Lorbetor.Host
 						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 200, DesktopBarHeight + 80 + 200));
 						break;
 					case "ScriptPreview":
-						Corner(rect, new Vector2(0, 0.5f), new Vector2(DesktopPanelWidth + 80, 0));
+						rect.sizeDelta = new Vector2(400, 400);
+						Corner(rect, new Vector2(0, 0.5f), new Vector2(DesktopPanelWidth + 220, -100));
 						break;
 					case "LiveInputs":
 						Anchor(rect, new Vector2(1, 0), Vector2.one, new Vector2(-320, DesktopBarHeight + 100), new Vector2(-20, -DesktopBarHeight - 270));

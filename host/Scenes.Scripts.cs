@@ -130,6 +130,7 @@ namespace Lorbetor.Host
 			Line(portRows, new Vector2(0.5f, 1), new Vector2(0, -24), new Vector2(0, -48), new Vector2(360, 44), "Port0", "Port1", "Port2", "Port3");
 			Line(portRows, Vector2.zero, new Vector2(40, 18), Vector2.zero, new Vector2(70, 30), "PrevPage");
 			Line(portRows, new Vector2(1, 0), new Vector2(-40, 18), Vector2.zero, new Vector2(70, 30), "NextPage");
+			Line(portRows, new Vector2(0.5f, 0), new Vector2(0, 18), Vector2.zero, new Vector2(100, 30), "Page");
 			return control;
 		}
 
@@ -150,6 +151,12 @@ namespace Lorbetor.Host
 			StandIn.Set(field, "m_Tooltips", new Tooltip[] { go.AddComponent<Tooltip>() });
 			StandIn.Set(field, "m_ControllableCover", UI<RectTransform>(go.transform, "ControllableCover"));
 			Line(go.transform, new Vector2(1, 0.5f), new Vector2(-120, 0), new Vector2(90, 0), new Vector2(86, 40), "Assign", "Clear");
+			// "Port" and its number at the left, the linked part's name after them; once linked, the number's cover over them
+			Vector2 left = new Vector2(0, 0.5f);
+			Line(go.transform, left, new Vector2(28, 0), new Vector2(42, 0), new Vector2(44, 40), "PortLabel", "PortNumber");
+			Place(numberCover, left, new Vector2(49, 0), new Vector2(90, 40)).SetAsLastSibling();
+			Fill(numberCover.Find("Number"));
+			Line(go.transform, left, new Vector2(145, 0), Vector2.zero, new Vector2(100, 40), "Controllable", "ControllableCover");
 			StandIn.Set(field, "m_PortLocKey", new LocalizedString("scripts/port"));
 			StandIn.Set(field, "m_MissingRefKey", new LocalizedString("scripts/missing_part"));
 			StandIn.Set(field, "m_TooltipTitle", new LocalizedString("scripts/port_title"));
@@ -164,6 +171,10 @@ namespace Lorbetor.Host
 			StandIn.Set(preview, "m_Panel", panel);
 			StandIn.Set(preview, "m_FileNameText", UI<TextMeshProUGUI>(panel.transform, "FileName"));
 			StandIn.Set(preview, "m_ContentsText", UI<TextMeshProUGUI>(panel.transform, "Contents"));
+			// the file's name at the panel's top, its contents under it
+			Fill(panel.transform);
+			Place(panel.transform.Find("FileName"), new Vector2(0.5f, 1), new Vector2(0, -20), new Vector2(380, 30));
+			Place(panel.transform.Find("Contents"), new Vector2(0.5f, 1), new Vector2(0, -220), new Vector2(380, 350));
 			return preview;
 		}
 

@@ -57,6 +57,8 @@ while not lorbetor.is_quitting():
 				Assert.Equal(Path.GetFullPath(drive), Path.GetFullPath(ScriptRig.ScriptPath(micro)));
 				ScriptRig.AssignPort(hub, 0, motor);
 				ScriptRig.AssignPort(hub, 1, sensor);
+				// each port's label, number and linked part, the ports' page and the script preview's name and code each in a place of their own
+				LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI);
 				ScriptRig.SetLive(true);
 				ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("up 9.8") && axle.targetAngularVelocity.x != 0);
