@@ -95,8 +95,8 @@ namespace Lorbetor.Host
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(scroll.Find("Viewport")).Find("Content")), new Vector2(380, 150), 12);
 			Popup(challenges.Find("ChallengePopup"));
 			Popup(challenges.Find("LorbetorRepairUI"));
-			Card(challenges.Find("PoolRoot/ChallengeSelectItem"));
-			Card(challenges.Find("PoolRoot/LorbetorRepairGroup"));
+			LayOutCard(challenges.Find("PoolRoot/ChallengeSelectItem"));
+			LayOutCard(challenges.Find("PoolRoot/LorbetorRepairGroup"));
 			LayOutChallengePopup(challenges.Find("ChallengePopup"));
 			Transform repairs = Scenes.Place(challenges.Find("LorbetorRepairUI/Scroll"), middle, new Vector2(0, 40), new Vector2(900, 480));
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
@@ -127,7 +127,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>A challenge card's texts, each in a place of its own: its title at the top, its description under it, its completion along the bottom.</summary>
-		static private void Card(Transform inCard)
+		static private void LayOutCard(Transform inCard)
 		{
 			Vector2 top = new Vector2(0.5f, 1);
 			Scenes.Line(inCard, top, new Vector2(0, -22), new Vector2(0, -48), new Vector2(360, 40), "Title", "Description");

@@ -143,9 +143,9 @@ namespace Lorbetor.Host
 			// a right-click menu item: its action, its shortcut and its submenu arrow along it
 			Transform item = screen.Find("ContextMenu/Item");
 			((RectTransform) item).sizeDelta = new Vector2(260, 36);
-			Place(item.Find("Action"), new Vector2(0, 0.5f), new Vector2(90, 0), new Vector2(170, 36));
-			Place(item.Find("Shortcut"), new Vector2(0, 0.5f), new Vector2(210, 0), new Vector2(60, 36));
-			Place(item.Find("Arrow"), new Vector2(0, 0.5f), new Vector2(250, 0), new Vector2(16, 16));
+			Place(item.Find("Action"), left, new Vector2(90, 0), new Vector2(170, 36));
+			Place(item.Find("Shortcut"), left, new Vector2(210, 0), new Vector2(60, 36));
+			Place(item.Find("Arrow"), left, new Vector2(250, 0), new Vector2(16, 16));
 		}
 
 		/// <summary>

@@ -40,11 +40,12 @@ namespace Lorbetor.Tests
 		static internal void AssertTextsApart(Component inRoot)
 		{
 			List<TMPro.TMP_Text> texts = inRoot.GetComponentsInChildren<TMPro.TMP_Text>().Where((t) => !string.IsNullOrWhiteSpace(t.text)).ToList();
+			List<Vector2> middles = texts.Select((t) => BuildRun.ScreenPoint(t)).ToList();
 			List<string> stacked = new List<string>();
 			for (int i = 0; i < texts.Count; i++)
 				for (int j = i + 1; j < texts.Count; j++)
 					if (!texts[i].transform.IsChildOf(texts[j].transform) && !texts[j].transform.IsChildOf(texts[i].transform)
-						&& (BuildRun.ScreenPoint(texts[i]) - BuildRun.ScreenPoint(texts[j])).magnitude < 12)
+						&& (middles[i] - middles[j]).magnitude < 12)
 						stacked.Add(Path(texts[i].transform) + " on " + Path(texts[j].transform));
 			Assert.True(stacked.Count == 0, string.Join("\n", stacked));
 		}
