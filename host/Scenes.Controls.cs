@@ -285,12 +285,23 @@ namespace Lorbetor.Host
 			Transform signals = Place(transmitter.Find("Signals"), topLeft, new Vector2(370, -180), new Vector2(180, 360));
 			Place(signals.Find("Parts"), top, new Vector2(0, -90), new Vector2(180, 180));
 			Place(signals.Find("SignalList"), bottom, new Vector2(0, 90), new Vector2(180, 180));
+			// a part's and a signal's selection behind its row, a part's signal bar along its right edge and its signal's icon beside it, a signal's icon at its right
+			Transform part = signals.Find("Parts/Part");
+			Fill(part.Find("Selected")).SetAsFirstSibling();
+			Anchor((RectTransform) part.Find("SignalBar"), new Vector2(1, 0), Vector2.one, new Vector2(-4, 0), Vector2.zero);
+			Place(part.Find("SignalIconBackground"), new Vector2(1, 0.5f), new Vector2(-19, 0), new Vector2(30, 30));
+			Fill(part.Find("SignalIconBackground/SignalIcon"));
+			Transform signal = signals.Find("SignalList/Signal");
+			Fill(signal.Find("Selected")).SetAsFirstSibling();
+			Fill(signal.Find("Name"));
+			Place(signal.Find("Icon"), new Vector2(1, 0.5f), new Vector2(-15, 0), new Vector2(30, 30));
 			Transform properties = Place(transmitter.Find("ActionProperties"), topLeft, new Vector2(510, -180), new Vector2(100, 360));
 			Place(properties.Find("Delete"), bottom, new Vector2(0, 25), new Vector2(90, 40));
 			Place(properties.Find("Controls"), top, new Vector2(0, -150), new Vector2(100, 300)).gameObject.AddComponent<VerticalLayoutGroup>();
 			Transform key = Place(properties.Find("Pool/Input"), top, Vector2.zero, new Vector2(100, 40));
 			Line(key, top, new Vector2(0, -10), new Vector2(0, -20), new Vector2(100, 20), "Label", "Key");
 			Fill(key.Find("Picker"));
+			Line(properties.Find("Pool/Field"), top, new Vector2(0, -10), new Vector2(0, -20), new Vector2(100, 20), "Label", "Input");
 
 			Line(inBar, left, new Vector2(200, 0), Vector2.zero, new Vector2(380, 70), "Left");
 			Line(inBar, new Vector2(0.5f, 0.5f), Vector2.zero, Vector2.zero, new Vector2(500, 70), "Center");

@@ -27,9 +27,9 @@ namespace Lorbetor.Host
 			GameObject bar = inUI.bottomBar.gameObject;
 			StandIn.Set(bar.AddComponent<CanvasGroupInteractableAlpha>(), "m_CanvasGroup", bar.GetComponent<CanvasGroup>() ?? bar.AddComponent<CanvasGroup>());
 			HotKeyLabelWithImage undoKey = UI<HotKeyLabelWithImage>(bar.transform, "UndoKey");
-			StandIn.Set(undoKey, "m_TextTMP", UI<TextMeshProUGUI>(undoKey.transform, "Key"));
 			StandIn.Set(undoKey, "m_singleKeyImage", UI<Image>(undoKey.transform, "SingleKey"));
 			StandIn.Set(undoKey, "m_wideKeyImage", UI<Image>(undoKey.transform, "WideKey"));
+			StandIn.Set(undoKey, "m_TextTMP", UI<TextMeshProUGUI>(undoKey.transform, "Key"));
 			StandIn.Set(undoKey, "m_HotKey", HotKeyCode.Z);
 
 			SetColor live = Tint(screen, "LiveTint");

@@ -255,7 +255,7 @@ namespace Lorbetor.Host
 			return list;
 		}
 
-		/// <summary>A theme's item: toggle, name and its five colours.</summary>
+		/// <summary>A theme's item: toggle, name over its left half and its five colours in a row across its right half.</summary>
 		static private PaintThemeItem ThemeItem(Transform parent, string name)
 		{
 			PaintThemeItem item = UI<PaintThemeItem>(parent, name);
@@ -263,7 +263,11 @@ namespace Lorbetor.Host
 			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
 			Image[] colors = new Image[5];
 			for (int i = 0; i < colors.Length; i++)
+			{
 				colors[i] = UI<Image>(item.transform, "Color" + (i + 1));
+				Anchor(colors[i].rectTransform, new Vector2(0.5f + 0.1f * i, 0.2f), new Vector2(0.6f + 0.1f * i, 0.8f), Vector2.zero, Vector2.zero);
+			}
+			Anchor((RectTransform) item.transform.Find("Name"), Vector2.zero, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero);
 			StandIn.Set(item, "m_ColorImages", colors);
 			return item;
 		}
@@ -366,9 +370,9 @@ namespace Lorbetor.Host
 			InventoryTagList tags = UI<InventoryTagList>(holder, "Tags");
 			StandIn.Set(tags, "m_ParentGroup", tags.gameObject.AddComponent<VerticalLayoutGroup>());
 			InventoryTagItem tag = UI<InventoryTagItem>(tags.transform, "Tag");
-			StandIn.Set(tag, "m_Text", UI<TextMeshProUGUI>(tag.transform, "Text"));
 			StandIn.Set(tag, "m_PrimaryGraphic", tag.gameObject.AddComponent<Image>());
 			StandIn.Set(tag, "m_SecondaryGraphic", UI<Image>(tag.transform, "Border"));
+			StandIn.Set(tag, "m_Text", UI<TextMeshProUGUI>(tag.transform, "Text"));
 			StandIn.Set(tags, "m_ItemTemplate", tag);
 			StandIn.Set(tooltip, "m_TagList", tags);
 			StandIn.Set(tooltip, "m_FilterConfig", Resources.Load<InventoryFilterConfig>("Inventory/FilterConfig"));

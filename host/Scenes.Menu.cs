@@ -71,7 +71,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the main menu's pieces sit on the screen: its buttons down the middle, the platform switch at the top right;
-		/// the challenges screen over a backdrop, its cards in a grid right of the campaigns, its popups in the middle; the options' settings
+		/// the challenges screen over a backdrop, its cards in a grid right of the campaigns (an unlock group's icon left of its title), its popups in the middle; the options' settings
 		/// in columns, the key bindings on the right; the confirm panel in the middle; the credits over a backdrop; the scene list along the bottom.
 		/// </summary>
 		static public void LayOut(RectTransform canvas)
@@ -97,6 +97,9 @@ namespace Lorbetor.Host
 			Popup(challenges.Find("LorbetorRepairUI"));
 			LayOutCard(challenges.Find("PoolRoot/ChallengeSelectItem"));
 			LayOutCard(challenges.Find("PoolRoot/LorbetorRepairGroup"));
+			Transform unlock = challenges.Find("PoolRoot/UnlockGroup");
+			Scenes.Place(unlock.Find("Icon"), new Vector2(0, 0.5f), new Vector2(40, 0), new Vector2(64, 64));
+			Scenes.Place(unlock.Find("Title"), new Vector2(0, 0.5f), new Vector2(220, 0), new Vector2(280, 64));
 			LayOutChallengePopup(challenges.Find("ChallengePopup"));
 			Transform repairs = Scenes.Place(challenges.Find("LorbetorRepairUI/Scroll"), middle, new Vector2(0, 40), new Vector2(900, 480));
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
@@ -442,8 +445,8 @@ namespace Lorbetor.Host
 			StandIn.Set(pause, "m_CanvasGroup", holder.gameObject.AddComponent<CanvasGroup>());
 			StandIn.Set(pause, "m_PausePlayspace", false);
 			Transform pauseButtons = WirePause(pause, false);
-			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
 			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(pauseButtons, "ReturnToButton"));
+			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(pauseButtons, "ReturnToText"));
 			return go.Find("ConfirmPanel").GetComponent<ConfirmPanel>();
 		}
 

@@ -375,8 +375,8 @@ namespace Lorbetor.Host
 			RectTransform holder = UI<RectTransform>(pause.gameObject.transform, "Holder");
 			StandIn.Set(pause, "m_Holder", holder.gameObject);
 			StandIn.Set(pause, "m_CanvasGroup", pause.gameObject.AddComponent<CanvasGroup>());
-			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(holder, "ReturnTo"));
 			StandIn.Set(pause, "m_ReturnToButton", UI<Button>(holder, "ReturnToButton"));
+			StandIn.Set(pause, "m_ReturnToText", UI<TextMeshProUGUI>(holder, "ReturnTo"));
 			return pause;
 		}
 

@@ -117,6 +117,9 @@ namespace Lorbetor.Host
 			StandIn.Set(outItem, "m_Toggle", outItem.gameObject.AddComponent<Toggle>());
 			StandIn.Set(outItem, "m_Icon", UI<Image>(outItem.transform, "Icon"));
 			StandIn.Set(outItem, "m_Text", UI<TextMeshProUGUI>(outItem.transform, "Name"));
+			// its icon at its left, its name after it
+			Place(outItem.transform.Find("Icon"), new Vector2(0, 0.5f), new Vector2(15, 0), new Vector2(30, 30));
+			Place(outItem.transform.Find("Name"), new Vector2(0, 0.5f), new Vector2(90, 0), new Vector2(120, 30));
 			StandIn.Set(list, "m_ItemTemplate", outItem);
 			return list;
 		}

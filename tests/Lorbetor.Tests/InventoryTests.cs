@@ -179,6 +179,8 @@ namespace Lorbetor.Tests
 			Press(themes, "NewTheme");
 			PaintTheme theme = Assert.Single(paint.userPaintThemes);
 			Assert.Equal("New Theme", theme.themeName);
+			// each theme's row shows its name beside its colours
+			LayoutTests.AssertTextsApart(themes);
 
 			Press(themes, "EditThemeName");
 			Edit(Field(themes, "Name"), "Racing");

@@ -36,17 +36,29 @@ namespace Lorbetor.Tests
 			Assert.True(missed.Count == 0, string.Join("\n", missed));
 		}
 
-		/// <summary>No two shown texts under the root (neither inside the other) are drawn on one spot: their middles lie apart.</summary>
+		/// <summary>
+		/// No two shown texts under the root (neither inside the other) are drawn on one spot: their middles lie apart; nor is a
+		/// text drawn under a later sibling's shown image on its spot.
+		/// </summary>
 		static internal void AssertTextsApart(Component inRoot)
 		{
 			List<TMPro.TMP_Text> texts = inRoot.GetComponentsInChildren<TMPro.TMP_Text>().Where((t) => !string.IsNullOrWhiteSpace(t.text)).ToList();
 			List<Vector2> middles = texts.Select((t) => BuildRun.ScreenPoint(t)).ToList();
 			List<string> stacked = new List<string>();
 			for (int i = 0; i < texts.Count; i++)
+			{
 				for (int j = i + 1; j < texts.Count; j++)
 					if (!texts[i].transform.IsChildOf(texts[j].transform) && !texts[j].transform.IsChildOf(texts[i].transform)
 						&& (middles[i] - middles[j]).magnitude < 12)
 						stacked.Add(Path(texts[i].transform) + " on " + Path(texts[j].transform));
+				Transform parent = texts[i].transform.parent;
+				for (int k = texts[i].transform.GetSiblingIndex() + 1; k < parent.childCount; k++)
+				{
+					Graphic over = parent.GetChild(k).GetComponent<Graphic>();
+					if (over != null && !(over is TMPro.TMP_Text) && over.isActiveAndEnabled && over.color.a > 0 && (BuildRun.ScreenPoint(over) - middles[i]).magnitude < 12)
+						stacked.Add(Path(texts[i].transform) + " under " + over.name);
+				}
+			}
 			Assert.True(stacked.Count == 0, string.Join("\n", stacked));
 		}
 
@@ -101,6 +113,7 @@ namespace Lorbetor.Tests
 			AssertReachable(ui);
 			Press(KeyCode.Escape);
 			AssertReachable(ui.pauseUI);
+			AssertTextsApart(ui.pauseUI);
 			Press(KeyCode.Escape);
 			GoLive();
 			Enter("Goal", "Package");
