@@ -134,6 +134,9 @@ namespace Lorbetor.Host
 			StandIn.Set(item, "m_ColorBar", UI<Image>(item.transform, "ColorBar"));
 			StandIn.Set(item, "m_HotKeyLabel", Label(item.transform, "HotKey"));
 			StandIn.Set(item, "m_Tooltip", item.gameObject.AddComponent<Tooltip>());
+			// its icon at its left, its colour along its bottom
+			Place(item.transform.Find("Icon"), new Vector2(0, 0.5f), new Vector2(22, 0), new Vector2(36, 36));
+			Anchor((RectTransform) item.transform.Find("ColorBar"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 6));
 			return item;
 		}
 

@@ -385,8 +385,10 @@ namespace Lorbetor.Tests
 			Part bubbles = Weld(body, 0, "BubbleMachine", 0, "bubble");
 			TransmitterAction light = LiveRig.Bind(KeyCode.L, 3, led);
 			TransmitterAction blow = LiveRig.Bind(KeyCode.B, 3, bubbles);
-			// each key picker shows its title beside its key, in the slots and in the action's properties
+			// each key picker shows its title beside its key, in the slots and in the action's properties; each transmitter its icon above its colour bar
 			LayoutTests.AssertTextsApart(screen.controlsUI.transform.parent);
+			foreach (TransmitterItem item in screen.GetComponentsInChildren<TransmitterItem>())
+				Assert.NotEqual(BuildRun.ScreenPoint(item.transform.Find("Icon")), BuildRun.ScreenPoint(item.transform.Find("ColorBar")));
 
 			LiveRig.PickKey(1, KeyCode.L);
 			Assert.Equal((int) KeyCode.B, blow.inputCode.Value);
