@@ -115,7 +115,7 @@ namespace Lorbetor.Host
 			return panel;
 		}
 
-		/// <summary>The sort menu: one toggle per order, each showing its label as the chosen one (at first the browser's own order, newest first).</summary>
+		/// <summary>The sort menu: one toggle per order, labelled in the player's language, each showing its label as the chosen one (at first the browser's own order, newest first).</summary>
 		static private void BuildSortOptions(GameObject inParent)
 		{
 			GameObject menu = BrowserObject(inParent, "Sort");
@@ -124,7 +124,7 @@ namespace Lorbetor.Host
 			{
 				SaveLoadSort option = BrowserChild<SaveLoadSort>(menu, method.ToString());
 				TextMeshProUGUI label = BrowserChild<TextMeshProUGUI>(option.gameObject, "Label");
-				label.text = method.ToString();
+				label.gameObject.AddComponent<I2.Loc.Localize>().Term = "ui_build/sort_" + method;
 				if (method == default(FileBrowser.SortMethod))
 					selected.text = label.text;
 				StandIn.Set(option, "m_selectionText", label);

@@ -118,14 +118,14 @@ namespace Lorbetor.Tests
 			BuildRun.Click(browser, "Clear");
 			files.Reload();
 
-			// newest first, then by name either way; the sort menu's label names the order, clear of the orders' buttons
+			// newest first, then by name either way; the sort menu's label names the order in words, clear of the orders' buttons
 			TMPro.TMP_Text order = BuildRun.Find<TMPro.TMP_Text>(browser, "Selected");
-			Assert.Equal("DateModifiedNewest", order.text);
+			Assert.Equal("Newest", order.text);
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaIncreasing"));
 			StandIn.Step(2);
 			Assert.Equal(new[] { "Rover", "Ant" }, files.items.Select((i) => i.fileName));
-			Assert.Equal("AplhaIncreasing", order.text);
+			Assert.Equal("Z to A", order.text);
 			Assert.DoesNotContain(order.transform.parent.GetComponentsInChildren<Toggle>(), (t) =>
 			{
 				Rect option = ((RectTransform) t.transform).rect;
