@@ -36,28 +36,56 @@ namespace Lorbetor.Tests
 			Assert.True(missed.Count == 0, string.Join("\n", missed));
 		}
 
+		/// <summary>A rect's box on the screen, cut to the views of the scroll rects that hold it.</summary>
+		static internal Rect ScreenBox(Component inRect)
+		{
+			Rect box = Unclipped(inRect);
+			foreach (ScrollRect scroll in inRect.GetComponentsInParent<ScrollRect>())
+			{
+				Rect view = Unclipped(scroll.viewport != null ? (Component) scroll.viewport : scroll);
+				box = Box(Mathf.Max(box.xMin, view.xMin), Mathf.Max(box.yMin, view.yMin), Mathf.Min(box.xMax, view.xMax), Mathf.Min(box.yMax, view.yMax));
+			}
+			return box;
+		}
+
+		static private Rect Unclipped(Component inRect)
+		{
+			Rect rect = ((RectTransform) inRect.transform).rect;
+			Vector2 min = BuildRun.ScreenPoint(inRect, rect.min), max = BuildRun.ScreenPoint(inRect, rect.max);
+			return Box(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y), Mathf.Max(min.x, max.x), Mathf.Max(min.y, max.y));
+		}
+
+		static private Rect Box(float inXMin, float inYMin, float inXMax, float inYMax)
+		{
+			return new Rect(inXMin, inYMin, Mathf.Max(0, inXMax - inXMin), Mathf.Max(0, inYMax - inYMin));
+		}
+
+		static private bool Meet(Rect inA, Rect inB)
+		{
+			return Mathf.Min(inA.xMax, inB.xMax) - Mathf.Max(inA.xMin, inB.xMin) > 1 && Mathf.Min(inA.yMax, inB.yMax) - Mathf.Max(inA.yMin, inB.yMin) > 1;
+		}
+
 		/// <summary>
-		/// No two shown texts under the root (neither inside the other) are drawn on one spot: their middles lie apart; nor is a
-		/// text drawn under a later sibling's shown image on its spot.
+		/// Every shown text under the root is seen, its box on the screen; no two (neither inside the other) have boxes that
+		/// meet, and no shown image drawn after a text (later under the root, not inside it) meets its box.
 		/// </summary>
 		static internal void AssertTextsApart(Component inRoot)
 		{
-			List<TMPro.TMP_Text> texts = inRoot.GetComponentsInChildren<TMPro.TMP_Text>().Where((t) => !string.IsNullOrWhiteSpace(t.text)).ToList();
-			List<Vector2> middles = texts.Select((t) => BuildRun.ScreenPoint(t)).ToList();
+			Rect screen = new Rect(0, 0, Screen.width, Screen.height);
+			List<Graphic> drawn = inRoot.GetComponentsInChildren<Graphic>().Where((g) => g.transform is RectTransform && g.isActiveAndEnabled && g.color.a > 0 && (!(g is TMPro.TMP_Text text) || !string.IsNullOrWhiteSpace(text.text))).ToList();
+			List<Rect> boxes = drawn.Select((g) => ScreenBox(g)).ToList();
 			List<string> stacked = new List<string>();
-			for (int i = 0; i < texts.Count; i++)
+			foreach (TMPro.TMP_Text text in inRoot.GetComponentsInChildren<TMPro.TMP_Text>().Where((t) => !string.IsNullOrWhiteSpace(t.text) && t.color.a <= 0))
+				stacked.Add(Path(text.transform) + " is transparent");
+			for (int i = 0; i < drawn.Count; i++)
 			{
-				for (int j = i + 1; j < texts.Count; j++)
-					if (!texts[i].transform.IsChildOf(texts[j].transform) && !texts[j].transform.IsChildOf(texts[i].transform)
-						&& (middles[i] - middles[j]).magnitude < 12)
-						stacked.Add(Path(texts[i].transform) + " on " + Path(texts[j].transform));
-				Transform parent = texts[i].transform.parent;
-				for (int k = texts[i].transform.GetSiblingIndex() + 1; k < parent.childCount; k++)
-				{
-					Graphic over = parent.GetChild(k).GetComponent<Graphic>();
-					if (over != null && !(over is TMPro.TMP_Text) && over.isActiveAndEnabled && over.color.a > 0 && (BuildRun.ScreenPoint(over) - middles[i]).magnitude < 12)
-						stacked.Add(Path(texts[i].transform) + " under " + over.name);
-				}
+				if (!(drawn[i] is TMPro.TMP_Text) || boxes[i].width <= 1 || boxes[i].height <= 1)
+					continue;
+				if (boxes[i].xMin < screen.xMin - 1 || boxes[i].yMin < screen.yMin - 1 || boxes[i].xMax > screen.xMax + 1 || boxes[i].yMax > screen.yMax + 1)
+					stacked.Add(Path(drawn[i].transform) + " off the screen at " + boxes[i]);
+				for (int j = i + 1; j < drawn.Count; j++)
+					if (!drawn[j].transform.IsChildOf(drawn[i].transform) && Meet(boxes[i], boxes[j]))
+						stacked.Add(Path(drawn[i].transform) + (drawn[j] is TMPro.TMP_Text ? " on " : " under ") + Path(drawn[j].transform));
 			}
 			Assert.True(stacked.Count == 0, string.Join("\n", stacked));
 		}
