@@ -78,14 +78,19 @@ namespace Lorbetor.Host
 		static private ContextHotkeyMenu BuildContextMenu(GameObject inParent)
 		{
 			ContextHotkeyMenu menu = UI<ContextHotkeyMenu>(inParent.transform, "ContextMenu");
+			// the items hang down and right of the spot clicked, clear of it
 			RectTransform holder = UI<RectTransform>(menu.transform, "Holder");
-			holder.gameObject.AddComponent<VerticalLayoutGroup>();
+			holder.pivot = new Vector2(0, 1);
+			holder.gameObject.AddComponent<VerticalLayoutGroup>().padding = new RectOffset(4, 4, 4, 4);
 			ContextHotkeyMenuItem item = UI<ContextHotkeyMenuItem>(menu.transform, "Item");
 			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
 			StandIn.Set(item, "m_ActionText", UI<TextMeshProUGUI>(item.transform, "Action"));
 			StandIn.Set(item, "m_HotkeyShortcutText", UI<TextMeshProUGUI>(item.transform, "Shortcut"));
 			StandIn.Set(item, "m_SubMenuArrow", UI<Image>(item.transform, "Arrow").gameObject);
+			// an enabled item's words and shortcut as the texts' own colour, a disabled one's greyed
+			StandIn.Set(item, "m_TextInterativeColor", Color.white);
 			StandIn.Set(item, "m_TextDisabledColor", Color.gray);
+			StandIn.Set(item, "m_ShortcutInterativeColor", new Color(0.8f, 0.8f, 0.8f));
 			StandIn.Set(item, "m_ShortcutDisabledColor", Color.gray);
 			StandIn.Set(menu, "m_Holder", holder);
 			StandIn.Set(menu, "m_ItemTemplate", item);

@@ -249,10 +249,26 @@ namespace Lorbetor.Tests
 			Assert.True(beam.isSelected);
 			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).interactable);
 			Assert.Equal("Copy", ChallengeRun.Field<TMPro.TMP_Text>(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy).GetComponent<ContextHotkeyMenuItem>(), "m_ActionText").text);
-			// each item's action and shortcut side by side
+			// each item's action and shortcut seen side by side
 			LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI.transform.Find("ContextMenu"));
 			Assert.True(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear).interactable);
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
+
+			// a left press in the view outside its items closes it; a right click elsewhere opens the menu there; Escape (the pause
+			// menu's key) closes it as the pause menu opens, and again, the pause menu closes
+			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(-300, 0);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear));
+			BuildRun.RightClick(beam.interactable);
+			BuildRun.RightClick(null);
+			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear));
+			Assert.NotNull(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
+			PlayerRun.Tap(KeyCode.Escape);
+			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
+			Assert.True(PlayerManager.desktopPlayer.UI.pauseUI.gameObject.activeInHierarchy);
+			PlayerRun.Tap(KeyCode.Escape);
+			StandIn.Step(10);
+			BuildRun.RightClick(beam.interactable);
 			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));
 			StandIn.Step(2);
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));

@@ -7,7 +7,7 @@ namespace Lorbetor
 {
     /// <summary>
     /// The build's right-click menu: where a select tool's right click ends, on something or on nothing, it lists the
-    /// actions for it (ContextHotKeyHelper) and runs the one picked.
+    /// actions for it (ContextHotKeyHelper) and runs the one picked; a press outside its items, or Escape, closes it.
     /// </summary>
     public class ContextHotkeyMenu : MonoBehaviour
     {
@@ -35,6 +35,27 @@ namespace Lorbetor
                 .Register(SelectTool.SelectMessage.OnRightClickFinishVoid, () => Open(m_VoidEntries, null));
             m_ItemTemplate.gameObject.SetActive(false);
             m_Holder.gameObject.SetActive(false);
+        }
+
+        /// <summary>
+        /// While open, a press outside its items (of any mouse button: a right click elsewhere opens it anew there) or Escape
+        /// closes it, as the select tool's Escape ends its box.
+        /// </summary>
+        private void Update()
+        {
+            if (!m_Holder.gameObject.activeSelf)
+                return;
+            bool pressed = Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2);
+            if ((pressed && !IsMouseOverItems()) || HotKeyManager.I.GetDown(HotKeyCode.Escape))
+                Close();
+        }
+
+        private bool IsMouseOverItems()
+        {
+            foreach (ContextHotkeyMenuItem item in m_Items)
+                if (RectTransformUtility.RectangleContainsScreenPoint((RectTransform) item.transform, Input.mousePosition))
+                    return true;
+            return false;
         }
 
         private void Open(Entry[] inEntries, ISelectable inClicked)
