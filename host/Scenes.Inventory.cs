@@ -245,37 +245,49 @@ namespace Lorbetor.Host
 			return button;
 		}
 
-		static private ThemeListUI ThemeList(Transform parent, string name)
+		static private ThemeListUI ThemeList(Transform parent, string name, bool deletable = false)
 		{
 			ThemeListUI list = UI<ThemeListUI>(parent, name);
 			list.gameObject.AddComponent<VerticalLayoutGroup>();
-			PaintThemeItem template = ThemeItem(list.transform, "Theme");
+			PaintThemeItem template = ThemeItem(list.transform, "Theme", deletable);
 			((RectTransform) template.transform).sizeDelta = new Vector2(340, 30);
 			StandIn.Set(list, "m_ItemTemplate", template);
 			return list;
 		}
 
-		/// <summary>A theme's item: toggle, name over its left half and its five colours in a row across its right half.</summary>
-		static private PaintThemeItem ThemeItem(Transform parent, string name)
+		/// <summary>
+		/// A theme's item: toggle, name over its left half and its five colours in a row across its right half; a deletable
+		/// one (a saved theme's) ends in its delete button, after its colours.
+		/// </summary>
+		static private PaintThemeItem ThemeItem(Transform parent, string name, bool deletable = false)
 		{
 			PaintThemeItem item = UI<PaintThemeItem>(parent, name);
 			item.gameObject.AddComponent<Toggle>();
 			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
 			Image[] colors = new Image[5];
+			float step = ((deletable ? 0.9f : 1) - 0.5f) / colors.Length;
 			for (int i = 0; i < colors.Length; i++)
 			{
 				colors[i] = UI<Image>(item.transform, "Color" + (i + 1));
-				Anchor(colors[i].rectTransform, new Vector2(0.5f + 0.1f * i, 0.2f), new Vector2(0.6f + 0.1f * i, 0.8f), Vector2.zero, Vector2.zero);
+				Anchor(colors[i].rectTransform, new Vector2(0.5f + step * i, 0.2f), new Vector2(0.5f + step * (i + 1), 0.8f), Vector2.zero, Vector2.zero);
 			}
 			Anchor((RectTransform) item.transform.Find("Name"), Vector2.zero, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero);
 			StandIn.Set(item, "m_ColorImages", colors);
+			if (deletable)
+			{
+				Image icon = UI<Image>(item.transform, "DeleteTheme");
+				Button delete = icon.gameObject.AddComponent<Button>();
+				delete.targetGraphic = icon;
+				Anchor(icon.rectTransform, new Vector2(0.9f, 0), Vector2.one, Vector2.zero, Vector2.zero);
+				StandIn.Set(item, "m_DeleteThemeButton", delete);
+			}
 			return item;
 		}
 
 		static private PaintSavedThemeLibraryUI BuildThemeLibrary(Transform parent)
 		{
 			PaintSavedThemeLibraryUI library = UI<PaintSavedThemeLibraryUI>(parent, "ThemeLibrary");
-			StandIn.Set(library, "m_ThemeListUI", ThemeList(library.transform, "SavedThemes"));
+			StandIn.Set(library, "m_ThemeListUI", ThemeList(library.transform, "SavedThemes", true));
 			StandIn.Set(library, "m_NoSavedThemesText", UI<TextMeshProUGUI>(library.transform, "NoSavedThemes"));
 			StandIn.Set(library, "m_SearchNameField", Field(library.transform, "Search", Keyboard.Mode.Standard));
 			StandIn.Set(library, "m_ClearSearchButton", UI<Button>(library.transform, "ClearSearch"));
@@ -314,8 +326,9 @@ namespace Lorbetor.Host
 			StandIn.Set(panel, "m_PaintThemeDisplay", ThemeItem(main, "Theme"));
 			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteNew", ThemeItem(overwrite, "NewTheme"));
 			StandIn.Set(panel, "m_PaintThemeDisplayOverwriteOld", ThemeItem(overwrite, "OldTheme"));
+			// the question and the theme's name belong to the main content, which the overwrite question hides, the other texts to the panel, which clears them
 			foreach (string text in new[] { "PaintThemeTitle", "PaintMessageText", "TopText", "HelperText", "GreenButtonText", "RedButtonText" })
-				StandIn.Set(panel, "m_" + text, UI<TextMeshProUGUI>(panel.transform, text));
+				StandIn.Set(panel, "m_" + text, UI<TextMeshProUGUI>(text == "TopText" || text == "PaintThemeTitle" ? main : panel.transform, text));
 			StandIn.Set(panel, "m_SaveLabel", new I2.Loc.LocalizedString("paint/save"));
 			StandIn.Set(panel, "m_OverwriteLabel", new I2.Loc.LocalizedString("paint/overwrite"));
 			StandIn.Set(panel, "m_ConfirmLabel", new I2.Loc.LocalizedString("paint/confirm"));
@@ -329,7 +342,7 @@ namespace Lorbetor.Host
 			foreach (string theme in themes)
 				panel.transform.Find(theme).gameObject.AddComponent<Image>().raycastTarget = false;
 			// the question at the top, the theme's name over its box and the message under it, the helper text where a box would be, each button's label on it
-			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(0, -40), new Vector2(0, -35), new Vector2(600, 34), "TopText", "PaintThemeTitle");
+			Line(main, new Vector2(0.5f, 1), new Vector2(0, -40), new Vector2(0, -35), new Vector2(600, 34), "TopText", "PaintThemeTitle");
 			Line(panel.transform, new Vector2(0.5f, 1), new Vector2(0, -130), new Vector2(0, -55), new Vector2(600, 40), "HelperText", "PaintMessageText");
 			Line(panel.transform, new Vector2(0.5f, 0), new Vector2(0, 50), new Vector2(200, 0), new Vector2(180, 60), "RedButtonText", "GreenButtonText");
 			return panel;

@@ -281,6 +281,19 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "NewTheme", "OldTheme" }, shown.Select((t) => t.name));
 			Assert.Equal(new[] { "Racing", "Racing" }, shown.Select((t) => t.FileName));
 			Assert.Equal(new[] { Color.blue, Color.red }, shown.Select((t) => t.transform.Find("Color1").GetComponent<Image>().color));
+			Assert.Equal(new[] { "Racing", "Racing", "Overwrite" }, ShownTexts(question));
+			Press(question.transform, "Cancel");
+			StandIn.Step(20);
+
+			// after a delete question answered no, the save-over question shows only its own texts still
+			Press(themes, "DeleteTheme");
+			StandIn.Step(20);
+			Press(question.transform, "Cancel");
+			StandIn.Step(20);
+			Press(themes, "SaveTheme");
+			StandIn.Step(20);
+			Assert.Equal(new[] { "Racing", "Racing", "Overwrite" }, ShownTexts(question));
+			LayoutTests.AssertTextsApart(question);
 			Press(question.transform, "Cancel");
 
 			LoadSandbox(dataRoot);
@@ -296,6 +309,26 @@ namespace Lorbetor.Tests
 			StandIn.Step();
 			Assert.Equal(Color.red, other.definition.colorSlots[1].Color);
 			Assert.Equal("New Theme", other.themeName);
+
+			// the saved theme's row deletes it from the library, asked first
+			ChallengeRun.Click(themes.Find("LoadTheme").GetComponent<Toggle>());
+			StandIn.Step(5);
+			PaintSavedThemeLibraryUI library = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>();
+			LayoutTests.AssertTextsApart(library);
+			Press(library.GetComponentInChildren<PaintThemeItem>().transform, "DeleteTheme");
+			StandIn.Step(20);
+			question = ConfirmPanelGetter.currentPaintThemePanel;
+			Assert.Equal(new[] { "Delete this saved theme?", "Delete" }, ShownTexts(question));
+			Press(question.transform, "RedConfirm");
+			StandIn.Step(5);
+			Assert.False(System.IO.File.Exists(IOUtil.GetPaintThemePath("Racing")));
+			Assert.Empty(library.GetComponentsInChildren<PaintThemeItem>());
+		}
+
+		/// <summary>The texts that the question shows.</summary>
+		static private string[] ShownTexts(Component inQuestion)
+		{
+			return inQuestion.GetComponentsInChildren<TextMeshProUGUI>().Where((t) => !string.IsNullOrEmpty(t.text)).Select((t) => t.text).ToArray();
 		}
 
 		[Fact]
