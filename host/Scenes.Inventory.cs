@@ -395,7 +395,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the tooltip's texts sit down its holder: the title, the description, the warning, the stats two to a row
-		/// (mass, size, cost, power, cost per unit), then the tags one under another.
+		/// (mass, size, cost, power, cost per unit), each value over its cell, then the tags one under another, each its
+		/// border and text over it.
 		/// </summary>
 		static private void LayOutTooltip(RectTransform inHolder)
 		{
@@ -403,9 +404,15 @@ namespace Lorbetor.Host
 			inHolder.sizeDelta = new Vector2(320, 280);
 			Line(inHolder, top, new Vector2(0, -20), new Vector2(0, -35), new Vector2(300, 34), "Title", "Description", "Warning");
 			Fill(inHolder.Find("Warning/Text"));
-			Grid(Place(inHolder.Find("Stats"), top, new Vector2(0, -150), new Vector2(300, 80)), new Vector2(148, 24), 4);
+			Transform stats = Place(inHolder.Find("Stats"), top, new Vector2(0, -150), new Vector2(300, 80));
+			Grid(stats, new Vector2(148, 24), 4);
+			foreach (Transform stat in stats)
+				Fill(stat.Find("Value"));
 			Place(inHolder.Find("Tags"), top, new Vector2(0, -215), new Vector2(300, 40));
-			((RectTransform) inHolder.Find("Tags/Tag")).sizeDelta = new Vector2(300, 24);
+			Transform tag = inHolder.Find("Tags/Tag");
+			((RectTransform) tag).sizeDelta = new Vector2(300, 24);
+			Fill(tag.Find("Border"));
+			Fill(tag.Find("Text"));
 		}
 
 		static private BadgeNodeManager BuildBadgeNodeManager(Transform parent)
