@@ -34,7 +34,7 @@ namespace Lorbetor.Host
 			string constructs = Path.Combine(robots, "Constructs");
 			Directory.CreateDirectory(constructs);
 			Serializer.WriteFile(Construct(("Block", Vector3.zero, Vector3Int.zero), ("Beam", new Vector3(2, 0, 0), new Vector3Int(3, 1, 1))), Path.Combine(constructs, "Pair." + IOUtil.RobotExt));
-			Serializer.WriteFile(Controlled(Construct(("DCMotor", Vector3.zero, Vector3Int.zero)), TransmitterID.Right1, HandInputCode.Up, 0), Path.Combine(constructs, "Motor." + IOUtil.RobotExt));
+			Serializer.WriteFile(Controlled(Construct(("DCMotor", Vector3.zero, Vector3Int.one)), TransmitterID.Right1, HandInputCode.Up, 0), Path.Combine(constructs, "Motor." + IOUtil.RobotExt));
 		}
 
 		/// <summary>A construct's robot, placed by its first part's first snap zone: the given parts at their positions, resized to the given size (zero if not resizable).</summary>

@@ -128,6 +128,14 @@ namespace Lorbetor.Tests
 			Assert.Equal("All Constructs", ChallengeRun.Field<TMPro.TextMeshProUGUI>(PlayerManager.desktopPlayer.UI.constructsUI, "m_Title").text);
 			ConstructButton pair = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair");
 			Assert.Equal("Pair", pair.tooltip.title);
+			// the motor construct's tooltip reads its motor's mass and cost
+			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor"));
+			StandIn.Step(30);
+			TooltipUI tooltip = PlayerManager.desktopPlayer.hand.tooltipUI;
+			Assert.True(tooltip.isOpen);
+			Assert.Equal("$5", Text(tooltip, "Holder/Stats/Cost/Value"));
+			Assert.Equal(0.5f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
+			LayoutTests.AssertTextsApart(tooltip);
 			ChallengeRun.Click(pair);
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);
