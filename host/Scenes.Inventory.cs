@@ -543,7 +543,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// An inventory panel as the editor anchors it: the title along the top, the category list under it, the filter (its
-		/// fields in a row over its flags), and the pages of buttons down to the page controls at the bottom.
+		/// fields in a row over its flags), and the pages of buttons down to the page controls at the bottom; each category's
+		/// and flag's name in its own row or cell.
 		/// </summary>
 		static private void LayOutInventoryPanel(Transform inPanel)
 		{
@@ -555,6 +556,12 @@ namespace Lorbetor.Host
 			for (int i = 0; i < fields.Length; i++)
 				Corner((RectTransform) filter.Find(fields[i]), new Vector2(0, 1), new Vector2(45 + 80 * i, -20)).sizeDelta = new Vector2(70, 30);
 			Anchor((RectTransform) inPanel.Find("Pages"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 460));
+			// a category's name over its row; a flag's border over its cell, its check at its left and its name after it
+			Fill(inPanel.Find("Categories/Category/Name"));
+			Transform flag = inPanel.Find("Filter/Flags/Flag");
+			Fill(flag.Find("Border"));
+			Place(flag.Find("Check"), new Vector2(0, 0.5f), new Vector2(12, 0), new Vector2(20, 20));
+			Anchor((RectTransform) flag.Find("Name"), Vector2.zero, Vector2.one, new Vector2(26, 0), Vector2.zero);
 		}
 
 		static private CategoryItem CategoryItemTemplate(Transform parent)

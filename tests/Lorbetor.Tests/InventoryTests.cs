@@ -33,6 +33,8 @@ namespace Lorbetor.Tests
 			PartsUI ui = LoadSandbox();
 			Assert.Equal(new[] { "Block", "Beam", "Plate", "Rod" }, Shown(ui));
 			Assert.Equal("1 / 2", ui.transform.Find("Pages/Controls/PageText").GetComponent<TextMeshProUGUI>().text);
+			// the title, the categories' and the filter's flags' names each in a place of their own
+			LayoutTests.AssertTextsApart(ui);
 
 			ChallengeRun.Click(ui.transform.Find("Pages/Controls/Next").GetComponent<Button>());
 			Assert.Equal(new[] { "Hub", "LightBlock", "HeavyBlock", "Ramp" }, Shown(ui));
