@@ -87,7 +87,10 @@ namespace Lorbetor.Host
 			StandIn.Set(input, "m_HotKeyLabel", Label(input.transform, "Key"));
 			StandIn.Set(input, "m_InputNameTextTMP", UI<TextMeshProUGUI>(input.transform, "Name"));
 			StandIn.Set(input, "m_BG", UI<Image>(input.transform, "Background"));
-			Fill(input.transform.Find("Background"));
+			// the input's name white, dark on its lit background while pressed; the background behind its texts
+			StandIn.Set(input, "m_Normal", Color.white);
+			StandIn.Set(input, "m_Pressed", Color.black);
+			Fill(input.transform.Find("Background")).SetAsFirstSibling();
 			Line(input.transform, new Vector2(0, 0.5f), new Vector2(45, 0), Vector2.zero, new Vector2(80, 30), "Key", "Name");
 			foreach (Transform piece in input.transform)
 				piece.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
@@ -159,6 +162,9 @@ namespace Lorbetor.Host
 			StandIn.Set(item, "m_Button", item.gameObject.AddComponent<Button>());
 			StandIn.Set(item, "m_Text", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
+			// its icon at its left, its name after it
+			Place(item.transform.Find("Icon"), new Vector2(0, 0.5f), new Vector2(18, 0), new Vector2(30, 30));
+			Anchor((RectTransform) item.transform.Find("Name"), Vector2.zero, Vector2.one, new Vector2(36, 0), Vector2.zero);
 			return item;
 		}
 
@@ -210,6 +216,9 @@ namespace Lorbetor.Host
 			HotKeyPicker picker = UI<HotKeyPicker>(control.transform, "Picker");
 			Toggle toggle = picker.GetComponent<Toggle>() ?? picker.gameObject.AddComponent<Toggle>();
 			toggle.graphic = UI<Image>(picker.transform, "Pulse");
+			// the picker (its pulse filling it) behind the title and the key
+			Fill(toggle.graphic.transform);
+			picker.transform.SetAsFirstSibling();
 			StandIn.Set(picker, "m_Toggle", toggle);
 			StandIn.Set(picker, "m_PulseGraphic", toggle.graphic);
 			StandIn.Set(control, "m_KeyPicker", picker);
@@ -279,11 +288,16 @@ namespace Lorbetor.Host
 			Anchor((RectTransform) actions.Find("Pages"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(0, -40));
 			Place(actions.Find("Deselect"), top, new Vector2(0, -20), new Vector2(200, 36));
 			Transform slot = actions.Find("Slot");
+			// a slot's key picker behind its title and key, its action's backgrounds behind its name and options toggle
 			Place(slot.Find("Input"), left, new Vector2(45, 0), new Vector2(90, 28));
 			Fill(slot.Find("Input/Picker"));
 			Line(slot.Find("Input"), left, new Vector2(22, 0), new Vector2(45, 0), new Vector2(44, 28), "Label", "Key");
 			Line(slot, left, new Vector2(162, 0), Vector2.zero, new Vector2(140, 28), "Action");
 			Line(slot, left, new Vector2(258, 0), Vector2.zero, new Vector2(44, 28), "Add");
+			Fill(slot.Find("Add/Text"));
+			foreach (string background in new[] { "OptionsBackground", "Selected", "Background" })
+				Fill(slot.Find("Action/" + background)).SetAsFirstSibling();
+			Anchor((RectTransform) slot.Find("Action/Name"), Vector2.zero, Vector2.one, new Vector2(6, 0), new Vector2(-30, 0));
 			Place(slot.Find("Action/Options"), new Vector2(1, 0.5f), new Vector2(-15, 0), new Vector2(30, 28));
 			Transform signals = Place(transmitter.Find("Signals"), topLeft, new Vector2(370, -180), new Vector2(180, 360));
 			Place(signals.Find("Parts"), top, new Vector2(0, -90), new Vector2(180, 180));

@@ -396,6 +396,9 @@ namespace Lorbetor.Tests
 
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
+			// the live input list's keys and headings seen, each in a place of their own, the held key's too
+			LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
+			LayoutTests.AssertTextsApart(inputs);
 			Light lamp = led.GetComponentInChildren<Light>();
 			ParticleSystem bubbler = bubbles.GetComponentInChildren<ParticleSystem>();
 			LiveRig.Hold(KeyCode.K);
@@ -405,6 +408,7 @@ namespace Lorbetor.Tests
 			LiveRig.Hold(KeyCode.L);
 			Assert.True(lamp.enabled);
 			Assert.Equal(0, bubbler.particleCount);
+			LayoutTests.AssertTextsApart(inputs);
 			LiveRig.Release(KeyCode.L);
 			LiveRig.Hold(KeyCode.B);
 			Assert.False(lamp.enabled);

@@ -24,6 +24,8 @@ namespace Lorbetor
         {
             m_HotKeyLabel.enabled = true;
             m_HotKeyLabel.hotKey = inCode;
+            if (m_InputNameTextTMP)
+                m_InputNameTextTMP.enabled = false;
         }
 
         public void SetInputName(string inInputName)
