@@ -89,7 +89,9 @@ namespace Lorbetor.Host
 		static private SetColor Tint(Transform inParent, string inName)
 		{
 			SetColor tint = UI<SetColor>(inParent, inName);
+			// clear until its relay tints it, as its image is coloured in the editor
 			StandIn.Set(tint, "m_TargetGraphic", tint.gameObject.AddComponent<Image>());
+			tint.GetComponent<Image>().color = Color.clear;
 			StandIn.Set(tint, "m_DefaultColor", Color.clear);
 			StandIn.Set(tint, "m_AltColor", new Color(1, 1, 1, 0.2f));
 			return tint;

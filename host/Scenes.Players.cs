@@ -506,7 +506,7 @@ namespace Lorbetor.Host
 		#region Fields
 
 		/// <summary>
-		/// A text field as the game's panels hold it: the input field with its text, and the KeyboardField that opens the
+		/// A text field as the game's panels hold it: the input field with its text over it, and the KeyboardField that opens the
 		/// VR keyboard for it.
 		/// </summary>
 		static public KeyboardField BuildKeyboardField(GameObject parent, string name, Keyboard.Mode inMode, string inText)
@@ -519,6 +519,7 @@ namespace Lorbetor.Host
 
 			KeyboardInputField input = go.AddComponent<KeyboardInputField>();
 			Text text = UI<Text>(go.transform, "Text");
+			Fill(text.transform);
 			StandIn.Set(input, "m_TextComponent", text);
 			StandIn.Set(input, "m_Text", inText);
 			text.text = inText;

@@ -54,8 +54,8 @@ namespace Lorbetor.Host
 						Anchor(rect, Vector2.zero, new Vector2(1, 0), new Vector2(DesktopPanelWidth, DesktopBarHeight), new Vector2(0, DesktopBarHeight + 80));
 						break;
 					case "Console":
-						rect.sizeDelta = new Vector2(400, 400);
-						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 200, DesktopBarHeight + 80 + 200));
+						rect.sizeDelta = new Vector2(400, 300);
+						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 640, DesktopBarHeight + 80 + 150));
 						break;
 					case "ScriptPreview":
 						rect.sizeDelta = new Vector2(400, 400);

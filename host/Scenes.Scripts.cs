@@ -126,6 +126,7 @@ namespace Lorbetor.Host
 			Transform row = Place(script.transform, new Vector2(0.5f, 1), new Vector2(0, -55), new Vector2(360, 40));
 			Line(row, left, new Vector2(42, 0), new Vector2(88, 0), new Vector2(84, 36), "NewTemplate", "LoadFile", "OpenFolder", "File");
 			Place(file.Find("Clear"), new Vector2(1, 0.5f), new Vector2(-14, 0), new Vector2(28, 28));
+			Anchor((RectTransform) file.Find("Name"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(-28, 0));
 			Transform portRows = Place(ports.transform, new Vector2(0.5f, 0), new Vector2(0, 115), new Vector2(360, 230));
 			Line(portRows, new Vector2(0.5f, 1), new Vector2(0, -24), new Vector2(0, -48), new Vector2(360, 44), "Port0", "Port1", "Port2", "Port3");
 			Line(portRows, Vector2.zero, new Vector2(40, 18), Vector2.zero, new Vector2(70, 30), "PrevPage");
@@ -150,13 +151,14 @@ namespace Lorbetor.Host
 			StandIn.Set(field, "m_PortNumber", UI<TextMeshProUGUI>(go.transform, "PortNumber"));
 			StandIn.Set(field, "m_Tooltips", new Tooltip[] { go.AddComponent<Tooltip>() });
 			StandIn.Set(field, "m_ControllableCover", UI<RectTransform>(go.transform, "ControllableCover"));
-			Line(go.transform, new Vector2(1, 0.5f), new Vector2(-120, 0), new Vector2(90, 0), new Vector2(86, 40), "Assign", "Clear");
-			// "Port" and its number at the left, the linked part's name after them; once linked, the number's cover over them
+			Line(go.transform, new Vector2(1, 0.5f), new Vector2(-128, 0), new Vector2(86, 0), new Vector2(80, 40), "Assign", "Clear");
+			// "Port" and its number at the left, once linked the number's cover beside them, the linked part's name after it
 			Vector2 left = new Vector2(0, 0.5f);
-			Line(go.transform, left, new Vector2(28, 0), new Vector2(42, 0), new Vector2(44, 40), "PortLabel", "PortNumber");
-			Place(numberCover, left, new Vector2(49, 0), new Vector2(90, 40)).SetAsLastSibling();
+			Place(go.transform.Find("PortLabel"), left, new Vector2(24, 0), new Vector2(40, 40));
+			Place(go.transform.Find("PortNumber"), left, new Vector2(58, 0), new Vector2(24, 40));
+			Place(numberCover, left, new Vector2(86, 0), new Vector2(28, 40)).SetAsLastSibling();
 			Fill(numberCover.Find("Number"));
-			Line(go.transform, left, new Vector2(145, 0), Vector2.zero, new Vector2(100, 40), "Controllable", "ControllableCover");
+			Line(go.transform, left, new Vector2(146, 0), Vector2.zero, new Vector2(84, 40), "Controllable", "ControllableCover");
 			StandIn.Set(field, "m_PortLocKey", new LocalizedString("scripts/port"));
 			StandIn.Set(field, "m_MissingRefKey", new LocalizedString("scripts/missing_part"));
 			StandIn.Set(field, "m_TooltipTitle", new LocalizedString("scripts/port_title"));

@@ -57,8 +57,12 @@ while not lorbetor.is_quitting():
 				Assert.Equal(Path.GetFullPath(drive), Path.GetFullPath(ScriptRig.ScriptPath(micro)));
 				ScriptRig.AssignPort(hub, 0, motor);
 				ScriptRig.AssignPort(hub, 1, sensor);
-				// each port's label, number and linked part, the ports' page and the script preview's name and code each in a place of their own
-				LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI);
+				// each port's label, number (its cover's, once linked) and linked part, the ports' page and the script preview's name and code
+				// each in a place of their own; the console, showing the error, clear of the preview
+				DesktopUI screen = PlayerManager.desktopPlayer.UI;
+				LayoutTests.AssertTextsApart(screen);
+				Assert.Equal("1", screen.transform.Find("Console/ErrorCounter").GetComponent<TMPro.TMP_Text>().text);
+				Assert.False(LayoutTests.ScreenBox(screen.transform.Find("Console")).Overlaps(LayoutTests.ScreenBox(screen.transform.Find("ScriptPreview/Panel"))));
 				ScriptRig.SetLive(true);
 				ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("up 9.8") && axle.targetAngularVelocity.x != 0);
