@@ -360,6 +360,8 @@ namespace Lorbetor.Host
 			GameObject buttons = UI<RectTransform>(go.transform, "Buttons").gameObject;
 			DesktopCameraFocusButton button = UI<DesktopCameraFocusButton>(buttons.transform, "Button");
 			button.toggle = button.gameObject.AddComponent<Toggle>();
+			// one RoBit followed at a time: the buttons (and their clones) are a toggle group
+			button.toggle.group = buttons.AddComponent<ToggleGroup>();
 			button.text = UI<TextMeshProUGUI>(button.gameObject.transform, "Text");
 			button.camNum = UI<TextMeshProUGUI>(button.gameObject.transform, "CamNum");
 			button.isOnObject = UI<RectTransform>(button.gameObject.transform, "IsOn").gameObject;

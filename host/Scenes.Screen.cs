@@ -121,8 +121,9 @@ namespace Lorbetor.Host
 
 			Transform modes = screen.Find("CameraMode");
 			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
-			// the camera focus's RoBit buttons one under another, each its number beside its name
-			Transform focus = Place(screen.Find("CameraFocus/Buttons"), new Vector2(0.5f, 1), new Vector2(0, -18), new Vector2(100, 36));
+			// the camera focus's followed RoBit's number at its top, its RoBit buttons one under another below it, each its number beside its name
+			Place(screen.Find("CameraFocus/CamNumber"), new Vector2(0.5f, 1), new Vector2(0, -18), new Vector2(100, 36));
+			Transform focus = Place(screen.Find("CameraFocus/Buttons"), new Vector2(0.5f, 1), new Vector2(0, -54), new Vector2(100, 36));
 			if (focus != null)
 			{
 				focus.gameObject.AddComponent<VerticalLayoutGroup>();

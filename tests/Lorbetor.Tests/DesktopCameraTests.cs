@@ -70,8 +70,10 @@ namespace Lorbetor.Tests
 			DesktopCameraFocusButton[] buttons = player.UI.GetComponentsInChildren<DesktopCameraFocusButton>();
 			Assert.Equal(2, buttons.Length);
 
-			// picking the second one focuses the camera on it, and it stays on it as it moves
+			// picking the second one focuses the camera on it, and it stays on it as it moves; the picker shows its number
+			TMPro.TMP_Text number = player.UI.transform.Find("CameraFocus/CamNumber").GetComponent<TMPro.TMP_Text>();
 			ChallengeRun.Click(buttons[1]);
+			Assert.Equal("2", number.text);
 			RoBit second = robot.roBits[1];
 			Assert.Equal(DesktopCamera.InteractionFlags.Focus, cam.interactionFlags);
 			Assert.True(cam.focalPoint == second.transform.position);
@@ -80,10 +82,17 @@ namespace Lorbetor.Tests
 			Assert.True(cam.focalPoint == second.transform.position);
 			Assert.True(cam.transform.position + cam.transform.forward * Vector3.Distance(cam.transform.position, cam.focalPoint) == cam.focalPoint);
 
-			// the buttons lie one under another, each its number beside its name: the first takes its own click back
+			// the buttons lie one under another, each its number beside its name, under the picker's number: the first takes its own click back
 			LayoutTests.AssertTextsApart(player.UI.transform.Find("CameraFocus"));
 			ChallengeRun.Click(buttons[0]);
 			StandIn.Step();
+			Assert.True(cam.focalPoint == robot.roBits[0].transform.position);
+			Assert.False(buttons[1].toggle.isOn);
+			// a second click on the chosen one keeps it chosen
+			ChallengeRun.Click(buttons[0]);
+			StandIn.Step();
+			Assert.True(buttons[0].toggle.isOn);
+			Assert.Equal("1", number.text);
 			Assert.True(cam.focalPoint == robot.roBits[0].transform.position);
 		}
 	}
