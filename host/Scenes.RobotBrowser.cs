@@ -115,11 +115,12 @@ namespace Lorbetor.Host
 			return panel;
 		}
 
-		/// <summary>The sort menu: one toggle per order, labelled in the player's language, each showing its label as the chosen one (at first the browser's own order, newest first).</summary>
+		/// <summary>The sort menu: one toggle per order, labelled in the player's language, each showing its label as the chosen one (at first the browser's own order, newest first); the toggles are a group, one order ticked at a time.</summary>
 		static private void BuildSortOptions(GameObject inParent)
 		{
 			GameObject menu = BrowserObject(inParent, "Sort");
 			TextMeshProUGUI selected = BrowserChild<TextMeshProUGUI>(menu, "Selected");
+			ToggleGroup group = menu.AddComponent<ToggleGroup>();
 			foreach (FileBrowser.SortMethod method in System.Enum.GetValues(typeof(FileBrowser.SortMethod)))
 			{
 				SaveLoadSort option = BrowserChild<SaveLoadSort>(menu, method.ToString());
@@ -130,7 +131,10 @@ namespace Lorbetor.Host
 				StandIn.Set(option, "m_selectionText", label);
 				StandIn.Set(option, "m_selectedText", selected);
 				StandIn.Set(option, "m_method", method);
-				option.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(option.SetText);
+				Toggle toggle = option.gameObject.AddComponent<Toggle>();
+				toggle.isOn = method == default(FileBrowser.SortMethod);
+				toggle.group = group;
+				toggle.onValueChanged.AddListener(option.SetText);
 			}
 		}
 

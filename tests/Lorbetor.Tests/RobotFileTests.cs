@@ -132,8 +132,15 @@ namespace Lorbetor.Tests
 				option.position += BuildRun.ScreenPoint(t) - BuildRun.ScreenPoint(order);
 				return order.rectTransform.rect.Overlaps(option);
 			});
+			// one order ticked at a time: a second click on the ticked one keeps it
+			Toggle[] orders = order.transform.parent.GetComponentsInChildren<Toggle>();
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaDecreasing"));
 			StandIn.Step(2);
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "AplhaDecreasing" }, orders.Where((t) => t.isOn).Select((t) => t.name));
+			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaDecreasing"));
+			StandIn.Step(2);
+			Assert.Equal(new[] { "AplhaDecreasing" }, orders.Where((t) => t.isOn).Select((t) => t.name));
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 
 			// typing a name that no file has searches for it
@@ -178,7 +185,9 @@ namespace Lorbetor.Tests
 			BuildRun.SaveAs(browser, "Rover");
 			byte[] robotFile = File.ReadAllBytes(IOUtil.GetRobotPath("Rover"));
 
+			// its part count counts its two Blocks
 			BuildRun.Select(browser, "Rover");
+			Assert.Equal("2", BuildRun.Find<TMPro.TMP_Text>(browser, "PartCount").text);
 			BuildRun.Click(browser, "Package", 30);
 			string package = IOUtil.GetPackagePath("Rover");
 			Assert.True(File.Exists(package));

@@ -80,7 +80,7 @@ namespace Lorbetor
 
         /// <summary>
         /// Metadata describing the given robot data under the given name:
-        /// the distinct part ids, whether a part is scripted, the transmitters.
+        /// the part ids (one per part), whether a part is scripted, the transmitters.
         /// </summary>
         public RobotMetadata(RobotData inData, string inName)
         {
@@ -92,7 +92,7 @@ namespace Lorbetor
             var partsDatabase = BeauUtil.Singleton<InventoryManager>.I?.partsDatabase;
             foreach (var part in inData.parts)
             {
-                if (part == null || ids.Contains(part.hashId))
+                if (part == null)
                     continue;
                 ids.Add(part.hashId);
                 var partData = partsDatabase?.FindAsset(part.hashId);
