@@ -360,6 +360,8 @@ namespace Lorbetor.Host
 			GameObject buttons = UI<RectTransform>(go.transform, "Buttons").gameObject;
 			DesktopCameraFocusButton button = UI<DesktopCameraFocusButton>(buttons.transform, "Button");
 			button.toggle = button.gameObject.AddComponent<Toggle>();
+			// one RoBit followed at a time: the buttons (and their clones) are a toggle group
+			button.toggle.group = buttons.AddComponent<ToggleGroup>();
 			button.text = UI<TextMeshProUGUI>(button.gameObject.transform, "Text");
 			button.camNum = UI<TextMeshProUGUI>(button.gameObject.transform, "CamNum");
 			button.isOnObject = UI<RectTransform>(button.gameObject.transform, "IsOn").gameObject;
@@ -506,7 +508,7 @@ namespace Lorbetor.Host
 		#region Fields
 
 		/// <summary>
-		/// A text field as the game's panels hold it: the input field with its text, and the KeyboardField that opens the
+		/// A text field as the game's panels hold it: the input field with its text over it, and the KeyboardField that opens the
 		/// VR keyboard for it.
 		/// </summary>
 		static public KeyboardField BuildKeyboardField(GameObject parent, string name, Keyboard.Mode inMode, string inText)
@@ -519,6 +521,7 @@ namespace Lorbetor.Host
 
 			KeyboardInputField input = go.AddComponent<KeyboardInputField>();
 			Text text = UI<Text>(go.transform, "Text");
+			Fill(text.transform);
 			StandIn.Set(input, "m_TextComponent", text);
 			StandIn.Set(input, "m_Text", inText);
 			text.text = inText;

@@ -54,8 +54,8 @@ namespace Lorbetor.Host
 						Anchor(rect, Vector2.zero, new Vector2(1, 0), new Vector2(DesktopPanelWidth, DesktopBarHeight), new Vector2(0, DesktopBarHeight + 80));
 						break;
 					case "Console":
-						rect.sizeDelta = new Vector2(400, 400);
-						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 200, DesktopBarHeight + 80 + 200));
+						rect.sizeDelta = new Vector2(400, 300);
+						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 640, DesktopBarHeight + 80 + 150));
 						break;
 					case "ScriptPreview":
 						rect.sizeDelta = new Vector2(400, 400);
@@ -121,8 +121,9 @@ namespace Lorbetor.Host
 
 			Transform modes = screen.Find("CameraMode");
 			Line(modes, middle, new Vector2(-25, 0), new Vector2(50, 0), new Vector2(45, 45), "Standard", "Builder");
-			// the camera focus's RoBit buttons one under another, each its number beside its name
-			Transform focus = Place(screen.Find("CameraFocus/Buttons"), new Vector2(0.5f, 1), new Vector2(0, -18), new Vector2(100, 36));
+			// the camera focus's followed RoBit's number at its top, its RoBit buttons one under another below it, each its number beside its name
+			Place(screen.Find("CameraFocus/CamNumber"), new Vector2(0.5f, 1), new Vector2(0, -18), new Vector2(100, 36));
+			Transform focus = Place(screen.Find("CameraFocus/Buttons"), new Vector2(0.5f, 1), new Vector2(0, -54), new Vector2(100, 36));
 			if (focus != null)
 			{
 				focus.gameObject.AddComponent<VerticalLayoutGroup>();
