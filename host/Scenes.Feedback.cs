@@ -89,7 +89,10 @@ namespace Lorbetor.Host
 		static private SetColor Tint(Transform inParent, string inName)
 		{
 			SetColor tint = UI<SetColor>(inParent, inName);
-			StandIn.Set(tint, "m_TargetGraphic", tint.gameObject.AddComponent<Image>());
+			// clear until its relay switches it, as the editor saved it
+			Image image = tint.gameObject.AddComponent<Image>();
+			image.color = Color.clear;
+			StandIn.Set(tint, "m_TargetGraphic", image);
 			StandIn.Set(tint, "m_DefaultColor", Color.clear);
 			StandIn.Set(tint, "m_AltColor", new Color(1, 1, 1, 0.2f));
 			return tint;

@@ -470,7 +470,7 @@ namespace Lorbetor.Host
 				rect.sizeDelta = new Vector2(180, 40);
 				rect.localPosition = new Vector3(100 + i * 200, 40, 0);
 				items[i] = rect.gameObject.AddComponent<ContextHotKeyHUDItem>();
-				RectTransform text = Menu.UI(rect, "Tip");
+				RectTransform text = Fill(Menu.UI(rect, "Tip"));
 				text.gameObject.AddComponent<TextMeshProUGUI>();
 				I2.Loc.Localize localize = text.gameObject.AddComponent<I2.Loc.Localize>();
 				string term;

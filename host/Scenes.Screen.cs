@@ -81,6 +81,10 @@ namespace Lorbetor.Host
 						break;
 				}
 			}
+			// the tints lie behind the panels, over the view
+			foreach (string tint in new[] { "PausedTint", "CompleteTint", "TutorialTint", "LiveTint" })
+				if (inUI.transform.Find(tint) != null)
+					inUI.transform.Find(tint).SetAsFirstSibling();
 			LayOutDesktopControls(inUI);
 			PointerTargets(inUI.transform);
 			foreach (string panel in new[] { "PartsUI", "ConstructsUI", "PaintTab", "PropertiesTab", "ControlsPanel", "TopBar", "BottomBar", "RobotBrowser" })
@@ -174,97 +178,183 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// Where the challenge HUD's controls sit in its panels: the objectives' toggle at the top, the required and optional
-		/// objectives and the game modes under it, the Done buttons along the bottom; the tutorial's toggle at the top, its step's
-		/// title, count and text under it, its tips toggles, then previous, skip (its label on it) and next along the bottom.
+		/// Where the challenge HUD's controls sit in its panels, each panel grown down to hold them: down the objectives, one under
+		/// another as they are shown, the toggle (the reset button at its right), the required and optional objectives, the game
+		/// modes, the secrets' counter and the secrets, the penalties and the penalty meter, the Done buttons; in the tutorial, its
+		/// toggle at the top, then what the toggle shows: the step's title and count, its image and its text beside it, the tips'
+		/// live and edit toggles, then previous, skip (its label on it) and next along the bottom.
 		/// </summary>
 		static private void LayOutHUD(Transform inScreen)
 		{
-			Vector2 top = new Vector2(0.5f, 1), bottom = new Vector2(0.5f, 0), wide = new Vector2(340, 44), button = new Vector2(110, 44);
+			Vector2 top = new Vector2(0.5f, 1), bottom = new Vector2(0.5f, 0), left = new Vector2(0, 0.5f), row = new Vector2(340, 24), button = new Vector2(110, 44);
 			Transform objectives = inScreen.Find("Objectives");
 			if (objectives != null)
 			{
-				Line(objectives, top, new Vector2(0, -25), new Vector2(0, -48), wide, "Toggle", "SecretCounter");
-				Line(objectives.Find("SecretCounter"), new Vector2(1, 0.5f), new Vector2(-25, 0), Vector2.zero, new Vector2(44, 44), "CollapseButton");
-				Transform outline = Fill(Place(objectives.Find("Complete"), bottom, new Vector2(0, 30), wide).Find("CompleteOutline"));
-				Line(outline, new Vector2(0, 0.5f), new Vector2(85, 0), new Vector2(170, 0), new Vector2(165, 44), "DoneButton", "SecondaryDoneButton");
-				Line(objectives, top, new Vector2(0, -108), new Vector2(0, -26), new Vector2(340, 24), "Required", "Optional", "GameModes");
-				foreach (string list in new[] { "Required", "Optional" })
+				Taller(objectives, 320);
+				VerticalLayoutGroup stack = objectives.gameObject.AddComponent<VerticalLayoutGroup>();
+				stack.padding = new RectOffset(10, 10, 3, 3);
+				stack.spacing = 2;
+				string[] order = { "Toggle", "Required", "Optional", "GameModes", "SecretCounter", "Secrets", "Penalties", "PenaltyMeter", "Complete", "ResetButton" };
+				for (int i = 0; i < order.Length; i++)
+					objectives.Find(order[i]).SetSiblingIndex(i);
+				LayOutBadgedToggle(Place(objectives.Find("Toggle"), top, Vector2.zero, new Vector2(290, 44)));
+				Place(objectives.Find("ResetButton"), new Vector2(1, 1), new Vector2(-32, -25), new Vector2(44, 44)).gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+				foreach (string list in new[] { "Required", "Optional", "Secrets", "Penalties" })
 				{
-					objectives.Find(list).gameObject.AddComponent<VerticalLayoutGroup>();
-					Fill(Place(objectives.Find(list + "/Item"), top, Vector2.zero, new Vector2(340, 24)).Find("DescriptionText"));
+					Transform items = Place(objectives.Find(list), top, Vector2.zero, list == "Penalties" ? new Vector2(340, 72) : row);
+					items.gameObject.AddComponent<VerticalLayoutGroup>();
+					Place(items.Find("EmptyListPlaceholder"), top, Vector2.zero, new Vector2(340, 0));
+					Place(items.Find("HeaderObject"), top, Vector2.zero, new Vector2(340, 0));
+					if (list == "Penalties")
+						Fill(Place(items.Find("Item"), top, Vector2.zero, row).Find("Description"));
+					else
+						LayOutObjectiveRow(items.Find("Item"), row);
 				}
-				objectives.Find("GameModes").gameObject.AddComponent<HorizontalLayoutGroup>();
-				Transform mode = Place(objectives.Find("GameModes/Item"), top, Vector2.zero, new Vector2(170, 24));
-				Line(mode, new Vector2(0, 0.5f), new Vector2(45, 0), new Vector2(85, 0), new Vector2(80, 24), "TitleText", "CurrentText");
+				Transform modes = Place(objectives.Find("GameModes"), top, Vector2.zero, row);
+				modes.gameObject.AddComponent<HorizontalLayoutGroup>();
+				Transform mode = Place(modes.Find("Item"), top, Vector2.zero, new Vector2(170, 24));
+				Place(mode.Find("Icon"), left, new Vector2(12, 0), new Vector2(24, 24));
+				Line(mode, left, new Vector2(63, 0), new Vector2(72, 0), new Vector2(70, 24), "TitleText", "CurrentText");
+				Transform secrets = Place(objectives.Find("SecretCounter"), top, Vector2.zero, row);
+				Place(secrets.Find("CounterText"), left, new Vector2(42, 0), new Vector2(60, 24));
+				Place(secrets.Find("CollapseButton"), new Vector2(1, 0.5f), new Vector2(-12, 0), new Vector2(24, 24));
+				Transform meter = Place(objectives.Find("PenaltyMeter"), top, Vector2.zero, new Vector2(340, 12));
+				foreach (Transform piece in meter)
+					Fill(piece);
+				Transform outline = Fill(Place(objectives.Find("Complete"), top, Vector2.zero, new Vector2(340, 44)).Find("CompleteOutline"));
+				Line(outline, left, new Vector2(85, 0), new Vector2(170, 0), new Vector2(165, 44), "DoneButton", "SecondaryDoneButton");
 			}
 			Transform tutorial = inScreen.Find("Tutorial");
 			if (tutorial != null)
 			{
-				Line(tutorial, top, new Vector2(0, -25), Vector2.zero, wide, "Toggle");
-				Line(tutorial, bottom, new Vector2(-85, 80), new Vector2(170, 0), new Vector2(165, 44), "LiveModeTipsToggle", "EditModeTipsToggle");
-				Line(tutorial, bottom, new Vector2(-115, 25), new Vector2(115, 0), button, "PrevButton", "SkipButton", "NextButton");
-				Line(tutorial, bottom, new Vector2(0, 25), Vector2.zero, button, "SkipButtonText");
-				Place(tutorial.Find("Title"), top, new Vector2(-40, -62), new Vector2(260, 30));
-				Place(tutorial.Find("FillText"), top, new Vector2(135, -62), new Vector2(70, 30));
-				Place(tutorial.Find("Text"), top, new Vector2(0, -105), new Vector2(340, 60));
+				Taller(tutorial, 300);
+				LayOutBadgedToggle(Place(tutorial.Find("Toggle"), top, new Vector2(0, -25), new Vector2(340, 44)));
+				Transform holder = Fill(tutorial.Find("Holder"));
+				Transform tip = Fill(holder.Find("TipGroup"));
+				Place(tip.Find("Title"), top, new Vector2(-40, -65), new Vector2(260, 30));
+				Place(tip.Find("FillText"), top, new Vector2(135, -65), new Vector2(70, 30));
+				Place(tip.Find("FillBar"), top, new Vector2(0, -84), new Vector2(340, 6));
+				Transform image = Place(tip.Find("Image"), new Vector2(0, 1), new Vector2(60, -140), new Vector2(100, 100));
+				foreach (Transform piece in image)
+					Fill(piece);
+				Place(tip.Find("Text"), new Vector2(0, 1), new Vector2(235, -140), new Vector2(230, 100));
+				Line(Fill(holder.Find("ModesHolder")), bottom, new Vector2(-85, 80), new Vector2(170, 0), new Vector2(165, 44), "LiveModeTipsToggle", "EditModeTipsToggle");
+				Line(holder, bottom, new Vector2(-115, 25), new Vector2(115, 0), button, "PrevButton", "SkipButton", "NextButton");
+				Fill(holder.Find("SkipButton/SkipButtonText"));
 			}
 		}
 
+		/// <summary>Makes the panel the given height, its top edge where it was.</summary>
+		static private void Taller(Transform inPanel, float inHeight)
+		{
+			RectTransform rect = (RectTransform) inPanel;
+			rect.anchoredPosition += new Vector2(0, (rect.sizeDelta.y - inHeight) * 0.5f);
+			rect.sizeDelta = new Vector2(rect.sizeDelta.x, inHeight);
+		}
+
+		/// <summary>A panel's toggle: its icons (one shown at a time) at its left, its label after them.</summary>
+		static private void LayOutBadgedToggle(Transform inToggle)
+		{
+			Vector2 left = new Vector2(0, 0.5f), size = ((RectTransform) inToggle).sizeDelta;
+			Line(inToggle, left, new Vector2(22, 0), Vector2.zero, new Vector2(32, 32), "Icon", "SecondIcon");
+			Line(inToggle, left, new Vector2(44 + (size.x - 44) * 0.5f, 0), Vector2.zero, new Vector2(size.x - 54, size.y), "Text", "TextTMP");
+		}
+
 		/// <summary>
-		/// Where the results' pieces sit over the screen, over a backdrop: the robot's view on the left, the objective lists on the right, the
-		/// description, the save row (name field and its buttons) and the robot info's buttons below, replay, save-on-continue and
-		/// Done along the bottom right; the tag window in the middle, the overwrite popup in the middle over them all.
+		/// An objective's row: its icon at its left, its description after it, its counter (its count, its percentage or its
+		/// embedded count, one at a time) and its bit at its right, its fill bar along its bottom.
+		/// </summary>
+		static private void LayOutObjectiveRow(Transform inItem, Vector2 inSize)
+		{
+			Vector2 left = new Vector2(0, 0.5f), right = new Vector2(1, 0.5f);
+			float h = inSize.y;
+			((RectTransform) inItem).sizeDelta = inSize;
+			Place(inItem.Find("IconImage"), left, new Vector2(h * 0.5f, 0), new Vector2(h, h));
+			Place(inItem.Find("DescriptionText"), left, new Vector2((inSize.x - 66) * 0.5f, 0), new Vector2(inSize.x - 2 * h - 74, h));
+			Line(inItem, right, new Vector2(-h - 36, 0), Vector2.zero, new Vector2(64, h), "TopText", "PercentageText", "EmbeddedCounterText");
+			Place(inItem.Find("Bit"), right, new Vector2(-h * 0.5f, 0), new Vector2(h, h));
+			foreach (string bar in new[] { "FillContainer", "FillBar" })
+				Place(inItem.Find(bar), new Vector2(0.5f, 0), new Vector2(0, 2), new Vector2(inSize.x, 4));
+		}
+
+		/// <summary>
+		/// Where the results' pieces sit over the screen, over a backdrop: the robot's view at the upper left, the objective lists
+		/// on the right; under the view the description, the save row (the name field, its edit icon on it, and Save, its label
+		/// on it) and the robot info's row (save changes, change tags and the tags); replay, save-on-continue and Done along the
+		/// bottom right; the tag window over the robot's view, the overwrite popup in the middle over them all.
 		/// </summary>
 		static private void LayOutResults(Transform inResults)
 		{
-			Vector2 bottom = new Vector2(0.5f, 0), cell = new Vector2(170, 44);
+			Vector2 left = new Vector2(0, 0.5f), bottomLeft = Vector2.zero, cell = new Vector2(170, 44);
 			inResults.SetAsLastSibling();
 			Backdrop(Fill(inResults, 60));
-			Place(inResults.Find("RobotView"), new Vector2(0, 0.5f), new Vector2(420, 60), new Vector2(760, 600));
+			Place(inResults.Find("RobotView"), new Vector2(0, 1), new Vector2(420, -345), new Vector2(760, 570));
 			Fill(inResults.Find("RobotView/Image"));
 			Line(inResults, new Vector2(1, 1), new Vector2(-400, -90), new Vector2(0, -150), new Vector2(700, 140), "Required", "Optional", "GameModes");
 			LayOutResultsRows(inResults);
-			Line(inResults, bottom, new Vector2(-400, 230), Vector2.zero, new Vector2(520, 44), "Description");
-			Transform save = Place(inResults.Find("Save"), bottom, new Vector2(-400, 190), new Vector2(700, 100));
-			Grid(save, cell, 6);
-			Transform robotInfo = Place(inResults.Find("RobotInfo"), bottom, new Vector2(-400, 80), new Vector2(700, 100));
-			Grid(robotInfo, cell, 6);
-			foreach (Transform popup in new[] { save.Find("OverwritePopup"), robotInfo.Find("TagWindow") })
-				if (popup != null)
-					popup.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
-			Place(robotInfo.Find("TagWindow"), new Vector2(0.5f, 1), new Vector2(0, 300), new Vector2(700, 400));
-			// the tag window's categories and tags one under another
-			Transform tags = Fill(robotInfo.Find("TagWindow/Tags"));
+			Fill(Place(inResults.Find("Description"), bottomLeft, new Vector2(420, 292), new Vector2(760, 44)).Find("Text"), 4);
+			// the name field first, its texts drawn on it
+			Transform save = Place(inResults.Find("Save"), bottomLeft, new Vector2(420, 235), new Vector2(760, 44));
+			Transform name = Place(save.Find("Name"), left, new Vector2(180, 0), new Vector2(360, 44));
+			name.SetAsFirstSibling();
+			Fill(name.Find("Text"), 4);
+			Place(save.Find("NameFieldText"), left, new Vector2(166, 0), new Vector2(324, 44));
+			Place(save.Find("EditIcon"), left, new Vector2(344, 0), new Vector2(24, 24));
+			Line(save, left, new Vector2(455, 0), Vector2.zero, cell, "SaveButton", "SaveText", "SaveTooltip");
+			Transform robotInfo = Place(inResults.Find("RobotInfo"), bottomLeft, new Vector2(420, 180), new Vector2(760, 44));
+			Line(robotInfo, left, new Vector2(85, 0), new Vector2(176, 0), cell, "SaveChangesButton", "ChangeTagsButton");
+			Place(robotInfo.Find("TagText"), left, new Vector2(572, 0), new Vector2(376, 44));
+			// the tag window's categories and tags one under another, over the robot's view
+			Transform window = robotInfo.Find("TagWindow");
+			window.SetParent(inResults, false);
+			Place(window, new Vector2(0, 1), new Vector2(420, -345), new Vector2(760, 570));
+			Transform tags = Fill(window.Find("Tags"), 10);
 			tags.gameObject.AddComponent<VerticalLayoutGroup>();
 			foreach (string piece in new[] { "Category", "Tag" })
-				((RectTransform) tags.Find(piece)).sizeDelta = new Vector2(680, 30);
+				((RectTransform) tags.Find(piece)).sizeDelta = new Vector2(740, 30);
 			Fill(tags.Find("Tag/Label"));
 			save.Find("OverwritePopup").SetParent(inResults, false);
 			Line(inResults, new Vector2(1, 0), new Vector2(-460, 40), new Vector2(180, 0), cell, "ReplayButton", "SaveOnContinue", "DoneButton");
 		}
 
 		/// <summary>
-		/// The results' rows down their lists (an objective's text, then its score; a game mode's title, value, best and score
-		/// side by side), and the score meter's total and thresholds, the bit total and the penalty score under the lists.
+		/// The results' rows down their lists (an objective's row, then its score; a game mode's icon, then its title, value, best
+		/// and score side by side), and under the lists the score meter (its total, then each threshold's value, its bit on its
+		/// background and its fill bar along the bottom), the bit total (its count and the bits' target) and the penalty row (its score).
 		/// </summary>
 		static private void LayOutResultsRows(Transform inResults)
 		{
-			Vector2 left = new Vector2(0, 0.5f), row = new Vector2(700, 44);
+			Vector2 left = new Vector2(0, 0.5f), row = new Vector2(700, 44), number = new Vector2(100, 40);
 			foreach (string list in new[] { "Required", "Optional", "GameModes" })
 			{
 				inResults.Find(list).gameObject.AddComponent<VerticalLayoutGroup>();
 				((RectTransform) inResults.Find(list + "/Item")).sizeDelta = row;
+				((RectTransform) inResults.Find(list + "/EmptyListPlaceholder")).sizeDelta = row;
 			}
 			foreach (string list in new[] { "Required/Item", "Optional/Item" })
 			{
 				Place(inResults.Find(list + "/Objective"), left, new Vector2(270, 0), new Vector2(520, 44));
 				Place(inResults.Find(list + "/ScoreText"), new Vector2(1, 0.5f), new Vector2(-80, 0), new Vector2(140, 44));
-				Fill(inResults.Find(list + "/Objective/DescriptionText"));
+				LayOutObjectiveRow(inResults.Find(list + "/Objective"), new Vector2(520, 44));
 			}
-			Line(inResults.Find("GameModes/Item"), left, new Vector2(70, 0), new Vector2(140, 0), new Vector2(130, 40), "TitleText", "CurrentText", "BestTitle", "BestValue", "ScoreText");
-			Line(inResults, new Vector2(1, 1), new Vector2(-400, -560), new Vector2(0, -80), new Vector2(700, 60), "ScoreMeter", "BitTotal", "PenaltyScore");
-			Line(inResults.Find("ScoreMeter"), left, new Vector2(50, 0), new Vector2(150, 0), new Vector2(100, 40), "TotalText", "ThresholdText1", "ThresholdText2", "ThresholdText3");
+			Transform mode = inResults.Find("GameModes/Item");
+			Line(mode, left, new Vector2(22, 0), Vector2.zero, new Vector2(44, 44), "icon");
+			Line(mode, left, new Vector2(112, 0), new Vector2(130, 0), new Vector2(124, 40), "TitleText", "CurrentText", "BestTitle", "BestValue", "ScoreText");
+			Line(mode, left, new Vector2(502, 0), Vector2.zero, new Vector2(124, 40), "NewBestAnimation");
+			Line(inResults, new Vector2(1, 1), new Vector2(-400, -560), new Vector2(0, -80), new Vector2(700, 60), "ScoreMeter", "BitTotal", "PenaltyRow");
+			Transform meter = inResults.Find("ScoreMeter");
+			Line(meter, left, new Vector2(50, 8), Vector2.zero, number, "TotalText");
+			for (int i = 1; i <= 3; i++)
+			{
+				float start = 110 + 196 * (i - 1);
+				Place(meter.Find("ThresholdText" + i), left, new Vector2(start + 70, 8), new Vector2(130, 30));
+				Line(meter, left, new Vector2(start + 165, 8), Vector2.zero, new Vector2(40, 40), "BitBG" + i, "Bit" + i);
+				Place(meter.Find("Fillbar" + i), left, new Vector2(start + 95, -22), new Vector2(190, 8));
+			}
+			Transform bits = inResults.Find("BitTotal");
+			Line(bits, left, new Vector2(50, 0), Vector2.zero, number, "TotalText");
+			Line(bits, left, new Vector2(130, 0), Vector2.zero, new Vector2(40, 40), "BitTarget", "Animator");
+			Line(inResults.Find("PenaltyRow"), left, new Vector2(50, 0), Vector2.zero, number, "PenaltyScore");
 		}
 
 		/// <summary>

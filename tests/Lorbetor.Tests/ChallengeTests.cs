@@ -94,6 +94,8 @@ namespace Lorbetor.Tests
 			Assert.Equal(1 / 3f, Field<float>(meter, "m_FillAmount"), 3);
 			Penalty.PenaltyItem cone = Field<Penalty.PenaltyListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_PenaltyListUI").items.Single(i => i.gameObject.activeSelf);
 			Assert.Equal("Knocked over a cone", cone.description.text);
+			// the penalty in a row of its own, clear of the objectives' and game modes' rows
+			LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI);
 			Assert.True(GameObject.Find("ConesObjective").GetComponent<RSObjective>().IsFailed());
 			Exit("Cone", "Gem1");
 			Enter("Cone", "Gem1");
@@ -125,6 +127,8 @@ namespace Lorbetor.Tests
 			Enter("Bin", "Gem1");
 			ObjectiveItem collect = Field<ObjectiveListUI>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_RequiredUI").items[0];
 			Assert.Equal("1 / 3", Field<TextMeshProUGUI>(collect, "m_TopText").text);
+			// the count at its row's right, clear of its description; the modes' values beside their titles
+			LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI);
 			Enter("Bin", "Gem2");
 			Enter("Bin", "Gem3");
 			ResultsUI results = ShowResults();
@@ -132,6 +136,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "$4", "1724" }, new[] { Text(items[0], "CurrentText"), Text(items[0], "ScoreText") });
 			Assert.Equal(new[] { "00:05", "1882" }, new[] { Text(items[1], "CurrentText"), Text(items[1], "ScoreText") });
 			GameRun.StepUntil(() => Field<TMP_Text>(Field<ResultsScoreMeter>(results, "m_ScoreMeter"), "m_TotalText").text == "5106");
+			LayoutTests.AssertTextsApart(results);
 		}
 	
 

@@ -132,26 +132,48 @@ namespace Lorbetor.Tests
 			OpenChallenges();
 			Play<TutorialSession>(FirstDelivery);
 			DesktopUI ui = PlayerManager.desktopPlayer.UI;
-			GameRun.StepUntil(() => Field<GameObject>(ui.tutorialUI, "m_Holder").activeSelf, 60);
+			TutorialUI tutorial = ui.tutorialUI;
+			GameRun.StepUntil(() => Field<GameObject>(tutorial, "m_Holder").activeSelf, 60);
 			AssertReachable(ui);
-			// the tutorial step's and the objectives' texts each in a place of their own
+			// each tutorial step's and the objectives' texts each in a place of their own, and after the last step the tips that its toggle shows
 			AssertTextsApart(ui);
-			Click(Field<Button>(ui.tutorialUI, "m_SkipButton"));
-			GameRun.StepUntil(() => Session() is ChallengeSession);
+			GameRun.StepUntil(() => Field<TMPro.TextMeshProUGUI>(tutorial, "m_Title").text == "Tools", 300);
+			AssertTextsApart(ui);
+			GameRun.StepUntil(() => Object.FindObjectOfType<MessageObjective>().isListening, 60);
+			Press(KeyCode.Alpha2);
+			GameRun.StepUntil(() => Field<TMPro.TextMeshProUGUI>(tutorial, "m_Title").text == "Ready", 300);
+			StandIn.Step(30);
+			AssertTextsApart(ui);
+			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			AssertReachable(ui);
+			AssertTextsApart(ui);
+			Click(Field<BadgedToggleItem>(tutorial, "m_Toggle").selectable);
+			AssertReachable(ui);
+			AssertTextsApart(ui);
+			Click(Field<Button>(tutorial, "m_SkipButton"));
 			Press(KeyCode.Escape);
 			AssertReachable(ui.pauseUI);
 			AssertTextsApart(ui.pauseUI);
 			Press(KeyCode.Escape);
 			GoLive();
+			// the secret found: its counter and its row
+			Enter("Gift", "Package");
+			AssertTextsApart(ui);
 			Enter("Goal", "Package");
 			AssertReachable(ui);
 			ShowResults();
 			AssertReachable(ui.resultsUI);
-			// the objectives', game modes' and score meter's texts each in a place of their own, and the tag window's categories and tags
-			AssertTextsApart(ui.resultsUI);
+			// the objectives', game modes' and score meter's texts each in a place of their own as the meter passes each threshold, and the tag window's categories and tags
+			ResultsScoreMeter meter = Field<ResultsScoreMeter>(ui.resultsUI, "m_ScoreMeter");
+			for (int i = 1; i <= 3; i++)
+			{
+				int threshold = int.Parse(Field<TMPro.TMP_Text>(meter, "m_ThresholdText" + i).text);
+				GameRun.StepUntil(() => int.Parse(Field<TMPro.TMP_Text>(meter, "m_TotalText").text) >= threshold, 600);
+				StandIn.Step(20);
+				AssertTextsApart(ui.resultsUI);
+			}
 			Click(BuildRun.Find<Button>(ui.resultsUI, "ChangeTagsButton"));
-			Assert.True(ui.resultsUI.transform.Find("RobotInfo/TagWindow").gameObject.activeSelf);
+			Assert.True(Field<GameObject>(ui.resultsUI.GetComponentInChildren<ResultsRobotInfoUI>(), "m_TagWindow").activeSelf);
 			AssertTextsApart(ui.resultsUI);
 		}
 

@@ -15,6 +15,54 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
+		public void AfterTheLastStepTheTutorialAndObjectivesTogglesShowAndHideTheirTipsAndLists()
+		{
+			OpenChallenges();
+			Play<IntroSession>(FirstDelivery);
+			Press(KeyCode.Escape);
+			GameRun.StepUntil(() => Session() is TutorialSession);
+			TutorialUI tutorial = PlayerManager.activePlayer.playerUI.tutorialUI;
+			TMPro.TextMeshProUGUI title = Field<TMPro.TextMeshProUGUI>(tutorial, "m_Title");
+			GameRun.StepUntil(() => title.text == "Tools", 300);
+			GameRun.StepUntil(() => Object.FindObjectOfType<MessageObjective>().isListening, 60);
+			Press(KeyCode.Alpha2);
+			GameRun.StepUntil(() => Session() is ChallengeSession, 600);
+
+			// the tips hidden after the last step; the toggle shows them, with the build tips' toggle on
+			GameObject holder = Field<GameObject>(tutorial, "m_Holder");
+			Toggle toggle = Field<BadgedToggleItem>(tutorial, "m_Toggle").selectable;
+			Toggle live = Field<Toggle>(tutorial, "m_LiveModeTipsToggle"), edit = Field<Toggle>(tutorial, "m_EditModeTipsToggle");
+			Assert.False(holder.activeInHierarchy);
+			Click(toggle);
+			Assert.True(holder.activeInHierarchy && live.gameObject.activeInHierarchy);
+			Assert.Equal(new[] { "Building", "Close" }, new[] { title.text, Field<TMPro.TextMeshProUGUI>(tutorial, "m_SkipButtonText").text });
+			Assert.True(edit.isOn);
+			// the live and edit toggles switch the tips
+			Click(live);
+			Assert.Equal("Live", title.text);
+			Assert.False(edit.isOn);
+			Click(edit);
+			Assert.Equal("Building", title.text);
+			// Close hides them, the toggle shows and hides them again
+			Click(Field<Button>(tutorial, "m_SkipButton"));
+			Assert.False(holder.activeInHierarchy);
+			Assert.False(toggle.isOn);
+			Click(toggle);
+			Assert.True(holder.activeInHierarchy);
+			Click(toggle);
+			Assert.False(holder.activeInHierarchy);
+
+			// the objectives' toggle hides and shows the panel's lists
+			ObjectivesUI objectives = PlayerManager.activePlayer.playerUI.objectivesUI;
+			GameObject[] lists = new[] { "m_RequiredUI", "m_OptionalUI", "m_GameModesUI" }.Select(l => Field<Component>(objectives, l).gameObject).ToArray();
+			Assert.All(lists, l => Assert.True(l.activeSelf));
+			Click(Field<BadgedToggleItem>(objectives, "m_Toggle").selectable);
+			Assert.All(lists, l => Assert.False(l.activeSelf));
+			Click(Field<BadgedToggleItem>(objectives, "m_Toggle").selectable);
+			Assert.All(lists, l => Assert.True(l.activeSelf));
+		}
+
+		[Fact]
 		public void CollectorStepsCompleteOnTheResizeTheConstructsTabTheTransmitterPickedTheMotorPlacedTurnedOnAndDriven()
 		{
 			Boot();
