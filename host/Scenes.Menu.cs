@@ -71,7 +71,7 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the main menu's pieces sit on the screen: its buttons down the middle, the platform switch at the top right;
-		/// the challenges screen over a backdrop, its cards in a grid right of the campaigns (an unlock group's icon left of its title), its popups in the middle; the options' settings
+		/// the challenges screen over a backdrop, its cards in a grid right of the campaigns (a group's unlock groups one under another, each its icon left of its title; a repair item's thumbnail left of its texts), its popups in the middle; the options' settings
 		/// in columns, the key bindings on the right; the confirm panel in the middle; the credits over a backdrop; the scene list along the bottom.
 		/// </summary>
 		static public void LayOut(RectTransform canvas)
@@ -97,7 +97,12 @@ namespace Lorbetor.Host
 			Popup(challenges.Find("LorbetorRepairUI"));
 			LayOutCard(challenges.Find("PoolRoot/ChallengeSelectItem"));
 			LayOutCard(challenges.Find("PoolRoot/LorbetorRepairGroup"));
+			// a challenge group's unlock groups one under another, each as wide as the group
+			VerticalLayoutGroup unlocks = challenges.Find("PoolRoot/ChallengeGroup").gameObject.AddComponent<VerticalLayoutGroup>();
+			unlocks.padding = new RectOffset(10, 10, 10, 10);
+			unlocks.spacing = 4;
 			Transform unlock = challenges.Find("PoolRoot/UnlockGroup");
+			((RectTransform) unlock).sizeDelta = new Vector2(360, 64);
 			Scenes.Place(unlock.Find("Icon"), new Vector2(0, 0.5f), new Vector2(40, 0), new Vector2(64, 64));
 			Scenes.Place(unlock.Find("Title"), new Vector2(0, 0.5f), new Vector2(220, 0), new Vector2(280, 64));
 			LayOutChallengePopup(challenges.Find("ChallengePopup"));
@@ -105,7 +110,9 @@ namespace Lorbetor.Host
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
 			Scenes.Place(challenges.Find("LorbetorRepairUI/Title"), new Vector2(0.5f, 1), new Vector2(0, -50), new Vector2(900, 60));
 			Transform repairItem = challenges.Find("LorbetorRepairUI/PoolRoot/RepairSelectItem");
-			Scenes.Line(repairItem, topLeft, new Vector2(250, -22), new Vector2(0, -48), new Vector2(480, 40), "Title", "Description");
+			// its thumbnail at its left, its title and description beside it, its completion at its right
+			Scenes.Place(repairItem.Find("Thumbnail"), new Vector2(0, 0.5f), new Vector2(50, 0), new Vector2(100, 100));
+			Scenes.Line(repairItem, topLeft, new Vector2(310, -22), new Vector2(0, -48), new Vector2(400, 40), "Title", "Description");
 			LayOutCompletion(Scenes.Place(repairItem.Find("ObjectiveCompletion"), new Vector2(1, 0.5f), new Vector2(-180, 0), new Vector2(360, 36)));
 
 			LayOutPause(Scenes.Fill(canvas.Find("PauseMenu")));
