@@ -53,6 +53,9 @@ namespace Lorbetor.Host
 				BadgedToggleItem toggle = ToggleItem(bar.gameObject, names[i]);
 				toggles.Add(toggle);
 				tabs.Add(new ToggleTabGroup.Tab() { toggle = toggle.selectable, gameObject = panels[i].gameObject, startOn = i == 0 });
+				// an inventory shown by the game (the parts as a challenge starts) opens through its tab, which closes the others
+				if (panels[i] is PartsUI || panels[i] is ConstructsUI)
+					StandIn.Set(panels[i], "m_Toggle", toggle);
 			}
 			StandIn.Set(group, "m_Tabs", tabs.ToArray());
 			StandIn.Set(inUI, "m_TopToggleTabGroup", group);

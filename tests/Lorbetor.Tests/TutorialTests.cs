@@ -72,6 +72,8 @@ namespace Lorbetor.Tests
 			DesktopPlayer player = PlayerManager.desktopPlayer;
 
 			GameRun.StepUntil(() => Object.FindObjectOfType<DesktopCameraObjective>().isListening, 60);
+			// the step's title, count and text clear of its image, of its toggle and of the objectives
+			LayoutTests.AssertTextsApart(player.UI);
 			PlayerRun.Drag(player.UI.viewport.gameObject, UnityEngine.EventSystems.PointerEventData.InputButton.Right, new Vector2(100, 0));
 			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
 			Part beam = InventoryRun.PlacePart(player.UI.partsUI, "Beam");
@@ -135,6 +137,9 @@ namespace Lorbetor.Tests
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.Single(RobotManager.I.robots);
+			// after the last step the tip is hidden; the collection's count at its row's right
+			Assert.False(Field<GameObject>(player.UI.tutorialUI, "m_Holder").activeInHierarchy);
+			LayoutTests.AssertTextsApart(player.UI);
 		}
 	}
 }
