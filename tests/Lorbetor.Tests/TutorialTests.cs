@@ -24,6 +24,8 @@ namespace Lorbetor.Tests
 			TutorialUI tutorial = PlayerManager.activePlayer.playerUI.tutorialUI;
 			TMPro.TextMeshProUGUI title = Field<TMPro.TextMeshProUGUI>(tutorial, "m_Title");
 			GameRun.StepUntil(() => title.text == "Tools", 300);
+			// the tips' live and edit toggles are hidden during the steps
+			Assert.False(Field<Toggle>(tutorial, "m_LiveModeTipsToggle").gameObject.activeInHierarchy);
 			GameRun.StepUntil(() => Object.FindObjectOfType<MessageObjective>().isListening, 60);
 			Press(KeyCode.Alpha2);
 			GameRun.StepUntil(() => Session() is ChallengeSession, 600);
