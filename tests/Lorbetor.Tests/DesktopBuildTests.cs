@@ -268,6 +268,15 @@ namespace Lorbetor.Tests
 			Assert.True(PlayerManager.desktopPlayer.UI.pauseUI.gameObject.activeInHierarchy);
 			PlayerRun.Tap(KeyCode.Escape);
 			StandIn.Step(10);
+			// opened at the view's lower right corner, its items stay on the screen
+			Rect view = LayoutTests.ScreenBox(PlayerManager.desktopPlayer.UI.viewport);
+			Input.mousePosition = new Vector2(view.xMax - 10, view.yMin + 10);
+			PlayerRun.Tap(KeyCode.Mouse1);
+			StandIn.Step();
+			LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI.transform.Find("ContextMenu"));
+			PlayerRun.Tap(KeyCode.Escape);
+			PlayerRun.Tap(KeyCode.Escape);
+			StandIn.Step(10);
 			BuildRun.RightClick(beam.interactable);
 			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));
 			StandIn.Step(2);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BeauCast;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Lorbetor
 {
@@ -72,6 +73,24 @@ namespace Lorbetor
             }
             m_Holder.position = Input.mousePosition;
             m_Holder.gameObject.SetActive(true);
+            KeepOnScreen();
+        }
+
+        /// <summary>
+        /// Moves the menu up and left by as much as its items reach past the screen's bottom and right edges.
+        /// </summary>
+        private void KeepOnScreen()
+        {
+            LayoutRebuilder.ForceRebuildLayoutImmediate(m_Holder);
+            Vector3[] corners = new Vector3[4];
+            Vector3 shift = Vector3.zero;
+            foreach (ContextHotkeyMenuItem item in m_Items)
+            {
+                ((RectTransform) item.transform).GetWorldCorners(corners);
+                shift.x = Mathf.Min(shift.x, Screen.width - corners[2].x);
+                shift.y = Mathf.Max(shift.y, -corners[0].y);
+            }
+            m_Holder.position += shift;
         }
 
         /// <summary>
