@@ -136,10 +136,12 @@ namespace Lorbetor.Host
 			Scenes.Line(inPopup, new Vector2(0.5f, 0), new Vector2(-160, 60), new Vector2(320, 0), new Vector2(280, 64), "BackButton", "PlayButton");
 		}
 
-		/// <summary>A challenge card's texts, each in a place of its own: its title at the top, its description under it, its completion along the bottom.</summary>
+		/// <summary>A challenge card's texts, each in a place of its own: its title at the top, its description under it, its completion along the bottom; its unlocked and locked looks over the whole card.</summary>
 		static private void LayOutCard(Transform inCard)
 		{
 			Vector2 top = new Vector2(0.5f, 1);
+			Scenes.Fill(inCard.Find("Unlocked"));
+			Scenes.Fill(inCard.Find("Locked"));
 			Scenes.Line(inCard, top, new Vector2(0, -22), new Vector2(0, -48), new Vector2(360, 40), "Title", "Description");
 			LayOutCompletion(Scenes.Place(inCard.Find("ObjectiveCompletion"), new Vector2(0.5f, 0), new Vector2(0, 22), new Vector2(360, 36)));
 		}

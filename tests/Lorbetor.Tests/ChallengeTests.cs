@@ -234,7 +234,9 @@ namespace Lorbetor.Tests
 			Restart(root);
 			ShowChallenges();
 			Assert.True(IsLocked(Card(Collector)));
+			// a click on the locked card, on its middle or its title, opens nothing
 			Click(Card(Collector).transform);
+			Click(Card(Collector).transform.Find("Title"));
 			StandIn.Step(2);
 			Assert.False(Object.FindObjectOfType<ChallengePopupUI>(true).gameObject.activeSelf);
 

@@ -101,7 +101,10 @@ namespace Lorbetor.Tests
 			AssertReachable(Object.FindObjectOfType<ChallengesUI>());
 			// the cards' and the popup's texts each in a place of their own
 			AssertTextsApart(Object.FindObjectOfType<ChallengesUI>());
-			ChallengePopupUI popup = OpenPopup(FirstDelivery);
+			// a click on a card's title opens its popup
+			Click(Card(FirstDelivery).transform.Find("Title"));
+			ChallengePopupUI popup = Object.FindObjectOfType<ChallengePopupUI>();
+			Assert.NotNull(popup);
 			AssertReachable(popup);
 			AssertTextsApart(popup);
 			Click(Field<Button>(popup, "m_BackButton"));
