@@ -154,7 +154,7 @@ namespace Lorbetor.Host
 			Scenes.Line(inCompletion, middle, new Vector2(-75, 0), new Vector2(30, 0), new Vector2(26, 26), "ObjectiveBit0", "ObjectiveBit1", "ObjectiveBit2", "ScoreBit0", "ScoreBit1", "ScoreBit2");
 		}
 
-		/// <summary>The challenge popup's texts down it: the title, the description, each objective beside its check mark, the budget and time, the completion.</summary>
+		/// <summary>The challenge popup's texts down it: the title, the description, each objective beside its check mark, the budget and time, the completion, the preview under it.</summary>
 		static private void LayOutChallengePopup(Transform inPopup)
 		{
 			Vector2 top = new Vector2(0.5f, 1);
@@ -163,6 +163,7 @@ namespace Lorbetor.Host
 			Scenes.Line(inPopup, top, new Vector2(-400, -210), new Vector2(0, -50), new Vector2(36, 36), "CheckMark0", "CheckMark1", "CheckMark2");
 			Scenes.Line(inPopup, top, new Vector2(-150, -380), new Vector2(300, 0), new Vector2(240, 44), "Budget", "Time");
 			LayOutCompletion(Scenes.Place(inPopup.Find("ObjectiveCompletion"), top, new Vector2(0, -450), new Vector2(360, 36)));
+			Scenes.Place(inPopup.Find("Preview"), top, new Vector2(0, -550), new Vector2(240, 135));
 		}
 
 		/// <summary>The platform switch's buttons side by side, from the given point.</summary>

@@ -65,11 +65,17 @@ namespace Lorbetor.Tests
 			return Mathf.Min(inA.xMax, inB.xMax) - Mathf.Max(inA.xMin, inB.xMin) > 1 && Mathf.Min(inA.yMax, inB.yMax) - Mathf.Max(inA.yMin, inB.yMin) > 1;
 		}
 
+		static private bool Holds(Rect inOuter, Rect inInner)
+		{
+			return inInner.xMin >= inOuter.xMin - 1 && inInner.yMin >= inOuter.yMin - 1 && inInner.xMax <= inOuter.xMax + 1 && inInner.yMax <= inOuter.yMax + 1;
+		}
+
 		/// <summary>
 		/// Every shown text under the root is seen, its box on the screen; no two (neither inside the other) have boxes that
-		/// meet, and no shown image drawn after a text (later under the root, not inside it) meets its box.
+		/// meet, and no shown image drawn after a text (later under the root, not inside it) meets its box; nor does any of the
+		/// given images or controls around them, drawn under them, unless it holds the text or the text lies on a panel over it (a shown image that holds the text, not it).
 		/// </summary>
-		static internal void AssertTextsApart(Component inRoot)
+		static internal void AssertTextsApart(Component inRoot, params Component[] inAround)
 		{
 			Rect screen = new Rect(0, 0, Screen.width, Screen.height);
 			List<Graphic> drawn = inRoot.GetComponentsInChildren<Graphic>().Where((g) => g.transform is RectTransform && g.isActiveAndEnabled && g.color.a > 0 && (!(g is TMPro.TMP_Text text) || !string.IsNullOrWhiteSpace(text.text))).ToList();
@@ -86,6 +92,9 @@ namespace Lorbetor.Tests
 				for (int j = i + 1; j < drawn.Count; j++)
 					if (!drawn[j].transform.IsChildOf(drawn[i].transform) && Meet(boxes[i], boxes[j]))
 						stacked.Add(Path(drawn[i].transform) + (drawn[j] is TMPro.TMP_Text ? " on " : " under ") + Path(drawn[j].transform));
+				foreach (Component around in inAround.Where((a) => a.gameObject.activeInHierarchy && !drawn[i].transform.IsChildOf(a.transform) && Meet(boxes[i], ScreenBox(a))))
+					if (!drawn[i].GetComponentsInParent<Graphic>().Any((p) => p != drawn[i] && p.isActiveAndEnabled && p.color.a > 0 && !around.transform.IsChildOf(p.transform) && Holds(ScreenBox(p), boxes[i])))
+						stacked.Add(Path(drawn[i].transform) + " on " + Path(around.transform));
 			}
 			Assert.True(stacked.Count == 0, string.Join("\n", stacked));
 		}
@@ -101,12 +110,12 @@ namespace Lorbetor.Tests
 			AssertReachable(Object.FindObjectOfType<ChallengesUI>());
 			// the cards' and the popup's texts each in a place of their own
 			AssertTextsApart(Object.FindObjectOfType<ChallengesUI>());
-			// a click on a card's title opens its popup
+			// a click on a card's title opens its popup, whose texts lie clear of its preview and its buttons
 			Click(Card(FirstDelivery).transform.Find("Title"));
 			ChallengePopupUI popup = Object.FindObjectOfType<ChallengePopupUI>();
 			Assert.NotNull(popup);
 			AssertReachable(popup);
-			AssertTextsApart(popup);
+			AssertTextsApart(popup, Field<RawImage>(popup, "m_PreviewImage"), Field<Button>(popup, "m_BackButton"), Field<Button>(popup, "m_PlayButton"));
 			Click(Field<Button>(popup, "m_BackButton"));
 			Click(Card("Lorbetor Repair").GetComponentInChildren<Button>());
 			AssertTextsApart(Object.FindObjectOfType<LorbetorRepairPopUpUI>());
