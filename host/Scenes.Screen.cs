@@ -282,7 +282,7 @@ namespace Lorbetor.Host
 		/// Where the results' pieces sit over the screen, over a backdrop: the robot's view at the upper left, the objective lists
 		/// on the right; under the view the description, the save row (the name field, its edit icon on it, and Save, its label
 		/// on it) and the robot info's row (save changes, change tags and the tags); replay, save-on-continue and Done along the
-		/// bottom right; the tag window over the robot's view, the overwrite popup in the middle over them all.
+		/// bottom right; the tag window on its panel over the robot's view, the overwrite popup in the middle over them all.
 		/// </summary>
 		static private void LayOutResults(Transform inResults)
 		{
@@ -309,6 +309,7 @@ namespace Lorbetor.Host
 			Transform window = robotInfo.Find("TagWindow");
 			window.SetParent(inResults, false);
 			Place(window, new Vector2(0, 1), new Vector2(420, -345), new Vector2(760, 570));
+			PanelImage(window);
 			Transform tags = Fill(window.Find("Tags"), 10);
 			tags.gameObject.AddComponent<VerticalLayoutGroup>();
 			foreach (string piece in new[] { "Category", "Tag" })

@@ -175,7 +175,7 @@ namespace Lorbetor.Tests
 			AssertReachable(ui);
 			ShowResults();
 			AssertReachable(ui.resultsUI);
-			// the objectives', game modes' and score meter's texts each in a place of their own as the meter passes each threshold, and the tag window's categories and tags
+			// the objectives', game modes' and score meter's texts each in a place of their own as the meter passes each threshold, and the tag window's categories and tags on its panel over the robot's view
 			ResultsScoreMeter meter = Field<ResultsScoreMeter>(ui.resultsUI, "m_ScoreMeter");
 			for (int i = 1; i <= 3; i++)
 			{
@@ -186,7 +186,7 @@ namespace Lorbetor.Tests
 			}
 			Click(BuildRun.Find<Button>(ui.resultsUI, "ChangeTagsButton"));
 			Assert.True(Field<GameObject>(ui.resultsUI.GetComponentInChildren<ResultsRobotInfoUI>(), "m_TagWindow").activeSelf);
-			AssertTextsApart(ui.resultsUI);
+			AssertTextsApart(ui.resultsUI, ui.resultsUI.transform.Find("RobotView"));
 		}
 
 		[Fact]
