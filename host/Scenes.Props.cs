@@ -456,11 +456,14 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The build HUD's command tips along the bottom of the desktop screen, one item per tip of Resources/UI/HotKeyHUD
-		/// (its divider and its localized text); the shift, ctrl and alt items take the resize tool's tips while it runs.
+		/// (its divider and its localized text), the shown ones side by side from its left; the shift, ctrl and alt items take the resize tool's tips while it runs.
 		/// </summary>
 		static public ContextHotKeyHUDUI BuildContextHotKeyHUD(Transform inParent)
 		{
 			RectTransform hud = Menu.UI(inParent, "CommandTips");
+			HorizontalLayoutGroup row = hud.gameObject.AddComponent<HorizontalLayoutGroup>();
+			row.padding = new RectOffset(10, 0, 0, 0);
+			row.spacing = 20;
 			string[] tips = { "SelectAll", "Delete", "Group", "Paint", "Place", "Orbit", "Shift", "Ctrl", "Alt" };
 			ContextHotKeyHUDItem[] items = new ContextHotKeyHUDItem[tips.Length];
 			for (int i = 0; i < tips.Length; i++)
@@ -468,7 +471,6 @@ namespace Lorbetor.Host
 				ContextHotKeyHUDData data = Resources.Load<ContextHotKeyHUDData>("UI/HotKeyHUD/" + tips[i]);
 				RectTransform rect = Menu.UI(hud, tips[i]);
 				rect.sizeDelta = new Vector2(180, 40);
-				rect.localPosition = new Vector3(100 + i * 200, 40, 0);
 				items[i] = rect.gameObject.AddComponent<ContextHotKeyHUDItem>();
 				RectTransform text = Fill(Menu.UI(rect, "Tip"));
 				text.gameObject.AddComponent<TextMeshProUGUI>();

@@ -18,7 +18,7 @@ namespace Lorbetor.Host
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
 		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the live input list down its right side, the transmitter bar along its bottom, the script console at its bottom left
-		/// and the script preview beside the tab panels, the command tips from the screen's bottom left corner; the tints and the fade cover the whole screen and let the pointer through; the tab panels, the bars and the robot browser take it over their area.
+		/// and the script preview beside the tab panels, the command tips along the view's bottom above the transmitter bar; the tints and the fade cover the whole screen and let the pointer through; the tab panels, the bars and the robot browser take it over their area.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
 		{
@@ -48,7 +48,7 @@ namespace Lorbetor.Host
 						Corner(rect, new Vector2(1, 1), new Vector2(child.name == "ConsoleToggle" ? -410 : -570, -DesktopBarHeight * 0.5f));
 						break;
 					case "CommandTips":
-						Corner(rect, Vector2.zero, Vector2.zero);
+						Anchor(rect, Vector2.zero, new Vector2(1, 0), new Vector2(DesktopPanelWidth, DesktopBarHeight + 80), new Vector2(0, DesktopBarHeight + 120));
 						break;
 					case "TransmitterBar":
 						Anchor(rect, Vector2.zero, new Vector2(1, 0), new Vector2(DesktopPanelWidth, DesktopBarHeight), new Vector2(0, DesktopBarHeight + 80));

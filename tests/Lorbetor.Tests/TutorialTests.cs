@@ -139,9 +139,9 @@ namespace Lorbetor.Tests
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.Single(RobotManager.I.robots);
-			// after the last step the tip is hidden; the collection's count at its row's right
+			// after the last step the tip is hidden; the collection's count at its row's right; the command tips clear of the screen's controls
 			Assert.False(Field<GameObject>(player.UI.tutorialUI, "m_Holder").activeInHierarchy);
-			LayoutTests.AssertTextsApart(player.UI);
+			LayoutTests.AssertTextsApart(player.UI, player.UI.GetComponentsInChildren<Selectable>());
 		}
 	}
 }
