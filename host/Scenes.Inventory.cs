@@ -31,6 +31,9 @@ namespace Lorbetor.Host
 		{
 			PaintTabUI tab = UI<PaintTabUI>(parent, "PaintTab");
 			StandIn.Set(tab, "m_PaintThemeUIPanel", BuildPaintPage(tab.transform));
+			// on the desktop a press of the mouse outside a picker closes it
+			foreach (PopUp popup in tab.GetComponentsInChildren<PopUp>(true))
+				StandIn.Set(popup, "m_PlatformMode", PlatformMode.Desktop);
 			return tab;
 		}
 
@@ -57,6 +60,8 @@ namespace Lorbetor.Host
 				StandIn.Set(themes, "m_" + button + "Button", UI<Button>(themes.transform, button));
 			StandIn.Set(themes, "m_SelectPartsWithTheme", UI<Button>(themes.transform, "SelectPartsWithTheme"));
 			StandIn.Set(themes, "m_LoadThemeButton", UI<Toggle>(themes.transform, "LoadTheme"));
+			// the theme picker's toggle: a press on it is not outside the picker, the toggle itself closes it
+			StandIn.Set(picker.GetComponent<PopUp>(), "m_ControlToggle", themes.transform.Find("LoadTheme").GetComponent<Toggle>());
 			StandIn.Set(themes, "m_ApplyCosmeticsToggle", UI<Toggle>(themes.transform, "ApplyCosmetics"));
 			foreach (string slot in new[] { "Primary", "Secondary", "Tertiary", "Rods", "Mechanical" })
 				StandIn.Set(themes, "m_" + slot + "ColorToggle", ColorButton(themes.transform, slot + "Color"));
@@ -308,6 +313,8 @@ namespace Lorbetor.Host
 			StandIn.Set(picker, "m_RobotThemesUI", ThemeList(picker.transform, "Robot"));
 			library.transform.SetParent(picker.transform, false);
 			StandIn.Set(picker, "m_LibraryUI", library);
+			// kept open while the library's questions are asked
+			StandIn.Set(library, "m_Popup", picker.GetComponent<PopUp>());
 			StandIn.Set(picker, "m_CloseOnThemeSelect", true);
 			return picker;
 		}

@@ -274,14 +274,31 @@ namespace Lorbetor.Tests
 			Edit(Field(themes, "Name"), "Racing");
 			PickColor(themes.Find("PrimaryColor"), Color.red);
 
-			// the save question shows the theme's own box, filled with it
+			// the save question shows the theme's own box, filled with it; the press on Save closes the open library
+			Toggle load = themes.Find("LoadTheme").GetComponent<Toggle>();
+			PaintSavedThemeLibraryUI library = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>(true);
+			ChallengeRun.Click(load);
+			StandIn.Step(5);
 			Press(themes, "SaveTheme");
 			StandIn.Step(20);
+			Assert.False(library.isActiveAndEnabled);
 			PaintThemeConfirmationPanel question = ConfirmPanelGetter.currentPaintThemePanel;
 			Assert.Equal("Racing", Assert.Single(question.GetComponentsInChildren<PaintThemeItem>()).FileName);
 			Press(question.transform, "GreenConfirm");
 			Assert.True(System.IO.File.Exists(IOUtil.GetPaintThemePath("Racing")));
 			StandIn.Step(20);
+
+			// opened again, the saved theme's row asks before it deletes, the library open through the question; a press in the view closes it
+			ChallengeRun.Click(load);
+			StandIn.Step(5);
+			Press(library.GetComponentInChildren<PaintThemeItem>().transform, "DeleteTheme");
+			StandIn.Step(20);
+			Assert.Equal(new[] { "Delete this saved theme?", "Delete" }, ShownTexts(question));
+			Press(question.transform, "Cancel");
+			StandIn.Step(20);
+			Assert.True(library.isActiveAndEnabled);
+			Click();
+			Assert.False(library.isActiveAndEnabled);
 
 			// saved again in blue, it asks before it saves over the saved theme, showing only the new and the old one; Cancel keeps the old
 			PickColor(themes.Find("PrimaryColor"), Color.blue);
@@ -323,7 +340,7 @@ namespace Lorbetor.Tests
 			// the saved theme's row deletes it from the library, asked first
 			ChallengeRun.Click(themes.Find("LoadTheme").GetComponent<Toggle>());
 			StandIn.Step(5);
-			PaintSavedThemeLibraryUI library = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>();
+			library = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>();
 			LayoutTests.AssertTextsApart(library);
 			Press(library.GetComponentInChildren<PaintThemeItem>().transform, "DeleteTheme");
 			StandIn.Step(20);
@@ -333,6 +350,11 @@ namespace Lorbetor.Tests
 			StandIn.Step(5);
 			Assert.False(System.IO.File.Exists(IOUtil.GetPaintThemePath("Racing")));
 			Assert.Empty(library.GetComponentsInChildren<PaintThemeItem>());
+			// its toggle closes it
+			StandIn.Step(20);
+			ChallengeRun.Click(themes.Find("LoadTheme").GetComponent<Toggle>());
+			StandIn.Step(5);
+			Assert.False(library.isActiveAndEnabled);
 		}
 
 		/// <summary>The texts that the question shows.</summary>
