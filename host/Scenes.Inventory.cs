@@ -381,6 +381,8 @@ namespace Lorbetor.Host
 			StandIn.Set(tooltip, "m_CostPerUnitText", UI<TextMeshProUGUI>(stats, "CostPerUnit"));
 			StandIn.Set(tooltip, "m_CostPerUnitFormatStr", new I2.Loc.LocalizedString("inventory/cost_per_unit"));
 			StandIn.Set(tooltip, "m_CostPerUnitAnimator", stats.gameObject.AddComponent<Animator>());
+			// its states show the cost per unit while the tooltip's bool is set
+			StandIn.AnimateActive(stats.GetComponent<Animator>(), "CostPerUnit", stats.Find("CostPerUnit").gameObject);
 			StandIn.Set(tooltip, "m_IconHolder", UI<RectTransform>(holder, "Icon"));
 
 			TooltipGuideUI guide = UI<TooltipGuideUI>(holder, "Guide");

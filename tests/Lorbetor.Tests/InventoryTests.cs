@@ -174,9 +174,16 @@ namespace Lorbetor.Tests
 			Assert.Equal("Beam", Text(tooltip, "Holder/Title"));
 			Assert.Equal("$3", Text(tooltip, "Holder/Stats/Cost/Value"));
 			Assert.Equal("$1 per unit", Text(tooltip, "Holder/Stats/CostPerUnit"));
+			Assert.True(tooltip.transform.Find("Holder/Stats/CostPerUnit").gameObject.activeInHierarchy);
 			Assert.Equal(0.2f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			Assert.Equal("3 x 1 x 1", Text(tooltip, "Holder/Stats/Size/Value"));
 			Assert.Equal(1, tooltip.transform.Find("Holder/Icon").childCount);
+
+			// a part that is not resized shows no cost per unit, the Beam's not left over
+			Input.mousePosition = BuildRun.ScreenPoint(Button(ui, "Block"));
+			StandIn.Step(30);
+			Assert.Equal("Block", Text(tooltip, "Holder/Title"));
+			Assert.False(tooltip.transform.Find("Holder/Stats/CostPerUnit").gameObject.activeInHierarchy);
 		}
 
 		[Fact]

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Animator for running Lorbetor off the engine: parameters are kept; there are no clips, so every state is complete as soon as it is entered.
+// Stand-in of Unity's Animator for running Lorbetor off the engine: parameters are kept; there are no clips, so every state is complete as soon as it is entered, and the one thing that its states animate is an object shown while a bool parameter is set (StandIn.AnimateActive).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,6 +27,8 @@ namespace UnityEngine
 		private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
 		private readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 		private readonly List<string> m_Layers = new List<string> { "Base Layer" };
+		private readonly List<int> m_ShownWhile = new List<int>();
+		private readonly List<GameObject> m_Shown = new List<GameObject>();
 
 		public AnimatorUpdateMode updateMode { get; set; }
 		public float speed { get; set; } = 1f;
@@ -52,8 +54,14 @@ namespace UnityEngine
 		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
 		public void ResetTrigger(int id) { m_Parameters[id] = false; }
 
-		public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { m_Parameters[id] = value; }
+		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+		public void SetBool(int id, bool value)
+		{
+			m_Parameters[id] = value;
+			for (int i = 0; i < m_Shown.Count; i++)
+				if (m_ShownWhile[i] == id)
+					m_Shown[i].SetActive(value);
+		}
 		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
 		public bool GetBool(int id) { return Get(id, false); }
 
@@ -69,6 +77,14 @@ namespace UnityEngine
 		{
 			object v;
 			return m_Parameters.TryGetValue(inId, out v) && v is T ? (T)v : inDefault;
+		}
+
+		/// <summary>The states' clips show the object while the bool parameter is set, and hide it while it is not.</summary>
+		internal void ShowWhile(string parameter, GameObject shown)
+		{
+			m_ShownWhile.Add(StringToHash(parameter));
+			m_Shown.Add(shown);
+			shown.SetActive(GetBool(parameter));
 		}
 
 		/// <summary>Layers are known by the names they are asked for, in order of asking after the base layer.</summary>
