@@ -86,8 +86,11 @@ namespace Lorbetor.Host
 			row.childAlignment = TextAnchor.MiddleLeft;
 			StandIn.Set(input, "m_HotKeyLabel", Label(input.transform, "Key"));
 			StandIn.Set(input, "m_InputNameTextTMP", UI<TextMeshProUGUI>(input.transform, "Name"));
-			StandIn.Set(input, "m_BG", UI<Image>(input.transform, "Background"));
-			// the input's name white, dark on its lit background while pressed; the background behind its texts
+			Image lit = UI<Image>(input.transform, "Background");
+			lit.color = new Color(0.15f, 0.45f, 0.85f);
+			StandIn.Set(input, "m_BG", lit);
+			// the input's name white, dark on its lit background while pressed; a hand's key stays white, which reads on
+			// the background's mid blue as the dark name does; the background behind its texts
 			StandIn.Set(input, "m_Normal", Color.white);
 			StandIn.Set(input, "m_Pressed", Color.black);
 			Fill(input.transform.Find("Background")).SetAsFirstSibling();

@@ -125,6 +125,11 @@ namespace Lorbetor.Tests
 			StandIn.Step(20);
 
 			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+			// the held key's row in the live input list reads: its key against its lit background
+			LiveInputItem row = PlayerManager.desktopPlayer.UI.GetComponentInChildren<LiveInputListUI>().GetComponentsInChildren<LiveInputItem>().Single((r) => r.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().enabled);
+			Color key = row.transform.Find("Key").GetComponent<TMPro.TextMeshProUGUI>().color.linear, lit = row.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().color.linear;
+			float keyLum = 0.2126f * key.r + 0.7152f * key.g + 0.0722f * key.b, litLum = 0.2126f * lit.r + 0.7152f * lit.g + 0.0722f * lit.b;
+			Assert.True((Mathf.Max(keyLum, litLum) + 0.05f) / (Mathf.Min(keyLum, litLum) + 0.05f) >= 3, key + " on " + lit);
 		}
 
 		/// <summary>Goes live, holds U and returns the motor's live axle.</summary>
