@@ -130,6 +130,14 @@ namespace Lorbetor.Tests
 			Color key = row.transform.Find("Key").GetComponent<TMPro.TextMeshProUGUI>().color.linear, lit = row.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().color.linear;
 			float keyLum = 0.2126f * key.r + 0.7152f * key.g + 0.0722f * key.b, litLum = 0.2126f * lit.r + 0.7152f * lit.g + 0.0722f * lit.b;
 			Assert.True((Mathf.Max(keyLum, litLum) + 0.05f) / (Mathf.Min(keyLum, litLum) + 0.05f) >= 3, key + " on " + lit);
+
+			// turned off by Shift+click on the transmitter bar, live, the list drops its rows with no error
+			StandIn.PressKey(KeyCode.LeftShift);
+			LiveRig.Click(PlayerManager.desktopPlayer.UI.transmitterBar.FindItem(hand).toggle);
+			StandIn.ReleaseKey(KeyCode.LeftShift);
+			StandIn.Step(10);
+			Assert.False(hand.isActive);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 		}
 
 		/// <summary>Goes live, holds U and returns the motor's live axle.</summary>
