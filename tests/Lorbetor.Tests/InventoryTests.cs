@@ -160,6 +160,18 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 			Assert.Empty(RobotManager.I.robots);
 			Assert.IsType<GrabTool>(PlayerManager.desktopPlayer.tool);
+
+			// with a robot built, a part cancelled by a right click or Escape is thrown away too, the built robot untouched
+			Robot built = PlacePart(ui, "Beam").robot;
+			foreach (KeyCode cancel in new[] { KeyCode.Mouse1, KeyCode.Escape })
+			{
+				ChallengeRun.Click(Button(ui, "Block"));
+				StandIn.Step(2);
+				PlayerRun.Tap(cancel);
+				StandIn.Step(10);
+				Assert.Same(built, Assert.Single(RobotManager.I.robots));
+				Assert.Equal("Beam", Assert.Single(built.parts).metadata.id);
+			}
 		}
 	
 		[Fact]

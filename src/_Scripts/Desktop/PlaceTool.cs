@@ -70,8 +70,7 @@ namespace Lorbetor
 
             if (!m_Placed && m_Robot != null)
             {
-                if (m_Robot.isHeld)
-                    m_Robot.throwable.DetachFromHands();
+                // still held: Trash lets go of it once it is no longer editable, so that it joins no build robot
                 m_Robot.Trash();
             }
 
