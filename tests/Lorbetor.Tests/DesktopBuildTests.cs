@@ -255,7 +255,8 @@ namespace Lorbetor.Tests
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
 
 			// a left press in the view outside its items closes it; a right click elsewhere opens the menu there; Escape (the pause
-			// menu's key) closes it as the pause menu opens, and again, the pause menu closes
+			// menu's key too) closes it and opens no pause menu
+			GameObject paused = ChallengeRun.Field<GameObject>(PlayerManager.desktopPlayer.UI.pauseUI, "m_Holder");
 			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.viewport) + new Vector2(-300, 0);
 			PlayerRun.Tap(KeyCode.Mouse0);
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Clear));
@@ -265,18 +266,19 @@ namespace Lorbetor.Tests
 			Assert.NotNull(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
 			PlayerRun.Tap(KeyCode.Escape);
 			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
-			Assert.True(PlayerManager.desktopPlayer.UI.pauseUI.gameObject.activeInHierarchy);
-			PlayerRun.Tap(KeyCode.Escape);
-			StandIn.Step(10);
+			Assert.False(paused.activeSelf);
 			// opened at the view's lower right corner, its items stay on the screen
 			Rect view = LayoutTests.ScreenBox(PlayerManager.desktopPlayer.UI.viewport);
 			Input.mousePosition = new Vector2(view.xMax - 10, view.yMin + 10);
 			PlayerRun.Tap(KeyCode.Mouse1);
 			StandIn.Step();
 			LayoutTests.AssertTextsApart(PlayerManager.desktopPlayer.UI.transform.Find("ContextMenu"));
+			// under it the pause menu's backquote opens nothing
+			PlayerRun.Tap(KeyCode.BackQuote);
+			Assert.False(paused.activeSelf);
 			PlayerRun.Tap(KeyCode.Escape);
-			PlayerRun.Tap(KeyCode.Escape);
-			StandIn.Step(10);
+			Assert.Null(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Undo));
+			Assert.False(paused.activeSelf);
 			BuildRun.RightClick(beam.interactable);
 			ChallengeRun.Click(BuildRun.MenuItem(ContextHotKeyMenuData.HotKeyMenuAction.Copy));
 			StandIn.Step(2);

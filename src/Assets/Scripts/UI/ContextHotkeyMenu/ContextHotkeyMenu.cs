@@ -9,8 +9,9 @@ namespace Lorbetor
     /// <summary>
     /// The build's right-click menu: where a select tool's right click ends, on something or on nothing, it lists the
     /// actions for it (ContextHotKeyHelper) and runs the one picked; a press outside its items, or Escape, closes it.
+    /// While open it takes the hot keys, as a confirm panel does: no other key's action runs under it.
     /// </summary>
-    public class ContextHotkeyMenu : MonoBehaviour
+    public class ContextHotkeyMenu : MonoBehaviour, IHotKeyContext
     {
         /// <summary>
         /// An action of the menu, with the text and shortcut that its item shows.
@@ -39,16 +40,20 @@ namespace Lorbetor
         }
 
         /// <summary>
-        /// While open, a press outside its items (of any mouse button: a right click elsewhere opens it anew there) or Escape
-        /// closes it, as the select tool's Escape ends its box.
+        /// While open, a press outside its items (of any mouse button: a right click elsewhere opens it anew there) closes it.
         /// </summary>
         private void Update()
         {
             if (!m_Holder.gameObject.activeSelf)
                 return;
             bool pressed = Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2);
-            if ((pressed && !IsMouseOverItems()) || HotKeyManager.I.GetDown(HotKeyCode.Escape))
+            if (pressed && !IsMouseOverItems())
                 Close();
+        }
+
+        private void OnDisable()
+        {
+            Close();
         }
 
         private bool IsMouseOverItems()
@@ -73,6 +78,9 @@ namespace Lorbetor
             }
             m_Holder.position = Input.mousePosition;
             m_Holder.gameObject.SetActive(true);
+            HotKeyManager hotKeys = HotKeyManager.I;
+            hotKeys.PushContext(this);
+            hotKeys.AddListener(HotKeyCode.Escape, HotKeyEvent.Down, Close, this);
             KeepOnScreen();
         }
 
@@ -102,6 +110,12 @@ namespace Lorbetor
                 Destroy(item.gameObject);
             m_Items.Clear();
             m_Holder.gameObject.SetActive(false);
+            if (HotKeyManager.Exists)
+            {
+                HotKeyManager hotKeys = HotKeyManager.I;
+                hotKeys.RemoveContext(this);
+                hotKeys.RemoveListener(HotKeyCode.Escape, HotKeyEvent.Down, Close, this);
+            }
         }
     }
 }
