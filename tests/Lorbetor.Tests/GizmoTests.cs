@@ -54,6 +54,20 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { a, b }, manager.partSelection.objects.OrderBy(p => p.transform.position.x));
 			Assert.False(outside.isSelected);
 			Assert.False(player.UI.selectBox.gameObject.activeSelf);
+
+			// Escape with a box held ends the box, keeping the selection, and opens no pause menu
+			Input.mousePosition = Vector3.Min(onA, onB) - margin;
+			StandIn.PressKey(KeyCode.Mouse0);
+			StandIn.Step();
+			Input.mousePosition += margin;
+			StandIn.Step(2);
+			Assert.True(player.UI.selectBox.gameObject.activeSelf);
+			PlayerRun.Tap(KeyCode.Escape);
+			Assert.False(player.UI.selectBox.gameObject.activeSelf);
+			Assert.False(ChallengeRun.Field<GameObject>(player.UI.pauseUI, "m_Holder").activeSelf);
+			StandIn.ReleaseKey(KeyCode.Mouse0);
+			StandIn.Step(2);
+			Assert.Equal(new[] { a, b }, manager.partSelection.objects.OrderBy(p => p.transform.position.x));
 		}
 	}
 }

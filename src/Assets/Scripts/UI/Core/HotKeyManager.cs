@@ -10,8 +10,9 @@ namespace Lorbetor
 	/// Menus and tools push a context while they are open: only the listeners of the current context
 	/// (the last one pushed, or the null context when none is) are called, and only while it is active.
 	/// The keys bound to each hot key code come from GameSettings.hotKeyBindings.
+	/// Its listeners run before the other scripts' updates and the routines, which see the frame's keys after them.
 	/// </summary>
-	[ResourcePrefab("Singletons/HotKeyManager")]
+	[ResourcePrefab("Singletons/HotKeyManager"), DefaultExecutionOrder(-100)]
 	public class HotKeyManager : Singleton<HotKeyManager>
 	{
 		private struct Listener
