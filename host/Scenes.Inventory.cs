@@ -59,9 +59,10 @@ namespace Lorbetor.Host
 			foreach (string button in new[] { "NewTheme", "EditThemeName", "DuplicateTheme", "SaveTheme", "ResetTheme", "DeleteTheme", "ApplyThemeToSelection", "RemoveThemesFromPartSelection" })
 				StandIn.Set(themes, "m_" + button + "Button", UI<Button>(themes.transform, button));
 			StandIn.Set(themes, "m_SelectPartsWithTheme", UI<Button>(themes.transform, "SelectPartsWithTheme"));
-			StandIn.Set(themes, "m_LoadThemeButton", UI<Toggle>(themes.transform, "LoadTheme"));
+			Toggle loadTheme = UI<Toggle>(themes.transform, "LoadTheme");
+			StandIn.Set(themes, "m_LoadThemeButton", loadTheme);
 			// the theme picker's toggle: a press on it is not outside the picker, the toggle itself closes it
-			StandIn.Set(picker.GetComponent<PopUp>(), "m_ControlToggle", themes.transform.Find("LoadTheme").GetComponent<Toggle>());
+			StandIn.Set(picker.GetComponent<PopUp>(), "m_ControlToggle", loadTheme);
 			StandIn.Set(themes, "m_ApplyCosmeticsToggle", UI<Toggle>(themes.transform, "ApplyCosmetics"));
 			foreach (string slot in new[] { "Primary", "Secondary", "Tertiary", "Rods", "Mechanical" })
 				StandIn.Set(themes, "m_" + slot + "ColorToggle", ColorButton(themes.transform, slot + "Color"));
@@ -378,11 +379,13 @@ namespace Lorbetor.Host
 			StandIn.Set(tooltip, "m_StatsHolder", stats.gameObject);
 			foreach (string stat in new[] { "Mass", "Size", "Cost", "Power" })
 				StandIn.Set(tooltip, "m_" + stat + "Text", UI<TextMeshProUGUI>(UI<RectTransform>(stats, stat), "Value"));
-			StandIn.Set(tooltip, "m_CostPerUnitText", UI<TextMeshProUGUI>(stats, "CostPerUnit"));
+			TextMeshProUGUI costPerUnit = UI<TextMeshProUGUI>(stats, "CostPerUnit");
+			StandIn.Set(tooltip, "m_CostPerUnitText", costPerUnit);
 			StandIn.Set(tooltip, "m_CostPerUnitFormatStr", new I2.Loc.LocalizedString("inventory/cost_per_unit"));
-			StandIn.Set(tooltip, "m_CostPerUnitAnimator", stats.gameObject.AddComponent<Animator>());
+			Animator costPerUnitAnimator = stats.gameObject.AddComponent<Animator>();
+			StandIn.Set(tooltip, "m_CostPerUnitAnimator", costPerUnitAnimator);
 			// its states show the cost per unit while the tooltip's bool is set
-			StandIn.AnimateActive(stats.GetComponent<Animator>(), "CostPerUnit", stats.Find("CostPerUnit").gameObject);
+			StandIn.AnimateActive(costPerUnitAnimator, "CostPerUnit", costPerUnit.gameObject);
 			StandIn.Set(tooltip, "m_IconHolder", UI<RectTransform>(holder, "Icon"));
 
 			TooltipGuideUI guide = UI<TooltipGuideUI>(holder, "Guide");
