@@ -99,6 +99,10 @@ namespace Lorbetor.Host
 				piece.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 			StandIn.Set(list, "m_InputItemTemplate", input);
 			StandIn.Set(list, "m_CategoryItemTemplate", CategoryItem(pool));
+			// shown while live: it reloads when shown, and on a transmitter turned on or off only while live
+			LiveModeChanged shown = parent.gameObject.AddComponent<LiveModeChanged>();
+			StandIn.AddPersistentListener(shown.onLiveMode, list.gameObject.SetActive, true);
+			StandIn.AddPersistentListener(shown.onEditMode, list.gameObject.SetActive, false);
 			return list;
 		}
 

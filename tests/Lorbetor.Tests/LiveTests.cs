@@ -428,8 +428,14 @@ namespace Lorbetor.Tests
 			Assert.True(bubbler.particleCount > 0);
 			LiveRig.Release(KeyCode.B);
 
-			// back in edit mode, the live input list's items still read their transmitter
+			// back in edit mode the live input list is hidden, and its rows read no transmitter turned off there
 			LiveRig.SetLive(false);
+			Assert.False(inputs.gameObject.activeInHierarchy);
+			StandIn.PressKey(KeyCode.LeftShift);
+			LiveRig.Click(screen.transmitterBar.FindItem(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard)).toggle);
+			StandIn.ReleaseKey(KeyCode.LeftShift);
+			StandIn.Step(3);
+			Assert.False(RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard).isActive);
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 			LiveRig.PickKey(0, KeyCode.J);
 			LiveRig.SetLive(true);

@@ -75,9 +75,6 @@ namespace Lorbetor {
 
         private void Reload() {
             FreeAll(m_ActionItems, m_ActionPool);
-            foreach (var item in m_InputItems) {
-                item.Clear();
-            }
             FreeAll(m_InputItems, m_InputPool);
             FreeAll(m_CategoryItems, m_CategoryPool);
 

@@ -60,6 +60,11 @@ namespace Lorbetor
             m_UpdateContract.TryDeregisterUpdate(this);
         }
 
+        private void OnDisable()
+        {
+            Clear();
+        }
+
         public void OnUpdate()
         {
             bool inputPressed = m_Trans.GetInput(m_Code);
