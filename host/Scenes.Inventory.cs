@@ -582,10 +582,9 @@ namespace Lorbetor.Host
 			CategoryItem item = UI<CategoryItem>(parent, "Category");
 			((RectTransform) item.transform).sizeDelta = new Vector2(200, 30);
 			StandIn.Set(item, "m_Selectable", item.gameObject.AddComponent<Toggle>());
-			// its name along it, its badge at its right end
 			StandIn.Set(item, "m_TextTMP", UI<TextMeshProUGUI>(item.transform, "Name"));
 			StandIn.Set(item, "m_Node", UI<BadgeNode>(item.transform, "Badge"));
-			Fill(item.transform.Find("Name"), 2);
+			// its badge at its right end
 			Place(item.transform.Find("Badge"), new Vector2(1, 0.5f), new Vector2(-12, 0), new Vector2(20, 20));
 			StandIn.Set(item, "m_BadgeNode", item.node);
 			return item;
@@ -609,14 +608,10 @@ namespace Lorbetor.Host
 
 			I flag = UI<I>(popup, "Flag");
 			Toggle toggle = flag.gameObject.AddComponent<Toggle>();
-			// its border around it, its check at its left, its name after the check
 			toggle.targetGraphic = UI<Image>(flag.transform, "Border");
 			toggle.graphic = UI<Image>(flag.transform, "Check");
 			StandIn.Set(flag, "m_Toggle", toggle);
 			StandIn.Set(flag, "m_Text", UI<TextMeshProUGUI>(flag.transform, "Name"));
-			Fill(flag.transform.Find("Border"));
-			Place(flag.transform.Find("Check"), new Vector2(0, 0.5f), new Vector2(12, 0), new Vector2(20, 20));
-			Anchor((RectTransform) flag.transform.Find("Name"), Vector2.zero, Vector2.one, new Vector2(24, 0), Vector2.zero);
 			StandIn.Set(filter, "m_ItemTemplate", flag);
 			return filter;
 		}
