@@ -144,10 +144,7 @@ namespace Lorbetor.Tests
 		public void TutorialStepsCompleteOnTheirObjectivesAndUnlockWhatTheyHoldBack()
 		{
 			OpenChallenges();
-			Play<IntroSession>(FirstDelivery);
-			Press(KeyCode.Escape);
-			GameRun.StepUntil(() => Session() is TutorialSession);
-			TutorialUI tutorial = PlayerManager.activePlayer.playerUI.tutorialUI;
+			TutorialUI tutorial = PlayToTutorial(FirstDelivery);
 			Button reset = Field<Button>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_ResetButton");
 			Assert.True(HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.V));
 

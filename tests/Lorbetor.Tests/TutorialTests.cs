@@ -18,10 +18,7 @@ namespace Lorbetor.Tests
 		public void AfterTheLastStepTheTutorialAndObjectivesTogglesShowAndHideTheirTipsAndLists()
 		{
 			OpenChallenges();
-			Play<IntroSession>(FirstDelivery);
-			Press(KeyCode.Escape);
-			GameRun.StepUntil(() => Session() is TutorialSession);
-			TutorialUI tutorial = PlayerManager.activePlayer.playerUI.tutorialUI;
+			TutorialUI tutorial = PlayToTutorial(FirstDelivery);
 			TMPro.TextMeshProUGUI title = Field<TMPro.TextMeshProUGUI>(tutorial, "m_Title");
 			GameRun.StepUntil(() => title.text == "Tools", 300);
 			// the tips' live and edit toggles are hidden during the steps
