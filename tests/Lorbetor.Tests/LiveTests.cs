@@ -25,6 +25,10 @@ namespace Lorbetor.Tests
 			BuildJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor);
 
 			LiveRig.SetLive(true);
+			// live, the inventory's parts are not taken: no part is held, and Stop leaves the built robot as it was
+			ChallengeRun.Click(InventoryRun.Button(PlayerManager.desktopPlayer.UI.partsUI, "Battery"));
+			StandIn.Step(3);
+			Assert.Null(PlayerManager.desktopPlayer.tool);
 
 			Assert.False(robot.isFrozen);
 			Assert.Equal(2, robot.roBits.Count);
@@ -42,6 +46,8 @@ namespace Lorbetor.Tests
 			Assert.Same(robot.transform, wheel.transform.parent);
 			Assert.Equal(wheelPos, wheel.transform.localPosition);
 			Assert.True(robot.gameObject.activeSelf);
+			Assert.Equal(3, robot.parts.Count);
+			Assert.Single(RobotManager.I.robots);
 			// no transmitter: the bar shows no item, where a blank one threw when clicked
 			Assert.Empty(PlayerManager.desktopPlayer.UI.transmitterBar.GetComponentsInChildren<TransmitterItem>());
 		}
