@@ -453,6 +453,19 @@ namespace Lorbetor.Tests
 			LiveRig.Release(KeyCode.L);
 			LiveRig.Hold(KeyCode.J);
 			Assert.True(lamp.enabled);
+
+			// a transmitter added, turned on and taken away by Undo leaves no toggle on the bar, and Stop keeps the keyboard on
+			LiveRig.SetLive(false);
+			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
+			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
+			LiveRig.TurnOn(hand);
+			for (int undo = 0; undo < 8 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
+				BuildRun.Click(screen.bottomBar, "Undo");
+			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);
+			LiveRig.SetLive(true);
+			Assert.Single(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>(), (i) => i.transmitter == keyboard);
+			LiveRig.SetLive(false);
+			Assert.True(keyboard.isActive);
 		}
 
 		[Fact]

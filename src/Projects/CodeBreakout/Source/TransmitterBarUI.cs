@@ -89,7 +89,7 @@ namespace Lorbetor
                 {
 	                for (int i = 0; i < m_Items.Count; i++)
 	                {
-		                m_Items[i].gameObject.SetActive(true);
+		                m_Items[i].gameObject.SetActive(m_Items[i].transmitter != null);
 		                m_Items[i].toggle.isOn = false;
 	                }
 
@@ -153,7 +153,11 @@ namespace Lorbetor
             }
             
             for (; i < m_Items.Count; ++i)
+            {
+                m_Items[i].transmitter = null;
+                m_Items[i].toggle.SetIsOnWithoutNotify(false);
                 m_Items[i].gameObject.SetActive(false);
+            }
         }
 
         private void InitDesktopToggle(TransmitterItem inToggle)
