@@ -90,10 +90,11 @@ namespace Lorbetor.Host
 			lit.color = new Color(0.15f, 0.45f, 0.85f);
 			StandIn.Set(input, "m_BG", lit);
 			// the input's name white, dark on its lit background while pressed; a hand's key stays white, which reads on
-			// the background's mid blue as the dark name does; the background behind its texts
+			// the background's mid blue as the dark name does; the background behind the key only, clear of the action
+			// names beside it in their transmitter's colours
 			StandIn.Set(input, "m_Normal", Color.white);
 			StandIn.Set(input, "m_Pressed", Color.black);
-			Fill(input.transform.Find("Background")).SetAsFirstSibling();
+			Place(input.transform.Find("Background"), new Vector2(0, 0.5f), new Vector2(45, 0), new Vector2(90, 36)).SetAsFirstSibling();
 			Line(input.transform, new Vector2(0, 0.5f), new Vector2(45, 0), Vector2.zero, new Vector2(80, 30), "Key", "Name");
 			foreach (Transform piece in input.transform)
 				piece.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;

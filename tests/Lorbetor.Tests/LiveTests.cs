@@ -136,6 +136,11 @@ namespace Lorbetor.Tests
 			Color key = row.transform.Find("Key").GetComponent<TMPro.TextMeshProUGUI>().color.linear, lit = row.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().color.linear;
 			float keyLum = 0.2126f * key.r + 0.7152f * key.g + 0.0722f * key.b, litLum = 0.2126f * lit.r + 0.7152f * lit.g + 0.0722f * lit.b;
 			Assert.True((Mathf.Max(keyLum, litLum) + 0.05f) / (Mathf.Min(keyLum, litLum) + 0.05f) >= 3, key + " on " + lit);
+			// and the action names beside it, in their transmitter's colour, lie off that background
+			Rect litBox = LayoutTests.ScreenBox(row.transform.Find("Background"));
+			TMPro.TextMeshProUGUI[] names = row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where((t) => t.transform.GetSiblingIndex() > 2).ToArray();
+			Assert.NotEmpty(names);
+			Assert.DoesNotContain(names, (n) => LayoutTests.ScreenBox(n).Overlaps(litBox));
 
 			// turned off by Shift+click on the transmitter bar, live, the list drops its rows with no error
 			StandIn.PressKey(KeyCode.LeftShift);
