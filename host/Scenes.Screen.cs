@@ -17,7 +17,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Anchors the desktop screen's panels: the tab panels down the left side, the bars along the top and bottom, the
 		/// camera and power readouts and the camera gizmo at the top right of the build view, the tutorial, objectives and unlock
-		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the live input list down its right side, the transmitter bar along its bottom, the script console at its bottom left
+		/// notes side by side along its top left, the console toggle and the main menu button on the top bar's right, the VR switch between them and the tabs, the transmitter panel at its bottom right, the live input list down its right side, the transmitter bar along its bottom, the script console at its bottom left above the command tips
 		/// and the script preview beside the tab panels, the command tips along the view's bottom above the transmitter bar; the tints and the fade cover the whole screen and let the pointer through; the tab panels, the bars and the robot browser take it over their area.
 		/// </summary>
 		static public void LayOutDesktopScreen(DesktopUI inUI)
@@ -55,7 +55,7 @@ namespace Lorbetor.Host
 						break;
 					case "Console":
 						rect.sizeDelta = new Vector2(400, 300);
-						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 640, DesktopBarHeight + 80 + 150));
+						Corner(rect, Vector2.zero, new Vector2(DesktopPanelWidth + 640, DesktopBarHeight + 120 + 150));
 						break;
 					case "ScriptPreview":
 						rect.sizeDelta = new Vector2(400, 400);

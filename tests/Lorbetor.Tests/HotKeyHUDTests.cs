@@ -36,6 +36,10 @@ namespace Lorbetor.Tests
 
 			Tool(DesktopTool.ToolType.Paint);
 			Assert.Equal(new[] { "Delete", "Paint the part", "Orbit the camera" }, Tips());
+			// the three tips lie clear of the open script console
+			ScriptRig.OpenConsole();
+			Rect console = LayoutTests.ScreenBox(PlayerManager.desktopPlayer.UI.transform.Find("Console"));
+			Assert.DoesNotContain(Object.FindObjectOfType<ContextHotKeyHUDUI>().GetComponentsInChildren<ContextHotKeyHUDItem>(), (t) => LayoutTests.ScreenBox(t).Overlaps(console));
 		}
 
 		[Fact]
