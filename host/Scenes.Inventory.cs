@@ -46,7 +46,9 @@ namespace Lorbetor.Host
 			ColorPalettePickerUI palette = BuildPalette(tab.transform);
 			ThemeTexturePickerUI textures = BuildTexturePicker(tab.transform);
 			PaintSavedThemeLibraryUI library = BuildThemeLibrary(tab.transform);
-			ThemePickerUI picker = BuildThemePicker(tab.transform, library);
+			ThemePickerUI picker = BuildThemePicker(tab.transform, "ThemePicker", library);
+			// the load theme picker closes on the theme it loads
+			StandIn.Set(picker, "m_CloseOnThemeSelect", true);
 
 			PaintThemeUI themes = UI<PaintThemeUI>(tab.transform, "Themes");
 			StandIn.Set(themes, "m_ThemeListUI", ThemeList(themes.transform, "ThemeList"));
@@ -85,11 +87,9 @@ namespace Lorbetor.Host
 			StandIn.Set(modes, "m_ColorPalettePickerUI", palette);
 			StandIn.Set(modes, "m_ColorPickerToolItem", UI<RectTransform>(modes.transform, "ColorItem").gameObject);
 			StandIn.Set(modes, "m_ColorPickerButton", ColorButton(modes.transform, "Color"));
-			StandIn.Set(modes, "m_ThemePickerUI", picker);
 			StandIn.Set(modes, "m_ThemePickerToolItem", UI<RectTransform>(modes.transform, "ThemeItem").gameObject);
-			ThemePickerButton themeButton = UI<ThemePickerButton>(modes.transform, "Theme");
-			themeButton.gameObject.AddComponent<Toggle>();
-			StandIn.Set(themeButton, "m_PreviewItem", ThemeItem(themeButton.transform, "Preview"));
+			ThemePickerButton themeButton = ThemeButton(modes.transform);
+			StandIn.Set(modes, "m_ThemePickerUI", ButtonThemePicker(tab.transform, "RollerThemePicker"));
 			StandIn.Set(modes, "m_ThemePickerButton", themeButton);
 			StandIn.Set(modes, "m_TexturePickerUI", textures);
 			StandIn.Set(modes, "m_TexturePickerToolItem", UI<RectTransform>(modes.transform, "TextureItem").gameObject);
@@ -97,10 +97,8 @@ namespace Lorbetor.Host
 			StandIn.Set(modes, "m_HotbarToolIcon", UI<Image>(modes.transform, "ToolIcon"));
 
 			ThemeSpawnPartUI spawnTheme = UI<ThemeSpawnPartUI>(tab.transform, "SpawnTheme");
-			ThemePickerButton spawnButton = UI<ThemePickerButton>(spawnTheme.transform, "Theme");
-			spawnButton.gameObject.AddComponent<Toggle>();
-			StandIn.Set(spawnButton, "m_PreviewItem", ThemeItem(spawnButton.transform, "Preview"));
-			StandIn.Set(spawnTheme, "m_ThemePickerUI", picker);
+			ThemePickerButton spawnButton = ThemeButton(spawnTheme.transform);
+			StandIn.Set(spawnTheme, "m_ThemePickerUI", ButtonThemePicker(tab.transform, "SpawnThemePicker"));
 			StandIn.Set(spawnTheme, "m_ThemePickerButton", spawnButton);
 			BuildWeightMaterials(tab.transform);
 			LayOutPaintPage(tab.transform);
@@ -128,7 +126,7 @@ namespace Lorbetor.Host
 
 			// the pickers open from the corner of the button that opens them (their top left there), drawn over the page
 			Vector2 beside = new Vector2(1, 0.5f), popup = new Vector2(360, 400);
-			foreach (string popupName in new[] { "Palette", "TexturePicker", "ThemePicker" })
+			foreach (string popupName in new[] { "Palette", "TexturePicker", "ThemePicker", "RollerThemePicker", "SpawnThemePicker" })
 			{
 				((RectTransform) inTab.Find(popupName)).pivot = new Vector2(0, 1);
 				inTab.Find(popupName).SetAsLastSibling();
@@ -143,12 +141,15 @@ namespace Lorbetor.Host
 			blocker.sizeDelta = new Vector2(Screen.width, Screen.height) * 3;
 			blocker.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 			Grid(Fill(Place(inTab.Find("TexturePicker"), beside, new Vector2(190, 0), popup).Find("Textures"), 10), new Vector2(80, 80), 4);
-			Transform picker = Place(inTab.Find("ThemePicker"), beside, new Vector2(190, 0), popup);
-			Line(picker, top, new Vector2(0, -60), new Vector2(0, -130), new Vector2(340, 120), "BuiltIn", "Robot", "ThemeLibrary");
-			Transform library = picker.Find("ThemeLibrary");
-			Line(library, top, new Vector2(-50, -20), Vector2.zero, new Vector2(240, 36), "Search");
-			Line(library, top, new Vector2(120, -20), Vector2.zero, new Vector2(80, 36), "ClearSearch");
-			Place(library.Find("SavedThemes"), top, new Vector2(0, -80), new Vector2(340, 80));
+			foreach (string pickerName in new[] { "ThemePicker", "RollerThemePicker", "SpawnThemePicker" })
+			{
+				Transform picker = Place(inTab.Find(pickerName), beside, new Vector2(190, 0), popup);
+				Line(picker, top, new Vector2(0, -60), new Vector2(0, -130), new Vector2(340, 120), "BuiltIn", "Robot", "ThemeLibrary");
+				Transform library = picker.Find("ThemeLibrary");
+				Line(library, top, new Vector2(-50, -20), Vector2.zero, new Vector2(240, 36), "Search");
+				Line(library, top, new Vector2(120, -20), Vector2.zero, new Vector2(80, 36), "ClearSearch");
+				Place(library.Find("SavedThemes"), top, new Vector2(0, -80), new Vector2(340, 80));
+			}
 		}
 
 		/// <summary>
@@ -304,10 +305,10 @@ namespace Lorbetor.Host
 			return library;
 		}
 
-		/// <summary>The theme picker popup: the built-in themes, the robot's themes and the saved theme library.</summary>
-		static private ThemePickerUI BuildThemePicker(Transform parent, PaintSavedThemeLibraryUI library)
+		/// <summary>A theme picker popup: the built-in themes, the robot's themes and the saved theme library.</summary>
+		static private ThemePickerUI BuildThemePicker(Transform parent, string name, PaintSavedThemeLibraryUI library)
 		{
-			ThemePickerUI picker = UI<ThemePickerUI>(parent, "ThemePicker");
+			ThemePickerUI picker = UI<ThemePickerUI>(parent, name);
 			picker.gameObject.AddComponent<PopUp>();
 			picker.gameObject.SetActive(false);
 			StandIn.Set(picker, "m_BuiltInColorThemesUI", ThemeList(picker.transform, "BuiltIn"));
@@ -316,8 +317,27 @@ namespace Lorbetor.Host
 			StandIn.Set(picker, "m_LibraryUI", library);
 			// kept open while the library's questions are asked
 			StandIn.Set(library, "m_Popup", picker.GetComponent<PopUp>());
-			StandIn.Set(picker, "m_CloseOnThemeSelect", true);
 			return picker;
+		}
+
+		/// <summary>
+		/// A Theme button's own picker (a paint mode's or the spawn theme's), with a library of its own. Opened on the button's
+		/// theme, it selects it and stays open (m_CloseOnThemeSelect off), after a pick too. Its PopUp has no control toggle: the
+		/// button's toggle turned off does not close the picker, so a press on the button closes it as any press outside does,
+		/// and the button's click then opens it again, its toggle on while it is open.
+		/// </summary>
+		static private ThemePickerUI ButtonThemePicker(Transform parent, string name)
+		{
+			return BuildThemePicker(parent, name, BuildThemeLibrary(parent));
+		}
+
+		/// <summary>A Theme button, its toggle showing the theme it picked in its preview.</summary>
+		static private ThemePickerButton ThemeButton(Transform parent)
+		{
+			ThemePickerButton button = UI<ThemePickerButton>(parent, "Theme");
+			button.gameObject.AddComponent<Toggle>();
+			StandIn.Set(button, "m_PreviewItem", ThemeItem(button.transform, "Preview"));
+			return button;
 		}
 
 		/// <summary>The confirmation panel of the paint themes (ConfirmPanelGetter.currentPaintThemePanel).</summary>

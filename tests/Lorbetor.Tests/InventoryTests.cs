@@ -266,7 +266,37 @@ namespace Lorbetor.Tests
 			PartsUI ui = LoadSandbox();
 			Part block = PlacePart(ui, "Plate");
 			Color baseColor = block.material.GetColor(0);
-			Transform modes = OpenPaintThemes().parent.Find("PaintModes");
+			Transform themes = OpenPaintThemes();
+			Transform modes = themes.parent.Find("PaintModes");
+			Press(themes, "NewTheme");
+			PickColor(themes.Find("PrimaryColor"), Color.red);
+			PaintThemeManager paint = RobotManager.I.paintThemeManager;
+			PaintTheme edited = paint.userPaintThemes[0];
+
+			// the roller's and the spawn theme's Theme buttons each open a picker of their own, with their theme selected; a
+			// theme picked there becomes theirs and shows on the button, and the theme being edited keeps its colours
+			foreach (string button in new[] { "PaintModes/Theme", "SpawnTheme/Theme" })
+			{
+				System.Func<PaintTheme> theirs = button == "SpawnTheme/Theme" ? () => paint.ActiveSpawnPartTheme : () => paint.ActivePaintToolRollerTheme;
+				Toggle toggle = themes.parent.Find(button).GetComponent<Toggle>();
+				ChallengeRun.Click(toggle);
+				StandIn.Step();
+				ThemePickerUI picker = Assert.Single(themes.parent.GetComponentsInChildren<ThemePickerUI>());
+				Assert.Equal(theirs().themeGuid, Assert.Single(picker.GetComponentsInChildren<PaintThemeItem>(), (t) => t.GetComponent<Toggle>().isOn).ThemeId);
+				Assert.Equal(Color.red, edited.definition.colorSlots[1].Color);
+				PaintThemeItem builtIn = picker.transform.Find("BuiltIn").GetComponentsInChildren<PaintThemeItem>().First((t) => t.ThemeId != theirs().themeGuid);
+				ChallengeRun.Click(builtIn);
+				StandIn.Step(2);
+				Assert.Equal(builtIn.ThemeId, theirs().themeGuid);
+				Assert.Equal(builtIn.ThemeId, themes.parent.Find(button + "/Preview").GetComponent<PaintThemeItem>().ThemeId);
+				Assert.Equal(Color.red, edited.definition.colorSlots[1].Color);
+				// the button's press opens it still, with its toggle on; a press elsewhere closes it
+				ChallengeRun.Click(toggle);
+				StandIn.Step();
+				Assert.True(picker.isActiveAndEnabled && toggle.isOn);
+				Click();
+				Assert.False(picker.isActiveAndEnabled || toggle.isOn);
+			}
 			ChallengeRun.Click(modes.Find("VertexFill").GetComponent<Toggle>());
 			PickColor(modes.Find("Color"), Color.yellow);
 

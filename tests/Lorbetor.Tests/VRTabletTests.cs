@@ -161,6 +161,18 @@ namespace Lorbetor.Tests
 			PaintThemeManager themes = RobotManager.I.paintThemeManager;
 			VRRun.Press(hand, paint.Find("Themes/NewTheme"));
 			PaintTheme theme = Assert.Single(themes.userPaintThemes);
+
+			// the roller's Theme button opens a picker of its own on the tablet: a built-in theme picked there becomes the
+			// roller's, and the theme made keeps its colours
+			Color primary = theme.definition.colorSlots[1].Color;
+			VRRun.Press(hand, paint.Find("PaintModes/Theme"));
+			Transform picker = paint.Find("RollerThemePicker");
+			Assert.True(picker.gameObject.activeSelf);
+			PaintThemeItem builtIn = picker.Find("BuiltIn").GetComponentsInChildren<PaintThemeItem>().First((t) => t.ThemeId != themes.ActivePaintToolRollerTheme.themeGuid);
+			VRRun.Press(hand, builtIn.transform);
+			Assert.Equal(builtIn.ThemeId, themes.ActivePaintToolRollerTheme.themeGuid);
+			Assert.Equal(primary, theme.definition.colorSlots[1].Color);
+
 			PaintThemeConfirmationPanel question = ConfirmPanelGetter.currentPaintThemePanel;
 			Assert.Same(tablet, question.transform.parent.parent);
 			VRRun.Press(hand, paint.Find("Themes/DeleteTheme"));
