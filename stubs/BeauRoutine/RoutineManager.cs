@@ -112,8 +112,8 @@ namespace BeauRoutine
 			m_TickDepth++;
 			try
 			{
-				// a routine started by another in this tick runs in it too
-				for (int i = 0; i < m_Fibers.Count; i++)
+				int count = m_Fibers.Count;
+				for (int i = 0; i < count; i++)
 				{
 					RoutineFiber fiber = m_Fibers[i];
 					if (!fiber.Finished && fiber.Phase == inPhase)

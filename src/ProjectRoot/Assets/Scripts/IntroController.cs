@@ -6,8 +6,9 @@ using UnityEngine.Events;
 namespace Lorbetor {
     /// <summary>
     /// The level's intro: a camera shot that plays for its duration, then ends.
-    /// The player can skip it with the Escape hot key.
+    /// The player can skip it with the Escape hot key, from the first frame it is watched (before the hot keys are read).
     /// </summary>
+    [DefaultExecutionOrder(-101)]
     public class IntroController : MonoBehaviour, IHotKeyContext {
         #region Inspector
 
@@ -18,6 +19,8 @@ namespace Lorbetor {
         #endregion // Inspector
 
         private Coroutine m_Playing;
+        private bool m_HasKeys;
+        private bool m_SkipOnPlay;
 
         /// <summary>
         /// Camera the intro is seen through.
@@ -37,18 +40,21 @@ namespace Lorbetor {
         /// Plays the intro from its start.
         /// </summary>
         public void Play() {
+            bool skip = m_SkipOnPlay;
             Stop();
-            HotKeyManager hotKeys = Singleton<HotKeyManager>.I;
-            hotKeys.PushContext(this);
-            hotKeys.AddListener(HotKeyCode.Escape, HotKeyEvent.Down, Skip, this);
+            TakeKeys();
             m_Playing = StartCoroutine(PlayRoutine());
+            if (skip) {
+                Skip();
+            }
         }
 
         /// <summary>
-        /// Ends the intro now.
+        /// Ends the intro now; watched before it plays (its session's preload), as soon as it plays.
         /// </summary>
         public void Skip() {
             if (m_Playing == null) {
+                m_SkipOnPlay = m_HasKeys;
                 return;
             }
             Stop();
@@ -62,11 +68,27 @@ namespace Lorbetor {
             m_OnEnded.Invoke();
         }
 
+        private void Update() {
+            // its session shows it from its first frame (the theatre), and plays it after its preload routine
+            if (!m_HasKeys && PlayerManager.activePlayer != null && PlayerManager.activePlayer.inTheatreMode) {
+                TakeKeys();
+            }
+        }
+
+        private void TakeKeys() {
+            m_HasKeys = true;
+            HotKeyManager hotKeys = Singleton<HotKeyManager>.I;
+            hotKeys.PushContext(this);
+            hotKeys.AddListener(HotKeyCode.Escape, HotKeyEvent.Down, Skip, this);
+        }
+
         private void Stop() {
             if (m_Playing != null) {
                 StopCoroutine(m_Playing);
                 m_Playing = null;
             }
+            m_HasKeys = false;
+            m_SkipOnPlay = false;
             if (Singleton<HotKeyManager>.Exists) {
                 HotKeyManager hotKeys = Singleton<HotKeyManager>.I;
                 hotKeys.RemoveListener(HotKeyCode.Escape, HotKeyEvent.Down, Skip, this);
