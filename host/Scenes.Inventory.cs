@@ -22,14 +22,17 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
-			// live, no part is taken from the inventories: they let the pointer through until back in edit mode
+			// live, no part is taken from the inventories: their controls are off and let the pointer through until back in edit mode
 			foreach (Component inventory in new Component[] { ui.partsUI, ui.constructsUI })
 			{
 				CanvasGroup group = inventory.gameObject.AddComponent<CanvasGroup>();
-				UnityEngine.Events.UnityAction<bool> blocksRaycasts = (UnityEngine.Events.UnityAction<bool>) System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<bool>), group, "set_blocksRaycasts");
 				LiveModeChanged live = inventory.gameObject.AddComponent<LiveModeChanged>();
-				StandIn.AddPersistentListener(live.onLiveMode, blocksRaycasts, false);
-				StandIn.AddPersistentListener(live.onEditMode, blocksRaycasts, true);
+				foreach (string property in new[] { "set_interactable", "set_blocksRaycasts" })
+				{
+					UnityEngine.Events.UnityAction<bool> set = (UnityEngine.Events.UnityAction<bool>) System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<bool>), group, property);
+					StandIn.AddPersistentListener(live.onLiveMode, set, false);
+					StandIn.AddPersistentListener(live.onEditMode, set, true);
+				}
 			}
 		}
 
