@@ -110,7 +110,8 @@ namespace Lorbetor.Host
 			Scenes.Grid(Scenes.Fill(Scenes.Fill(repairs.Find("Viewport")).Find("Content")), new Vector2(880, 100), 8);
 			Scenes.Place(challenges.Find("LorbetorRepairUI/Title"), new Vector2(0.5f, 1), new Vector2(0, -50), new Vector2(900, 60));
 			Transform repairItem = challenges.Find("LorbetorRepairUI/PoolRoot/RepairSelectItem");
-			// its thumbnail at its left, its title and description beside it, its completion at its right
+			// its thumbnail at its left, its title and description beside it, its completion at its right, its frame behind them
+			Scenes.Fill(repairItem.Find("Picked"));
 			Scenes.Place(repairItem.Find("Thumbnail"), new Vector2(0, 0.5f), new Vector2(50, 0), new Vector2(100, 100));
 			Scenes.Line(repairItem, topLeft, new Vector2(310, -22), new Vector2(0, -48), new Vector2(400, 40), "Title", "Description");
 			LayOutCompletion(Scenes.Place(repairItem.Find("ObjectiveCompletion"), new Vector2(1, 0.5f), new Vector2(-180, 0), new Vector2(360, 36)));

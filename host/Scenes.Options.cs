@@ -123,6 +123,9 @@ namespace Lorbetor.Host
 			scroll.content = (RectTransform) view.transform;
 			Transform poolRoot = Menu.UI(go, "PoolRoot");
 			RectTransform item = Menu.UI(poolRoot, "RepairSelectItem");
+			// a click on an item picks it, its frame lit
+			Toggle pick = item.gameObject.AddComponent<Toggle>();
+			pick.graphic = Menu.UI<Image>(item, "Picked");
 			LorbetorRepairSelectItem selectItem = item.gameObject.AddComponent<LorbetorRepairSelectItem>();
 			StandIn.Set(selectItem, "m_TitleText", Menu.UI<TextMeshProUGUI>(item, "Title"));
 			StandIn.Set(selectItem, "m_DescriptionText", Menu.UI<TextMeshProUGUI>(item, "Description"));
@@ -137,6 +140,7 @@ namespace Lorbetor.Host
 			StandIn.Set(source, "m_PlayButton", play);
 			StandIn.Set(source, "m_BackButton", back);
 			StandIn.Set(source, "m_ScrollView", scroll);
+			StandIn.AddPersistentListener(pick.onValueChanged, source.UpdateToggles, pick);
 			return go.gameObject;
 		}
 

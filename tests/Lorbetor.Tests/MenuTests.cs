@@ -83,9 +83,22 @@ namespace Lorbetor.Tests
 			LorbetorRepairPopUpUI popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
 			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
 			Assert.Equal(new[] { "Repair the Delivery Bot" }, Object.FindObjectsOfType<LorbetorRepairSelectItem>().Select(i => Text(i, "Title")));
+			// a click on the item picks it and enables Play, a second one unpicks it
+			Button play = Field<Button>(popup, "m_PlayButton");
+			Toggle item = Object.FindObjectOfType<LorbetorRepairSelectItem>().GetComponent<Toggle>();
+			Click(item);
+			Assert.True(item.isOn && play.interactable);
+			Click(item);
+			Assert.False(item.isOn || play.interactable);
 
 			Click(Field<Button>(Object.FindObjectOfType<LorbetorRepairSelectionSource>(), "m_BackButton"));
 			Assert.False(popup.gameObject.activeSelf);
+			// opened again, the item picked plays its challenge
+			Click(group.GetComponent<Button>());
+			StandIn.Step(5);
+			Click(Object.FindObjectOfType<LorbetorRepairSelectItem>());
+			Click(play);
+			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Delivery Bot");
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		/// <summary>A call wired in the editor: a method of an object, with no argument, a bool set in the editor, or the event's own arguments.</summary>
+		/// <summary>A call wired in the editor: a method of an object, with no argument, a bool or an object set in the editor, or the event's own arguments.</summary>
 		[Serializable]
 		internal sealed class PersistentCall
 		{
@@ -25,17 +25,18 @@ namespace UnityEngine.Events
 			[SerializeField] public string m_MethodName;
 			[SerializeField] public int m_Mode;
 			[SerializeField] public bool m_BoolArgument;
+			[SerializeField] public Object m_ObjectArgument;
 		}
 
-		internal const int VoidMode = 0, BoolMode = 1, EventDefinedMode = 2;
+		internal const int VoidMode = 0, BoolMode = 1, EventDefinedMode = 2, ObjectMode = 3;
 
 		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		[NonSerialized] private List<Delegate> m_Listeners;
 		[NonSerialized] private Delegate[] m_Snapshot;
 
-		internal void AddPersistentCall(Object inTarget, string inMethodName, int inMode, bool inBoolArgument)
+		internal void AddPersistentCall(Object inTarget, string inMethodName, int inMode, bool inBoolArgument, Object inObjectArgument = null)
 		{
-			m_PersistentCalls.Add(new PersistentCall() { m_Target = inTarget, m_MethodName = inMethodName, m_Mode = inMode, m_BoolArgument = inBoolArgument });
+			m_PersistentCalls.Add(new PersistentCall() { m_Target = inTarget, m_MethodName = inMethodName, m_Mode = inMode, m_BoolArgument = inBoolArgument, m_ObjectArgument = inObjectArgument });
 		}
 
 		/// <summary>Calls the persistent calls first, as Unity does, then the caller invokes the run-time listeners.</summary>
@@ -45,8 +46,8 @@ namespace UnityEngine.Events
 			{
 				if (call.m_Target == null)
 					continue;
-				Type[] types = call.m_Mode == VoidMode ? Type.EmptyTypes : call.m_Mode == BoolMode ? new Type[] { typeof(bool) } : inArgTypes;
-				object[] args = call.m_Mode == VoidMode ? new object[0] : call.m_Mode == BoolMode ? new object[] { call.m_BoolArgument } : inArgs;
+				Type[] types = call.m_Mode == VoidMode ? Type.EmptyTypes : call.m_Mode == BoolMode ? new Type[] { typeof(bool) } : call.m_Mode == ObjectMode ? new Type[] { call.m_ObjectArgument.GetType() } : inArgTypes;
+				object[] args = call.m_Mode == VoidMode ? new object[0] : call.m_Mode == BoolMode ? new object[] { call.m_BoolArgument } : call.m_Mode == ObjectMode ? new object[] { call.m_ObjectArgument } : inArgs;
 				MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
 				method.Invoke(call.m_Target, args);
 			}
