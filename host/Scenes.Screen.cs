@@ -87,7 +87,7 @@ namespace Lorbetor.Host
 					inUI.transform.Find(tint).SetAsFirstSibling();
 			LayOutDesktopControls(inUI);
 			PointerTargets(inUI.transform);
-			foreach (string panel in new[] { "PartsUI", "ConstructsUI", "PaintTab", "PropertiesTab", "ControlsPanel", "TopBar", "BottomBar", "RobotBrowser" })
+			foreach (string panel in new[] { "PartsUI", "ConstructsUI", "PaintTab", "PropertiesTab", "ControlsPanel", "TopBar", "BottomBar", "RobotBrowser", "Console" })
 				PanelImage(inUI.transform.Find(panel));
 			// the console toggle, the main menu button and the VR switch lie over the top bar
 			Transform topBar = inUI.transform.Find("TopBar");

@@ -20,19 +20,27 @@ namespace Lorbetor.Host
 			StandIn.Set(inManager, "m_InspectScriptString", new LocalizedString("scripts/inspect"));
 			StandIn.Set(inManager, "m_CancelString", new LocalizedString("scripts/cancel"));
 
-			// the console's toggle opens and closes it
+			// the console's toggle opens and closes it, and an error turns it on when the console pauses on errors
 			ConsoleUI console = BuildConsole(inUI);
-			UI<Toggle>(inUI.transform, "ConsoleToggle").onValueChanged.AddListener(console.gameObject.SetActive);
+			Toggle opener = UI<Toggle>(inUI.transform, "ConsoleToggle");
+			opener.onValueChanged.AddListener(console.gameObject.SetActive);
+			StandIn.Set(console, "m_Toggle", opener);
 			BuildScriptPreview(inUI);
 			Child<PortAssignmentManager>(inUI, "PortAssignment");
 		}
 
-		/// <summary>The script console: the scripts' output and errors, and a line to type their input.</summary>
+		/// <summary>
+		/// The script console: the scripts' output and errors (its selection copied by its right-click menu), a line to type
+		/// their input, and its options: pause on error (its header's button resumes), show prints, show errors, clear on play.
+		/// </summary>
 		static private ConsoleUI BuildConsole(GameObject inParent)
 		{
 			ConsoleUI console = UI<ConsoleUI>(inParent.transform, "Console");
 			GameObject go = console.gameObject;
-			StandIn.Set(console, "m_Text", UI<TMP_InputField>(go.transform, "Text"));
+			TMP_InputField output = UI<TMP_InputField>(go.transform, "Text");
+			StandIn.Set(console, "m_Text", output);
+			StandIn.AddPersistentListener(output.onSelect, console.OnSelect);
+			StandIn.AddPersistentListener(output.onDeselect, console.OnDeselect);
 			TMP_InputField input = UI<TMP_InputField>(go.transform, "Input");
 			StandIn.Set(console, "m_InputText", input);
 			// as the game's other text fields, the line keeps typed letters from the hot keys while it is edited
@@ -43,17 +51,26 @@ namespace Lorbetor.Host
 			GameObject menu = UI<RectTransform>(go.transform, "RightClickMenu").gameObject;
 			menu.SetActive(false);
 			StandIn.Set(console, "m_RightClickMenu", menu);
-			StandIn.Set(console, "m_RightClickCopy", UI<RightClickCopy>(menu.transform, "Copy"));
+			RightClickCopy copy = UI<RightClickCopy>(menu.transform, "Copy");
+			copy.gameObject.AddComponent<Image>();
+			StandIn.Set(console, "m_RightClickCopy", copy);
 			GameObject pause = UI<RectTransform>(go.transform, "PauseHeader").gameObject;
 			pause.SetActive(false);
 			StandIn.Set(console, "m_PauseHeader", pause);
-			StandIn.Set(console, "m_Toggle", UI<Toggle>(go.transform, "Pause"));
-			// the output over the console, the input line below it, the pause and the error count above it
+			StandIn.AddPersistentListener(UI<Button>(pause.transform, "Resume").onClick, console.UnPause);
+			StandIn.AddPersistentListener<bool>(UI<Toggle>(go.transform, "Pause").onValueChanged, console.SetPauseOnError);
+			Toggle prints = UI<Toggle>(go.transform, "Prints"), errors = UI<Toggle>(go.transform, "Errors"), clear = UI<Toggle>(go.transform, "ClearOnPlay");
+			prints.isOn = errors.isOn = clear.isOn = true;
+			StandIn.AddPersistentListener<bool>(prints.onValueChanged, console.SetShowPrint);
+			StandIn.AddPersistentListener<bool>(errors.onValueChanged, console.SetShowError);
+			StandIn.AddPersistentListener<bool>(clear.onValueChanged, console.SetClearOnPlay);
+			// the output over the console, the input line below it, the error count and the options above it, the pause header at the right
 			Anchor((RectTransform) go.transform.Find("Scroll"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -44));
 			Anchor((RectTransform) go.transform.Find("Text"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -44));
 			Anchor((RectTransform) go.transform.Find("Input"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
-			Line(go.transform, new Vector2(0, 1), new Vector2(30, -20), new Vector2(60, 0), new Vector2(50, 36), "ErrorIcon", "ErrorCounter", "Pause");
-			Place(pause.transform, new Vector2(1, 1), new Vector2(-110, -20), new Vector2(200, 36));
+			Line(go.transform, new Vector2(0, 1), new Vector2(30, -20), new Vector2(44, 0), new Vector2(40, 36), "ErrorIcon", "ErrorCounter", "Pause", "Prints", "Errors", "ClearOnPlay");
+			Place(pause.transform, new Vector2(1, 1), new Vector2(-66, -20), new Vector2(120, 36));
+			Place(pause.transform.Find("Resume"), new Vector2(1, 0.5f), new Vector2(-30, 0), new Vector2(56, 32));
 			return console;
 		}
 

@@ -29,6 +29,8 @@ namespace TMPro
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
 		[SerializeField] private SelectionEvent m_OnBeginEdit = new SelectionEvent();
+		[SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
+		[SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		private bool m_Focused;
@@ -40,6 +42,8 @@ namespace TMPro
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
 		public SelectionEvent onBeginEdit { get { return m_OnBeginEdit; } set { m_OnBeginEdit = value; } }
+		public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
+		public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
 		public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
@@ -110,16 +114,20 @@ namespace TMPro
 			m_OnEndEdit.Invoke(m_Text);
 		}
 
+		/// <summary>As TMP's: the field selected (by the EventSystem) raises onSelect, then is focused.</summary>
 		public override void OnSelect(BaseEventData eventData)
 		{
 			base.OnSelect(eventData);
+			m_OnSelect.Invoke(m_Text);
 			ActivateInputField();
 		}
 
+		/// <summary>As TMP's: the field deselected ends its edit, then raises onDeselect.</summary>
 		public override void OnDeselect(BaseEventData eventData)
 		{
 			DeactivateInputField();
 			base.OnDeselect(eventData);
+			m_OnDeselect.Invoke(m_Text);
 		}
 
 		/// <summary>As TMP's: a left click focuses the field, even one that is still the EventSystem's selection.</summary>

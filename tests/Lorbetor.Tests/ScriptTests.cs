@@ -98,16 +98,48 @@ while not lorbetor.is_quitting():
 			try
 			{
 				Part micro = BuildBrains(1)[0];
-				Program(micro, "jam", "import lorbetor\nlorbetor.sleep()\nraise ValueError('wheel jammed')\n");
+				Program(micro, "jam", "import lorbetor\nprint('jamming')\nlorbetor.sleep()\nraise ValueError('wheel jammed')\n");
 				ScriptRig.OpenConsole();
+				// a press on the console's blank top row keeps the part selected behind it
+				Transform console = Object.FindObjectOfType<ConsoleUI>().transform;
+				BuildRun.Select(micro);
+				Input.mousePosition = BuildRun.ScreenPoint(console, ((RectTransform) console).rect.max - new Vector2(20, 20));
+				StandIn.Step();
+				PlayerRun.Tap(KeyCode.Mouse0);
+				Assert.True(micro.isSelected);
+				// paused on error, the error hard-pauses the game and opens the closed console, whose header's button resumes
+				ChallengeRun.Click(console.Find("Pause"));
+				ChallengeRun.Click(PlayerManager.desktopPlayer.UI.transform.Find("ConsoleToggle"));
 				ScriptRig.SetLive(true);
 
 				ScriptRig.StepUntil(() => !RobotManager.I.scriptManager.scriptsActive && ScriptRig.ConsoleText().Contains("ValueError: wheel jammed"));
 
+				Assert.True(Playspace.IsHardPaused && console.gameObject.activeSelf && console.Find("PauseHeader").gameObject.activeSelf);
+				ChallengeRun.Click(console.Find("PauseHeader/Resume"));
+				Assert.False(Playspace.paused || console.Find("PauseHeader").gameObject.activeSelf);
 				Assert.Contains("<#ff0000>Traceback", ScriptRig.ConsoleText());
-				Assert.Equal("1", Object.FindObjectOfType<ConsoleUI>().transform.Find("ErrorCounter").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.Equal("1", console.Find("ErrorCounter").GetComponent<TMPro.TextMeshProUGUI>().text);
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 				Assert.True(Playspace.liveMode);
+				// the errors hidden and shown again with their toggle, then the prints
+				ChallengeRun.Click(console.Find("Errors"));
+				Assert.True(ScriptRig.ConsoleText().Contains("jamming") && !ScriptRig.ConsoleText().Contains("wheel jammed"));
+				ChallengeRun.Click(console.Find("Errors"));
+				ChallengeRun.Click(console.Find("Prints"));
+				Assert.True(!ScriptRig.ConsoleText().Contains("jamming") && ScriptRig.ConsoleText().Contains("wheel jammed"));
+				ChallengeRun.Click(console.Find("Prints"));
+				Assert.Contains("jamming", ScriptRig.ConsoleText());
+				// the output selected with a click and right-clicked: its menu's Copy copies it
+				ChallengeRun.Click(console.Find("Text"));
+				PlayerRun.Tap(KeyCode.Mouse1);
+				ChallengeRun.Click(console.Find("RightClickMenu/Copy"));
+				Assert.Equal(ScriptRig.ConsoleText(), GUIUtility.systemCopyBuffer);
+				// with clear on play off (and pause on error), the output stays over Play
+				ChallengeRun.Click(console.Find("ClearOnPlay"));
+				ChallengeRun.Click(console.Find("Pause"));
+				ScriptRig.SetLive(false);
+				ScriptRig.SetLive(true);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Split("wheel jammed").Length == 3);
 			}
 			finally
 			{
