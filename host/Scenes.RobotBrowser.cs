@@ -54,6 +54,7 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_Description", description);
 			StandIn.Set(ui, "m_TagText", BrowserChild<TextMeshProUGUI>(go, "Tags"));
 			BuildSortOptions(go);
+			BuildFilters(go, ui);
 			LayOutRobotBrowser(go.transform);
 			StandIn.Set(ui, "m_ScriptedTag", JsonUtility.FromJson<RobotTag>("{ \"m_Id\": \"5b9e0c42-6f1d-4a3b-8e2c-7d4f1a9b0c31\", \"m_Category\": \"Trait\" }"));
 			return ui;
@@ -61,10 +62,10 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the chosen
-		/// order's label after them, the pages of robot files below them (each file's delete and unsubscribe buttons at its right
-		/// end), the page buttons and the robots' folder under them; on the right the name and description fields, two rows of
-		/// buttons, the selected robot's metadata (name, creator, part count, tags, description down it) and the preview; the
-		/// workshop panel in the middle.
+		/// order's label after them, the source filters under them (each toggle's label over it), the pages of robot files below
+		/// them (each file's delete and unsubscribe buttons at its right end), the page buttons and the robots' folder under them;
+		/// on the right the name and description fields, two rows of buttons, the selected robot's metadata (name, creator, part
+		/// count, tags, description down it) and the preview; the workshop panel in the middle.
 		/// </summary>
 		static private void LayOutRobotBrowser(Transform inBrowser)
 		{
@@ -73,7 +74,10 @@ namespace Lorbetor.Host
 			Transform sort = Place(inBrowser.Find("Sort"), topLeft, new Vector2(260, -30), new Vector2(500, 40));
 			Grid(sort, new Vector2(96, 36), 4);
 			Place(sort.Find("Selected"), new Vector2(1, 0.5f), new Vector2(-52, 0), new Vector2(100, 36)).gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
-			Transform files = Place(inBrowser.Find("Files"), topLeft, new Vector2(260, -380), new Vector2(500, 620));
+			Grid(Place(inBrowser.Find("Filter"), topLeft, new Vector2(260, -70), new Vector2(500, 40)), new Vector2(96, 36), 4);
+			foreach (Toggle option in inBrowser.GetComponentsInChildren<Toggle>(true))
+				Fill(option.transform.Find("Label"));
+			Transform files = Place(inBrowser.Find("Files"), topLeft, new Vector2(260, -400), new Vector2(500, 580));
 			Anchor((RectTransform) files.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero).gameObject.AddComponent<VerticalLayoutGroup>();
 			Transform pages = Fill(files.Find("Pages"));
 			Anchor((RectTransform) pages.Find("Root"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
@@ -135,6 +139,24 @@ namespace Lorbetor.Host
 				toggle.isOn = method == default(FileBrowser.SortMethod);
 				toggle.group = group;
 				toggle.onValueChanged.AddListener(option.SetText);
+			}
+		}
+
+		/// <summary>
+		/// The source filters under the sort menu: one toggle per source of robots (the Workshop's, the player's, the prebuilt
+		/// ones), labelled in the player's language, each setting its flag and reloading the list; none ticked at first (all listed).
+		/// </summary>
+		static private void BuildFilters(GameObject inParent, RobotSaveLoadUI inUI)
+		{
+			GameObject menu = BrowserObject(inParent, "Filter");
+			string[] sources = { "Workshop", "Mine", "Prebuilt" };
+			UnityEngine.Events.UnityAction<bool>[] sets = { inUI.SetIncludeSteam, inUI.SetIncludePlayerMade, inUI.SetIncludeDev };
+			for (int i = 0; i < sources.Length; i++)
+			{
+				Toggle toggle = BrowserChild<Toggle>(menu, sources[i]);
+				BrowserChild<TextMeshProUGUI>(toggle.gameObject, "Label").gameObject.AddComponent<I2.Loc.Localize>().Term = "ui_build/filter_" + sources[i];
+				StandIn.AddPersistentListener<bool>(toggle.onValueChanged, sets[i]);
+				StandIn.AddPersistentListener(toggle.onValueChanged, inUI.ReloadForFilter);
 			}
 		}
 

@@ -146,6 +146,20 @@ namespace Lorbetor.Tests
 			// typing a name that no file has searches for it
 			BuildRun.Type(name, "ro");
 			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			// each source filter reloads the list, the search kept: prebuilt only lists none (none ship), mine only the player's;
+			// all on or none on, every robot
+			void Filter(params string[] inSources) { foreach (string source in inSources) ChallengeRun.Click(BuildRun.Find<Toggle>(browser, source)); }
+			Filter("Prebuilt");
+			Assert.Empty(files.items);
+			Filter("Prebuilt", "Mine");
+			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			BuildRun.Click(browser, "Clear");
+			Filter("Prebuilt", "Workshop");
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Filter("Prebuilt", "Workshop");
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Filter("Mine");
+			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 			BuildRun.Click(browser, "Clear");
 			files.Reload();
 
