@@ -131,13 +131,20 @@ namespace Lorbetor.Tests
 			ConstructButton pair = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair");
 			Assert.Equal("Pair", pair.tooltip.title);
 			// the motor construct's tooltip reads its motor's mass and cost
-			Input.mousePosition = BuildRun.ScreenPoint(PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor"));
+			ConstructButton motor = PlayerManager.desktopPlayer.UI.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Motor");
+			Input.mousePosition = BuildRun.ScreenPoint(motor);
 			StandIn.Step(30);
 			TooltipUI tooltip = PlayerManager.desktopPlayer.hand.tooltipUI;
 			Assert.True(tooltip.isOpen);
 			Assert.Equal("$5", Text(tooltip, "Holder/Stats/Cost/Value"));
 			Assert.Equal(0.5f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			LayoutTests.AssertTextsApart(tooltip);
+			// a left hand transmitter picked for the constructs: the badge's tooltip names it
+			LiveRig.Click(PlayerManager.desktopPlayer.UI.constructsUI.transform.Find("TransmitterPicker/Left1"));
+			Input.mousePosition = BuildRun.ScreenPoint(motor.transform.Find("Transmitter"));
+			StandIn.Step(30);
+			Assert.Equal("Left hand transmitter", Text(tooltip, "Holder/Title"));
+			Assert.StartsWith("The construct's parts are driven", Text(tooltip, "Holder/Description"));
 			ChallengeRun.Click(pair);
 			StandIn.Step(2);
 			Assert.IsType<PlaceTool>(PlayerManager.desktopPlayer.tool);

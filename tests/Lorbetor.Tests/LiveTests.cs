@@ -123,6 +123,10 @@ namespace Lorbetor.Tests
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, motor);
 			Assert.Equal((int) HandInputCode.Up, hand.actions[0].inputCode.Value);
+			// another key picked for it asks first
+			LiveRig.PickKey(0, KeyCode.I);
+			Assert.Equal("Give this input the new key on every left hand transmitter?", ChallengeRun.Field<TMPro.TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			OptionsRun.Answer(false);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOn(hand);
 			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
@@ -417,6 +421,11 @@ namespace Lorbetor.Tests
 			LiveRig.PickKey(1, KeyCode.L);
 			Assert.Equal((int) KeyCode.B, blow.inputCode.Value);
 			LiveRig.PickKey(1, KeyCode.B);
+			// the key in use was refused with its message, in the player log beside the debug console
+			ChallengeRun.Press(KeyCode.F12);
+			StandIn.Step(30);
+			Assert.Contains(Object.FindObjectsOfType<TMPro.TMP_Text>(), (t) => t.name == "Text" && t.text.Contains("That key is already used by another action."));
+			ChallengeRun.Press(KeyCode.F12);
 
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
