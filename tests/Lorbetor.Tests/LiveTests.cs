@@ -468,14 +468,22 @@ namespace Lorbetor.Tests
 			LiveRig.Hold(KeyCode.J);
 			Assert.True(lamp.enabled);
 
-			// a transmitter added, turned on and taken away by Undo leaves no toggle on the bar, and Stop keeps the keyboard on
+			// a transmitter added shows off; turned on and taken away by Undo it leaves no toggle on the bar, the keyboard's on, and Stop keeps the keyboard on
 			LiveRig.SetLive(false);
 			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
 			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
+			Assert.False(screen.transmitterBar.FindItem(hand).toggle.isOn);
 			LiveRig.TurnOn(hand);
-			for (int undo = 0; undo < 8 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
+			// a second left hand added shows off, and Stop keeps the first one on
+			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
+			Assert.False(screen.transmitterBar.FindItem(second).toggle.isOn);
+			LiveRig.SetLive(true);
+			LiveRig.SetLive(false);
+			Assert.True(hand.isActive && !second.isActive);
+			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
 				BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);
+			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
 			LiveRig.SetLive(true);
 			Assert.Single(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>(), (i) => i.transmitter == keyboard);
 			LiveRig.SetLive(false);

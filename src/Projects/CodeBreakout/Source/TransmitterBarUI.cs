@@ -144,6 +144,7 @@ namespace Lorbetor
                 }
 
                 item.transmitter = inTransmitters[i];
+                item.toggle.SetIsOnWithoutNotify(item.transmitter.isActive);
 
                 if (item.transform.GetSiblingIndex() < siblingIndex)
                     --siblingIndex;
