@@ -75,6 +75,24 @@ namespace Lorbetor.Tests
 
 			LiveRig.Hold(KeyCode.DownArrow);
 			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
+
+			// its action deleted in the controls tab, Down leaves the motor braked live, until Undo brings both back
+			LiveRig.Release(KeyCode.DownArrow);
+			LiveRig.SetLive(false);
+			Transform panel = LiveRig.OpenControls();
+			LiveRig.Click(panel.GetComponentInChildren<TransmitterActionListUI>().items[1].item.optionsToggle);
+			BuildRun.Click(panel, "Delete");
+			foreach (bool undone in new[] { false, true })
+			{
+				if (undone)
+					BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
+				LiveRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				LiveRig.Hold(KeyCode.DownArrow);
+				Assert.Equal(undone ? -forward * speed : 0, robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint.targetAngularVelocity.x, 3);
+				LiveRig.Release(KeyCode.DownArrow);
+				LiveRig.SetLive(false);
+			}
 		}
 	
 		[Fact]

@@ -241,6 +241,35 @@ namespace Lorbetor {
             }
         }
 
+        /// <summary>
+        /// Unbinds the robots' parts from an input code of the shown transmitter. Returns what binds them again.
+        /// </summary>
+        private Action UnbindSignals(int inCode) {
+            TransmitterID id = m_Transmitter.id;
+            RobotManager robotMgr = Singleton<RobotManager>.I;
+            List<KeyValuePair<uint, List<SignalData>>> unbound = new List<KeyValuePair<uint, List<SignalData>>>();
+            var robots = robotMgr.robots;
+            for (int r = 0; r < robots.Count; r++) {
+                var actuators = robots[r].actuators;
+                for (int i = 0; i < actuators.Count; i++) {
+                    var signals = actuators[i].data.signals;
+                    List<SignalData> kept = new List<SignalData>(signals);
+                    if (kept.RemoveAll((s) => s.transmitterID == id && s.inputCode == inCode) > 0) {
+                        unbound.Add(new KeyValuePair<uint, List<SignalData>>(actuators[i].part.runtimeId, new List<SignalData>(signals)));
+                        signals.SetRange(kept);
+                    }
+                }
+            }
+
+            return () => {
+                for (int i = 0; i < unbound.Count; i++) {
+                    Part part = robotMgr.FindPart(unbound[i].Key, false);
+                    if (part != null && part.controllable != null)
+                        part.controllable.data.signals.SetRange(unbound[i].Value);
+                }
+            };
+        }
+
         private void OnActionPropertyEdited(TransmitterActionItemSlot inSlot, IProperty inProperty, object inOldValue, PropertyMetadata inMeta) {
             OnActionPropertyEdited(inSlot.actionHandle.action, inProperty, inOldValue, inMeta);
         }
@@ -263,6 +292,7 @@ namespace Lorbetor {
             if (index < 0)
                 return;
 
+            Action bindSignals = UnbindSignals(inAction.inputCode.Value);
             RemoveAction(transmitter, inAction);
             transmitter.MarkPlayerModified();
             m_Properties.Clear();
@@ -271,6 +301,7 @@ namespace Lorbetor {
                 List<TransmitterAction> actions = new List<TransmitterAction>(transmitter.actions);
                 actions.Insert(Math.Min(index, actions.Count), inAction);
                 transmitter.actions.SetRange(actions);
+                bindSignals();
             });
 
             SelectInputCode(0);
