@@ -75,6 +75,24 @@ namespace Lorbetor.Tests
 
 			LiveRig.Hold(KeyCode.DownArrow);
 			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
+
+			// its action deleted in the controls tab, Down leaves the motor braked live, until Undo brings both back
+			LiveRig.Release(KeyCode.DownArrow);
+			LiveRig.SetLive(false);
+			Transform panel = LiveRig.OpenControls();
+			LiveRig.Click(panel.GetComponentInChildren<TransmitterActionListUI>().items[1].item.optionsToggle);
+			BuildRun.Click(panel, "Delete");
+			foreach (bool undone in new[] { false, true })
+			{
+				if (undone)
+					BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
+				LiveRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				LiveRig.Hold(KeyCode.DownArrow);
+				Assert.Equal(undone ? -forward * speed : 0, robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint.targetAngularVelocity.x, 3);
+				LiveRig.Release(KeyCode.DownArrow);
+				LiveRig.SetLive(false);
+			}
 		}
 	
 		[Fact]
@@ -123,6 +141,10 @@ namespace Lorbetor.Tests
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, motor);
 			Assert.Equal((int) HandInputCode.Up, hand.actions[0].inputCode.Value);
+			// another key picked for it asks first
+			LiveRig.PickKey(0, KeyCode.I);
+			Assert.Equal("Give this input the new key on every left hand transmitter?", ChallengeRun.Field<TMPro.TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			OptionsRun.Answer(false);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOn(hand);
 			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
@@ -417,6 +439,11 @@ namespace Lorbetor.Tests
 			LiveRig.PickKey(1, KeyCode.L);
 			Assert.Equal((int) KeyCode.B, blow.inputCode.Value);
 			LiveRig.PickKey(1, KeyCode.B);
+			// the key in use was refused with its message, in the player log beside the debug console
+			ChallengeRun.Press(KeyCode.F12);
+			StandIn.Step(30);
+			Assert.Contains(Object.FindObjectsOfType<TMPro.TMP_Text>(), (t) => t.name == "Text" && t.text.Contains("That key is already used by another action."));
+			ChallengeRun.Press(KeyCode.F12);
 
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
@@ -459,14 +486,22 @@ namespace Lorbetor.Tests
 			LiveRig.Hold(KeyCode.J);
 			Assert.True(lamp.enabled);
 
-			// a transmitter added, turned on and taken away by Undo leaves no toggle on the bar, and Stop keeps the keyboard on
+			// a transmitter added shows off; turned on and taken away by Undo it leaves no toggle on the bar, the keyboard's on, and Stop keeps the keyboard on
 			LiveRig.SetLive(false);
 			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
 			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
+			Assert.False(screen.transmitterBar.FindItem(hand).toggle.isOn);
 			LiveRig.TurnOn(hand);
-			for (int undo = 0; undo < 8 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
+			// a second left hand added shows off, and Stop keeps the first one on
+			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
+			Assert.False(screen.transmitterBar.FindItem(second).toggle.isOn);
+			LiveRig.SetLive(true);
+			LiveRig.SetLive(false);
+			Assert.True(hand.isActive && !second.isActive);
+			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
 				BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);
+			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
 			LiveRig.SetLive(true);
 			Assert.Single(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>(), (i) => i.transmitter == keyboard);
 			LiveRig.SetLive(false);
