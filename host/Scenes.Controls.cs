@@ -72,6 +72,8 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_PoolRoot", pool);
 			ScrollRect scroll = UI<ScrollRect>(list.transform, "Scroll");
 			StandIn.Set(list, "m_ScrollView", scroll);
+			// the list's own dark background behind its rows, so that their names read over whatever the view shows
+			scroll.gameObject.AddComponent<Image>().color = new Color(0.12f, 0.12f, 0.14f);
 			RectTransform rows = Fill(UI<RectTransform>(Fill(scroll.transform), "List"));
 			rows.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 4;
 			StandIn.Set(list, "m_ListRoot", rows);

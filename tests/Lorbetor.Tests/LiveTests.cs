@@ -133,14 +133,17 @@ namespace Lorbetor.Tests
 			Assert.Equal(180 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
 			// the held key's row in the live input list reads: its key against its lit background
 			LiveInputItem row = PlayerManager.desktopPlayer.UI.GetComponentInChildren<LiveInputListUI>().GetComponentsInChildren<LiveInputItem>().Single((r) => r.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().enabled);
-			Color key = row.transform.Find("Key").GetComponent<TMPro.TextMeshProUGUI>().color.linear, lit = row.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().color.linear;
-			float keyLum = 0.2126f * key.r + 0.7152f * key.g + 0.0722f * key.b, litLum = 0.2126f * lit.r + 0.7152f * lit.g + 0.0722f * lit.b;
-			Assert.True((Mathf.Max(keyLum, litLum) + 0.05f) / (Mathf.Min(keyLum, litLum) + 0.05f) >= 3, key + " on " + lit);
+			Color key = row.transform.Find("Key").GetComponent<TMPro.TextMeshProUGUI>().color, lit = row.transform.Find("Background").GetComponent<UnityEngine.UI.Image>().color;
+			Assert.True(Contrast(key, lit) >= 3, key + " on " + lit);
 			// and the action names beside it, in their transmitter's colour, lie off that background
 			Rect litBox = LayoutTests.ScreenBox(row.transform.Find("Background"));
 			TMPro.TextMeshProUGUI[] names = row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where((t) => t.transform.GetSiblingIndex() > 2).ToArray();
 			Assert.NotEmpty(names);
 			Assert.DoesNotContain(names, (n) => LayoutTests.ScreenBox(n).Overlaps(litBox));
+			// but on the list's own opaque background, on which they read whatever the view shows
+			UnityEngine.UI.Image back = row.GetComponentInParent<UnityEngine.UI.ScrollRect>().GetComponent<UnityEngine.UI.Image>();
+			Assert.Equal(1, back.color.a);
+			Assert.All(names, (n) => Assert.True(LayoutTests.ScreenBox(back).Contains(LayoutTests.ScreenBox(n).center) && Contrast(n.color, back.color) >= 3, n.text + " on " + back.color));
 
 			// turned off by Shift+click on the transmitter bar, live, the list drops its rows with no error
 			StandIn.PressKey(KeyCode.LeftShift);
@@ -149,6 +152,13 @@ namespace Lorbetor.Tests
 			StandIn.Step(10);
 			Assert.False(hand.isActive);
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
+		}
+
+		/// <summary>The contrast ratio of two colours' relative luminances.</summary>
+		static private float Contrast(Color inA, Color inB)
+		{
+			float a = 0.2126f * inA.linear.r + 0.7152f * inA.linear.g + 0.0722f * inA.linear.b, b = 0.2126f * inB.linear.r + 0.7152f * inB.linear.g + 0.0722f * inB.linear.b;
+			return (Mathf.Max(a, b) + 0.05f) / (Mathf.Min(a, b) + 0.05f);
 		}
 
 		/// <summary>Goes live, holds U and returns the motor's live axle.</summary>
