@@ -64,6 +64,7 @@ namespace Lorbetor.Host
 
 			PaintThemeUI themes = UI<PaintThemeUI>(tab.transform, "Themes");
 			StandIn.Set(themes, "m_ThemeListUI", ThemeList(themes.transform, "ThemeList"));
+			GroupThemes(tab, themes.transform);
 			StandIn.Set(themes, "m_ThemePresetPickerUI", picker);
 			StandIn.Set(themes, "m_SavedThemeLibraryUI", library);
 			StandIn.Set(themes, "m_ColorPalletePicker", palette);
@@ -303,6 +304,18 @@ namespace Lorbetor.Host
 			return item;
 		}
 
+		/// <summary>
+		/// One theme selected among the theme items of the panel's lists, a click on the selected one keeping it (its list told
+		/// again), as the editor groups their toggles; the group on the page, awake before the panel first shows: one that starts
+		/// with none of its toggles on turns on its first, which would pick that theme.
+		/// </summary>
+		static private void GroupThemes(Transform page, Transform panel)
+		{
+			ToggleGroup group = page.gameObject.AddComponent<ToggleGroup>();
+			foreach (PaintThemeItem theme in panel.GetComponentsInChildren<PaintThemeItem>(true))
+				theme.GetComponent<Toggle>().group = group;
+		}
+
 		static private PaintSavedThemeLibraryUI BuildThemeLibrary(Transform parent)
 		{
 			PaintSavedThemeLibraryUI library = UI<PaintSavedThemeLibraryUI>(parent, "ThemeLibrary");
@@ -327,6 +340,7 @@ namespace Lorbetor.Host
 			StandIn.Set(picker, "m_RobotThemesUI", ThemeList(picker.transform, "Robot"));
 			library.transform.SetParent(picker.transform, false);
 			StandIn.Set(picker, "m_LibraryUI", library);
+			GroupThemes(parent, picker.transform);
 			// kept open while the library's questions are asked
 			StandIn.Set(library, "m_Popup", picker.GetComponent<PopUp>());
 			return picker;

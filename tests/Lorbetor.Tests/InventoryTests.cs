@@ -236,6 +236,15 @@ namespace Lorbetor.Tests
 			Press(question.transform, "RedConfirm");
 			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
 			Assert.Same(theme, Assert.Single(paint.userPaintThemes));
+
+			// one row is selected, and a click on a row edits its theme at once, on the selected one too
+			StandIn.Step(20);
+			foreach (string name in new[] { "Default", "Racing", "Racing" })
+			{
+				ChallengeRun.Click(themes.GetComponentsInChildren<PaintThemeItem>().First((t) => t.FileName == name));
+				Assert.Equal(name, Assert.Single(themes.GetComponentsInChildren<PaintThemeItem>(), (t) => t.GetComponent<Toggle>().isOn).FileName);
+				Assert.Equal(name, Field(themes, "Name").text);
+			}
 		}
 
 		[Fact]
@@ -290,10 +299,11 @@ namespace Lorbetor.Tests
 				Assert.Equal(builtIn.ThemeId, theirs().themeGuid);
 				Assert.Equal(builtIn.ThemeId, themes.parent.Find(button + "/Preview").GetComponent<PaintThemeItem>().ThemeId);
 				Assert.Equal(Color.red, edited.definition.colorSlots[1].Color);
-				// the button's press opens it still, with its toggle on; a press elsewhere closes it
+				// the button's press opens it still, with its toggle on and the picked theme alone selected; a press elsewhere closes it
 				ChallengeRun.Click(toggle);
 				StandIn.Step();
 				Assert.True(picker.isActiveAndEnabled && toggle.isOn);
+				Assert.Equal(builtIn.ThemeId, Assert.Single(picker.GetComponentsInChildren<PaintThemeItem>(), (t) => t.GetComponent<Toggle>().isOn).ThemeId);
 				Click();
 				Assert.False(picker.isActiveAndEnabled || toggle.isOn);
 			}
