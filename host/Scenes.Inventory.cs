@@ -22,8 +22,13 @@ namespace Lorbetor.Host
 			StandIn.Set(ui, "m_ConstructsUI", BuildConstructsUI(ui.transform, PlatformMode.Desktop));
 			StandIn.Set(player.hand, "m_TooltipUI", BuildTooltipUI(ui.transform, PlatformMode.Desktop));
 			BuildPaintTab(ui.transform);
-			// live, no part is taken from the inventories: their controls are off and let the pointer through until back in edit mode
-			foreach (Component inventory in new Component[] { ui.partsUI, ui.constructsUI })
+			OffWhileLive(ui.partsUI, ui.constructsUI);
+		}
+
+		/// <summary>Live, no part is taken from a player's inventories (the desktop screen's, the tablet's pages): their controls are off and let the pointer through until back in edit mode.</summary>
+		static private void OffWhileLive(params Component[] inInventories)
+		{
+			foreach (Component inventory in inInventories)
 			{
 				CanvasGroup group = inventory.gameObject.AddComponent<CanvasGroup>();
 				LiveModeChanged live = inventory.gameObject.AddComponent<LiveModeChanged>();

@@ -56,6 +56,7 @@ namespace Lorbetor.Host
 			LayOutControls(panel, null);
 			StandIn.Set(inTablet, "m_ControlsUI", controls);
 			StandIn.Set(inTablet, "m_ConstructsUI", BuildConstructsUI(t, PlatformMode.VR));
+			OffWhileLive(inTablet.partsUI, inTablet.constructsUI);
 			StandIn.Set(inTablet, "m_PropertiesTab", BuildPropertiesTab(t, PlatformMode.VR));
 			ToggleTabGroup group = UI<ToggleTabGroup>(t, "Tabs");
 			group.transform.localPosition = new Vector3(-400, 0, 0);

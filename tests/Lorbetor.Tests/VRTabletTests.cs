@@ -67,12 +67,22 @@ namespace Lorbetor.Tests
 			Assert.False(layout.gameObject.activeSelf);
 
 			// the gear, no longer pulsing, leaves the tool bar's live row clear: the laser on the middle of its pause pauses the game, and again lets it go on
+			VRRun.Place(hand, "Block", new Vector3(0, 1, 4));
 			VRRun.Press(hand, tablet.Find("BottomBar/Edit/Play"));
 			GameRun.StepUntil(() => Playspace.liveMode);
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			Assert.True(Playspace.paused);
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			Assert.False(Playspace.paused);
+
+			// live, the laser on the parts page's block and the trigger held take no part; Stop keeps the one block built
+			VRRun.PointAt(hand, InventoryRun.Button(player.tablet.partsUI, "Block").transform.position);
+			VRRun.Trigger(hand, true);
+			Assert.True(hand.isEmpty);
+			VRRun.Trigger(hand, false);
+			VRRun.Press(hand, tablet.Find("BottomBar/Live/Stop"));
+			GameRun.StepUntil(() => !Playspace.liveMode && !RobotManager.I.isProcessing);
+			Assert.Equal(new[] { "Block" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
 		}
 
 		[Fact]

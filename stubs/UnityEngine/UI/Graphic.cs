@@ -74,6 +74,24 @@ namespace UnityEngine.UI
 
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 
+		/// <summary>Active, and not hidden from raycasts by a canvas group above it that does not block them.</summary>
+		public virtual bool Raycast(Vector2 sp, Camera eventCamera)
+		{
+			if (!isActiveAndEnabled)
+				return false;
+			for (Transform t = transform; t != null; t = t.parent)
+			{
+				CanvasGroup group = t.GetComponent<CanvasGroup>();
+				if (group == null || !group.enabled)
+					continue;
+				if (!group.blocksRaycasts)
+					return false;
+				if (group.ignoreParentGroups)
+					return true;
+			}
+			return true;
+		}
+
 		protected override void OnEnable()
 		{
 			base.OnEnable();

@@ -42,7 +42,7 @@ namespace UnityEngine.UI
 			for (int i = 0; i < graphics.Length; i++)
 			{
 				Graphic graphic = graphics[i];
-				if (!graphic.raycastTarget || !graphic.isActiveAndEnabled || graphic.rectTransform == null || !BlocksRaycasts(graphic.transform)
+				if (!graphic.raycastTarget || graphic.rectTransform == null || !graphic.Raycast(eventData.position, cam)
 					|| !RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, cam))
 					continue;
 				float distance = cam == null ? 0 : Vector3.Dot(cam.transform.forward, graphic.transform.position - cam.transform.position);
@@ -60,21 +60,6 @@ namespace UnityEngine.UI
 					worldNormal = -graphic.transform.forward
 				});
 			}
-		}
-
-		static private bool BlocksRaycasts(Transform inTransform)
-		{
-			for (Transform t = inTransform; t != null; t = t.parent)
-			{
-				CanvasGroup group = t.GetComponent<CanvasGroup>();
-				if (group == null || !group.enabled)
-					continue;
-				if (!group.blocksRaycasts)
-					return false;
-				if (group.ignoreParentGroups)
-					return true;
-			}
-			return true;
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace Lorbetor
             for (int i = 0; i < m_Graphics.Count; i++)
             {
                 Graphic graphic = m_Graphics[i];
-                if (!graphic.raycastTarget || !graphic.isActiveAndEnabled)
+                if (!graphic.raycastTarget || !graphic.Raycast(eventData.position, m_EventCamera))
                     continue;
 
                 if (TryHit(graphic.rectTransform, ray, out float distance, out Vector3 point))
