@@ -143,7 +143,8 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Where the challenge's screens sit on the tablet: the tutorial, objectives and unlock notes side by side above its face, as
 		/// the desktop screen has them along the top of its view; the results over the face, laid out as on the desktop screen
-		/// and scaled to the face's width; the scene's questions over them all. The laser finds their controls.
+		/// and scaled to the face's width; the pause menu over them, its button over its backdrop; the scene's questions over them all. The
+		/// laser finds their controls.
 		/// </summary>
 		static public void LayOutTabletScreens(Tablet inTablet)
 		{
@@ -154,8 +155,14 @@ namespace Lorbetor.Host
 			LayOutHUD(t);
 			LayOutResults(inTablet.resultsUI.transform);
 			Place(inTablet.resultsUI.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1800, 960)).localScale = Vector3.one * 0.45f;
-			foreach (string screen in new[] { "Tutorial", "Objectives", "Unlock", "Results" })
+			foreach (string screen in new[] { "Tutorial", "Objectives", "Unlock", "Results", "Pause", "PauseToggle" })
 				PointerTargets(t.Find(screen));
+			// the pause menu laid out as the desktop screen's, scaled to the face right of the tabs; its button above the tabs
+			Transform pause = Place(t.Find("Pause"), new Vector2(0.5f, 0.5f), new Vector2(30, 0), new Vector2(1920, 1080));
+			pause.localScale = Vector3.one * 0.4f;
+			Menu.LayOutPause(pause);
+			pause.SetAsLastSibling();
+			Place(t.Find("PauseToggle"), new Vector2(0.5f, 0.5f), new Vector2(-400, 220), new Vector2(60, 60)).SetAsLastSibling();
 			t.Find("ConfirmPanels").SetAsLastSibling();
 		}
 

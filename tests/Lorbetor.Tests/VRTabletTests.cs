@@ -83,6 +83,23 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Stop"));
 			GameRun.StepUntil(() => !Playspace.liveMode && !RobotManager.I.isProcessing);
 			Assert.Equal(new[] { "Block" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
+
+			// the tablet's pause button opens its pause menu, the game paused, and again closes it; opened again, its options
+			// and their back, its resume, and its return to the menu
+			Transform pause = tablet.Find("Pause/Holder");
+			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			Assert.True(pause.gameObject.activeInHierarchy && Playspace.paused);
+			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			Assert.False(pause.gameObject.activeSelf || Playspace.paused);
+			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			VRRun.Press(hand, pause.Find("PauseButtons/OptionsButton"));
+			Assert.True(pause.Find("Options").gameObject.activeSelf);
+			VRRun.Press(hand, pause.Find("Options/BackButton"));
+			VRRun.Press(hand, pause.Find("PauseButtons/ResumeButton"));
+			Assert.False(pause.gameObject.activeSelf || Playspace.paused);
+			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			VRRun.Press(hand, pause.Find("ReturnToButton"));
+			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
 		}
 
 		[Fact]
