@@ -268,8 +268,22 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
+		/// A control on a part that a VR hand presses by its laser or by touch, as the tablet's fields: its collider (a trigger, which the
+		/// part's body does not take as its own) on the VR UI layer, which the desktop hand does not hover.
+		/// </summary>
+		static private T HandControl<T>(Transform inParent, string inName, Vector2 inSize) where T : Component
+		{
+			T control = Menu.UI<T>(inParent, inName);
+			((RectTransform) control.transform).sizeDelta = inSize;
+			Scenes.TargetableField(control);
+			control.GetComponent<BoxCollider>().isTrigger = true;
+			control.gameObject.layer = Layers.vrUI;
+			return control;
+		}
+
+		/// <summary>
 		/// The record camera: one per game (a singleton part, taken from its own button), a desktop and a VR camera, and its
-		/// screen of settings (orbit, distance, field of view).
+		/// screen of settings (orbit, distance, field of view) with a toggle for each of its modes, which a VR hand presses.
 		/// </summary>
 		static public PartMetadata RecordCam()
 		{
@@ -284,14 +298,24 @@ namespace Lorbetor.Host
 				cam.cam_desktop = Scenes.Child(go, "DesktopCamera").AddComponent<Camera>();
 				cam.cam_vr = Scenes.Child(go, "VRCamera").AddComponent<Camera>();
 
-				GameObject screen = Scenes.Child(go, "Screen");
-				screen.transform.localPosition = Vector3.up;
-				screen.AddComponent<Canvas>();
-				RecordCamScreen settings = screen.AddComponent<RecordCamScreen>();
-				settings.orbitLerp = Scenes.Child(screen, "OrbitLerp").AddComponent<UnityEngine.UI.InputField>();
-				settings.orbitSpeed = Scenes.Child(screen, "OrbitSpeed").AddComponent<UnityEngine.UI.InputField>();
-				settings.orbitDistance = Scenes.Child(screen, "OrbitDistance").AddComponent<UnityEngine.UI.InputField>();
-				settings.fov = Scenes.Child(screen, "FOV").AddComponent<UnityEngine.UI.InputField>();
+				// its screen above it, clear of its body
+				RectTransform screen = Menu.UI(go.transform, "Screen");
+				screen.localPosition = Vector3.up * 1.25f;
+				screen.localScale = Vector3.one * 0.005f;
+				screen.sizeDelta = new Vector2(200, 250);
+				screen.gameObject.AddComponent<Canvas>();
+				RecordCamScreen settings = screen.gameObject.AddComponent<RecordCamScreen>();
+				Vector2 row = new Vector2(180, 24);
+				settings.orbitLerp = HandControl<UnityEngine.UI.InputField>(screen, "OrbitLerp", row);
+				settings.orbitSpeed = HandControl<UnityEngine.UI.InputField>(screen, "OrbitSpeed", row);
+				settings.orbitDistance = HandControl<UnityEngine.UI.InputField>(screen, "OrbitDistance", row);
+				settings.fov = HandControl<UnityEngine.UI.InputField>(screen, "FOV", row);
+				// a toggle for each of the camera's modes, under its fields
+				StandIn.AddPersistentListener<bool>(HandControl<UnityEngine.UI.Toggle>(screen, "Orbit", row).onValueChanged, settings.Orbit);
+				StandIn.AddPersistentListener<bool>(HandControl<UnityEngine.UI.Toggle>(screen, "ShowPlayer", row).onValueChanged, settings.ShowPlayer);
+				StandIn.AddPersistentListener<bool>(HandControl<UnityEngine.UI.Toggle>(screen, "FollowPlayer", row).onValueChanged, settings.FollowPlayer);
+				StandIn.AddPersistentListener<bool>(HandControl<UnityEngine.UI.Toggle>(screen, "LookAtRobot", row).onValueChanged, settings.LookAtRobot);
+				Scenes.Line(screen, new Vector2(0.5f, 1), new Vector2(0, -20), new Vector2(0, -30), row, "OrbitLerp", "OrbitSpeed", "OrbitDistance", "FOV", "Orbit", "ShowPlayer", "FollowPlayer", "LookAtRobot");
 			});
 			PartMetadata meta = Metadata("RecordCam", prefab, 0);
 			StandIn.Set(meta, "m_IsSingleton", true);

@@ -170,8 +170,8 @@ namespace Lorbetor.Host
 			StandIn.Set(hand, "m_Player", player);
 			StandIn.Set(hand, "m_KeyboardInput", Child<KeyboardDevice>(hand.gameObject, "Keyboard"));
 			StandIn.Set(hand, "m_MouseInput", Child<MouseDevice>(hand.gameObject, "Mouse"));
-			// the snap volumes are for snapping, not for hovering
-			hand.hoverLayerMask = ~(1 << Layers.faceSnap | 1 << Layers.rodSnap);
+			// the snap volumes are for snapping, not for hovering; the VR player's controls on the parts are not the mouse's
+			hand.hoverLayerMask = ~(1 << Layers.faceSnap | 1 << Layers.rodSnap | 1 << Layers.vrUI);
 
 			StandIn.Set(player, "m_Hand", hand);
 			StandIn.Set(player, "m_Camera", desktopCam);
@@ -534,7 +534,7 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>What lets a VR hand hover and submit a field or a toggle: a collider over its rectangle, an Interactable and a UIElement.</summary>
-		static private void TargetableField(Component inField)
+		static public void TargetableField(Component inField)
 		{
 			GameObject go = inField.gameObject;
 			Vector2 size = ((RectTransform) go.transform).sizeDelta;

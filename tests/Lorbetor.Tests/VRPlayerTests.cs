@@ -214,7 +214,7 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void TheRecordCamTakenFromTheTabletIsHeldAndStaysOutWhereTheHandLetsGo()
+		public void TheRecordCamTakenFromTheTabletStaysOutWhereTheHandLetsGoAndItsScreenTakesTheLaser()
 		{
 			VRHand hand = VRRun.Sandbox();
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
@@ -225,17 +225,25 @@ namespace Lorbetor.Tests
 				StandIn.Step();
 			}
 
-			// the laser on its button, the trigger held: the one record camera is in the hand; let go, it stays out and its button hides
+			// the laser on its button, the trigger held: the one record camera is in the hand; carried aside and let go, it stays out and its button hides
 			PartButton button = InventoryRun.Button(parts, "RecordCam");
 			VRRun.Laser(hand, true);
 			VRRun.PointAt(hand, button.transform.position);
 			VRRun.Trigger(hand, true);
 			SingletonPart cam = SingletonPart.GetActive(PartType.RecordCam);
 			Assert.Same(cam.gameObject, hand.currentAttachedObject);
+			VRRun.Reach(hand, new Vector3(6, 0, 0));
 			VRRun.Trigger(hand, false, 10);
 			Assert.Null(hand.currentAttachedObject);
 			Assert.True(cam.gameObject.activeSelf);
 			Assert.False(button.gameObject.activeSelf);
+
+			// the laser on each of its screen's mode toggles turns that mode on (orbiting, last, moves it round the player)
+			RecordCam record = cam.GetComponent<RecordCam>();
+			foreach (string mode in new[] { "ShowPlayer", "FollowPlayer", "LookAtRobot", "Orbit" })
+				VRRun.Press(hand, cam.transform.Find("Screen/" + mode));
+			Assert.True(record.isFollowing && record.isLookAt && record.isOrbiting);
+			Assert.True(cam.transform.Find("Screen/ShowPlayer").GetComponent<Toggle>().isOn);
 		}
 
 		[Fact]
