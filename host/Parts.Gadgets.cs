@@ -239,8 +239,8 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// A cockpit's seat, at its back corner as the cockpit is resized, with the player's scale marker; the seat's collider,
-		/// one of the part's, moves with it.
+		/// A cockpit's seat, at its back corner as the cockpit is resized, with the player's scale marker and the button that seats
+		/// the VR player; the seat's collider, one of the part's, moves with it.
 		/// </summary>
 		static private void Seat(Cockpit inCockpit)
 		{
@@ -265,6 +265,12 @@ namespace Lorbetor.Host
 			StandIn.Set(anchored, "m_AnchoredTransforms", new Transform[] { seat.transform });
 			StandIn.Set(anchored, "m_AnchoredTransformsLocalOrigins", new System.Collections.Generic.List<Vector3>() { Vector3.zero });
 			StandIn.Set(anchored, "m_sizeStart", new Vector3Int(2, 1, 2));
+			// the seat's button, which seats the VR player in the cockpit and again stands them up: over the seat, clear of the
+			// cockpit's colliders, which a hand touching or pointing at it near them would hover before it
+			UnityEngine.UI.Button sit = HandControl<UnityEngine.UI.Button>(seat.transform, "SeatButton", new Vector2(40, 40));
+			sit.transform.localPosition = new Vector3(0, 2.5f, 0);
+			sit.transform.localScale = Vector3.one * 0.01f;
+			StandIn.AddPersistentListener(sit.onClick, inCockpit.ToggleUI);
 		}
 
 		/// <summary>

@@ -214,7 +214,7 @@ namespace Lorbetor.Tests
 		}
 
 		[Fact]
-		public void TheRecordCamTakenFromTheTabletStaysOutWhereTheHandLetsGoAndItsScreenTakesTheLaser()
+		public void TheRecordCamAndACockpitFromTheTabletTakeTheLaserOnTheirScreenAndSeat()
 		{
 			VRHand hand = VRRun.Sandbox();
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
@@ -244,6 +244,18 @@ namespace Lorbetor.Tests
 				VRRun.Press(hand, cam.transform.Find("Screen/" + mode));
 			Assert.True(record.isFollowing && record.isLookAt && record.isOrbiting);
 			Assert.True(cam.transform.Find("Screen/ShowPlayer").GetComponent<Toggle>().isOn);
+
+			// a cockpit from the tablet's controls: the laser on its seat's button seats the player in it (its scale marker hidden), and the other hand on it stands them up
+			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Control").transform);
+			Part cockpit = VRRun.Place(hand, "Cockpit", new Vector3(0, 1, 6));
+			Transform seat = cockpit.transform.Find("Seat/SeatButton");
+			VRRun.Press(hand, seat);
+			Assert.Same(cockpit.transform, PlayerManager.vrPlayer.transform.parent);
+			Assert.False(((Cockpit) cockpit).playerScaleObj.activeSelf);
+			VRHandBase other = hand.otherHand;
+			VRRun.Reach(other, seat.position);
+			VRRun.Click(other);
+			Assert.Null(PlayerManager.vrPlayer.transform.parent);
 		}
 
 		[Fact]
