@@ -501,9 +501,13 @@ namespace Lorbetor.Host
 			StandIn.Set(confirm, "m_CancelButton", UI<Button>(confirm.transform, "Cancel"));
 			StandIn.Set(confirm, "m_TitleText", UI<TextMeshProUGUI>(confirm.transform, "Title"));
 			StandIn.Set(confirm, "m_TimerText", UI<TextMeshProUGUI>(confirm.transform, "Timer"));
-			// in the main menu, the menu's own getter gives this panel (MenuExtras.BuildQuit)
+			// in the main menu, the menu's own getter gives this panel (MenuExtras.BuildQuit); in a level, it also gives the screen's paint theme panel, which its enabling would clear
 			if (inbInLevel)
-				StandIn.Set(options.gameObject.AddComponent<ConfirmPanelGetter>(), "m_Panel", confirm);
+			{
+				ConfirmPanelGetter getter = options.gameObject.AddComponent<ConfirmPanelGetter>();
+				StandIn.Set(getter, "m_Panel", confirm);
+				StandIn.Set(getter, "m_PaintThemePanel", pause.transform.parent.GetComponentInChildren<PaintThemeConfirmationPanel>(true));
+			}
 			return pauseButtons;
 		}
 

@@ -39,6 +39,8 @@ namespace Lorbetor.Host
 			GameObject go = console.gameObject;
 			TMP_InputField output = UI<TMP_InputField>(go.transform, "Text");
 			StandIn.Set(console, "m_Text", output);
+			// the output is selected and copied, never typed into
+			output.readOnly = true;
 			StandIn.AddPersistentListener(output.onSelect, console.OnSelect);
 			StandIn.AddPersistentListener(output.onDeselect, console.OnDeselect);
 			TMP_InputField input = UI<TMP_InputField>(go.transform, "Input");

@@ -345,6 +345,11 @@ namespace Lorbetor.Tests
 			PaintSavedThemeLibraryUI library = PlayerManager.desktopPlayer.UI.GetComponentInChildren<PaintSavedThemeLibraryUI>(true);
 			ChallengeRun.Click(load);
 			StandIn.Step(5);
+			// the pause menu's options, opened and left, keep the screen's paint theme question
+			ChallengeRun.Press(KeyCode.BackQuote);
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("OptionsButton"));
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("BackButton"));
+			ChallengeRun.Click(ChallengeRun.ButtonNamed("ResumeButton"));
 			Press(themes, "SaveTheme");
 			StandIn.Step(20);
 			Assert.False(library.isActiveAndEnabled);

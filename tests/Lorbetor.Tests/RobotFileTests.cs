@@ -116,7 +116,6 @@ namespace Lorbetor.Tests
 			Assert.True(PlayerManager.desktopPlayer.UI.visible);
 			BuildRun.SaveAs(browser, "Ant");
 			BuildRun.Click(browser, "Clear");
-			files.Reload();
 
 			// newest first, then by name either way; the sort menu's label names the order in words, clear of the orders' buttons
 			TMPro.TMP_Text order = BuildRun.Find<TMPro.TMP_Text>(browser, "Selected");
@@ -161,7 +160,6 @@ namespace Lorbetor.Tests
 			Filter("Mine");
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 			BuildRun.Click(browser, "Clear");
-			files.Reload();
 
 			// the selected robot is overwritten once the popup is confirmed (the robot changed with the browser closed)
 			ChallengeRun.Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));

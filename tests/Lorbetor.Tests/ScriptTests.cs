@@ -129,11 +129,13 @@ while not lorbetor.is_quitting():
 				Assert.True(!ScriptRig.ConsoleText().Contains("jamming") && ScriptRig.ConsoleText().Contains("wheel jammed"));
 				ChallengeRun.Click(console.Find("Prints"));
 				Assert.Contains("jamming", ScriptRig.ConsoleText());
-				// the output selected with a click and right-clicked: its menu's Copy copies it
+				// the output selected with a click takes no typing; right-clicked, its menu's Copy copies it
 				ChallengeRun.Click(console.Find("Text"));
+				BuildRun.Keys("\b");
 				PlayerRun.Tap(KeyCode.Mouse1);
 				ChallengeRun.Click(console.Find("RightClickMenu/Copy"));
 				Assert.Equal(ScriptRig.ConsoleText(), GUIUtility.systemCopyBuffer);
+				Assert.Contains("jamming", GUIUtility.systemCopyBuffer);
 				// with clear on play off (and pause on error), the output stays over Play
 				ChallengeRun.Click(console.Find("ClearOnPlay"));
 				ChallengeRun.Click(console.Find("Pause"));
