@@ -83,13 +83,13 @@ namespace Lorbetor.Tests
 			LorbetorRepairPopUpUI popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
 			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
 			Assert.Equal(new[] { "Repair the Delivery Bot" }, Object.FindObjectsOfType<LorbetorRepairSelectItem>().Select(i => Text(i, "Title")));
-			// a click on the item picks it and enables Play, a second one unpicks it
+			// a click on the item picks it (its frame lit) and enables Play, a second one unpicks it
 			Button play = Field<Button>(popup, "m_PlayButton");
 			Toggle item = Object.FindObjectOfType<LorbetorRepairSelectItem>().GetComponent<Toggle>();
 			Click(item);
-			Assert.True(item.isOn && play.interactable);
+			Assert.True(item.isOn && item.graphic.canvasRenderer.GetAlpha() == 1 && play.interactable);
 			Click(item);
-			Assert.False(item.isOn || play.interactable);
+			Assert.False(item.isOn || item.graphic.canvasRenderer.GetAlpha() != 0 || play.interactable);
 
 			Click(Field<Button>(Object.FindObjectOfType<LorbetorRepairSelectionSource>(), "m_BackButton"));
 			Assert.False(popup.gameObject.activeSelf);
