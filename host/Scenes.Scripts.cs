@@ -30,8 +30,9 @@ namespace Lorbetor.Host
 		}
 
 		/// <summary>
-		/// The script console: the scripts' output and errors (its selection copied by its right-click menu), a line to type
-		/// their input, and its options: pause on error (its header's button resumes), show prints, show errors, clear on play.
+		/// The script console: the scripts' output and errors, a line at a time (its selection copied by its right-click menu), a
+		/// line to type their input, and its labelled options: pause on error (its header's button resumes), show prints, show
+		/// errors, clear on play.
 		/// </summary>
 		static private ConsoleUI BuildConsole(GameObject inParent)
 		{
@@ -39,8 +40,9 @@ namespace Lorbetor.Host
 			GameObject go = console.gameObject;
 			TMP_InputField output = UI<TMP_InputField>(go.transform, "Text");
 			StandIn.Set(console, "m_Text", output);
-			// the output is selected and copied, never typed into
+			// the output is selected and copied, never typed into; it keeps the lines of the scripts' output
 			output.readOnly = true;
+			StandIn.Set(output, "m_MultiLine", true);
 			StandIn.AddPersistentListener(output.onSelect, console.OnSelect);
 			StandIn.AddPersistentListener(output.onDeselect, console.OnDeselect);
 			TMP_InputField input = UI<TMP_InputField>(go.transform, "Input");
@@ -66,11 +68,20 @@ namespace Lorbetor.Host
 			StandIn.AddPersistentListener<bool>(prints.onValueChanged, console.SetShowPrint);
 			StandIn.AddPersistentListener<bool>(errors.onValueChanged, console.SetShowError);
 			StandIn.AddPersistentListener<bool>(clear.onValueChanged, console.SetClearOnPlay);
-			// the output over the console, the input line below it, the error count and the options above it, the pause header at the right
-			Anchor((RectTransform) go.transform.Find("Scroll"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -44));
-			Anchor((RectTransform) go.transform.Find("Text"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -44));
+			// each option labelled in the player's language, its lit frame behind its label showing it on
+			foreach (string option in new[] { "Pause", "Prints", "Errors", "ClearOnPlay" })
+			{
+				Toggle toggle = go.transform.Find(option).GetComponent<Toggle>();
+				toggle.graphic = UI<Image>(toggle.transform, "Lit");
+				Fill(toggle.graphic.transform);
+				Fill(UI<TextMeshProUGUI>(toggle.transform, "Label").transform).gameObject.AddComponent<Localize>().Term = "console/" + option;
+			}
+			// the output over the console, the input line below it, the error count above it and the options in a row under that, the pause header at the right
+			Anchor((RectTransform) go.transform.Find("Scroll"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -84));
+			Anchor((RectTransform) go.transform.Find("Text"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -84));
 			Anchor((RectTransform) go.transform.Find("Input"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 40));
-			Line(go.transform, new Vector2(0, 1), new Vector2(30, -20), new Vector2(44, 0), new Vector2(40, 36), "ErrorIcon", "ErrorCounter", "Pause", "Prints", "Errors", "ClearOnPlay");
+			Line(go.transform, new Vector2(0, 1), new Vector2(30, -20), new Vector2(44, 0), new Vector2(40, 36), "ErrorIcon", "ErrorCounter");
+			Line(go.transform, new Vector2(0, 1), new Vector2(52, -62), new Vector2(96, 0), new Vector2(92, 36), "Pause", "Prints", "Errors", "ClearOnPlay");
 			Place(pause.transform, new Vector2(1, 1), new Vector2(-66, -20), new Vector2(120, 36));
 			Place(pause.transform.Find("Resume"), new Vector2(1, 0.5f), new Vector2(-30, 0), new Vector2(56, 32));
 			return console;

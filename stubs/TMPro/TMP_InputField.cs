@@ -138,13 +138,19 @@ namespace TMPro
 		}
 
 		/// <summary>
-		/// While focused, as TMP's: the frame's typed characters go in at the caret (replacing the selection), each through
+		/// While focused, as TMP's: the left and right arrows move the caret, with Shift the selection's end (a read-only
+		/// field's too); the frame's typed characters go in at the caret (replacing the selection), each through
 		/// onValidateInput and within the character limit; Backspace deletes, Return (on a single line) submits and ends
 		/// the edit, Escape ends it with the text it started with.
 		/// </summary>
 		protected virtual void LateUpdate()
 		{
-			if (!m_Focused || m_ReadOnly)
+			if (!m_Focused)
+				return;
+			bool left = Input.GetKeyDown(KeyCode.LeftArrow);
+			if (left || Input.GetKeyDown(KeyCode.RightArrow))
+				MoveCaret(left, Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift));
+			if (m_ReadOnly)
 				return;
 			if (Input.GetKeyDown(KeyCode.Escape))
 			{
@@ -176,6 +182,19 @@ namespace TMPro
 				if (added != '\0' && (m_CharacterLimit == 0 || m_Text.Length - length < m_CharacterLimit))
 					Replace(first, length, added.ToString());
 			}
+		}
+
+		/// <summary>As TMP's MoveLeft and MoveRight: without Shift, a selection shrinks to its end on that side, else the caret moves a character; with Shift, the selection's focus moves a character, its anchor kept.</summary>
+		private void MoveCaret(bool inLeft, bool inShift)
+		{
+			if (!inShift && m_AnchorPosition != m_FocusPosition)
+			{
+				m_AnchorPosition = m_FocusPosition = inLeft ? Math.Min(m_AnchorPosition, m_FocusPosition) : Math.Max(m_AnchorPosition, m_FocusPosition);
+				return;
+			}
+			m_FocusPosition = Mathf.Clamp(m_FocusPosition + (inLeft ? -1 : 1), 0, m_Text.Length);
+			if (!inShift)
+				m_AnchorPosition = m_FocusPosition;
 		}
 
 		private void Replace(int inFirst, int inLength, string inWith)

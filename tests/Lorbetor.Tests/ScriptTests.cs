@@ -107,8 +107,15 @@ while not lorbetor.is_quitting():
 				StandIn.Step();
 				PlayerRun.Tap(KeyCode.Mouse0);
 				Assert.True(micro.isSelected);
+				// its options named in a row of their own, each lit while on (all but pause on error at first)
+				string[] options = { "Pause", "Prints", "Errors", "ClearOnPlay" };
+				System.Func<string, bool> lit = (option) => console.Find(option).GetComponent<UnityEngine.UI.Toggle>().graphic.canvasRenderer.GetAlpha() == 1;
+				Assert.Equal(new[] { "Pause on error", "Prints", "Errors", "Clear on play" }, options.Select((o) => console.Find(o + "/Label").GetComponent<TMPro.TMP_Text>().text));
+				Assert.Equal(new[] { "Prints", "Errors", "ClearOnPlay" }, options.Where(lit));
+				LayoutTests.AssertTextsApart(console);
 				// paused on error, the error hard-pauses the game and opens the closed console, whose header's button resumes
 				ChallengeRun.Click(console.Find("Pause"));
+				Assert.True(lit("Pause"));
 				ChallengeRun.Click(PlayerManager.desktopPlayer.UI.transform.Find("ConsoleToggle"));
 				ScriptRig.SetLive(true);
 
@@ -123,19 +130,30 @@ while not lorbetor.is_quitting():
 				Assert.True(Playspace.liveMode);
 				// the errors hidden and shown again with their toggle, then the prints
 				ChallengeRun.Click(console.Find("Errors"));
-				Assert.True(ScriptRig.ConsoleText().Contains("jamming") && !ScriptRig.ConsoleText().Contains("wheel jammed"));
+				Assert.True(ScriptRig.ConsoleText().Contains("jamming") && !ScriptRig.ConsoleText().Contains("wheel jammed") && !lit("Errors"));
 				ChallengeRun.Click(console.Find("Errors"));
 				ChallengeRun.Click(console.Find("Prints"));
 				Assert.True(!ScriptRig.ConsoleText().Contains("jamming") && ScriptRig.ConsoleText().Contains("wheel jammed"));
 				ChallengeRun.Click(console.Find("Prints"));
 				Assert.Contains("jamming", ScriptRig.ConsoleText());
-				// the output selected with a click takes no typing; right-clicked, its menu's Copy copies it
+				// the output, a line for the print and the error's lines, selected with a click takes no typing; its first line
+				// selected with the keys (the caret to its start, Shift and the right arrow over its letters) and right-clicked, its
+				// menu's Copy copies that line
+				string output = ScriptRig.ConsoleText();
+				Assert.StartsWith("jamming\n<#ff0000>Traceback", output);
 				ChallengeRun.Click(console.Find("Text"));
 				BuildRun.Keys("\b");
+				Assert.Equal(output, ScriptRig.ConsoleText());
+				PlayerRun.Tap(KeyCode.LeftArrow);
+				StandIn.PressKey(KeyCode.LeftShift);
+				foreach (char letter in "jamming")
+					PlayerRun.Tap(KeyCode.RightArrow);
+				StandIn.ReleaseKey(KeyCode.LeftShift);
 				PlayerRun.Tap(KeyCode.Mouse1);
+				Assert.True(console.Find("RightClickMenu").gameObject.activeSelf);
 				ChallengeRun.Click(console.Find("RightClickMenu/Copy"));
-				Assert.Equal(ScriptRig.ConsoleText(), GUIUtility.systemCopyBuffer);
-				Assert.Contains("jamming", GUIUtility.systemCopyBuffer);
+				Assert.Equal("jamming", GUIUtility.systemCopyBuffer);
+				Assert.False(console.Find("RightClickMenu").gameObject.activeSelf);
 				// with clear on play off (and pause on error), the output stays over Play
 				ChallengeRun.Click(console.Find("ClearOnPlay"));
 				ChallengeRun.Click(console.Find("Pause"));
