@@ -62,10 +62,10 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the chosen
-		/// order's label after them, the source filters under them (each toggle's label over it), the pages of robot files below
-		/// them (each file's delete and unsubscribe buttons at its right end), the page buttons and the robots' folder under them;
-		/// on the right the name and description fields, two rows of buttons, the selected robot's metadata (name, creator, part
-		/// count, tags, description down it) and the preview; the workshop panel in the middle.
+		/// order's label after them, the source filters under them (each toggle's lit frame and label over it), the pages of robot
+		/// files below them (each file's delete and unsubscribe buttons at its right end), the page buttons and the robots' folder
+		/// under them; on the right the name and description fields, two rows of buttons, the selected robot's metadata (name,
+		/// creator, part count, tags, description down it) and the preview; the workshop panel in the middle.
 		/// </summary>
 		static private void LayOutRobotBrowser(Transform inBrowser)
 		{
@@ -76,7 +76,10 @@ namespace Lorbetor.Host
 			Place(sort.Find("Selected"), new Vector2(1, 0.5f), new Vector2(-52, 0), new Vector2(100, 36)).gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 			Grid(Place(inBrowser.Find("Filter"), topLeft, new Vector2(260, -70), new Vector2(500, 40)), new Vector2(96, 36), 4);
 			foreach (Toggle option in inBrowser.GetComponentsInChildren<Toggle>(true))
+			{
+				Fill(option.transform.Find("Lit"));
 				Fill(option.transform.Find("Label"));
+			}
 			Transform files = Place(inBrowser.Find("Files"), topLeft, new Vector2(260, -400), new Vector2(500, 580));
 			Anchor((RectTransform) files.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero).gameObject.AddComponent<VerticalLayoutGroup>();
 			Transform pages = Fill(files.Find("Pages"));
@@ -144,7 +147,8 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// The source filters under the sort menu: one toggle per source of robots (the Workshop's, the player's, the prebuilt
-		/// ones), labelled in the player's language, each setting its flag and reloading the list; none ticked at first (all listed).
+		/// ones), labelled in the player's language over a lit frame that shows it ticked, each setting its flag and reloading the
+		/// list; none ticked at first (all listed).
 		/// </summary>
 		static private void BuildFilters(GameObject inParent, RobotSaveLoadUI inUI)
 		{
@@ -154,6 +158,7 @@ namespace Lorbetor.Host
 			for (int i = 0; i < sources.Length; i++)
 			{
 				Toggle toggle = BrowserChild<Toggle>(menu, sources[i]);
+				toggle.graphic = BrowserChild<Image>(toggle.gameObject, "Lit");
 				BrowserChild<TextMeshProUGUI>(toggle.gameObject, "Label").gameObject.AddComponent<I2.Loc.Localize>().Term = "ui_build/filter_" + sources[i];
 				StandIn.AddPersistentListener<bool>(toggle.onValueChanged, sets[i]);
 				StandIn.AddPersistentListener(toggle.onValueChanged, inUI.ReloadForFilter);

@@ -145,20 +145,39 @@ namespace Lorbetor.Tests
 			// typing a name that no file has searches for it
 			BuildRun.Type(name, "ro");
 			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
-			// each source filter reloads the list, the search kept: prebuilt only lists none (none ship), mine only the player's;
-			// all on or none on, every robot
+			// each source filter, lit while ticked, reloads the list, the search kept: prebuilt only lists none (none ship), with
+			// mine too the player's match, mine only the same, the Workshop only none (nothing subscribed); all on or none on,
+			// every robot
+			string[] sources = { "Workshop", "Mine", "Prebuilt" };
 			void Filter(params string[] inSources) { foreach (string source in inSources) ChallengeRun.Click(BuildRun.Find<Toggle>(browser, source)); }
+			System.Func<string[]> lit = () => sources.Where((s) => BuildRun.Find<Toggle>(browser, s).graphic.canvasRenderer.GetAlpha() == 1).ToArray();
+			Assert.Empty(lit());
 			Filter("Prebuilt");
 			Assert.Empty(files.items);
-			Filter("Prebuilt", "Mine");
+			Assert.Equal(new[] { "Prebuilt" }, lit());
+			Filter("Mine");
 			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			Filter("Prebuilt");
+			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Mine" }, lit());
+			Filter("Mine", "Workshop");
+			Assert.Empty(files.items);
+			Assert.Equal(new[] { "Workshop" }, lit());
 			BuildRun.Click(browser, "Clear");
-			Filter("Prebuilt", "Workshop");
+			Assert.Empty(files.items);
+			Filter("Mine", "Prebuilt");
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(sources, lit());
 			Filter("Prebuilt", "Workshop");
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 			Filter("Mine");
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Empty(lit());
+			// a name typed keeps the filter ticked: the Workshop only, none
+			Filter("Workshop");
+			BuildRun.Type(name, "ro");
+			Assert.Empty(files.items);
+			Filter("Workshop");
 			BuildRun.Click(browser, "Clear");
 
 			// the selected robot is overwritten once the popup is confirmed (the robot changed with the browser closed)
