@@ -238,12 +238,37 @@ namespace Lorbetor.Tests
 			Assert.True(cam.gameObject.activeSelf);
 			Assert.False(button.gameObject.activeSelf);
 
-			// the laser on each of its screen's mode toggles turns that mode on (orbiting, last, moves it round the player)
+			// the laser on its screen's orbit speed and field of view, and the keys typed there, set the camera's orbit speed and both its cameras' field of view
 			RecordCam record = cam.GetComponent<RecordCam>();
-			foreach (string mode in new[] { "ShowPlayer", "FollowPlayer", "LookAtRobot", "Orbit" })
-				VRRun.Press(hand, cam.transform.Find("Screen/" + mode));
-			Assert.True(record.isFollowing && record.isLookAt && record.isOrbiting);
-			Assert.True(cam.transform.Find("Screen/ShowPlayer").GetComponent<Toggle>().isOn);
+			Transform screen = cam.transform.Find("Screen");
+			VRRun.Press(hand, screen.Find("OrbitSpeed"));
+			BuildRun.Keys("12\n");
+			VRRun.Press(hand, screen.Find("FOV"));
+			BuildRun.Keys("45\n");
+			Assert.Equal(12, record.orbitSpeed);
+			Assert.True(record.cam_vr.fieldOfView == 45 && record.cam_desktop.fieldOfView == 45);
+
+			// the laser on its screen's mode toggles turns each mode on: the camera follows, looks at the robot and sees everything
+			foreach (string mode in new[] { "ShowPlayer", "FollowPlayer", "LookAtRobot" })
+				VRRun.Press(hand, screen.Find(mode));
+			Assert.True(record.isFollowing && record.isLookAt);
+			Assert.True(record.cam_vr.cullingMask == -1 && record.cam_desktop.cullingMask == -1);
+
+			// the other hand's touch on each turns it off again
+			VRHandBase other = hand.otherHand;
+			Vector3 rest = other.transform.position;
+			foreach (string mode in new[] { "ShowPlayer", "FollowPlayer", "LookAtRobot" })
+			{
+				VRRun.Reach(other, screen.Find(mode).position);
+				VRRun.Click(other);
+				VRRun.Reach(other, rest);
+				Assert.False(screen.Find(mode).GetComponent<Toggle>().isOn);
+			}
+			Assert.False(record.isFollowing || record.isLookAt);
+
+			// the laser on its orbit toggle (last, since it moves the camera round the player) turns orbiting on
+			VRRun.Press(hand, screen.Find("Orbit"));
+			Assert.True(record.isOrbiting);
 
 			// a cockpit from the tablet's controls: the laser on its seat's button seats the player in it (its scale marker hidden), and the other hand on it stands them up
 			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Control").transform);
@@ -252,7 +277,6 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, seat);
 			Assert.Same(cockpit.transform, PlayerManager.vrPlayer.transform.parent);
 			Assert.False(((Cockpit) cockpit).playerScaleObj.activeSelf);
-			VRHandBase other = hand.otherHand;
 			VRRun.Reach(other, seat.position);
 			VRRun.Click(other);
 			Assert.Null(PlayerManager.vrPlayer.transform.parent);

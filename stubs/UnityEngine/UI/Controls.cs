@@ -1,4 +1,5 @@
-// Stand-in of Unity's Slider, Scrollbar, ScrollRect and InputField for running Lorbetor off the engine: values clamp and raise their events as in Unity.
+// Stand-in of Unity's Slider, Scrollbar, ScrollRect and InputField for running Lorbetor off the engine: values clamp and raise their events as in Unity;
+// a focused input field takes the frame's typed characters (Input.inputString).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -278,6 +279,8 @@ namespace UnityEngine.UI
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		private bool m_Focused;
+		private string m_OriginalText;
+		private bool m_AllSelected;
 
 		public OnValidateInput onValidateInput { get; set; }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
@@ -308,9 +311,12 @@ namespace UnityEngine.UI
 
 		public void ActivateInputField()
 		{
-			if (!IsActive() || !IsInteractable())
+			if (!IsActive() || !IsInteractable() || m_Focused)
 				return;
 			m_Focused = true;
+			// as Unity's onFocusSelectAll: the text is selected, and typing replaces it
+			m_OriginalText = m_Text;
+			m_AllSelected = true;
 		}
 
 		public void DeactivateInputField()
@@ -333,14 +339,48 @@ namespace UnityEngine.UI
 			base.OnDeselect(eventData);
 		}
 
+		/// <summary>As Unity's: a submit (the EventSystem's, not the Enter key's) focuses a field that is not focused, and leaves a focused one editing.</summary>
 		public virtual void OnSubmit(BaseEventData eventData)
 		{
 			if (!IsActive() || !IsInteractable())
 				return;
-			if (m_Focused)
-				DeactivateInputField();
-			else
+			if (!m_Focused)
 				ActivateInputField();
+		}
+
+		/// <summary>
+		/// While focused, as Unity's (a single line): the frame's typed characters replace the text selected on focus, or go in at
+		/// its end, each through onValidateInput and within the character limit; Backspace deletes, Return ends the edit, Escape
+		/// ends it with the text it started with.
+		/// </summary>
+		protected virtual void LateUpdate()
+		{
+			if (!m_Focused || m_ReadOnly)
+				return;
+			if (Input.GetKeyDown(KeyCode.Escape))
+			{
+				SetText(m_OriginalText, true);
+				DeactivateInputField();
+				return;
+			}
+			foreach (char c in Input.inputString)
+			{
+				if (c == '\n')
+				{
+					DeactivateInputField();
+					return;
+				}
+				string text = m_AllSelected ? string.Empty : m_Text;
+				m_AllSelected = false;
+				if (c == '\b')
+				{
+					SetText(text.Length > 0 ? text.Substring(0, text.Length - 1) : text, true);
+					continue;
+				}
+				char added = onValidateInput != null ? onValidateInput(text, text.Length, c) : c;
+				if (added != '\0' && (m_CharacterLimit == 0 || text.Length < m_CharacterLimit))
+					SetText(text + added, true);
+			}
 		}
 
 		protected override void OnDisable()
