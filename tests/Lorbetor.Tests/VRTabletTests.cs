@@ -75,18 +75,29 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			Assert.False(Playspace.paused);
 
-			// live, the laser on the parts page's block and the trigger held take no part; Stop keeps the one block built
+			// live, the laser on the parts page's block, or on the constructs page's pair, and the trigger held take no part
 			VRRun.PointAt(hand, InventoryRun.Button(player.tablet.partsUI, "Block").transform.position);
 			VRRun.Trigger(hand, true);
 			Assert.True(hand.isEmpty);
 			VRRun.Trigger(hand, false);
+			VRRun.Press(hand, tablet.Find("Tabs/ConstructsTab"));
+			VRRun.PointAt(hand, player.tablet.constructsUI.GetComponentsInChildren<ConstructButton>().First((b) => b.metadata.id == "Pair").transform.position);
+			VRRun.Trigger(hand, true);
+			Assert.True(hand.isEmpty);
+			VRRun.Trigger(hand, false);
+
+			// live, the tablet's pause button opens its pause menu, the game paused, and its resume lets it go on; Stop keeps the one block built
+			Transform pause = tablet.Find("Pause/Holder");
+			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			Assert.True(pause.gameObject.activeInHierarchy && Playspace.paused && Time.timeScale == 0);
+			VRRun.Press(hand, pause.Find("PauseButtons/ResumeButton"));
+			Assert.False(pause.gameObject.activeSelf || Playspace.paused || Time.timeScale == 0);
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Stop"));
 			GameRun.StepUntil(() => !Playspace.liveMode && !RobotManager.I.isProcessing);
 			Assert.Equal(new[] { "Block" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
 
-			// the tablet's pause button opens its pause menu, the game paused, and again closes it; opened again, its options
-			// and their back, its resume, and its return to the menu
-			Transform pause = tablet.Find("Pause/Holder");
+			// the tablet's pause button opens its pause menu, the game paused, and again closes it; opened again, its options (a
+			// setting changed there) and their back, its resume, and its return to the menu
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
 			Assert.True(pause.gameObject.activeInHierarchy && Playspace.paused);
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
@@ -94,12 +105,32 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
 			VRRun.Press(hand, pause.Find("PauseButtons/OptionsButton"));
 			Assert.True(pause.Find("Options").gameObject.activeSelf);
+			VRRun.Press(hand, pause.Find("Options/View/ShowBoundsToggle"));
+			Assert.False(GameSettings.properties.showBuildZoneBounds.Value);
 			VRRun.Press(hand, pause.Find("Options/BackButton"));
+			Assert.True(pause.Find("PauseButtons").gameObject.activeSelf && !pause.Find("Options").gameObject.activeSelf);
 			VRRun.Press(hand, pause.Find("PauseButtons/ResumeButton"));
 			Assert.False(pause.gameObject.activeSelf || Playspace.paused);
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			Assert.Equal("Return to menu", ChallengeRun.Text(pause, "ReturnTo"));
 			VRRun.Press(hand, pause.Find("ReturnToButton"));
 			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
+
+			// in a challenge (the Collector, from the main menu's scene list, past the challenges screen the return opened), the
+			// tablet's pause menu returns to the challenges
+			ChallengeRun.Click(ChallengeRun.Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			StandIn.Step(60);
+			ChallengeRun.Click(Object.FindObjectOfType<SceneListUI>().items.First((b) => b.label.text == "Collector_Cooked"));
+			GameRun.StepUntil(() => ChallengeRun.Session() is ChallengeSession);
+			hand = VRRun.Hand(Handedness.Right);
+			tablet = PlayerManager.vrPlayer.tablet.transform;
+			pause = tablet.Find("Pause/Holder");
+			VRRun.Press(hand, tablet.Find("PauseToggle"));
+			Assert.True(Playspace.paused);
+			Assert.Equal("Return to challenges", ChallengeRun.Text(pause, "ReturnTo"));
+			VRRun.Press(hand, pause.Find("ReturnToButton"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
+			Assert.False(Playspace.paused);
 		}
 
 		[Fact]
