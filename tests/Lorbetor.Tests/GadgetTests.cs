@@ -50,10 +50,13 @@ namespace Lorbetor.Tests
 			Cockpit cockpit = (Cockpit) RobotManager.I.robots.SelectMany((r) => r.parts).First((p) => p is Cockpit);
 			RobotTests.Resize(cockpit, new Vector3Int(4, 1, 2));
 			Assert.True(cockpit.playerScaleObj.transform.parent.localPosition == new Vector3(1.5f, 0, 0.5f));
-			// its seat's button, which seats the VR player, is not the mouse's on the desktop
+			// its seat's button, which seats the VR player, is not the mouse's on the desktop: its click there seats nobody
 			Transform seat = cockpit.playerScaleObj.transform.parent.Find("SeatButton");
 			PlayerRun.Point(PlayerManager.desktopPlayer, seat.position);
 			Assert.NotSame(seat.GetComponent<Interactable>(), PlayerManager.desktopPlayer.hand.hoveringInteractable);
+			PlayerRun.Tap(KeyCode.Mouse0);
+			Assert.NotSame(cockpit.transform, PlayerManager.vrPlayer.transform.parent);
+			Assert.True(cockpit.playerScaleObj.activeSelf);
 		}
 
 		[Fact]
