@@ -530,11 +530,18 @@ namespace Lorbetor.Tests
 			try
 			{
 				LiveRig.SetLive(true);
+				// no transmitter on, the list shows no row, and its background takes no room over the view
+				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
+				UnityEngine.UI.ScrollRect scroll = inputs.GetComponentInChildren<UnityEngine.UI.ScrollRect>();
+				StandIn.Step(2);
+				Assert.Equal(0, LayoutTests.ScreenBox(scroll.GetComponent<UnityEngine.UI.Image>()).height);
 				LiveRig.TurnOnKeyboard();
 				StandIn.Step(2);
-				// each input on its own row of the list, on the screen: its key at the left, its action beside it
-				LiveInputListUI inputs = screen.GetComponentInChildren<LiveInputListUI>();
+				// each input on its own row of the list, on the screen: its key at the left, its action beside it; the list's
+				// background behind its rows, as tall as they are, each row whole on it
 				LiveInputItem[] rows = inputs.GetComponentsInChildren<LiveInputItem>();
+				Assert.Equal(3 * 36 + 2 * 4, LayoutTests.ScreenBox(scroll.GetComponent<UnityEngine.UI.Image>()).height, 1);
+				Assert.All(rows, (r) => Assert.Equal(36, LayoutTests.ScreenBox(r).height, 1));
 				TMPro.TextMeshProUGUI[] actions = rows.Select((r) => r.transform.GetChild(r.transform.childCount - 1).GetComponent<TMPro.TextMeshProUGUI>()).ToArray();
 				Assert.Equal(new[] { "B", "N" }, rows.Select((r) => r.transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text));
 				Assert.Equal(action.name.Value, actions[0].text);
@@ -547,6 +554,23 @@ namespace Lorbetor.Tests
 				StandIn.Step(30);
 
 				Assert.NotEqual("20 / 20", meter.text);
+				LiveRig.Release(KeyCode.B);
+
+				// a left hand on beside the keyboard, and more rows than the list's height holds: its background fills that
+				// height, and the list is scrolled to its last row, whole on it, the first one (the hand's heading) off its top
+				LiveRig.SetLive(false);
+				foreach (KeyCode key in new[] { KeyCode.A, KeyCode.C, KeyCode.D, KeyCode.E, KeyCode.F, KeyCode.G, KeyCode.H, KeyCode.J })
+					LiveRig.Bind(key, 3, bubbles);
+				Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 3, bubbles);
+				LiveRig.SetLive(true);
+				LiveRig.TurnOnKeyboard();
+				LiveRig.TurnOn(hand);
+				StandIn.Step(2);
+				Assert.Equal(((RectTransform) inputs.transform).rect.height, LayoutTests.ScreenBox(scroll.GetComponent<UnityEngine.UI.Image>()).height, 1);
+				Assert.Equal(0, scroll.verticalNormalizedPosition, 2);
+				Assert.Equal(36, LayoutTests.ScreenBox(scroll.content.GetChild(scroll.content.childCount - 1)).height, 1);
+				Assert.True(LayoutTests.ScreenBox(scroll.content.GetChild(0)).height < 36);
+				Assert.Equal("Left Hand", scroll.content.GetChild(0).GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 			}
 			finally
 			{

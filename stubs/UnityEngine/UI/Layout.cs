@@ -1,4 +1,4 @@
-// Stand-in of Unity's UI layout components for running Lorbetor off the engine: the groups place their active children at the frame's end (grid cells; a stack at the children's or their layout elements' preferred sizes).
+// Stand-in of Unity's UI layout components for running Lorbetor off the engine: the groups place their active children at the frame's end (grid cells; a stack at the children's or their layout elements' preferred sizes), and a content size fitter sizes its rect to its group's stack.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -96,6 +96,12 @@ namespace UnityEngine.UI
 		/// <summary>Sets the children's rects.</summary>
 		internal void SetLayout()
 		{
+			SetLayout(Children());
+		}
+
+		/// <summary>The children that it lays out.</summary>
+		protected List<RectTransform> Children()
+		{
 			List<RectTransform> children = new List<RectTransform>();
 			foreach (Transform child in transform)
 			{
@@ -103,7 +109,7 @@ namespace UnityEngine.UI
 				if (child is RectTransform && child.gameObject.activeInHierarchy && (element == null || !element.enabled || !element.ignoreLayout))
 					children.Add((RectTransform) child);
 			}
-			SetLayout(children);
+			return children;
 		}
 
 		protected abstract void SetLayout(List<RectTransform> inChildren);
@@ -131,6 +137,19 @@ namespace UnityEngine.UI
 		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
 
 		protected abstract int axis { get; }
+
+		public override float preferredWidth { get { return Preferred(0); } }
+		public override float preferredHeight { get { return Preferred(1); } }
+
+		/// <summary>Its size on an axis that holds its children: stacked with the spacing along its own axis, the largest across it, with the padding.</summary>
+		private float Preferred(int inAxis)
+		{
+			List<RectTransform> children = Children();
+			float size = inAxis == axis ? m_Spacing * Mathf.Max(0, children.Count - 1) : 0;
+			foreach (RectTransform child in children)
+				size = inAxis == axis ? size + Size(child, inAxis) : Mathf.Max(size, Size(child, inAxis));
+			return size + (inAxis == 0 ? m_Padding.horizontal : m_Padding.vertical);
+		}
 
 		protected override void SetLayout(List<RectTransform> inChildren)
 		{
@@ -187,6 +206,31 @@ namespace UnityEngine.UI
 			{
 				SetChildAlongAxis(inChildren[i], 0, startX + (m_CellSize.x + m_Spacing.x) * (i % columns), m_CellSize.x);
 				SetChildAlongAxis(inChildren[i], 1, startY + (m_CellSize.y + m_Spacing.y) * (i / columns), m_CellSize.y);
+			}
+		}
+	}
+
+	/// <summary>Sizes its rect on each fitted axis to the size that its layout group asks for; Unity does it with the layout, the stand-in each LateUpdate.</summary>
+	public class ContentSizeFitter : UIBehaviour
+	{
+		public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+
+		[SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
+		[SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
+
+		public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
+		public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
+
+		protected virtual void LateUpdate()
+		{
+			ILayoutElement group = GetComponent<LayoutGroup>();
+			for (int axis = 0; axis < 2; axis++)
+			{
+				FitMode fit = axis == 0 ? m_HorizontalFit : m_VerticalFit;
+				if (fit == FitMode.Unconstrained)
+					continue;
+				float size = group == null ? 0 : fit == FitMode.MinSize ? (axis == 0 ? group.minWidth : group.minHeight) : (axis == 0 ? group.preferredWidth : group.preferredHeight);
+				((RectTransform) transform).SetSizeWithCurrentAnchors((RectTransform.Axis) axis, size);
 			}
 		}
 	}
