@@ -506,8 +506,11 @@ namespace Lorbetor.Tests
 			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
 			Assert.False(screen.transmitterBar.FindItem(second).toggle.isOn);
 			LiveRig.SetLive(true);
+			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
 			LiveRig.SetLive(false);
 			Assert.True(hand.isActive && !second.isActive);
+			// each toggle shows its own transmitter's state after Stop
+			Assert.Equal(new[] { true, false, true }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.isOn));
 			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
 				BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);
