@@ -62,19 +62,18 @@ namespace Lorbetor.Host
 			pause.SetActive(false);
 			StandIn.Set(console, "m_PauseHeader", pause);
 			StandIn.AddPersistentListener(UI<Button>(pause.transform, "Resume").onClick, console.UnPause);
-			StandIn.AddPersistentListener<bool>(UI<Toggle>(go.transform, "Pause").onValueChanged, console.SetPauseOnError);
-			Toggle prints = UI<Toggle>(go.transform, "Prints"), errors = UI<Toggle>(go.transform, "Errors"), clear = UI<Toggle>(go.transform, "ClearOnPlay");
-			prints.isOn = errors.isOn = clear.isOn = true;
-			StandIn.AddPersistentListener<bool>(prints.onValueChanged, console.SetShowPrint);
-			StandIn.AddPersistentListener<bool>(errors.onValueChanged, console.SetShowError);
-			StandIn.AddPersistentListener<bool>(clear.onValueChanged, console.SetClearOnPlay);
-			// each option labelled in the player's language, its lit frame behind its label showing it on
-			foreach (string option in new[] { "Pause", "Prints", "Errors", "ClearOnPlay" })
+			// each option wired to its method (all on but pause on error, as the console starts), labelled in the player's language,
+			// its lit frame behind its label showing it on
+			string[] options = { "Pause", "Prints", "Errors", "ClearOnPlay" };
+			UnityEngine.Events.UnityAction<bool>[] sets = { console.SetPauseOnError, console.SetShowPrint, console.SetShowError, console.SetClearOnPlay };
+			for (int i = 0; i < options.Length; i++)
 			{
-				Toggle toggle = go.transform.Find(option).GetComponent<Toggle>();
+				Toggle toggle = UI<Toggle>(go.transform, options[i]);
+				toggle.isOn = i > 0;
+				StandIn.AddPersistentListener<bool>(toggle.onValueChanged, sets[i]);
 				toggle.graphic = UI<Image>(toggle.transform, "Lit");
 				Fill(toggle.graphic.transform);
-				Fill(UI<TextMeshProUGUI>(toggle.transform, "Label").transform).gameObject.AddComponent<Localize>().Term = "console/" + option;
+				Fill(UI<TextMeshProUGUI>(toggle.transform, "Label").transform).gameObject.AddComponent<Localize>().Term = "console/" + options[i];
 			}
 			// the output over the console, the input line below it, the error count above it and the options in a row under that, the pause header at the right
 			Anchor((RectTransform) go.transform.Find("Scroll"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -84));
