@@ -288,7 +288,15 @@ namespace BeauCast
 					continue;
 				}
 
-				handler.Invoke(inMessage);
+				// A handler that throws is logged, and the message still reaches the others and returns to its sender.
+				try
+				{
+					handler.Invoke(inMessage);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
 			}
 		}
 

@@ -116,12 +116,11 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, pause.Find("ReturnToButton"));
 			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
 
-			// in a challenge (the Collector, from the main menu's scene list, past the challenges screen the return opened), the
-			// tablet's pause menu returns to the challenges
-			ChallengeRun.Click(ChallengeRun.Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
+			// in a challenge (the first, from the challenges screen the return opened, its intro played through), the tablet's
+			// pause menu returns to the challenges
+			GameRun.StepUntil(() => ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
 			StandIn.Step(60);
-			ChallengeRun.Click(Object.FindObjectOfType<SceneListUI>().items.First((b) => b.label.text == "Collector_Cooked"));
-			GameRun.StepUntil(() => ChallengeRun.Session() is ChallengeSession);
+			ChallengeRun.Play<ChallengeSession>(ChallengeRun.FirstDelivery);
 			hand = VRRun.Hand(Handedness.Right);
 			tablet = PlayerManager.vrPlayer.tablet.transform;
 			pause = tablet.Find("Pause/Holder");
