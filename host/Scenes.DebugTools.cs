@@ -16,7 +16,6 @@ namespace Lorbetor.Host
 			GameObject tools = Menu.UI(inConsole.transform, "DebugTools").gameObject;
 			FPSCounter fps = Child<FPSCounter>(tools, "FPSCounter");
 			fps.tm = fps.gameObject.AddComponent<TextMesh>();
-			BuildPlayerLog(tools);
 			GameObject objectives = BuildDebugObjectiveList(tools);
 			GameObject settings = Menu.UI(tools.transform, "Settings").gameObject;
 			string[] names = { "skipRobotValidation", "requireMicrocontrollers", "requireBatteries", "enforceBuildZoneBounds", "showExportButtons", "greenScreen" };
@@ -50,18 +49,29 @@ namespace Lorbetor.Host
 			Child<RecordCam>(tools, "RecordCam");
 		}
 
-		/// <summary>The player log: the messages that the game logs for the player, one fading item each.</summary>
+		/// <summary>
+		/// The player log: the messages that the game logs for the player, one fading item each, on a screen of its own over
+		/// the game's, shown whether the debug console is open or not; stacked down from above the view's middle, beside the
+		/// script preview, they let the pointer through.
+		/// </summary>
 		static private void BuildPlayerLog(GameObject inParent)
 		{
-			GameObject log = Child(inParent, "PlayerLog");
-			GameObject pool = Child(log, "Pool");
-			PlayerLogInternal.PlayerLogItem item = Child<PlayerLogInternal.PlayerLogItem>(pool, "Item");
-			StandIn.Set(item, "m_Text", Child<TextMeshProUGUI>(item.gameObject, "Text"));
+			RectTransform log = ScreenCanvas(Menu.UI(inParent.transform, "PlayerLog").gameObject);
+			log.GetComponent<Canvas>().sortingOrder = 90;
+			RectTransform list = Place(Menu.UI(log, "List"), new Vector2(0.5f, 0.5f), new Vector2(200, 90), new Vector2(600, 180));
+			list.gameObject.AddComponent<VerticalLayoutGroup>();
+			GameObject pool = Child(log.gameObject, "Pool");
+			PlayerLogInternal.PlayerLogItem item = Menu.UI<PlayerLogInternal.PlayerLogItem>(pool.transform, "Item");
+			((RectTransform) item.transform).sizeDelta = new Vector2(600, 36);
+			TextMeshProUGUI text = Menu.UI<TextMeshProUGUI>(item.transform, "Text");
+			Anchor(text.rectTransform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+			StandIn.Set(item, "m_Text", text);
 			StandIn.Set(item, "m_CanvasGroup", item.gameObject.AddComponent<CanvasGroup>());
-			Component ui = Menu.Add(log, "Lorbetor.PlayerLogInternal.PlayerLogUI");
-			StandIn.Set(ui, "m_ListRoot", Child(log, "List").transform);
+			Component ui = Menu.Add(log.gameObject, "Lorbetor.PlayerLogInternal.PlayerLogUI");
+			StandIn.Set(ui, "m_ListRoot", list);
 			StandIn.Set(ui, "m_PoolRoot", pool.transform);
 			StandIn.Set(ui, "m_ItemTemplate", item);
+			PointerTargets(log);
 		}
 
 		/// <summary>The objectives' debug list: a row per objective (complete it, set its counter) and per penalty (invoke it).</summary>

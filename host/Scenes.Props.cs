@@ -155,7 +155,7 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// The debug console: its panel (hidden until the console's key opens it, a screen overlay) with a command line (a keyboard
 		/// field, focused when the console opens) and its submit button beside it; the command component, which runs the line
-		/// as its edit ends, stays on the console itself, active while the panel hides.
+		/// as its edit ends, stays on the console itself, active while the panel hides, as does the player log beside it.
 		/// </summary>
 		static public DebugConsole BuildDebugConsole(GameObject inRoot)
 		{
@@ -174,6 +174,7 @@ namespace Lorbetor.Host
 			StandIn.Set(look, "m_OffGraphic", Child<Image>(submit.gameObject, "Off"));
 			BuildDebugTools(panel);
 			panel.SetActive(false);
+			BuildPlayerLog(console);
 
 			DebugConsole debug = console.AddComponent<DebugConsole>();
 			StandIn.Set(debug, "m_Panel", panel);

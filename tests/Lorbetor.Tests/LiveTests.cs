@@ -449,11 +449,9 @@ namespace Lorbetor.Tests
 			LiveRig.PickKey(1, KeyCode.L);
 			Assert.Equal((int) KeyCode.B, blow.inputCode.Value);
 			LiveRig.PickKey(1, KeyCode.B);
-			// the key in use was refused with its message, in the player log beside the debug console
-			ChallengeRun.Press(KeyCode.F12);
-			StandIn.Step(30);
+			// the key in use was refused with its message, shown in the player log
+			StandIn.Step(2);
 			Assert.Contains(Object.FindObjectsOfType<TMPro.TMP_Text>(), (t) => t.name == "Text" && t.text.Contains("That key is already used by another action."));
-			ChallengeRun.Press(KeyCode.F12);
 
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
