@@ -112,7 +112,9 @@ namespace Lorbetor.Host
 			for (int i = 0; i < bits.Length; i++)
 				bits[i] = Menu.BitIcon(go, "HeaderBit" + i);
 			StandIn.Set(popup, "m_HeaderBits", bits);
+			// Play is off until an item is picked
 			Button play = Menu.UI<Button>(go, "PlayButton");
+			play.interactable = false;
 			StandIn.Set(popup, "m_PlayButton", play);
 			Button back = Menu.UI<Button>(go, "BackButton");
 			StandIn.AddPersistentListener(back.onClick, go.gameObject.SetActive, false);

@@ -83,9 +83,10 @@ namespace Lorbetor.Tests
 			LorbetorRepairPopUpUI popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
 			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
 			Assert.Equal(new[] { "Repair the Delivery Bot" }, Object.FindObjectsOfType<LorbetorRepairSelectItem>().Select(i => Text(i, "Title")));
-			// a click on the item picks it (its frame lit) and enables Play, a second one unpicks it
+			// Play disabled while nothing is picked; a click on the item picks it (its frame lit) and enables Play, a second one unpicks it
 			Button play = Field<Button>(popup, "m_PlayButton");
 			Toggle item = Object.FindObjectOfType<LorbetorRepairSelectItem>().GetComponent<Toggle>();
+			Assert.False(item.isOn || play.interactable);
 			Click(item);
 			Assert.True(item.isOn && item.graphic.canvasRenderer.GetAlpha() == 1 && play.interactable);
 			Click(item);
