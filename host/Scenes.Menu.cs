@@ -471,7 +471,9 @@ namespace Lorbetor.Host
 			RectTransform pauseButtons = UI(holder, "PauseButtons");
 			RectTransform options = UI(holder, "Options");
 			options.gameObject.SetActive(false);
-			StandIn.Set(pause, "m_OptionsDisable", new GameObject[] { pauseButtons.gameObject });
+			// in a level, the return button and its text lie beside the pause buttons, and hide with them
+			GameObject[] optionsDisable = inbInLevel ? new GameObject[] { pauseButtons.gameObject, holder.Find("ReturnToButton").gameObject, holder.Find("ReturnTo").gameObject } : new GameObject[] { pauseButtons.gameObject };
+			StandIn.Set(pause, "m_OptionsDisable", optionsDisable);
 			StandIn.Set(pause, "m_OptionsEnable", new GameObject[] { options.gameObject });
 			StandIn.Set(pause, "m_ReturnToMenuString", new I2.Loc.LocalizedString("pause/return_to_menu"));
 			StandIn.Set(pause, "m_ReturnToChallengeString", new I2.Loc.LocalizedString("pause/return_to_challenges"));

@@ -97,18 +97,18 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Block" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
 
 			// the tablet's pause button opens its pause menu, the game paused, and again closes it; opened again, its options (a
-			// setting changed there) and their back, its resume, and its return to the menu
+			// setting changed there; the return hidden under them) and their back, its resume, and its return to the menu
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
 			Assert.True(pause.gameObject.activeInHierarchy && Playspace.paused);
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
 			Assert.False(pause.gameObject.activeSelf || Playspace.paused);
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
 			VRRun.Press(hand, pause.Find("PauseButtons/OptionsButton"));
-			Assert.True(pause.Find("Options").gameObject.activeSelf);
+			Assert.True(pause.Find("Options").gameObject.activeSelf && !pause.Find("ReturnToButton").gameObject.activeSelf);
 			VRRun.Press(hand, pause.Find("Options/View/ShowBoundsToggle"));
 			Assert.False(GameSettings.properties.showBuildZoneBounds.Value);
 			VRRun.Press(hand, pause.Find("Options/BackButton"));
-			Assert.True(pause.Find("PauseButtons").gameObject.activeSelf && !pause.Find("Options").gameObject.activeSelf);
+			Assert.True(pause.Find("PauseButtons").gameObject.activeSelf && pause.Find("ReturnToButton").gameObject.activeSelf && !pause.Find("Options").gameObject.activeSelf);
 			VRRun.Press(hand, pause.Find("PauseButtons/ResumeButton"));
 			Assert.False(pause.gameObject.activeSelf || Playspace.paused);
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
