@@ -151,12 +151,19 @@ namespace Lorbetor.Host
 		{
 			TransmitterItem item = UI<TransmitterItem>(parent, "Transmitter");
 			((RectTransform) item.transform).sizeDelta = new Vector2(130, 45);
-			StandIn.Set(item, "m_Toggle", item.gameObject.AddComponent<Toggle>());
+			Toggle toggle = item.gameObject.AddComponent<Toggle>();
+			StandIn.Set(item, "m_Toggle", toggle);
 			StandIn.Set(item, "m_Icon", UI<Image>(item.transform, "Icon"));
 			StandIn.Set(item, "m_ColorBar", UI<Image>(item.transform, "ColorBar"));
 			StandIn.Set(item, "m_HotKeyLabel", Label(item.transform, "HotKey"));
 			StandIn.Set(item, "m_Tooltip", item.gameObject.AddComponent<Tooltip>());
-			// its icon at its left, its colour along its bottom
+			// its background in its transmitter's colour, half seen, lit while its toggle is on
+			Image lit = UI<Image>(item.transform, "Background");
+			lit.color = new Color(1, 1, 1, 0.5f);
+			toggle.graphic = lit;
+			StandIn.Set(item, "m_Background", lit);
+			// its background behind the rest, its icon at its left, its colour along its bottom
+			Fill(lit.transform).SetAsFirstSibling();
 			Place(item.transform.Find("Icon"), new Vector2(0, 0.5f), new Vector2(22, 0), new Vector2(36, 36));
 			Anchor((RectTransform) item.transform.Find("ColorBar"), Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 6));
 			return item;

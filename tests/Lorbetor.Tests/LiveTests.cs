@@ -507,8 +507,9 @@ namespace Lorbetor.Tests
 			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
 			LiveRig.SetLive(false);
 			Assert.True(hand.isActive && !second.isActive);
-			// each toggle shows its own transmitter's state after Stop
+			// each toggle shows its own transmitter's state after Stop, its background lit or not
 			Assert.Equal(new[] { true, false, true }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.isOn));
+			Assert.Equal(new[] { 1f, 0f, 1f }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.graphic.canvasRenderer.GetAlpha()));
 			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
 				BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);
