@@ -510,6 +510,13 @@ namespace Lorbetor.Tests
 			// each toggle shows its own transmitter's state after Stop, its background lit or not
 			Assert.Equal(new[] { true, false, true }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.isOn));
 			Assert.Equal(new[] { 1f, 0f, 1f }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.graphic.canvasRenderer.GetAlpha()));
+			// the second turned on beside the first with Shift, Stop keeps both on
+			StandIn.PressKey(KeyCode.LeftShift);
+			LiveRig.Click(screen.transmitterBar.FindItem(second).toggle);
+			StandIn.ReleaseKey(KeyCode.LeftShift);
+			LiveRig.SetLive(true);
+			LiveRig.SetLive(false);
+			Assert.True(hand.isActive && second.isActive);
 			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
 				BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);

@@ -90,7 +90,7 @@ namespace Lorbetor
 	                for (int i = 0; i < m_Items.Count; i++)
 	                {
 		                m_Items[i].gameObject.SetActive(m_Items[i].transmitter != null);
-		                m_Items[i].toggle.isOn = false;
+		                m_Items[i].toggle.SetIsOnWithoutNotify(m_Items[i].transmitter != null && m_Items[i].transmitter.isActive);
 	                }
 
 	                m_LeftParent.gameObject.SetActive(true);
