@@ -30,6 +30,12 @@ namespace Lorbetor.Tests
 			Assert.Equal(FirstDelivery, Field<TMP_Text>(popup, "m_TitleText").text);
 			Assert.Equal("Deliver the package to the goal", Field<TMP_Text[]>(popup, "m_ObjectiveDescr")[0].text);
 			Assert.True(Field<Button>(popup, "m_PlayButton").interactable);
+
+			// on the first menu shown, Escape closes the popup, and a second one the challenges screen for the main menu
+			Press(KeyCode.Escape);
+			Assert.False(popup.gameObject.activeInHierarchy);
+			Press(KeyCode.Escape);
+			GameRun.StepUntil(() => Object.FindObjectsOfType<Button>().Any(b => b.name == "SandboxButton"));
 		}
 
 		[Fact]
@@ -93,6 +99,11 @@ namespace Lorbetor.Tests
 			Assert.False(item.isOn || item.graphic.canvasRenderer.GetAlpha() != 0 || play.interactable);
 
 			Click(Field<Button>(Object.FindObjectOfType<LorbetorRepairSelectionSource>(), "m_BackButton"));
+			Assert.False(popup.gameObject.activeSelf);
+			// opened again, Escape closes it too
+			Click(group.GetComponent<Button>());
+			StandIn.Step(5);
+			Press(KeyCode.Escape);
 			Assert.False(popup.gameObject.activeSelf);
 			// opened again, the item picked plays its challenge
 			Click(group.GetComponent<Button>());

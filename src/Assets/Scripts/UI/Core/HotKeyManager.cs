@@ -58,6 +58,15 @@ namespace Lorbetor
 
 		#region Unity Events
 
+		/// <summary>
+		/// Made as the game starts: the menus shown before any level listen for their hot keys only while it exists.
+		/// </summary>
+		[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+		static private void CreateOnStart()
+		{
+			_ = I;
+		}
+
 		private void Update()
 		{
 			if (m_Listeners.Count == 0)
