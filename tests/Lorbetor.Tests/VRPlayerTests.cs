@@ -270,7 +270,7 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, screen.Find("Orbit"));
 			Assert.True(record.isOrbiting);
 
-			// a cockpit from the tablet's controls: the laser on its seat's button seats the player in it (its scale marker hidden), and the other hand on it stands them up
+			// a cockpit from the tablet's controls: the laser on its seat's button seats the player in it (its scale marker hidden), and the other hand on it stands them up (the marker shown again)
 			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Control").transform);
 			Part cockpit = VRRun.Place(hand, "Cockpit", new Vector3(0, 1, 6));
 			Transform seat = cockpit.transform.Find("Seat/SeatButton");
@@ -280,6 +280,7 @@ namespace Lorbetor.Tests
 			VRRun.Reach(other, seat.position);
 			VRRun.Click(other);
 			Assert.Null(PlayerManager.vrPlayer.transform.parent);
+			Assert.True(((Cockpit) cockpit).playerScaleObj.activeSelf);
 		}
 
 		[Fact]
