@@ -97,6 +97,7 @@ namespace Lorbetor.Host
 			Popup(challenges.Find("LorbetorRepairUI"));
 			LayOutCard(challenges.Find("PoolRoot/ChallengeSelectItem"));
 			LayOutCard(challenges.Find("PoolRoot/LorbetorRepairGroup"));
+			LayOutCompletion(Scenes.Place(challenges.Find("PoolRoot/LorbetorRepairGroup/ObjectiveCompletion1"), new Vector2(0.5f, 0), new Vector2(0, 60), new Vector2(360, 36)));
 			// a challenge group's unlock groups one under another, each as wide as the group
 			VerticalLayoutGroup unlocks = challenges.Find("PoolRoot/ChallengeGroup").gameObject.AddComponent<VerticalLayoutGroup>();
 			unlocks.padding = new RectOffset(10, 10, 10, 10);
@@ -413,7 +414,10 @@ namespace Lorbetor.Host
 			StandIn.Set(group, "m_TitleTextLoc", UI<TextMeshProUGUI>(card, "Title"));
 			StandIn.Set(group, "m_SelectButton", card.gameObject.AddComponent<Button>());
 			StandIn.Set(group, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));
-			StandIn.Set(group, "m_ObjectiveCompletion", new ObjectiveCompletionUI[] { Completion(card) });
+			// a completion for each of the group's challenges (MainCampaign's repair group lists two)
+			ObjectiveCompletionUI first = Completion(card), second = Completion(card);
+			second.name = "ObjectiveCompletion1";
+			StandIn.Set(group, "m_ObjectiveCompletion", new ObjectiveCompletionUI[] { first, second });
 			return group;
 		}
 

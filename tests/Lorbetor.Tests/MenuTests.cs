@@ -88,15 +88,19 @@ namespace Lorbetor.Tests
 			StandIn.Step(5);
 			LorbetorRepairPopUpUI popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
 			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
-			Assert.Equal(new[] { "Repair the Delivery Bot" }, Object.FindObjectsOfType<LorbetorRepairSelectItem>().Select(i => Text(i, "Title")));
-			// Play disabled while nothing is picked; a click on the item picks it (its frame lit) and enables Play, a second one unpicks it
+			LorbetorRepairSelectItem[] items = Object.FindObjectsOfType<LorbetorRepairSelectItem>();
+			Assert.Equal(new[] { "Repair the Delivery Bot", "Repair the Bell Bot" }, items.Select(i => Text(i, "Title")));
+			// Play disabled while nothing is picked; a click on an item picks it (its frame lit) and enables Play,
+			// a click on the other picks that one instead, and a second click on it unpicks it
 			Button play = Field<Button>(popup, "m_PlayButton");
-			Toggle item = Object.FindObjectOfType<LorbetorRepairSelectItem>().GetComponent<Toggle>();
+			Toggle item = items[0].GetComponent<Toggle>(), other = items[1].GetComponent<Toggle>();
 			Assert.False(item.isOn || play.interactable);
 			Click(item);
 			Assert.True(item.isOn && item.graphic.canvasRenderer.GetAlpha() == 1 && play.interactable);
-			Click(item);
-			Assert.False(item.isOn || item.graphic.canvasRenderer.GetAlpha() != 0 || play.interactable);
+			Click(other);
+			Assert.True(other.isOn && !item.isOn && item.graphic.canvasRenderer.GetAlpha() == 0 && play.interactable);
+			Click(other);
+			Assert.False(other.isOn || other.graphic.canvasRenderer.GetAlpha() != 0 || play.interactable);
 
 			Click(Field<Button>(Object.FindObjectOfType<LorbetorRepairSelectionSource>(), "m_BackButton"));
 			Assert.False(popup.gameObject.activeSelf);
@@ -105,12 +109,13 @@ namespace Lorbetor.Tests
 			StandIn.Step(5);
 			Press(KeyCode.Escape);
 			Assert.False(popup.gameObject.activeSelf);
-			// opened again, the item picked plays its challenge
+			// opened again, the item last picked plays its challenge
 			Click(group.GetComponent<Button>());
 			StandIn.Step(5);
-			Click(Object.FindObjectOfType<LorbetorRepairSelectItem>());
+			Click(item);
+			Click(other);
 			Click(play);
-			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Delivery Bot");
+			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Bell Bot");
 		}
 	}
 }
