@@ -275,12 +275,18 @@ namespace Lorbetor.Host
 
 		/// <summary>
 		/// A control on a part that a VR hand presses by its laser or by touch, as the tablet's fields: its collider (a trigger, which the
-		/// part's body does not take as its own) on the VR UI layer, which the desktop hand does not hover.
+		/// part's body does not take as its own) on the VR UI layer, which the desktop hand does not hover. Its image shows it; a toggle's
+		/// lit frame shows it on, and a toggle or field is labelled in the player's language.
 		/// </summary>
-		static private T HandControl<T>(Transform inParent, string inName, Vector2 inSize) where T : Component
+		static private T HandControl<T>(Transform inParent, string inName, Vector2 inSize) where T : UnityEngine.UI.Selectable
 		{
 			T control = Menu.UI<T>(inParent, inName);
 			((RectTransform) control.transform).sizeDelta = inSize;
+			control.targetGraphic = control.gameObject.AddComponent<UnityEngine.UI.Image>();
+			if (control is UnityEngine.UI.Toggle toggle)
+				toggle.graphic = Scenes.Fill(Menu.UI<UnityEngine.UI.Image>(control.transform, "Lit").transform).GetComponent<UnityEngine.UI.Image>();
+			if (!(control is UnityEngine.UI.Button))
+				Scenes.Anchor(Menu.UI(control.transform, "Label"), Vector2.zero, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero).gameObject.AddComponent<TMPro.TextMeshProUGUI>().gameObject.AddComponent<I2.Loc.Localize>().Term = "recordcam/" + inName;
 			Scenes.TargetableField(control);
 			control.GetComponent<BoxCollider>().isTrigger = true;
 			control.gameObject.layer = Layers.vrUI;

@@ -237,6 +237,8 @@ namespace Lorbetor.Tests
 			Assert.Null(hand.currentAttachedObject);
 			Assert.True(cam.gameObject.activeSelf);
 			Assert.False(button.gameObject.activeSelf);
+			// the hand that let it go turns its laser off and on again
+			VRRun.Laser(hand, false);
 
 			// the laser on its screen's orbit speed and field of view, and the keys typed there, set the camera's orbit speed and both its cameras' field of view
 			RecordCam record = cam.GetComponent<RecordCam>();
@@ -270,16 +272,20 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, screen.Find("Orbit"));
 			Assert.True(record.isOrbiting);
 
-			// a cockpit from the tablet's controls: the laser on its seat's button seats the player in it (its scale marker hidden), and the other hand on it stands them up (the marker shown again)
+			// a cockpit from the tablet's controls: the laser on its seat's button seats the player in it (its scale marker hidden), and the other hand on it stands them up
+			// where and at the size they stood (the marker shown again)
 			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Control").transform);
 			Part cockpit = VRRun.Place(hand, "Cockpit", new Vector3(0, 1, 6));
+			Transform player = PlayerManager.vrPlayer.transform, stood = player.parent;
+			Vector3 standing = player.position;
 			Transform seat = cockpit.transform.Find("Seat/SeatButton");
 			VRRun.Press(hand, seat);
-			Assert.Same(cockpit.transform, PlayerManager.vrPlayer.transform.parent);
+			Assert.Same(cockpit.transform, player.parent);
 			Assert.False(((Cockpit) cockpit).playerScaleObj.activeSelf);
 			VRRun.Reach(other, seat.position);
 			VRRun.Click(other);
-			Assert.Null(PlayerManager.vrPlayer.transform.parent);
+			Assert.Same(stood, player.parent);
+			Assert.True(player.position == standing && player.lossyScale == Vector3.one);
 			Assert.True(((Cockpit) cockpit).playerScaleObj.activeSelf);
 		}
 

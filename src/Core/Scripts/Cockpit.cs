@@ -8,6 +8,10 @@ namespace Lorbetor
 
         private VRPlayer _player;
 
+        private Transform _standParent;
+
+        private Vector3 _standPosition, _standScale;
+
         public PlayerSize playerSize;
 
 
@@ -23,6 +27,9 @@ namespace Lorbetor
             if (!_isSeated)
             {
                 _isSeated = true;
+                _standParent = _player.transform.parent;
+                _standPosition = _player.transform.localPosition;
+                _standScale = _player.transform.localScale;
                 _player.transform.SetParent(this.transform);
                 playerScaleObj.SetActive(false);
                 switch (playerSize)
@@ -45,9 +52,9 @@ namespace Lorbetor
             {
                 _isSeated = false;
                 playerScaleObj.SetActive(true);
-                _player.transform.SetParent(null);
-                _player.transform.localScale = Vector3.one * 20; 
-                _player.transform.localPosition = new Vector3(0, -16, 0);
+                _player.transform.SetParent(_standParent);
+                _player.transform.localScale = _standScale;
+                _player.transform.localPosition = _standPosition;
                 _player.transform.localEulerAngles = Vector3.zero;
             }
         }

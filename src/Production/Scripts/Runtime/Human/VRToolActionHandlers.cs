@@ -270,7 +270,7 @@ namespace Lorbetor
             m_Selection = inSelection;
             m_Selectable = inSelectable;
             
-            if (m_Selectable != null)
+            if (m_Selectable?.robot != null)
             {
                 m_RobotChangedMessageRegistered = true;
                 m_Selectable.robot.onEditableChanged += OnRobotChanged;
