@@ -287,7 +287,10 @@ namespace Lorbetor.Host
 		static private PaintThemeItem ThemeItem(Transform parent, string name, bool deletable = false)
 		{
 			PaintThemeItem item = UI<PaintThemeItem>(parent, name);
-			item.gameObject.AddComponent<Toggle>();
+			// its frame behind the rest, lit while it is the one selected
+			Toggle toggle = item.gameObject.AddComponent<Toggle>();
+			toggle.graphic = UI<Image>(item.transform, "Selected");
+			Fill(toggle.graphic.transform).SetAsFirstSibling();
 			StandIn.Set(item, "m_NameText", UI<TextMeshProUGUI>(item.transform, "Name"));
 			Image[] colors = new Image[5];
 			float step = ((deletable ? 0.9f : 1) - 0.5f) / colors.Length;

@@ -244,12 +244,12 @@ namespace Lorbetor.Tests
 			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
 			Assert.Same(theme, Assert.Single(paint.userPaintThemes));
 
-			// one row is selected, and a click on a row edits its theme at once, on the selected one too
+			// one row is selected, its frame lit, and a click on a row edits its theme at once, on the selected one too
 			StandIn.Step(20);
 			foreach (string name in new[] { "Default", "Racing", "Racing" })
 			{
 				ChallengeRun.Click(themes.GetComponentsInChildren<PaintThemeItem>().First((t) => t.FileName == name));
-				Assert.Equal(name, Assert.Single(themes.GetComponentsInChildren<PaintThemeItem>(), (t) => t.GetComponent<Toggle>().isOn).FileName);
+				Assert.Equal(name, Assert.Single(themes.GetComponentsInChildren<PaintThemeItem>(), (t) => t.GetComponent<Toggle>().graphic.canvasRenderer.GetAlpha() == 1).FileName);
 				Assert.Equal(name, Field(themes, "Name").text);
 			}
 		}

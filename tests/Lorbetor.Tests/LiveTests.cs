@@ -525,6 +525,13 @@ namespace Lorbetor.Tests
 			Assert.Single(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>(), (i) => i.transmitter == keyboard);
 			LiveRig.SetLive(false);
 			Assert.True(keyboard.isActive);
+
+			// the robot cleared while the controls tab shows a hand's action takes every transmitter off the bar
+			LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, led);
+			BuildRun.ClearRobot();
+			StandIn.Step(10);
+			Assert.Empty(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>());
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 		}
 
 		[Fact]

@@ -185,7 +185,7 @@ namespace Lorbetor {
             m_SelectedAction = action;
             m_SelectedInputCode = action != null ? action.inputCode.Value : 0;
 
-            if (action != null && inShowOptions) {
+            if (action != null && inShowOptions && m_Transmitter != null) {
                 m_Transmitter.manager.resources.GetActionPropertiesMetadata(m_Transmitter.category, Platform.mode, m_Metadata);
                 m_Properties.SetEditObject<TransmitterAction>(action, m_Metadata, OnActionPropertyEdited, DeleteAction);
             } else {
