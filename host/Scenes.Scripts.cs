@@ -57,6 +57,7 @@ namespace Lorbetor.Host
 			StandIn.Set(console, "m_RightClickMenu", menu);
 			RightClickCopy copy = UI<RightClickCopy>(menu.transform, "Copy");
 			copy.gameObject.AddComponent<Image>();
+			Fill(UI<TextMeshProUGUI>(copy.transform, "Label").transform).gameObject.AddComponent<Localize>().Term = "context/copy";
 			StandIn.Set(console, "m_RightClickCopy", copy);
 			GameObject pause = UI<RectTransform>(go.transform, "PauseHeader").gameObject;
 			pause.SetActive(false);
@@ -75,6 +76,8 @@ namespace Lorbetor.Host
 				Fill(toggle.graphic.transform);
 				Fill(UI<TextMeshProUGUI>(toggle.transform, "Label").transform).gameObject.AddComponent<Localize>().Term = "console/" + options[i];
 			}
+			// the copy menu, opened at the pointer, over the options
+			menu.transform.SetAsLastSibling();
 			// the output over the console, the input line below it, the error count above it and the options in a row under that, the pause header at the right
 			Anchor((RectTransform) go.transform.Find("Scroll"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -84));
 			Anchor((RectTransform) go.transform.Find("Text"), Vector2.zero, Vector2.one, new Vector2(0, 44), new Vector2(0, -84));
