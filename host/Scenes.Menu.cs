@@ -319,7 +319,7 @@ namespace Lorbetor.Host
 			StandIn.Set(source, "m_SecretObjectiveIconPool", StandIn.CreateAsset<ObjectiveIconPoolSO>(null));
 
 			StandIn.Set(source, "m_ChallengeSelectItem", ChallengeCard(poolRoot, scroll, popup));
-			StandIn.Set(source, "m_LorbetorRepairGroupItem", RepairGroupCard(poolRoot));
+			StandIn.Set(source, "m_LorbetorRepairGroupItem", RepairGroupCard(poolRoot, scroll));
 
 			RectTransform bits = UI(poolRoot, "BitsDivider");
 			ChallengeUIBitsDivider_Anim bitsDivider = bits.gameObject.AddComponent<ChallengeUIBitsDivider_Anim>();
@@ -407,10 +407,11 @@ namespace Lorbetor.Host
 			return item;
 		}
 
-		static private LorbetorRepairSelectionGroup RepairGroupCard(Transform poolRoot)
+		static private LorbetorRepairSelectionGroup RepairGroupCard(Transform poolRoot, ScrollRect scroll)
 		{
 			RectTransform card = UI(poolRoot, "LorbetorRepairGroup");
 			LorbetorRepairSelectionGroup group = card.gameObject.AddComponent<LorbetorRepairSelectionGroup>();
+			StandIn.Set(group, "m_ScrollRect", scroll);
 			StandIn.Set(group, "m_TitleTextLoc", UI<TextMeshProUGUI>(card, "Title"));
 			StandIn.Set(group, "m_SelectButton", card.gameObject.AddComponent<Button>());
 			StandIn.Set(group, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));

@@ -90,6 +90,8 @@ namespace Lorbetor.Tests
 			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
 			LorbetorRepairSelectItem[] items = Object.FindObjectsOfType<LorbetorRepairSelectItem>();
 			Assert.Equal(new[] { "Repair the Delivery Bot", "Repair the Bell Bot" }, items.Select(i => Text(i, "Title")));
+			// a header bit for each of them
+			Assert.Equal(2, Field<ChallengeUIObjective_Anim[]>(popup, "m_HeaderBits").Count((b) => b.gameObject.activeSelf));
 			// Play disabled while nothing is picked; a click on an item picks it (its frame lit) and enables Play,
 			// a click on the other picks that one instead, and a second click on it unpicks it
 			Button play = Field<Button>(popup, "m_PlayButton");
