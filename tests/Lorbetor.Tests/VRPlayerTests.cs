@@ -364,11 +364,14 @@ namespace Lorbetor.Tests
 			Assert.True(size.x > 3 && size.y == 1 && size.z == 1, size.ToString());
 			Assert.Equal(size.x + " x 1 x 1", readout.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 
-			// the right hand lets go: it ends, the readout hides, the beam keeps its size
+			// the right hand lets go: it ends, the readout hides, the beam keeps its size; the left one too: the edit is done, and Play goes live
 			VRRun.Trigger(hand, false, 3);
 			VRRun.Trigger(other, false, 3);
 			Assert.False(shown.activeSelf);
 			Assert.Equal(size, beam.resizer.size);
+			VRRun.Reach(hand, PlayerManager.vrPlayer.cameraTransform.position);
+			VRRun.Press(hand, PlayerManager.vrPlayer.tablet.transform.Find("BottomBar/Edit/Play"));
+			GameRun.StepUntil(() => Playspace.liveMode, 120);
 		}
 
 		[Fact]
@@ -393,6 +396,22 @@ namespace Lorbetor.Tests
 			Assert.True(robot.isRecycled);
 			Assert.Null(part.robot);
 			Assert.Empty(RobotManager.I.robots);
+
+			// the one record camera, taken from its own button (the hand before the tablet) and let go in the can, is put away, and its button shows again
+			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
+			VRRun.Reach(hand, PlayerManager.vrPlayer.tablet.transform.position + new Vector3(0.2f, 0, -0.3f));
+			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Gadgets").transform);
+			for (int page = 0; page < 5 && !InventoryRun.Shown(parts).Contains("RecordCam"); page++)
+				VRRun.Press(hand, parts.transform.Find("Pages/Controls/Next"));
+			PartButton button = InventoryRun.Button(parts, "RecordCam");
+			VRRun.PointAt(hand, button.transform.position);
+			VRRun.Trigger(hand, true);
+			SingletonPart cam = SingletonPart.GetActive(PartType.RecordCam);
+			Assert.Same(cam.gameObject, hand.currentAttachedObject);
+			VRRun.Reach(hand, can + hand.transform.position - cam.transform.position);
+			VRRun.Trigger(hand, false, 40);
+			Assert.False(cam.gameObject.activeSelf);
+			Assert.True(button.gameObject.activeSelf);
 		}
 
 		[Fact]

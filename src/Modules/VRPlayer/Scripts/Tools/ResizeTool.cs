@@ -101,7 +101,9 @@ namespace Lorbetor
             if (m_Routine)
             {
                 m_Routine.Stop();
-                Singleton<RobotManager>.I.TryCommitBuildEdit();
+                RobotManager manager = Singleton<RobotManager>.I;
+                if (!manager.TryCommitBuildEdit())
+                    Routine.Start(manager, CommitWhenLetGo(manager));
                 if (Messenger.Root)
                     Messenger.Root.Broadcast(Message.Ended);
             }
@@ -109,6 +111,15 @@ namespace Lorbetor
             m_Part = null;
             m_Robot = null;
             base.End();
+        }
+
+        // the edit is committed once no hand holds a robot (the other hand may still hold the resized one)
+        static private IEnumerator CommitWhenLetGo(RobotManager inManager)
+        {
+            while (inManager && inManager.heldCount > 0)
+                yield return null;
+            if (inManager)
+                inManager.TryCommitBuildEdit();
         }
 
         // span between the hands, in the part's space
