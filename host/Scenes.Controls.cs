@@ -88,7 +88,8 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_ListRoot", rows);
 
 			TextMeshProUGUI action = UI<TextMeshProUGUI>(pool, "Action");
-			action.rectTransform.sizeDelta = new Vector2(200, 30);
+			// three names beside the key in a row, for the hands of a side bound to one input
+			action.rectTransform.sizeDelta = new Vector2(70, 30);
 			StandIn.Set(list, "m_ActionItemTemplate", action);
 			LiveInputItem input = UI<LiveInputItem>(pool, "Input");
 			((RectTransform) input.transform).sizeDelta = new Vector2(300, 36);
@@ -309,6 +310,7 @@ namespace Lorbetor.Host
 			Place(add.Find("Categories"), Vector2.zero, new Vector2(100, -110), new Vector2(200, 220));
 			Transform transmitters = Place(inPanel.Find("Transmitters"), topLeft, new Vector2(335, -70), new Vector2(430, 140));
 			Grid(Anchor((RectTransform) transmitters.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero), new Vector2(130, 45), 0);
+			Fill(transmitters.Find("Pages"));
 			Transform transmitter = Place(inPanel.Find("Transmitter"), Vector2.zero, new Vector2(280, 180), new Vector2(560, 360));
 			Transform actions = Place(transmitter.Find("Actions"), topLeft, new Vector2(140, -180), new Vector2(280, 360));
 			Anchor((RectTransform) actions.Find("Pages"), Vector2.zero, Vector2.one, Vector2.zero, new Vector2(0, -40));

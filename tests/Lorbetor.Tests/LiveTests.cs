@@ -503,6 +503,13 @@ namespace Lorbetor.Tests
 			// a second left hand added shows off, and Stop keeps the first one on
 			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
 			Assert.False(screen.transmitterBar.FindItem(second).toggle.isOn);
+			// with a right hand too, the controls tab lists the four side by side, each in reach
+			LiveRig.BindHand(TransmitterCategory.Right, KeyCode.W, 0);
+			foreach (TransmitterItem item in LiveRig.OpenControls().Find("Transmitters").GetComponentsInChildren<TransmitterItem>())
+			{
+				Input.mousePosition = ChallengeRun.Settled(item);
+				Assert.True(ChallengeRun.Over(item), item.name);
+			}
 			LiveRig.SetLive(true);
 			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
 			LiveRig.SetLive(false);
@@ -510,11 +517,13 @@ namespace Lorbetor.Tests
 			// each toggle shows its own transmitter's state after Stop, its background lit or not
 			Assert.Equal(new[] { true, false, true }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.isOn));
 			Assert.Equal(new[] { 1f, 0f, 1f }, new[] { hand, second, keyboard }.Select((t) => screen.transmitterBar.FindItem(t).toggle.graphic.canvasRenderer.GetAlpha()));
-			// the second turned on beside the first with Shift, Stop keeps both on
+			// the second turned on beside the first with Shift, both hands' names lie apart and whole in the live list, and Stop keeps both on
 			StandIn.PressKey(KeyCode.LeftShift);
 			LiveRig.Click(screen.transmitterBar.FindItem(second).toggle);
 			StandIn.ReleaseKey(KeyCode.LeftShift);
 			LiveRig.SetLive(true);
+			LayoutTests.AssertTextsApart(inputs);
+			Assert.All(inputs.GetComponentsInChildren<LiveInputItem>().SelectMany((r) => r.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where((t) => t.transform.GetSiblingIndex() > 2)), (n) => Assert.Equal(n.rectTransform.rect.width, LayoutTests.ScreenBox(n).width, 1));
 			LiveRig.SetLive(false);
 			Assert.True(hand.isActive && second.isActive);
 			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
@@ -562,7 +571,7 @@ namespace Lorbetor.Tests
 				Assert.Equal(new[] { "B", "N" }, rows.Select((r) => r.transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text));
 				Assert.Equal(action.name.Value, actions[0].text);
 				Vector2 first = ChallengeRun.Settled(actions[0]), second = BuildRun.ScreenPoint(actions[1]);
-				Assert.True(first.y - second.y >= 36 && second.y > 0 && first.y < Screen.height && first.x > BuildRun.ScreenPoint(rows[0].transform.Find("Name")).x + 80 && first.x < Screen.width, first + " " + second);
+				Assert.True(first.y - second.y >= 36 && second.y > 0 && first.y < Screen.height && LayoutTests.ScreenBox(actions[0]).xMin >= LayoutTests.ScreenBox(rows[0].transform.Find("Name")).xMax && first.x < Screen.width, first + " " + second);
 				UnityEngine.UI.Text meter = screen.GetComponentInChildren<PowerUI>().GetComponentInChildren<UnityEngine.UI.Text>();
 				Assert.Equal("20 / 20", meter.text);
 

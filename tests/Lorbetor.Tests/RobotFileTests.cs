@@ -40,6 +40,11 @@ namespace Lorbetor.Tests
 		{
 			string root = GameRun.NewDataRoot();
 			PartsUI ui = InventoryRun.LoadSandbox(root);
+			Transform themes = InventoryRun.OpenPaintThemes();
+			InventoryRun.Press(themes, "NewTheme");
+			InventoryRun.Press(themes, "EditThemeName");
+			InventoryRun.Edit(InventoryRun.Field(themes, "Name"), "Racing");
+			InventoryRun.OpenTab("InventoryTab");
 			Part block = InventoryRun.PlacePart(ui, "Block");
 			RobotSaveLoadUI browser = BuildRun.OpenRobotBrowser();
 			Assert.True(browser.gameObject.activeInHierarchy);
@@ -64,9 +69,14 @@ namespace Lorbetor.Tests
 			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
 			Assert.Equal(new[] { "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 
+			// after a restart, loaded with the paint tab open, its theme is listed there
 			InventoryRun.LoadSandbox(root);
+			themes = InventoryRun.OpenPaintThemes();
 			browser = BuildRun.OpenRobotBrowser();
 			Assert.Equal(new[] { "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			BuildRun.Select(browser, "Rover");
+			BuildRun.Click(browser, "Load", 30);
+			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
 		}
 
 		[Fact]

@@ -704,6 +704,7 @@ namespace Lorbetor
                 ActiveTextureBrushPatternId = ThemeTextureDataList[0].PatternID;
                 m_UserPaintThemes.Clear();
                 m_UserPaintThemes.AddRange(inRobotData.userPaintThemes);
+                m_Messenger.Broadcast(Message.OnRobotReset);
             }
         }
 
