@@ -284,9 +284,16 @@ namespace Lorbetor.Host
 			((RectTransform) control.transform).sizeDelta = inSize;
 			control.targetGraphic = control.gameObject.AddComponent<UnityEngine.UI.Image>();
 			if (control is UnityEngine.UI.Toggle toggle)
-				toggle.graphic = Scenes.Fill(Menu.UI<UnityEngine.UI.Image>(control.transform, "Lit").transform).GetComponent<UnityEngine.UI.Image>();
+			{
+				toggle.graphic = Menu.UI<UnityEngine.UI.Image>(control.transform, "Lit");
+				Scenes.Fill(toggle.graphic.transform);
+			}
 			if (!(control is UnityEngine.UI.Button))
-				Scenes.Anchor(Menu.UI(control.transform, "Label"), Vector2.zero, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero).gameObject.AddComponent<TMPro.TextMeshProUGUI>().gameObject.AddComponent<I2.Loc.Localize>().Term = "recordcam/" + inName;
+			{
+				TMPro.TextMeshProUGUI label = Menu.UI<TMPro.TextMeshProUGUI>(control.transform, "Label");
+				Scenes.Anchor(label.rectTransform, Vector2.zero, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero);
+				label.gameObject.AddComponent<I2.Loc.Localize>().Term = "recordcam/" + inName;
+			}
 			Scenes.TargetableField(control);
 			control.GetComponent<BoxCollider>().isTrigger = true;
 			control.gameObject.layer = Layers.vrUI;

@@ -111,7 +111,10 @@ namespace Lorbetor.Host
 			ChallengeUIObjective_Anim[] bits = new ChallengeUIObjective_Anim[3];
 			// as many shown as the group has challenges
 			for (int i = 0; i < bits.Length; i++)
-				(bits[i] = Menu.BitIcon(go, "HeaderBit" + i)).gameObject.SetActive(false);
+			{
+				bits[i] = Menu.BitIcon(go, "HeaderBit" + i);
+				bits[i].gameObject.SetActive(false);
+			}
 			StandIn.Set(popup, "m_HeaderBits", bits);
 			// Play is off until an item is picked
 			Button play = Menu.UI<Button>(go, "PlayButton");
