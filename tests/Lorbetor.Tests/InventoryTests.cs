@@ -252,6 +252,17 @@ namespace Lorbetor.Tests
 				Assert.Equal(name, Assert.Single(themes.GetComponentsInChildren<PaintThemeItem>(), (t) => t.GetComponent<Toggle>().graphic.canvasRenderer.GetAlpha() == 1).FileName);
 				Assert.Equal(name, Field(themes, "Name").text);
 			}
+
+			// a row past those the list shows is under the buttons below it, until the wheel over the list scrolls it up into it
+			for (int i = 0; i < 3; i++)
+				Press(themes, "NewTheme");
+			PaintThemeItem[] rows = themes.GetComponentsInChildren<PaintThemeItem>();
+			ChallengeRun.Click(rows[0]);
+			Input.mouseScrollDelta = new Vector2(0, -2);
+			StandIn.Step();
+			Input.mouseScrollDelta = Vector2.zero;
+			ChallengeRun.Click(rows[4]);
+			Assert.Equal(rows[4].FileName, Field(themes, "Name").text);
 		}
 
 		[Fact]

@@ -1,4 +1,4 @@
-// Stand-in of Unity's UI graphics (Graphic, Image, RawImage, Text, VertexHelper, UIVertex) for running Lorbetor off the engine: values are kept, nothing is drawn.
+// Stand-in of Unity's UI graphics (Graphic, Image, RawImage, Text, RectMask2D, VertexHelper, UIVertex) for running Lorbetor off the engine: values are kept, nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -108,6 +108,12 @@ namespace UnityEngine.UI
 	}
 
 	public abstract class MaskableGraphic : Graphic { }
+
+	/// <summary>Nothing is drawn, so it clips only what the raycasters find: its children's graphics outside its rectangle.</summary>
+	public class RectMask2D : UIBehaviour
+	{
+		public RectTransform rectTransform { get { return (RectTransform) transform; } }
+	}
 
 	public class Image : MaskableGraphic
 	{

@@ -6,7 +6,7 @@ namespace UnityEngine.UI
 {
 	/// <summary>
 	/// The active, raycast-target graphics of its canvas whose rectangle holds the pointer, the one drawn last (the
-	/// last in the hierarchy) on top; a canvas group that does not block raycasts hides its graphics.
+	/// last in the hierarchy) on top; a canvas group that does not block raycasts hides its graphics, and a RectMask2D those outside it.
 	/// </summary>
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
@@ -43,7 +43,7 @@ namespace UnityEngine.UI
 			{
 				Graphic graphic = graphics[i];
 				if (!graphic.raycastTarget || graphic.rectTransform == null || !graphic.Raycast(eventData.position, cam)
-					|| !RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, cam))
+					|| !RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, cam) || Masked(graphic, eventData.position, cam))
 					continue;
 				float distance = cam == null ? 0 : Vector3.Dot(cam.transform.forward, graphic.transform.position - cam.transform.position);
 				if (distance < 0)
@@ -60,6 +60,15 @@ namespace UnityEngine.UI
 					worldNormal = -graphic.transform.forward
 				});
 			}
+		}
+
+		/// <summary>Whether an enabled RectMask2D above the graphic clips it at the pointer.</summary>
+		static private bool Masked(Graphic inGraphic, Vector2 inPosition, Camera inCamera)
+		{
+			foreach (RectMask2D mask in inGraphic.GetComponentsInParent<RectMask2D>())
+				if (mask.enabled && !RectTransformUtility.RectangleContainsScreenPoint(mask.rectTransform, inPosition, inCamera))
+					return true;
+			return false;
 		}
 	}
 }

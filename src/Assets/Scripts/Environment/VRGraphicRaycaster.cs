@@ -52,7 +52,7 @@ namespace Lorbetor
                 if (!graphic.raycastTarget || !graphic.Raycast(eventData.position, m_EventCamera))
                     continue;
 
-                if (TryHit(graphic.rectTransform, ray, out float distance, out Vector3 point))
+                if (TryHit(graphic.rectTransform, ray, out float distance, out Vector3 point) && !Masked(graphic, ray))
                 {
                     resultAppendList.Add(new RaycastResult()
                     {
@@ -66,6 +66,15 @@ namespace Lorbetor
                 }
             }
             m_Graphics.Clear();
+        }
+
+        /// <summary>Whether an enabled RectMask2D above the graphic clips it where the laser meets it.</summary>
+        private bool Masked(Graphic inGraphic, Ray inRay)
+        {
+            foreach (RectMask2D mask in inGraphic.GetComponentsInParent<RectMask2D>())
+                if (mask.enabled && !TryHit(mask.rectTransform, inRay, out _, out _))
+                    return true;
+            return false;
         }
 
         private bool TryHit(RectTransform inRect, Ray inRay, out float outDistance, out Vector3 outPoint)
