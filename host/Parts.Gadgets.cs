@@ -313,11 +313,10 @@ namespace Lorbetor.Host
 				SingletonPart singleton = go.AddComponent<SingletonPart>();
 				Grabbable grab = go.AddComponent<Grabbable>();
 				StandIn.Set(singleton, "m_Grabbable", grab);
-				// trashed as a part is, a body for the trash's zone to meet, and shrunk there in the hand's grab
+				// trashed as a part is, shrunk in the trash's zone in the hand's grab
 				Shrinkable shrink = go.AddComponent<Shrinkable>();
 				StandIn.Set(shrink, "m_Grabbable", grab);
 				StandIn.Set(singleton, "m_Shrinkable", shrink);
-				go.AddComponent<Rigidbody>().isKinematic = true;
 				StandIn.Set(singleton, "m_Part", prefab);
 				RecordCam cam = go.AddComponent<RecordCam>();
 				cam.cam_desktop = Scenes.Child(go, "DesktopCamera").AddComponent<Camera>();

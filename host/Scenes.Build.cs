@@ -23,6 +23,8 @@ namespace Lorbetor.Host
 			AttachZone zone = Child<AttachZone>(slot.gameObject, "Zone");
 			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
 			box.isTrigger = true;
+			// a body, so that the zone meets what has none (the record camera)
+			zone.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 			StandIn.Set(slot, "m_AttachZone", zone);
 			// the can's fill ring
 			SpriteRenderer fill = Child<SpriteRenderer>(slot.gameObject, "Fill");

@@ -397,21 +397,27 @@ namespace Lorbetor.Tests
 			Assert.Null(part.robot);
 			Assert.Empty(RobotManager.I.robots);
 
-			// the one record camera, taken from its own button (the hand before the tablet) and let go in the can, is put away, and its button shows again
+			// the one record camera, taken from its own button (the hand before the tablet) and let go in the can, is put away, and its button shows
+			// again; taken again, it goes in the can again
 			PartsUI parts = PlayerManager.vrPlayer.tablet.partsUI;
 			VRRun.Reach(hand, PlayerManager.vrPlayer.tablet.transform.position + new Vector3(0.2f, 0, -0.3f));
+			Vector3 byTablet = hand.transform.position;
 			VRRun.Press(hand, parts.GetComponentInChildren<CategoryListUI>().items.First((c) => c.databaseNode.data.displayName == "Gadgets").transform);
 			for (int page = 0; page < 5 && !InventoryRun.Shown(parts).Contains("RecordCam"); page++)
 				VRRun.Press(hand, parts.transform.Find("Pages/Controls/Next"));
 			PartButton button = InventoryRun.Button(parts, "RecordCam");
-			VRRun.PointAt(hand, button.transform.position);
-			VRRun.Trigger(hand, true);
-			SingletonPart cam = SingletonPart.GetActive(PartType.RecordCam);
-			Assert.Same(cam.gameObject, hand.currentAttachedObject);
-			VRRun.Reach(hand, can + hand.transform.position - cam.transform.position);
-			VRRun.Trigger(hand, false, 40);
-			Assert.False(cam.gameObject.activeSelf);
-			Assert.True(button.gameObject.activeSelf);
+			for (int round = 0; round < 2; round++)
+			{
+				VRRun.Reach(hand, byTablet);
+				VRRun.PointAt(hand, button.transform.position);
+				VRRun.Trigger(hand, true);
+				SingletonPart cam = SingletonPart.GetActive(PartType.RecordCam);
+				Assert.Same(cam.gameObject, hand.currentAttachedObject);
+				VRRun.Reach(hand, can + hand.transform.position - cam.transform.position);
+				VRRun.Trigger(hand, false, 40);
+				Assert.False(cam.gameObject.activeSelf);
+				Assert.True(button.gameObject.activeSelf);
+			}
 		}
 
 		[Fact]
