@@ -84,7 +84,7 @@ namespace Lorbetor.Host
 			Anchor((RectTransform) files.Find("View"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero).gameObject.AddComponent<VerticalLayoutGroup>();
 			Transform pages = Fill(files.Find("Pages"));
 			Anchor((RectTransform) pages.Find("Root"), Vector2.zero, Vector2.one, new Vector2(0, 40), Vector2.zero);
-			Fill(pages.Find("Root/PageTemplate"));
+			Fill(pages.Find("PageTemplate"));
 			Line(pages, new Vector2(0, 0), new Vector2(45, 20), Vector2.zero, new Vector2(80, 36), "Prev");
 			Line(pages, new Vector2(1, 0), new Vector2(-45, 20), Vector2.zero, new Vector2(80, 36), "Next");
 			Line(pages, new Vector2(0.5f, 0), new Vector2(0, 20), Vector2.zero, new Vector2(100, 36), "PageText");

@@ -54,11 +54,12 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
 			BuildRun.Drag(BuildRun.Place("Beam", new Vector3(-3, 1, 2)), 1, block, 1);
 			browser = BuildRun.OpenRobotBrowser();
-			BuildRun.SaveAs(browser, "Ant");
+			foreach (string robot in new[] { "Ant", "Bee", "Cat" })
+				BuildRun.SaveAs(browser, robot);
 			BuildRun.Click(browser, "Clear");
-			Assert.Equal(new[] { "Ant", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Cat", "Bee", "Ant", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 
-			// the robot picked in the list and loaded comes back as it was saved
+			// the robot picked in the list (the last of the page's four rows) and loaded comes back as it was saved
 			BuildRun.Select(browser, "Rover");
 			BuildRun.Click(browser, "Load", 30);
 			Assert.False(browser.gameObject.activeInHierarchy);
@@ -67,13 +68,13 @@ namespace Lorbetor.Tests
 			browser = BuildRun.OpenRobotBrowser();
 			BuildRun.Click(BuildRun.Select(browser, "Ant"), "Delete");
 			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
-			Assert.Equal(new[] { "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Cat", "Bee", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 
 			// after a restart, loaded with the paint tab open, its theme is listed there
 			InventoryRun.LoadSandbox(root);
 			themes = InventoryRun.OpenPaintThemes();
 			browser = BuildRun.OpenRobotBrowser();
-			Assert.Equal(new[] { "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Cat", "Bee", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 			BuildRun.Select(browser, "Rover");
 			BuildRun.Click(browser, "Load", 30);
 			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
