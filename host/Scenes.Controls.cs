@@ -75,16 +75,11 @@ namespace Lorbetor.Host
 			// the list's own dark background behind its rows, so that their names read over whatever the view shows
 			scroll.gameObject.AddComponent<Image>().color = new Color(0.12f, 0.12f, 0.14f);
 			// the scroll view along the list's bottom, which the list sizes to its rows (at most its own height, scrolled to
-			// the last row); its content the rows, from its top, as tall as they are
+			// the last row)
 			((RectTransform) scroll.transform).pivot = new Vector2(0.5f, 0);
 			Anchor((RectTransform) scroll.transform, Vector2.zero, new Vector2(1, 0), Vector2.zero, Vector2.zero);
-			RectTransform rows = UI<RectTransform>(scroll.transform, "List");
-			rows.pivot = new Vector2(0.5f, 1);
-			Anchor(rows, Vector2.up, Vector2.one, Vector2.zero, Vector2.zero);
-			rows.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 4;
-			rows.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-			scroll.content = rows;
-			scroll.horizontal = false;
+			RectTransform rows = ScrollRows(scroll, "List");
+			rows.GetComponent<VerticalLayoutGroup>().spacing = 4;
 			StandIn.Set(list, "m_ListRoot", rows);
 
 			TextMeshProUGUI action = UI<TextMeshProUGUI>(pool, "Action");

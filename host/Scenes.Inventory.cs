@@ -273,21 +273,27 @@ namespace Lorbetor.Host
 		static private ThemeListUI ThemeList(Transform parent, string name, bool deletable = false)
 		{
 			ThemeListUI list = UI<ThemeListUI>(parent, name);
-			// a scroll view, the wheel a row at a time, that shows its rows inside it only: its content the rows from its top
+			// a scroll view, the wheel a row at a time, that shows its rows inside it only
 			ScrollRect scroll = list.gameObject.AddComponent<ScrollRect>();
-			scroll.horizontal = false;
 			StandIn.Set(scroll, "m_ScrollSensitivity", 30f);
 			list.gameObject.AddComponent<RectMask2D>();
-			RectTransform rows = UI<RectTransform>(list.transform, "Rows");
+			PaintThemeItem template = ThemeItem(ScrollRows(scroll, "Rows"), "Theme", deletable);
+			((RectTransform) template.transform).sizeDelta = new Vector2(340, 30);
+			StandIn.Set(list, "m_ItemTemplate", template);
+			return list;
+		}
+
+		/// <summary>A vertical scroll view's content: its rows, laid out down from its top, as tall as they are.</summary>
+		static private RectTransform ScrollRows(ScrollRect scroll, string name)
+		{
+			RectTransform rows = UI<RectTransform>(scroll.transform, name);
 			rows.pivot = new Vector2(0.5f, 1);
 			Anchor(rows, Vector2.up, Vector2.one, Vector2.zero, Vector2.zero);
 			rows.gameObject.AddComponent<VerticalLayoutGroup>();
 			rows.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 			scroll.content = rows;
-			PaintThemeItem template = ThemeItem(rows, "Theme", deletable);
-			((RectTransform) template.transform).sizeDelta = new Vector2(340, 30);
-			StandIn.Set(list, "m_ItemTemplate", template);
-			return list;
+			scroll.horizontal = false;
+			return rows;
 		}
 
 		/// <summary>
