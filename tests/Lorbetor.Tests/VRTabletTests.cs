@@ -244,6 +244,22 @@ namespace Lorbetor.Tests
 			StandIn.Step(20);
 			VRRun.Press(hand, question.transform.Find("RedConfirm"));
 			Assert.Empty(themes.userPaintThemes);
+
+			// a row past those the list shows is reached by the laser dragging the list up, the row that the drag began on not picked
+			StandIn.Step(20);
+			for (int i = 0; i < 4; i++)
+				VRRun.Press(hand, paint.Find("Themes/NewTheme"));
+			PaintThemeItem[] rows = paint.Find("Themes/ThemeList").GetComponentsInChildren<PaintThemeItem>();
+			TMPro.TMP_InputField name = InventoryRun.Field(paint, "Name");
+			VRRun.Press(hand, rows[0].transform, 0.3f);
+			VRRun.PointAt(hand, VRRun.Across(rows[3].transform, 0.3f));
+			VRRun.Trigger(hand, true);
+			VRRun.PointAt(hand, VRRun.Across(rows[2].transform, 0.3f));
+			VRRun.PointAt(hand, VRRun.Across(rows[0].transform, 0.3f));
+			VRRun.Trigger(hand, false);
+			Assert.Equal(rows[0].FileName, name.text);
+			VRRun.Press(hand, rows[4].transform, 0.3f);
+			Assert.Equal(rows[4].FileName, name.text);
 		}
 
 		[Fact]

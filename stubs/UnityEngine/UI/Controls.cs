@@ -219,20 +219,31 @@ namespace UnityEngine.UI
 		}
 
 		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
-		public virtual void OnBeginDrag(PointerEventData eventData) { }
 		public virtual void OnEndDrag(PointerEventData eventData) { }
+
+		// a drag moves the content with the pointer, as far in the view's space as the pointer went from where the drag began
+		private Vector2 m_DragStartCursor, m_DragStartContent;
+
+		public virtual void OnBeginDrag(PointerEventData eventData)
+		{
+			if (m_Content != null)
+				m_DragStartContent = m_Content.anchoredPosition;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out m_DragStartCursor);
+		}
 
 		public virtual void OnDrag(PointerEventData eventData)
 		{
-			if (m_Content == null || eventData.button != PointerEventData.InputButton.Left)
+			Vector2 cursor;
+			if (m_Content == null || eventData.button != PointerEventData.InputButton.Left
+				|| !RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out cursor))
 				return;
-			Vector2 delta = eventData.delta;
+			Vector2 delta = cursor - m_DragStartCursor;
 			if (!m_Horizontal)
 				delta.x = 0f;
 			if (!m_Vertical)
 				delta.y = 0f;
 			Vector2 before = normalizedPosition;
-			m_Content.anchoredPosition += delta;
+			m_Content.anchoredPosition = m_DragStartContent + delta;
 			if (normalizedPosition != before)
 				m_OnValueChanged.Invoke(normalizedPosition);
 		}

@@ -26,6 +26,8 @@ namespace Lorbetor
         private GameObject m_LaserPressed;
         private RaycastResult m_LaserPressHit;
         private GameObject m_LaserOver;
+        private GameObject m_LaserDrag;
+        private bool m_LaserDragging;
 
         #region Process
 
@@ -162,6 +164,8 @@ namespace Lorbetor
                         m_LaserHand = hand;
                         m_LaserPressHit = hit;
                         m_LaserPressed = ExecuteEvents.ExecuteHierarchy(pointed, PointerData(hand, hit), ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed);
+                        m_LaserDrag = ExecuteEvents.GetEventHandler<IDragHandler>(pointed);
+                        m_LaserDragging = false;
                     }
                 }
                 else if (hand.input.GetTriggerUp())
@@ -176,14 +180,41 @@ namespace Lorbetor
                             if (pointed != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed) == m_LaserPressed)
                                 ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, hit), ExecuteEvents.pointerClickHandler);
                         }
+                        if (m_LaserDragging)
+                            ExecuteEvents.Execute(m_LaserDrag, PointerData(hand, hit), ExecuteEvents.endDragHandler);
                         m_LaserHand = null;
                         m_LaserPressed = null;
+                        m_LaserDrag = null;
                     }
                 }
-                // the pressed control that is dragged (a slider) follows the laser while the trigger is held
-                else if (hand == m_LaserHand && m_LaserPressed != null && pointed != null)
-                    ExecuteEvents.Execute(m_LaserPressed, PointerData(hand, hit), ExecuteEvents.dragHandler);
+                else if (hand == m_LaserHand && m_LaserDrag != null && pointed != null)
+                    ProcessLaserDrag(hand, hit);
             }
+        }
+
+        /// <summary>
+        /// The pressed control that is dragged (a slider) follows the laser while the trigger is held. What else takes the
+        /// drag (the scroll view that the pressed row lies in) begins it once the laser has moved the drag threshold from
+        /// where the trigger went down, and lets the press go unclicked, as Unity's pointer modules do.
+        /// </summary>
+        private void ProcessLaserDrag(VRHandBase inHand, RaycastResult inHit)
+        {
+            PointerEventData data = PointerData(inHand, inHit);
+            if (!m_LaserDragging)
+            {
+                float threshold = eventSystem != null ? eventSystem.pixelDragThreshold : 0;
+                if (m_LaserDrag != m_LaserPressed && (data.position - data.pressPosition).sqrMagnitude < threshold * threshold)
+                    return;
+                m_LaserDragging = true;
+                ExecuteEvents.Execute(m_LaserDrag, data, ExecuteEvents.beginDragHandler);
+                if (m_LaserPressed != m_LaserDrag)
+                {
+                    if (m_LaserPressed != null)
+                        ExecuteEvents.Execute(m_LaserPressed, data, ExecuteEvents.pointerUpHandler);
+                    m_LaserPressed = null;
+                }
+            }
+            ExecuteEvents.Execute(m_LaserDrag, data, ExecuteEvents.dragHandler);
         }
 
         /// <summary>
