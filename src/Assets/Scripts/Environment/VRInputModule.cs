@@ -91,7 +91,7 @@ namespace Lorbetor
                         ExecuteEvents.Execute(m_MouseDrag[i], m_MouseData, ExecuteEvents.initializePotentialDrag);
                 }
                 else if (!up && m_MouseDrag[i] != null && Input.GetMouseButton(i))
-                    ProcessDrag(i, system);
+                    ProcessDrag(i);
 
                 if (up)
                 {
@@ -119,18 +119,24 @@ namespace Lorbetor
         /// A held button's drag: it begins once the mouse has moved the event system's drag threshold from where the
         /// button went down, then follows each move.
         /// </summary>
-        private void ProcessDrag(int inButton, EventSystem inSystem)
+        private void ProcessDrag(int inButton)
         {
             if (!m_MouseDragging[inButton])
             {
-                float threshold = inSystem != null ? inSystem.pixelDragThreshold : 0;
-                if ((m_MouseData.position - m_MouseData.pressPosition).sqrMagnitude < threshold * threshold)
+                if (!PastDragThreshold(m_MouseData))
                     return;
                 m_MouseDragging[inButton] = m_MouseData.dragging = true;
                 ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.beginDragHandler);
             }
             if (m_MouseData.delta.sqrMagnitude > 0)
                 ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.dragHandler);
+        }
+
+        /// <summary>Whether the pointer has moved the event system's drag threshold from where its button went down.</summary>
+        private bool PastDragThreshold(PointerEventData inData)
+        {
+            float threshold = eventSystem != null ? eventSystem.pixelDragThreshold : 0;
+            return (inData.position - inData.pressPosition).sqrMagnitude >= threshold * threshold;
         }
 
         private void ProcessHands()
@@ -202,8 +208,7 @@ namespace Lorbetor
             PointerEventData data = PointerData(inHand, inHit);
             if (!m_LaserDragging)
             {
-                float threshold = eventSystem != null ? eventSystem.pixelDragThreshold : 0;
-                if (m_LaserDrag != m_LaserPressed && (data.position - data.pressPosition).sqrMagnitude < threshold * threshold)
+                if (m_LaserDrag != m_LaserPressed && !PastDragThreshold(data))
                     return;
                 m_LaserDragging = true;
                 ExecuteEvents.Execute(m_LaserDrag, data, ExecuteEvents.beginDragHandler);
