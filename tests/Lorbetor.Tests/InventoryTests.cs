@@ -253,16 +253,17 @@ namespace Lorbetor.Tests
 				Assert.Equal(name, Field(themes, "Name").text);
 			}
 
-			// a row past those the list shows is under the buttons below it, until the wheel over the list scrolls it up into it
+			// a row past those the list shows is under the buttons below it, until the wheel over the list scrolls it up into it,
+			// however far it turns no further than the last row
 			for (int i = 0; i < 3; i++)
 				Press(themes, "NewTheme");
 			PaintThemeItem[] rows = themes.GetComponentsInChildren<PaintThemeItem>();
 			ChallengeRun.Click(rows[0]);
-			Input.mouseScrollDelta = new Vector2(0, -2);
+			Input.mouseScrollDelta = new Vector2(0, -20);
 			StandIn.Step();
 			Input.mouseScrollDelta = Vector2.zero;
-			ChallengeRun.Click(rows[4]);
-			Assert.Equal(rows[4].FileName, Field(themes, "Name").text);
+			ChallengeRun.Click(rows[rows.Length - 1]);
+			Assert.Equal(rows[rows.Length - 1].FileName, Field(themes, "Name").text);
 		}
 
 		[Fact]

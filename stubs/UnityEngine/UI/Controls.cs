@@ -185,14 +185,7 @@ namespace UnityEngine.UI
 				float newContentMin = viewMin - inValue * hidden;
 				float offset = newContentMin - contentMin;
 				if (Mathf.Abs(offset) > 0.01f)
-				{
-					Vector3 localOffset = Vector3.zero;
-					localOffset[inAxis] = offset;
-					Vector3 world = viewRect.TransformVector(localOffset);
-					Transform parent = m_Content.parent;
-					Vector3 parentOffset = parent != null ? parent.InverseTransformVector(world) : world;
-					m_Content.localPosition += parentOffset;
-				}
+					Shift(offset, inAxis);
 			}
 			else
 			{
@@ -204,6 +197,46 @@ namespace UnityEngine.UI
 			Vector2 after = normalizedPosition;
 			if (after != before)
 				m_OnValueChanged.Invoke(after);
+		}
+
+		// moves the content by an offset on an axis of the view's space
+		private void Shift(float inOffset, int inAxis)
+		{
+			Vector3 localOffset = Vector3.zero;
+			localOffset[inAxis] = inOffset;
+			Vector3 world = viewRect.TransformVector(localOffset);
+			Transform parent = m_Content.parent;
+			m_Content.localPosition += parent != null ? parent.InverseTransformVector(world) : world;
+		}
+
+		// as Unity reckons it, the offset on an axis that brings the content's ends back to the view's, content shorter than
+		// the view counting as the view's size about its pivot
+		private float EndOffset(int inAxis)
+		{
+			float contentMin, contentSize, viewMin, viewSize;
+			if (!Extents(inAxis, out contentMin, out contentSize, out viewMin, out viewSize))
+				return 0f;
+			if (contentSize < viewSize)
+			{
+				contentMin -= (viewSize - contentSize) * m_Content.pivot[inAxis];
+				contentSize = viewSize;
+			}
+			float maxOffset = viewMin + viewSize - (contentMin + contentSize), minOffset = viewMin - contentMin;
+			return maxOffset > 0.001f ? maxOffset : minOffset < -0.001f ? minOffset : 0f;
+		}
+
+		// the wheel's and a drag's move: the content goes to the position, no further on an axis that it moves than its ends
+		// (off the engine, it neither overshoots nor springs back), and its change is told
+		private void MoveContent(Vector2 inPosition)
+		{
+			Vector2 before = normalizedPosition;
+			Vector2 moved = inPosition - m_Content.anchoredPosition;
+			m_Content.anchoredPosition = inPosition;
+			for (int axis = 0; axis < 2; axis++)
+				if (moved[axis] != 0f)
+					Shift(EndOffset(axis), axis);
+			if (normalizedPosition != before)
+				m_OnValueChanged.Invoke(normalizedPosition);
 		}
 
 		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
@@ -242,10 +275,7 @@ namespace UnityEngine.UI
 				delta.x = 0f;
 			if (!m_Vertical)
 				delta.y = 0f;
-			Vector2 before = normalizedPosition;
-			m_Content.anchoredPosition = m_DragStartContent + delta;
-			if (normalizedPosition != before)
-				m_OnValueChanged.Invoke(normalizedPosition);
+			MoveContent(m_DragStartContent + delta);
 		}
 
 		public virtual void OnScroll(PointerEventData data)
@@ -266,10 +296,7 @@ namespace UnityEngine.UI
 					delta.x = delta.y;
 				delta.y = 0f;
 			}
-			Vector2 before = normalizedPosition;
-			m_Content.anchoredPosition += delta * m_ScrollSensitivity;
-			if (normalizedPosition != before)
-				m_OnValueChanged.Invoke(normalizedPosition);
+			MoveContent(m_Content.anchoredPosition + delta * m_ScrollSensitivity);
 		}
 	}
 
