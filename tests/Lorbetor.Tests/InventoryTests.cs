@@ -264,6 +264,11 @@ namespace Lorbetor.Tests
 			Input.mouseScrollDelta = Vector2.zero;
 			ChallengeRun.Click(rows[rows.Length - 1]);
 			Assert.Equal(rows[rows.Length - 1].FileName, Field(themes, "Name").text);
+
+			// a drag that begins on a row scrolls its list and picks nothing, though it ends back over that row
+			Vector2 from = BuildRun.ScreenPoint(rows[rows.Length - 2]);
+			BuildRun.DragMouse(from, from + new Vector2(0, -30), from);
+			Assert.Equal(rows[rows.Length - 1].FileName, Field(themes, "Name").text);
 		}
 
 		[Fact]

@@ -117,7 +117,8 @@ namespace Lorbetor
 
         /// <summary>
         /// A held button's drag: it begins once the mouse has moved the event system's drag threshold from where the
-        /// button went down, then follows each move.
+        /// button went down, then follows each move. What takes the drag but was not pressed (the scroll view that the
+        /// pressed row lies in) lets the press go unclicked when it begins, as Unity's pointer modules do.
         /// </summary>
         private void ProcessDrag(int inButton)
         {
@@ -127,6 +128,12 @@ namespace Lorbetor
                     return;
                 m_MouseDragging[inButton] = m_MouseData.dragging = true;
                 ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.beginDragHandler);
+                if (m_MousePressed[inButton] != m_MouseDrag[inButton])
+                {
+                    if (m_MousePressed[inButton] != null)
+                        ExecuteEvents.Execute(m_MousePressed[inButton], m_MouseData, ExecuteEvents.pointerUpHandler);
+                    m_MousePressed[inButton] = m_MouseData.pointerPress = null;
+                }
             }
             if (m_MouseData.delta.sqrMagnitude > 0)
                 ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.dragHandler);
