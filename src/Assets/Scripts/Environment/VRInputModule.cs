@@ -128,12 +128,7 @@ namespace Lorbetor
                     return;
                 m_MouseDragging[inButton] = m_MouseData.dragging = true;
                 ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.beginDragHandler);
-                if (m_MousePressed[inButton] != m_MouseDrag[inButton])
-                {
-                    if (m_MousePressed[inButton] != null)
-                        ExecuteEvents.Execute(m_MousePressed[inButton], m_MouseData, ExecuteEvents.pointerUpHandler);
-                    m_MousePressed[inButton] = m_MouseData.pointerPress = null;
-                }
+                LetPressGo(ref m_MousePressed[inButton], m_MouseDrag[inButton], m_MouseData);
             }
             if (m_MouseData.delta.sqrMagnitude > 0)
                 ExecuteEvents.Execute(m_MouseDrag[inButton], m_MouseData, ExecuteEvents.dragHandler);
@@ -219,14 +214,18 @@ namespace Lorbetor
                     return;
                 m_LaserDragging = true;
                 ExecuteEvents.Execute(m_LaserDrag, data, ExecuteEvents.beginDragHandler);
-                if (m_LaserPressed != m_LaserDrag)
-                {
-                    if (m_LaserPressed != null)
-                        ExecuteEvents.Execute(m_LaserPressed, data, ExecuteEvents.pointerUpHandler);
-                    m_LaserPressed = null;
-                }
+                LetPressGo(ref m_LaserPressed, m_LaserDrag, data);
             }
             ExecuteEvents.Execute(m_LaserDrag, data, ExecuteEvents.dragHandler);
+        }
+
+        /// <summary>A drag that begins on what was not pressed lets the press go: its pointer-up sent, no click to follow.</summary>
+        static private void LetPressGo(ref GameObject ioPressed, GameObject inDrag, PointerEventData inData)
+        {
+            if (ioPressed == null || ioPressed == inDrag)
+                return;
+            ExecuteEvents.Execute(ioPressed, inData, ExecuteEvents.pointerUpHandler);
+            ioPressed = inData.pointerPress = null;
         }
 
         /// <summary>
