@@ -2,6 +2,7 @@
 // a focused field takes the frame's typed characters (Input.inputString).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -140,7 +141,8 @@ namespace TMPro
 		/// <summary>
 		/// While focused, as TMP's: the left and right arrows move the caret, with Shift the selection's end (a read-only
 		/// field's too); the frame's typed characters go in at the caret (replacing the selection), each through
-		/// onValidateInput and within the character limit; Backspace deletes, Return (on a single line) submits and ends
+		/// onValidateInput and within the character limit, as do the clipboard's on Control (or Command) and V, while C copies
+		/// the selection; Backspace deletes, Return (on a single line) submits and ends
 		/// the edit, Escape ends it with the text it started with.
 		/// </summary>
 		protected virtual void LateUpdate()
@@ -158,7 +160,14 @@ namespace TMPro
 				DeactivateInputField(true);
 				return;
 			}
-			foreach (char c in Input.inputString)
+			string typed = Input.inputString;
+			if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl) || Input.GetKey(KeyCode.LeftCommand) || Input.GetKey(KeyCode.RightCommand))
+			{
+				if (Input.GetKeyDown(KeyCode.C) && m_AnchorPosition != m_FocusPosition)
+					GUIUtility.systemCopyBuffer = m_Text.Substring(Math.Min(m_AnchorPosition, m_FocusPosition), Math.Abs(m_AnchorPosition - m_FocusPosition));
+				typed = Input.GetKeyDown(KeyCode.V) ? new string(GUIUtility.systemCopyBuffer.Where((c) => c >= ' ' || (c == '\n' && m_MultiLine)).ToArray()) : string.Empty;
+			}
+			foreach (char c in typed)
 			{
 				if (c == '\n' && !m_MultiLine)
 				{

@@ -31,6 +31,19 @@ namespace Lorbetor.Tests
 			Assert.Equal("hi", field.text);
 			Assert.Equal("hi", motor.properties.Get<string>("name").Value);
 
+			// Control and C copy the name (selected by the click), Backspace clears it, Control and V paste it twice; the chords type no letter
+			ChallengeRun.Click(field);
+			StandIn.PressKey(KeyCode.LeftControl);
+			PlayerRun.Tap(KeyCode.C);
+			StandIn.ReleaseKey(KeyCode.LeftControl);
+			BuildRun.Keys("\b");
+			StandIn.PressKey(KeyCode.LeftControl);
+			PlayerRun.Tap(KeyCode.V);
+			PlayerRun.Tap(KeyCode.V);
+			StandIn.ReleaseKey(KeyCode.LeftControl);
+			BuildRun.Keys("\n");
+			Assert.Equal("hihi", motor.properties.Get<string>("name").Value);
+
 			// with the field closed, H is the hot key again
 			PlayerRun.Tap(KeyCode.H);
 			Assert.False(screen.visible);

@@ -14,7 +14,7 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 		public static Vector2 mouseScrollDelta { get; set; }
 		public static bool mousePresent { get { return true; } }
-		/// <summary>The characters typed this frame: those of the keys that went down (Shift held: capitals), '\b' for Backspace, '\n' for Return.</summary>
+		/// <summary>The characters typed this frame: those of the keys that went down (Shift held: capitals; Control or Command held: none, the keys make a shortcut), '\b' for Backspace, '\n' for Return.</summary>
 		public static string inputString { get; private set; } = string.Empty;
 		public static bool anyKey { get { return s_Held.Count > 0; } }
 		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
@@ -51,6 +51,8 @@ namespace UnityEngine
 		{
 			bool shift = GetKey(KeyCode.LeftShift) || GetKey(KeyCode.RightShift);
 			string typed = string.Empty;
+			if (GetKey(KeyCode.LeftControl) || GetKey(KeyCode.RightControl) || GetKey(KeyCode.LeftCommand) || GetKey(KeyCode.RightCommand))
+				return typed;
 			foreach (KeyCode key in s_Down)
 			{
 				if (key == KeyCode.Backspace)

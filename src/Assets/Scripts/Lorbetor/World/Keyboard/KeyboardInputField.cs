@@ -181,6 +181,20 @@ namespace Lorbetor
             if (Input.GetKeyDown(KeyCode.Backspace))
                 Backspace();
 
+            // with Control (or Command) held the keys make shortcuts, not letters: C copies the selection, V pastes
+            if ((HotKey.GetModifierMask() & (ModifierMask.Control | ModifierMask.Command)) != 0)
+            {
+                if (Input.GetKeyDown(KeyCode.C) && m_Anchor != m_Focus)
+                    Pasteboard.Set(m_Text.Substring(Mathf.Min(m_Anchor, m_Focus), Mathf.Abs(m_Anchor - m_Focus)));
+                string pasted;
+                if (Input.GetKeyDown(KeyCode.V) && Pasteboard.TryGet(out pasted))
+                {
+                    foreach (char c in pasted)
+                        Type(c);
+                }
+                return;
+            }
+
             bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
             for (KeyCode key = KeyCode.A; key <= KeyCode.Z; key++)
             {
