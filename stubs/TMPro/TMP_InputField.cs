@@ -161,12 +161,11 @@ namespace TMPro
 				return;
 			}
 			string typed = Input.inputString;
-			if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl) || Input.GetKey(KeyCode.LeftCommand) || Input.GetKey(KeyCode.RightCommand))
-			{
-				if (Input.GetKeyDown(KeyCode.C) && m_AnchorPosition != m_FocusPosition)
-					GUIUtility.systemCopyBuffer = m_Text.Substring(Math.Min(m_AnchorPosition, m_FocusPosition), Math.Abs(m_AnchorPosition - m_FocusPosition));
-				typed = Input.GetKeyDown(KeyCode.V) ? new string(GUIUtility.systemCopyBuffer.Where((c) => c >= ' ' || (c == '\n' && m_MultiLine)).ToArray()) : string.Empty;
-			}
+			// with Control or Command held, inputString is empty: C copies the selection, V types the clipboard
+			if (Input.shortcutHeld && Input.GetKeyDown(KeyCode.C) && m_AnchorPosition != m_FocusPosition)
+				GUIUtility.systemCopyBuffer = m_Text.Substring(Math.Min(m_AnchorPosition, m_FocusPosition), Math.Abs(m_AnchorPosition - m_FocusPosition));
+			if (Input.shortcutHeld && Input.GetKeyDown(KeyCode.V))
+				typed = new string(GUIUtility.systemCopyBuffer.Where((c) => c >= ' ' || (c == '\n' && m_MultiLine)).ToArray());
 			foreach (char c in typed)
 			{
 				if (c == '\n' && !m_MultiLine)

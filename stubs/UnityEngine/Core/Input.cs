@@ -47,11 +47,14 @@ namespace UnityEngine
 			s_LastMousePosition = mousePosition;
 		}
 
+		/// <summary>Whether Control or Command is held, which makes the keys pressed with it a shortcut.</summary>
+		internal static bool shortcutHeld { get { return GetKey(KeyCode.LeftControl) || GetKey(KeyCode.RightControl) || GetKey(KeyCode.LeftCommand) || GetKey(KeyCode.RightCommand); } }
+
 		static private string Typed()
 		{
 			bool shift = GetKey(KeyCode.LeftShift) || GetKey(KeyCode.RightShift);
 			string typed = string.Empty;
-			if (GetKey(KeyCode.LeftControl) || GetKey(KeyCode.RightControl) || GetKey(KeyCode.LeftCommand) || GetKey(KeyCode.RightCommand))
+			if (shortcutHeld)
 				return typed;
 			foreach (KeyCode key in s_Down)
 			{
