@@ -139,10 +139,10 @@ namespace TMPro
 		}
 
 		/// <summary>
-		/// While focused, as TMP's: the left and right arrows move the caret, with Shift the selection's end (a read-only
-		/// field's too); the frame's typed characters go in at the caret (replacing the selection), each through
-		/// onValidateInput and within the character limit, as do the clipboard's on Control (or Command) and V, while C copies
-		/// the selection; Backspace deletes, Return (on a single line) submits and ends
+		/// While focused, as TMP's: the left and right arrows move the caret, with Shift the selection's end, and Control
+		/// (or Command) and C copy the selection (a read-only field's too); the frame's typed characters go in at the caret
+		/// (replacing the selection), each through onValidateInput and within the character limit, as do the clipboard's on
+		/// Control (or Command) and V; Backspace deletes, Return (on a single line) submits and ends
 		/// the edit, Escape ends it with the text it started with.
 		/// </summary>
 		protected virtual void LateUpdate()
@@ -152,6 +152,9 @@ namespace TMPro
 			bool left = Input.GetKeyDown(KeyCode.LeftArrow);
 			if (left || Input.GetKeyDown(KeyCode.RightArrow))
 				MoveCaret(left, Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift));
+			// with Control or Command held, C copies the selection, a read-only field's too
+			if (Input.shortcutHeld && Input.GetKeyDown(KeyCode.C) && m_AnchorPosition != m_FocusPosition)
+				GUIUtility.systemCopyBuffer = m_Text.Substring(Math.Min(m_AnchorPosition, m_FocusPosition), Math.Abs(m_AnchorPosition - m_FocusPosition));
 			if (m_ReadOnly)
 				return;
 			if (Input.GetKeyDown(KeyCode.Escape))
@@ -161,9 +164,7 @@ namespace TMPro
 				return;
 			}
 			string typed = Input.inputString;
-			// with Control or Command held, inputString is empty: C copies the selection, V types the clipboard
-			if (Input.shortcutHeld && Input.GetKeyDown(KeyCode.C) && m_AnchorPosition != m_FocusPosition)
-				GUIUtility.systemCopyBuffer = m_Text.Substring(Math.Min(m_AnchorPosition, m_FocusPosition), Math.Abs(m_AnchorPosition - m_FocusPosition));
+			// with Control or Command held, inputString is empty: V types the clipboard
 			if (Input.shortcutHeld && Input.GetKeyDown(KeyCode.V))
 				typed = new string(GUIUtility.systemCopyBuffer.Where((c) => c >= ' ' || (c == '\n' && m_MultiLine)).ToArray());
 			foreach (char c in typed)

@@ -137,8 +137,8 @@ while not lorbetor.is_quitting():
 				ChallengeRun.Click(console.Find("Prints"));
 				Assert.Contains("jamming", ScriptRig.ConsoleText());
 				// the output, a line for the print and the error's lines, selected with a click takes no typing; its first line
-				// selected with the keys (the caret to its start, Shift and the right arrow over its letters) and right-clicked, its
-				// menu's Copy copies that line
+				// selected with the keys (the caret to its start, Shift and the right arrow over its letters), Control and C copy all
+				// but its last letter; with that letter, right-clicked, its menu's Copy copies that line
 				string output = ScriptRig.ConsoleText();
 				Assert.StartsWith("jamming\n<#ff0000>Traceback", output);
 				ChallengeRun.Click(console.Find("Text"));
@@ -146,8 +146,13 @@ while not lorbetor.is_quitting():
 				Assert.Equal(output, ScriptRig.ConsoleText());
 				PlayerRun.Tap(KeyCode.LeftArrow);
 				StandIn.PressKey(KeyCode.LeftShift);
-				foreach (char letter in "jamming")
+				foreach (char letter in "jammin")
 					PlayerRun.Tap(KeyCode.RightArrow);
+				StandIn.PressKey(KeyCode.LeftControl);
+				PlayerRun.Tap(KeyCode.C);
+				StandIn.ReleaseKey(KeyCode.LeftControl);
+				Assert.Equal("jammin", GUIUtility.systemCopyBuffer);
+				PlayerRun.Tap(KeyCode.RightArrow);
 				StandIn.ReleaseKey(KeyCode.LeftShift);
 				PlayerRun.Tap(KeyCode.Mouse1);
 				Assert.True(console.Find("RightClickMenu").gameObject.activeSelf);
