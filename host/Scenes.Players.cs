@@ -235,6 +235,10 @@ namespace Lorbetor.Host
 
 			Toggle pause = UI<Toggle>(live.transform, "Pause");
 			StandIn.AddPersistentListener<bool>(pause.onValueChanged, pause.gameObject.AddComponent<SetPaused>().SetMode);
+			// the toggle follows the game's pause, however it was paused or let go on
+			PausedChanged pausedRelay = pause.gameObject.AddComponent<PausedChanged>();
+			StandIn.AddPersistentListener(pausedRelay.onPaused, pause.SetIsOnWithoutNotify, true);
+			StandIn.AddPersistentListener(pausedRelay.onUnpaused, pause.SetIsOnWithoutNotify, false);
 
 			UndoButtonControl undo = UI<UndoButtonControl>(edit.transform, "UndoRedo");
 			StandIn.Set(undo, "m_UndoButton", TooltipButtonItem(undo.gameObject, "Undo"));

@@ -86,12 +86,17 @@ namespace Lorbetor.Tests
 			Assert.True(hand.isEmpty);
 			VRRun.Trigger(hand, false);
 
-			// live, the tablet's pause button opens its pause menu, the game paused, and its resume lets it go on; Stop keeps the one block built
+			// live, paused by the bar, the tablet's pause button opens its pause menu, the game paused, and its resume lets it go
+			// on; the bar's pause then pauses it again at once; Stop keeps the one block built
 			Transform pause = tablet.Find("Pause/Holder");
+			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
 			Assert.True(pause.gameObject.activeInHierarchy && Playspace.paused && Time.timeScale == 0);
 			VRRun.Press(hand, pause.Find("PauseButtons/ResumeButton"));
 			Assert.False(pause.gameObject.activeSelf || Playspace.paused || Time.timeScale == 0);
+			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
+			Assert.True(Playspace.paused);
+			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Stop"));
 			GameRun.StepUntil(() => !Playspace.liveMode && !RobotManager.I.isProcessing);
 			Assert.Equal(new[] { "Block" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
