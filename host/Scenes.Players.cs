@@ -234,11 +234,14 @@ namespace Lorbetor.Host
 			StandIn.Set(liveControl, "m_OutOfBoundsString", new I2.Loc.LocalizedString("ui_build/out_of_bounds"));
 
 			Toggle pause = UI<Toggle>(live.transform, "Pause");
-			StandIn.AddPersistentListener<bool>(pause.onValueChanged, pause.gameObject.AddComponent<SetPaused>().SetMode);
+			SetPaused setPaused = pause.gameObject.AddComponent<SetPaused>();
+			StandIn.AddPersistentListener<bool>(pause.onValueChanged, setPaused.SetMode);
 			// the toggle follows the game's pause, however it was paused or let go on
 			PausedChanged pausedRelay = pause.gameObject.AddComponent<PausedChanged>();
 			StandIn.AddPersistentListener(pausedRelay.onPaused, pause.SetIsOnWithoutNotify, true);
 			StandIn.AddPersistentListener(pausedRelay.onUnpaused, pause.SetIsOnWithoutNotify, false);
+			// back in edit mode, where the toggle hides with the live row, its pause is let go
+			StandIn.AddPersistentListener(go.AddComponent<LiveModeChanged>().onEditMode, setPaused.SetMode, false);
 
 			UndoButtonControl undo = UI<UndoButtonControl>(edit.transform, "UndoRedo");
 			StandIn.Set(undo, "m_UndoButton", TooltipButtonItem(undo.gameObject, "Undo"));

@@ -87,7 +87,7 @@ namespace Lorbetor.Tests
 			VRRun.Trigger(hand, false);
 
 			// live, paused by the bar, the tablet's pause button opens its pause menu, the game paused, and its resume lets it go
-			// on; the bar's pause then pauses it again at once; Stop keeps the one block built
+			// on; the bar's pause then pauses it again at once; Stop keeps the one block built and lets go of the pause
 			Transform pause = tablet.Find("Pause/Holder");
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			VRRun.Press(hand, tablet.Find("PauseToggle"));
@@ -96,10 +96,11 @@ namespace Lorbetor.Tests
 			Assert.False(pause.gameObject.activeSelf || Playspace.paused || Time.timeScale == 0);
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			Assert.True(Playspace.paused);
-			VRRun.Press(hand, tablet.Find("BottomBar/Live/Pause"));
 			VRRun.Press(hand, tablet.Find("BottomBar/Live/Stop"));
 			GameRun.StepUntil(() => !Playspace.liveMode && !RobotManager.I.isProcessing);
 			Assert.Equal(new[] { "Block" }, RobotManager.I.robots.SelectMany((r) => r.parts).Select((p) => p.metadata.id));
+			StandIn.Step(5);
+			Assert.False(Playspace.paused || Time.timeScale == 0);
 
 			// the tablet's pause button opens its pause menu, the game paused, and again closes it; opened again, its options (a
 			// setting changed there; the return hidden under them) and their back, its resume, and its return to the menu
