@@ -287,6 +287,18 @@ namespace Lorbetor.Tests
 			Assert.Same(stood, player.parent);
 			Assert.True(player.position == standing && player.lossyScale == Vector3.one);
 			Assert.True(((Cockpit) cockpit).playerScaleObj.activeSelf);
+
+			// seated in it, a second cockpit's seat touched takes the player from it, and touched again stands them up where they stood
+			Transform secondSeat = VRRun.Place(hand, "Cockpit", new Vector3(3, 1, 6)).transform.Find("Seat/SeatButton");
+			VRRun.Press(hand, seat);
+			VRRun.Reach(other, secondSeat.position);
+			VRRun.Click(other);
+			Assert.Same(secondSeat.parent.parent, player.parent);
+			Assert.True(((Cockpit) cockpit).playerScaleObj.activeSelf);
+			VRRun.Reach(other, secondSeat.position);
+			VRRun.Click(other);
+			Assert.Same(stood, player.parent);
+			Assert.True(player.position == standing);
 		}
 
 		[Fact]

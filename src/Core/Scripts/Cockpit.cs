@@ -27,6 +27,9 @@ namespace Lorbetor
             if (!_isSeated)
             {
                 _isSeated = true;
+                // seated from another cockpit, the player is first stood up from it, where they stood before
+                if (_player.transform.parent != null && _player.transform.parent.TryGetComponent(out Cockpit seatedIn))
+                    seatedIn.ToggleUI();
                 _standParent = _player.transform.parent;
                 _standPosition = _player.transform.localPosition;
                 _standScale = _player.transform.localScale;
