@@ -181,6 +181,8 @@ while not lorbetor.is_quitting():
 				Part micro = BuildBrains(1)[0];
 				Program(micro, "ask", "print('name?')\nprint('hello', input())\n");
 				ScriptRig.OpenConsole();
+				// a line typed before Play is not the run's input
+				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "early");
 				ScriptRig.SetLive(true);
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("name?"));
 

@@ -161,6 +161,9 @@ namespace robocode
 			ScriptRecord record = new ScriptRecord();
 			lock (m_Lock)
 			{
+				// the first script of a run reads none of the lines typed before it, or left unread by the last run
+				if (m_Scripts.Count == 0)
+					while (m_Input.TryTake(out _)) { }
 				record.handle = new ScriptHandle(m_NextId++);
 				m_Scripts.Add(record.handle, record);
 			}
