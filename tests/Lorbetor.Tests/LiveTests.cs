@@ -499,6 +499,13 @@ namespace Lorbetor.Tests
 			Transmitter keyboard = RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard);
 			Transmitter hand = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
 			Assert.False(screen.transmitterBar.FindItem(hand).toggle.isOn);
+			// the lamp's key picked again on the keyboard, then undone with the tab showing the hand, puts the lamp back on J
+			TransmitterItem[] listed = LiveRig.OpenControls().Find("Transmitters").GetComponentsInChildren<TransmitterItem>();
+			LiveRig.Click(listed.First((i) => i.transmitter == keyboard).toggle);
+			LiveRig.PickKey(0, KeyCode.K);
+			LiveRig.Click(listed.First((i) => i.transmitter == hand).toggle);
+			BuildRun.Click(screen.bottomBar, "Undo");
+			Assert.Equal((int) KeyCode.J, light.inputCode.Value);
 			LiveRig.TurnOn(hand);
 			// a second left hand added shows off, and Stop keeps the first one on
 			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
@@ -512,6 +519,9 @@ namespace Lorbetor.Tests
 			}
 			LiveRig.SetLive(true);
 			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
+			LiveRig.Hold(KeyCode.J);
+			Assert.True(lamp.enabled);
+			LiveRig.Release(KeyCode.J);
 			LiveRig.SetLive(false);
 			Assert.True(hand.isActive && !second.isActive);
 			// each toggle shows its own transmitter's state after Stop, its background lit or not

@@ -219,7 +219,10 @@ namespace Lorbetor {
         }
 
         private void RemapSignals(int inOldCode, int inNewCode) {
-            TransmitterID id = m_Transmitter.id;
+            RemapSignals(m_Transmitter.id, inOldCode, inNewCode);
+        }
+
+        private void RemapSignals(TransmitterID id, int inOldCode, int inNewCode) {
             var robots = Singleton<RobotManager>.I.robots;
             for (int r = 0; r < robots.Count; r++) {
                 var actuators = robots[r].actuators;
@@ -281,8 +284,13 @@ namespace Lorbetor {
             inAction.MarkPlayerModified();
             m_Transmitter?.MarkPlayerModified();
 
+            // a key's undo moves its parts back to the old key, whichever transmitter the tab shows by then
+            TransmitterID id = m_Transmitter != null ? m_Transmitter.id : default(TransmitterID);
+            int newCode = inAction.inputCode.Value;
             Singleton<RobotManager>.I.RecordUndo(m_EditUndoName, () => {
                 inProperty.ObjectValue = inOldValue;
+                if (inProperty == inAction.inputCode)
+                    RemapSignals(id, newCode, (int) inOldValue);
             });
         }
 
