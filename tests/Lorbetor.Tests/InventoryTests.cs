@@ -269,6 +269,17 @@ namespace Lorbetor.Tests
 			Vector2 from = BuildRun.ScreenPoint(rows[rows.Length - 2]);
 			BuildRun.DragMouse(from, from + new Vector2(0, -30), from);
 			Assert.Equal(rows[rows.Length - 1].FileName, Field(themes, "Name").text);
+
+			// the list scrolled to its end, its new themes deleted, the rows left come back into it: a click on the first edits it
+			for (int i = 0; i < 3; i++)
+			{
+				Press(themes, "DeleteTheme");
+				StandIn.Step(20);
+				Press(ConfirmPanelGetter.currentPaintThemePanel.transform, "RedConfirm");
+				StandIn.Step(20);
+			}
+			ChallengeRun.Click(themes.GetComponentsInChildren<PaintThemeItem>().First((t) => t.FileName == "Default"));
+			Assert.Equal("Default", Field(themes, "Name").text);
 		}
 
 		[Fact]

@@ -278,6 +278,25 @@ namespace UnityEngine.UI
 			MoveContent(m_DragStartContent + delta);
 		}
 
+		/// <summary>
+		/// As Unity's (its Elastic default, settled at once): content left past its ends on a scrolled axis, as when it shrinks
+		/// while scrolled, comes back to the view.
+		/// </summary>
+		protected virtual void LateUpdate()
+		{
+			if (m_Content == null)
+				return;
+			Vector2 before = normalizedPosition;
+			for (int axis = 0; axis < 2; axis++)
+			{
+				float offset = (axis == 0 ? m_Horizontal : m_Vertical) ? EndOffset(axis) : 0f;
+				if (offset != 0f)
+					Shift(offset, axis);
+			}
+			if (normalizedPosition != before)
+				m_OnValueChanged.Invoke(normalizedPosition);
+		}
+
 		public virtual void OnScroll(PointerEventData data)
 		{
 			if (m_Content == null)
