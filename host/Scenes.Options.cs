@@ -107,7 +107,10 @@ namespace Lorbetor.Host
 			go.gameObject.SetActive(false);
 			LorbetorRepairPopUpUI popup = go.gameObject.AddComponent<LorbetorRepairPopUpUI>();
 			StandIn.Set(popup, "m_ThumbnailImage", Menu.UI<Image>(go, "Thumbnail"));
-			StandIn.Set(popup, "m_TitleText", Menu.UI<TextMeshProUGUI>(go, "Title"));
+			// titled with the campaign's repair group, which a card's click sets again; as it shows on coming back from a repair challenge
+			TextMeshProUGUI title = Menu.UI<TextMeshProUGUI>(go, "Title");
+			title.gameObject.AddComponent<Localize>().Term = "campaign/main/repair1";
+			StandIn.Set(popup, "m_TitleText", title);
 			ChallengeUIObjective_Anim[] bits = new ChallengeUIObjective_Anim[3];
 			// as many shown as the group has challenges
 			for (int i = 0; i < bits.Length; i++)

@@ -118,6 +118,14 @@ namespace Lorbetor.Tests
 			Click(other);
 			Click(play);
 			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Bell Bot");
+			// its intro skipped, the challenge's main menu button goes back to the popup, titled with its group
+			GameRun.StepUntil(() => Session() is IntroSession || Session() is ChallengeSession);
+			if (Session() is IntroSession)
+				Press(KeyCode.Escape);
+			GameRun.StepUntil(() => Session() is ChallengeSession);
+			Click(ButtonNamed("MainMenuButton"));
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Object.FindObjectOfType<LorbetorRepairPopUpUI>() != null);
+			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(Object.FindObjectOfType<LorbetorRepairPopUpUI>(), "m_TitleText").text);
 		}
 	}
 }
