@@ -76,20 +76,21 @@ namespace Lorbetor.Tests
 			LiveRig.Hold(KeyCode.DownArrow);
 			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
 
-			// its action deleted in the controls tab, Down leaves the motor braked live, until Undo brings both back
+			// its action deleted in the controls tab, Down leaves the motor braked live, until Undo brings both back; Redo deletes
+			// them again, and Undo brings them back again
 			LiveRig.Release(KeyCode.DownArrow);
 			LiveRig.SetLive(false);
 			Transform panel = LiveRig.OpenControls();
 			LiveRig.Click(panel.GetComponentInChildren<TransmitterActionListUI>().items[1].item.optionsToggle);
 			BuildRun.Click(panel, "Delete");
-			foreach (bool undone in new[] { false, true })
+			foreach (string step in new[] { null, "Undo", "Redo", "Undo" })
 			{
-				if (undone)
-					BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
+				if (step != null)
+					BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, step);
 				LiveRig.SetLive(true);
 				LiveRig.TurnOnKeyboard();
 				LiveRig.Hold(KeyCode.DownArrow);
-				Assert.Equal(undone ? -forward * speed : 0, robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint.targetAngularVelocity.x, 3);
+				Assert.Equal(step == "Undo" ? -forward * speed : 0, robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint.targetAngularVelocity.x, 3);
 				LiveRig.Release(KeyCode.DownArrow);
 				LiveRig.SetLive(false);
 			}
@@ -506,6 +507,10 @@ namespace Lorbetor.Tests
 			LiveRig.Click(listed.First((i) => i.transmitter == hand).toggle);
 			BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.Equal((int) KeyCode.J, light.inputCode.Value);
+			// Redo picks it again, and Undo takes it back again
+			BuildRun.Click(screen.bottomBar, "Redo");
+			Assert.Equal((int) KeyCode.K, light.inputCode.Value);
+			BuildRun.Click(screen.bottomBar, "Undo");
 			LiveRig.TurnOn(hand);
 			// a second left hand added shows off, and Stop keeps the first one on
 			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);
@@ -539,6 +544,10 @@ namespace Lorbetor.Tests
 			for (int undo = 0; undo < 16 && RobotManager.I.transmitterManager.transmitters.Contains(hand); undo++)
 				BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.DoesNotContain(hand, RobotManager.I.transmitterManager.transmitters);
+			// Redo adds it again, and Undo takes it away again
+			BuildRun.Click(screen.bottomBar, "Redo");
+			Assert.Contains(hand, RobotManager.I.transmitterManager.transmitters);
+			BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.True(screen.transmitterBar.FindItem(keyboard).toggle.isOn);
 			LiveRig.SetLive(true);
 			Assert.Single(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>(), (i) => i.transmitter == keyboard);

@@ -148,10 +148,7 @@ namespace Lorbetor {
             TransmitterAction action = new TransmitterAction(inputCode, name, true);
             transmitter.actions.Add(action);
             transmitter.MarkPlayerModified();
-
-            Singleton<RobotManager>.I.RecordUndo(m_AddActionUndoName, () => {
-                RemoveAction(transmitter, action);
-            });
+            RecordAddedAction(transmitter, action);
 
             transmitter.manager.selection.Set(transmitter, action);
             SelectInputCode(inputCode);
@@ -245,10 +242,9 @@ namespace Lorbetor {
         }
 
         /// <summary>
-        /// Unbinds the robots' parts from an input code of the shown transmitter. Returns what binds them again.
+        /// Unbinds the robots' parts from an input code of a transmitter. Returns what binds them again.
         /// </summary>
-        private Action UnbindSignals(int inCode) {
-            TransmitterID id = m_Transmitter.id;
+        private Action UnbindSignals(TransmitterID id, int inCode) {
             RobotManager robotMgr = Singleton<RobotManager>.I;
             List<KeyValuePair<uint, List<SignalData>>> unbound = new List<KeyValuePair<uint, List<SignalData>>>();
             var robots = robotMgr.robots;
@@ -284,13 +280,28 @@ namespace Lorbetor {
             inAction.MarkPlayerModified();
             m_Transmitter?.MarkPlayerModified();
 
-            // a key's undo moves its parts back to the old key, whichever transmitter the tab shows by then
-            TransmitterID id = m_Transmitter != null ? m_Transmitter.id : default(TransmitterID);
-            int newCode = inAction.inputCode.Value;
+            RecordEdit(inAction, inProperty, inOldValue, inProperty.ObjectValue, m_Transmitter != null ? m_Transmitter.id : default(TransmitterID));
+        }
+
+        // the undo of an action's edit sets its value back, and records its redo, which sets it again; a key's moves its parts
+        // to the key it sets, whichever transmitter the tab shows by then
+        private void RecordEdit(TransmitterAction inAction, IProperty inProperty, object inUndone, object inRedone, TransmitterID inID) {
             Singleton<RobotManager>.I.RecordUndo(m_EditUndoName, () => {
-                inProperty.ObjectValue = inOldValue;
+                inProperty.ObjectValue = inUndone;
                 if (inProperty == inAction.inputCode)
-                    RemapSignals(id, newCode, (int) inOldValue);
+                    RemapSignals(inID, (int) inRedone, (int) inUndone);
+                RecordEdit(inAction, inProperty, inRedone, inUndone, inID);
+            });
+        }
+
+        // the undo of an action's adding takes it away, and records its redo, which adds it again
+        private void RecordAddedAction(Transmitter inTransmitter, TransmitterAction inAction) {
+            Singleton<RobotManager>.I.RecordUndo(m_AddActionUndoName, () => {
+                RemoveAction(inTransmitter, inAction);
+                Singleton<RobotManager>.I.RecordUndo(m_AddActionUndoName, () => {
+                    inTransmitter.actions.Add(inAction);
+                    RecordAddedAction(inTransmitter, inAction);
+                });
             });
         }
 
@@ -300,19 +311,28 @@ namespace Lorbetor {
             if (index < 0)
                 return;
 
-            Action bindSignals = UnbindSignals(inAction.inputCode.Value);
+            Action bindSignals = UnbindSignals(transmitter.id, inAction.inputCode.Value);
             RemoveAction(transmitter, inAction);
             transmitter.MarkPlayerModified();
             m_Properties.Clear();
-
-            Singleton<RobotManager>.I.RecordUndo(m_DeleteActionUndoName, () => {
-                List<TransmitterAction> actions = new List<TransmitterAction>(transmitter.actions);
-                actions.Insert(Math.Min(index, actions.Count), inAction);
-                transmitter.actions.SetRange(actions);
-                bindSignals();
-            });
+            RecordDeletedAction(transmitter, inAction, index, bindSignals);
 
             SelectInputCode(0);
+        }
+
+        // the undo of an action's deleting puts it back with its parts, and records its redo, which deletes it again
+        private void RecordDeletedAction(Transmitter inTransmitter, TransmitterAction inAction, int inIndex, Action inBindSignals) {
+            Singleton<RobotManager>.I.RecordUndo(m_DeleteActionUndoName, () => {
+                List<TransmitterAction> actions = new List<TransmitterAction>(inTransmitter.actions);
+                actions.Insert(Math.Min(inIndex, actions.Count), inAction);
+                inTransmitter.actions.SetRange(actions);
+                inBindSignals();
+                Singleton<RobotManager>.I.RecordUndo(m_DeleteActionUndoName, () => {
+                    Action bindSignals = UnbindSignals(inTransmitter.id, inAction.inputCode.Value);
+                    RemoveAction(inTransmitter, inAction);
+                    RecordDeletedAction(inTransmitter, inAction, inIndex, bindSignals);
+                });
+            });
         }
 
         static private void RemoveAction(Transmitter inTransmitter, TransmitterAction inAction) {

@@ -132,12 +132,20 @@ namespace Lorbetor {
 
             Transmitter transmitter = CreateTransmitter(id);
             Broadcast();
-
-            m_RobotMgr?.RecordUndo(m_AddTransmitterUndoName, () => {
-                RemoveTransmitter(transmitter);
-            });
-
+            RecordAdded(transmitter);
             return transmitter;
+        }
+
+        // the undo of a transmitter's adding takes it away, and records its redo, which puts it back
+        private void RecordAdded(Transmitter inTransmitter) {
+            m_RobotMgr?.RecordUndo(m_AddTransmitterUndoName, () => {
+                RemoveTransmitter(inTransmitter);
+                m_RobotMgr.RecordUndo(m_AddTransmitterUndoName, () => {
+                    Insert(inTransmitter);
+                    Broadcast();
+                    RecordAdded(inTransmitter);
+                });
+            });
         }
 
         /// <summary>
@@ -215,6 +223,7 @@ namespace Lorbetor {
             int signalID = TransmitterUtil.GetSignalID(inID, inInputCode);
 
             List<SignalData>[] oldSignals = new List<SignalData>[inParts.Count];
+            List<SignalData>[] newSignals = new List<SignalData>[inParts.Count];
             uint[] runtimeIds = new uint[inParts.Count];
 
             for (int i = 0; i < inParts.Count; i++) {
@@ -224,38 +233,43 @@ namespace Lorbetor {
                 var signals = part.controllable.data.signals;
                 oldSignals[i] = new List<SignalData>(signals);
 
-                if (inValue == MultiBool.Mixed)
-                    continue;
+                if (inValue != MultiBool.Mixed) {
+                    using (PooledList<SignalData> kept = PooledList<SignalData>.Create()) {
+                        for (int j = 0; j < signals.Count; j++) {
+                            if (signals[j].GetHashCode() != signalID)
+                                kept.Add(signals[j]);
+                        }
 
-                using (PooledList<SignalData> newSignals = PooledList<SignalData>.Create()) {
-                    for (int j = 0; j < signals.Count; j++) {
-                        if (signals[j].GetHashCode() != signalID)
-                            newSignals.Add(signals[j]);
+                        if (inValue == MultiBool.True)
+                            kept.Add(new SignalData() { transmitterID = inID, inputCode = inInputCode, signal = inSignal });
+
+                        signals.SetRange(kept);
                     }
-
-                    if (inValue == MultiBool.True)
-                        newSignals.Add(new SignalData() { transmitterID = inID, inputCode = inInputCode, signal = inSignal });
-
-                    signals.SetRange(newSignals);
                 }
+                newSignals[i] = new List<SignalData>(signals);
             }
 
-            if (inRecordUndo && m_RobotMgr != null) {
-                m_RobotMgr.RecordUndo(m_SignalsUndoName, () => {
-                    for (int i = 0; i < runtimeIds.Length; i++) {
-                        Part part = m_RobotMgr.FindPart(runtimeIds[i], false);
-                        if (part != null && part.controllable != null)
-                            part.controllable.data.signals.SetRange(oldSignals[i]);
-                    }
+            if (inRecordUndo)
+                RecordSignals(runtimeIds, oldSignals, newSignals, inInputCode);
+        }
 
-                    if (Messenger.Root) {
-                        Messenger.Root.Broadcast(Message.Undo, new Message.UndoArgs() {
-                            inputCode = inInputCode,
-                            runtimeIds = runtimeIds
-                        });
-                    }
-                });
-            }
+        // the undo of a binding sets the parts' signals back, and records its redo, which sets them again
+        private void RecordSignals(uint[] inRuntimeIds, List<SignalData>[] inUndone, List<SignalData>[] inRedone, int inInputCode) {
+            m_RobotMgr?.RecordUndo(m_SignalsUndoName, () => {
+                for (int i = 0; i < inRuntimeIds.Length; i++) {
+                    Part part = m_RobotMgr.FindPart(inRuntimeIds[i], false);
+                    if (part != null && part.controllable != null)
+                        part.controllable.data.signals.SetRange(inUndone[i]);
+                }
+
+                if (Messenger.Root) {
+                    Messenger.Root.Broadcast(Message.Undo, new Message.UndoArgs() {
+                        inputCode = inInputCode,
+                        runtimeIds = inRuntimeIds
+                    });
+                }
+                RecordSignals(inRuntimeIds, inRedone, inUndone, inInputCode);
+            });
         }
 
         #endregion // Signals
