@@ -226,6 +226,15 @@ namespace Lorbetor.Tests
 			PickColor(themes.Find("TertiaryColor"), Color.blue);
 			Assert.Equal(Color.red, theme.definition.colorSlots[1].Color);
 			Assert.Equal(Color.blue, theme.definition.colorSlots[3].Color);
+			// its texture picked with its texture toggle, then undone and redone
+			string plain = theme.themePatternId;
+			ChallengeRun.Click(themes.Find("Texture"));
+			ChallengeRun.Click(themes.parent.Find("TexturePicker").GetComponentsInChildren<ThemeTextureItem>().First((t) => t.PatternId == "Stripes"));
+			Assert.Equal("Stripes", theme.themePatternId);
+			foreach (string step in new[] { "Undo", "Redo" })
+				BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, step);
+			Assert.Equal("Stripes", theme.themePatternId);
+			Assert.NotEqual(plain, theme.themePatternId);
 
 			Press(themes, "DuplicateTheme");
 			PaintTheme copy = paint.userPaintThemes[1];

@@ -897,7 +897,7 @@ namespace Lorbetor
 
             m_RobotMgr.RecordUndo(m_Resources.ModifyPaintThemeUndoString, () => 
             {
-                inModifyTheme.themePatternId = inOldPatternId;
+                ModifyThemeTextureId(inModifyTheme, inOldPatternId, inPatternId);
 
                 // automatically select that to change back paint theme back on UI
                 this.m_Messenger.Broadcast(PaintThemeManager.Message.OnUndo, new PaintThemeManager.Message.UndoArgs()
