@@ -90,7 +90,8 @@ namespace Lorbetor.Tests
 			string path = IOUtil.GetRobotPath("Rover");
 			Assert.True(File.Exists(path));
 
-			BuildRun.Select(browser, "Rover");
+			// its row marks it scripted, as it holds a microcontroller
+			Assert.True(BuildRun.Select(browser, "Rover").isScripted);
 			BuildRun.Click(browser, "Load", 30);
 
 			Robot robot = Assert.Single(manager.robots);
