@@ -90,6 +90,8 @@ namespace Lorbetor.Host
 			playspace.gameObject.AddComponent<SetLiveMode>();
 			StandIn.Set(playspace, "m_StartingBuildZone", zone);
 			StandIn.Set(playspace, "m_PropManager", Child<PropManager>(inRoot, "PropManager"));
+			// the player log's message while Stop waits on a script that asked not to be ended at once
+			StandIn.Set(playspace, "m_WaitingOnScriptMsg", new I2.Loc.LocalizedString("scripts/waiting_on_script"));
 
 			SnapPreviewPool previewPool = BuildSnapPreviewPool(inRoot);
 			SnapArbiter arbiter = Child<SnapArbiter>(inRoot, "SnapArbiter");

@@ -179,7 +179,7 @@ while not lorbetor.is_quitting():
 			try
 			{
 				Part micro = BuildBrains(1)[0];
-				Program(micro, "ask", "print('name?')\nprint('hello', input())\n");
+				Program(micro, "ask", "print('name?')\nprint('hello', input())\nprint('empty', repr(input()))\n");
 				ScriptRig.OpenConsole();
 				// a line typed before Play is not the run's input
 				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "early");
@@ -191,6 +191,9 @@ while not lorbetor.is_quitting():
 
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello hal"));
 				Assert.True(PlayerManager.desktopPlayer.UI.visible);
+				// Return on the empty line answers with an empty line
+				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "");
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("empty ''"));
 			}
 			finally
 			{
@@ -205,7 +208,7 @@ while not lorbetor.is_quitting():
 			try
 			{
 				Part[] micros = BuildBrains(2);
-				Program(micros[0], "polite", "import lorbetor\nlorbetor.require_force_close(False)\nprint('polite running')\nwhile not lorbetor.is_quitting():\n    lorbetor.sleep()\nprint('polite done')\n");
+				Program(micros[0], "polite", "import lorbetor, time\nlorbetor.require_force_close(False)\nprint('polite running')\nwhile not lorbetor.is_quitting():\n    lorbetor.sleep()\ntime.sleep(0.5)\nprint('polite done')\n");
 				Program(micros[1], "stubborn", "import lorbetor\nprint('stubborn running')\nwhile True:\n    pass\n");
 				ScriptRig.OpenConsole();
 				ScriptRig.SetLive(true);
@@ -213,6 +216,8 @@ while not lorbetor.is_quitting():
 
 				ScriptRig.SetLive(false);
 
+				// Stop waited on the polite one, saying so in the player log
+				Assert.Contains(Object.FindObjectsOfType<TMPro.TMP_Text>(), (t) => t.name == "Text" && t.text == "Waiting on the scripts to finish...");
 				Assert.False(RobotManager.I.scriptManager.scriptsActive);
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite done"));

@@ -268,10 +268,12 @@ namespace robocode
 			if (inText == null)
 				return;
 
-			foreach (string line in inText.Split('\n'))
+			// each line that a newline ends, an empty one too (Return on an empty input line), and the text after the last one
+			string[] lines = inText.Split('\n');
+			for (int i = 0; i < lines.Length; i++)
 			{
-				if (line.Length > 0)
-					m_Input.Add(line);
+				if (i < lines.Length - 1 || lines[i].Length > 0)
+					m_Input.Add(lines[i]);
 			}
 		}
 
