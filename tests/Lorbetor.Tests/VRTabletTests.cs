@@ -63,6 +63,19 @@ namespace Lorbetor.Tests
 			float x = trigger.localPosition.x;
 			VRRun.Press(hand, layout.Find("Position/xSlider/Increment"));
 			Assert.Equal(x + 0.001f, trigger.localPosition.x, 4);
+			// the y slider held by the laser follows it, the other hand's laser pressing meanwhile, until the laser goes off
+			Slider y = layout.Find("Position/ySlider").GetComponent<Slider>();
+			VRRun.PointAt(hand, VRRun.Across(y.transform, 0.75f));
+			VRRun.Trigger(hand, true);
+			VRRun.Press(hand.otherHand, layout.Find("Position/zSlider/Increment"));
+			VRRun.PointAt(hand, VRRun.Across(y.transform, 0.25f));
+			float held = y.value;
+			Assert.True(held < 0);
+			VRRun.Button1(hand);
+			VRRun.PointAt(hand, VRRun.Across(y.transform, 0.75f));
+			VRRun.Trigger(hand, false);
+			Assert.Equal(held, y.value);
+			VRRun.Laser(hand.otherHand, false);
 			VRRun.Press(hand, layout.Find("CloseButton"));
 			Assert.False(layout.gameObject.activeSelf);
 
@@ -251,17 +264,19 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, question.transform.Find("RedConfirm"));
 			Assert.Empty(themes.userPaintThemes);
 
-			// a row past those the list shows is reached by the laser dragging the list up, the row that the drag began on not picked
+			// a row past those the list shows is reached by the laser dragging the list up, on past the list's top, the row that
+			// the drag began on not picked
 			StandIn.Step(20);
 			for (int i = 0; i < 4; i++)
 				VRRun.Press(hand, paint.Find("Themes/NewTheme"));
-			PaintThemeItem[] rows = paint.Find("Themes/ThemeList").GetComponentsInChildren<PaintThemeItem>();
+			RectTransform list = (RectTransform) paint.Find("Themes/ThemeList");
+			PaintThemeItem[] rows = list.GetComponentsInChildren<PaintThemeItem>();
 			TMPro.TMP_InputField name = InventoryRun.Field(paint, "Name");
 			VRRun.Press(hand, rows[0].transform, 0.3f);
 			VRRun.PointAt(hand, VRRun.Across(rows[3].transform, 0.3f));
 			VRRun.Trigger(hand, true);
 			VRRun.PointAt(hand, VRRun.Across(rows[2].transform, 0.3f));
-			VRRun.PointAt(hand, VRRun.Across(rows[0].transform, 0.3f));
+			VRRun.PointAt(hand, list.TransformPoint(new Vector3(list.rect.center.x, list.rect.yMax + 3000, 0)));
 			VRRun.Trigger(hand, false);
 			Assert.Equal(rows[0].FileName, name.text);
 			VRRun.Press(hand, rows[4].transform, 0.3f);

@@ -167,8 +167,9 @@ namespace Lorbetor
                     m_HandPressed = hand.hoveringInteractable != null ? hand.hoveringInteractable.gameObject : null;
                     if (m_HandPressed != null)
                         ExecuteEvents.ExecuteHierarchy(m_HandPressed, CreateHandEventData(m_HandPressed), ExecuteEvents.pointerDownHandler);
-                    else if (pointed != null)
+                    else if (pointed != null && m_LaserHand == null)
                     {
+                        // one hand's laser presses at a time: the other's press waits for it to let go
                         m_LaserHand = hand;
                         m_LaserPressHit = hit;
                         m_LaserPressed = ExecuteEvents.ExecuteHierarchy(pointed, PointerData(hand, hit), ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointed);
@@ -195,9 +196,33 @@ namespace Lorbetor
                         m_LaserDrag = null;
                     }
                 }
-                else if (hand == m_LaserHand && m_LaserDrag != null && pointed != null)
-                    ProcessLaserDrag(hand, hit);
+                else if (hand == m_LaserHand && m_LaserDrag != null)
+                {
+                    // off every graphic, the drag goes on where the laser meets the plane of what it pressed
+                    RaycastResult onPlane = pointed != null ? hit : PressPlaneHit(hand);
+                    if (onPlane.module != null)
+                        ProcessLaserDrag(hand, onPlane);
+                }
             }
+        }
+
+        /// <summary>
+        /// Where the hand's laser, still on and hovering nothing, meets the plane of the graphic it pressed, as a hit on nothing;
+        /// no module if it doesn't.
+        /// </summary>
+        private RaycastResult PressPlaneHit(VRHandBase inHand)
+        {
+            if (inHand.hoveringInteractable != null || inHand.UI == null || inHand.UI.laserPointer == null || !inHand.UI.laserPointer.isOn)
+                return default(RaycastResult);
+            RaycastResult hit = m_LaserPressHit;
+            Transform origin = inHand.UI.laserPointer.transform;
+            Ray ray = new Ray(origin.position, origin.forward);
+            if (!new Plane(hit.worldNormal, hit.worldPosition).Raycast(ray, out float distance) || distance < 0)
+                return default(RaycastResult);
+            hit.gameObject = null;
+            hit.distance = distance;
+            hit.worldPosition = ray.GetPoint(distance);
+            return hit;
         }
 
         /// <summary>
