@@ -179,7 +179,7 @@ while not lorbetor.is_quitting():
 			try
 			{
 				Part micro = BuildBrains(1)[0];
-				Program(micro, "ask", "print('name?')\nprint('hello', input())\nprint('empty', repr(input()))\n");
+				Program(micro, "ask", "import sys\nprint('name?')\nprint('hello', input())\nprint('empty', repr(input()))\nsys.exit()\n");
 				ScriptRig.OpenConsole();
 				// a line typed before Play is not the run's input
 				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "early");
@@ -191,9 +191,10 @@ while not lorbetor.is_quitting():
 
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("hello hal"));
 				Assert.True(PlayerManager.desktopPlayer.UI.visible);
-				// Return on the empty line answers with an empty line
+				// Return on the empty line answers with an empty line; sys.exit() then ends the script quietly
 				BuildRun.Type(Object.FindObjectOfType<ConsoleUI>().transform.Find("Input"), "");
-				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("empty ''"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("empty ''") && !ScriptingRuntime.I.hasRunningScripts);
+				Assert.DoesNotContain("SystemExit", ScriptRig.ConsoleText());
 			}
 			finally
 			{
@@ -207,12 +208,13 @@ while not lorbetor.is_quitting():
 			LiveRig.OpenSandbox();
 			try
 			{
-				Part[] micros = BuildBrains(2);
+				Part[] micros = BuildBrains(3);
+				Program(micros[2], "sleeper", "import lorbetor\nprint('sleeper running')\nlorbetor.sleep(60)\n");
 				Program(micros[0], "polite", "import lorbetor, time\nlorbetor.require_force_close(False)\nprint('polite running')\nwhile not lorbetor.is_quitting():\n    lorbetor.sleep()\ntime.sleep(0.5)\nprint('polite done')\n");
 				Program(micros[1], "stubborn", "import lorbetor\nprint('stubborn running')\nwhile True:\n    pass\n");
 				ScriptRig.OpenConsole();
 				ScriptRig.SetLive(true);
-				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite running") && ScriptRig.ConsoleText().Contains("stubborn running"));
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("polite running") && ScriptRig.ConsoleText().Contains("stubborn running") && ScriptRig.ConsoleText().Contains("sleeper running"));
 
 				ScriptRig.SetLive(false);
 

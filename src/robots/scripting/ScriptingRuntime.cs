@@ -450,8 +450,9 @@ namespace robocode
 						}
 						catch (PythonException e)
 						{
-							// a syntax error has no traceback to format: its type and message tell it
-							if (!inRecord.quitting || !IsInterrupt(e))
+							// a syntax error has no traceback to format: its type and message tell it; sys.exit() ends the
+							// script quietly, as Python does
+							if (!IsExit(e) && (!inRecord.quitting || !IsInterrupt(e)))
 								WriteError(e.Traceback != null ? e.Format() : e.Type.Name + ": " + e.Message);
 						}
 						finally
@@ -491,7 +492,12 @@ namespace robocode
 		static private bool IsInterrupt(PythonException inException)
 		{
 			string type = inException.Type != null ? inException.Type.ToString() : string.Empty;
-			return type.Contains("KeyboardInterrupt") || type.Contains("SystemExit");
+			return type.Contains("KeyboardInterrupt") || IsExit(inException);
+		}
+
+		static private bool IsExit(PythonException inException)
+		{
+			return inException.Type != null && inException.Type.ToString().Contains("SystemExit");
 		}
 
 		// Runs on the main thread once a script's thread is done.
@@ -753,7 +759,13 @@ def sample_duration():
     return ScriptRuntimeImpl.get_sample_duration()
 
 def sleep(seconds=None):
-    time.sleep(sample_duration() if seconds is None else seconds)
+    # in short waits, so that Stop ends the script between them (an interrupt reaches no thread inside time.sleep)
+    end = time.monotonic() + (sample_duration() if seconds is None else seconds)
+    while not is_quitting():
+        left = end - time.monotonic()
+        if left <= 0:
+            break
+        time.sleep(min(left, 0.05))
 
 LEFT = 1
 RIGHT = 6
