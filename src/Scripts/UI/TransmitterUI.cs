@@ -203,7 +203,7 @@ namespace Lorbetor {
             int oldCode = handle.inputCode;
             int newCode = action.inputCode.Value;
             if (oldCode != 0 && oldCode != newCode)
-                RemapSignals(oldCode, newCode);
+                RemapSignals(m_Transmitter.id, oldCode, newCode);
             handle.inputCode = newCode;
             m_Handles[index] = handle;
 
@@ -213,10 +213,6 @@ namespace Lorbetor {
             m_Transmitter.MarkPlayerModified();
             action.MarkPlayerModified();
             RefreshSignals();
-        }
-
-        private void RemapSignals(int inOldCode, int inNewCode) {
-            RemapSignals(m_Transmitter.id, inOldCode, inNewCode);
         }
 
         private void RemapSignals(TransmitterID id, int inOldCode, int inNewCode) {
@@ -311,27 +307,24 @@ namespace Lorbetor {
             if (index < 0)
                 return;
 
-            Action bindSignals = UnbindSignals(transmitter.id, inAction.inputCode.Value);
-            RemoveAction(transmitter, inAction);
+            DeleteAction(transmitter, inAction, index);
             transmitter.MarkPlayerModified();
             m_Properties.Clear();
-            RecordDeletedAction(transmitter, inAction, index, bindSignals);
 
             SelectInputCode(0);
         }
 
-        // the undo of an action's deleting puts it back with its parts, and records its redo, which deletes it again
-        private void RecordDeletedAction(Transmitter inTransmitter, TransmitterAction inAction, int inIndex, Action inBindSignals) {
+        // takes the action off its transmitter with its parts' signals on its key; the undo puts both back, and records its redo,
+        // which deletes them again
+        private void DeleteAction(Transmitter inTransmitter, TransmitterAction inAction, int inIndex) {
+            Action bindSignals = UnbindSignals(inTransmitter.id, inAction.inputCode.Value);
+            RemoveAction(inTransmitter, inAction);
             Singleton<RobotManager>.I.RecordUndo(m_DeleteActionUndoName, () => {
                 List<TransmitterAction> actions = new List<TransmitterAction>(inTransmitter.actions);
                 actions.Insert(Math.Min(inIndex, actions.Count), inAction);
                 inTransmitter.actions.SetRange(actions);
-                inBindSignals();
-                Singleton<RobotManager>.I.RecordUndo(m_DeleteActionUndoName, () => {
-                    Action bindSignals = UnbindSignals(inTransmitter.id, inAction.inputCode.Value);
-                    RemoveAction(inTransmitter, inAction);
-                    RecordDeletedAction(inTransmitter, inAction, inIndex, bindSignals);
-                });
+                bindSignals();
+                Singleton<RobotManager>.I.RecordUndo(m_DeleteActionUndoName, () => DeleteAction(inTransmitter, inAction, inIndex));
             });
         }
 

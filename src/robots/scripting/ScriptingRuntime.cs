@@ -492,7 +492,7 @@ namespace robocode
 		static private bool IsInterrupt(PythonException inException)
 		{
 			string type = inException.Type != null ? inException.Type.ToString() : string.Empty;
-			return type.Contains("KeyboardInterrupt") || IsExit(inException);
+			return type.Contains("KeyboardInterrupt");
 		}
 
 		static private bool IsExit(PythonException inException)

@@ -286,13 +286,13 @@ namespace UnityEngine.UI
 		{
 			if (m_Content == null)
 				return;
+			Vector2 offset = new Vector2(m_Horizontal ? EndOffset(0) : 0f, m_Vertical ? EndOffset(1) : 0f);
+			if (offset == Vector2.zero)
+				return;
 			Vector2 before = normalizedPosition;
 			for (int axis = 0; axis < 2; axis++)
-			{
-				float offset = (axis == 0 ? m_Horizontal : m_Vertical) ? EndOffset(axis) : 0f;
-				if (offset != 0f)
-					Shift(offset, axis);
-			}
+				if (offset[axis] != 0f)
+					Shift(offset[axis], axis);
 			if (normalizedPosition != before)
 				m_OnValueChanged.Invoke(normalizedPosition);
 		}

@@ -206,13 +206,19 @@ namespace Lorbetor
             }
         }
 
+        /// <summary>Whether the hand's laser is on and the hand hovers nothing, so that the laser points at the UI.</summary>
+        static private bool LaserPoints(VRHandBase inHand)
+        {
+            return inHand.hoveringInteractable == null && inHand.UI != null && inHand.UI.laserPointer != null && inHand.UI.laserPointer.isOn;
+        }
+
         /// <summary>
         /// Where the hand's laser, still on and hovering nothing, meets the plane of the graphic it pressed, as a hit on nothing;
         /// no module if it doesn't.
         /// </summary>
         private RaycastResult PressPlaneHit(VRHandBase inHand)
         {
-            if (inHand.hoveringInteractable != null || inHand.UI == null || inHand.UI.laserPointer == null || !inHand.UI.laserPointer.isOn)
+            if (!LaserPoints(inHand))
                 return default(RaycastResult);
             RaycastResult hit = m_LaserPressHit;
             Transform origin = inHand.UI.laserPointer.transform;
@@ -259,7 +265,7 @@ namespace Lorbetor
         /// </summary>
         private RaycastResult PointedGraphic(VRHandBase inHand)
         {
-            if (inHand.graphicsRaycaster == null || inHand.hoveringInteractable != null || inHand.UI == null || inHand.UI.laserPointer == null || !inHand.UI.laserPointer.isOn)
+            if (inHand.graphicsRaycaster == null || !LaserPoints(inHand))
                 return default(RaycastResult);
 
             m_Results.Clear();
