@@ -157,12 +157,14 @@ namespace Lorbetor.Host
 			Place(inTablet.resultsUI.transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1800, 960)).localScale = Vector3.one * 0.45f;
 			foreach (string screen in new[] { "Tutorial", "Objectives", "Unlock", "Results", "Pause", "PauseToggle" })
 				PointerTargets(t.Find(screen));
-			// the pause menu laid out as the desktop screen's, scaled to the face right of the tabs; its button above the tabs
+			// the pause menu laid out as the desktop screen's, scaled to the face right of the tabs; its button above the tabs,
+			// under the results, which it does not pause over, as the desktop's hot keys are off there
 			Transform pause = Place(t.Find("Pause"), new Vector2(0.5f, 0.5f), new Vector2(30, 0), new Vector2(1920, 1080));
 			pause.localScale = Vector3.one * 0.4f;
 			Menu.LayOutPause(pause);
 			pause.SetAsLastSibling();
-			Place(t.Find("PauseToggle"), new Vector2(0.5f, 0.5f), new Vector2(-400, 220), new Vector2(60, 60)).SetAsLastSibling();
+			Place(t.Find("PauseToggle"), new Vector2(0.5f, 0.5f), new Vector2(-375, 185), new Vector2(50, 50)).SetAsLastSibling();
+			inTablet.resultsUI.transform.SetAsLastSibling();
 			t.Find("ConfirmPanels").SetAsLastSibling();
 		}
 

@@ -304,11 +304,13 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, tablet.transform.Find("BottomBar/Edit/Play"));
 			GameRun.StepUntil(() => Playspace.liveMode && HumanRun.Entity<RSBoolObjective>("ReachGoal").IsComplete(), 120);
 
-			// the laser on the objectives' Done: the tablet shows the results, whose Done returns to the main menu
+			// the laser on the objectives' Done: the tablet shows the results, over its pause button, and their Done returns to the main menu
 			ObjectivesCompleteUI complete = tablet.GetComponentInChildren<ObjectivesCompleteUI>();
 			VRRun.Press(hand, ChallengeRun.Field<Button>(complete, "m_DoneButton").transform);
 			GameRun.StepUntil(() => ChallengeRun.Session() is ResultsSession);
 			Assert.True(tablet.resultsUI.gameObject.activeInHierarchy);
+			VRRun.Press(hand, tablet.transform.Find("PauseToggle"));
+			Assert.False(tablet.pauseUI.transform.Find("Holder").gameObject.activeSelf);
 			VRRun.Press(hand, ChallengeRun.Field<Toggle>(tablet.resultsUI, "m_SaveOnContinue").transform);
 			VRRun.Press(hand, ChallengeRun.Field<Button>(tablet.resultsUI, "m_DoneButton").transform);
 			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
