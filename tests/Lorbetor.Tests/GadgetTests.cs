@@ -27,6 +27,8 @@ namespace Lorbetor.Tests
 						ChallengeRun.Click(ui.transform.Find("Pages/Controls/Next").GetComponent<UnityEngine.UI.Button>());
 						StandIn.Step(3);
 					}
+					// the record camera, a VR part that hides itself on the desktop, is not among the desktop's gadgets
+					Assert.DoesNotContain("RecordCam", Shown(ui));
 					// the part carried from its button to a spot of its own, a block from the search dragged onto its first face
 					Vector3 at = new Vector3(-3 + 3 * (n % 3), 1, -3 + 3 * (n++ / 3));
 					Part part = DragFromInventory(Button(ui, id), () => PlayerRun.Carry(PlayerManager.desktopPlayer, at), PlayerRun.OnScreen(PlayerManager.desktopPlayer, at));
