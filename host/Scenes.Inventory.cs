@@ -590,8 +590,10 @@ namespace Lorbetor.Host
 			StandIn.Set(picker, "m_IndicatorIcon", UI<Image>(indicator, "Icon"));
 			foreach (string hand in new[] { "Left", "Right" })
 			{
+				// the hand's tab shows that the picked transmitter is that hand's, as the picker sets it: it takes no pointer
 				BadgedToggleItem tab = UI<BadgedToggleItem>(picker.transform, hand + "Hand");
 				StandIn.Set(tab, "m_Selectable", tab.gameObject.AddComponent<Toggle>());
+				tab.gameObject.AddComponent<Image>().raycastTarget = false;
 				StandIn.Set(picker, "m_" + hand + "HandToggle", tab);
 				StandIn.Set(picker, "m_" + hand + "HandNodeChild", UI<RectTransform>(tab.transform, "Node").gameObject);
 			}

@@ -139,8 +139,11 @@ namespace Lorbetor.Tests
 			Assert.Equal("$5", Text(tooltip, "Holder/Stats/Cost/Value"));
 			Assert.Equal(0.5f, float.Parse(Text(tooltip, "Holder/Stats/Mass/Value"), CultureInfo.InvariantCulture));
 			LayoutTests.AssertTextsApart(tooltip);
-			// a left hand transmitter picked for the constructs: the badge's tooltip names it
-			LiveRig.Click(PlayerManager.desktopPlayer.UI.constructsUI.transform.Find("TransmitterPicker/Left1"));
+			// a left hand transmitter picked for the constructs, its hand's tab on, which a click leaves on: the badge's tooltip names it
+			Transform picker = PlayerManager.desktopPlayer.UI.constructsUI.transform.Find("TransmitterPicker");
+			LiveRig.Click(picker.Find("Left1"));
+			LiveRig.Click(picker.Find("LeftHand"));
+			Assert.True(picker.Find("LeftHand").GetComponent<Toggle>().isOn);
 			Input.mousePosition = BuildRun.ScreenPoint(motor.transform.Find("Transmitter"));
 			StandIn.Step(30);
 			Assert.Equal("Left hand transmitter", Text(tooltip, "Holder/Title"));
