@@ -144,7 +144,7 @@ namespace Lorbetor.Tests
 			Assert.Equal((int) HandInputCode.Up, hand.actions[0].inputCode.Value);
 			// another key picked for it asks first
 			LiveRig.PickKey(0, KeyCode.I);
-			Assert.Equal("Give this input the new key on every left hand transmitter?", ChallengeRun.Field<TMPro.TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
+			Assert.Equal("Give this input the new key? It changes on every hand transmitter, left and right, and in the key settings.", ChallengeRun.Field<TMPro.TMP_Text>(ConfirmPanelGetter.current, "m_TitleText").text);
 			OptionsRun.Answer(false);
 			LiveRig.SetLive(true);
 			LiveRig.TurnOn(hand);
