@@ -25,6 +25,11 @@ namespace Lorbetor.Tests
 			StandIn.Step(2);
 			Transmitter transmitter = RobotManager.I.transmitterManager.transmitters.Single();
 			TransmitterItem item = tablet.GetComponentsInChildren<TransmitterItem>().Single((i) => i.transmitter == transmitter && i.GetComponentInParent<TransmitterBarUI>() != null);
+			// an action added to it reads the controller's input that plays it, which it keeps
+			TransmitterActionItemSlot slot = tablet.GetComponentInChildren<TransmitterActionListUI>().items[0];
+			VRRun.Press(hand, slot.transform.Find("Add"));
+			Assert.Equal("Pad Up", ChallengeRun.Field<TMPro.TextMeshProUGUI>(slot.inputPicker, "m_KeyText").text);
+			Assert.False(slot.inputPicker.transform.Find("Picker").gameObject.activeSelf);
 
 			// the laser off, the hand touches its toggle and pulls the trigger: the transmitter is in that hand, its model shown in place of the controller's
 			VRRun.Laser(hand, false);
