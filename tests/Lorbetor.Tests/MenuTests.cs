@@ -123,9 +123,14 @@ namespace Lorbetor.Tests
 			if (Session() is IntroSession)
 				Press(KeyCode.Escape);
 			GameRun.StepUntil(() => Session() is ChallengeSession);
+			// live, its bell rung, an objective the level does not require: the challenge is not complete, its header bit empty
+			GoLive();
+			Enter("Bell", "Package");
 			Click(ButtonNamed("MainMenuButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Object.FindObjectOfType<LorbetorRepairPopUpUI>() != null);
-			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(Object.FindObjectOfType<LorbetorRepairPopUpUI>(), "m_TitleText").text);
+			popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
+			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
+			Assert.DoesNotContain(Field<ChallengeUIObjective_Anim[]>(popup, "m_HeaderBits"), (b) => b.IsFilled);
 		}
 	}
 }
