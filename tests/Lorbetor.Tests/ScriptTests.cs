@@ -68,6 +68,9 @@ while not lorbetor.is_quitting():
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("up 9.8") && axle.targetAngularVelocity.x != 0);
 
 				Assert.Equal(90 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
+				// the sandbox left for the menu, live: its robot's script ends with it
+				InventoryRun.LeaveSandbox();
+				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 			}
 			finally
 			{

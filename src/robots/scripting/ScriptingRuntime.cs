@@ -62,8 +62,10 @@ namespace robocode
 		{
 			private void Awake()
 			{
-				// scripts started for live mode run once it has changed: the console clears on that change
-				Messenger.Require(this).Register<bool>(Playspace.Message.LiveModeChanged, (bool inLive) => I.ReleaseWaitingStarts());
+				// scripts started for live mode run once it has changed: the console clears on that change; the scripts end
+				// with the scene whose robots ran them
+				Messenger.Require(this).Register<bool>(Playspace.Message.LiveModeChanged, (bool inLive) => I.ReleaseWaitingStarts())
+					.Register(SceneLoader.Message.WillLoad, () => I.ForceQuitAllScripts());
 			}
 
 			private void Update()
