@@ -330,11 +330,8 @@ namespace Lorbetor.Tests
 			Assert.True(results.gameObject.activeInHierarchy);
 			ChallengeRun.Click(ChallengeRun.Field<Toggle>(results, "m_SaveOnContinue"));
 			ChallengeRun.Click(ChallengeRun.Field<Button>(results, "m_DoneButton"));
-			// back on the challenges screen, the test levels' campaign (second on its campaign list) shows the park's card, its objective's bit filled
-			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
-			StandIn.Step(60);
-			ChallengeRun.Click(Object.FindObjectOfType<CampaignSourceUI>().GetComponentsInChildren<CampaignItemUI>()[1].toggle);
-			GameRun.StepUntil(() => ChallengeRun.Card("HumanPark") != null);
+			// back on the challenges screen, it shows the park's campaign (the test levels'), with the park's card, its objective's bit filled
+			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card("HumanPark") != null);
 			StandIn.Step(120);
 			Assert.True(ChallengeRun.BitFilled(ChallengeRun.Card("HumanPark"), 0));
 		}

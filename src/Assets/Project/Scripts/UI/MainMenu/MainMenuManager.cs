@@ -75,8 +75,6 @@ namespace Lorbetor
             else
                 m_SceneParameter = Unit.unit;
 
-            m_Messenger.Broadcast(Message.SceneActivation, m_SceneParameter);
-
             MainMenuSceneParameter param = m_SceneParameter.Match((p) => p, default(MainMenuSceneParameter));
             if (m_SceneParameter.IsSome() && param.challenge != null)
             {
@@ -84,7 +82,9 @@ namespace Lorbetor
                 if (isRepair)
                     m_Messenger.Broadcast(Message.Cmd_MuteLorbetorRepairGroup);
 
+                // the challenges shown first: their campaign list, awake, takes the campaign to show
                 ShowChallenges();
+                m_Messenger.Broadcast(Message.SceneActivation, m_SceneParameter);
 
                 if (isRepair)
                 {
@@ -94,6 +94,7 @@ namespace Lorbetor
             }
             else
             {
+                m_Messenger.Broadcast(Message.SceneActivation, m_SceneParameter);
                 ShowMainMenu();
             }
         }
