@@ -208,7 +208,10 @@ namespace Lorbetor.Host
 			StandIn.Set(list, "m_Pages", BuildPages(list.transform));
 			StandIn.Set(list, "m_ClearParent", UI<RectTransform>(list.transform, "Cleared"));
 			StandIn.Set(list, "m_DeselectButton", UI<Button>(list.transform, "Deselect"));
-			StandIn.Set(list, "m_OptionsToggleGroup", list.gameObject.AddComponent<EventToggleGroup>());
+			// no action's options open at first, nor once its action is deselected
+			EventToggleGroup options = list.gameObject.AddComponent<EventToggleGroup>();
+			options.allowSwitchOff = true;
+			StandIn.Set(list, "m_OptionsToggleGroup", options);
 
 			TransmitterActionItemSlot slot = UI<TransmitterActionItemSlot>(list.transform, "Slot");
 			((RectTransform) slot.transform).sizeDelta = new Vector2(280, 28);

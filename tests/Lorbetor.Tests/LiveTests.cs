@@ -59,6 +59,9 @@ namespace Lorbetor.Tests
 			Robot robot = BuildCar(out Part battery, out Part motor, out Part wheel);
 			LiveRig.Bind(KeyCode.UpArrow, 0, motor);
 			LiveRig.Bind(KeyCode.DownArrow, 1, motor);
+			// the Down action, bound last, is the one shown selected
+			TransmitterActionListUI actions = LiveRig.OpenControls().GetComponentInChildren<TransmitterActionListUI>();
+			Assert.Same(actions.items[1], Assert.Single(actions.items, (i) => i.item.selectToggle.isOn));
 			LiveRig.SetLive(true);
 			LiveRig.TurnOnKeyboard();
 			ConfigurableJoint axle = robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint;
@@ -81,7 +84,7 @@ namespace Lorbetor.Tests
 			LiveRig.Release(KeyCode.DownArrow);
 			LiveRig.SetLive(false);
 			Transform panel = LiveRig.OpenControls();
-			LiveRig.Click(panel.GetComponentInChildren<TransmitterActionListUI>().items[1].item.optionsToggle);
+			LiveRig.Click(actions.items[1].item.optionsToggle);
 			BuildRun.Click(panel, "Delete");
 			foreach (string step in new[] { null, "Undo", "Redo", "Undo" })
 			{
