@@ -79,24 +79,33 @@ namespace Lorbetor.Tests
 			LiveRig.Hold(KeyCode.DownArrow);
 			Assert.Equal(-forward * speed, axle.targetAngularVelocity.x, 3);
 
-			// its action deleted in the controls tab, Down leaves the motor braked live, until Undo brings both back; Redo deletes
-			// them again, and Undo brings them back again
+			// the Up action deleted in the controls tab, nothing is selected (not Down, in its place), and Up leaves the motor
+			// braked live, until Undo brings both back; Redo deletes them again, and Undo brings them back again
 			LiveRig.Release(KeyCode.DownArrow);
 			LiveRig.SetLive(false);
 			Transform panel = LiveRig.OpenControls();
-			LiveRig.Click(actions.items[1].item.optionsToggle);
+			LiveRig.Click(actions.items[0].item.optionsToggle);
 			BuildRun.Click(panel, "Delete");
+			Assert.DoesNotContain(actions.items, (i) => i.item.selectToggle.isOn);
 			foreach (string step in new[] { null, "Undo", "Redo", "Undo" })
 			{
 				if (step != null)
 					BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, step);
 				LiveRig.SetLive(true);
 				LiveRig.TurnOnKeyboard();
-				LiveRig.Hold(KeyCode.DownArrow);
-				Assert.Equal(step == "Undo" ? -forward * speed : 0, robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint.targetAngularVelocity.x, 3);
-				LiveRig.Release(KeyCode.DownArrow);
+				LiveRig.Hold(KeyCode.UpArrow);
+				Assert.Equal(step == "Undo" ? forward * speed : 0, robot.buildJoints.First((j) => j.jointType == JointType.Motor).liveJoint.targetAngularVelocity.x, 3);
+				LiveRig.Release(KeyCode.UpArrow);
 				LiveRig.SetLive(false);
 			}
+
+			// an action added, selected, and its adding undone: nothing is selected, its parts and signals no longer shown
+			panel = LiveRig.OpenControls();
+			LiveRig.Click(actions.items.Last().transform.Find("Add"));
+			GameObject signals = ChallengeRun.Field<GameObject>(panel.GetComponentInChildren<TransmitterUI>(), "m_SignalsRoot");
+			Assert.True(signals.activeSelf);
+			BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
+			Assert.False(signals.activeSelf);
 		}
 	
 		[Fact]

@@ -102,6 +102,11 @@ namespace Lorbetor {
         }
 
         private void OnActionsChanged(System.Collections.ObjectModel.ReadOnlyCollection<TransmitterAction> inActions) {
+            // the selected action taken away (deleted, or its adding undone): nothing is selected, not the one in its place
+            if (m_SelectedAction != null && m_Transmitter.actions.IndexOf(m_SelectedAction) < 0) {
+                m_Properties.Clear();
+                SelectInputCode(0);
+            }
             RefreshActions();
         }
 
@@ -309,9 +314,6 @@ namespace Lorbetor {
 
             DeleteAction(transmitter, inAction, index);
             transmitter.MarkPlayerModified();
-            m_Properties.Clear();
-
-            SelectInputCode(0);
         }
 
         // takes the action off its transmitter with its parts' signals on its key; the undo puts both back, and records its redo,
