@@ -68,7 +68,12 @@ while not lorbetor.is_quitting():
 				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("up 9.8") && axle.targetAngularVelocity.x != 0);
 
 				Assert.Equal(90 * Mathf.Deg2Rad, Mathf.Abs(axle.targetAngularVelocity.x), 3);
-				// the sandbox left for the menu, live: its robot's script ends with it
+				// the script rewritten to nap in a sleep that Python does not interrupt, and the sandbox left for the menu, live: its
+				// robot's script ends with it
+				ScriptRig.SetLive(false);
+				File.WriteAllText(drive, "import time\nprint('nap')\ntime.sleep(4)\n");
+				ScriptRig.SetLive(true);
+				ScriptRig.StepUntil(() => ScriptRig.ConsoleText().Contains("nap"));
 				InventoryRun.LeaveSandbox();
 				Assert.False(ScriptingRuntime.I.hasRunningScripts);
 			}

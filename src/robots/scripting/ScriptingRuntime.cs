@@ -222,6 +222,9 @@ namespace robocode
 			}
 
 			Pump();
+			// a thread that outlasts the wait (in a sleep that Python does not interrupt) finishes alone: its script ends now
+			foreach (ScriptRecord record in records)
+				EndScript(record);
 		}
 
 		/// <summary>
