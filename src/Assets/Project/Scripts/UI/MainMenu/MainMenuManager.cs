@@ -82,9 +82,7 @@ namespace Lorbetor
                 if (isRepair)
                     m_Messenger.Broadcast(Message.Cmd_MuteLorbetorRepairGroup);
 
-                // the challenges shown first: their campaign list, awake, takes the campaign to show
                 ShowChallenges();
-                m_Messenger.Broadcast(Message.SceneActivation, m_SceneParameter);
 
                 if (isRepair)
                 {
@@ -94,9 +92,11 @@ namespace Lorbetor
             }
             else
             {
-                m_Messenger.Broadcast(Message.SceneActivation, m_SceneParameter);
                 ShowMainMenu();
             }
+
+            // sent once the screen is shown: the challenges' campaign list, awake by then, takes the campaign to show
+            m_Messenger.Broadcast(Message.SceneActivation, m_SceneParameter);
         }
 
         private void ShowMainMenu()
