@@ -523,6 +523,14 @@ namespace Lorbetor.Tests
 			BuildRun.Click(screen.bottomBar, "Redo");
 			Assert.Equal((int) KeyCode.K, light.inputCode.Value);
 			BuildRun.Click(screen.bottomBar, "Undo");
+			// the lamp's signal changed on the keyboard, then undone with the tab showing the hand, shows the keyboard's lamp action again
+			LiveRig.Click(listed.First((i) => i.transmitter == keyboard).toggle);
+			LiveRig.Check(LiveRig.OpenControls().GetComponentInChildren<TransmitterActionListUI>().items[0].item.selectToggle);
+			LiveRig.Check(LiveRig.OpenControls().GetComponentInChildren<SignalListUI>().items.First((i) => i.signal == 2));
+			LiveRig.Click(listed.First((i) => i.transmitter == hand).toggle);
+			BuildRun.Click(screen.bottomBar, "Undo");
+			Assert.Equal(3, led.controllable.data.signals.Single().signal);
+			Assert.Same(light, RobotManager.I.transmitterManager.selection.action);
 			LiveRig.TurnOn(hand);
 			// a second left hand added shows off, and Stop keeps the first one on
 			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);

@@ -250,11 +250,11 @@ namespace Lorbetor {
             }
 
             if (inRecordUndo)
-                RecordSignals(runtimeIds, oldSignals, newSignals, inInputCode);
+                RecordSignals(inID, runtimeIds, oldSignals, newSignals, inInputCode);
         }
 
         // the undo of a binding sets the parts' signals back, and records its redo, which sets them again
-        private void RecordSignals(uint[] inRuntimeIds, List<SignalData>[] inUndone, List<SignalData>[] inRedone, int inInputCode) {
+        private void RecordSignals(TransmitterID inID, uint[] inRuntimeIds, List<SignalData>[] inUndone, List<SignalData>[] inRedone, int inInputCode) {
             m_RobotMgr?.RecordUndo(m_SignalsUndoName, () => {
                 for (int i = 0; i < inRuntimeIds.Length; i++) {
                     Part part = m_RobotMgr.FindPart(inRuntimeIds[i], false);
@@ -262,13 +262,15 @@ namespace Lorbetor {
                         part.controllable.data.signals.SetRange(inUndone[i]);
                 }
 
+                // the controls tab shows the binding's transmitter again
+                selection.Set(GetTransmitter(inID));
                 if (Messenger.Root) {
                     Messenger.Root.Broadcast(Message.Undo, new Message.UndoArgs() {
                         inputCode = inInputCode,
                         runtimeIds = inRuntimeIds
                     });
                 }
-                RecordSignals(inRuntimeIds, inRedone, inUndone, inInputCode);
+                RecordSignals(inID, inRuntimeIds, inRedone, inUndone, inInputCode);
             });
         }
 
