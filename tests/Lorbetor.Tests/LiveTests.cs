@@ -575,7 +575,17 @@ namespace Lorbetor.Tests
 			Assert.True(keyboard.isActive);
 
 			// the robot cleared while the controls tab shows a hand's action takes every transmitter off the bar
-			LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, led);
+			Transmitter bound = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, led);
+			// with a left hand added with no action and on, hidden live, a click there on the bound one's toggle turns the other off
+			TransmitterCategoryListPopUp add = LiveRig.OpenControls().GetComponentInChildren<TransmitterCategoryListPopUp>();
+			LiveRig.Click(add.transform.Find("Open"));
+			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Left).button);
+			Transmitter unbound = RobotManager.I.transmitterManager.transmitters.Single((t) => t.category == TransmitterCategory.Left && t != bound);
+			LiveRig.TurnOn(unbound);
+			LiveRig.SetLive(true);
+			LiveRig.Click(screen.transmitterBar.FindItem(bound).toggle);
+			LiveRig.SetLive(false);
+			Assert.True(bound.isActive && !unbound.isActive);
 			BuildRun.ClearRobot();
 			StandIn.Step(10);
 			Assert.Empty(screen.transmitterBar.GetComponentsInChildren<TransmitterItem>());

@@ -181,7 +181,7 @@ namespace Lorbetor
             inToggle.toggle.SetIsOnWithoutNotify(true);
             for (int i = 0; i < m_Items.Count; ++i)
             {
-                if (m_Items[i].gameObject.activeSelf && m_Items[i].transmitter.category == inToggle.transmitter.category)
+                if (m_Items[i].transmitter != null && m_Items[i].transmitter.category == inToggle.transmitter.category)
                     SetDesktopTransmitterActive(m_Items[i].transmitter, m_Items[i] == inToggle);
             }
 
