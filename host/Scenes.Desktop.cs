@@ -18,11 +18,12 @@ namespace Lorbetor.Host
 			DesktopUI ui = inPlayer.UI;
 			GameObject go = ui.gameObject;
 			BuildInventoryUI(inPlayer);
-			BuildPartScreens(inPlayer, inRoot.GetComponentInChildren<RobotManager>(true));
+			RobotManager robots = inRoot.GetComponentInChildren<RobotManager>(true);
+			BuildPartScreens(inPlayer, robots);
 			ConfirmPanelGetter panels = BuildConfirmPanels(go);
 			StandIn.Set(panels, "m_PaintThemePanel", PaintThemePanel(panels.transform));
 			BuildTopBar(ui);
-			HangPartTabs(ui);
+			HangPartTabs(ui, robots);
 			BuildContextMenu(go);
 			BuildCameraGizmo(go, inPlayer.GetComponentInChildren<DesktopCamera>(true));
 			ResizeUI resize = UI<ResizeUI>(go.transform, "ResizeLabel");

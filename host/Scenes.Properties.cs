@@ -30,7 +30,7 @@ namespace Lorbetor.Host
 		/// toggle on, and the port assignment brings the properties tab back when it ends. The controls tab's panel, with
 		/// its pieces, shows and hides with its toggle.
 		/// </summary>
-		static public void HangPartTabs(DesktopUI inUI)
+		static public void HangPartTabs(DesktopUI inUI, RobotManager inManager)
 		{
 			Transform bar = inUI.transform.Find("TopBar");
 			StandIn.Set(inUI.propertiesUI, "m_Toggle", bar.Find("PropertiesTab").GetComponent<BadgedToggleItem>());
@@ -39,7 +39,7 @@ namespace Lorbetor.Host
 			GameObject panel = inUI.controlsUI.transform.parent.gameObject;
 			panel.SetActive(false);
 			StandIn.AddPersistentListener<bool>(controls.selectable.onValueChanged, panel.SetActive);
-			StandIn.Set(inUI.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", inUI.topToggleTabGroup.FindToggle(inUI.propertiesUI.gameObject));
+			StandIn.Set(inManager.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", inUI.topToggleTabGroup.FindToggle(inUI.propertiesUI.gameObject));
 		}
 
 		/// <summary>

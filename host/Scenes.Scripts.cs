@@ -26,7 +26,8 @@ namespace Lorbetor.Host
 			opener.onValueChanged.AddListener(console.gameObject.SetActive);
 			StandIn.Set(console, "m_Toggle", opener);
 			BuildScriptPreview(inUI);
-			Child<PortAssignmentManager>(inUI, "PortAssignment");
+			// the port assignment beside the robot manager, awake for the tablet's ports as for the screen's
+			Child<PortAssignmentManager>(inManager.gameObject, "PortAssignment");
 		}
 
 		/// <summary>

@@ -211,6 +211,31 @@ namespace Lorbetor.Tests
 			Assert.Equal(new Vector3(0, block.transform.position.y, 4), block.transform.position);
 			VRRun.Press(hand, tablet.toolBar.transform.Find("Trash"));
 			Assert.Empty(RobotManager.I.robots);
+
+			// a microcontroller snapped onto a new motor, its properties opened by button 1: its first port's assign button, pressed
+			// by the laser, waits for the part that the laser then picks with the trigger, and links the port to it
+			VRRun.Press(hand, tablet.transform.Find("Tabs/PartsTab"));
+			motor = VRRun.Place(hand, "DCMotor", new Vector3(0, 1, 4));
+			VRRun.Press(hand, tablet.transform.Find("Tabs/PartsTab"));
+			VRRun.Laser(hand, false);
+			VRRun.Reach(hand, search.transform.position);
+			VRRun.Click(hand);
+			BuildRun.Keys("micro\n");
+			VRRun.Reach(hand, Vector3.zero);
+			Part micro = VRRun.TakeFromTablet(hand, "Microcontroller");
+			VRRun.Snap(hand, micro, 3, motor, 2);
+			VRRun.Laser(hand, false);
+			VRRun.Reach(hand, Vector3.zero);
+			GameRun.StepUntil(() => !RobotManager.I.isProcessing && micro.robot == motor.robot, 60);
+			VRRun.Laser(hand, true);
+			VRRun.PointAt(hand, micro.transform.position);
+			VRRun.Button1(hand);
+			Transform port = tablet.propertiesUI.GetComponentInChildren<PropertyScriptHub>().transform.Find("Ports/Port0");
+			VRRun.Press(hand, port.Find("Assign"));
+			VRRun.PointAt(hand, motor.transform.position);
+			VRRun.Click(hand);
+			Assert.True(micro.robot.TryGetPartLink(micro.runtimeId, out var links) && links.Values.Contains(motor.runtimeId));
+			Assert.False(port.Find("AssigningCover").gameObject.activeSelf);
 		}
 
 		[Fact]
