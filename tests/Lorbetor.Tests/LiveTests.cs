@@ -531,6 +531,11 @@ namespace Lorbetor.Tests
 			BuildRun.Click(screen.bottomBar, "Undo");
 			Assert.Equal(3, led.controllable.data.signals.Single().signal);
 			Assert.Same(light, RobotManager.I.transmitterManager.selection.action);
+			// redone, then undone with the parts shown: the controls tab opens on it
+			BuildRun.Click(screen.bottomBar, "Redo");
+			InventoryRun.OpenTab("InventoryTab");
+			BuildRun.Click(screen.bottomBar, "Undo");
+			Assert.True(screen.controlsUI.gameObject.activeInHierarchy);
 			LiveRig.TurnOn(hand);
 			// a second left hand added shows off, and Stop keeps the first one on
 			Transmitter second = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0);

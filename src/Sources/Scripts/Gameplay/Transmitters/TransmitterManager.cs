@@ -12,7 +12,8 @@ namespace Lorbetor {
     public class TransmitterManager : MonoBehaviour {
         static public class Message {
             static public readonly MsgType<ReadOnlyCollection<Transmitter>> TransmittersChanged = MsgType.Declare<ReadOnlyCollection<Transmitter>>("TransmitterManager.TransmittersChanged").Immediate().Discard();
-            static public readonly MsgType<UndoArgs> Undo = MsgType.Declare<UndoArgs>("TransmitterManager.Undo").Immediate().Discard();
+            // forced: the controls tab, closed, opens on the undone binding
+            static public readonly MsgType<UndoArgs> Undo = MsgType.Declare<UndoArgs>("TransmitterManager.Undo").Immediate().Force();
 
             /// <summary>
             /// Which signal binding an undo restored.
