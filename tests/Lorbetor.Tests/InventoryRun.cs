@@ -48,13 +48,13 @@ namespace Lorbetor.Tests
 			StandIn.Step(120);
 		}
 
-		/// <summary>From the sandbox back to the challenges screen through the pause menu.</summary>
+		/// <summary>From the sandbox back to the main menu through the pause menu, and on to the challenges screen.</summary>
 		static public void LeaveSandbox()
 		{
 			ChallengeRun.Press(KeyCode.BackQuote);
 			ChallengeRun.Click(ChallengeRun.Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
-			GameRun.StepUntil(() => Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
-			StandIn.Step(60);
+			GameRun.StepUntil(() => Game.AtMainMenu() && Object.FindObjectOfType<global::MainMenuUI>() != null);
+			ChallengeRun.ShowChallenges();
 		}
 
 		/// <summary>Names of the part buttons on the page shown.</summary>

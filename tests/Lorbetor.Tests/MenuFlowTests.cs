@@ -29,14 +29,15 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Session() is ChallengeSession);
 		}
 
-		/// <summary>From the sandbox back to the main menu through the pause menu, its challenges screen closed.</summary>
+		/// <summary>From the sandbox back to the main menu through the pause menu.</summary>
 		static private void ReturnToMainMenu()
 		{
 			Press(KeyCode.BackQuote);
 			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
 			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
-			Click(Field<Button>(Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
 			StandIn.Step(60);
+			// the sandbox's return leads to the main menu itself, not to the challenges
+			Assert.NotNull(ButtonNamed("SandboxButton"));
 		}
 
 		[Fact]

@@ -176,7 +176,6 @@ namespace Lorbetor.Tests
 				Press(KeyCode.BackQuote);
 				Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
 				GameRun.StepUntil(() => { string h = Hint(); if (h != null && (h.Contains("F6") || h.Contains("F7"))) hinted = h; return Game.AtMainMenu(); });
-				Click(Field<Button>(UnityEngine.Object.FindObjectOfType<ChallengesUI>(), "m_BackButton"));
 				StandIn.Step(60);
 			}
 			Assert.True(hinted == "Press F7 to hide the interface and admire your robot." || hinted.StartsWith("Press 1 to grab parts, F6 to move them"), hinted);

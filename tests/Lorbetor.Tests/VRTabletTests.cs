@@ -140,10 +140,10 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, pause.Find("ReturnToButton"));
 			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
 
-			// in a challenge (the first, from the challenges screen the return opened, its intro played through), the tablet's
-			// pause menu returns to the challenges
-			GameRun.StepUntil(() => ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
-			StandIn.Step(60);
+			// in a challenge (the first, from the main menu's challenges, its intro played through), the tablet's pause menu
+			// returns to the challenges
+			GameRun.StepUntil(() => Object.FindObjectOfType<global::MainMenuUI>() != null);
+			ChallengeRun.ShowChallenges();
 			ChallengeRun.Play<ChallengeSession>(ChallengeRun.FirstDelivery);
 			hand = VRRun.Hand(Handedness.Right);
 			tablet = PlayerManager.vrPlayer.tablet.transform;

@@ -76,7 +76,7 @@ namespace Lorbetor
                 m_SceneParameter = Unit.unit;
 
             MainMenuSceneParameter param = m_SceneParameter.Match((p) => p, default(MainMenuSceneParameter));
-            if (m_SceneParameter.IsSome() && param.challenge != null)
+            if (m_SceneParameter.IsSome() && param.challenge != null && param.challenge.challengeTag != ChallengeTag.Sandbox)
             {
                 bool isRepair = LorbetorRepairPopUpInfo.m_GroupInfo != null && LorbetorRepairPopUpInfo.m_GroupInfo.Item2.Contains(param.challenge);
                 if (isRepair)
