@@ -321,7 +321,14 @@ while not lorbetor.is_quitting():
 			Part micro = BuildRun.Attach(motor, 2, "Microcontroller", 3);
 			BuildRun.ClickAway();
 			Robot robot = motor.robot;
-			Transform port = ScriptRig.AssignPort(ScriptRig.ShowProperties(micro), 0, motor);
+			// a pick begun and left with Escape ends, and opens no pause menu
+			PropertyScriptHub hub = ScriptRig.ShowProperties(micro);
+			ChallengeRun.Click(hub.transform.Find("Ports/Port0/Assign"));
+			StandIn.Step(2);
+			PlayerRun.Tap(KeyCode.Escape);
+			StandIn.Step(2);
+			Assert.False(hub.transform.Find("Ports/Port0/AssigningCover").gameObject.activeSelf || Playspace.paused);
+			Transform port = ScriptRig.AssignPort(hub, 0, motor);
 
 			Assert.True(robot.TryGetPartLink(micro.runtimeId, out var links));
 			Assert.Equal(motor.runtimeId, links[1]);

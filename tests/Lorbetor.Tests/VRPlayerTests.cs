@@ -236,6 +236,10 @@ namespace Lorbetor.Tests
 			VRRun.Click(hand);
 			Assert.True(micro.robot.TryGetPartLink(micro.runtimeId, out var links) && links.Values.Contains(motor.runtimeId));
 			Assert.False(port.Find("AssigningCover").gameObject.activeSelf);
+			// the trigger that picked grabbed nothing, and the tablet's Undo takes the link away
+			Assert.Null(hand.currentAttachedObject);
+			VRRun.Press(hand, tablet.transform.Find("BottomBar/Edit/UndoRedo/Undo"));
+			Assert.False(micro.robot.TryGetPartLink(micro.runtimeId, out links) && links.Values.Contains(motor.runtimeId));
 		}
 
 		[Fact]

@@ -36,6 +36,7 @@ namespace Lorbetor
         private DesktopTool m_PreviousTool;
         private bool[] m_GroupStates;
         private bool[] m_IgnoreParentStates;
+        private uint m_InteractionHandle;
 
         /// <summary>
         /// Ends any session still open, without picking anything.
@@ -83,8 +84,15 @@ namespace Lorbetor
                 }
             }
 
-            if (!inArgs.trackingHand.TryGetValue(out VRHandBase hand) && PlayerManager.desktopPlayer != null)
+            if (inArgs.trackingHand.TryGetValue(out VRHandBase hand))
             {
+                // the hand's trigger picks, and grabs nothing meanwhile
+                hand.standardInteractionsDisabled.Increment(out m_InteractionHandle);
+            }
+            else if (PlayerManager.desktopPlayer != null)
+            {
+                // Escape (or a right click) ends the pick, and reaches no other hot key meanwhile
+                Singleton<HotKeyManager>.I.PushContext(inArgs.manager);
                 m_PreviousTool = PlayerManager.desktopPlayer.tool;
                 PlayerManager.desktopPlayer.tool = inArgs.desktopSelectTool;
             }
@@ -174,6 +182,10 @@ namespace Lorbetor
                     PlayerManager.desktopPlayer.RestoreTool();
             }
             m_PreviousTool = null;
+            if (m_Args.trackingHand.TryGetValue(out VRHandBase hand))
+                hand.standardInteractionsDisabled.Decrement(m_InteractionHandle);
+            else if (Singleton<HotKeyManager>.Exists)
+                Singleton<HotKeyManager>.I.RemoveContext(m_Args.manager);
 
             if (m_Args.headerToggle != null)
                 m_Args.headerToggle.isOn = true;
