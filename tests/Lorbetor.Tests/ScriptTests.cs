@@ -338,6 +338,13 @@ while not lorbetor.is_quitting():
 			Assert.Equal(micro.worldCenter, line.GetPosition(0));
 			Assert.Equal(motor.worldCenter, line.GetPosition(1));
 			Assert.Equal("1", link.transform.Find("Port").GetComponent<TMPro.TMP_Text>().text);
+
+			// a pick ended by a click on a part's row in the tab's list links that part
+			ChallengeRun.Click(hub.transform.Find("Ports/Port1/Assign"));
+			StandIn.Step(2);
+			LiveRig.Click(PlayerManager.desktopPlayer.UI.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>().items.First((i) => i.part == motor).toggle);
+			StandIn.Step(2);
+			Assert.True(robot.TryGetPartLink(micro.runtimeId, out links) && links.TryGetValue(2, out uint linked) && linked == motor.runtimeId);
 		}
 	}
 }

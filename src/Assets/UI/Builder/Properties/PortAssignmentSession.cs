@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Algebraic;
 using BeauCast;
 using BeauUtil;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Lorbetor
@@ -122,7 +124,7 @@ namespace Lorbetor
                 Part hovered = FindHoveredControllable(vr ? (Hand) hand : PlayerManager.desktopPlayer.hand);
                 SetPreview(hovered);
 
-                bool clicked = vr ? hand.input != null && hand.input.GetTriggerUp() : Input.GetMouseButtonUp(0);
+                bool clicked = vr ? hand.input != null && hand.input.GetTriggerUp() : Input.GetMouseButtonUp(0) && !OverScreenUI();
                 if (clicked)
                 {
                     if (hovered != null)
@@ -201,6 +203,14 @@ namespace Lorbetor
         {
             if (m_Active && inControllable != null)
                 m_Selected = inControllable.part;
+        }
+
+        // a click on the screen's UI, not on its view, is left to it: the properties tab's list of parts picks too
+        static private bool OverScreenUI()
+        {
+            List<RaycastResult> hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, hits);
+            return hits.Count > 0 && hits[0].gameObject.GetComponent<DesktopViewport>() == null;
         }
 
         private Part FindHoveredControllable(Hand inHand)
