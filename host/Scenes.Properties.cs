@@ -39,7 +39,11 @@ namespace Lorbetor.Host
 			GameObject panel = inUI.controlsUI.transform.parent.gameObject;
 			panel.SetActive(false);
 			StandIn.AddPersistentListener<bool>(controls.selectable.onValueChanged, panel.SetActive);
-			StandIn.Set(inManager.GetComponentInChildren<PortAssignmentManager>(true), "m_PropertiesTab", inUI.topToggleTabGroup.FindToggle(inUI.propertiesUI.gameObject));
+			PortAssignmentManager ports = inManager.GetComponentInChildren<PortAssignmentManager>(true);
+			StandIn.Set(ports, "m_PropertiesTab", inUI.topToggleTabGroup.FindToggle(inUI.propertiesUI.gameObject));
+			// a pick locks the screen but for the properties tab, its ports and its list of parts
+			StandIn.Set(ports, "m_CanvasGroupsToDisable", new[] { inUI.GetComponent<CanvasGroup>() });
+			StandIn.Set(ports, "m_CanvasGroupsToIgnoreParent", new[] { inUI.propertiesUI.gameObject.AddComponent<CanvasGroup>() });
 		}
 
 		/// <summary>

@@ -339,12 +339,17 @@ while not lorbetor.is_quitting():
 			Assert.Equal(motor.worldCenter, line.GetPosition(1));
 			Assert.Equal("1", link.transform.Find("Port").GetComponent<TMPro.TMP_Text>().text);
 
-			// a pick ended by a click on a part's row in the tab's list links that part
+			// a pick ended by a click on a part's row in the tab's list links that part; meanwhile the rest of the screen (its Undo)
+			// takes no click, and the microcontroller's own row picks nothing
 			ChallengeRun.Click(hub.transform.Find("Ports/Port1/Assign"));
 			StandIn.Step(2);
-			LiveRig.Click(PlayerManager.desktopPlayer.UI.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>().items.First((i) => i.part == motor).toggle);
+			BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
+			ConfigurablePartListUI parts = PlayerManager.desktopPlayer.UI.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>();
+			LiveRig.Click(parts.items.First((i) => i.part == micro).toggle);
+			LiveRig.Click(parts.items.First((i) => i.part == motor).toggle);
 			StandIn.Step(2);
-			Assert.True(robot.TryGetPartLink(micro.runtimeId, out links) && links.TryGetValue(2, out uint linked) && linked == motor.runtimeId);
+			Assert.True(robot.TryGetPartLink(micro.runtimeId, out links));
+			Assert.Equal(new uint[] { motor.runtimeId, motor.runtimeId }, new[] { links[1], links[2] });
 		}
 	}
 }
