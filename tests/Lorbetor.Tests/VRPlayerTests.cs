@@ -240,6 +240,18 @@ namespace Lorbetor.Tests
 			Assert.Null(hand.currentAttachedObject);
 			VRRun.Press(hand, tablet.transform.Find("BottomBar/Edit/UndoRedo/Undo"));
 			Assert.False(micro.robot.TryGetPartLink(micro.runtimeId, out links) && links.Values.Contains(motor.runtimeId));
+			// the microcontroller trashed by the other hand while a pick waits: the trigger on the motor then picks nothing, with no
+			// error, and the hand grabs again
+			VRRun.Press(hand, port.Find("Assign"));
+			VRHandBase left = VRRun.Hand(Handedness.Left);
+			VRRun.Laser(left, true);
+			VRRun.PointAt(left, micro.transform.position);
+			VRRun.Press(left, tablet.toolBar.transform.Find("Trash"));
+			VRRun.PointAt(hand, motor.transform.position);
+			VRRun.Click(hand);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
+			VRRun.Trigger(hand, true);
+			Assert.Same(motor.robot.gameObject, hand.currentAttachedObject);
 		}
 
 		[Fact]

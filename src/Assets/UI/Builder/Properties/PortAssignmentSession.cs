@@ -224,8 +224,9 @@ namespace Lorbetor
             if (part == null || part.controllable == null || part.runtimeId == m_Args.microControllerId)
                 return null;
 
+            // a part of the microcontroller's robot, none once the microcontroller is gone
             Part microcontroller = Singleton<RobotManager>.I.FindPart(m_Args.microControllerId, false);
-            if (microcontroller != null && part.robot != microcontroller.robot)
+            if (microcontroller == null || part.robot != microcontroller.robot)
                 return null;
 
             return part;
