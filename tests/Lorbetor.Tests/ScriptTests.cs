@@ -340,9 +340,12 @@ while not lorbetor.is_quitting():
 			Assert.Equal("1", link.transform.Find("Port").GetComponent<TMPro.TMP_Text>().text);
 
 			// a pick ended by a click on a part's row in the tab's list links that part; meanwhile the rest of the screen (its Undo)
-			// takes no click, and the microcontroller's own row picks nothing
+			// takes no click, and the microcontroller's own row picks nothing; a pick begun on another port ends the first one's wait
+			ChallengeRun.Click(hub.transform.Find("Ports/Port0/Assign"));
+			StandIn.Step(2);
 			ChallengeRun.Click(hub.transform.Find("Ports/Port1/Assign"));
 			StandIn.Step(2);
+			Assert.False(port.Find("AssigningCover").gameObject.activeSelf);
 			BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
 			ConfigurablePartListUI parts = PlayerManager.desktopPlayer.UI.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>();
 			LiveRig.Click(parts.items.First((i) => i.part == micro).toggle);

@@ -41,12 +41,15 @@ namespace Lorbetor
         private uint m_InteractionHandle;
 
         /// <summary>
-        /// Ends any session still open, without picking anything.
+        /// Ends any session still open, without picking anything: its port stops waiting.
         /// </summary>
         public void RefreshState()
         {
             if (m_Active)
+            {
                 RestoreState();
+                m_Args.failure?.Invoke();
+            }
             m_Selected = null;
         }
 
