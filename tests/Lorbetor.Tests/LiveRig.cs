@@ -36,12 +36,16 @@ namespace Lorbetor.Tests
 			OpenTab(tab);
 			Transform panel = tab.transform.parent;
 			if (RobotManager.I.transmitterManager.GetTransmitter(TransmitterID.Keyboard) == null)
-			{
-				TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
-				Click(add.transform.Find("Open"));
-				Click(add.items.First((i) => i.data == TransmitterCategory.Keyboard).button);
-			}
+				AddTransmitter(panel, TransmitterCategory.Keyboard);
 			return panel;
+		}
+
+		/// <summary>In the controls tab's panel: adds a transmitter of the given category with the add pop-up.</summary>
+		static public void AddTransmitter(Transform inPanel, TransmitterCategory inCategory)
+		{
+			TransmitterCategoryListPopUp add = inPanel.GetComponentInChildren<TransmitterCategoryListPopUp>();
+			Click(add.transform.Find("Open"));
+			Click(add.items.First((i) => i.data == inCategory).button);
 		}
 
 		/// <summary>
@@ -80,9 +84,7 @@ namespace Lorbetor.Tests
 		{
 			Transform panel = OpenControls();
 			List<Transmitter> before = RobotManager.I.transmitterManager.transmitters.ToList();
-			TransmitterCategoryListPopUp add = panel.GetComponentInChildren<TransmitterCategoryListPopUp>();
-			Click(add.transform.Find("Open"));
-			Click(add.items.First((i) => i.data == inCategory).button);
+			AddTransmitter(panel, inCategory);
 			AddAction(panel, inKey, inSignal, inParts);
 			return RobotManager.I.transmitterManager.transmitters.First((t) => !before.Contains(t));
 		}

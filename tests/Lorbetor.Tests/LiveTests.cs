@@ -582,9 +582,7 @@ namespace Lorbetor.Tests
 			// the robot cleared while the controls tab shows a hand's action takes every transmitter off the bar
 			Transmitter bound = LiveRig.BindHand(TransmitterCategory.Left, KeyCode.W, 0, led);
 			// with a left hand added with no action and on, hidden live, a click there on the bound one's toggle turns the other off
-			TransmitterCategoryListPopUp add = LiveRig.OpenControls().GetComponentInChildren<TransmitterCategoryListPopUp>();
-			LiveRig.Click(add.transform.Find("Open"));
-			LiveRig.Click(add.items.First((i) => i.data == TransmitterCategory.Left).button);
+			LiveRig.AddTransmitter(LiveRig.OpenControls(), TransmitterCategory.Left);
 			Transmitter unbound = RobotManager.I.transmitterManager.transmitters.Single((t) => t.category == TransmitterCategory.Left && t != bound);
 			LiveRig.TurnOn(unbound);
 			LiveRig.SetLive(true);

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using Algebraic;
 using BeauCast;
 using BeauUtil;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Lorbetor
@@ -127,7 +125,9 @@ namespace Lorbetor
                 Part hovered = FindHoveredControllable(vr ? (Hand) hand : PlayerManager.desktopPlayer.hand);
                 SetPreview(hovered);
 
-                bool clicked = vr ? hand.input != null && hand.input.GetTriggerUp() : Input.GetMouseButtonUp(0) && !OverScreenUI();
+                // a click on the screen's UI, not on its view, is left to it: the properties tab's list of parts picks too
+                bool clicked = vr ? hand.input != null && hand.input.GetTriggerUp()
+                    : Input.GetMouseButtonUp(0) && PlayerManager.desktopPlayer.hand.hoverState == DesktopHand.HoverState.Normal;
                 if (clicked)
                 {
                     if (hovered != null)
@@ -206,14 +206,6 @@ namespace Lorbetor
         {
             if (m_Active && inControllable != null)
                 m_Selected = inControllable.part;
-        }
-
-        // a click on the screen's UI, not on its view, is left to it: the properties tab's list of parts picks too
-        static private bool OverScreenUI()
-        {
-            List<RaycastResult> hits = new List<RaycastResult>();
-            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, hits);
-            return hits.Count > 0 && hits[0].gameObject.GetComponent<DesktopViewport>() == null;
         }
 
         private Part FindHoveredControllable(Hand inHand)
