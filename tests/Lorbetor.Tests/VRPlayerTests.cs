@@ -217,10 +217,7 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, tablet.transform.Find("Tabs/PartsTab"));
 			motor = VRRun.Place(hand, "DCMotor", new Vector3(0, 1, 4));
 			VRRun.Press(hand, tablet.transform.Find("Tabs/PartsTab"));
-			VRRun.Laser(hand, false);
-			VRRun.Reach(hand, search.transform.position);
-			VRRun.Click(hand);
-			BuildRun.Keys("micro\n");
+			VRRun.Search(hand, "micro");
 			VRRun.Reach(hand, Vector3.zero);
 			Part micro = VRRun.TakeFromTablet(hand, "Microcontroller");
 			VRRun.Snap(hand, micro, 3, motor, 2);

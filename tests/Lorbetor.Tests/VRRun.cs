@@ -106,6 +106,15 @@ namespace Lorbetor.Tests
 			return inControl.TransformPoint(new Vector3(rect.xMin + rect.width * inAcross, rect.center.y, 0));
 		}
 
+		/// <summary>The hand's touch and trigger take the tablet's parts search field, with the laser off, and the text is typed into it.</summary>
+		static public void Search(VRHandBase inHand, string inText)
+		{
+			Laser(inHand, false);
+			Reach(inHand, PlayerManager.vrPlayer.tablet.partsUI.transform.Find("Filter/Search").position);
+			Click(inHand);
+			BuildRun.Keys(inText + "\n");
+		}
+
 		/// <summary>
 		/// A part taken from the tablet's parts page: the laser on its button and the trigger held take a new robot of it where
 		/// the button is, which the hand holds (the trigger still held).

@@ -300,10 +300,7 @@ namespace Lorbetor.Tests
 			Assert.Same(HumanRun.Entity<RSBoolObjective>("ReachGoal"), goal.Objective);
 
 			// a claw, searched for on the tablet, set down on the goal; the laser on the tablet's play button takes it live, which completes the goal
-			VRRun.Laser(hand, false);
-			VRRun.Reach(hand, tablet.partsUI.transform.Find("Filter/Search").position);
-			VRRun.Click(hand);
-			BuildRun.Keys("claw\n");
+			VRRun.Search(hand, "claw");
 			VRRun.Reach(hand, PlayerManager.vrPlayer.cameraTransform.position);
 			VRRun.Place(hand, "Claw", GameObject.Find("Goal").transform.position + new Vector3(0, 0.5f, -1));
 			VRRun.Press(hand, tablet.transform.Find("BottomBar/Edit/Play"));
