@@ -53,7 +53,7 @@ namespace Lorbetor.Tests
 		{
 			ChallengeRun.Press(KeyCode.BackQuote);
 			ChallengeRun.Click(ChallengeRun.Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
-			GameRun.StepUntil(() => Game.AtMainMenu() && Object.FindObjectOfType<global::MainMenuUI>() != null);
+			GameRun.StepUntil(Game.AtMainMenu);
 			ChallengeRun.ShowChallenges();
 		}
 

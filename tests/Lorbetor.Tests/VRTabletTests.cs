@@ -142,7 +142,6 @@ namespace Lorbetor.Tests
 
 			// in a challenge (the first, from the main menu's challenges, its intro played through), the tablet's pause menu
 			// returns to the challenges
-			GameRun.StepUntil(() => Object.FindObjectOfType<global::MainMenuUI>() != null);
 			ChallengeRun.ShowChallenges();
 			ChallengeRun.Play<ChallengeSession>(ChallengeRun.FirstDelivery);
 			hand = VRRun.Hand(Handedness.Right);
