@@ -207,8 +207,7 @@ namespace Lorbetor.Tests
 		{
 			OpenChallenges();
 			PlayToBuildPhase(FirstDelivery);
-			Press(KeyCode.BackQuote);
-			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			ReturnFromPauseMenu();
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Card(FirstDelivery) != null);
 			StandIn.Step(60);
 			GameSettings.properties.skipLevelIntros.Value = true;

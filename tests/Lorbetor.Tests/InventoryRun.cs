@@ -51,8 +51,7 @@ namespace Lorbetor.Tests
 		/// <summary>From the sandbox back to the main menu through the pause menu, and on to the challenges screen.</summary>
 		static public void LeaveSandbox()
 		{
-			ChallengeRun.Press(KeyCode.BackQuote);
-			ChallengeRun.Click(ChallengeRun.Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			ChallengeRun.ReturnFromPauseMenu();
 			GameRun.StepUntil(Game.AtMainMenu);
 			ChallengeRun.ShowChallenges();
 		}

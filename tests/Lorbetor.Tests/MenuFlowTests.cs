@@ -32,8 +32,7 @@ namespace Lorbetor.Tests
 		/// <summary>From the sandbox back to the main menu through the pause menu.</summary>
 		static private void ReturnToMainMenu()
 		{
-			Press(KeyCode.BackQuote);
-			Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			ReturnFromPauseMenu();
 			GameRun.StepUntil(Lorbetor.Host.Game.AtMainMenu);
 			StandIn.Step(60);
 			// the sandbox's return leads to the main menu itself, not to the challenges

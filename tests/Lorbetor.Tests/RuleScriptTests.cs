@@ -65,8 +65,7 @@ namespace Lorbetor.Tests
 			Assert.Equal(2, Find<RSCounter>("Counter").CurrentValue());
 			Assert.Equal(0, Find<RSCounter>("Tally").CurrentValue());
 
-			ChallengeRun.Press(KeyCode.BackQuote);
-			ChallengeRun.Click(ChallengeRun.Field<UnityEngine.UI.Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+			ChallengeRun.ReturnFromPauseMenu();
 			GameRun.StepUntil(Game.AtMainMenu);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "RSSystem", "7f3c2a10-5b1e-4c8d-9a21-3e6f0d4b8c55.dat")));
 

@@ -173,8 +173,7 @@ namespace Lorbetor.Tests
 					Assert.False(PlayerManager.desktopPlayer.UI.visible);
 					Press(KeyCode.F7);
 				}
-				Press(KeyCode.BackQuote);
-				Click(Field<Button>(PlayerManager.activePlayer.playerUI.pauseUI, "m_ReturnToButton"));
+				ReturnFromPauseMenu();
 				GameRun.StepUntil(() => { string h = Hint(); if (h != null && (h.Contains("F6") || h.Contains("F7"))) hinted = h; return Game.AtMainMenu(); });
 				StandIn.Step(60);
 			}
