@@ -19,8 +19,6 @@ namespace Lorbetor.Host
 	/// </summary>
 	static public partial class Scenes
 	{
-		public const string PropsScenePath = "Assets/Scenes/Props.unity";
-
 		static private void BuildProps(Scene scene)
 		{
 			GameObject root = new GameObject("Props");

@@ -13,14 +13,14 @@ namespace Lorbetor.Tests
 		static public HumanAdultController Park(string inHuman)
 		{
 			GameRun.BootToMainMenu();
-			PropsRun.Load("HumanPark");
+			PropsRun.Load("HumanPark_Cooked");
 			return GameObject.Find(inHuman).GetComponent<HumanAdultController>();
 		}
 
 		static public HumanAdultController Stage(string inHuman)
 		{
 			GameRun.BootToMainMenu();
-			PropsRun.Load("HumanStage");
+			PropsRun.Load("HumanStage_Cooked");
 			return GameObject.Find(inHuman).GetComponent<HumanAdultController>();
 		}
 

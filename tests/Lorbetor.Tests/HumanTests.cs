@@ -5,6 +5,7 @@ using Lorbetor.Humans.HumanTypes;
 using Lorbetor.Penalty;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -334,6 +335,9 @@ namespace Lorbetor.Tests
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card("HumanPark") != null);
 			StandIn.Step(120);
 			Assert.True(ChallengeRun.BitFilled(ChallengeRun.Card("HumanPark"), 0));
+			// its card's Play plays the park again
+			ChallengeRun.PlayToBuildPhase("HumanPark");
+			Assert.Equal("Assets/Scenes/Tests/HumanPark_Cooked.unity", SceneManager.GetActiveScene().path);
 		}
 
 		[Fact]

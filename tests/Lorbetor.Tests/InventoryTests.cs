@@ -13,8 +13,8 @@ namespace Lorbetor.Tests
 	{
 		/// <summary>A level opened from the main menu's scene list: its inventory lists the parts at once, and a search finds the claw.</summary>
 		[Theory]
-		[InlineData("Props")]
-		[InlineData("HumanPark")]
+		[InlineData("Props_Cooked")]
+		[InlineData("HumanPark_Cooked")]
 		[InlineData("RuleScriptLevel")]
 		public void ALevelsInventoryListsItsPartsWhenItOpens(string inLevel)
 		{

@@ -10,7 +10,7 @@ namespace Lorbetor.Tests
 		static public void Open()
 		{
 			GameRun.BootToMainMenu();
-			Load("Props");
+			Load("Props_Cooked");
 		}
 
 		/// <summary>Opens the props level with a robot of one block built in it, and takes it live with the play button; returns the block.</summary>

@@ -153,6 +153,8 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, pause.Find("ReturnToButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
 			Assert.False(Playspace.paused);
+			// the pause menu opened and closed, building, live and in the challenge, with no exception
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 		}
 
 		[Fact]
@@ -292,7 +294,7 @@ namespace Lorbetor.Tests
 		{
 			// the park played from the main menu with a headset: its objective shows on the tablet
 			PlayerRun.HeadsetToMainMenu();
-			PropsRun.Load("HumanPark");
+			PropsRun.Load("HumanPark_Cooked");
 			VRHand hand = VRRun.Hand(Handedness.Right);
 			Tablet tablet = PlayerManager.vrPlayer.tablet;
 			ObjectiveItem goal = ChallengeRun.Field<ObjectiveListUI>(tablet.objectivesUI, "m_RequiredUI").items.Single();

@@ -66,7 +66,7 @@ namespace Lorbetor
             if (inMode != VRToolMode.Paint && inMode != VRToolMode.Remote) {
                 IReadOnlyList<VRHandBase> hands = m_Player.hands;
                 for (int i = 0; i < hands.Count; ++i)
-                    if (inMode == VRToolMode.Erase || hands[i].UI.tool.toolType == VRToolType.PaintTool || hands[i].UI.tool.toolType == VRToolType.EraseTool)
+                    if (inMode == VRToolMode.Erase || hands[i].UI.tool?.toolType == VRToolType.PaintTool || hands[i].UI.tool?.toolType == VRToolType.EraseTool)
                         LateToolUpdate(hands[i]);
             }
         }
