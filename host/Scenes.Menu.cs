@@ -348,7 +348,10 @@ namespace Lorbetor.Host
 		{
 			RectTransform icon = UI(parent, name);
 			ChallengeUIObjective_Anim anim = icon.gameObject.AddComponent<ChallengeUIObjective_Anim>();
-			StandIn.Set(anim, "m_FilledRoot", UI(icon, "Filled").gameObject);
+			// empty until the game fills it
+			GameObject filled = UI(icon, "Filled").gameObject;
+			filled.SetActive(false);
+			StandIn.Set(anim, "m_FilledRoot", filled);
 			StandIn.Set(anim, "m_EmptyRoot", UI(icon, "Empty").gameObject);
 			return anim;
 		}
@@ -361,7 +364,8 @@ namespace Lorbetor.Host
 			return anim;
 		}
 
-		static public ObjectiveCompletionUI Completion(Transform parent)
+		/// <summary>A challenge's objective bits, high score and secret count; the first <paramref name="shownBits"/> objective bits shown, the others as the game enables them.</summary>
+		static public ObjectiveCompletionUI Completion(Transform parent, int shownBits = 3)
 		{
 			RectTransform go = UI(parent, "ObjectiveCompletion");
 			ObjectiveCompletionUI completion = go.gameObject.AddComponent<ObjectiveCompletionUI>();
@@ -370,6 +374,7 @@ namespace Lorbetor.Host
 			for (int i = 0; i < 3; i++)
 			{
 				bits[i] = BitIcon(go, "ObjectiveBit" + i);
+				bits[i].gameObject.SetActive(i < shownBits);
 				scoreBits[i] = BitIcon(go, "ScoreBit" + i);
 			}
 			StandIn.Set(completion, "m_ObjectiveBits", bits);
@@ -415,8 +420,8 @@ namespace Lorbetor.Host
 			StandIn.Set(group, "m_TitleTextLoc", UI<TextMeshProUGUI>(card, "Title"));
 			StandIn.Set(group, "m_SelectButton", card.gameObject.AddComponent<Button>());
 			StandIn.Set(group, "m_ChallengeAnim", LockAnim<ChallengeUIItem_Anim>(card));
-			// a completion for each of the group's challenges (MainCampaign's repair group lists two)
-			ObjectiveCompletionUI first = Completion(card), second = Completion(card);
+			// a completion for each of the group's challenges (MainCampaign's repair group lists two), its bit shown as LoadUI enables it
+			ObjectiveCompletionUI first = Completion(card, 0), second = Completion(card, 0);
 			second.name = "ObjectiveCompletion1";
 			StandIn.Set(group, "m_ObjectiveCompletion", new ObjectiveCompletionUI[] { first, second });
 			return group;

@@ -140,7 +140,8 @@ namespace Lorbetor.Host
 			StandIn.Set(selectItem, "m_DescriptionText", Menu.UI<TextMeshProUGUI>(item, "Description"));
 			StandIn.Set(selectItem, "m_ThumbnailImage", Menu.UI<Image>(item, "Thumbnail"));
 			StandIn.Set(selectItem, "m_ScrollRect", scroll);
-			StandIn.Set(selectItem, "m_ObjectiveCompletion", Menu.Completion(item));
+			// the item fills its one bit
+			StandIn.Set(selectItem, "m_ObjectiveCompletion", Menu.Completion(item, 1));
 
 			LorbetorRepairSelectionSource source = go.gameObject.AddComponent<LorbetorRepairSelectionSource>();
 			StandIn.Set(source, "m_ItemView", view);

@@ -16,7 +16,7 @@ namespace Lorbetor.Tests
 		{
 			OpenChallenges();
 			// the scene list's place behind the screen takes no click
-			Click(Object.FindObjectOfType<SceneListUI>().items.First(b => b.label.text == "HumanPark"));
+			Click(Object.FindObjectOfType<SceneListUI>().items.First(b => b.label.text == "HumanPark_Cooked"));
 			StandIn.Step(30);
 			Assert.Equal(-1, SceneLoader.I.loadingIndex);
 
@@ -43,7 +43,7 @@ namespace Lorbetor.Tests
 		{
 			Boot();
 			SceneListUI list = Object.FindObjectOfType<SceneListUI>();
-			Assert.Equal(new[] { "Splash", "Loader", "MainMenu", "FirstDelivery_Cooked", "Collector_Cooked", "Sandbox_Cooked", "Props", "HumanPark", "HumanStage", "RuleScriptLevel" }, list.items.Select(b => b.label.text));
+			Assert.Equal(new[] { "Splash", "Loader", "MainMenu", "FirstDelivery_Cooked", "Collector_Cooked", "Sandbox_Cooked", "Props_Cooked", "HumanPark_Cooked", "HumanStage_Cooked", "RuleScriptLevel" }, list.items.Select(b => b.label.text));
 
 			Click(list.items.First(b => b.label.text == "Collector_Cooked"));
 			GameRun.StepUntil(() => Session() is IntroSession || Session() is TutorialSession);
@@ -114,23 +114,33 @@ namespace Lorbetor.Tests
 			// opened again, the item last picked plays its challenge
 			Click(group.GetComponent<Button>());
 			StandIn.Step(5);
-			Click(item);
 			Click(other);
+			Click(item);
 			Click(play);
-			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Bell Bot");
+			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Delivery Bot");
 			// its intro skipped, the challenge's main menu button goes back to the popup, titled with its group
 			GameRun.StepUntil(() => Session() is IntroSession || Session() is ChallengeSession);
 			if (Session() is IntroSession)
 				Press(KeyCode.Escape);
 			GameRun.StepUntil(() => Session() is ChallengeSession);
-			// live, its bell rung, an objective the level does not require: the challenge is not complete, its header bit empty
+			// live, the level's bell rung, the Bell Bot's objective, not the Delivery Bot's: back in the popup, no item, bit on the
+			// group's card or header bit is filled, the header bits' Filled part hidden, and each challenge's card shows its one bit
 			GoLive();
 			Enter("Bell", "Package");
 			Click(ButtonNamed("MainMenuButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && Object.FindObjectOfType<LorbetorRepairPopUpUI>() != null);
+			StandIn.Step(60);
 			popup = Object.FindObjectOfType<LorbetorRepairPopUpUI>();
 			Assert.Equal("Lorbetor Repair", Field<TMP_Text>(popup, "m_TitleText").text);
-			Assert.DoesNotContain(Field<ChallengeUIObjective_Anim[]>(popup, "m_HeaderBits"), (b) => b.IsFilled);
+			ChallengeUIObjective_Anim[] header = Field<ChallengeUIObjective_Anim[]>(popup, "m_HeaderBits");
+			items = Object.FindObjectsOfType<LorbetorRepairSelectItem>();
+			ObjectiveCompletionUI[] cardBits = Field<ObjectiveCompletionUI[]>(Object.FindObjectOfType<LorbetorRepairSelectionGroup>(), "m_ObjectiveCompletion");
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.False(header[i].IsFilled || header[i].transform.Find("Filled").gameObject.activeSelf || BitFilled(items[i].gameObject, 0));
+				ChallengeUIObjective_Anim[] bits = Field<ChallengeUIObjective_Anim[]>(cardBits[i], "m_ObjectiveBits");
+				Assert.Equal(new[] { true, false, false }, bits.Select((b) => b.gameObject.activeSelf && !b.IsFilled));
+			}
 		}
 	}
 }

@@ -165,7 +165,7 @@ namespace Lorbetor
             inArgs.Item2.Match(
                 (challenge) =>
                 {
-                    if (challenge.campaign == null || challenge.challenge == null)
+                    if (challenge.campaign == null || challenge.challenge == null || !Lists(challenge.challenge, progress.id))
                         return;
                     IEnumerable<ObjectiveProgressData> saved;
                     m_Data.GetObjectiveData(challenge.campaign.id, challenge.challenge.id, out saved);
@@ -198,7 +198,7 @@ namespace Lorbetor
                     {
                         for (int i = 0; i < results.objectives.Length; ++i)
                         {
-                            if (results.objectives[i])
+                            if (results.objectives[i] && Lists(challenge.challenge, results.objectives[i].Entity.Id))
                                 objectives.Add(new ObjectiveProgressData(results.objectives[i]));
                         }
                     }
@@ -221,6 +221,19 @@ namespace Lorbetor
                     }
                 });
             Save();
+        }
+
+        /// <summary>
+        /// A challenge's progress keeps the objectives its metadata lists: a level that several challenges play records the others too.
+        /// </summary>
+        static private bool Lists(ChallengeMetadata inChallenge, RSEntityId inObjectiveId)
+        {
+            foreach (IChallengeObjectiveMetadata objective in inChallenge.objectives)
+            {
+                if (objective.id == inObjectiveId)
+                    return true;
+            }
+            return false;
         }
 
         private void OnUpdateObjectiveProgress(Sum<ChallengeSceneParameter, SandboxSceneParameter> inParam)
