@@ -113,6 +113,7 @@ namespace Lorbetor.Host
 			box.center = new Vector3(0, 2, 0);
 			StandIn.Set(zone, "m_Zone", box);
 			StandIn.Set(zone, "m_Animator", zone.gameObject.AddComponent<Animator>());
+			StandIn.Set(zone, "m_OutOfBoundsMessage", new I2.Loc.LocalizedString("ui_build/out_of_bounds"));
 			return zone;
 		}
 

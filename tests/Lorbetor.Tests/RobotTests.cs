@@ -159,6 +159,8 @@ namespace Lorbetor.Tests
 			ChallengeRun.Click(PlayerManager.desktopPlayer.UI.bottomBar.playButton.selectable);
 			StandIn.Step(20);
 			Assert.False(Playspace.liveMode);
+			// the player log says why
+			Assert.Contains(Object.FindObjectsOfType<TMPro.TMP_Text>(), (t) => t.text == "<color=red>The robot is out of the build zone</color>");
 
 			BuildRun.Grab(part);
 			BuildRun.MoveHeld(new Vector3(0, 0, -9));

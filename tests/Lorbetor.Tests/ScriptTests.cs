@@ -346,6 +346,7 @@ while not lorbetor.is_quitting():
 			ChallengeRun.Click(hub.transform.Find("Ports/Port1/Assign"));
 			StandIn.Step(2);
 			Assert.False(port.Find("AssigningCover").gameObject.activeSelf);
+			Assert.True(hub.transform.Find("Ports/Port1/AssigningCover").gameObject.activeSelf);
 			BuildRun.Click(PlayerManager.desktopPlayer.UI.bottomBar, "Undo");
 			ConfigurablePartListUI parts = PlayerManager.desktopPlayer.UI.propertiesUI.GetComponentInChildren<ConfigurablePartListUI>();
 			LiveRig.Click(parts.items.First((i) => i.part == micro).toggle);

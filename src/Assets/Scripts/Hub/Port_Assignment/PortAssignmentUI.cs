@@ -142,7 +142,6 @@ namespace Lorbetor
 
             Part microController = m_MicroController;
             uint port = GetPort(inFieldIndex);
-            m_Fields[inFieldIndex].SetListening();
 
             Messenger.Root.Broadcast(PortAssignmentManager.Message.CMD_StartPortSelection,
                 new PortAssignmentManager.PortSelectionMessageData((part) =>
@@ -158,6 +157,8 @@ namespace Lorbetor
                     m_Fields[inFieldIndex].StopListening();
                     Refresh();
                 }, microController.runtimeId, inHand));
+            // after the broadcast, which ends another port's pick and refreshes every port
+            m_Fields[inFieldIndex].SetListening();
         }
 
         private void OnClearClicked(int inFieldIndex)
