@@ -21,9 +21,12 @@ namespace Lorbetor.Tests
 			Assert.Same(desktop, PlayerManager.activePlayer);
 			Assert.IsType<DesktopBuildContext>(desktop.activeContext);
 
-			// the VR button: the VR player, on its VR rig with the controllers' hands
+			// the VR button, a part with properties selected: the VR player, on its VR rig with the controllers' hands; its
+			// tablet's properties tab, woken with the part selected, lays its controls out with no exception
+			BuildRun.Select(BuildRun.Place("DCMotor", new Vector3(0, 1, 0), "dc motor"));
 			ChallengeRun.Click(ChallengeRun.ButtonNamed("VRButton"));
 			StandIn.Step(2);
+			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 			Assert.Same(vr, PlayerManager.activePlayer);
 			Assert.False(desktop.gameObject.activeSelf);
 			Assert.Null(desktop.activeContext);

@@ -315,7 +315,7 @@ namespace Lorbetor {
           currentHeight = m_LayoutGroup.padding.top + lastElement.preferredHeight;
         }
 
-        if (pageIndex == m_PropertyPages.count) {
+        if (pageIndex >= m_PropertyPages.count) {
           m_PropertyPages.count = pageIndex + 1;
         }
 
