@@ -153,7 +153,8 @@ namespace Lorbetor.Tests
 			VRRun.Press(hand, pause.Find("ReturnToButton"));
 			GameRun.StepUntil(() => Lorbetor.Host.Game.AtMainMenu() && ChallengeRun.Card(ChallengeRun.FirstDelivery) != null);
 			Assert.False(Playspace.paused);
-			// the pause menu opened and closed, building, live and in the challenge, with no exception
+			// the pause menu opened and closed, building, live and in the challenge, and the intro's end (the challenge's start lets
+			// go of the pause), with no exception
 			Assert.DoesNotContain(StandIn.Log, (l) => l.Key == LogType.Exception);
 		}
 
