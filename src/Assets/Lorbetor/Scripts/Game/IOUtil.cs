@@ -113,10 +113,10 @@ namespace Lorbetor {
 		}
 
 		/// <summary>
-		/// Folder of the robots shipped with the robot-repair challenges.
+		/// Folder of the robots shipped with the robot-repair challenges (ChallengeMetadata's m_preloadedRobotNameOption).
 		/// </summary>
 		static public string LorbetorRepairRobotsDirectory {
-			get { return Application.streamingAssetsPath.Replace('\\', '/') + "/LorbetorRepairRobots"; }
+			get { return PrebuiltRobotsDirectory + "/LorbetorRepair"; }
 		}
 
 		/// <summary>
