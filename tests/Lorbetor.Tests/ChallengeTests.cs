@@ -156,7 +156,8 @@ namespace Lorbetor.Tests
 			Press(KeyCode.Alpha2);
 			GameRun.StepUntil(() => Field<TextMeshProUGUI>(tutorial, "m_Title").text == "Ready", 300);
 			Assert.False(HotKeyManager.I.IsKeyCodeDisabled(HotKeyCode.V));
-			Assert.True(reset.gameObject.activeSelf);
+			// First Delivery hands the player no robot to reset
+			Assert.False(reset.gameObject.activeSelf);
 
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.True(ProgressionManager.IsTutorialComplete(Resources.Load<TutorialMetadata>("Tutorials/FirstDelivery").guid));

@@ -118,11 +118,38 @@ namespace Lorbetor.Tests
 			Click(item);
 			Click(play);
 			GameRun.StepUntil(() => Object.FindObjectOfType<ChallengeManager>() != null && Field<ChallengeMetadata>(Object.FindObjectOfType<ChallengeManager>(), "m_Metadata")?.title == "Repair the Delivery Bot");
-			// its intro skipped, the challenge's main menu button goes back to the popup, titled with its group
-			GameRun.StepUntil(() => Session() is IntroSession || Session() is ChallengeSession);
-			if (Session() is IntroSession)
-				Press(KeyCode.Escape);
-			GameRun.StepUntil(() => Session() is ChallengeSession);
+			// after its intro, skipped, the shipped Delivery Bot is the build robot, with its script beside it; its tutorial shows
+			// Reset while the robot is mended
+			GameRun.StepUntil(() => Session() is IntroSession);
+			Press(KeyCode.Escape);
+			Button reset = Field<Button>(PlayerManager.activePlayer.playerUI.objectivesUI, "m_ResetButton");
+			GameRun.StepUntil(() => Session() is TutorialSession && reset.gameObject.activeSelf, 300);
+			System.Func<string[]> parts = () => RobotManager.I.buildRobot?.parts.Select((p) => p.metadata.id).ToArray();
+			Assert.Equal(new[] { "DCMotor", "Microcontroller" }, parts());
+			string script = IOUtil.LorbetorRepairRobotsDirectory + "/deliver.py";
+			Assert.Equal(System.IO.Path.GetFullPath(script), System.IO.Path.GetFullPath(ScriptRig.ScriptPath(RobotManager.I.buildRobot.parts[1])));
+			Assert.Contains("lorbetor.port(1)", System.IO.File.ReadAllText(script));
+			// its microcontroller taken off and a beam added, Reset puts the robot back, and the tutorial starts again with
+			// Reset shown
+			BuildRun.Trash(RobotManager.I.buildRobot.parts[1]);
+			BuildRun.Attach(RobotManager.I.buildRobot.parts[0], 4, "Beam", 1);
+			Assert.Equal(new[] { "DCMotor", "Beam" }, parts());
+			Click(reset);
+			GameRun.StepUntil(() => parts()?.SequenceEqual(new[] { "DCMotor", "Microcontroller" }) == true && reset.gameObject.activeSelf, 300);
+			// one session runs: going live is answered once
+			int live = 0;
+			System.Action count = () => live++;
+			BeauCast.Messenger.Root.Register(MusicManager.Message.Cmd_PlayLive, count);
+			ScriptRig.SetLive(true);
+			ScriptRig.SetLive(false);
+			BeauCast.Messenger.Root.Deregister(MusicManager.Message.Cmd_PlayLive, count);
+			Assert.Equal(1, live);
+			// a wheel on its shaft mends it: the tutorial ends, and Reset with it
+			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
+			BuildRun.Attach(RobotManager.I.buildRobot.parts[0], 0, "Block", 1);
+			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
+			Assert.False(reset.gameObject.activeSelf);
+			// the challenge's main menu button goes back to the popup, titled with its group;
 			// live, the level's bell rung, the Bell Bot's objective, not the Delivery Bot's: back in the popup, no item, bit on the
 			// group's card or header bit is filled, the header bits' Filled part hidden, and each challenge's card shows its one bit
 			GoLive();

@@ -4,6 +4,7 @@ namespace Lorbetor {
     /// </summary>
     public class SessionManager {
         private ISession m_Current;
+        private bool m_Ending;
 
         /// <summary>
         /// The session running, if any.
@@ -14,13 +15,19 @@ namespace Lorbetor {
 
         /// <summary>
         /// Ends the current session and begins the given one (none if null).
-        /// A session may transition again while it begins.
+        /// A session may transition again while it begins; a transition asked for while a session ends
+        /// (a tutorial's abort that plays the challenge) gives way to the one ending it.
         /// </summary>
         public void Transition(ISession inNext) {
+            if (m_Ending) {
+                return;
+            }
             ISession previous = m_Current;
             m_Current = null;
             if (previous != null) {
+                m_Ending = true;
                 previous.EndSession();
+                m_Ending = false;
             }
 
             m_Current = inNext;
