@@ -11,11 +11,14 @@ namespace Lorbetor.Host
 	/// </summary>
 	static public partial class Scenes
 	{
-		/// <summary>The trash can beside the build zone: a robot let go inside its zone is trashed.</summary>
+		/// <summary>
+		/// The trash can beside the build zone: a robot let go inside its zone is trashed. It stands at building height
+		/// right of the zone (whose box reaches x = 6), in the desktop camera's first view.
+		/// </summary>
 		static public TrashSlot BuildTrashCan(GameObject inRoot)
 		{
 			TrashSlot slot = Child<TrashSlot>(inRoot, "TrashCan");
-			slot.transform.localPosition = new Vector3(4, 1, 0);
+			slot.transform.localPosition = new Vector3(8, 1, 0);
 			GameObject icon = Child(slot.gameObject, "Icon");
 			StandIn.Set(slot, "m_TrashIcon", icon);
 			StandIn.Set(slot, "m_TrashSpriteIcon", Child<Image>(icon, "Sprite"));

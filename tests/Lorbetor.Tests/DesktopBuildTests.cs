@@ -199,11 +199,20 @@ namespace Lorbetor.Tests
 			PartsUI ui = InventoryRun.LoadSandbox();
 			RobotManager manager = RobotManager.I;
 			DesktopUI screen = PlayerManager.desktopPlayer.UI;
-			// a part let go in the trash can beside the build zone is trashed
-			Part canned = BuildRun.Place("Block", new Vector3(3, 1, 0));
+			// a part let go at the middle right of the build zone stays there; carried on into the trash can beside the zone, it is trashed
+			Part canned = BuildRun.Place("Block", new Vector3(4, 1, 0));
+			StandIn.Step(40);
+			Assert.Same(canned.robot, Assert.Single(manager.robots));
 			BuildRun.Trash(canned);
 			Assert.Null(canned.robot);
-			Part kept = BuildRun.Place("Beam", new Vector3(0, 1, 0));
+			// a beam dragged there by the grab tool and let go stays too
+			Part kept = BuildRun.Place("Beam", new Vector3(0, 1, 3));
+			BuildRun.Grab(kept);
+			BuildRun.Carry(new Vector3(4, 1, 0) - kept.transform.position);
+			BuildRun.LetGo();
+			StandIn.Step(40);
+			Assert.Same(kept.robot, Assert.Single(manager.robots));
+			Assert.True(Mathf.Abs(kept.transform.position.x - 4) < 0.5f);
 
 			// the tool bar's trash button deletes the selected part
 			BuildRun.Select(kept);
