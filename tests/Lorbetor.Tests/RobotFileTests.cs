@@ -243,6 +243,23 @@ namespace Lorbetor.Tests
 			DebugConsoleTests.Type("importRobotPackage");
 			GameRun.StepUntil(() => File.Exists(IOUtil.GetRobotPath("Rover")), 120);
 			Assert.Equal(robotFile, File.ReadAllBytes(IOUtil.GetRobotPath("Rover")));
+
+			// given a microcontroller with a script, saved under a dotted name and copied with the Prebuilt button: the copy's
+			// microcontroller points at its script's copy beside it
+			ChallengeRun.Click(BuildRun.Find<Toggle>(PlayerManager.desktopPlayer.UI, "RobotBrowserToggle"));
+			Part micro = BuildRun.Attach(block, 2, "Microcontroller", 4);
+			ScriptRig.NewScript(ScriptRig.ShowProperties(micro), micro, "spin");
+			browser = BuildRun.OpenRobotBrowser();
+			BuildRun.SaveAs(browser, "Bot.v2");
+			BuildRun.Select(browser, "Bot.v2");
+			BuildRun.Click(browser, "Prebuilt", 30);
+			RobotData copy = null;
+			Assert.True(BeauData.Serializer.ReadFile(ref copy, IOUtil.PrebuiltRobotsDirectory + "/Bot.v2." + IOUtil.RobotExt));
+			ScriptHubData hub = (ScriptHubData) copy.parts[Assert.Single(copy.microcontrollerIndices)].properties.GetProperty(ScriptHubPropertiesData.scriptHubDataKey).ObjectValue;
+			Assert.True(hub.scriptData.scriptPath.TryGetValue(out ScriptLocation script));
+			Assert.Equal(ScriptRootDir.Prebuilt, script.root);
+			Assert.Equal(IOUtil.PrebuiltRobotsDirectory + "/spin.py", script.FullPath());
+			Assert.True(File.Exists(script.FullPath()));
 		}
 
 		[Fact]

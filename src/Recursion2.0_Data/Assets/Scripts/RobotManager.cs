@@ -2210,7 +2210,7 @@ namespace Lorbetor
                 File.Copy(file, destination + '/' + Path.GetFileName(file), true);
             }
             {
-                var lorbetorPath = destination + '/' + Path.GetFileNameWithoutExtension(inDirectory) + ".lorbetor";
+                var lorbetorPath = destination + '/' + Path.GetFileName(inDirectory) + ".lorbetor";
                 if (File.Exists(lorbetorPath))
                 {
                     var robotData = new RobotData();
