@@ -63,9 +63,10 @@ namespace Lorbetor.Host
 		/// <summary>
 		/// Where the robot browser's pieces sit, in a panel over the build view: the sort toggles along its top left, the chosen
 		/// order's label after them, the source filters under them (each toggle's lit frame and label over it), the pages of robot
-		/// files below them (each file's delete and unsubscribe buttons at its right end), the page buttons and the robots' folder
-		/// under them; on the right the name and description fields, two rows of buttons, the selected robot's metadata (name,
-		/// creator, part count, tags, description down it) and the preview; the workshop panel in the middle.
+		/// files below them (each file's icons at its left end, its delete and unsubscribe buttons at its right end), the page
+		/// buttons and the robots' folder under them; on the right the name and description fields, two rows of buttons, the
+		/// selected robot's metadata (name, creator, part count, tags, description down it) and the preview; the workshop panel
+		/// in the middle.
 		/// </summary>
 		static private void LayOutRobotBrowser(Transform inBrowser)
 		{
@@ -213,6 +214,7 @@ namespace Lorbetor.Host
 				StandIn.Set(item, "m_MoreBadgesText", BrowserChild<TextMeshProUGUI>(BrowserObject(go, "MoreBadges"), "Text"));
 				StandIn.Set(item, "m_TagLibrary", inTags);
 				Line(go.transform, new Vector2(1, 0.5f), new Vector2(-40, 0), new Vector2(-80, 0), new Vector2(70, 40), "Delete", "Unsubscribe");
+				Line(go.transform, new Vector2(0, 0.5f), new Vector2(30, 0), new Vector2(44, 0), new Vector2(36, 36), "Loading", "Prebuilt", "Scripted", "Steam");
 				PointerTargets(go.transform);
 			});
 			return item;

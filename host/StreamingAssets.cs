@@ -6,7 +6,8 @@ namespace Lorbetor.Host
 {
 	/// <summary>
 	/// The game's StreamingAssets folder, as a build installs it under the data path: the files shipped under
-	/// src/Assets/StreamingAssets (the version file); the default robot preview
+	/// src/Assets/StreamingAssets (the version file; the prebuilt robot TwoBlocks, two Blocks, in Robots, as the browser's
+	/// Prebuilt button writes it), dated as the game's build at every start; the default robot preview
 	/// (shown for a robot saved without one) is a blank placeholder; the constructs' robot files (Robots/Constructs, where
 	/// their metadata points) are written as the editor saved them: a block and a beam, and a motor driven by a right hand transmitter.
 	/// </summary>
@@ -23,6 +24,7 @@ namespace Lorbetor.Host
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 				using (Stream file = File.Create(path))
 					game.GetManifestResourceStream(resource).CopyTo(file);
+				File.SetLastWriteTimeUtc(path, File.GetLastWriteTimeUtc(game.Location));
 			}
 
 			string robots = Path.Combine(Application.streamingAssetsPath, "Robots");

@@ -57,7 +57,7 @@ namespace Lorbetor.Tests
 			foreach (string robot in new[] { "Ant", "Bee", "Cat" })
 				BuildRun.SaveAs(browser, robot);
 			BuildRun.Click(browser, "Clear");
-			Assert.Equal(new[] { "Cat", "Bee", "Ant", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Cat", "Bee", "Ant", "Rover", "TwoBlocks" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 
 			// the robot picked in the list (the last of the page's four rows) and loaded comes back as it was saved
 			BuildRun.Select(browser, "Rover");
@@ -68,13 +68,13 @@ namespace Lorbetor.Tests
 			browser = BuildRun.OpenRobotBrowser();
 			BuildRun.Click(BuildRun.Select(browser, "Ant"), "Delete");
 			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
-			Assert.Equal(new[] { "Cat", "Bee", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Cat", "Bee", "Rover", "TwoBlocks" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 
 			// after a restart, loaded with the paint tab open, its theme is listed there
 			InventoryRun.LoadSandbox(root);
 			themes = InventoryRun.OpenPaintThemes();
 			browser = BuildRun.OpenRobotBrowser();
-			Assert.Equal(new[] { "Cat", "Bee", "Rover" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Cat", "Bee", "Rover", "TwoBlocks" }, browser.GetComponentInChildren<FileBrowser>().items.Select((i) => i.fileName));
 			BuildRun.Select(browser, "Rover");
 			BuildRun.Click(browser, "Load", 30);
 			Assert.Equal(new[] { "Default", "Racing" }, themes.GetComponentsInChildren<PaintThemeItem>().Select((t) => t.FileName));
@@ -132,10 +132,10 @@ namespace Lorbetor.Tests
 			// newest first, then by name either way; the sort menu's label names the order in words, clear of the orders' buttons
 			TMPro.TMP_Text order = BuildRun.Find<TMPro.TMP_Text>(browser, "Selected");
 			Assert.Equal("Newest", order.text);
-			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Ant", "Rover", "TwoBlocks" }, files.items.Select((i) => i.fileName));
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaIncreasing"));
 			StandIn.Step(2);
-			Assert.Equal(new[] { "Rover", "Ant" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "TwoBlocks", "Rover", "Ant" }, files.items.Select((i) => i.fileName));
 			Assert.Equal("Z to A", order.text);
 			Assert.DoesNotContain(order.transform.parent.GetComponentsInChildren<Toggle>(), (t) =>
 			{
@@ -147,19 +147,19 @@ namespace Lorbetor.Tests
 			Toggle[] orders = order.transform.parent.GetComponentsInChildren<Toggle>();
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaDecreasing"));
 			StandIn.Step(2);
-			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Ant", "Rover", "TwoBlocks" }, files.items.Select((i) => i.fileName));
 			Assert.Equal(new[] { "AplhaDecreasing" }, orders.Where((t) => t.isOn).Select((t) => t.name));
 			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "AplhaDecreasing"));
 			StandIn.Step(2);
 			Assert.Equal(new[] { "AplhaDecreasing" }, orders.Where((t) => t.isOn).Select((t) => t.name));
-			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Ant", "Rover", "TwoBlocks" }, files.items.Select((i) => i.fileName));
 
 			// typing a name that no file has searches for it
 			BuildRun.Type(name, "ro");
 			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
-			// each source filter, lit while ticked, reloads the list, the search kept: prebuilt only lists none (none ship), with
-			// mine too the player's match, mine only the same, the Workshop only none (nothing subscribed); all on or none on,
-			// every robot
+			// each source filter, lit while ticked, reloads the list, the search kept: prebuilt only lists none (the shipped robot
+			// is no match), with mine too the player's match, mine only the same, the Workshop only none (nothing subscribed); all
+			// on or none on, every robot
 			string[] sources = { "Workshop", "Mine", "Prebuilt" };
 			void Filter(params string[] inSources) { foreach (string source in inSources) ChallengeRun.Click(BuildRun.Find<Toggle>(browser, source)); }
 			System.Func<string[]> lit = () => sources.Where((s) => BuildRun.Find<Toggle>(browser, s).graphic.canvasRenderer.GetAlpha() == 1).ToArray();
@@ -178,12 +178,12 @@ namespace Lorbetor.Tests
 			BuildRun.Click(browser, "Clear");
 			Assert.Empty(files.items);
 			Filter("Mine", "Prebuilt");
-			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Ant", "Rover", "TwoBlocks" }, files.items.Select((i) => i.fileName));
 			Assert.Equal(sources, lit());
 			Filter("Prebuilt", "Workshop");
 			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
 			Filter("Mine");
-			Assert.Equal(new[] { "Ant", "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Ant", "Rover", "TwoBlocks" }, files.items.Select((i) => i.fileName));
 			Assert.Empty(lit());
 			// a name typed keeps the filter ticked: the Workshop only, none
 			Filter("Workshop");
@@ -214,7 +214,7 @@ namespace Lorbetor.Tests
 			BuildRun.Click(ConfirmPanelGetter.current, "Yes");
 			Assert.False(File.Exists(IOUtil.GetRobotPath("Ant")));
 			Assert.False(File.Exists(Path.ChangeExtension(IOUtil.GetRobotPath("Ant"), IOUtil.RobotMetaExt)));
-			Assert.Equal(new[] { "Rover" }, files.items.Select((i) => i.fileName));
+			Assert.Equal(new[] { "Rover", "TwoBlocks" }, files.items.Select((i) => i.fileName));
 		}
 
 		[Fact]
@@ -260,6 +260,17 @@ namespace Lorbetor.Tests
 			Assert.Equal(ScriptRootDir.Prebuilt, script.root);
 			Assert.Equal(IOUtil.PrebuiltRobotsDirectory + "/spin.py", script.FullPath());
 			Assert.True(File.Exists(script.FullPath()));
+
+			// the robot that the game ships is listed with the prebuilt icon (the copy, which the manifest does not name, is not),
+			// and alone in the Prebuilt source; loaded, it is built
+			BuildRun.Click(browser, "Clear");
+			FileBrowser files = browser.GetComponentInChildren<FileBrowser>();
+			Assert.Equal(new[] { "TwoBlocks" }, files.items.Where((i) => i.m_LorbetorPreBuiltIcon.gameObject.activeSelf).Select((i) => i.fileName));
+			ChallengeRun.Click(BuildRun.Find<Toggle>(browser, "Prebuilt"));
+			Assert.Equal(new[] { "TwoBlocks" }, files.items.Select((i) => i.fileName));
+			BuildRun.Select(browser, "TwoBlocks");
+			BuildRun.Click(browser, "Load", 30);
+			Assert.Equal(new[] { "Block", "Block" }, RobotManager.I.buildRobot.parts.Select((p) => p.metadata.id));
 		}
 
 		[Fact]
