@@ -215,8 +215,11 @@ namespace Lorbetor.Tests
 			Assert.Equal(5, robot.parts.Count);
 			Assert.Contains(robot.buildJoints, (j) => j.IsPartConnected(copy[0]) && j.IsPartConnected(copy[1]));
 
-			// turned freely with the rotate tool's ring (Shift held), the copy squares up to the world axes with the align key
+			// moved with the move tool's arrow off the parts it was copied from (which its snap zones would meet as the ring lets it
+			// go), turned freely with the rotate tool's ring (Shift held), the copy squares up to the world axes with the align key
 			DesktopPlayer player = PlayerManager.desktopPlayer;
+			PlayerRun.Tap(KeyCode.Alpha2);
+			PlayerRun.DragHandle(player, TransformGizmo.I.transform.Find("Translate/Z"), new Vector3(0, 0, -4));
 			PlayerRun.Tap(KeyCode.Alpha3);
 			Transform ring = TransformGizmo.I.transform.Find("Rotate/Y");
 			Vector3 center = TransformGizmo.I.transform.position;
