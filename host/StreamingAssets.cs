@@ -7,15 +7,17 @@ namespace Lorbetor.Host
 	/// <summary>
 	/// The game's StreamingAssets folder, as a build installs it under the data path: the files shipped under
 	/// src/Assets/StreamingAssets (the version file; the prebuilt robot TwoBlocks, two Blocks, in Robots, as the browser's
-	/// Prebuilt button writes it; the repair challenges' robots in Robots/LorbetorRepair, as its LorbetorRepair button writes them), dated as the game's build at every start; the default robot preview
-	/// (shown for a robot saved without one) is a blank placeholder; the constructs' robot files (Robots/Constructs, where
-	/// their metadata points) are written as the editor saved them: a block and a beam, and a motor driven by a right hand transmitter.
+	/// Prebuilt button writes it; the repair challenges' robots in Robots/LorbetorRepair, as its LorbetorRepair button writes
+	/// them), dated as the game's build at every start; the default robot preview (shown for a robot saved without one) is a
+	/// blank placeholder; the constructs' robot files (Robots/Constructs, where their metadata points) are written as the
+	/// editor saved them: a block and a beam, and a motor driven by a right hand transmitter.
 	/// </summary>
 	static public class StreamingAssets
 	{
 		static public void Install()
 		{
 			System.Reflection.Assembly game = typeof(Lorbetor.SceneLoader).Assembly;
+			System.DateTime built = File.GetLastWriteTimeUtc(game.Location);
 			foreach (string resource in game.GetManifestResourceNames())
 			{
 				if (!resource.StartsWith("StreamingAssets/"))
@@ -24,7 +26,7 @@ namespace Lorbetor.Host
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 				using (Stream file = File.Create(path))
 					game.GetManifestResourceStream(resource).CopyTo(file);
-				File.SetLastWriteTimeUtc(path, File.GetLastWriteTimeUtc(game.Location));
+				File.SetLastWriteTimeUtc(path, built);
 			}
 
 			string robots = Path.Combine(Application.streamingAssetsPath, "Robots");
