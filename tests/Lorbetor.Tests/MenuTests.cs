@@ -144,8 +144,10 @@ namespace Lorbetor.Tests
 			ScriptRig.SetLive(false);
 			BeauCast.Messenger.Root.Deregister(MusicManager.Message.Cmd_PlayLive, count);
 			Assert.Equal(1, live);
-			// a wheel on its shaft mends it: the tutorial ends, and Reset with it
+			// Reset stays shown in the step that waits for the mend; a wheel on its shaft mends it: the tutorial ends, and Reset
+			// with it
 			GameRun.StepUntil(() => Object.FindObjectOfType<PlaceObjective>().isListening, 300);
+			Assert.True(reset.gameObject.activeSelf);
 			BuildRun.Attach(RobotManager.I.buildRobot.parts[0], 0, "Block", 1);
 			GameRun.StepUntil(() => Session() is ChallengeSession, 300);
 			Assert.False(reset.gameObject.activeSelf);
