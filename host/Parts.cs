@@ -218,7 +218,7 @@ namespace Lorbetor.Host
 					uvs.Add(uv);
 					normals.Add(normal);
 				}
-				triangles.AddRange(new int[] { first, first + 2, first + 1, first, first + 3, first + 2 });
+				triangles.AddRange(new int[] { first, first + 1, first + 2, first, first + 2, first + 3 });
 			}
 			Mesh mesh = new Mesh();
 			mesh.name = "BlankCube";
