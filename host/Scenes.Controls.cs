@@ -239,7 +239,9 @@ namespace Lorbetor.Host
 			StandIn.Set(control, "m_KeyText", UI<TextMeshProUGUI>(control.transform, "Key"));
 			StandIn.Set(control, "m_TransmitterResources", resources);
 			HotKeyPicker picker = UI<HotKeyPicker>(control.transform, "Picker");
-			Toggle toggle = picker.GetComponent<Toggle>() ?? picker.gameObject.AddComponent<Toggle>();
+			Toggle toggle = picker.GetComponent<Toggle>();
+			if (toggle == null)
+				toggle = picker.gameObject.AddComponent<Toggle>();
 			toggle.graphic = UI<Image>(picker.transform, "Pulse");
 			// the picker (its pulse filling it) behind the title and the key
 			Fill(toggle.graphic.transform);
