@@ -770,7 +770,8 @@ namespace Lorbetor.Host
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			go.transform.SetParent(parent, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
+			T existing = go.GetComponent<T>();
+			return existing != null ? existing : go.AddComponent<T>();
 		}
 	}
 }
