@@ -116,7 +116,7 @@ namespace Lorbetor.Host
 			const float inner = 0.9f, outer = 1.1f;
 			GameObject go = GizmoHandle(inControl, name, inAxis);
 			Vector3[] vertices = new Vector3[segments * 2];
-			int[] triangles = new int[segments * 6];
+			int[] triangles = new int[segments * 12];
 			for (int i = 0; i < segments; i++)
 			{
 				float angle = i * Mathf.PI * 2 / segments;
@@ -124,8 +124,8 @@ namespace Lorbetor.Host
 				vertices[i * 2] = dir * inner;
 				vertices[i * 2 + 1] = dir * outer;
 				int next = (i + 1) % segments * 2;
-				int[] quad = { i * 2, i * 2 + 1, next + 1, i * 2, next + 1, next };
-				System.Array.Copy(quad, 0, triangles, i * 6, 6);
+				int[] quad = { i * 2, i * 2 + 1, next + 1, i * 2, next + 1, next, i * 2, next + 1, i * 2 + 1, i * 2, next, next + 1 };
+				System.Array.Copy(quad, 0, triangles, i * 12, 12);
 			}
 			Mesh mesh = new Mesh() { name = "Ring", vertices = vertices, triangles = triangles };
 			GameObject ring = Child(go, "Ring");
