@@ -148,7 +148,9 @@ namespace Lorbetor.Host
 
 		static private LayoutElement Layout(Component inControl, float inHeight)
 		{
-			LayoutElement element = inControl.GetComponent<LayoutElement>() ?? inControl.gameObject.AddComponent<LayoutElement>();
+			LayoutElement element = inControl.GetComponent<LayoutElement>();
+			if (element == null)
+				element = inControl.gameObject.AddComponent<LayoutElement>();
 			element.preferredHeight = inHeight;
 			element.preferredWidth = 370;
 			// the label along the control's top left
