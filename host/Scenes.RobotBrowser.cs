@@ -289,7 +289,8 @@ namespace Lorbetor.Host
 		static private T BrowserChild<T>(GameObject inParent, string inName) where T : Component
 		{
 			GameObject go = BrowserObject(inParent, inName);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
+			T component = go.GetComponent<T>();
+			return component != null ? component : go.AddComponent<T>();
 		}
 
 		static private GameObject BrowserObject(GameObject inParent, string inName)
