@@ -206,7 +206,7 @@ namespace Lorbetor.Scripting
 
             if (!id.Entity.IsReferenceNull())
             {
-                Entity.Trigger(Triggers.OnObjectImpact, id.Entity.Name);
+                Entity.Trigger(Triggers.OnObjectImpact, id.Entity);
             }
         }
 
