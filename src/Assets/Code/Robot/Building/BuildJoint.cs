@@ -471,7 +471,7 @@ namespace Lorbetor {
 
 		private void Update() {
 			if (!m_Interactable.isHovered && m_State == State.Normal && !m_IsSelected) {
-				float dist = 10f;
+				float dist = float.MaxValue;
 
 				var hands = PlayerManager.activePlayer.hands;
 				for(int i = 0, count = hands.Count; i < count; i++) {
