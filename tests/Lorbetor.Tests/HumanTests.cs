@@ -218,8 +218,8 @@ namespace Lorbetor.Tests
 			// their talk takes a turn every two seconds from the stage's start (each turn has Alex look at Billie anew); going
 			// live starts the talk rule, whose shutdown has Billie look for the robot 1.5 s later: the player watches a turn,
 			// then a second more, and goes live, so the next turn comes before the shutdown
-			int looks = alex.Controllers.gazeController.states.Count();
-			GameRun.StepUntil(() => alex.Controllers.gazeController.states.Count() > looks, 60 * 3);
+			var looks = alex.Controllers.gazeController.states.ToList();
+			GameRun.StepUntil(() => alex.Controllers.gazeController.states.Any((state) => !looks.Contains(state)), 60 * 3);
 			StandIn.Step(60);
 			HumanRun.SetLive(true);
 

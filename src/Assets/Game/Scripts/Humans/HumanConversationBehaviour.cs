@@ -53,6 +53,11 @@ namespace Lorbetor.Humans
                 var humanAHead = m_FirstHuman.IOBehaviours.body.rigidbodies.headRb.transform;
                 var humanBHead = m_SecondHuman.IOBehaviours.body.rigidbodies.headRb.transform;
 
+                if (m_FirstHandle.gazeHandle != null)
+                {
+                    m_FirstHuman.Controllers.gazeController.RemoveState(m_FirstHandle.gazeHandle);
+                    m_SecondHuman.Controllers.gazeController.RemoveState(m_SecondHandle.gazeHandle);
+                }
                 m_FirstHuman.Controllers.gazeController.AddTemporaryState(humanBHead, float.PositiveInfinity, out m_FirstHandle.gazeHandle, StateArbiter.Priority.High);
                 m_SecondHuman.Controllers.gazeController.AddTemporaryState(humanAHead, float.PositiveInfinity, out m_SecondHandle.gazeHandle, StateArbiter.Priority.High);
 
