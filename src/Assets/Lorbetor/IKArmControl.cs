@@ -191,6 +191,7 @@ namespace Lorbetor
 			if (gapAngle > 180f || gapAngle < -180f)
 			{
 				gapAxis = -gapAxis;
+				gapAngle = 360f - gapAngle;
 			}
 
 			maxVel *= Mathf.Min(Mathf.Abs(gapAngle), m_RampAngle) / m_RampAngle;
