@@ -38,7 +38,7 @@ namespace Lorbetor
             {
                 foreach (var mesh in meshCache.cache.Values)
                 {
-                    if (mesh)
+                    if (mesh && mesh != meshCache.original)
                     {
                         UnityEngine.Object.Destroy(mesh);
                     }
@@ -55,7 +55,7 @@ namespace Lorbetor
             {
                 foreach (var mesh in meshCache.cache.Values)
                 {
-                    if (mesh)
+                    if (mesh && mesh != meshCache.original)
                     {
                         UnityEngine.Object.DestroyImmediate(mesh);
                     }
