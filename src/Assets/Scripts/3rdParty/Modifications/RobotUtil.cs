@@ -78,7 +78,7 @@ namespace Lorbetor {
                 case CapsuleCollider cap: {
                         Vector3 min = cap.center;
                         Vector3 max = cap.center;
-                        float h = cap.height;
+                        float h = Mathf.Max(cap.height * 0.5f - cap.radius, 0f);
                         int dir = cap.direction;
                         switch (dir) {
                             case 0:
