@@ -140,9 +140,9 @@ namespace Lorbetor
                     Vector2 move = new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"));
                     if(m_AxisLock == AxisMask.Both)
                     {
-                        if((move.x > 0 || move.y > 0) && HotKey.GetShift())
+                        if((move.x != 0 || move.y != 0) && HotKey.GetShift())
                         {
-                            m_AxisLock = move.x >= move.y ? AxisMask.X : AxisMask.Y; 
+                            m_AxisLock = Mathf.Abs(move.x) >= Mathf.Abs(move.y) ? AxisMask.X : AxisMask.Y; 
                         }
                     }
 
