@@ -17,7 +17,10 @@ namespace Lorbetor
 
         private void OnEnable()
         {
-            ResetParent();
+            if (_originalParent)
+            {
+                ResetParent();
+            }
         }
 
         public void ResetParent()
