@@ -187,7 +187,7 @@ namespace Lorbetor.Scripting
             }
 
             Vector3 startPos = Entity.CachedTransform.position;
-            m_PositionTween.Replace(this, Tween.ZeroToOne((t) => SetPosition(Vector3.LerpUnclamped(startPos, inTarget.CachedTransform.position, t)), inDuration).Ease(inEase)).SetPhase(Entity.UpdatePhase);
+            m_PositionTween.Replace(this, Tween.ZeroToOne((t) => UpdatePosition(Vector3.LerpUnclamped(startPos, inTarget.CachedTransform.position, t)), inDuration).Ease(inEase)).SetPhase(Entity.UpdatePhase);
             if (inbWaitToComplete)
             {
                 return m_PositionTween.Wait();
