@@ -76,6 +76,8 @@ namespace Lorbetor
             }
             else if (m_CustomMaterial != null) {
                 m_PSRenderer.sharedMaterial = m_CustomMaterial;
+                m_instantiatedParticles.transform.SetParent(null);
+                m_instantiatedParticles.transform.localScale = Vector3.one;
             }
             FixedJoint[] joints = GetComponents<FixedJoint>();
             foreach (FixedJoint j in joints) {
