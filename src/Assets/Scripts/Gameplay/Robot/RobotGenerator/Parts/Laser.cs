@@ -78,6 +78,7 @@ namespace Lorbetor
 
         private void OnColorChanged(Color inColor)
         {
+            m_DefaultColor = inColor;
             SetLaserColor(inColor);
         }
 
