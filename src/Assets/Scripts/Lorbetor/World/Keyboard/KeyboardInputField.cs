@@ -221,6 +221,8 @@ namespace Lorbetor
 
         private void Type(char inChar)
         {
+            if (!m_MultiLine && inChar == '\n')
+                return;
             int first = Mathf.Min(m_Anchor, m_Focus);
             if (onValidateInput != null)
             {
