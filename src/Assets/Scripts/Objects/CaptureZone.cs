@@ -65,13 +65,15 @@ namespace Lorbetor {
 		private void OnTriggerExit(Collider inCollider) {
 			Rigidbody attachedRigidbody = inCollider.attachedRigidbody;
 			int index = IndexOf(attachedRigidbody);
-			if (index != -1 && onLost != null) {
+			if (index != -1) {
 				var target = m_Targets[index];
 
 				target.captured = false;
 				m_Targets[index] = target;
 
-				onLost(this, attachedRigidbody);
+				if (onLost != null) {
+					onLost(this, attachedRigidbody);
+				}
 			}
 		}
 
