@@ -530,7 +530,7 @@ namespace Lorbetor {
         bool IRuntimeDataEquatable<IPartData>.DataEquals(IPartData inData) {
             if (runtimeId == inData.runtimeId && hashId == inData.hashId && cachedTransform.localPosition == inData.position && cachedTransform.localRotation == inData.rotation &&
                 (resizer == null || resizer.size == inData.resizerSize) && (paintThemeId == null || paintThemeId == inData.ThemeId) &&
-                (materialOverrideData == null || (materialOverrideData.DataEquals(inData.MaterialOverrideData) && m_MassVariantTag == inData.massVariantTag)))
+                (materialOverrideData == null || materialOverrideData.DataEquals(inData.MaterialOverrideData)) && m_MassVariantTag == inData.massVariantTag)
                 return true;
 
             return false;
@@ -652,8 +652,10 @@ namespace Lorbetor {
             for (int i = startIndex; i != stopIndex; i += step) {
                 SnapZoneBase alternate = m_SnapZones[i % m_SnapZones.Length];
 
-                if (alternate is T && inPlaceSnap.placeIndex != -1)
+                if (alternate is T && alternate.placeIndex != -1) {
                     inPlaceSnap = (T) alternate;
+                    break;
+                }
             }
         }
 
