@@ -217,7 +217,13 @@ namespace Lorbetor
                     for (int i = 0; i < results.objectives.Length; ++i)
                     {
                         if (results.objectives[i])
-                            m_Data.UpdateSandboxChallengeState(sandbox.challengeMetadata.id, new ObjectiveProgressData(results.objectives[i]));
+                        {
+                            ObjectiveProgressData progress = new ObjectiveProgressData(results.objectives[i]);
+                            IEnumerable<ObjectiveProgressData> saved;
+                            m_Data.GetSandboxObjectiveData(sandbox.challengeMetadata.id, out saved);
+                            if (Improves(saved, progress, out progress))
+                                m_Data.UpdateSandboxChallengeState(sandbox.challengeMetadata.id, progress);
+                        }
                     }
                 });
             Save();
