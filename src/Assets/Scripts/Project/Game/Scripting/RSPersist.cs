@@ -192,9 +192,16 @@ namespace Lorbetor.Scripting {
         {
             if (m_Storage == PersistStorage.Disk)
             {
-                Persist();
-                outData = m_LastEntityData;
-                return true;
+                if (m_Mode == PersistMode.Continuous)
+                {
+                    Persist();
+                }
+
+                if (m_UseLastData)
+                {
+                    outData = m_LastEntityData;
+                    return true;
+                }
             }
 
             outData = null;
