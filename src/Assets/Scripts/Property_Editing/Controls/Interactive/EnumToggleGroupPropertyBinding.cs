@@ -13,26 +13,30 @@ namespace Lorbetor {
     private bool m_Bound;
     private EventToggleGroup m_Group;
     private Property<T> m_Property;
+    private Relay m_Relay;
 
     public void Bind(EventToggleGroup inGroup, Property<T> inProperty) {
       m_Group = inGroup;
       m_Property = inProperty;
 
       m_Group.currentToggleIndex = Convert.ToInt32(inProperty.Value);
-      m_Group.onToggleChanged.AddListener(OnToggleChanged);
-      m_Property.OnValueChanged += OnValueChanaged;
+      m_Relay = new Relay();
+      m_Relay.Binding = this;
+      m_Group.onToggleChanged.AddListener(m_Relay.OnToggleChanged);
+      m_Property.OnValueChanged += m_Relay.OnValueChanaged;
 
       m_Bound = true;
     }
 
     public void Unbind() {
       if(m_Group) {
-        m_Group.onToggleChanged.RemoveListener(OnToggleChanged);
-        m_Property.OnValueChanged -= OnValueChanaged;
+        m_Group.onToggleChanged.RemoveListener(m_Relay.OnToggleChanged);
+        m_Property.OnValueChanged -= m_Relay.OnValueChanaged;
       }
       
       m_Group = null;
       m_Property = null;
+      m_Relay = null;
 
       m_Bound = false;
     }
@@ -45,6 +49,18 @@ namespace Lorbetor {
 
     private void OnValueChanaged(T inValue) {
       m_Group.currentToggleIndex = Convert.ToInt32(inValue);
+    }
+
+    private sealed class Relay {
+      public EnumToggleGroupPropertyBinding<T> Binding;
+
+      public void OnToggleChanged(Toggle inToggle) {
+        Binding.OnToggleChanged(inToggle);
+      }
+
+      public void OnValueChanaged(T inValue) {
+        Binding.OnValueChanaged(inValue);
+      }
     }
   }
 }
