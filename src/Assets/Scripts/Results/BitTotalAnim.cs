@@ -41,6 +41,7 @@ namespace Lorbetor
         {
             m_Routine.Stop();
             m_BitTotal = -1;
+            m_IsOn = false;
             m_Animator.SetTrigger("SetOff");
             m_Messenger.Deregister(ResultsUI.Message.OnCollectBit, OnCollect)
                 .Deregister(ResultsUI.Message.OnReplay, Close)
