@@ -17,7 +17,7 @@ namespace Lorbetor {
         private void Awake() {
             m_Transform = transform;
             if (m_RunWhilePaused) {
-                m_RealTimeRoutine.Replace(RealTimeUpdate());
+                m_RealTimeRoutine.Replace(this, RealTimeUpdate());
             }
         }
 
