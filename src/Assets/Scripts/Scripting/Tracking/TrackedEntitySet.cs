@@ -144,9 +144,11 @@ namespace Lorbetor.Scripting.Tracking
             if (existing != null)
             {
                 var entity = existing.Entity();
+                bool bPassed = existing.Passes();
                 m_ActiveColliders.RemoveAt(index);
                 m_ColliderTrackerPool.Free(existing);
-                RemoveEntity(entity);
+                if (bPassed)
+                    RemoveEntity(entity);
                 return true;
             }
             return false;
@@ -299,7 +301,8 @@ namespace Lorbetor.Scripting.Tracking
             bool bWasPass = inTracker.Passes();
             if (!inTracker.Update(m_ContinuousFilterDelegate, inDeltaTime))
             {
-                RemoveEntity(inTracker.Entity());
+                if (bWasPass)
+                    RemoveEntity(inTracker.Entity());
                 return false;
             }
 
@@ -325,7 +328,8 @@ namespace Lorbetor.Scripting.Tracking
             bool bWasPass = inTracker.Passes();
             if (!inTracker.UpdateMinimal())
             {
-                RemoveEntity(inTracker.Entity());
+                if (bWasPass)
+                    RemoveEntity(inTracker.Entity());
                 return false;
             }
 
