@@ -108,10 +108,19 @@ namespace Lorbetor
             CouldContainLocalizedKeys = inData.CouldContainLocalizedKeys;
         }
 
+        private static System.Threading.SynchronizationContext s_MainThreadContext;
+
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+        private static void CaptureMainThreadContext()
+        {
+            s_MainThreadContext = System.Threading.SynchronizationContext.Current;
+        }
+
         ~RobotMetadata()
         {
-            if (preview != null)
-                UnityEngine.Object.Destroy(preview);
+            Texture2D tex = preview;
+            if (!ReferenceEquals(tex, null) && s_MainThreadContext != null)
+                s_MainThreadContext.Post(_ => { if (tex != null) UnityEngine.Object.Destroy(tex); }, null);
         }
 
         public ushort Version
