@@ -348,7 +348,7 @@ namespace Lorbetor
 		private void HidePreview(SnapCase inCase)
 		{
 			// Do not hide if wrong case.
-			if (inCase.a.previewExists && inCase.a.GetPreview().snapTarget == inCase.b.rigidbody)
+			if (inCase.b && inCase.a.previewExists && inCase.a.GetPreview().snapTarget == inCase.b.rigidbody)
 			{
 				inCase.a.GetPreview().gameObject.SetActive(false);
 			}
@@ -377,7 +377,7 @@ namespace Lorbetor
 			}
 
 			SnapCase snapCase = m_Cases[inCaseIdx];
-			if (snapCase.a.previewExists && snapCase.a.GetPreview().snapTarget == snapCase.b.rigidbody)
+			if (snapCase.b && snapCase.a.previewExists && snapCase.a.GetPreview().snapTarget == snapCase.b.rigidbody)
 			{
 				snapCase.a.GetPreview().snapTarget = null;
 			}
@@ -394,7 +394,7 @@ namespace Lorbetor
 			{
 				if (m_Cases[i].a == inRobot || m_Cases[i].b == inRobot)
 				{
-					if ((m_Cases[i].a.previewExists && m_Cases[i].a.GetPreview().snapTarget == m_Cases[i].b.rigidbody) || forceInvalidatePreview)
+					if ((m_Cases[i].b && m_Cases[i].a.previewExists && m_Cases[i].a.GetPreview().snapTarget == m_Cases[i].b.rigidbody) || forceInvalidatePreview)
 					{
 						m_Cases[i].a.InvalidatePreview();
 					}
@@ -477,7 +477,7 @@ namespace Lorbetor
 					Quaternion rot = snapCase.a.transform.rotation * Quaternion.Inverse(preview.transform.rotation);
 
 					inRobot.transform.rotation = rot * inRobot.transform.rotation;
-					inRobot.transform.position = (inRobot.transform.position - preview.transform.position) + snapCase.a.transform.position;
+					inRobot.transform.position = rot * (inRobot.transform.position - preview.transform.position) + snapCase.a.transform.position;
 
 					snapCase.a.Merge(inRobot, tmp);
 				}
