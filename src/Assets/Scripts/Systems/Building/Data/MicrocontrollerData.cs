@@ -472,7 +472,7 @@ namespace Lorbetor
 
 		#region ISerializedData
 
-		public ushort Version { get { return 3; } }
+		public ushort Version { get { return 6; } }
 		
 		public void Serialize(Serializer ioSerializer)
 		{
