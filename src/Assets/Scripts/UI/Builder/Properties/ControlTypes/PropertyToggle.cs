@@ -89,7 +89,7 @@ namespace Lorbetor
                 m_MixedDash.SetActive(false);
             }
 
-            m_OffImage.gameObject.SetActive(!inValue && m_OffImage.sprite != null);
+            m_OffImage.gameObject.SetActive(!m_Toggle.isOn && m_OffImage.sprite != null);
         }
     }
 }
