@@ -17,6 +17,11 @@ namespace Lorbetor
             OnToggle(prop.Value);
         }
 
+        private void OnDestroy()
+        {
+            GameSettings.properties.greenScreen.OnValueChanged -= OnToggle;
+        }
+
         private void OnToggle(bool isOn)
         {
             root.SetActive(isOn);
