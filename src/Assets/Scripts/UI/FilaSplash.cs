@@ -36,7 +36,8 @@ namespace Lorbetor
 
         void Update() {
             if (m_CanSkip && Input.GetKeyDown(KeyCode.Escape)) {
-              Routine.Start(this, LoadNextScene());
+              m_CanSkip = false;
+              m_SplashRoutine.Replace(this, LoadNextScene());
             }
         }
 
@@ -63,6 +64,7 @@ namespace Lorbetor
             yield return 0.8f;
             filabee.AddTorque(new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5)),
                               ForceMode.Impulse); //Add Spin 
+            m_CanSkip = false;
             yield return LoadNextScene();
         }
 
