@@ -156,6 +156,9 @@ namespace Lorbetor {
 
     private void OnPlatformModeChanged(PlatformMode inMode) {
       if (isActiveAndEnabled) {
+        if (inMode == PlatformMode.Desktop) {
+          m_DesktopCamera = PlayerManager.desktopPlayer.cameraController.camera;
+        }
         UpdateSpaceProperty();
         UpdateScale();
         if (inMode == PlatformMode.Desktop) {
