@@ -125,7 +125,7 @@ namespace Lorbetor {
                 var previousInstructions = m_ActiveTipInstructions;
                 m_ActiveTipInstructions = isLive ? m_Tips.liveModeInstructions : m_Tips.editModeInstructions;
 
-                if (previousInstructions != m_ActiveTipInstructions) {
+                if (inShow || previousInstructions != m_ActiveTipInstructions) {
                     SetTipIndex(isLive ? m_LiveModeCachedIndex : m_EditModeCachedIndex);
                 }
 
