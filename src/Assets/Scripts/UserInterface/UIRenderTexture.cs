@@ -25,6 +25,15 @@ namespace Lorbetor
             UpdateContract.DeregisterLateUpdate(this);
         }
 
+        private void OnDestroy()
+        {
+            if (m_RenderTexture != null)
+            {
+                m_RenderTexture.Release();
+                Destroy(m_RenderTexture);
+            }
+        }
+
         public void OnLateUpdate() 
         {
             var rect = m_RawImage.rectTransform.rect;
@@ -39,6 +48,12 @@ namespace Lorbetor
                     {
                         msaaSamples = m_RenderPipelineAsset.msaaSampleCount
                     };
+
+                    if (m_RenderTexture != null)
+                    {
+                        m_RenderTexture.Release();
+                        Destroy(m_RenderTexture);
+                    }
 
                     m_RenderTexture = new RenderTexture(renderTextureDesc);
                     m_LayerCamera.targetTexture = m_RenderTexture;
