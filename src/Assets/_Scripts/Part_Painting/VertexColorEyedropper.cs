@@ -171,6 +171,10 @@ namespace Lorbetor
                     {
                         m_DebugText.text = "no_mouse_color"; //DEV use only
                     }
+                    else
+                    {
+                        OnColorConfirmed(result);
+                    }
                 }
                 else
                 {
