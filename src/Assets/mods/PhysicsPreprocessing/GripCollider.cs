@@ -86,7 +86,7 @@ namespace Lorbetor
 				Vector3 connectedAxis = inCollider.attachedRigidbody ? inCollider.attachedRigidbody.transform.InverseTransformDirection(dir) : dir;
 
 				frictionJoint.axis = localAxis;
-				frictionJoint.secondaryAxis = new Vector3(localAxis.y, -localAxis.x, localAxis.z);
+				frictionJoint.secondaryAxis = Vector3.Cross(localAxis, Mathf.Abs(localAxis.y) < 0.99f ? Vector3.up : Vector3.right);
 
 				// Create normal joint
 				ConfigurableJoint normalJoint = CreateNormalJoint(frictionJoint, dir, worldAnchor);
@@ -127,7 +127,7 @@ namespace Lorbetor
 			ConfigurableJoint normalJoint = m_Rigibody.gameObject.AddComponent<ConfigurableJoint>();
 			normalJoint.enableCollision = m_EnableCollision;
 			normalJoint.enablePreprocessing = false;
-			normalJoint.axis = inFrictionJoint.secondaryAxis;
+			normalJoint.axis = inFrictionJoint.axis;
 			normalJoint.secondaryAxis = inFrictionJoint.secondaryAxis;
 			normalJoint.xMotion = ConfigurableJointMotion.Limited;
 
@@ -203,7 +203,7 @@ namespace Lorbetor
 			}
 
 			// Adjust maximum force to only be the force currently required
-			force = Vector3.Project(force, m_Rigibody ? m_Rigibody.transform.TransformDirection(inJoint.frictionJoint.axis) : inJoint.frictionJoint.axis);
+			force = Vector3.Project(force, inJoint.frictionJoint.axis);
 
 			float frictionForce = force.magnitude * m_NormalConstant;
 			JointDrive drive = new JointDrive() { positionDamper = m_Damper * frictionForce, maximumForce = float.PositiveInfinity };
