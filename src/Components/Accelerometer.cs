@@ -48,7 +48,7 @@ namespace Lorbetor
         {
         	var rbody = part.currentRigidbody;
 
-			Vector3 rigidLinearVelocity = rbody.velocity + Vector3.Cross(transform.position - rbody.position, rbody.angularVelocity);
+			Vector3 rigidLinearVelocity = rbody.velocity + Vector3.Cross(rbody.angularVelocity, transform.position - rbody.position);
 			Vector3 deltaVelocity = rigidLinearVelocity - m_Velocity;
 			m_Velocity = rigidLinearVelocity;	// Set velocity now for next FixedUpdate.
         	
