@@ -122,6 +122,10 @@ namespace Lorbetor.Tests
 			door.transform.localEulerAngles = new Vector3(0, 70, 0);
 			StandIn.Step(3);
 			Assert.False(door.isKinematic);
+			// swung just past closed, it closes too
+			door.transform.localEulerAngles = new Vector3(0, -1, 0);
+			StandIn.Step(3);
+			Assert.True(door.isKinematic);
 
 			door.transform.localEulerAngles = Vector3.zero;
 			StandIn.Step(3);
