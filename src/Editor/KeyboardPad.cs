@@ -185,7 +185,7 @@ namespace Lorbetor
                 for (int i = 0; i < m_Hands.Count; ++i)
                 {
                     var hand = m_Hands[i].hand;
-                    bool isTrackpadHand = !hand.input.HasJoystick() && hand.input.GetTouch() && (hand == m_TrackpadHand || m_TrackpadCursor == null);
+                    bool isTrackpadHand = !hand.input.HasJoystick() && hand.input.GetTouch() && (hand == m_TrackpadHand || m_TrackpadHand == null);
                     var cursor = isTrackpadHand ? m_TrackpadCursor : hand.hoverSphereTransform;
 
                     // update trackpad cursor or current hand
