@@ -18,7 +18,7 @@ namespace Lorbetor
         private Color m_DefaultTextColor;
         private Color m_DefaultIconColor;
 
-        private bool m_Valid;
+        private bool m_Valid = true;
 
         public Button button
         {
