@@ -58,6 +58,13 @@ namespace Lorbetor
         {
             if(m_LayoutOnEnable && m_ItemView != null)
             {
+                for (int i = 0; i < m_Items.Count; ++i)
+                {
+                    if (m_Items[i].rectTransform != null)
+                    {
+                        m_Items[i].rectTransform.gameObject.SetActive(true);
+                    }
+                }
                 Layout(m_ItemView.items, false);
             }
         }
