@@ -54,7 +54,7 @@ namespace Lorbetor
         {
             float scanDistance = 0.0f;
 
-            if (Physics.Raycast(m_SensorEye.position, m_SensorEye.forward, out var hit, float.MaxValue, ~LayerMask.NameToLayer("Ignore Raycast"), QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(m_SensorEye.position, m_SensorEye.forward, out var hit, float.MaxValue, ~(1 << LayerMask.NameToLayer("Ignore Raycast")), QueryTriggerInteraction.Ignore))
                 scanDistance = hit.distance;
             
             m_Filter.Insert(scanDistance);
