@@ -70,7 +70,7 @@ namespace Lorbetor
 
                     Transform reference = m_JointReference.GetPartA().transform;
 
-                    Vector3 worldF = joint.currentForce * (joint.swapBodies ? -1 : 1);
+                    Vector3 worldF = joint.currentForce * (joint.swapBodies ? 1 : -1);
                     Vector3 force = reference.InverseTransformDirection(worldF);
 
                     m_ForceFilter.Insert(force);
