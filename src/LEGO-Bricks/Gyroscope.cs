@@ -60,10 +60,11 @@ namespace Lorbetor
             var rotation = (body.transform.rotation * Quaternion.Inverse(m_StartingRotation)).eulerAngles;
 
             velocityFilter.Insert(velocity);
-            rotationFilter.Insert(rotation);
+            rotationFilter.Insert(new Vector3(Mathf.DeltaAngle(0, rotation.x), Mathf.DeltaAngle(0, rotation.y), Mathf.DeltaAngle(0, rotation.z)));
 
             var filteredVelocity = velocityFilter.GetValue();
             var filteredRotation = rotationFilter.GetValue();
+            filteredRotation = new Vector3(Mathf.Repeat(filteredRotation.x, 360), Mathf.Repeat(filteredRotation.y, 360), Mathf.Repeat(filteredRotation.z, 360));
 
             if (scriptHook.isReferenced)
             {
