@@ -224,6 +224,7 @@ namespace Lorbetor.Humans
 		{
 			if (m_IndefinitePriority >= inPriority)
 			{
+				m_IndefinitePriority = inPriority;
 				m_IndefiniteHandle?.Revoke(m_State);
 				m_State.AddTemporaryState(inTarget, out m_IndefiniteHandle, inPriority);
 			}
