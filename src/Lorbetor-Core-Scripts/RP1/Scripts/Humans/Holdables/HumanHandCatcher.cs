@@ -26,6 +26,7 @@ namespace Lorbetor.Humans
 
 		private void Awake()
 		{
+			m_Rigidbody = GetComponentInParent<Rigidbody>();
 			Messenger.Require(this).Register(Playspace.Message.LiveModeChanged, OnLiveModeChanged);
 		}
 
