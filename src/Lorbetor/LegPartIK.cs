@@ -89,7 +89,7 @@ namespace Lorbetor
                 }
                 else
                 {
-                    if (m_footPart.GetComponent<SpringJoint>())
+                    if (m_footPart && m_footPart.GetComponent<SpringJoint>())
                     {
                         GameObject.Destroy(m_footPart.GetComponent<SpringJoint>());
                     }
