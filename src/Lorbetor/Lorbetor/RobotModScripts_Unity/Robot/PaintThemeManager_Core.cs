@@ -104,6 +104,8 @@ namespace Lorbetor
             if (dataFuture.IsFailed())
             {
                 UnityEngine.Debug.Log("Paint Theme future load failed: " + inFile);
+                OnFail?.Invoke();
+                yield break;
             }
             OnLoad?.Invoke(dataFuture);
         }
@@ -117,6 +119,8 @@ namespace Lorbetor
             if (dataFuture.IsFailed())
             {
                 Debug.Log("Paint Theme future load failed: " + inFile);
+                OnComplete?.Invoke();
+                yield break;
             }
             PaintTheme paintThemeToValidate = dataFuture;
 
