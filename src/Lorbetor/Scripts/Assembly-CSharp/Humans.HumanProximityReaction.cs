@@ -29,6 +29,13 @@ namespace Lorbetor.Humans
         private Action                                              m_FaceHandle;
         private HumanAdultController                                m_Human;
         private                                                     Routine                                                 m_Routine;
+        private                                                     Handles                                                 m_Handles;
+
+        private sealed class Handles
+        {
+            public StateArbiter<HumanGazeController.GazeTarget>.Handle gaze;
+            public Action                                              face;
+        }
 
         private IEnumerator React(Data data, Transform target, FaceData faceData, StateArbiter.Priority inPriority)
         {
@@ -36,15 +43,15 @@ namespace Lorbetor.Humans
 
             yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) < data.reactDistance);
             
-            m_Human.Controllers.gazeController.AddTemporaryState(target, data.loseInterestDistance, out m_GazeHandle,
+            m_Human.Controllers.gazeController.AddTemporaryState(target, data.loseInterestDistance, out m_Handles.gaze,
                 inPriority);
 
             var human = m_Human;
-            m_FaceHandle = () => { };
+            m_Handles.face = () => { };
 
             if (!data.dontMakeFacialExpression)
             {
-                m_FaceHandle = faceData.duration.Match<Option<Action>>(a =>
+                m_Handles.face = faceData.duration.Match<Option<Action>>(a =>
                 {
                     human.Controllers.faceController.AddStaticAnimation(data.faceKey, a, inPriority);
 
@@ -54,37 +61,37 @@ namespace Lorbetor.Humans
                     human.Controllers.faceController.AddStaticAnimation(data.faceKey, out var action, inPriority);
 
                     return action;
-                }).@return(m_FaceHandle);
+                }).@return(m_Handles.face);
             }
 
             yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) > data.loseInterestDistance);
             
-            m_Human.Controllers.gazeController.RemoveState(m_GazeHandle);
-            m_GazeHandle = null;
+            m_Human.Controllers.gazeController.RemoveState(m_Handles.gaze);
+            m_Handles.gaze = null;
 
-            m_FaceHandle();
-            m_FaceHandle = null;
+            m_Handles.face();
+            m_Handles.face = null;
 
             while (true)
             {
                 yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) < data.reactDistance);
                 
-                m_Human.Controllers.gazeController.AddTemporaryState(target, data.loseInterestDistance, out m_GazeHandle,inPriority);
+                m_Human.Controllers.gazeController.AddTemporaryState(target, data.loseInterestDistance, out m_Handles.gaze,inPriority);
 
                 if (!faceData.useOnlyOnce)
                 {
-                    m_Human.Controllers.faceController.AddStaticAnimation(data.faceKey, out m_FaceHandle, inPriority);
+                    m_Human.Controllers.faceController.AddStaticAnimation(data.faceKey, out m_Handles.face, inPriority);
                 }
 
                 yield return Routine.WaitCondition(() => Vector3.Distance(head.position, target.position) > data.loseInterestDistance);
                 
-                m_Human.Controllers.gazeController.RemoveState(m_GazeHandle);
-                m_GazeHandle = null;
+                m_Human.Controllers.gazeController.RemoveState(m_Handles.gaze);
+                m_Handles.gaze = null;
 
                 if (!faceData.useOnlyOnce)
                 {
-                    m_FaceHandle();
-                    m_FaceHandle = null;
+                    m_Handles.face();
+                    m_Handles.face = null;
                 }
             }
         }
@@ -93,6 +100,7 @@ namespace Lorbetor.Humans
             var instance = default(HumanProximityReaction);
             
             instance.m_Human = inHuman;
+            instance.m_Handles = new Handles();
             
             instance.m_Routine.Replace(inHuman, instance.React(inData, inTarget, faceData, inPriority));
             
@@ -103,11 +111,11 @@ namespace Lorbetor.Humans
         {
             m_Routine.Stop();
 
-            m_FaceHandle?.Invoke();
+            m_Handles?.face?.Invoke();
 
-            if (m_GazeHandle != null)
+            if (m_Handles?.gaze != null)
             {
-                m_Human.Controllers.gazeController.RemoveState(m_GazeHandle);
+                m_Human.Controllers.gazeController.RemoveState(m_Handles.gaze);
             }
         }
     }
