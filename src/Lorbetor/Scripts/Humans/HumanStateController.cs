@@ -54,6 +54,7 @@ namespace Lorbetor.Humans {
 			if (inPriority <= m_IndefinitePriority) {
 				m_IndefiniteHandle?.Revoke(m_State);
 				m_State.AddTemporaryState(inKey, out m_IndefiniteHandle, inPriority);
+				m_IndefinitePriority = inPriority;
 			}
 		}
 
