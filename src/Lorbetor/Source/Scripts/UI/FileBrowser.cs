@@ -490,6 +490,7 @@ namespace Lorbetor {
 
         public List<FileInfo> GetFiles()
         {
+            m_AllFiles.Clear();
             source.GetFiles(m_AllFiles);
 
             return m_AllFiles;
