@@ -21,7 +21,7 @@ namespace Lorbetor
 
         override protected TransformGizmo.Mode gizmoMode
         {
-            get { return TransformGizmo.Mode.Translate; }
+            get { return TransformGizmo.Mode.Rotate; }
         }
 
         override protected Robot OnDragStart(Hand inHand, Interactable inHandle)
