@@ -261,13 +261,13 @@ namespace Lorbetor
             if (!targetStruct.isAligned && isAlignedCache)
             {
                 m_SnapPreview.OnColliderEnter(m_SnapZone.boxCollider, targetStruct.zone.boxCollider);
-                return true;
+                return false;
             }
             if (targetStruct.isAligned && !isAlignedCache)
             {
                 m_SnapPreview.OnColliderExit(m_SnapZone.boxCollider, targetStruct.zone.boxCollider);
             }
-            return true;
+            return targetStruct.isAligned;
         }
 
         private struct SnapTarget
