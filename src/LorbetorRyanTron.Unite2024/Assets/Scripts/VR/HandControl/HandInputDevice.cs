@@ -139,10 +139,10 @@ namespace Lorbetor
         {
             switch ((HandInputCode) inCode)
             {
-                case HandInputCode.Up: return GetTouch() && GetRampedPadAxis().y >= 0;
-                case HandInputCode.Down: return GetTouch() && GetRampedPadAxis().y <= 0;
-                case HandInputCode.Left: return GetTouch() && GetRampedPadAxis().x <= 0;
-                case HandInputCode.Right: return GetTouch() && GetRampedPadAxis().x >= 0;
+                case HandInputCode.Up: return GetTouch() && GetRampedPadAxis().y > 0;
+                case HandInputCode.Down: return GetTouch() && GetRampedPadAxis().y < 0;
+                case HandInputCode.Left: return GetTouch() && GetRampedPadAxis().x < 0;
+                case HandInputCode.Right: return GetTouch() && GetRampedPadAxis().x > 0;
                 case HandInputCode.Trigger: return GetTrigger();
                 case HandInputCode.Button1: return GetButton1();
                 case HandInputCode.Button2: return GetButton2();
