@@ -27,7 +27,7 @@ namespace Lorbetor
                 return 0;
             }
 
-            return axisValue * ((Mathf.Min(axisValueMag / k_OneMinuOuterDZ, 1) - InnerDeadZone) / k_OneMinusInnerDZ);
+            return Mathf.Sign(axisValue) * ((Mathf.Min(axisValueMag / k_OneMinuOuterDZ, 1) - InnerDeadZone) / k_OneMinusInnerDZ);
         }
     }
 }
