@@ -102,7 +102,7 @@ namespace Lorbetor.Scripting
           fillPercent -= spillRate;
           if (liquidMaterial)
           {
-            liquidMaterial.sharedMaterial.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, 0f, 1f));
+            liquidMaterial.material.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, 0f, 1f));
           }
           if (m_rsFillCounter)
           {
@@ -127,7 +127,7 @@ namespace Lorbetor.Scripting
 
           if (liquidMaterial)
           {
-            liquidMaterial.sharedMaterial.SetFloat("_FillAmount", minFill);
+            liquidMaterial.material.SetFloat("_FillAmount", minFill);
           }
 
           if (m_rsFillCounter)
@@ -159,7 +159,7 @@ namespace Lorbetor.Scripting
             fillPercent -= spillRate;
             if (liquidMaterial)
             {
-              liquidMaterial.sharedMaterial.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, .2f, 1f));
+              liquidMaterial.material.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, .2f, 1f));
             }
             if (m_rsFillCounter)
             {
@@ -178,7 +178,7 @@ namespace Lorbetor.Scripting
 
             if (liquidMaterial)
             {
-              liquidMaterial.sharedMaterial.SetFloat("_FillAmount", minFill);
+              liquidMaterial.material.SetFloat("_FillAmount", minFill);
             }
           }
         }
@@ -249,7 +249,7 @@ namespace Lorbetor.Scripting
           fillPercent += inFillRate;
           if (liquidMaterial)
           {
-            liquidMaterial.sharedMaterial.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, 0f, 1f));
+            liquidMaterial.material.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, 0f, 1f));
           }
           if (m_rsFillCounter)
           {
@@ -290,7 +290,7 @@ namespace Lorbetor.Scripting
       fillPercent = m_fillPercentDefault;
       if (liquidMaterial)
       {
-        liquidMaterial.sharedMaterial.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, 0f, 1f));
+        liquidMaterial.material.SetFloat("_FillAmount", Map(fillPercent, minFill, maxFill, 0f, 1f));
       }
       particlesSpilling.Stop();
       particlesSplashing.Stop();
