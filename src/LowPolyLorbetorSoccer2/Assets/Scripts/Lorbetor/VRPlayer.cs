@@ -322,8 +322,9 @@ namespace Lorbetor {
         private void OnSceneWillLoad() {
             activeContext = null;
             if (m_ActiveRig != null) {
-                for (int i = 0; i > m_ActiveRig.hands.Length; i++) {
-                    m_ActiveRig.hands[i].gameObject.SetActive(false);
+                for (int i = 0; i < m_ActiveRig.hands.Length; i++) {
+                    if (m_ActiveRig.hands[i] != null)
+                        m_ActiveRig.hands[i].gameObject.SetActive(false);
                 }
             }
         }
