@@ -137,7 +137,7 @@ namespace Lorbetor
 
             // Now wait until all the anims are done before displaying any popups.
 
-            IEnumerator loadBoth =  m_LoadingAnimations.Aggregate((l, r) => {
+            IEnumerator loadBoth =  m_LoadingAnimations.Aggregate(NoAnimations(), (l, r) => {
                 return Routine.Combine( l, r);
             });
 
@@ -189,7 +189,7 @@ namespace Lorbetor
             m_ItemView.Reload();
             m_TitleText.text = inCampaign.title;
 
-            IEnumerator loadBoth =  m_LoadingAnimations.Aggregate((l, r) => {
+            IEnumerator loadBoth =  m_LoadingAnimations.Aggregate(NoAnimations(), (l, r) => {
                 return Routine.Combine(l, r);
             });
 
@@ -223,6 +223,11 @@ namespace Lorbetor
             m_TotalRowsUI += group.challenges.Count + ChallengeGroupData.rowOffsetDueToHeaders;
         }
 
+
+        private static IEnumerator NoAnimations()
+        {
+            yield break;
+        }
 
         private IEnumerator InitScroll()
         {
