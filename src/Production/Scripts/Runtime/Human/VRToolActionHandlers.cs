@@ -269,6 +269,7 @@ namespace Lorbetor
             
             m_Selection = inSelection;
             m_Selectable = inSelectable;
+            m_RobotChangedMessageRegistered = false;
             
             if (m_Selectable?.robot != null)
             {
