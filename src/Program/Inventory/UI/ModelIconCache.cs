@@ -52,6 +52,10 @@ namespace Lorbetor
             foreach (IModelIcon icon in m_Cache.Values)
             {
                 icon.model.transform.SetParent(m_Root, false);
+                if (icon.checkedOut)
+                {
+                    icon.OnReturn();
+                }
             }
         }
     }
