@@ -477,26 +477,32 @@ namespace Lorbetor {
     private bool m_Bound;
     private Toggle m_Toggle;
     private Property<bool> m_Property;
+    private UnityEngine.Events.UnityAction<bool> m_ToggleHandler;
+    private System.Action<bool> m_PropertyHandler;
 
     public void Bind(Toggle inToggle, Property<bool> inProperty) {
       m_Toggle = inToggle;
       m_Property = inProperty;
+      m_ToggleHandler = OnToggleChanged;
+      m_PropertyHandler = OnValueChanged;
 
       m_Toggle.SetIsOnWithoutNotify(m_Property.Value);
-      m_Toggle.onValueChanged.AddListener(OnToggleChanged);
+      m_Toggle.onValueChanged.AddListener(m_ToggleHandler);
 
-      m_Property.OnValueChanged += OnValueChanged;
+      m_Property.OnValueChanged += m_PropertyHandler.Invoke;
       m_Bound = true;
     }
 
     public void Unbind() {
       if (m_Toggle) {
-        m_Toggle.onValueChanged.RemoveListener(OnToggleChanged);
-        m_Property.OnValueChanged -= OnValueChanged;
+        m_Toggle.onValueChanged.RemoveListener(m_ToggleHandler);
+        m_Property.OnValueChanged -= m_PropertyHandler.Invoke;
       }
 
       m_Toggle = null;
       m_Property = null;
+      m_ToggleHandler = null;
+      m_PropertyHandler = null;
       m_Bound = false;
     }
 
