@@ -2165,7 +2165,7 @@ namespace Lorbetor
 
                         ScriptHubData newScriptHubData = new ScriptHubData();
                         newScriptHubData.portData = scriptHubData.portData;
-                        var location = ScriptLocation.UserScript(Path.Combine(inRobotName, loc.relativePath));
+                        var location = ScriptLocation.UserScript(Path.Combine(inRobotName, Path.GetFileName(loc.relativePath)));
                         newScriptHubData.scriptData = new ScriptReferenceData(new QuickOption<ScriptLocation>(location));
                         // Munge data into property.
                         inData.parts[i].properties.GetProperty(ScriptHubPropertiesData.scriptHubDataKey).ObjectValue = newScriptHubData;
