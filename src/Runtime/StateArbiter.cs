@@ -113,6 +113,7 @@ namespace Lorbetor
                 Key key;
                 if (this.key.TryGetValue(out key))
                 {
+                    resetCounter = inArbiter.m_ResetCounter;
                     inArbiter.AddState(key, inValue, key.priority);
                 }
                 else
@@ -154,7 +155,7 @@ namespace Lorbetor
                     inArbiter.m_States.Peek(out newKeyTop, out holdValue);
                     if (Key.Compare(oldKeyTop, newKeyTop) != 0)
                     {
-                        inArbiter.m_OnChange.Invoke(new QuickOption<T>(inValue));
+                        inArbiter.m_OnChange.Invoke(new QuickOption<T>(holdValue));
                     }
                 }
                 else
@@ -301,6 +302,7 @@ namespace Lorbetor
             ++m_ResetCounter;
 
             m_States.Clear();
+            m_PermanentStateKey = default(QuickOption<Key>);
             AddPermanentState(newDefault, inPriority);
         }
 
