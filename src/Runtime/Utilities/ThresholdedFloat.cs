@@ -35,7 +35,7 @@ namespace Lorbetor
                 int newIndex = Search(value);
                 if (m_CurrentIndex != newIndex)
                 {
-                    int start = Math.Min(m_CurrentIndex, newIndex);
+                    int start = Math.Min(m_CurrentIndex, newIndex) + 1;
                     int length = Math.Abs(m_CurrentIndex - newIndex);
                     IEnumerable<ThresholdT> changed = m_Thresholds.Skip(start).Take(length).Select(a => a.Value);
 
