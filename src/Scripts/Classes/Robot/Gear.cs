@@ -96,7 +96,7 @@ namespace Lorbetor
 
         public override int GetToothDelta(Vector3 inOldAnchor, Vector3 inNewAnchor)
         {
-            return Mathf.RoundToInt(Mathf.Acos(Vector3.Dot(cachedTransform.InverseTransformPoint(inOldAnchor).normalized, cachedTransform.InverseTransformPoint(inNewAnchor).normalized)) / m_ToothAngle);
+            return Mathf.RoundToInt(Mathf.Acos(Mathf.Clamp(Vector3.Dot(cachedTransform.InverseTransformPoint(inOldAnchor).normalized, cachedTransform.InverseTransformPoint(inNewAnchor).normalized), -1f, 1f)) / m_ToothAngle);
         }
 
         public override Vector3 GetThreshold(GearBase inOther, Vector3 inNormal)
