@@ -230,7 +230,7 @@ namespace Lorbetor.ColorSampling
 		public bool RayCastForEntity(Ray inRay, RenderedEntityId inTargetId, out HitData outHitData)
 		{
 			int hitCount = Physics.RaycastNonAlloc(inRay, m_RayCastHitArray, m_Config.castDistance,
-				1 << m_Config.queryLayer,
+				m_Config.queryLayer < 0 ? Physics.AllLayers : 1 << m_Config.queryLayer,
 				QueryTriggerInteraction.Ignore);
 			Array.Sort(m_RayCastHitArray, 0, hitCount, m_DistanceComparer);
 			for (int i = 0; i < hitCount; i++)
