@@ -27,7 +27,10 @@ namespace Lorbetor.GameModes
 
 			Campaign camp = sceneParameter.Match(a => a.campaign, _ => null);
 			if (camp == null)
+			{
+				m_TaskList?.Invoke(this);
 				return;
+			}
 
 			foreach (var data in (camp?.scoreData ?? default(CampaignScoreData)).GameModeMetadata)
 			{
