@@ -318,6 +318,7 @@ namespace Lorbetor
         // detach it from the hand
         public void DetachObject(GameObject objectToDetach, bool restoreOriginalParent = true)
         {
+            CleanUpAttachedObjectStack();
             int index = m_AttachedObjects.FindIndex(l => l.attachedObject == objectToDetach);
             if (index != -1)
             {
