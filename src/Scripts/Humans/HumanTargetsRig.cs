@@ -88,10 +88,10 @@ namespace Lorbetor.Humans
 			m_Ititialized = true;
 
 			handRJoint = handRTarget.GetComponent<ConfigurableJoint>();
-			handRPoleJoint = handRPole.GetComponent<ConfigurableJoint>();
+			handRPoleJoint = handRPole ? handRPole.GetComponent<ConfigurableJoint>() : null;
 			
 			handLJoint = handLTarget.GetComponent<ConfigurableJoint>();
-			handLPoleJoint = handLPole.GetComponent<ConfigurableJoint>();
+			handLPoleJoint = handLPole ? handLPole.GetComponent<ConfigurableJoint>() : null;
 			
 			footLJoint = footLTarget.GetComponent<ConfigurableJoint>();
 			footRJoint = footRTarget.GetComponent<ConfigurableJoint>();
