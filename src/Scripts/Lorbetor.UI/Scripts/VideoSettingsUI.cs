@@ -234,6 +234,13 @@ namespace Lorbetor
                 {
                     currentIndex = 0;
                     options.Insert(0, GetResolutionText(currentWidth, currentHeight, Screen.currentResolution.refreshRate));
+
+                    Resolution currentRez = Screen.currentResolution;
+                    currentRez.width = currentWidth;
+                    currentRez.height = currentHeight;
+                    m_Resolutions = new Resolution[resolutions.Length + 1];
+                    m_Resolutions[0] = currentRez;
+                    Array.Copy(resolutions, 0, m_Resolutions, 1, resolutions.Length);
                 }
 
                 m_ResolutionDropdown.AddOptions(options);
