@@ -295,7 +295,7 @@ namespace Lorbetor.Scripting {
 
         [RSAction("transform:offset-rotation", Name = "Transform/Rotation/Offset World", Description = "Rotates the entity's euler rotation in world space")]
         private void OffsetWorldRotation([RSParameter("Rotation")] Vector3 inRotation) {
-            CachedTransform.rotation *= Quaternion.Euler(inRotation);
+            CachedTransform.rotation = Quaternion.Euler(inRotation) * CachedTransform.rotation;
         }
 
         [RSAction("transform:set-local-rotation", Name = "Transform/Rotation/Set Local", Description = "Sets the entity's euler rotation in local space")]
