@@ -31,6 +31,9 @@ namespace Lorbetor.Tests
 			Input.mousePosition = BuildRun.ScreenPoint(campaign);
 			StandIn.Step(60);
 			Assert.True(Vector3.Distance(rest + camera.transform.forward * 1.3f, camera.transform.position) < 0.01f);
+			// the campaign's title, then its hint, fade in once the camera has slid in
+			Text hint = Field<Text>(Object.FindObjectOfType<CampaignCam>(), "m_ClickText");
+			GameRun.StepUntil(() => hint.color.a == 1, 60);
 
 			PlayToBuildPhase(FirstDelivery);
 			InventoryRun.PlacePart(PlayerManager.activePlayer.playerUI.partsUI, "Block");

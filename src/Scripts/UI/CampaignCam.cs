@@ -73,8 +73,8 @@ namespace Lorbetor {
 		}
 
 		private System.Collections.IEnumerator FadeInText() {
-			yield return m_TitleText.ColorTo(m_TitleColor, 0.5f, ColorUpdate.PreserveAlpha);
-			yield return m_ClickText.ColorTo(m_ClickColor, 0.5f, ColorUpdate.PreserveAlpha);
+			yield return m_TitleText.ColorTo(m_TitleColor, 0.5f, ColorUpdate.FullColor);
+			yield return m_ClickText.ColorTo(m_ClickColor, 0.5f, ColorUpdate.FullColor);
 		}
 
 		// slide into the house from the right side of the camera
