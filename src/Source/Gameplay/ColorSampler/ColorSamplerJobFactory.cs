@@ -242,7 +242,7 @@ namespace Lorbetor {
                                     var color = ColorIsCloseEnough(originalColor, sampledColor) ? sampledColor : originalColor;
                                     sessionData.color = new QuickOption<Color>(color);
                                 } else {
-                                    sessionData.color = default;
+                                    sessionData.color = new QuickOption<Color>(sampledColor);
                                 }
                                 sessionData.slotName = slotName;
                             } else {
