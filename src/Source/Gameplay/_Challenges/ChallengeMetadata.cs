@@ -95,12 +95,12 @@ namespace Lorbetor
 
         void ITreeNodeData.SetDisplayNameKey(string inNameKey)
         {
-            m_LocDescription.mTerm = inNameKey;
+            m_LocTitle.mTerm = inNameKey;
         }
 
         string ITreeNodeData.GetDisplayNameKey()
         {
-            return m_LocDescription.mTerm;
+            return m_LocTitle.mTerm;
         }
 
         #endregion // ITreeNodeData
