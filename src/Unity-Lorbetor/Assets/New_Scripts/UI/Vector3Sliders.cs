@@ -193,6 +193,8 @@ namespace Lorbetor
 		{
 			SetMinMax(ySlider);
 			SetMinMax(zSlider);
+			ClampMinMaxToValue(ySlider, xSlider.value);
+			ClampMinMaxToValue(zSlider, xSlider.value);
 			ySlider.value = xSlider.value;
 			zSlider.value = xSlider.value;
 		}
