@@ -121,6 +121,11 @@ namespace Lorbetor.Util
 			}
 			else
 			{
+				m_CurrentRoutine.Match
+				(
+					routine => routine.Stop(),
+					() => { }
+				);
 				m_CurrentRoutine = (Option<Routine>)OptionUtil.None;
 				m_OnChange.Invoke(default(QuickOption<AnimationLabel>));
 			}
@@ -131,6 +136,11 @@ namespace Lorbetor.Util
 			AnimationData	animationData;
 			if (m_AnimationData.TryGetValue(inId, out animationData))
 			{
+				animationData.routine.Match
+				(
+					coroutine => default(Routine),
+					routine => routine.Stop()
+				);
 				animationData.handle.Match
 				(
 					m_Arbiter.RemoveState,
@@ -204,6 +214,14 @@ namespace Lorbetor.Util
 
 		public void Reset()
 		{
+			foreach (var data in m_AnimationData.Values)
+			{
+				data.routine.Match
+				(
+					coroutine => default(Routine),
+					routine => routine.Stop()
+				);
+			}
 			m_AnimationData.Clear();
 			m_IsPaused			= false;
 			m_IdCounter			= 0;
