@@ -122,6 +122,7 @@ namespace Lorbetor
             private HotKeyEvent m_EventType;
             private System.Action m_Handler;
             private System.Func<bool> m_CanHandle;
+            private System.Action m_GuardedHandler;
 
             public HotKeyListener(HotKeyCode code, HotKeyEvent eventType, System.Action handler, System.Func<bool> canHandle)
             {
@@ -129,6 +130,7 @@ namespace Lorbetor
                 m_EventType = eventType;
                 m_Handler = handler;
                 m_CanHandle = canHandle;
+                m_GuardedHandler = () => { if (canHandle()) handler(); };
             }
 
             public void Handle()
@@ -141,12 +143,12 @@ namespace Lorbetor
 
             public void Register(IHotKeyContext inContext = null)
             {
-                Singleton<HotKeyManager>.I.AddListener(m_Code, m_EventType, m_Handler, inContext);
+                Singleton<HotKeyManager>.I.AddListener(m_Code, m_EventType, m_GuardedHandler, inContext);
             }
 
             public void DeRegister(IHotKeyContext inContext = null)
             {
-                Singleton<HotKeyManager>.I.RemoveListener(m_Code, m_EventType, m_Handler, inContext);
+                Singleton<HotKeyManager>.I.RemoveListener(m_Code, m_EventType, m_GuardedHandler, inContext);
             }
         }
         #endregion // Types
