@@ -180,6 +180,12 @@ namespace Lorbetor.Humans
 
                         m_ParticleState.RemoveState(m_ParticleHandle);
 
+                        m_Human.m_Controllers.armsController.RemoveState(m_ArmStateHandle);
+
+                        m_Human.m_Controllers.legsController.RemoveState(m_LegStateHandle);
+
+                        m_Human.m_animator.SetBool("isUnconscious", false);
+
                         m_Human.m_Controllers.moodController.Resume();
                         m_SpeechBubbleHandle();
 
