@@ -109,6 +109,7 @@ namespace Lorbetor.Humans
                         {
                             stuckCounter++;
                         }
+                        oldLocation = pelvisRb.position;
 
                         continue;
 
