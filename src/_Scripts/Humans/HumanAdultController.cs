@@ -269,7 +269,7 @@ namespace Lorbetor.Humans
             heavyFeetState = new StateArbiter<FootWeight>(m_IOBehaviours.body.SetFeetHeavy, FootWeight.Heavy, StateArbiter.Priority.Lowest);
             m_IOBehaviours.targetsRig.Init();
 
-            Routine.Start(AntiSpazRoutine());
+            Routine.Start(this, AntiSpazRoutine());
 
             GenerateRestingMoodChangeHandler(out var moodHandler, out var removeMood);
 
