@@ -589,7 +589,11 @@ namespace robocode
 					candidates.AddRange(Directory.GetFiles(dir, "libpython3*.so*"));
 				candidates.AddRange(Directory.GetFiles(folder, "libpython3*.so*"));
 
-				candidates.Sort(StringComparer.Ordinal);
+				candidates.Sort((a, b) =>
+				{
+					int c = PythonMinor(a).CompareTo(PythonMinor(b));
+					return c != 0 ? c : StringComparer.Ordinal.Compare(a, b);
+				});
 				for (int i = candidates.Count - 1; i >= 0; i--)
 				{
 					if (!candidates[i].EndsWith(".a"))
@@ -598,6 +602,19 @@ namespace robocode
 			}
 
 			return "libpython3.so";
+		}
+
+		// The minor version in a library's name, or -1 for the generic libpython3.
+		static private int PythonMinor(string inPath)
+		{
+			string name = Path.GetFileName(inPath);
+			int i = "libpython3.".Length;
+			if (name.Length <= i || !char.IsDigit(name[i]))
+				return -1;
+			int minor = 0;
+			while (i < name.Length && char.IsDigit(name[i]))
+				minor = minor * 10 + (name[i++] - '0');
+			return minor;
 		}
 
 		#endregion // Python
