@@ -131,6 +131,12 @@ namespace Lorbetor.Scripting
 
         public string RankName()
         {
+            string locName = m_LocNameOverride != null ? m_LocNameOverride.ToString() : null;
+            if (!string.IsNullOrEmpty(locName))
+            {
+                return locName;
+            }
+
             if (!string.IsNullOrEmpty(m_NameOverride))
             {
                 return m_NameOverride;
@@ -146,6 +152,12 @@ namespace Lorbetor.Scripting
 
         public string ResultsText(RSObjectiveInfo inObjectiveInfo)
         {
+            string locText = m_LocResultsText != null ? m_LocResultsText.ToString() : null;
+            if (!string.IsNullOrEmpty(locText))
+            {
+                return locText;
+            }
+
             if (!string.IsNullOrEmpty(m_ResultsText))
             {
                 return m_ResultsText;
