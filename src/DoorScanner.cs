@@ -49,7 +49,7 @@ namespace Lorbetor
                 gameObject.layer = 0;
                 doorRb.gameObject.layer = 0;
             }
-            else if (transform.localEulerAngles.z <= 185 && doorRb.transform.localEulerAngles.y <= 0 && m_isClosed == false) {
+            else if (transform.localEulerAngles.z <= 185 && Mathf.DeltaAngle(0f, doorRb.transform.localEulerAngles.y) <= 0 && m_isClosed == false) {
                 m_isClosed = true;
 
                 AudioEngine.PostEvent(1896095264).OverridePosition(transform.position);

@@ -157,6 +157,10 @@ namespace Lorbetor.Tests
 			scanner.doorRb.transform.localEulerAngles = new Vector3(0, 70, 0);
 			StandIn.Step(3);
 			Assert.False(scanner.doorRb.isKinematic);
+			// swung just past closed, it closes
+			scanner.doorRb.transform.localEulerAngles = new Vector3(0, -1, 0);
+			StandIn.Step(3);
+			Assert.True(scanner.doorRb.isKinematic);
 			PropsRun.SetLive(false);
 			Assert.True(scanner.doorRb.isKinematic);
 			Assert.Equal(23, scanner.gameObject.layer);
