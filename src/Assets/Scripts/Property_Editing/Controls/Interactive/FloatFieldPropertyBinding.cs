@@ -13,6 +13,8 @@ namespace Lorbetor {
     private KeyboardField m_Field;
     private Property<float> m_Property;
     private Options m_Options;
+    private UnityAction<KeyboardField> m_FieldHandler;
+    private System.Action<float> m_PropertyHandler;
 
     public struct Options {
       public string format;
@@ -25,21 +27,25 @@ namespace Lorbetor {
       m_Field = inField;
       m_Property = inProperty;
       m_Options = inOptions;
+      m_FieldHandler = OnFieldChanged;
+      m_PropertyHandler = OnValueChanged;
 
       OnValueChanged(m_Property.Value);
-      m_Field.onEdited.AddListener(OnFieldChanged);
-      m_Property.OnValueChanged += OnValueChanged;
+      m_Field.onEdited.AddListener(m_FieldHandler);
+      m_Property.OnValueChanged += m_PropertyHandler.Invoke;
 
       m_Bound = true;
     }
 
     public void Unbind() {
       if(m_Field) {
-        m_Field.onEdited.RemoveListener(OnFieldChanged);
-        m_Property.OnValueChanged -= OnValueChanged;
+        m_Field.onEdited.RemoveListener(m_FieldHandler);
+        m_Property.OnValueChanged -= m_PropertyHandler.Invoke;
       }
       m_Field = null;
       m_Property = null;
+      m_FieldHandler = null;
+      m_PropertyHandler = null;
 
       m_Bound = false;
     }
