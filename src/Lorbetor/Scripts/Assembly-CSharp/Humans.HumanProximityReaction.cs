@@ -25,8 +25,6 @@ namespace Lorbetor.Humans
             public Option<float> duration;
         }
         
-        private StateArbiter<HumanGazeController.GazeTarget>.Handle m_GazeHandle;
-        private Action                                              m_FaceHandle;
         private HumanAdultController                                m_Human;
         private                                                     Routine                                                 m_Routine;
         private                                                     Handles                                                 m_Handles;
