@@ -87,6 +87,14 @@ namespace Lorbetor
         {
             if (ReferenceEquals(attachedObject, inAttachable))
                 attachedObject = null;
+            ForgetHover(inAttachable);
+        }
+
+        /// <summary>
+        /// Forgets that the object is inside the zone, telling no one; a held object stays held.
+        /// </summary>
+        internal void ForgetHover(Attachable inAttachable)
+        {
             m_HoverCounts.Remove(inAttachable);
         }
 

@@ -65,7 +65,7 @@ namespace Lorbetor
             for (int i = m_HoverZones.Count - 1; i >= 0; --i)
             {
                 if (m_HoverZones[i])
-                    m_HoverZones[i].ForgetObject(this);
+                    m_HoverZones[i].ForgetHover(this);
             }
             m_HoverZones.Clear();
         }
