@@ -191,9 +191,11 @@ namespace Lorbetor.Tests
 		public void ResettingAGroupBringsBackOnlyItsDefaults()
 		{
 			Boot();
+			// in a window of a size that the list lacks, the list starts with that size
+			Screen.SetResolution(1366, 768, FullScreenMode.FullScreenWindow, 60);
 			OptionsRun.OpenFromMainMenu();
 			// at 1600x900 the screens follow the resolution: the options' Back and the main menu's buttons are on the screen and take a click
-			OptionsRun.Choose(OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ResolutionDropdown"), 1);
+			OptionsRun.Choose(OptionsRun.Control<TMP_Dropdown>(typeof(VideoSettingsUI), "m_ResolutionDropdown"), 2);
 			OptionsRun.Answer(true);
 			Assert.Equal(900, Screen.height);
 			GameObject options = Field<GameObject[]>(UnityEngine.Object.FindObjectOfType<PauseMenuUI>(), "m_OptionsEnable")[0];
