@@ -410,6 +410,14 @@ namespace Lorbetor.Tests
 				StandIn.Step(2);
 				Assert.Equal(90, ((Vector3) spin["orientation"]).y, 3);
 				Assert.Equal(90, ((Vector3) motion["orientation_raw"]).y, 3);
+
+				// rocked either side of where it started, its smoothed orientation stays there, not half way round
+				for (int i = 0; i < 20; i++)
+				{
+					rb.transform.rotation = Quaternion.Euler(0, i % 2 == 0 ? 5 : -5, 0);
+					StandIn.Step();
+				}
+				Assert.True(Mathf.Abs(Mathf.DeltaAngle(0, ((Vector3) spin["filtered_orientation"]).y)) < 10);
 			}
 			finally
 			{
