@@ -316,8 +316,8 @@ namespace Lorbetor {
         }
 
         private void CheckApplyForce() {
-            int environmentMask = LayerMask.NameToLayer("Environment");
-            int glassMask = LayerMask.NameToLayer("Glass");
+            int environmentLayer = LayerMask.NameToLayer("Environment");
+            int glassLayer = LayerMask.NameToLayer("Glass");
             Vector3 startPos = m_SuckedZoneCollider.transform.position;
             for (int i = 0; i < m_NumRays; ++i) {
                 Vector3 offset = new Vector3(0, UnityEngine.Random.Range(-m_Range, m_Range), UnityEngine.Random.Range(-m_Range, m_Range));
@@ -335,11 +335,11 @@ namespace Lorbetor {
                     var rb = hitInfo.rigidbody;
                     if (((rb && (!part || rb != part.currentRigidbody))
                         || (!rb && (hitInfo.collider.gameObject.isStatic
-                        || hitInfo.collider.gameObject.layer == environmentMask
-                        || hitInfo.collider.gameObject.layer == glassMask))))
+                        || hitInfo.collider.gameObject.layer == environmentLayer
+                        || hitInfo.collider.gameObject.layer == glassLayer))))
                     {
                         ApplyForce(hitInfo.collider, hitInfo.point, fallOff);
-                        if (hitInfo.collider.gameObject.layer == environmentMask || hitInfo.collider.gameObject.layer == glassMask) {
+                        if (hitInfo.collider.gameObject.layer == environmentLayer || hitInfo.collider.gameObject.layer == glassLayer) {
                             break;
                         }
                         else {

@@ -68,7 +68,7 @@ namespace Lorbetor.Humans
                 var skullRb = m_Human.IOBehaviours.body.rigidbodies.headRb;
 
                 var pelvisRb = m_Human.IOBehaviours.body.rigidbodies.pelvisRb;
-                int enviromentLayer = 1 << 23;
+                int environmentMask = 1 << 23;
 
                 int direction = Random.value > 0.5f ? 1 : -1;
 
@@ -86,7 +86,7 @@ namespace Lorbetor.Humans
 
                     dir.y += skullRb.position.y - target.y;
 
-                    Physics.Raycast(skullRb.position, dir, out var hit, 15, enviromentLayer, QueryTriggerInteraction.Ignore);
+                    Physics.Raycast(skullRb.position, dir, out var hit, 15, environmentMask, QueryTriggerInteraction.Ignore);
                     if (hit.collider == null && stuckCounter < 3)
                     {
 

@@ -139,15 +139,15 @@ namespace Lorbetor.Humans
             bool kOState = m_SessionStack.states.Any(a => a.Item2 is KnockoutSession);
             if (!kOState)
             {
-                StateArbiter<ISession>.Handle bobTheBuilder = null;
+                StateArbiter<ISession>.Handle knockoutHandle = null;
                 m_SessionStack.AddTemporaryState(new KnockoutSession(this, () =>
                 {
                     m_SessionStack.ReplaceState(new ShutdownSession(this, () =>
                     {
-                        bobTheBuilder.Revoke(m_SessionStack);
-                    }), bobTheBuilder, m_Config.priorities.beingInShutdownMode);
+                        knockoutHandle.Revoke(m_SessionStack);
+                    }), knockoutHandle, m_Config.priorities.beingInShutdownMode);
 
-                }), out bobTheBuilder, m_Config.priorities.beingKnockedout);
+                }), out knockoutHandle, m_Config.priorities.beingKnockedout);
             }
         }
 

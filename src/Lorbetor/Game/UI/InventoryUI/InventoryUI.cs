@@ -369,11 +369,11 @@ namespace Lorbetor {
         private void OnCategoryToggle(CategoryItem inToggle) {
             m_ParentNode = inToggle.databaseNode;
             SetCategory(inToggle);
-            var asdf = inToggle.GetChildren<DatabaseT, AssetNodeT, AssetT>(this.database, InventoryManager.GetAssetPlatform(m_PlatformMode));
+            var subcategories = inToggle.GetChildren<DatabaseT, AssetNodeT, AssetT>(this.database, InventoryManager.GetAssetPlatform(m_PlatformMode));
             if (m_SubcategoryListUI) {
-                if (asdf != null && asdf.Count > 1) {
+                if (subcategories != null && subcategories.Count > 1) {
                     m_SubcategoryListUI.gameObject.SetActive(true);
-                    m_SubcategoryListUI.Populate(asdf, m_PlatformMode, database.inventoryId);
+                    m_SubcategoryListUI.Populate(subcategories, m_PlatformMode, database.inventoryId);
                     m_SubcategoryListUI.items[0].selectable.isOn = true;
                 } else {
                     m_SubcategoryListUI.gameObject.SetActive(false);

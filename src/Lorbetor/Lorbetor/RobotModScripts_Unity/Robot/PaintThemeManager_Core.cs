@@ -594,21 +594,21 @@ namespace Lorbetor
 
         private static bool ClearAllPartOverrides_Internal(Part inPart)
         {
-            bool allOverridesEmpty = false; // check if any props were non-standard (aka must be non-default and therefore dirty)
+            bool hadOverrides = false; // check if any props were non-standard (aka must be non-default and therefore dirty)
             if (IsPartPaintable(inPart))
             {
-                allOverridesEmpty = inPart.material.ColorOverrides.Length != 0;
+                hadOverrides = inPart.material.ColorOverrides.Length != 0;
                 inPart.material.ClearAllColorOverrides();
                 inPart.material.patternOverrideId = String.Empty;
                 inPart.material.SyncChanges();
                 inPart.materialOverrideData.CopyValuesFrom(inPart.material);
             }
-            if (allOverridesEmpty && inPart.partType == PartType.Rod && Messenger.Root != null)
+            if (hadOverrides && inPart.partType == PartType.Rod && Messenger.Root != null)
             {
                 Messenger.Root.Broadcast(PaintThemeManager.Message.OnRodPainted, inPart);
             }
 
-            return allOverridesEmpty;
+            return hadOverrides;
         }
 
         public static void ClearThemeToPrefab(Part part)
