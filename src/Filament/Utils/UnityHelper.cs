@@ -263,15 +263,15 @@ namespace Filament.Utils
 					continue;
 
 				// Calculate the coefficients
-				float coefficeint1 = -points[0].y + 3 * points[1].y - 3 * points[2].y + points[3].y;
-				float coefficeint2 = 3 * points[0].y - 6 * points[1].y + 3 * points[2].y;
-				float coefficeint3 = -3 * points[0].y + 3 * points[1].y;
-				float coefficeint4 = points[0].y;
+				float coefficient1 = -points[0].y + 3 * points[1].y - 3 * points[2].y + points[3].y;
+				float coefficient2 = 3 * points[0].y - 6 * points[1].y + 3 * points[2].y;
+				float coefficient3 = -3 * points[0].y + 3 * points[1].y;
+				float coefficient4 = points[0].y;
 
 				// Assemble the aproximations from the coefficients
 				float Integral(float x)
 				{
-					return x * x * x * x * coefficeint1 / 4 + x * x * x * coefficeint2 / 3 + x * x * coefficeint3 / 2 + x * coefficeint4;
+					return x * x * x * x * coefficient1 / 4 + x * x * x * coefficient2 / 3 + x * x * coefficient3 / 2 + x * coefficient4;
 				}
 
 				// Calculate the start and end points

@@ -34,7 +34,7 @@ namespace Lorbetor
         {
             this.hand = hand;
             UpdateLinks();
-            m_TrackingRoutine.Replace(UpdateTrackeringRoutine());
+            m_TrackingRoutine.Replace(UpdateTrackingRoutine());
         }
 
         public void Stop()
@@ -48,7 +48,7 @@ namespace Lorbetor
             hand = null;
         }
 		
-        private IEnumerator UpdateTrackeringRoutine()
+        private IEnumerator UpdateTrackingRoutine()
         {
             if (!m_PreviewLink)
             {

@@ -10,16 +10,16 @@ namespace Lorbetor {
         private Option<Action> m_RestoreFeaturedGroup;
         private Messenger m_Messenger;
 
-        private Option<Campaign> m_CapmaignOpt = Option.None<Campaign>();
+        private Option<Campaign> m_CampaignOpt = Option.None<Campaign>();
 
-        public ChallengeSession(ChallengeMetadata inMetadata, Option<Campaign> inCapmaignOpt, Messenger inMessenger) {
+        public ChallengeSession(ChallengeMetadata inMetadata, Option<Campaign> inCampaignOpt, Messenger inMessenger) {
             m_Metadata = inMetadata;
-            m_CapmaignOpt = inCapmaignOpt;
+            m_CampaignOpt = inCampaignOpt;
             m_Messenger = inMessenger;
         }
 
         private bool ChallengeIsComplete() {
-            return m_Metadata != null && Singleton<ProgressionManager>.I.data.ChallengeIsComplete(m_CapmaignOpt, m_Metadata);
+            return m_Metadata != null && Singleton<ProgressionManager>.I.data.ChallengeIsComplete(m_CampaignOpt, m_Metadata);
         }
 
         void ISession.BeginSession() {
@@ -32,7 +32,7 @@ namespace Lorbetor {
                     }
                 }
             }
-            if (!m_CapmaignOpt.IsSome() && !Singleton<InventoryManager>.I.isSandboxMode) {
+            if (!m_CampaignOpt.IsSome() && !Singleton<InventoryManager>.I.isSandboxMode) {
                 Singleton<InventoryManager>.I.SwitchToSandboxMode();
             }
             Singleton<HotKeyManager>.I.SetContextActive(null, true);
