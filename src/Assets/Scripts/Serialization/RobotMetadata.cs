@@ -100,7 +100,7 @@ namespace Lorbetor
                     m_IsScripted |= partData.partType == PartType.Scripted;
             }
             m_PartIds = ids.ToArray();
-            // a robot with a microcontroller (the robot's script hubs, Robot.cs:139) is scripted
+            // a robot with a microcontroller (the robot's script hubs, which Robot.GetDataInternal lists) is scripted
             m_IsScripted |= inData.microcontrollerIndices.Count > 0;
 
             if (inData.transmitters != null)
