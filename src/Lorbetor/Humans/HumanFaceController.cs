@@ -72,8 +72,7 @@ namespace Lorbetor.Humans
 		{
 			AddTemporaryState((FacialAnimationKey) inKey, out StateArbiter<FacialAnimationKey>.Handle handle, inPriority);
 			outRemove = MakeRemoval(handle);
-			Action remove = outRemove;
-			Routine.Start(m_Host, Routine.Delay(remove, inDuration));
+			Routine.Start(m_Host, Routine.Delay(outRemove, inDuration));
 		}
 
 		public void AddIndefiniteStaticAnimation(StaticFacialAnimationKey inKey, StateArbiter.Priority inPriority)
@@ -94,8 +93,7 @@ namespace Lorbetor.Humans
 		{
 			AddTemporaryState((FacialAnimationKey) inKey, out StateArbiter<FacialAnimationKey>.Handle handle, m_Config.priorities.speech);
 			outRemove = MakeRemoval(handle);
-			Action remove = outRemove;
-			Routine.Start(m_Host, Routine.Delay(remove, speechDuration));
+			Routine.Start(m_Host, Routine.Delay(outRemove, speechDuration));
 		}
 
 		#endregion // Spoken expressions

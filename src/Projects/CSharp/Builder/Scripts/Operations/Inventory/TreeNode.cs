@@ -62,7 +62,7 @@ namespace Lorbetor
         /// </summary>
         public ITreeNodeData nodeData
         {
-            get { return (object) m_Data as ITreeNodeData; }
+            get { return m_Data as ITreeNodeData; }
         }
 
         /// <summary>
