@@ -80,8 +80,8 @@ namespace Lorbetor.Host
 			StandIn.Set(item, "m_AltPicker", Picker(inGO.transform, "AltPicker"));
 			StandIn.Set(item, "m_AltPickerLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "AltPickerLabel"));
 			StandIn.Set(item, "m_NameLabel", Menu.UI<TextMeshProUGUI>(inGO.transform, "Name"));
-			Vector2 left = new Vector2(0, 0.5f), key = new Vector2(105, 26);
-			Scenes.Place(inGO.transform.Find("Name"), left, new Vector2(80, 0), new Vector2(160, 26));
+			Vector2 left = new Vector2(0, 0.5f), key = new Vector2(105, HotKeyRowSize.y);
+			Scenes.Place(inGO.transform.Find("Name"), left, new Vector2(80, 0), new Vector2(160, HotKeyRowSize.y));
 			Scenes.Line(inGO.transform, left, new Vector2(222, 0), new Vector2(112, 0), key, "Picker", "AltPicker");
 			Scenes.Line(inGO.transform, left, new Vector2(222, 0), new Vector2(112, 0), key, "PickerLabel", "AltPickerLabel");
 			Scenes.PointerTargets(inGO.transform);

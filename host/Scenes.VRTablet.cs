@@ -102,7 +102,7 @@ namespace Lorbetor.Host
 		static private void LayOutTablet(Tablet inTablet)
 		{
 			RectTransform bar = (RectTransform) inTablet.transform.Find("BottomBar");
-			bar.sizeDelta = new Vector2(1700, 100);
+			bar.sizeDelta = new Vector2(1700, DesktopBarHeight);
 			bar.localScale = Vector3.one * 0.45f;
 			bar.localPosition = new Vector3(0, 310, 0);
 			LayOutBottomBar(bar);
