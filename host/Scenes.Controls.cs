@@ -1,3 +1,4 @@
+using Filament.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -239,9 +240,7 @@ namespace Lorbetor.Host
 			StandIn.Set(control, "m_KeyText", UI<TextMeshProUGUI>(control.transform, "Key"));
 			StandIn.Set(control, "m_TransmitterResources", resources);
 			HotKeyPicker picker = UI<HotKeyPicker>(control.transform, "Picker");
-			Toggle toggle = picker.GetComponent<Toggle>();
-			if (toggle == null)
-				toggle = picker.gameObject.AddComponent<Toggle>();
+			Toggle toggle = picker.GetOrAddComponent<Toggle>();
 			toggle.graphic = UI<Image>(picker.transform, "Pulse");
 			// the picker (its pulse filling it) behind the title and the key
 			Fill(toggle.graphic.transform);

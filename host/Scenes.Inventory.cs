@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Filament.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -770,8 +771,7 @@ namespace Lorbetor.Host
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			go.transform.SetParent(parent, false);
-			T existing = go.GetComponent<T>();
-			return existing != null ? existing : go.AddComponent<T>();
+			return go.transform.GetOrAddComponent<T>();
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using Filament.Utils;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
@@ -148,9 +149,7 @@ namespace Lorbetor.Host
 
 		static private LayoutElement Layout(Component inControl, float inHeight)
 		{
-			LayoutElement element = inControl.GetComponent<LayoutElement>();
-			if (element == null)
-				element = inControl.gameObject.AddComponent<LayoutElement>();
+			LayoutElement element = inControl.GetOrAddComponent<LayoutElement>();
 			element.preferredHeight = inHeight;
 			element.preferredWidth = 370;
 			// the label along the control's top left

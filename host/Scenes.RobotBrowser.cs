@@ -1,3 +1,4 @@
+using Filament.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -289,8 +290,7 @@ namespace Lorbetor.Host
 		static private T BrowserChild<T>(GameObject inParent, string inName) where T : Component
 		{
 			GameObject go = BrowserObject(inParent, inName);
-			T component = go.GetComponent<T>();
-			return component != null ? component : go.AddComponent<T>();
+			return go.transform.GetOrAddComponent<T>();
 		}
 
 		static private GameObject BrowserObject(GameObject inParent, string inName)
