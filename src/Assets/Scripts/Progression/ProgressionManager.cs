@@ -176,10 +176,7 @@ namespace Lorbetor
                 {
                     if (sandbox.challengeMetadata == null)
                         return;
-                    IEnumerable<ObjectiveProgressData> saved;
-                    m_Data.GetSandboxObjectiveData(sandbox.challengeMetadata.id, out saved);
-                    if (Improves(saved, progress, out progress))
-                        m_Data.UpdateSandboxChallengeState(sandbox.challengeMetadata.id, progress);
+                    SaveSandboxObjective(sandbox.challengeMetadata.id, progress);
                 });
             Save();
         }
@@ -217,13 +214,7 @@ namespace Lorbetor
                     for (int i = 0; i < results.objectives.Length; ++i)
                     {
                         if (results.objectives[i])
-                        {
-                            ObjectiveProgressData progress = new ObjectiveProgressData(results.objectives[i]);
-                            IEnumerable<ObjectiveProgressData> saved;
-                            m_Data.GetSandboxObjectiveData(sandbox.challengeMetadata.id, out saved);
-                            if (Improves(saved, progress, out progress))
-                                m_Data.UpdateSandboxChallengeState(sandbox.challengeMetadata.id, progress);
-                        }
+                            SaveSandboxObjective(sandbox.challengeMetadata.id, new ObjectiveProgressData(results.objectives[i]));
                     }
                 });
             Save();
@@ -257,6 +248,17 @@ namespace Lorbetor
         }
 
         #endregion // Handlers
+
+        /// <summary>
+        /// Saves a sandbox objective's progress where it improves on the saved one.
+        /// </summary>
+        private void SaveSandboxObjective(Guid inChallengeId, ObjectiveProgressData inProgress)
+        {
+            IEnumerable<ObjectiveProgressData> saved;
+            m_Data.GetSandboxObjectiveData(inChallengeId, out saved);
+            if (Improves(saved, inProgress, out inProgress))
+                m_Data.UpdateSandboxChallengeState(inChallengeId, inProgress);
+        }
 
         /// <summary>
         /// If the objective's new progress is better than the saved one (a higher rank, or now complete);
