@@ -13,30 +13,33 @@ namespace Lorbetor {
     private bool m_Bound;
     private EventToggleGroup m_Group;
     private Property<T> m_Property;
-    private Relay m_Relay;
+    private UnityAction<Toggle> m_ToggleHandler;
+    private Action<T> m_PropertyHandler;
 
     public void Bind(EventToggleGroup inGroup, Property<T> inProperty) {
       m_Group = inGroup;
       m_Property = inProperty;
 
+      m_ToggleHandler = OnToggleChanged;
+      m_PropertyHandler = OnValueChanaged;
+
       m_Group.currentToggleIndex = Convert.ToInt32(inProperty.Value);
-      m_Relay = new Relay();
-      m_Relay.Binding = this;
-      m_Group.onToggleChanged.AddListener(m_Relay.OnToggleChanged);
-      m_Property.OnValueChanged += m_Relay.OnValueChanaged;
+      m_Group.onToggleChanged.AddListener(m_ToggleHandler);
+      m_Property.OnValueChanged += m_PropertyHandler.Invoke;
 
       m_Bound = true;
     }
 
     public void Unbind() {
       if(m_Group) {
-        m_Group.onToggleChanged.RemoveListener(m_Relay.OnToggleChanged);
-        m_Property.OnValueChanged -= m_Relay.OnValueChanaged;
+        m_Group.onToggleChanged.RemoveListener(m_ToggleHandler);
+        m_Property.OnValueChanged -= m_PropertyHandler.Invoke;
       }
       
       m_Group = null;
       m_Property = null;
-      m_Relay = null;
+      m_ToggleHandler = null;
+      m_PropertyHandler = null;
 
       m_Bound = false;
     }
@@ -49,18 +52,6 @@ namespace Lorbetor {
 
     private void OnValueChanaged(T inValue) {
       m_Group.currentToggleIndex = Convert.ToInt32(inValue);
-    }
-
-    private sealed class Relay {
-      public EnumToggleGroupPropertyBinding<T> Binding;
-
-      public void OnToggleChanged(Toggle inToggle) {
-        Binding.OnToggleChanged(inToggle);
-      }
-
-      public void OnValueChanaged(T inValue) {
-        Binding.OnValueChanaged(inValue);
-      }
     }
   }
 }
