@@ -27,6 +27,11 @@ namespace Lorbetor
 
         private void OnDestroy()
         {
+            ReleaseRenderTexture();
+        }
+
+        private void ReleaseRenderTexture()
+        {
             if (m_RenderTexture != null)
             {
                 m_RenderTexture.Release();
@@ -49,12 +54,7 @@ namespace Lorbetor
                         msaaSamples = m_RenderPipelineAsset.msaaSampleCount
                     };
 
-                    if (m_RenderTexture != null)
-                    {
-                        m_RenderTexture.Release();
-                        Destroy(m_RenderTexture);
-                    }
-
+                    ReleaseRenderTexture();
                     m_RenderTexture = new RenderTexture(renderTextureDesc);
                     m_LayerCamera.targetTexture = m_RenderTexture;
                     m_RawImage.texture = m_RenderTexture;
