@@ -479,6 +479,11 @@ namespace Lorbetor.Tests
 			Part part = VRRun.Place(hand, "Block", new Vector3(0, 1, 4));
 			Assert.Equal(new Vector3(0, 1, 4), part.transform.position);
 			Assert.True(hand.isEmpty);
+
+			// the controllers sleep and wake: each comes back as a new device, which its hand reads from then on
+			StandIn.ConnectControllers(false);
+			StandIn.ConnectControllers(true);
+			Assert.Equal(new Vector3(2, 1, 4), VRRun.Place(hand, "Block", new Vector3(2, 1, 4)).transform.position);
 		}
 
 		[Fact]

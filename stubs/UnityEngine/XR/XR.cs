@@ -65,6 +65,7 @@ namespace UnityEngine.XR
 
 		internal readonly InputDeviceCharacteristics m_Characteristics;
 		internal bool m_Connected;
+		internal int m_Connection;
 		private XRController m_Frame;
 		private XRController m_LastFrame;
 		private int m_SeenFrame = -1;
@@ -110,12 +111,13 @@ namespace UnityEngine.XR
 		}
 	}
 
-	/// <summary>A device handle: one of the stand-in's two controllers, valid while it is connected.</summary>
+	/// <summary>A device handle: one of the stand-in's two controllers, valid while it stays connected (one that reconnects is a new device).</summary>
 	public struct InputDevice
 	{
 		internal XRController m_Controller;
+		internal int m_Connection;
 
-		public bool isValid { get { return m_Controller != null && m_Controller.m_Connected; } }
+		public bool isValid { get { return m_Controller != null && m_Controller.m_Connected && m_Connection == m_Controller.m_Connection; } }
 		public string name { get { return m_Controller == null ? null : XRSettings.loadedDeviceName + " Controller (" + ((m_Controller.m_Characteristics & InputDeviceCharacteristics.Left) != 0 ? "Left" : "Right") + ")"; } }
 		public InputDeviceCharacteristics characteristics { get { return m_Controller == null ? InputDeviceCharacteristics.None : m_Controller.m_Characteristics; } }
 
@@ -152,7 +154,7 @@ namespace UnityEngine.XR
 			inputDevices.Clear();
 			foreach (XRController controller in s_Controllers)
 				if (controller.m_Connected && (controller.m_Characteristics & desiredCharacteristics) == desiredCharacteristics)
-					inputDevices.Add(new InputDevice() { m_Controller = controller });
+					inputDevices.Add(new InputDevice() { m_Controller = controller, m_Connection = controller.m_Connection });
 		}
 
 		/// <summary>The controller in the left or right hand.</summary>
@@ -166,7 +168,10 @@ namespace UnityEngine.XR
 				bool was = controller.m_Connected;
 				controller.m_Connected = inConnected && XRSettings.isDeviceActive;
 				if (controller.m_Connected && !was)
-					deviceConnected?.Invoke(new InputDevice() { m_Controller = controller });
+				{
+					controller.m_Connection++;
+					deviceConnected?.Invoke(new InputDevice() { m_Controller = controller, m_Connection = controller.m_Connection });
+				}
 			}
 		}
 
@@ -322,7 +327,8 @@ namespace UnityEngine.SpatialTracking
 		{
 			if (m_PoseSource != TrackedPose.LeftPose && m_PoseSource != TrackedPose.RightPose)
 				return;
-			XR.InputDevice device = new XR.InputDevice() { m_Controller = XR.InputDevices.Controller(m_PoseSource == TrackedPose.LeftPose) };
+			XR.XRController controller = XR.InputDevices.Controller(m_PoseSource == TrackedPose.LeftPose);
+			XR.InputDevice device = new XR.InputDevice() { m_Controller = controller, m_Connection = controller.m_Connection };
 			if (device.TryGetFeatureValue(XR.CommonUsages.devicePosition, out Vector3 position) && device.TryGetFeatureValue(XR.CommonUsages.deviceRotation, out Quaternion rotation))
 				transform.SetLocalPositionAndRotation(position, rotation);
 		}

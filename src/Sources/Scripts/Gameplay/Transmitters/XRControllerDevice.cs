@@ -79,11 +79,8 @@ namespace Lorbetor
                 InputDeviceCharacteristics desiredCharacteristics = GetDeviceCharacteristic(inHandedness);
                 m_Source = list.Find((d) => (d.characteristics & desiredCharacteristics) == desiredCharacteristics);
 
-                if (!m_Source.isValid)
-                {
-                    // In some (most?) cases, the input devices don't get set up until after OnEnable
-                    UnityEngine.XR.InputDevices.deviceConnected += OnDeviceConnected;
-                }
+                // In some (most?) cases, the input devices don't get set up until after OnEnable; and a controller that reconnects comes back as a new device
+                UnityEngine.XR.InputDevices.deviceConnected += OnDeviceConnected;
             }
 
             m_HasJoystick = inJoystick;
@@ -96,8 +93,12 @@ namespace Lorbetor
             if ((inDevice.characteristics & desiredCharacteristics) == desiredCharacteristics)
             {
                 m_Source = inDevice;
-                UnityEngine.XR.InputDevices.deviceConnected -= OnDeviceConnected;
             }
+        }
+
+        private void OnDestroy()
+        {
+            UnityEngine.XR.InputDevices.deviceConnected -= OnDeviceConnected;
         }
 
         private InputDeviceCharacteristics GetDeviceCharacteristic(Handedness inHandedness)
