@@ -58,6 +58,16 @@ namespace Lorbetor
                 }
             }
 
+            Comparison<RSObjective> sortComparison = (a, b) =>
+            {
+                return a.Info.CompareTo(b.Info);
+            };
+
+            requiredObjectiveList.Sort(sortComparison);
+            optionalObjectiveList.Sort(sortComparison);
+            penaltyList.Sort(sortComparison);
+            secretsList.Sort(sortComparison);
+
             if (requiredObjectiveList.Count > 0)
             {
                 m_RequiredUI.Populate(requiredObjectiveList);
@@ -72,16 +82,6 @@ namespace Lorbetor
             {
                 m_SecretsUI.Populate(secretsList);
             }
-
-            Comparison<RSObjective> sortComparison = (a, b) =>
-            {
-                return a.Info.CompareTo(b.Info);
-            };
-
-            requiredObjectiveList.Sort(sortComparison);
-            optionalObjectiveList.Sort(sortComparison);
-            penaltyList.Sort(sortComparison);
-            secretsList.Sort(sortComparison);
 
             return requiredObjectiveList.Any() || optionalObjectiveList.Any() || penaltyList.Any() || secretsList.Any();
         }
