@@ -101,7 +101,7 @@ namespace Lorbetor {
             }
 
             SerializedVector3.Upgrade(ioSerializer, 2, "pos", ref m_LocalPosition);
-            SerializedQuaternion.Upgrade(ioSerializer, 2, "pos", ref m_LocalRotation);
+            SerializedQuaternion.Upgrade(ioSerializer, 2, "rot", ref m_LocalRotation);
 
             Bounds bounds = default(Bounds);
             SerializedBounds.Upgrade(ioSerializer, 2, "bounds", ref bounds);
