@@ -19,6 +19,10 @@ namespace Lorbetor
 
         private void Update()
         {
+            float tempTime = Time.realtimeSinceStartup;
+            float t = tempTime - realTime;
+            realTime = tempTime;
+
             if (HotKeyManager.I.IsContextCurrentAndActive(null))
             {
                 if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt))
@@ -41,10 +45,6 @@ namespace Lorbetor
                 {
                     speedToUse = shiftSpeed;
                 }
-
-                float tempTime = Time.realtimeSinceStartup;
-                float t = tempTime - realTime;
-                realTime = tempTime;
 
                 var move = new Vector3(xMove, 0, zMove) * speedToUse * t;
                 transform.position += transform.TransformDirection(move);
