@@ -345,6 +345,7 @@ namespace Lorbetor
 
             m_Parts.Clear();
             m_Joints.Clear();
+            massProperties.Clear(false);
             colliderCount = 0;
             robot = null;
             isRecycled = true;
