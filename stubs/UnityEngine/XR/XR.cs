@@ -72,6 +72,9 @@ namespace UnityEngine.XR
 
 		internal XRController(InputDeviceCharacteristics inHand) { m_Characteristics = inHand; }
 
+		/// <summary>A handle to the controller as it is connected now.</summary>
+		internal InputDevice device { get { return new InputDevice() { m_Controller = this, m_Connection = m_Connection }; } }
+
 		private XRController Copy()
 		{
 			XRController copy = (XRController) MemberwiseClone();
@@ -154,7 +157,7 @@ namespace UnityEngine.XR
 			inputDevices.Clear();
 			foreach (XRController controller in s_Controllers)
 				if (controller.m_Connected && (controller.m_Characteristics & desiredCharacteristics) == desiredCharacteristics)
-					inputDevices.Add(new InputDevice() { m_Controller = controller, m_Connection = controller.m_Connection });
+					inputDevices.Add(controller.device);
 		}
 
 		/// <summary>The controller in the left or right hand.</summary>
@@ -170,7 +173,7 @@ namespace UnityEngine.XR
 				if (controller.m_Connected && !was)
 				{
 					controller.m_Connection++;
-					deviceConnected?.Invoke(new InputDevice() { m_Controller = controller, m_Connection = controller.m_Connection });
+					deviceConnected?.Invoke(controller.device);
 				}
 			}
 		}
@@ -327,8 +330,7 @@ namespace UnityEngine.SpatialTracking
 		{
 			if (m_PoseSource != TrackedPose.LeftPose && m_PoseSource != TrackedPose.RightPose)
 				return;
-			XR.XRController controller = XR.InputDevices.Controller(m_PoseSource == TrackedPose.LeftPose);
-			XR.InputDevice device = new XR.InputDevice() { m_Controller = controller, m_Connection = controller.m_Connection };
+			XR.InputDevice device = XR.InputDevices.Controller(m_PoseSource == TrackedPose.LeftPose).device;
 			if (device.TryGetFeatureValue(XR.CommonUsages.devicePosition, out Vector3 position) && device.TryGetFeatureValue(XR.CommonUsages.deviceRotation, out Quaternion rotation))
 				transform.SetLocalPositionAndRotation(position, rotation);
 		}
